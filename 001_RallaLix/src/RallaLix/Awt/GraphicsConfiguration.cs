@@ -1,0 +1,11 @@
+using SkiaSharp;
+
+namespace RallaLix.Awt
+{
+    /// <summary>
+    /// Declares no members.
+    /// </summary>
+    public abstract class GraphicsConfiguration
+    {
+    }
+}

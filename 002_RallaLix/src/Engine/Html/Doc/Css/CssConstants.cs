@@ -1,0 +1,815 @@
+using RallaLix.Engine.Html.Parser;
+using RallaLix.Java.Util;
+using JString = RallaLix.Java.Lang.JString;
+
+namespace RallaLix.Engine.Html.Doc.Css
+{
+    /// <summary>
+    /// Names here are mostly compile-time constants, which C# copies into every assembly that uses
+    /// them. Changing a value takes effect elsewhere only after those assemblies are rebuilt.
+    /// Deriving from HtmlConstants makes inherited names such as IMAGE usable unqualified in the
+    /// list below.
+    /// </summary>
+    public class CssConstants : HtmlConstants
+    {
+        public const string FONT_FAMILY = "font-family";
+
+        public const string FONT_STYLE = "font-style";
+
+        public const string FONT_VARIANT = "font-variant";
+
+        public const string FONT_WEIGHT = "font-weight";
+
+        public const string FONT_SIZE = "font-size";
+
+        public const string FONT_SIZE_ADJUST = "font-size-adjust";
+
+        public const string FONT_STRETCH = "font-stretch";
+
+        public const string FONT = "font";
+
+        public const string TARGET_EMBED_RANGE = "embed-character-range";
+
+        public const string UNICODE_RANGE = "unicode-range";
+
+        public const string HANGING_PUNCTUATION = "hanging-punctuation";
+
+        public const string DIRECTION = "direction";
+
+        public const string UNICODE_BIDI = "unicode-bidi";
+
+        //XHTML table attributes
+        public const string RULES = "rules";
+
+        public const string FRAME = "frame";
+
+        /// <summary>
+        /// Absent from A, so IsPresentational treats a "color" attribute as presentational. TEXT
+        /// below is listed in A, so an attribute named "text" is not.
+        /// </summary>
+        public const string COLOR = "color";
+
+        public const string TEXT = "text";
+
+        public const string CELLPADDING = "cellpadding";
+
+        public const string CELLSPACING = "cellspacing";
+
+        public const string MARGINWIDTH = "marginwidth";
+
+        public const string MARGINHEIGHT = "marginheight";
+
+        //CSS Background property constants
+        public const string BACKGROUND_COLOR = "background-color";
+
+        public const string BACKGROUND_IMAGE = "background-image";
+
+        public const string BACKGROUND_REPEAT = "background-repeat";
+
+        public const string BACKGROUND_SIZE = "background-size";
+
+        /// <summary>
+        /// These two names are not standard CSS properties and only the converter gives them
+        /// meaning. They differ from BACKGROUND_SIZE, so a lookup by one never finds a value stored
+        /// under the other.
+        /// </summary>
+        public const string BACKGROUND_SIZE_X = "background-size-x";
+
+        public const string BACKGROUND_SIZE_Y = "background-size-y";
+
+        public const string BACKGROUND_ATTACHMENT = "background-attachment";
+
+        public const string BACKGROUND_POSITION = "background-position";
+
+        public const string BACKGROUND = "background";
+
+        public const string BACKGROUND_POSITION_X = "background-position-x";
+
+        public const string BACKGROUND_POSITION_Y = "background-position-y";
+
+        //CSS Text property constants
+        public const string WORD_SPACING = "word-spacing";
+
+        public const string WORD_BREAK = "word-break";
+
+        public const string OVERFLOW_WRAP = "overflow-wrap";
+
+        public const string LETTER_SPACING = "letter-spacing";
+
+        public const string TEXT_DECORATION = "text-decoration";
+
+        public const string TEXT_JUSTIFY = "text-justify";
+
+        public const string TEXT_SHADOW = "text-shadow";
+
+        public const string ELLIPSIS = "ellipsis";
+
+        public const string JUSTIFY_CONTENT = "justify-content";
+
+        /// <summary>
+        /// These three names are not standard CSS properties, so their meaning comes only from the
+        /// converter code that sets and reads them. Keep their text in step with that code.
+        /// </summary>
+        public const string TEXT_DECORATION_U = "text-decoration-u";
+
+        public const string TEXT_DECORATION_S = "text-decoration-s";
+
+        public const string TEXT_DECORATION_O = "text-decoration-o";
+
+        public const string VERTICAL_ALIGN = "vertical-align";
+
+        public const string TEXT_TRANSFORM = "text-transform";
+
+        public const string DATE_FORMAT = "date-format";
+
+        public const string TEXT_ALIGN = "text-align";
+
+        public const string TEXT_ALIGN_LAST = "text-align-last";
+
+        public const string TEXT_INDENT = "text-indent";
+
+        public const string LINE_HEIGHT = "line-height";
+
+        //CSS2 generated content property constants
+        public const string CONTENT = "content";
+
+        public const string QUOTES = "quotes";
+
+        public const string TAB_SIZE = "tab-size";
+
+        //CSS Marging property constants
+        public const string MARGIN_TOP = "margin-top";
+
+        public const string MARGIN_RIGHT = "margin-right";
+
+        public const string MARGIN_BOTTOM = "margin-bottom";
+
+        public const string MARGIN_LEFT = "margin-left";
+
+        public const string MARGIN = "margin";
+
+        //CSS Padding property constants
+        public const string PADDING_TOP = "padding-top";
+
+        public const string PADDING_RIGHT = "padding-right";
+
+        public const string PADDING_BOTTOM = "padding-bottom";
+
+        public const string PADDING_LEFT = "padding-left";
+
+        public const string PADDING = "padding";
+
+        //CSS Vertical block margin property constants
+        public const string MARGIN_BLOCK_START = "margin-block-start";
+
+        public const string MARGIN_BLOCK_END = "margin-block-end";
+
+        //CSS Vertical block padding property constants
+        public const string PADDING_BLOCK_START = "padding-block-start";
+
+        public const string PADDING_BLOCK_END = "padding-block-end";
+
+        //CSS Border property constants
+        public const string BORDER_TOP_WIDTH = "border-top-width";
+
+        public const string BORDER_RIGHT_WIDTH = "border-right-width";
+
+        public const string BORDER_BOTTOM_WIDTH = "border-bottom-width";
+
+        public const string BORDER_LEFT_WIDTH = "border-left-width";
+
+        public const string BORDER_WIDTH = "border-width";
+
+        public const string BORDER_COLOR = "border-color";
+
+        public const string CAPTION_SIDE = "caption-side";
+
+        //Browser-specific
+        public const string SCROLLBAR = "scrollbar";
+
+        public const string SCROLLBAR_WIDTH = "scrollbar-width";
+
+        public const string SCROLLBAR_HIGHLIGHT_COLOR = "scrollbar-highlight-color";
+
+        public const string SCROLLBAR_BASE_COLOR = "scrollbar-base-color";
+
+        public const string SCROLLBAR_ARROW_COLOR = "scrollbar-arrow-color";
+
+        public const string BOX_SHADOW = "box-shadow";
+
+        public const string BOX_SIZING = "box-sizing";
+
+        public const string BORDER_SPACING = "border-spacing";
+
+        public const string BORDER_SPACING_VERTICAL = "border-spacing-vertical";
+
+        public const string BORDER_SPACING_HORIZONTAL = "border-spacing-horizontal";
+
+        public const string BORDER_STYLE = "border-style";
+
+        public const string BORDER_RADIUS = "border-radius";
+
+        public const string BORDER_TOP_LEFT_RADIUS = "border-top-left-radius";
+
+        public const string BORDER_TOP_RIGHT_RADIUS = "border-top-right-radius";
+
+        public const string BORDER_BOTTOM_LEFT_RADIUS = "border-bottom-left-radius";
+
+        public const string BORDER_BOTTOM_RIGHT_RADIUS = "border-bottom-right-radius";
+
+        /// <summary>
+        /// Not standard CSS property names. Each "-2" entry stays a separate key from the same
+        /// corner's name without the suffix.
+        /// </summary>
+        public const string BORDER_TOP_LEFT_RADIUS_2 = "border-top-left-radius-2";
+
+        public const string BORDER_TOP_RIGHT_RADIUS_2 = "border-top-right-radius-2";
+
+        public const string BORDER_BOTTOM_LEFT_RADIUS_2 = "border-bottom-left-radius-2";
+
+        public const string BORDER_BOTTOM_RIGHT_RADIUS_2 = "border-bottom-right-radius-2";
+
+        //CSS Border shorthand property constants
+        public const string BORDER_TOP = "border-top";
+
+        public const string BORDER_RIGHT = "border-right";
+
+        public const string BORDER_BOTTOM = "border-bottom";
+
+        public const string BORDER_LEFT = "border-left";
+
+        public const string BORDER_COLLAPSE = "border-collapse";
+
+        public const string BORDER = "border";
+
+        public const string WIDTH = "width";
+
+        public const string HEIGHT = "height";
+
+        public const string MAX_WIDTH = "max-width";
+
+        public const string MAX_HEIGHT = "max-height";
+
+        public const string MIN_WIDTH = "min-width";
+
+        public const string MIN_HEIGHT = "min-height";
+
+        public const string FLOAT = "float";
+
+        public const string CLEAR = "clear";
+
+        public const string DISPLAY = "display";
+
+        public const string VISIBILITY = "visibility";
+
+        public const string VISIBILITY_EXTRA = "visibility-extra";
+
+        public const string WHITE_SPACE = "white-space";
+
+        public const string WORD_WRAP = "word-wrap";
+
+        public const string LIST_STYLE_TYPE = "list-style-type";
+
+        public const string LIST_STYLE_IMAGE = "list-style-image";
+
+        public const string LIST_STYLE_POSITION = "list-style-position";
+
+        public const string LIST_STYLE = "list-style";
+
+        public const string EMPTY_CELLS = "empty-cells";
+
+        public const string POSITION = "position";
+
+        public const string Z_INDEX = "z-index";
+
+        public const string TRANSFORM = "transform";
+
+        public const string WRITING_MODE = "writing-mode";
+
+        public const string RELATIVE_OFFSET_Y = "relative-offset-y";
+
+        public const string RELATIVE_OFFSET_X = "relative-offset-x";
+
+        //CSS Box Layout Module
+        public const string BOX = "box";
+
+        public const string BOX_FLEX = "box-flex";
+
+        public const string FLEX = "flex";
+
+        public const string BOX_ORIENT = "box-orient";
+
+        public const string BOX_ALIGN = "box-align";
+
+        public const string BOX_PACK = "box-pack";
+
+        public const string BOX_DIRECTION = "box-direction";
+
+        //CSS3 Flexible Box Layout
+        public const string FLEX_BASIS = "flex-basis";
+
+        public const string FLEX_DIRECTION = "flex-direction";
+
+        public const string FLEX_FLOW = "flex-flow";
+
+        public const string FLEX_GROW = "flex-grow";
+
+        public const string FLEX_SHRINK = "flex-shrink";
+
+        public const string FLEX_WRAP = "flex-wrap";
+
+        public const string ORDER = "order";
+
+        //CSS 3 Grid Layout
+        public const string GRID_TEMPLATE_COLUMNS = "grid-template-columns";
+
+        public const string GRID_TEMPLATE_ROWS = "grid-template-rows";
+
+        public const string GRID_TEMPLATE_AREAS = "grid-template-areas";
+
+        public const string GRID_TEMPLATE = "grid-template";
+
+        public const string GRID_AUTO_COLUMNS = "grid-auto-columns";
+
+        public const string GRID_AUTO_ROWS = "grid-auto-rows";
+
+        public const string GRID_AUTO_FLOW = "grid-auto-flow";
+
+        public const string GRID = "grid";
+
+        public const string GRID_ROW_START = "grid-row-start";
+
+        public const string GRID_COLUMN_START = "grid-column-start";
+
+        public const string GRID_ROW_END = "grid-row-end";
+
+        public const string GRID_COLUMN_END = "grid-column-end";
+
+        public const string GRID_ROW = "grid-row";
+
+        public const string GRID_COLUMN = "grid-column";
+
+        public const string GRID_AREA = "grid-area";
+
+        public const string ROW_GAP = "row-gap";
+
+        public const string COLUMN_GAP = "column-gap";
+
+        public const string GAP = "gap";
+
+        /// <summary>
+        /// ID_ATTR, CLASS_ATTR and STYLE_ATTR hold the same text as ID, CLASS and STYLE further
+        /// down, so either name matches the same attribute. CLASS is in A, while "id" and "style"
+        /// are not.
+        /// </summary>
+        public const string ID_ATTR = "id";
+
+        public const string CLASS_ATTR = "class";
+
+        public const string STYLE_ATTR = "style";
+
+        /// <summary>
+        /// the JDeveloper Studio DataForm component uses this attribute to align
+        /// the
+        /// component
+        /// </summary>
+        public const string SELF_H_ALIGN = "self-h-align";
+
+        public const string BORDER_TOP_COLOR = "border-top-color";
+
+        public const string BORDER_RIGHT_COLOR = "border-right-color";
+
+        public const string BORDER_BOTTOM_COLOR = "border-bottom-color";
+
+        public const string BORDER_LEFT_COLOR = "border-left-color";
+
+        public const string BORDER_TOP_STYLE = "border-top-style";
+
+        public const string BORDER_RIGHT_STYLE = "border-right-style";
+
+        public const string BORDER_BOTTOM_STYLE = "border-bottom-style";
+
+        public const string BORDER_LEFT_STYLE = "border-left-style";
+
+        /// <summary>
+        /// the sections bellow added just for Page-Breaks
+        /// </summary>
+        public const string PD4ML_PAGE_BREAK_BORDER_TOP = "pd4ml-page-break-border-top";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_BOTTOM = "pd4ml-page-break-border-bottom";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_TOP_COLOR = "pd4ml-page-break-border-top-color";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_BOTTOM_COLOR = "pd4ml-page-break-border-bottom-color";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_TOP_STYLE = "pd4ml-page-break-border-top-style";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_BOTTOM_STYLE = "pd4ml-page-break-border-bottom-style";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_TOP_WIDTH = "pd4ml-page-break-border-top-width";
+
+        public const string PD4ML_PAGE_BREAK_BORDER_BOTTOM_WIDTH = "pd4ml-page-break-border-bottom-width";
+
+        public const string PD4ML_NEW_PAGE_TABLE_HEADER_COPY = "pd4ml-new-page-table-header-copy";
+
+        /// <summary>
+        /// the sections above added just for Page-Breaks
+        /// </summary>
+        public const string TABLE_BORDER = "table-border";
+
+        public const string TABLE_LAYOUT = "table-layout";
+
+        /// <summary>
+        /// These names carry a prefix of their own, so no ordinary stylesheet property or HTML
+        /// attribute of the same name can collide with them.
+        /// </summary>
+        public const string ANCHOR_HREF = "pd4ml-anchor-href";
+
+        public const string ANCHOR_NAME = "pd4ml-anchor-name";
+
+        public const string DESTINATION_NAME = "pd4ml-destination-name";
+
+        public const string ANCHOR_TITLE = "pd4ml-anchor-title";
+
+        public const string DATA_RTF_CONVERT = "data-rtf-convert";
+
+        public const string PD4ML_VISIBILITY = "pd4ml-visibility";
+
+        public const string PD4ML_DISPLAY = "pd4ml-display";
+
+        /// <summary>
+        /// this like visibility but works for bookmark (outline entry)
+        /// </summary>
+        public const string PD4ML_BOOKMARK_VISIBILITY = "pd4ml-bookmark-visibility";
+
+        /// <summary>
+        /// this like visibility but works for bookmark (outline entry)
+        /// </summary>
+        public const string PD4ML_TOC_VISIBILITY = "pd4ml-toc-visibility";
+
+        public const string PAGE_BREAK_INSIDE = "page-break-inside";
+
+        public const string PAGE_BREAK_BEFORE = "page-break-before";
+
+        public const string PAGE_BREAK_AFTER = "page-break-after";
+
+        public const string OVERFLOW = "overflow";
+
+        public const string TEXT_OVERFLOW = "text-overflow";
+
+        public const string MARGIN_LEFT_LTR = "margin-left-ltr";
+
+        public const string MARGIN_LEFT_RTL = "margin-left-rtl";
+
+        public const string MARGIN_RIGHT_LTR = "margin-right-ltr";
+
+        public const string MARGIN_RIGHT_RTL = "margin-right-rtl";
+        public const string ABBR = "abbr";
+        public const string ACCEPT_CHARSET = "accept-charset";
+        public const string ACCEPT = "accept";
+        public const string ACCESSKEY = "accesskey";
+        public const string ACTION = "action";
+        public const string ALT = "alt";
+        public const string ARCHIVE = "archive";
+        public const string AXIS = "axis";
+        public const string CHARSET = "charset";
+        public const string CHECKED = "checked";
+        public const string CITE = "cite";
+        public const string CLASS = "class";
+        public const string CLASSID = "classid";
+        public const string CODE = "code";
+        public const string CODEBASE = "codebase";
+        public const string CODETYPE = "codetype";
+        public const string COLSPAN = "colspan";
+        public const string COORDS = "coords";
+        public const string DATA = "data";
+        public const string DATETIME = "datetime";
+        public const string DECLARE = "declare";
+        public const string DEFER = "defer";
+        public const string DIR = "dir";
+        public const string DISABLED = "disabled";
+        public const string ENCTYPE = "enctype";
+        public const string FOR = "for";
+        public const string HEADERS = "headers";
+        public const string HREF = "href";
+        public const string OF = "of";
+        public const string HREFLANG = "hreflang";
+        public const string HTTP_EQUIV = "http-equiv";
+        public const string ID = "id";
+        public const string ISMAP = "ismap";
+        public const string LABEL = "label";
+        public const string LANG = "lang";
+        public const string LANGUAGE = "language";
+        public const string LONGDESC = "longdesc";
+        public const string MAXLENGTH = "maxlength";
+        public const string MEDIA = "media";
+        public const string METHOD = "method";
+        public const string MULTIPLE = "multiple";
+        public const string NAME = "name";
+        public const string LEVEL = "level";
+        public const string NOHREF = "nohref";
+        public const string OBJECT = "object";
+        public const string ONBLUR = "onblur";
+        public const string ONCHANGE = "onchange";
+        public const string ONCLICK = "onclick";
+        public const string ONDBLCLICK = "ondblclick";
+        public const string ONFOCUS = "onfocus";
+        public const string ONKEYDOWN = "onkeydown";
+        public const string ONKEYPRESS = "onkeypress";
+        public const string ONKEYUP = "onkeyup";
+        public const string ONLOAD = "onload";
+        public const string ONMOUSEDOWN = "onmousedown";
+        public const string ONMOUSEMOVE = "onmousemove";
+        public const string ONMOUSEOUT = "onmouseout";
+        public const string ONMOUSEOVER = "onmouseover";
+        public const string ONMOUSEUP = "onmouseup";
+        public const string ONRESET = "onreset";
+        public const string ONSELECT = "onselect";
+        public const string ONSUBMIT = "onsubmit";
+        public const string ONUNLOAD = "onunload";
+        public const string PROFILE = "profile";
+        public const string PROMPT = "prompt";
+        public const string READONLY = "readonly";
+        public const string REL = "rel";
+        public const string REV = "rev";
+        public const string ROWSPAN = "rowspan";
+        public const string SCHEME = "scheme";
+        public const string SCOPE = "scope";
+        public const string SELECTED = "selected";
+        public const string SIZES = "sizes";
+        public const string SHAPE = "shape";
+        public const string SPAN = "span";
+        public const string SRC = "src";
+        public const string DESCRIPTION = "description";
+        public const string STANDBY = "standby";
+        public const string START = "start";
+        public const string END = "end";
+        public const string STYLE = "style";
+        public const string SUMMARY = "summary";
+        public const string TARGET = "target";
+        public const string TITLE = "title";
+        public const string TYPE = "type";
+        public const string USEMAP = "usemap";
+        public const string VALUE = "value";
+        public const string VALUETYPE = "valuetype";
+        public const string VERSION = "version";
+        // Form Element Attributes
+        //HTML5
+        public const string FORMACTION = "formaction";
+        public const string FORMENCTYPE = "formenctype";
+        public const string FORMMETHOD = "formmethod";
+        public const string FORMNOVALIDATE = "formvalidate";
+        public const string FORMTARGET = "formtarget";
+        public const string AUTOCOMPLETE = "autocomplete";
+        public const string AUTOFOCUS = "autofocus";
+        public const string REQUIRED = "required";
+        public const string DIRNAME = "dirname";
+        public const string COLS = "cols";
+        public const string ROWS = "rows";
+        public const string PLACEHOLDER = "placeholder";
+        public const string INPUTMODE = "inputmode";
+        public const string WRAP = "wrap";
+        public const string CHALLENGE = "challenge";
+        public const string KEYTYPE = "keytype";
+        public const string MAX = "max";
+        public const string MIN = "min";
+        public const string LOW = "low";
+        public const string HIGH = "high";
+        public const string OPTIMUM = "optimum";
+        public const string OPEN = "open";
+        public const string ICON = "icon";
+        public const string PATTERN = "pattern";
+        public const string LIST = "list";
+        public const string STEP = "step";
+        public const string NOVALIDATE = "novalidate";
+
+        public const string PING = "ping";
+        //<iframe> seamless srcdoc
+        public const string SRCDOC = "srcdoc";
+        public const string SANDBOX = "sandbox";
+        public const string SEAMLESS = "seamless";
+        public const string SRCSET = "srcset";
+        public const string CROSSORIGIN = "crossorigin";
+        public const string TYPEMUSTMATCH = "typemustmatch";
+        //<time>
+        public const string PUBDATE = "pubdate";
+        //<ol>
+        public const string REVERSED = "reversed";
+        //Global attributes for HTML5.
+        public static readonly object CONTEXTMENU;
+        public static readonly object INERT;
+        public static readonly object ITEMID;
+        public static readonly object ITEMPROP;
+        public static readonly object ITEMREF;
+        public static readonly object ITEMSCOPE;
+        public static readonly object ITEMTYPE;
+        public static readonly object ROLE;
+        public static readonly object TABINDEX;
+        public static readonly object TRANSLATE;
+        public const string RADIOGROUP = "radiogroup";
+
+        public const string PAGEFORMAT_ATTR = "pageformat";
+
+        public const string HTML_WIDTH_ATTR = "htmlwidth";
+
+        public const string NEXT_ATTR = "next";
+
+        public const string SPACE_BELOW_ATTR = "ifspacebelowlessthan";
+
+        public const string BELOW_LESS_ATTR = "if-below-less";
+
+        public const string PAGE_COUNTER_ATTR = "pagecounter";
+
+        /// <summary>
+        /// Names that IsPresentational reports as not presentational. It is private and filled only
+        /// in the static constructor, so this class alone decides membership.
+        /// </summary>
+        private static readonly ArrayList<string> A;
+
+        public const string SCREEN = "screen";
+        public const string PRINT = "print";
+        public const string PDF = "pdf";
+        public const string PD4ML_MEDIA = "pd4ml";
+        public const string ALL = "all";
+        public const string STYLESHEET = "stylesheet";
+        public const string AUTO = "auto";
+        public const string INITIAL = "initial";
+        public const string INHERIT = "inherit";
+        public const string BLOCK = "block";
+        public const string LTR = "ltr";
+        public const string RTL = "rtl";
+        public const string OUTSIDE = "outside";
+        public const string SHOW = "show";
+        public const string HIDE = "hide";
+        public const string ABSOLUTE = "absolute";
+        public const string RELATIVE = "relative";
+        public const string SIZE = "size";
+        public const string LANDSCAPE = "landscape";
+        public const string FACE = "face";
+        public const string BORDERCOLOR = "bordercolor";
+        public const string ALIGN = "align";
+        public const string NOWRAP = "nowrap";
+        public const string PRE_WRAP = "pre-wrap";
+        public const string PRE_LINE = "pre-line";
+        public const string BREAK_SPACES = "break-spaces";
+        public const string PRE = "pre";
+        public const string BREAK_WORD = "break-word";
+        public const string BREAK_ALL = "break-all";
+        public const string KEEP_ALL = "keep-all";
+        public const string HSPACE = "hspace";
+        public const string VSPACE = "vspace";
+        public const string BGCOLOR = "bgcolor";
+        public const string VALIGN = "valign";
+        public const string UNSET = "unset";
+        public const string OUTSET = "outset";
+        public const string INSET = "inset";
+        public const string RIDGE = "ridge";
+        public const string GROOVE = "groove";
+        public const string DOUBLE = "double";
+        public const string DOTTED = "dotted";
+        public const string DASHED = "dashed";
+        public const string THICK = "thick";
+        public const string THIN = "thin";
+        public const string NONE = "none";
+        public const string TRANSPARENT = "transparent";
+        public const string FIXED = "fixed";
+        public const string STICKY = "sticky";
+        public const string SCROLL = "scroll";
+        public const string SCALE = "scale";
+        public const string REPEAT_Y = "repeat-y";
+        public const string NO_REPEAT = "no-repeat";
+        public const string REPEAT_X = "repeat-x";
+        public const string REPEAT = "repeat";
+        public const string LIGHTER = "lighter";
+        public const string OBLIQUE = "oblique";
+        public const string ITALIC = "italic";
+        public const string SOLID = "solid";
+        public const string SMALL_CAPS = "small-caps";
+        public const string BOLDER = "bolder";
+        public const string BOLD = "bold";
+        public const string NORMAL = "normal";
+        public const string XX_LARGE = "xx-large";
+        public const string MEDIUM = "medium";
+        public const string LARGE = "large";
+        public const string LARGER = "larger";
+        public const string SMALLER = "smaller";
+        public const string X_LARGE = "x-large";
+        public const string SMALL = "small";
+        public const string X_SMALL = "x-small";
+        public const string XX_SMALL = "xx-small";
+        public const string MIDDLE = "middle";
+        public const string ABSMIDDLE = "absmiddle";
+        public const string TEXT_TOP = "text-top";
+        public const string TEXT_BOTTOM = "text-bottom";
+        public const string CENTER = "center";
+        public const string RIGHT = "right";
+        public const string LEFT = "left";
+        public const string INLINE_START = "inline-start";
+        public const string INLINE_END = "inline-end";
+        public const string BOTTOM = "bottom";
+        public const string BASELINE = "baseline";
+        public const string JUSTIFY = "justify";
+        public const string MATCH_PARENT = "match-parent";
+        public const string TOP = "top";
+        public const string ANGLE = "angle";
+        public const string OPACITY = "opacity";
+        public const string FALSE = "false";
+        public const string CHECKBOX = "checkbox";
+        public const string RADIO = "radio";
+        public const string PASSWORD = "password";
+        public const string HIDDEN = "hidden";
+        public const string VISIBLE = "visible";
+        public const string RESET = "reset";
+        public const string BUTTON = "button";
+        public const string SUBMIT = "submit";
+        public const string SIGNATURE = "signature";
+        public const string UNDEFINED = "undefined";
+        public const string INHERITED = "inherited";
+        /// <summary>
+        /// Same text as NONE, so a list-style value of "none" matches either name and comparisons
+        /// cannot tell them apart.
+        /// </summary>
+        public const string BLANK_LIST_ITEM = "none";
+        public const string DISC = "disc";
+        public const string CIRCLE = "circle";
+        public const string SQUARE = "square";
+        public const string DECIMAL = "decimal";
+        public const string LOWER_ROMAN = "lower-roman";
+        public const string UPPER_ROMAN = "upper-roman";
+        public const string LOWER_ALPHA = "lower-alpha";
+        public const string UPPER_ALPHA = "upper-alpha";
+        /// <summary>
+        /// Same text as SCROLL, and BACKGROUND_FIXED has the same text as FIXED. A value read from
+        /// a document matches both names of each pair.
+        /// </summary>
+        public const string BACKGROUND_SCROLL = "scroll";
+        public const string BACKGROUND_FIXED = "fixed";
+
+        /// <summary>
+        /// C# runs this once, before the first access to any static member of the class, so the
+        /// object-typed names and A are set before they can be read.
+        /// </summary>
+        static CssConstants()
+        {
+            CONTEXTMENU = JString.intern("contextmenu");
+            INERT = JString.intern("inert");
+            ITEMID = JString.intern("itemid");
+            ITEMPROP = JString.intern("itemprop");
+            ITEMREF = JString.intern("itemref");
+            ITEMSCOPE = JString.intern("itemscope");
+            ITEMTYPE = JString.intern("itemtype");
+            ROLE = JString.intern("role");
+            TABINDEX = JString.intern("tabindex");
+            TRANSLATE = JString.intern("translate");
+            // The list is filled once, before any static member of this class is first used, so
+            // IsPresentational sees it complete. Entries written as constants (PRINT, PDF, BLOCK,
+            // LTR, RTL, VERSION, WORD_WRAP and others) follow those constants' values. Entries
+            // written as literals keep their text even if the matching constant changes: altering
+            // SCREEN would still leave "screen" in the list. Besides keyword values, the list
+            // holds property and attribute names such as FONT_SIZE, WORD_WRAP, BACKGROUND_REPEAT,
+            // CLASS, "size", "face" and the three background-position names, so all of these also
+            // yield false. Several values occur more than once, for example "none" three times,
+            // plus X_LARGE twice and both SUBMIT and "submit".
+            A = new ArrayList<string>(Arrays.AsList(new string[] { JString.intern("screen"), JString.intern(PRINT), JString.intern(PDF), JString.intern(PD4ML_MEDIA), JString.intern("all"), JString.intern("stylesheet"), JString.intern("auto"), JString.intern("initial"), JString.intern("inherit"), JString.intern(BLOCK), JString.intern(LTR), JString.intern(RTL), JString.intern("outside"), JString.intern("show"), JString.intern("hide"), JString.intern("absolute"), JString.intern("relative"), JString.intern("size"), JString.intern(VERSION), JString.intern("landscape"), JString.intern("face"),
+            JString.intern("bordercolor"), JString.intern("align"), JString.intern("nowrap"), JString.intern("pre-wrap"), JString.intern("pre-line"), JString.intern(WORD_WRAP), JString.intern("break-spaces"), JString.intern("pre"), JString.intern("break-word"), JString.intern("break-all"), JString.intern("keep-all"), JString.intern("hspace"), JString.intern("vspace"), JString.intern(BACKGROUND_REPEAT), JString.intern("bgcolor"), JString.intern("valign"), JString.intern("unset"), JString.intern("outset"), JString.intern("inset"),
+            JString.intern(RIDGE), JString.intern(GROOVE), JString.intern(DOUBLE), JString.intern(DOTTED), JString.intern(DASHED), JString.intern(THICK), JString.intern(THIN), JString.intern("none"), JString.intern(TRANSPARENT), JString.intern(X_LARGE), JString.intern("fixed"), JString.intern("sticky"), JString.intern("scroll"), JString.intern("scale"), JString.intern(REPEAT_Y), JString.intern(NO_REPEAT), JString.intern(REPEAT_X), JString.intern(REPEAT),
+            JString.intern(LIGHTER), JString.intern(OBLIQUE), JString.intern(ITALIC), JString.intern(FONT_SIZE), JString.intern(SOLID), JString.intern(SMALL_CAPS), JString.intern(BOLDER), JString.intern(BOLD), JString.intern(VISIBLE), JString.intern("normal"), JString.intern(X_LARGE), JString.intern("medium"), JString.intern("large"), JString.intern("larger"), JString.intern(SMALL), JString.intern(XX_SMALL), JString.intern("smaller"), JString.intern("x-small"),
+            JString.intern("xx-small"), JString.intern("middle"), JString.intern("absmiddle"), JString.intern(TEXT_TOP), JString.intern(TEXT_BOTTOM), JString.intern("center"), JString.intern(RIGHT), JString.intern("left"), JString.intern("inline-start"), JString.intern("inline-end"), JString.intern("bottom"), JString.intern("baseline"), JString.intern("justify"), JString.intern("match-parent"), JString.intern("top"), JString.intern("text"), JString.intern("angle"), JString.intern("opacity"), JString.intern(CLASS), JString.intern("false"),
+            JString.intern(CHECKBOX), JString.intern("radio"), JString.intern("password"), JString.intern("hidden"), JString.intern("submit"), JString.intern("reset"), JString.intern("button"), JString.intern(IMAGE), JString.intern("file"), JString.intern(SUBMIT), JString.intern("signature"), JString.intern("undefined"), JString.intern("inherited"), JString.intern(BLANK_LIST_ITEM), JString.intern("none"), JString.intern("disc"), JString.intern("circle"), JString.intern("square"), JString.intern("decimal"),
+            JString.intern("lower-roman"), JString.intern("upper-roman"), JString.intern("lower-alpha"), JString.intern("upper-alpha"), JString.intern(BACKGROUND_SCROLL),
+            JString.intern(BACKGROUND_FIXED), JString.intern(BACKGROUND_POSITION), JString.intern(BACKGROUND_POSITION_X), JString.intern(BACKGROUND_POSITION_Y)}));
+        }
+
+        /// <summary>
+        /// Decides whether an element attribute should be turned into styling. Names found in A
+        /// count as not presentational and yield false. Every other name yields true, including
+        /// names this class never lists. For example, "width" is absent from A and gives true,
+        /// while "bgcolor" and "valign" are listed and give false for any tag. The tag is consulted
+        /// only when the name is "align".
+        /// </summary>
+        public static bool IsPresentational(HtmlTag tag, string attName)
+        {
+            // This check has to stay ahead of the list lookup. "align" is itself an entry of A, so
+            // without this test, alignment on list elements would fall through and return false,
+            // as it does for every other tag.
+            if ((JString.Equals(ALIGN, ((string)attName))))
+            {
+                // Only LI, OL and UL get the exception. For any other tag, "align" reaches the
+                // lookup below and is reported as not presentational.
+                if ((tag == HtmlConstants.LI) || (tag == HtmlConstants.OL) || (tag == HtmlConstants.UL))
+                {
+                    return true;
+                }
+            }
+            // Membership in A decides the answer for every case except the list-element alignment
+            // above. Entries that appear more than once in A do not change what Contains reports.
+            if ((CssConstants.A.Contains(((string)attName))))
+            {
+                return false;
+            }
+            // Reached for any name not in A, so a newly introduced attribute name counts as
+            // presentational until it is added to the list.
+            return true;
+        }
+    }
+}

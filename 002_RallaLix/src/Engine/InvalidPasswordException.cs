@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace RallaLix.Engine;
+
+public class InvalidPasswordException : IOException
+{
+  public InvalidPasswordException(string message)
+    : base(message)
+  {
+  }
+}

@@ -1,0 +1,110 @@
+using RallaLix.Engine.Pdf.Sign.Ltv;
+using RallaLix.Interop;
+
+namespace RallaLix;
+
+/// <summary>
+/// Wraps an engine LtvOptions object. Equality and hash code come from the wrapped object, so two
+/// wrappers around the same engine object are equal.
+/// </summary>
+public class LtvOptions
+{
+    internal readonly object _nativeInterface;
+    
+    internal LtvOptions(object nativeInterface, WrapperTag _dummy)
+    {
+        _nativeInterface = nativeInterface;
+    }
+    
+    private Engine.Pdf.Sign.Ltv.LtvOptions _instance => (Engine.Pdf.Sign.Ltv.LtvOptions)_nativeInterface;
+
+    public override string ToString()
+    {
+        return Java.Lang.JObject.ToString(_nativeInterface);
+    }
+    
+    public override bool Equals(object? obj)
+    {
+        return obj is LtvOptions _cmp && object.Equals(_nativeInterface, _cmp._nativeInterface);
+    }
+    
+    public override int GetHashCode()
+    {
+        return Java.Lang.JObject.HashCode(_nativeInterface);
+    }
+
+    /// <summary>
+    /// Creates the engine object through the bridge, so engine exceptions surface in .NET form even
+    /// during construction.
+    /// </summary>
+    public LtvOptions()
+        : this(Bridge.Call(() => new Engine.Pdf.Sign.Ltv.LtvOptions()), default)
+    {
+    }
+    
+    /// <summary>
+    /// Each setter returns the wrapper that the bridge maps from the engine's return value, which
+    /// lets calls be chained. Use the returned object rather than assuming it is this one.
+    /// </summary>
+    public LtvOptions SetConnectTimeoutMillis(int connectTimeoutMillis)
+    {
+        // The inner Bridge.Call turns the engine object back into a wrapper, and the outer one
+        // maps any exception it throws.
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetConnectTimeoutMillis(connectTimeoutMillis)));
+    }
+    
+    public LtvOptions SetCrlOnlyAsFallback(bool crlOnlyAsFallback)
+    {
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetCrlOnlyAsFallback(crlOnlyAsFallback)));
+    }
+    
+    public LtvOptions SetFetchCrl(bool fetchCrl)
+    {
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetFetchCrl(fetchCrl)));
+    }
+    
+    public LtvOptions SetFetchOcsp(bool fetchOcsp)
+    {
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetFetchOcsp(fetchOcsp)));
+    }
+    
+    public LtvOptions SetIncludeRootCertificate(bool includeRootCertificate)
+    {
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetIncludeRootCertificate(includeRootCertificate)));
+    }
+    
+    public LtvOptions SetReadTimeoutMillis(int readTimeoutMillis)
+    {
+        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetReadTimeoutMillis(readTimeoutMillis)));
+    }
+    
+    public bool IsCrlOnlyAsFallback()
+    {
+        return Bridge.Call(() => _instance.IsCrlOnlyAsFallback());
+    }
+    
+    public bool IsFetchCrl()
+    {
+        return Bridge.Call(() => _instance.IsFetchCrl());
+    }
+    
+    public bool IsFetchOcsp()
+    {
+        return Bridge.Call(() => _instance.IsFetchOcsp());
+    }
+    
+    public bool IsIncludeRootCertificate()
+    {
+        return Bridge.Call(() => _instance.IsIncludeRootCertificate());
+    }
+    
+    public int GetConnectTimeoutMillis()
+    {
+        return Bridge.Call(() => _instance.GetConnectTimeoutMillis());
+    }
+    
+    public int GetReadTimeoutMillis()
+    {
+        return Bridge.Call(() => _instance.GetReadTimeoutMillis());
+    }
+}

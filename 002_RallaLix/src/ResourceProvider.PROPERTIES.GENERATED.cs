@@ -1,0 +1,19 @@
+namespace RallaLix
+{
+    public partial class ResourceProvider
+    {
+        public string? Mime
+        {
+            get
+            {
+                // Reads and writes the engine's mime field directly, without going through
+                // Internal.Wrap.
+                return this.AsRaw().mime;
+            }
+            set
+            {
+                this.AsRaw().mime = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace RallaLix
+{
+    public partial class SigningOptions
+    {
+    }
+}
