@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
@@ -17,7 +20,7 @@ namespace RallaLix;
 /// </summary>
 public class CertificateUtils {
     internal readonly object _ref;
-    internal CertificateUtils(object reference, Lang.FactoryMarker marker) {
+    internal CertificateUtils(object reference, global::A.A.bab marker) {
         this._ref = reference;
     }
     public override string ToString() {
@@ -36,12 +39,12 @@ public class CertificateUtils {
     /// The file is handed to the engine by its full path, and a null password is passed on as a
     /// null character array rather than an empty one.
     /// </summary>
-    public static SigningIdentity LoadFromPkcs12(FileInfo keystoreFile, string? password) { return Lang._call(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.LoadFromPkcs12(new File(keystoreFile.FullName), password?.ToCharArray()))); }
+    public static SigningIdentity LoadFromPkcs12(FileInfo keystoreFile, string? password) { return global::A.A.bhb(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.LoadFromPkcs12(new File(keystoreFile.FullName), password?.ToCharArray()))); }
     /// <summary>
     /// The stream is adapted, not copied, so the caller keeps ownership and must keep it open until
     /// this call returns; a null alias is passed through unchanged.
     /// </summary>
-    public static SigningIdentity LoadFromPkcs12(System.IO.Stream keystore, string? password, string? alias) { return Lang._call(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.LoadFromPkcs12((InputStream)new InputStreamFromStream(keystore), password?.ToCharArray(), alias))); }
+    public static SigningIdentity LoadFromPkcs12(System.IO.Stream keystore, string? password, string? alias) { return global::A.A.bhb(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.LoadFromPkcs12((InputStream)new InputStreamFromStream(keystore), password?.ToCharArray(), alias))); }
     /// <summary>
     /// Build a <see cref="SigningIdentity"/> from a .NET X509Certificate2 that has its private key
     /// already loaded. The chain starts with the signing certificate, followed by the
@@ -58,7 +61,7 @@ public class CertificateUtils {
         var chainList = new[] { certificate }.Concat((chain ?? Array.Empty<System.Security.Cryptography.X509Certificates.X509Certificate2>()).Where(c => !c.RawData.AsSpan().SequenceEqual(certificate.RawData))).ToArray();
         // Key lookup and chain building run outside the engine call, so their argument errors
         // surface directly instead of through the engine's exception translation.
-        return Lang._call(() => Wrap(new RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity(new NetPrivateKey(algo, certificate), ToCertificateArray(chainList))));
+        return global::A.A.bhb(() => Wrap(new RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity(new NetPrivateKey(algo, certificate), ToCertificateArray(chainList))));
     }
     /// <summary>
     /// The chain must be non-empty, and the sign delegate receives the data and an algorithm name,
@@ -68,9 +71,9 @@ public class CertificateUtils {
         // Only the delegate is checked here; a null or empty chain is rejected later by the
         // certificate array conversion.
         if (sign == null) throw new ArgumentNullException(StringTable.ParamSign());
-        return Lang._call(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.ForRemoteKey(ToCertificateArray(certificateChain), new RemoteSignerAdapter(sign))));
+        return global::A.A.bhb(() => Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.ForRemoteKey(ToCertificateArray(certificateChain), new RemoteSignerAdapter(sign))));
     }
-    private static SigningIdentity Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity result) { return (SigningIdentity)Lang._wrap(result); }
+    private static SigningIdentity Wrap(RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity result) { return (SigningIdentity)global::A.A.bhb(result); }
     /// <summary>
     /// The byte and signed byte arrays are reinterpreted by casting through object, with no
     /// copying, so the delegate sees and returns the same buffers.
@@ -85,7 +88,7 @@ public class CertificateUtils {
         // or private keys with the caller's objects.
         return chain.Select<System.Security.Cryptography.X509Certificates.X509Certificate2, BaseCertificate>(static c => new X509Certificate(new System.Security.Cryptography.X509Certificates.X509Certificate2(c.RawData))).ToArray();
     }
-    internal static System.Security.Cryptography.X509Certificates.X509Certificate2 ToX509Certificate2(BaseCertificate certificate) {
+    internal static System.Security.Cryptography.X509Certificates.X509Certificate2 AsDotNet(BaseCertificate certificate) {
         // A wrapped .NET certificate is copied from its raw data; any other certificate is re-encoded.
         if (certificate is X509Certificate bc) {
             return new System.Security.Cryptography.X509Certificates.X509Certificate2(bc.Net.RawData);

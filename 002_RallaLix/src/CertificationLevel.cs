@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using RallaLix.Java.Lang;
-using SigningOptions = RallaLix.Engine.Pdf.Sign.SigningOptions;
+using EngineSigningOptions = RallaLix.Engine.Pdf.Sign.SigningOptions;
 
 namespace RallaLix;
 
@@ -10,9 +13,9 @@ namespace RallaLix;
 /// reference comparison between instances is reliable.
 /// </summary>
 public class CertificationLevel {
-    internal readonly SigningOptions.CertificationLevel _ref;
-    private static readonly Dictionary<SigningOptions.CertificationLevel, CertificationLevel> BY_INNER;
-    private CertificationLevel(SigningOptions.CertificationLevel reference) {
+    internal readonly EngineSigningOptions.CertificationLevel _ref;
+    private static readonly Dictionary<EngineSigningOptions.CertificationLevel, CertificationLevel> BY_INNER;
+    private CertificationLevel(EngineSigningOptions.CertificationLevel reference) {
         this._ref = reference;
     }
     /// <summary>
@@ -20,24 +23,24 @@ public class CertificationLevel {
     /// value.
     /// </summary>
     static CertificationLevel() {
-        BY_INNER = new Dictionary<SigningOptions.CertificationLevel, CertificationLevel>();
-        foreach (SigningOptions.CertificationLevel level in Enum.GetValues<SigningOptions.CertificationLevel>()) {
+        BY_INNER = new Dictionary<EngineSigningOptions.CertificationLevel, CertificationLevel>();
+        foreach (EngineSigningOptions.CertificationLevel level in Enum.GetValues<EngineSigningOptions.CertificationLevel>()) {
             BY_INNER[level] = new CertificationLevel(level);
         }
     }
-    internal static CertificationLevel ofInner(SigningOptions.CertificationLevel innerObject) {
+    internal static CertificationLevel ofInner(EngineSigningOptions.CertificationLevel innerObject) {
         return BY_INNER[innerObject]!;
     }
     /// <summary>
     /// A null engine value maps to null instead of throwing.
     /// </summary>
-    internal static CertificationLevel? ofInner([AllowNull] SigningOptions.CertificationLevel? innerObject) {
+    internal static CertificationLevel? ofInner([AllowNull] EngineSigningOptions.CertificationLevel? innerObject) {
         return innerObject.HasValue ? BY_INNER[innerObject.Value] : null;
     }
     public static CertificationLevel ValueOf(string name) {
         // Parsing is case sensitive, and the defined check rejects numeric strings such as "7"
         // that parse to undefined values.
-        if (!Enum.TryParse<SigningOptions.CertificationLevel>(name, ignoreCase: false, out SigningOptions.CertificationLevel value) || !Enum.IsDefined(value)) {
+        if (!Enum.TryParse<EngineSigningOptions.CertificationLevel>(name, ignoreCase: false, out EngineSigningOptions.CertificationLevel value) || !Enum.IsDefined(value)) {
             throw new ArgumentException(StringTable.UnknownCertificationLevel() + name);
         }
         return BY_INNER[value]!;
@@ -46,12 +49,12 @@ public class CertificationLevel {
     /// Returned in enum declaration order, as a fresh array on each call.
     /// </summary>
     public static CertificationLevel[] Values() {
-        return Enum.GetValues<SigningOptions.CertificationLevel>().Select(static raw => BY_INNER[raw]!).ToArray();
+        return Enum.GetValues<EngineSigningOptions.CertificationLevel>().Select(static raw => BY_INNER[raw]!).ToArray();
     }
-    public static CertificationLevel FORM_FILLING_ALLOWED => BY_INNER[SigningOptions.CertificationLevel.FORM_FILLING_ALLOWED];
-    public static CertificationLevel FORM_FILLING_AND_ANNOTATIONS_ALLOWED => BY_INNER[SigningOptions.CertificationLevel.FORM_FILLING_AND_ANNOTATIONS_ALLOWED];
-    public static CertificationLevel NOT_CERTIFIED => BY_INNER[SigningOptions.CertificationLevel.NOT_CERTIFIED];
-    public static CertificationLevel NO_CHANGES_ALLOWED => BY_INNER[SigningOptions.CertificationLevel.NO_CHANGES_ALLOWED];
+    public static CertificationLevel FORM_FILLING_ALLOWED => BY_INNER[EngineSigningOptions.CertificationLevel.FORM_FILLING_ALLOWED];
+    public static CertificationLevel FORM_FILLING_AND_ANNOTATIONS_ALLOWED => BY_INNER[EngineSigningOptions.CertificationLevel.FORM_FILLING_AND_ANNOTATIONS_ALLOWED];
+    public static CertificationLevel NOT_CERTIFIED => BY_INNER[EngineSigningOptions.CertificationLevel.NOT_CERTIFIED];
+    public static CertificationLevel NO_CHANGES_ALLOWED => BY_INNER[EngineSigningOptions.CertificationLevel.NO_CHANGES_ALLOWED];
     /// <summary>
     /// Gives the engine enum member name, the same string ValueOf accepts.
     /// </summary>

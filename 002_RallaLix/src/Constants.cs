@@ -8,7 +8,7 @@ namespace RallaLix;
 /// </summary>
 public class Constants {
     internal readonly object _ref;
-    internal Constants(object reference, Lang.FactoryMarker marker) {
+    internal Constants(object reference, global::A.A.bab marker) {
         this._ref = reference;
     }
     public override string ToString() {
@@ -23,7 +23,7 @@ public class Constants {
     private RallaLix.Engine.Constants Inner() {
         return (RallaLix.Engine.Constants)_ref;
     }
-    public Constants() : this((object)Lang._call(() => new RallaLix.Engine.Constants()), default) { }
+    public Constants() : this((object)global::A.A.bhb(() => new RallaLix.Engine.Constants()), default) { }
     /// <summary>
     /// Same value as Dimensions.POINTS_PER_MM, so it converts millimetres to points: 10 mm × 2.835
     /// gives 28.35 points.

@@ -7,7 +7,7 @@ namespace RallaLix;
 /// </summary>
 public class CustomTag {
     internal readonly object _ref;
-    internal CustomTag(object reference, Lang.FactoryMarker marker) {
+    internal CustomTag(object reference, global::A.A.bab marker) {
         this._ref = reference;
     }
     public override string ToString() {
@@ -22,15 +22,15 @@ public class CustomTag {
     private RallaLix.Engine.CustomTag Inner() {
         return (RallaLix.Engine.CustomTag)_ref;
     }
-    public CustomTag() : this((object)Lang._call(() => new RallaLix.Engine.CustomTag()), default) { }
-    public bool IsEmptyTag() { return Lang._call(() => Inner().IsEmptyTag()); }
+    public CustomTag() : this((object)global::A.A.bhb(() => new RallaLix.Engine.CustomTag()), default) { }
+    public bool IsEmptyTag() { return global::A.A.bhb(() => Inner().IsEmptyTag()); }
     /// <summary>
     /// The size getters take a base value, and their result is computed by the engine from it.
     /// </summary>
-    public int GetHeight(int @base) { return Lang._call(() => Inner().GetHeight(@base)); }
-    public int GetWidth(int @base) { return Lang._call(() => Inner().GetWidth(@base)); }
-    public string GetInnerCode() { return Lang._call(() => Inner().GetInnerCode()); }
-    public void SetHeight(int height) { Lang._call(() => Inner().SetHeight(height)); }
-    public void SetInnerCode(string code) { Lang._call(() => Inner().SetInnerCode(code)); }
-    public void SetWidth(int width) { Lang._call(() => Inner().SetWidth(width)); }
+    public int GetHeight(int @base) { return global::A.A.bhb(() => Inner().GetHeight(@base)); }
+    public int GetWidth(int @base) { return global::A.A.bhb(() => Inner().GetWidth(@base)); }
+    public string GetInnerCode() { return global::A.A.bhb(() => Inner().GetInnerCode()); }
+    public void SetHeight(int height) { global::A.A.bhb(() => Inner().SetHeight(height)); }
+    public void SetInnerCode(string code) { global::A.A.bhb(() => Inner().SetInnerCode(code)); }
+    public void SetWidth(int width) { global::A.A.bhb(() => Inner().SetWidth(width)); }
 }

@@ -7,7 +7,7 @@ namespace RallaLix;
 /// </summary>
 public class Dimensions {
     internal readonly object _ref;
-    internal Dimensions(object reference, Lang.FactoryMarker marker) {
+    internal Dimensions(object reference, global::A.A.bab marker) {
         this._ref = reference;
     }
     public override string ToString() {

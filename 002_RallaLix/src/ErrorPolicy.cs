@@ -1,4 +1,6 @@
-using RallaLix.Engine.Constants;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace RallaLix;
 

@@ -1,5 +1,5 @@
 using RallaLix.Engine.Pdf.Sign.Ltv;
-using RallaLix.Interop;
+using static A.A;
 
 namespace RallaLix;
 
@@ -11,7 +11,7 @@ public class LtvOptions
 {
     internal readonly object _nativeInterface;
     
-    internal LtvOptions(object nativeInterface, WrapperTag _dummy)
+    internal LtvOptions(object nativeInterface, bab _dummy)
     {
         _nativeInterface = nativeInterface;
     }
@@ -38,7 +38,7 @@ public class LtvOptions
     /// during construction.
     /// </summary>
     public LtvOptions()
-        : this(Bridge.Call(() => new Engine.Pdf.Sign.Ltv.LtvOptions()), default)
+        : this(bhb(() => new Engine.Pdf.Sign.Ltv.LtvOptions()), default)
     {
     }
     
@@ -48,63 +48,63 @@ public class LtvOptions
     /// </summary>
     public LtvOptions SetConnectTimeoutMillis(int connectTimeoutMillis)
     {
-        // The inner Bridge.Call turns the engine object back into a wrapper, and the outer one
+        // The inner bhb turns the engine object back into a wrapper, and the outer one
         // maps any exception it throws.
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetConnectTimeoutMillis(connectTimeoutMillis)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetConnectTimeoutMillis(connectTimeoutMillis)));
     }
     
     public LtvOptions SetCrlOnlyAsFallback(bool crlOnlyAsFallback)
     {
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetCrlOnlyAsFallback(crlOnlyAsFallback)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetCrlOnlyAsFallback(crlOnlyAsFallback)));
     }
     
     public LtvOptions SetFetchCrl(bool fetchCrl)
     {
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetFetchCrl(fetchCrl)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetFetchCrl(fetchCrl)));
     }
     
     public LtvOptions SetFetchOcsp(bool fetchOcsp)
     {
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetFetchOcsp(fetchOcsp)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetFetchOcsp(fetchOcsp)));
     }
     
     public LtvOptions SetIncludeRootCertificate(bool includeRootCertificate)
     {
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetIncludeRootCertificate(includeRootCertificate)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetIncludeRootCertificate(includeRootCertificate)));
     }
     
     public LtvOptions SetReadTimeoutMillis(int readTimeoutMillis)
     {
-        return Bridge.Call(() => (LtvOptions)Bridge.Call((object)_instance.SetReadTimeoutMillis(readTimeoutMillis)));
+        return bhb(() => (LtvOptions)bhb((object)_instance.SetReadTimeoutMillis(readTimeoutMillis)));
     }
     
     public bool IsCrlOnlyAsFallback()
     {
-        return Bridge.Call(() => _instance.IsCrlOnlyAsFallback());
+        return bhb(() => _instance.IsCrlOnlyAsFallback());
     }
     
     public bool IsFetchCrl()
     {
-        return Bridge.Call(() => _instance.IsFetchCrl());
+        return bhb(() => _instance.IsFetchCrl());
     }
     
     public bool IsFetchOcsp()
     {
-        return Bridge.Call(() => _instance.IsFetchOcsp());
+        return bhb(() => _instance.IsFetchOcsp());
     }
     
     public bool IsIncludeRootCertificate()
     {
-        return Bridge.Call(() => _instance.IsIncludeRootCertificate());
+        return bhb(() => _instance.IsIncludeRootCertificate());
     }
     
     public int GetConnectTimeoutMillis()
     {
-        return Bridge.Call(() => _instance.GetConnectTimeoutMillis());
+        return bhb(() => _instance.GetConnectTimeoutMillis());
     }
     
     public int GetReadTimeoutMillis()
     {
-        return Bridge.Call(() => _instance.GetReadTimeoutMillis());
+        return bhb(() => _instance.GetReadTimeoutMillis());
     }
 }

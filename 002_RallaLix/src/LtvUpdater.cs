@@ -1,5 +1,5 @@
 using RallaLix.Engine.Pdf.Sign.Ltv;
-using RallaLix.Interop;
+using static A.A;
 using System.Security.Cryptography.X509Certificates;
 
 namespace RallaLix;
@@ -12,7 +12,7 @@ public class LtvUpdater
 {
     internal readonly object _nativeInterface;
     
-    internal LtvUpdater(object nativeInterface, WrapperTag _dummy)
+    internal LtvUpdater(object nativeInterface, bab _dummy)
     {
         _nativeInterface = nativeInterface;
     }
@@ -42,6 +42,6 @@ public class LtvUpdater
     {
         // byte[] and sbyte[] share a memory layout, so the double cast reinterprets the arrays
         // without copying them.
-        return Bridge.Call(() => (byte[])(object)Engine.Pdf.Sign.Ltv.LtvUpdater.AddLtv((sbyte[])(object)signedPdf, (sbyte[])(object)cmsSignature, CertificateUtils.ToEngineCertificates(certificateChain), (Engine.Pdf.Sign.Ltv.LtvOptions)(options?._nativeInterface)!));
+        return bhb(() => (byte[])(object)Engine.Pdf.Sign.Ltv.LtvUpdater.AddLtv((sbyte[])(object)signedPdf, (sbyte[])(object)cmsSignature, CertificateUtils.ToCertificateArray(certificateChain), (Engine.Pdf.Sign.Ltv.LtvOptions)(options?._nativeInterface)!));
     }
 }

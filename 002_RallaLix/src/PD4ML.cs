@@ -17,6 +17,13 @@ namespace RallaLix {
         internal PD4ML(object wrapped, global::A.A.bab token) {
             blt = wrapped;
         }
+        /// <summary>
+        /// Wraps the given engine object, or a new engine converter when none is given, and records
+        /// the engine name.
+        /// </summary>
+        private PD4ML(object wrapped, global::A.A.bab token, string engine) : this(wrapped ?? global::A.A.bhb<RallaLix.Engine.PD4ML>(() => new RallaLix.Engine.PD4ML()), token) {
+            engineName = engine;
+        }
         public override string ToString() {
             return RallaLix.Java.Lang.JObject.ToString(blt);
         }
@@ -73,11 +80,11 @@ namespace RallaLix {
                 // -1; otherwise the narrowest engine overload that matches the supplied arguments
                 // is called.
                 if (parameters != null) {
-                    Wrapped().UseHtmlRenderer(engine.bkn, htmlWidth ?? -1, global::A.A.bhb(parameters));
+                    Wrapped().UseHtmlRenderer(engine._layout_engine, htmlWidth ?? -1, global::A.A.bhb(parameters));
                 } else if (htmlWidth.HasValue) {
-                    Wrapped().UseHtmlRenderer(engine.bkn, htmlWidth.GetValueOrDefault());
+                    Wrapped().UseHtmlRenderer(engine._layout_engine, htmlWidth.GetValueOrDefault());
                 } else {
-                    Wrapped().UseHtmlRenderer(engine.bkn);
+                    Wrapped().UseHtmlRenderer(engine._layout_engine);
                 }
             });
             // Engine is recorded only after the wrapped call has returned normally. If the engine
@@ -198,7 +205,7 @@ namespace RallaLix {
         public byte[] WritePDF(PdfSpec spec) {
             return Capture((System.Action<OutputStream>)delegate (OutputStream output) {
                 // A null spec is forwarded to the engine as null rather than rejected.
-                Wrapped().WritePDF(output, (RallaLix.Engine.PdfSpec)spec?.byu);
+                Wrapped().WritePDF(output, (RallaLix.Engine.PdfSpec)spec?.wrapped);
             });
         }
         public void WritePDF(string path, PdfSpec spec = null) {
@@ -347,7 +354,7 @@ namespace RallaLix {
         public static float PredictScale(PageMargins pageMargins, PageSize pageSize, int userSpace) {
             return global::A.A.bhb((System.Func<float>)delegate {
                 // Null margins or size are passed on as null rather than rejected here.
-                return RallaLix.Engine.PD4ML.PredictScale((RallaLix.Engine.PageMargins)pageMargins?.blk, (RallaLix.Engine.PageSize)pageSize?.blo, userSpace);
+                return RallaLix.Engine.PD4ML.PredictScale((RallaLix.Engine.PageMargins)pageMargins?._nativeInterface, (RallaLix.Engine.PageSize)pageSize?._nativeInterface, userSpace);
             });
         }
         public static float TranslateToPt(float mm) {
@@ -358,7 +365,7 @@ namespace RallaLix {
         public static int PredictPageHeight(PageMargins pageMargins, PageSize pageSize, int userSpace) {
             return global::A.A.bhb((System.Func<int>)delegate {
                 // Null arguments are forwarded unchanged, the same as in PredictScale.
-                return RallaLix.Engine.PD4ML.PredictPageHeight((RallaLix.Engine.PageMargins)pageMargins?.blk, (RallaLix.Engine.PageSize)pageSize?.blo, userSpace);
+                return RallaLix.Engine.PD4ML.PredictPageHeight((RallaLix.Engine.PageMargins)pageMargins?._nativeInterface, (RallaLix.Engine.PageSize)pageSize?._nativeInterface, userSpace);
             });
         }
         public static string GetVersion() {
@@ -393,7 +400,7 @@ namespace RallaLix {
         public void AddCustomTagHandler(string customTagName, CustomTag implementation) {
             global::A.A.bhb((System.Action)delegate {
                 // A null implementation is forwarded as null, together with the tag name.
-                Wrapped().AddCustomTagHandler(customTagName, (RallaLix.Engine.CustomTag)implementation?.bjr);
+                Wrapped().AddCustomTagHandler(customTagName, (RallaLix.Engine.CustomTag)implementation?._ref);
             });
         }
         public void AddDocumentActionHandler(string actionType, string javaScript) {
@@ -484,7 +491,7 @@ namespace RallaLix {
         public void Merge(PdfDocument pdf, int fromPage, int toPage, bool append) {
             global::A.A.bhb((System.Action)delegate {
                 // A null document is forwarded to the engine as null.
-                Wrapped().Merge((RallaLix.Engine.PdfDocument)pdf?.btn, fromPage, toPage, append);
+                Wrapped().Merge((RallaLix.Engine.PdfDocument)pdf?.native, fromPage, toPage, append);
             });
         }
         public void OutputRange(string description) {
@@ -525,7 +532,7 @@ namespace RallaLix {
         public void SetErrorPolicy(ErrorPolicy policy) {
             global::A.A.bhb((System.Action)delegate {
                 // A null policy is forwarded as null.
-                Wrapped().SetErrorPolicy(policy?.bkj);
+                Wrapped().SetErrorPolicy(policy?._error_policy);
             });
         }
         public void SetHtmlWidth(int width) {
@@ -581,23 +588,23 @@ namespace RallaLix {
         public void SetPageMargins(PageMargins margins) {
             global::A.A.bhb((System.Action)delegate {
                 // A null margins object is forwarded as null.
-                Wrapped().SetPageMargins((RallaLix.Engine.PageMargins)margins?.blk);
+                Wrapped().SetPageMargins((RallaLix.Engine.PageMargins)margins?._nativeInterface);
             });
         }
         public void SetPageMargins(PageMargins margins, string scope) {
             global::A.A.bhb((System.Action)delegate {
-                Wrapped().SetPageMargins((RallaLix.Engine.PageMargins)margins?.blk, scope);
+                Wrapped().SetPageMargins((RallaLix.Engine.PageMargins)margins?._nativeInterface, scope);
             });
         }
         public void SetPageSize(PageSize d) {
             global::A.A.bhb((System.Action)delegate {
                 // A null page size is forwarded as null.
-                Wrapped().SetPageSize((RallaLix.Engine.PageSize)d?.blo);
+                Wrapped().SetPageSize((RallaLix.Engine.PageSize)d?._nativeInterface);
             });
         }
         public void SetPageSize(PageSize d, string scope) {
             global::A.A.bhb((System.Action)delegate {
-                Wrapped().SetPageSize((RallaLix.Engine.PageSize)d?.blo, scope);
+                Wrapped().SetPageSize((RallaLix.Engine.PageSize)d?._nativeInterface, scope);
             });
         }
         public void SetParam(string key, string value) {

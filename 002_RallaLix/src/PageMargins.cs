@@ -1,6 +1,5 @@
 using RallaLix.Engine;
-using RallaLix.Engine.Constants;
-using RallaLix.Interop;
+using static A.A;
 
 namespace RallaLix;
 
@@ -12,7 +11,7 @@ public class PageMargins
 {
     internal readonly object _nativeInterface;
     
-    internal PageMargins(object nativeInterface, WrapperTag _dummy)
+    internal PageMargins(object nativeInterface, bab _dummy)
     {
         _nativeInterface = nativeInterface;
     }
@@ -40,17 +39,17 @@ public class PageMargins
     /// </summary>
     public PageMargins FlipHorizontal()
     {
-        return Bridge.Call(() => (PageMargins)Bridge.Call((object)_instance.FlipHorizontal()));
+        return bhb(() => (PageMargins)bhb((object)_instance.FlipHorizontal()));
     }
     
     public PageMargins FlipVertical()
     {
-        return Bridge.Call(() => (PageMargins)Bridge.Call((object)_instance.FlipVertical()));
+        return bhb(() => (PageMargins)bhb((object)_instance.FlipVertical()));
     }
     
     public PageMargins Rotate()
     {
-        return Bridge.Call(() => (PageMargins)Bridge.Call((object)_instance.Rotate()));
+        return bhb(() => (PageMargins)bhb((object)_instance.Rotate()));
     }
     
     /// <summary>
@@ -69,5 +68,5 @@ public class PageMargins
     /// Each read wraps the engine's shared default object. Setting a side on the result may change
     /// that shared default.
     /// </summary>
-    public static PageMargins DEFAULT_PAGE_MARGINS => (PageMargins)Bridge.Call((object)Engine.PageMargins.DEFAULT_PAGE_MARGINS);
+    public static PageMargins DEFAULT_PAGE_MARGINS => (PageMargins)bhb((object)Engine.PageMargins.DEFAULT_PAGE_MARGINS);
 }

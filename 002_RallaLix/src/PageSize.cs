@@ -1,6 +1,5 @@
 using RallaLix.Engine;
-using RallaLix.Engine.Constants;
-using RallaLix.Interop;
+using static A.A;
 
 namespace RallaLix;
 
@@ -12,7 +11,7 @@ public class PageSize
 {
     internal readonly object _nativeInterface;
     
-    internal PageSize(object nativeInterface, WrapperTag _dummy)
+    internal PageSize(object nativeInterface, bab _dummy)
     {
         _nativeInterface = nativeInterface;
     }
@@ -40,7 +39,7 @@ public class PageSize
     /// </summary>
     public PageSize Rotate()
     {
-        return Bridge.Call(() => (PageSize)Bridge.Call((object)_instance.Rotate()));
+        return bhb(() => (PageSize)bhb((object)_instance.Rotate()));
     }
     
     /// <summary>
@@ -49,12 +48,12 @@ public class PageSize
     /// </summary>
     public float MmHeight()
     {
-        return Bridge.Call(() => _instance.MmHeight());
+        return bhb(() => _instance.MmHeight());
     }
     
     public float MmWidth()
     {
-        return Bridge.Call(() => _instance.MmWidth());
+        return bhb(() => _instance.MmWidth());
     }
     
     /// <summary>
@@ -63,7 +62,7 @@ public class PageSize
     /// </summary>
     public static PageSize GetInstance(string name)
     {
-        return Bridge.Call(() => (PageSize)Bridge.Call((object)Engine.PageSize.GetInstance(name)));
+        return bhb(() => (PageSize)bhb((object)Engine.PageSize.GetInstance(name)));
     }
     
     /// <summary>
@@ -79,69 +78,69 @@ public class PageSize
     /// The named sizes wrap engine static objects that may be shared. Changing Width, Height or
     /// Rotated on them may affect every later use of that size.
     /// </summary>
-    public static PageSize A0 => (PageSize)Bridge.Call((object)Engine.PageSize.A0);
+    public static PageSize A0 => (PageSize)bhb((object)Engine.PageSize.A0);
     
-    public static PageSize A1 => (PageSize)Bridge.Call((object)Engine.PageSize.A1);
+    public static PageSize A1 => (PageSize)bhb((object)Engine.PageSize.A1);
     
-    public static PageSize A10 => (PageSize)Bridge.Call((object)Engine.PageSize.A10);
+    public static PageSize A10 => (PageSize)bhb((object)Engine.PageSize.A10);
     
-    public static PageSize A2 => (PageSize)Bridge.Call((object)Engine.PageSize.A2);
+    public static PageSize A2 => (PageSize)bhb((object)Engine.PageSize.A2);
     
-    public static PageSize A3 => (PageSize)Bridge.Call((object)Engine.PageSize.A3);
+    public static PageSize A3 => (PageSize)bhb((object)Engine.PageSize.A3);
     
-    public static PageSize A4 => (PageSize)Bridge.Call((object)Engine.PageSize.A4);
+    public static PageSize A4 => (PageSize)bhb((object)Engine.PageSize.A4);
     
-    public static PageSize A5 => (PageSize)Bridge.Call((object)Engine.PageSize.A5);
+    public static PageSize A5 => (PageSize)bhb((object)Engine.PageSize.A5);
     
-    public static PageSize A6 => (PageSize)Bridge.Call((object)Engine.PageSize.A6);
+    public static PageSize A6 => (PageSize)bhb((object)Engine.PageSize.A6);
     
-    public static PageSize A7 => (PageSize)Bridge.Call((object)Engine.PageSize.A7);
+    public static PageSize A7 => (PageSize)bhb((object)Engine.PageSize.A7);
     
-    public static PageSize A8 => (PageSize)Bridge.Call((object)Engine.PageSize.A8);
+    public static PageSize A8 => (PageSize)bhb((object)Engine.PageSize.A8);
     
-    public static PageSize A9 => (PageSize)Bridge.Call((object)Engine.PageSize.A9);
+    public static PageSize A9 => (PageSize)bhb((object)Engine.PageSize.A9);
     
-    public static PageSize ArchA => (PageSize)Bridge.Call((object)Engine.PageSize.ArchA);
+    public static PageSize ArchA => (PageSize)bhb((object)Engine.PageSize.ArchA);
     
-    public static PageSize ArchB => (PageSize)Bridge.Call((object)Engine.PageSize.ArchB);
+    public static PageSize ArchB => (PageSize)bhb((object)Engine.PageSize.ArchB);
     
-    public static PageSize ArchC => (PageSize)Bridge.Call((object)Engine.PageSize.ArchC);
+    public static PageSize ArchC => (PageSize)bhb((object)Engine.PageSize.ArchC);
     
-    public static PageSize ArchD => (PageSize)Bridge.Call((object)Engine.PageSize.ArchD);
+    public static PageSize ArchD => (PageSize)bhb((object)Engine.PageSize.ArchD);
     
-    public static PageSize ArchE => (PageSize)Bridge.Call((object)Engine.PageSize.ArchE);
+    public static PageSize ArchE => (PageSize)bhb((object)Engine.PageSize.ArchE);
     
-    public static PageSize ArchE1 => (PageSize)Bridge.Call((object)Engine.PageSize.ArchE1);
+    public static PageSize ArchE1 => (PageSize)bhb((object)Engine.PageSize.ArchE1);
     
-    public static PageSize B4 => (PageSize)Bridge.Call((object)Engine.PageSize.B4);
+    public static PageSize B4 => (PageSize)bhb((object)Engine.PageSize.B4);
     
-    public static PageSize B5 => (PageSize)Bridge.Call((object)Engine.PageSize.B5);
+    public static PageSize B5 => (PageSize)bhb((object)Engine.PageSize.B5);
     
-    public static PageSize HALFLETTER => (PageSize)Bridge.Call((object)Engine.PageSize.HALFLETTER);
+    public static PageSize HALFLETTER => (PageSize)bhb((object)Engine.PageSize.HALFLETTER);
     
-    public static PageSize ISOB0 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB0);
+    public static PageSize ISOB0 => (PageSize)bhb((object)Engine.PageSize.ISOB0);
     
-    public static PageSize ISOB1 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB1);
+    public static PageSize ISOB1 => (PageSize)bhb((object)Engine.PageSize.ISOB1);
     
-    public static PageSize ISOB2 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB2);
+    public static PageSize ISOB2 => (PageSize)bhb((object)Engine.PageSize.ISOB2);
     
-    public static PageSize ISOB3 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB3);
+    public static PageSize ISOB3 => (PageSize)bhb((object)Engine.PageSize.ISOB3);
     
-    public static PageSize ISOB4 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB4);
+    public static PageSize ISOB4 => (PageSize)bhb((object)Engine.PageSize.ISOB4);
     
-    public static PageSize ISOB5 => (PageSize)Bridge.Call((object)Engine.PageSize.ISOB5);
+    public static PageSize ISOB5 => (PageSize)bhb((object)Engine.PageSize.ISOB5);
     
-    public static PageSize JIS_B4 => (PageSize)Bridge.Call((object)Engine.PageSize.JIS_B4);
+    public static PageSize JIS_B4 => (PageSize)bhb((object)Engine.PageSize.JIS_B4);
     
-    public static PageSize JIS_B5 => (PageSize)Bridge.Call((object)Engine.PageSize.JIS_B5);
+    public static PageSize JIS_B5 => (PageSize)bhb((object)Engine.PageSize.JIS_B5);
     
-    public static PageSize LEDGER => (PageSize)Bridge.Call((object)Engine.PageSize.LEDGER);
+    public static PageSize LEDGER => (PageSize)bhb((object)Engine.PageSize.LEDGER);
     
-    public static PageSize LEGAL => (PageSize)Bridge.Call((object)Engine.PageSize.LEGAL);
+    public static PageSize LEGAL => (PageSize)bhb((object)Engine.PageSize.LEGAL);
     
-    public static PageSize LETTER => (PageSize)Bridge.Call((object)Engine.PageSize.LETTER);
+    public static PageSize LETTER => (PageSize)bhb((object)Engine.PageSize.LETTER);
     
-    public static PageSize NOTE => (PageSize)Bridge.Call((object)Engine.PageSize.NOTE);
+    public static PageSize NOTE => (PageSize)bhb((object)Engine.PageSize.NOTE);
     
-    public static PageSize TABLOID => (PageSize)Bridge.Call((object)Engine.PageSize.TABLOID);
+    public static PageSize TABLOID => (PageSize)bhb((object)Engine.PageSize.TABLOID);
 }

@@ -100,11 +100,11 @@ namespace RallaLix
         /// <param name="permissions">Document permissions or null</param>
         public static byte[] Write(RallaLix.PdfDocument document, string password = null, int? permissions = default)
         {
-            // Rejects null here because document.self is read before the bridge call.
+            // Rejects null here because document.native is read before the bridge call.
             System.ArgumentNullException.ThrowIfNull(document, "document");
             var outs = new Java.Io.ByteArrayOutputStream();
-            var doc = (RallaLix.Engine.Pdf.PdfDocumentBase)document.self;
-            global::Interop.Bridge.Call(() => {
+            var doc = (RallaLix.Engine.Pdf.PdfDocumentBase)document.native;
+            global::A.A.bhb(() => {
                 // Encryption is used only when a password is given; permissions without a password
                 // are ignored.
                 if (password != null)
@@ -144,7 +144,7 @@ namespace RallaLix
         public static byte[] Merge(byte[] first, byte[] second)
         {
             var result = new Java.Io.ByteArrayOutputStream();
-            global::Interop.Bridge.Call(() => {
+            global::A.A.bhb(() => {
                 // Both inputs are read from the caller's arrays without copying; the merged output
                 // goes to the in-memory result stream.
                 RallaLix.Engine.PdfDocument.MergePDFs(new Java.Io.ByteArrayInputStream((sbyte[])(object)first), new Java.Io.ByteArrayInputStream((sbyte[])(object)second), result);

@@ -72,7 +72,7 @@ public class PdfMerger
   /// Encrypts the output PDF using the specified options.
   /// Passing <c>null</c> disables output encryption.
   /// </summary>
-  public PdfMerger EncryptOutput(PdfEncryptorOptions? options) => global::A.A.bhb<PdfMerger>(() => (PdfMerger)global::A.A.bhb((object)Target().EncryptOutput((Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.bvc)));
+  public PdfMerger EncryptOutput(PdfEncryptorOptions? options) => global::A.A.bhb<PdfMerger>(() => (PdfMerger)global::A.A.bhb((object)Target().EncryptOutput((Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.native)));
 
   /// <summary>
   /// Encrypts the output PDF with the supplied passwords and default algorithm. 

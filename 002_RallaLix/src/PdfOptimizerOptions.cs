@@ -48,7 +48,7 @@ public class PdfOptimizerOptions
   /// Encrypts the optimized output PDF using the specified options.
   /// Passing <c>null</c> disables output encryption.
   /// </summary>
-  public PdfOptimizerOptions EncryptOutput(PdfEncryptorOptions? options) => global::A.A.bhb<PdfOptimizerOptions>(() => (PdfOptimizerOptions)global::A.A.bhb((object)Target().EncryptOutput((Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.bvc)));
+  public PdfOptimizerOptions EncryptOutput(PdfEncryptorOptions? options) => global::A.A.bhb<PdfOptimizerOptions>(() => (PdfOptimizerOptions)global::A.A.bhb((object)Target().EncryptOutput((Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.native)));
 
   /// <summary>
   /// Encrypts the optimized output PDF with the supplied passwords and default

@@ -51,11 +51,11 @@ public class PdfSigner {
 	public SignResult SignForResult(byte[] inputPdfBytes, SigningIdentity identity, SigningOptions options) {
 		// The byte array goes to the engine as sbyte[] through an object cast, which keeps the
 		// same array without copying it. Null identity or options arrive at the engine as null.
-		return bhb<SignResult>(() => (SignResult) bhb((Object) Unwrap().SignForResult((sbyte[]) (Object) inputPdfBytes!, (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?.bzk!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?.bzl!)));
+		return bhb<SignResult>(() => (SignResult) bhb((Object) Unwrap().SignForResult((sbyte[]) (Object) inputPdfBytes!, (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?._wrapped!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?._wrapped!)));
 	}
 
 	public byte[] Sign(byte[] inputPdfBytes, SigningIdentity identity, SigningOptions options) {
-		return bhb<byte[]>(() => (byte[]) (Object) Unwrap().Sign((sbyte[]) (Object) inputPdfBytes!, (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?.bzk!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?.bzl!));
+		return bhb<byte[]>(() => (byte[]) (Object) Unwrap().Sign((sbyte[]) (Object) inputPdfBytes!, (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?._wrapped!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?._wrapped!));
 	}
 
 	/// <summary>
@@ -63,13 +63,13 @@ public class PdfSigner {
 	/// each FileInfo is used, so the paths need not exist yet.
 	/// </summary>
 	public void Sign(System.IO.FileInfo? inputPdf, System.IO.FileInfo? outputPdf, SigningIdentity? identity, SigningOptions? options) {
-		bhb(() => Unwrap().Sign(inputPdf == null ? null : new RallaLix.Java.Io.File(inputPdf.FullName), outputPdf == null ? null : new RallaLix.Java.Io.File(outputPdf.FullName), (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?.bzk!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?.bzl!));
+		bhb(() => Unwrap().Sign(inputPdf == null ? null : new RallaLix.Java.Io.File(inputPdf.FullName), outputPdf == null ? null : new RallaLix.Java.Io.File(outputPdf.FullName), (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?._wrapped!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?._wrapped!));
 	}
 
 	/// <summary>
 	/// Each stream is adapted to the engine stream types; a null stream passes through as null.
 	/// </summary>
 	public void Sign(System.IO.Stream? input, System.IO.Stream output, SigningIdentity identity, SigningOptions options) {
-		bhb(() => Unwrap().Sign(input == null ? null : (InputStream) new InputStreamFromStream(input), output == null ? null : (OutputStream) new OutputStreamToStream(output), (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?.bzk!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?.bzl!));
+		bhb(() => Unwrap().Sign(input == null ? null : (InputStream) new InputStreamFromStream(input), output == null ? null : (OutputStream) new OutputStreamToStream(output), (RallaLix.Engine.Pdf.Sign.CertificateUtils.SigningIdentity) identity?._wrapped!, (RallaLix.Engine.Pdf.Sign.SigningOptions) options?._wrapped!));
 	}
 }

@@ -7,7 +7,7 @@ namespace RallaLix
             get
             {
                 // Reads and writes the engine's mime field directly, without going through
-                // Internal.Wrap.
+                // A.A.bhb.
                 return this.AsRaw().mime;
             }
             set

@@ -3,15 +3,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix;
-using RallaLix.Java.Beans;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Lang.Invoke;
 using RallaLix.Java.Security.Cert;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Function;
-using RallaLix.Java.Util.Stream;
-using RallaLix.Runtime;
 
 namespace RallaLix
 {
@@ -28,7 +23,7 @@ namespace RallaLix
         /// The marker argument only tells this constructor apart from public ones; callers pass
         /// default.
         /// </summary>
-        internal ResourceProvider(object instance, Internal.SuppressConstructorMarker _) 
+        internal ResourceProvider(object instance, global::A.A.bab _) 
         {
             _wrapped = instance;
         }

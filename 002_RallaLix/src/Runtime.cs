@@ -56,14 +56,14 @@ namespace RallaLix
         /// Input that starts with a scheme is turned into a URL; anything else is treated as a file
         /// path.
         /// </summary>
-        internal static Java.Net.URL ToURL(string pathOrUrl)
+        internal static Java.Net.URL A(string pathOrUrl)
         {
             // The second test excludes drive paths such as "C:\x" or "C:/x", whose single letter
             // and colon would otherwise pass as a scheme.
             if (System.Text.RegularExpressions.Regex.IsMatch(pathOrUrl, @"^[a-zA-Z][a-zA-Z0-9+.\-]*:", System.Text.RegularExpressions.RegexOptions.IgnoreCase)
                 && !System.Text.RegularExpressions.Regex.IsMatch(pathOrUrl, @"^[A-Za-z]:[\\/]"))
             {
-                return global::Interop.Bridge.Call(() => new Java.Net.URL(pathOrUrl));
+                return global::A.A.bhb(() => new Java.Net.URL(pathOrUrl));
             }
             // Relative paths are resolved against the process's current directory.
             return new Java.Io.File(System.IO.Path.GetFullPath(pathOrUrl)).ToURI().ToURL();

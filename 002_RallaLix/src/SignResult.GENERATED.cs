@@ -6,7 +6,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the CMS signature.
-        public byte[] GetCmsSignature() => Internal.Wrap<byte[]>(() =>
+        public byte[] GetCmsSignature() => global::A.A.bhb<byte[]>(() =>
         {
             // The engine array is reinterpreted as byte[] through object, not converted.
             return (byte[])(object)this.AsRaw().GetCmsSignature();
@@ -16,7 +16,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the signed PDF.
-        public byte[] GetSignedPdf() => Internal.Wrap<byte[]>(() =>
+        public byte[] GetSignedPdf() => global::A.A.bhb<byte[]>(() =>
         {
             // Same reinterpreting cast as the CMS signature.
             return (byte[])(object)this.AsRaw().GetSignedPdf();

@@ -10,7 +10,7 @@ namespace RallaLix
         /// @postcondition | result is not null.
         /// 
         /// The content elements of the returned array is never null.
-        public System.Security.Cryptography.X509Certificates.X509Certificate2[] GetCertificateChain() => Internal.Wrap<System.Security.Cryptography.X509Certificates.X509Certificate2[]>(() =>
+        public System.Security.Cryptography.X509Certificates.X509Certificate2[] GetCertificateChain() => global::A.A.bhb<System.Security.Cryptography.X509Certificates.X509Certificate2[]>(() =>
         {
             // Each engine certificate is converted to a new X509Certificate2 in chain order; an
             // empty chain gives an empty array.
@@ -20,7 +20,7 @@ namespace RallaLix
         /// Gets the signing certificate from this alias.
         ///
         /// @return      | the signing certificate as .NET certificate.
-        public System.Security.Cryptography.X509Certificates.X509Certificate2? GetSigningCertificate() => Internal.Wrap<System.Security.Cryptography.X509Certificates.X509Certificate2?>(() =>
+        public System.Security.Cryptography.X509Certificates.X509Certificate2? GetSigningCertificate() => global::A.A.bhb<System.Security.Cryptography.X509Certificates.X509Certificate2?>(() =>
         {
             // The result is nullable, so callers must handle a missing signing certificate.
             return CertificateUtils.AsDotNet(this.AsRaw().GetSigningCertificate());

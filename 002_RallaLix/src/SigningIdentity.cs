@@ -4,15 +4,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix;
-using RallaLix.Java.Beans;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Lang.Invoke;
 using RallaLix.Java.Security.Cert;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Function;
-using RallaLix.Java.Util.Stream;
-using RallaLix.Runtime;
 
 namespace RallaLix
 {
@@ -27,7 +22,7 @@ namespace RallaLix
         /// <summary>
         /// The marker argument only separates this constructor from public ones.
         /// </summary>
-        internal SigningIdentity(object instance, Internal.SuppressConstructorMarker _) 
+        internal SigningIdentity(object instance, global::A.A.bab _) 
         {
             _wrapped = instance;
         }

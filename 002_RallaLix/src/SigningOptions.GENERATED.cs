@@ -6,19 +6,19 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the certification level.
-        public CertificationLevel GetCertificationLevel() => Internal.Wrap<CertificationLevel>(() =>
+        public CertificationLevel GetCertificationLevel() => global::A.A.bhb<CertificationLevel>(() =>
         {
             // Maps the engine enum to the shared wrapper instance for that level.
-            return CertificationLevel.Map(this.AsRaw().GetCertificationLevel());
+            return CertificationLevel.ofInner(this.AsRaw().GetCertificationLevel());
         });
 
         /// Gets the digest algorithm.
         ///
         /// @param       | none.
         /// @return      | the digest algorithm.
-        public DigestAlgorithm GetDigestAlgorithm() => Internal.Wrap<DigestAlgorithm>(() =>
+        public DigestAlgorithm GetDigestAlgorithm() => global::A.A.bhb<DigestAlgorithm>(() =>
         {
-            return DigestAlgorithm.Map(this.AsRaw().GetDigestAlgorithm());
+            return DigestAlgorithm.ofInner(this.AsRaw().GetDigestAlgorithm());
         });
 
         /// Sets the certification level.
@@ -27,20 +27,20 @@ namespace RallaLix
         /// @return                   | `this` to enable method chaining.
         /// 
         /// `certificationLevel` must not be `null`.
-        public SigningOptions SetCertificationLevel(CertificationLevel certificationLevel) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetCertificationLevel(CertificationLevel certificationLevel) => global::A.A.bhb<SigningOptions>(() =>
         {
             // A null level reaches the engine as null despite the non-null rule; the engine's
             // reply is rewrapped as a SigningOptions.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetCertificationLevel(certificationLevel?.EnumValue));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetCertificationLevel(certificationLevel?._ref));
         });
 
         /// Sets the optional contactInfo embedded in the signature dictionary.
         ///
         /// @param contactInfo | the contact info.
         /// @return            | `this` to enable method chaining.
-        public SigningOptions SetContactInfo(string? contactInfo) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetContactInfo(string? contactInfo) => global::A.A.bhb<SigningOptions>(() =>
         {
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetContactInfo(contactInfo));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetContactInfo(contactInfo));
         });
 
         /// Sets the digest algorithm.
@@ -49,58 +49,58 @@ namespace RallaLix
         /// @return                 | `this` to enable method chaining.
         /// 
         /// `digestAlgorithm` must not be `null`.
-        public SigningOptions SetDigestAlgorithm(DigestAlgorithm digestAlgorithm) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetDigestAlgorithm(DigestAlgorithm digestAlgorithm) => global::A.A.bhb<SigningOptions>(() =>
         {
             // A null algorithm is passed through as null; the returned engine object is rewrapped
             // for chaining.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetDigestAlgorithm(digestAlgorithm?.EnumValue));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetDigestAlgorithm(digestAlgorithm?._ref));
         });
 
         /// Sets the AcroForm field to sign. If not set, an available one will be used. 
         ///           
         /// @param fieldName | the name of the Forms field.
         /// @return          | `this` to enable method chaining.
-        public SigningOptions SetFieldName(string? fieldName) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetFieldName(string? fieldName) => global::A.A.bhb<SigningOptions>(() =>
         {
             // Null leaves the choice of field to the engine.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetFieldName(fieldName));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetFieldName(fieldName));
         });
 
         /// Sets the optional location embedded in the signature dictionary.
         ///
         /// @param location | the location.
         /// @return         | `this` to enable method chaining.
-        public SigningOptions SetLocation(string? location) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetLocation(string? location) => global::A.A.bhb<SigningOptions>(() =>
         {
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetLocation(location));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetLocation(location));
         });
 
         /// Sets the optional reason embedded in the signature dictionary.
         ///
         /// @param reason | the reason.
         /// @return       | `this` to enable method chaining.
-        public SigningOptions SetReason(string? reason) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetReason(string? reason) => global::A.A.bhb<SigningOptions>(() =>
         {
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetReason(reason));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetReason(reason));
         });
 
         /// Sets the signature placeholder size.
         ///           
         /// @param signaturePlaceholderSize | the size in bytes.
         /// @return                         | `this` to enable method chaining.
-        public SigningOptions SetSignaturePlaceholderSize(int signaturePlaceholderSize) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetSignaturePlaceholderSize(int signaturePlaceholderSize) => global::A.A.bhb<SigningOptions>(() =>
         {
             // The size is passed unchecked; any range rule is the engine's.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetSignaturePlaceholderSize(signaturePlaceholderSize));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetSignaturePlaceholderSize(signaturePlaceholderSize));
         });
 
         /// Sets the optional signerName embedded in the signature dictionary.
         ///
         /// @param signerName | the signer name.
         /// @return           | `this` to enable method chaining.
-        public SigningOptions SetSignerName(string? signerName) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetSignerName(string? signerName) => global::A.A.bhb<SigningOptions>(() =>
         {
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetSignerName(signerName));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetSignerName(signerName));
         });
 
         /// Sets the TSA credentials.
@@ -108,48 +108,48 @@ namespace RallaLix
         /// @param username | the username.
         /// @param password  | the password.
         /// @return           | `this` to enable method chaining.
-        public SigningOptions SetTsaCredentials(string? username, string? password) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetTsaCredentials(string? username, string? password) => global::A.A.bhb<SigningOptions>(() =>
         {
             // Username and password are stored together in one call; each can later be read back
             // separately.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetTsaCredentials(username, password));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetTsaCredentials(username, password));
         });
 
         /// Sets the URL of the TSA instance.
         ///              
         /// @param tsaUrl |  the TSA instance url.
         /// @return       | `this` to enable method chaining.
-        public SigningOptions SetTsaUrl(string? tsaUrl) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetTsaUrl(string? tsaUrl) => global::A.A.bhb<SigningOptions>(() =>
         {
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetTsaUrl(tsaUrl));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetTsaUrl(tsaUrl));
         });
 
         /// Sets the visible signature options.
         ///              
         /// @param visibleSignatureOptions | the signature options.
         /// @return                        | `this` to enable method chaining.
-        public SigningOptions SetVisibleSignatureOptions(VisibleSignatureOptions? visibleSignatureOptions) => Internal.Wrap<SigningOptions>(() =>
+        public SigningOptions SetVisibleSignatureOptions(VisibleSignatureOptions? visibleSignatureOptions) => global::A.A.bhb<SigningOptions>(() =>
         {
             // Passes the inner engine object; null clears or omits visible signature options.
-            return (SigningOptions)Internal.Wrap(this.AsRaw().SetVisibleSignatureOptions((RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions?)visibleSignatureOptions?._wrapped));
+            return (SigningOptions)global::A.A.bhb(this.AsRaw().SetVisibleSignatureOptions((RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions?)visibleSignatureOptions?._wrapped));
         });
 
         /// Gets the visible signature options.
         ///                   
         /// @param       | none.
         /// @return      | the signature options.
-        public VisibleSignatureOptions? GetVisibleSignatureOptions() => Internal.Wrap<VisibleSignatureOptions?>(() =>
+        public VisibleSignatureOptions? GetVisibleSignatureOptions() => global::A.A.bhb<VisibleSignatureOptions?>(() =>
         {
             // A null engine value comes back as null; otherwise it is wrapped afresh, so equality,
             // not reference identity, should be used.
-            return (VisibleSignatureOptions?)Internal.Wrap(this.AsRaw().GetVisibleSignatureOptions());
+            return (VisibleSignatureOptions?)global::A.A.bhb(this.AsRaw().GetVisibleSignatureOptions());
         });
 
         /// Gets the signature placeholder size.
         ///
         /// @param       | none.
         /// @return      | the signature placeholder size.
-        public int GetSignaturePlaceholderSize() => Internal.Wrap<int>(() =>
+        public int GetSignaturePlaceholderSize() => global::A.A.bhb<int>(() =>
         {
             return this.AsRaw().GetSignaturePlaceholderSize();
         });
@@ -158,7 +158,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the contact info.
-        public string? GetContactInfo() => Internal.Wrap<string?>(() =>
+        public string? GetContactInfo() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetContactInfo();
         });
@@ -167,7 +167,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the AcroForm field to sign.
-        public string? GetFieldName() => Internal.Wrap<string?>(() =>
+        public string? GetFieldName() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetFieldName();
         });
@@ -176,7 +176,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the location.
-        public string? GetLocation() => Internal.Wrap<string?>(() =>
+        public string? GetLocation() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetLocation();
         });
@@ -185,7 +185,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the reason.
-        public string? GetReason() => Internal.Wrap<string?>(() =>
+        public string? GetReason() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetReason();
         });
@@ -194,7 +194,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the signer name.
-        public string? GetSignerName() => Internal.Wrap<string?>(() =>
+        public string? GetSignerName() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetSignerName();
         });
@@ -203,7 +203,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the password.
-        public string? GetTsaPassword() => Internal.Wrap<string?>(() =>
+        public string? GetTsaPassword() => global::A.A.bhb<string?>(() =>
         {
             // Returns the stored TSA password in plain text.
             return this.AsRaw().GetTsaPassword();
@@ -213,7 +213,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the TSA url.
-        public string? GetTsaUrl() => Internal.Wrap<string?>(() =>
+        public string? GetTsaUrl() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetTsaUrl();
         });
@@ -222,7 +222,7 @@ namespace RallaLix
         ///
         /// @param       | none.
         /// @return      | the username.
-        public string? GetTsaUsername() => Internal.Wrap<string?>(() =>
+        public string? GetTsaUsername() => global::A.A.bhb<string?>(() =>
         {
             return this.AsRaw().GetTsaUsername();
         });

@@ -3,15 +3,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix;
-using RallaLix.Java.Beans;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Lang.Invoke;
 using RallaLix.Java.Security.Cert;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Function;
-using RallaLix.Java.Util.Stream;
-using RallaLix.Runtime;
 
 namespace RallaLix
 {
@@ -27,16 +22,16 @@ namespace RallaLix
         /// <summary>
         /// The marker argument only separates this constructor from the public parameterless one.
         /// </summary>
-        internal SigningOptions(object instance, Internal.SuppressConstructorMarker _) 
+        internal SigningOptions(object instance, global::A.A.bab _) 
         {
             _wrapped = instance;
         }
 
         /// <summary>
-        /// Builds a fresh engine options object inside Internal.Wrap so construction errors are
+        /// Builds a fresh engine options object inside A.A.bhb so construction errors are
         /// translated too.
         /// </summary>
-        public SigningOptions() : this(Internal.Wrap<RallaLix.Engine.Pdf.Sign.SigningOptions>(() => new RallaLix.Engine.Pdf.Sign.SigningOptions()), default!)
+        public SigningOptions() : this(global::A.A.bhb<RallaLix.Engine.Pdf.Sign.SigningOptions>(() => new RallaLix.Engine.Pdf.Sign.SigningOptions()), default!)
         {
         }
 

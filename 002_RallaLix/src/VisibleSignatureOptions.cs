@@ -3,15 +3,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix;
-using RallaLix.Java.Beans;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Lang.Invoke;
 using RallaLix.Java.Security.Cert;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Function;
-using RallaLix.Java.Util.Stream;
-using RallaLix.Runtime;
 
 namespace RallaLix
 {
@@ -26,15 +21,15 @@ namespace RallaLix
         /// <summary>
         /// The marker argument only separates this internal constructor.
         /// </summary>
-        internal VisibleSignatureOptions(object instance, Internal.SuppressConstructorMarker _) 
+        internal VisibleSignatureOptions(object instance, global::A.A.bab _) 
         {
             _wrapped = instance;
         }
 
         /// <summary>
-        /// Builds a fresh engine object inside Internal.Wrap so construction errors are translated.
+        /// Builds a fresh engine object inside A.A.bhb so construction errors are translated.
         /// </summary>
-        public VisibleSignatureOptions() : this(Internal.Wrap<RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions>(() => new RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions()), default!)
+        public VisibleSignatureOptions() : this(global::A.A.bhb<RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions>(() => new RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions()), default!)
         {
         }
 

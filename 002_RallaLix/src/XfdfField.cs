@@ -18,10 +18,10 @@ namespace RallaLix
         /// </summary>
         internal readonly object self;
         /// <summary>
-        /// Only the bridge can supply a Token, so instances come from Bridge.Wrap rather than from
+        /// Only the bridge can supply a Token, so instances come from A.A.bhb rather than from
         /// callers.
         /// </summary>
-        internal XfdfField(object self, global::Interop.Bridge.Token token) { this.self = self; }
+        internal XfdfField(object self, global::A.A.bab token) { this.self = self; }
         public override string ToString() => JObject.ToString(self);
         /// <summary>
         /// Two wrappers are equal when they wrap equal engine objects, not when they are the same
@@ -43,23 +43,23 @@ namespace RallaLix
         /// is a root field.
         /// </para></summary>
         /// <returns> the parent field or <c>null</c> </returns>
-        public XfdfField GetParent() => global::Interop.Bridge.Call(() =>
-            (XfdfField)global::Interop.Bridge.Wrap(this.Inner.GetParent()));
+        public XfdfField GetParent() => global::A.A.bhb(() =>
+            (XfdfField)global::A.A.bhb(this.Inner.GetParent()));
 
         /// <summary>
         /// <para>
         /// Returns the values associated with this field.
         /// </para></summary>
         /// <returns> the list of values </returns>
-        public System.Collections.Generic.IReadOnlyList<string> GetValues() => global::Interop.Bridge.Call(() => 
-            global::Interop.Bridge.ToReadOnlyList<string, string>((IEnumerable<string>)this.Inner.GetValues(), b => b));
+        public System.Collections.Generic.IReadOnlyList<string> GetValues() => global::A.A.bhb(() => 
+            global::A.A.bhb<string, string>((IEnumerable<string>)this.Inner.GetValues(), b => b));
 
         /// <summary>
         /// <para>
         /// Returns the plain name of this field.
         /// </para></summary>
         /// <returns> the plain name </returns>
-        public System.String GetName() => global::Interop.Bridge.Call(() => 
+        public System.String GetName() => global::A.A.bhb(() => 
             this.Inner.GetName());
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace RallaLix
         /// Returns the fully-qualified, dot-separated name of this field.
         /// </para></summary>
         /// <returns> the qualified name </returns>
-        public System.String GetQualifiedName() => global::Interop.Bridge.Call(() => 
+        public System.String GetQualifiedName() => global::A.A.bhb(() => 
             this.Inner.GetQualifiedName());
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace RallaLix
         /// Returns the value of this field collapsed into a single string.
         /// </para></summary>
         /// <returns> the collapsed value </returns>
-        public System.String GetSingleValue() => global::Interop.Bridge.Call(() => 
+        public System.String GetSingleValue() => global::A.A.bhb(() => 
             this.Inner.GetSingleValue());
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace RallaLix
         /// Adds a new value to the list of values assigned to this field.
         /// </para></summary>
         /// <param name="value"> effective value to be associated with this field </param>
-        public void AddValue(System.String value) => global::Interop.Bridge.Call(() => 
+        public void AddValue(System.String value) => global::A.A.bhb(() => 
             this.Inner.AddValue(value));
     }
 }

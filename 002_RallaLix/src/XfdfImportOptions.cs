@@ -15,7 +15,7 @@ namespace RallaLix
         /// for chaining.
         /// </summary>
         internal readonly object self;
-        internal XfdfImportOptions(object self, global::Interop.Bridge.Token token) { this.self = self; }
+        internal XfdfImportOptions(object self, global::A.A.bab token) { this.self = self; }
         public override string ToString() => JObject.ToString(self);
         public override bool Equals(object obj) => obj is XfdfImportOptions other && object.Equals(self, other.self);
         public override int GetHashCode() => JObject.HashCode(self);
@@ -24,7 +24,7 @@ namespace RallaLix
         /// Creates engine options holding the engine defaults; the default Token only satisfies the
         /// internal constructor.
         /// </summary>
-        public XfdfImportOptions() : this(global::Interop.Bridge.Call<RallaLix.Engine.Pdf.Xfdf.XfdfImporter.Options>(() => new RallaLix.Engine.Pdf.Xfdf.XfdfImporter.Options()), default) {}
+        public XfdfImportOptions() : this(global::A.A.bhb<RallaLix.Engine.Pdf.Xfdf.XfdfImporter.Options>(() => new RallaLix.Engine.Pdf.Xfdf.XfdfImporter.Options()), default) {}
 
         /// <summary>
         /// <para>
@@ -32,8 +32,8 @@ namespace RallaLix
         /// encryption options.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions EncryptOutput(PdfEncryptorOptions options) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.EncryptOutput((RallaLix.Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.self)));
+        public XfdfImportOptions EncryptOutput(PdfEncryptorOptions options) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.EncryptOutput((RallaLix.Engine.Pdf.Cos.Security.PdfEncryptor.Options)options?.native)));
 
         /// <summary>
         /// <para>
@@ -41,47 +41,47 @@ namespace RallaLix
         /// and owner password.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions EncryptOutput(System.String userPassword, System.String ownerPassword) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.EncryptOutput(userPassword, ownerPassword)));
+        public XfdfImportOptions EncryptOutput(System.String userPassword, System.String ownerPassword) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.EncryptOutput(userPassword, ownerPassword)));
 
         /// <summary>
         /// <para>
         /// Only the fields (ids) given in the CSV will be updated.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions Ids(System.String idsCsv) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.Ids(idsCsv)));
+        public XfdfImportOptions Ids(System.String idsCsv) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.Ids(idsCsv)));
 
         /// <summary>
         /// <para>
         /// Whether the result PDF should be optimized.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions OptimizeOutput(System.Boolean optimizeOutput) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.OptimizeOutput(optimizeOutput)));
+        public XfdfImportOptions OptimizeOutput(System.Boolean optimizeOutput) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.OptimizeOutput(optimizeOutput)));
 
         /// <summary>
         /// <para>
         /// The password used to open the input PDF document if it is encrypted.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions Password(System.String password) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.Password(password)));
+        public XfdfImportOptions Password(System.String password) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.Password(password)));
 
         /// <summary>
         /// <para>
         /// Only the fields of the given types will be updated.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions Types(System.String typesCsv) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.Types(typesCsv)));
+        public XfdfImportOptions Types(System.String typesCsv) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.Types(typesCsv)));
 
         /// <summary>
         /// <para>
         /// Whether existing entries are updated by the imported data.
         /// </para></summary>
         /// <returns> self </returns>
-        public XfdfImportOptions UpdateIfExists(System.Boolean updateIfExists) => global::Interop.Bridge.Call(() => 
-            (XfdfImportOptions)global::Interop.Bridge.Wrap(this.Inner.UpdateIfExists(updateIfExists)));
+        public XfdfImportOptions UpdateIfExists(System.Boolean updateIfExists) => global::A.A.bhb(() => 
+            (XfdfImportOptions)global::A.A.bhb(this.Inner.UpdateIfExists(updateIfExists)));
     }
 }

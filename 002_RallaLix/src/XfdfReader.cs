@@ -15,7 +15,7 @@ namespace RallaLix
         /// Holds the engine reader; Read is static and does not use this instance.
         /// </summary>
         internal readonly object self;
-        internal XfdfReader(object self, global::Interop.Bridge.Token token) { this.self = self; }
+        internal XfdfReader(object self, global::A.A.bab token) { this.self = self; }
         public override string ToString() => JObject.ToString(self);
         public override bool Equals(object obj) => obj is XfdfReader other && object.Equals(self, other.self);
         public override int GetHashCode() => JObject.HashCode(self);
@@ -26,7 +26,7 @@ namespace RallaLix
         /// Read an XFDF document from a byte array.
         /// </para></summary>
         /// <returns> the XFDF document </returns>
-        public static XfdfDocument Read(byte[] xfdfBytes) => global::Interop.Bridge.Call(() => 
-            (XfdfDocument)global::Interop.Bridge.Wrap(global::RallaLix.Engine.Pdf.Xfdf.XfdfReader.Read((sbyte[])(object)xfdfBytes)));
+        public static XfdfDocument Read(byte[] xfdfBytes) => global::A.A.bhb(() => 
+            (XfdfDocument)global::A.A.bhb(global::RallaLix.Engine.Pdf.Xfdf.XfdfReader.Read((sbyte[])(object)xfdfBytes)));
     }
 }

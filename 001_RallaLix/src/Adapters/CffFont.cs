@@ -159,15 +159,15 @@ namespace Adapters {
     }
 
     /// <summary>Контур глифа в заданном масштабе.</summary>
-    public GlyphMaskRasterizer.ls GetGlyph(int glyphIndex, long size) {
+    public GlyphMaskRasterizer.Outline GetGlyph(int glyphIndex, long size) {
       try {
         if (cffData != null) {
-          long cffScale = GlyphMaskRasterizer.a(size, unitsPerEm);
+          long cffScale = GlyphMaskRasterizer.DivideFixed(size, unitsPerEm);
           return GetCffGlyph(glyphIndex, cffScale);
         }
 
-        long scale = GlyphMaskRasterizer.a(size, unitsPerEm);
-        var outline = new GlyphMaskRasterizer.ls();
+        long scale = GlyphMaskRasterizer.DivideFixed(size, unitsPerEm);
+        var outline = new GlyphMaskRasterizer.Outline();
         return AppendTrueTypeGlyph(glyphIndex, scale, outline, 0) ? outline : null;
       } catch (Exception) {
         return null;
@@ -192,7 +192,7 @@ namespace Adapters {
     }
 
     /// <summary>Простой или составной глиф glyf (компоненты — рекурсивно).</summary>
-    private bool AppendTrueTypeGlyph(int glyphIndex, long scale, GlyphMaskRasterizer.ls outline, int depth) {
+    private bool AppendTrueTypeGlyph(int glyphIndex, long scale, GlyphMaskRasterizer.Outline outline, int depth) {
       if (depth > 8) {
         return false;
       }
@@ -253,12 +253,12 @@ namespace Adapters {
           ys[i] = coord;
         }
 
-        int firstPoint = outline.A();
+        int firstPoint = outline.PointCount();
         for (int i = 0; i < pointCount; i++) {
-          outline.A(GlyphMaskRasterizer.A(xs[i], scale), GlyphMaskRasterizer.A(ys[i], scale), (byte)((flags[i] & 1) != 0 ? 1 : 0));
+          outline.AddPoint(GlyphMaskRasterizer.MultiplyFixed(xs[i], scale), GlyphMaskRasterizer.MultiplyFixed(ys[i], scale), (byte)((flags[i] & 1) != 0 ? 1 : 0));
         }
         foreach (int endPoint in endPoints) {
-          outline.ano.Add(firstPoint + endPoint);
+          outline.ContourEnds.Add(firstPoint + endPoint);
         }
         return true;
       }
@@ -302,17 +302,17 @@ namespace Adapters {
           hasTransform = true;
         }
 
-        int componentStart = outline.A();
+        int componentStart = outline.PointCount();
         if (!AppendTrueTypeGlyph(componentGlyph, scale, outline, depth + 1)) {
           return false;
         }
 
         if (hasTransform) {
-          for (int i = componentStart; i < outline.A(); i++) {
-            long px = outline.anl[i];
-            long py = outline.anm[i];
-            outline.anl[i] = GlyphMaskRasterizer.A(px, xScale) + GlyphMaskRasterizer.A(py, scale10);
-            outline.anm[i] = GlyphMaskRasterizer.A(px, scale01) + GlyphMaskRasterizer.A(py, yScale);
+          for (int i = componentStart; i < outline.PointCount(); i++) {
+            long px = outline.XCoords[i];
+            long py = outline.YCoords[i];
+            outline.XCoords[i] = GlyphMaskRasterizer.MultiplyFixed(px, xScale) + GlyphMaskRasterizer.MultiplyFixed(py, scale10);
+            outline.YCoords[i] = GlyphMaskRasterizer.MultiplyFixed(px, scale01) + GlyphMaskRasterizer.MultiplyFixed(py, yScale);
           }
         }
 
@@ -320,28 +320,28 @@ namespace Adapters {
         if ((componentFlags & 2) == 0) {
           int parentPoint = (int)arg1;
           int childPoint = componentStart + (int)arg2;
-          if (parentPoint >= componentStart || childPoint >= outline.A()) {
+          if (parentPoint >= componentStart || childPoint >= outline.PointCount()) {
             return false;
           }
-          dx = outline.anl[parentPoint] - outline.anl[childPoint];
-          dy = outline.anm[parentPoint] - outline.anm[childPoint];
+          dx = outline.XCoords[parentPoint] - outline.XCoords[childPoint];
+          dy = outline.YCoords[parentPoint] - outline.YCoords[childPoint];
         } else {
           dx = arg1;
           dy = arg2;
           if (dx != 0 || dy != 0) {
             if (hasTransform && (componentFlags & 2048) != 0) {
-              dx = GlyphMaskRasterizer.A(dx, VectorLength(xScale, scale10));
-              dy = GlyphMaskRasterizer.A(dy, VectorLength(yScale, scale01));
+              dx = GlyphMaskRasterizer.MultiplyFixed(dx, VectorLength(xScale, scale10));
+              dy = GlyphMaskRasterizer.MultiplyFixed(dy, VectorLength(yScale, scale01));
             }
-            dx = GlyphMaskRasterizer.A(dx, scale);
-            dy = GlyphMaskRasterizer.A(dy, scale);
+            dx = GlyphMaskRasterizer.MultiplyFixed(dx, scale);
+            dy = GlyphMaskRasterizer.MultiplyFixed(dy, scale);
           }
         }
 
         if (dx != 0 || dy != 0) {
-          for (int i = componentStart; i < outline.A(); i++) {
-            outline.anl[i] += dx;
-            outline.anm[i] += dy;
+          for (int i = componentStart; i < outline.PointCount(); i++) {
+            outline.XCoords[i] += dx;
+            outline.YCoords[i] += dy;
           }
         }
       } while ((componentFlags & 32) != 0);
@@ -352,7 +352,7 @@ namespace Adapters {
     private static long VectorLength(long x, long y) => (long)Math.Round(Math.Sqrt((double)x * x + (double)y * y));
 
     /// <summary>Контур глифа CFF.</summary>
-    private GlyphMaskRasterizer.ls GetCffGlyph(int glyphIndex, long scale) {
+    private GlyphMaskRasterizer.Outline GetCffGlyph(int glyphIndex, long scale) {
       if (glyphIndex < 0 || glyphIndex >= charStrings.Count) {
         return null;
       }
@@ -366,7 +366,7 @@ namespace Adapters {
       }
 
       builder.CloseContour();
-      var outline = new GlyphMaskRasterizer.ls();
+      var outline = new GlyphMaskRasterizer.Outline();
       foreach (var contour in builder.contours) {
         if (contour.Count == 0) {
           continue;
@@ -380,11 +380,11 @@ namespace Adapters {
           long px = point.x;
           long py = point.y;
           byte kind = point.kind;
-          long unitX = GlyphMaskRasterizer.A(px, 1024) >> 10;
-          long unitY = GlyphMaskRasterizer.A(py, 1024) >> 10;
-          outline.A(GlyphMaskRasterizer.A(unitX, scale), GlyphMaskRasterizer.A(unitY, scale), kind);
+          long unitX = GlyphMaskRasterizer.MultiplyFixed(px, 1024) >> 10;
+          long unitY = GlyphMaskRasterizer.MultiplyFixed(py, 1024) >> 10;
+          outline.AddPoint(GlyphMaskRasterizer.MultiplyFixed(unitX, scale), GlyphMaskRasterizer.MultiplyFixed(unitY, scale), kind);
         }
-        outline.a();
+        outline.CloseContour();
       }
       return outline;
     }

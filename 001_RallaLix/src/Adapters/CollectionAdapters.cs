@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RallaLix.Java.Util;
+using ja;
 
 namespace Adapters;
 
@@ -76,4 +77,26 @@ internal sealed class SynchronizedSet<T> : AbstractSet<T>
     /// The iterator is not locked; callers must hold the wrapper's lock while iterating.
     /// </summary>
     public override Iterator<T> Iterator() { return s.Iterator(); }
+}
+
+/// <summary>
+/// A Java Comparator seen as an IComparer; a null comparator gives Java's natural ordering.
+/// </summary>
+internal sealed class ComparatorAdapter<T> : IComparer<T>
+{
+    private readonly Comparator<T> comparator;
+
+    internal ComparatorAdapter(Comparator<T> comparator) => this.comparator = comparator;
+
+    public int Compare(T x, T y) => comparator == null ? Comparator.NaturalCompare(x, y) : comparator.Compare(x, y);
+}
+
+/// <summary>A Comparator that calls a function.</summary>
+internal sealed class FunctionComparer<T> : Comparator<T>
+{
+    private readonly System.Func<T, T, int> compare;
+
+    internal FunctionComparer(System.Func<T, T, int> compare) => this.compare = compare;
+
+    public int Compare(T o1, T o2) => compare(o1, o2);
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Text;
 using RallaLix.Java.Io;
+using ja;
 
 namespace Adapters;
 

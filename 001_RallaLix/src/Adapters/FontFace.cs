@@ -1,3 +1,4 @@
+using ja;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using ja;
 namespace Adapters {
     using System;
     using System.Reflection;

@@ -63,7 +63,7 @@ internal static class TextShaper
              * 親フォントに目的のサイズを Scale として与え,
              * その子フォントにブリッジ関数を設定する.
              */
-            var hbFont = new HarfBuzzSharp.Font(transform.Source().A());
+            var hbFont = new HarfBuzzSharp.Font(transform.Source().HbFace());
             // The point size times 65536 goes to HarfBuzz as a 16.16 fixed-point scale, so 12pt
             // becomes 786432 and every position it returns is divided back by 65536.
             var size = (int)(transform.PointSize() * fixedMaxValue);
@@ -89,7 +89,7 @@ internal static class TextShaper
         // rather than treat zero as a real glyph.
         fontFunctions.SetNominalGlyphDelegate((HarfBuzzSharp.Font font, object _, uint codepoint, out uint glyph) =>
         {
-            var result = transform.Source().b((int)codepoint);
+            var result = transform.Source().GetGlyphIndex((int)codepoint);
             glyph = (uint)result;
             return result != 0;
         });
@@ -117,7 +117,7 @@ internal static class TextShaper
     public static GlyphVector GetGlyphVector(Font awtFont, FontRenderContext frc, char[] text, int start, int end, int direction)
     {
         // フォントの生成.
-        var fontCache = fontCaches.GetValue(awtFont.A(frc), static transform => new ShaperCache(transform));
+        var fontCache = fontCaches.GetValue(awtFont.GetGlyphStrike(frc), static transform => new ShaperCache(transform));
 
         // direction によってブロックの並びと方向を決める.
         var isRtl = (direction & 1) != 0;
@@ -125,9 +125,9 @@ internal static class TextShaper
         var features = new Feature[]
         {
             // カーニング.
-            new(kernTag, awtFont.B() ? 1u : 0u),
+            new(kernTag, awtFont.HasKerning() ? 1u : 0u),
             // リガチャ.
-            new(ligaTag, awtFont.b() ? 1u : 0u),
+            new(ligaTag, awtFont.HasLigatures() ? 1u : 0u),
         };
 
         var glyphCodes = new List<int>();

@@ -340,7 +340,7 @@ internal static class TiffDecoder
                 {
                     // グレースケール (+ アルファ)
                     int v = raw[rowStart + (col * samplesPerPixel)];
-                    byte gray = n.A[photometric == Photometric.MINISWHITE ? 255 - v : v];
+                    byte gray = (byte)(photometric == Photometric.MINISWHITE ? 255 - v : v);
                     r = g = b = gray;
                     if (samplesPerPixel == 2)
                     {

@@ -59,7 +59,7 @@ namespace SkiaBridge
 			image = target;
 			// Every instance, including each copy from Create, draws through its own canvas onto
 			// the same target bitmap.
-			canvas = new SKCanvas(target.A());
+			canvas = new SKCanvas(target.GetBitmap());
 		}
 		private SkiaGraphics2D(SkiaGraphics2D other): this(other.image)
 		{
@@ -90,7 +90,7 @@ namespace SkiaBridge
 				canvas = null;
 				// Pixels written through the canvas only become visible to other readers of the
 				// bitmap after this notification.
-				image.A().NotifyPixelsChanged();
+				image.GetBitmap().NotifyPixelsChanged();
 			}
 		}
 		private bool HasHint(global::RallaLix.Awt.RenderingHints.Key key, object value)
@@ -273,7 +273,7 @@ namespace SkiaBridge
 				var clipBounds = clipPath.Bounds;
 				return inverse.CreateTransformedShape(new RallaLix.Awt.Rectangle2D.Float(clipBounds.Left, clipBounds.Top, clipBounds.Width, clipBounds.Height)).GetBounds2D();
 			}
-			return global::Adapters.PathConverter.A(clipPath).CreateTransformedShape(inverse);
+			return global::Adapters.PathConverter.ToPath2D(clipPath).CreateTransformedShape(inverse);
 		}
 		public override global::RallaLix.Awt.Rectangle GetClipBounds()
 		{
@@ -284,7 +284,7 @@ namespace SkiaBridge
 			((SKNativeObject)clipPath)?.Dispose();
 			// The clip is stored in device space using the transform current at the time of the
 			// call. Later transform changes do not move it.
-			clipPath = clip == null ? null : global::Adapters.PathConverter.A(clip, transform);
+			clipPath = clip == null ? null : global::Adapters.PathConverter.ToSkPath(clip, transform);
 		}
 		public override void SetClip(int x, int y, int width, int height)
 		{
@@ -296,7 +296,7 @@ namespace SkiaBridge
 				SetClip((RallaLix.Awt.Shape)null);
 				return;
 			}
-			var newClip = global::Adapters.PathConverter.A(s, transform);
+			var newClip = global::Adapters.PathConverter.ToSkPath(s, transform);
 			if ((object)clipPath == null) {
 				clipPath = newClip;
 				return;
@@ -364,7 +364,7 @@ namespace SkiaBridge
 					canvas.ClipPath(clipPath, SKClipOperation.Intersect, false);
 				}
 				if (useTransform) {
-					var matrix = global::Adapters.PathConverter.A(transform);
+					var matrix = global::Adapters.PathConverter.ToSkMatrix(transform);
 					// SetMatrix replaces the canvas matrix rather than concatenating. The clip is
 					// applied before it, so the device-space clip path is not transformed again.
 					canvas.SetMatrix(matrix);
@@ -409,7 +409,7 @@ namespace SkiaBridge
 			// A solid colour that cannot use the mask route is drawn as an SKPath with the
 			// transform applied by the canvas, since the path is built without one.
 			if (paint is RallaLix.Awt.Color) {
-				var state = new PathPaintState {path = global::Adapters.PathConverter.A(maskSource.shape, (RallaLix.Awt.AffineTransform)null)};
+				var state = new PathPaintState {path = global::Adapters.PathConverter.ToSkPath(maskSource.shape, (RallaLix.Awt.AffineTransform)null)};
 				try {
 					if (GetDirectFillAlpha(antialias) is int fillAlpha) {
 						FillPathDirect(state.path, antialias, fillAlpha);
@@ -434,7 +434,7 @@ namespace SkiaBridge
 		// null if the general Skia paint path must be used instead.
 		int? GetDirectFillAlpha(bool antialias)
 		{
-			var target = image.A();
+			var target = image.GetBitmap();
 			// Direct filling requires an unpremultiplied BGRA target, because BlendCoverage writes
 			// unpremultiplied bytes.
 			if ((object)canvas == null || target.ColorType != SKColorType.Bgra8888 || target.AlphaType != SKAlphaType.Unpremul) {
@@ -459,7 +459,7 @@ namespace SkiaBridge
 		}
 		int? GetDirectAlpha()
 		{
-			var target = image.A();
+			var target = image.GetBitmap();
 			// Unlike GetDirectFillAlpha, this also accepts opaque targets. BlendCoverage then
 			// forces the stored alpha to 255.
 			if ((object)canvas == null || target.ColorType != SKColorType.Bgra8888 || target.AlphaType == SKAlphaType.Premul) {
@@ -548,7 +548,7 @@ namespace SkiaBridge
 		// the clipped device bounds, and composites its AA coverage into the device bitmap.
 		void CompositeMask(int alpha, PixelWriter writer)
 		{
-			var target = image.A();
+			var target = image.GetBitmap();
 			var bounds = new SKRectI(0, 0, target.Width, target.Height);
 			bool rectangularClip = true;
 			if ((object)clipPath != null) {
@@ -614,9 +614,9 @@ namespace SkiaBridge
 		}
 		private void FillPathDirect(SKPath path, bool antialias, int alpha)
 		{
-			var target = image.A();
+			var target = image.GetBitmap();
 			using (var devicePath = new SKPath(path)) {
-				var matrix = global::Adapters.PathConverter.A(transform);
+				var matrix = global::Adapters.PathConverter.ToSkMatrix(transform);
 				devicePath.Transform(matrix);
 				// The bounds are inflated by one pixel so antialiased coverage bleeding past the
 				// path bounds is not cut off.
@@ -662,7 +662,7 @@ namespace SkiaBridge
 		}
 		private void BlendCoverage(byte[] coverage, int stride, SKRectI rect, int alpha)
 		{
-			var target = image.A();
+			var target = image.GetBitmap();
 			// Opaque targets are treated as having destination alpha 255 and always keep alpha
 			// 255.
 			var opaque = target.AlphaType == SKAlphaType.Opaque;
@@ -735,7 +735,7 @@ namespace SkiaBridge
 				// The paint alpha from CreatePaint is multiplied in with rounding: colour alpha
 				// 200 at paint alpha 128 gives 100.
 				skPaint.Color = skColor.WithAlpha((byte) ((skColor.Alpha * paintAlpha + 127) / 255));
-				if (skPaint.BlendMode == SKBlendMode.Src && image.A().AlphaType == SKAlphaType.Opaque) {
+				if (skPaint.BlendMode == SKBlendMode.Src && image.GetBitmap().AlphaType == SKAlphaType.Opaque) {
 					// an opaque target cannot keep partial alpha
 					if (skPaint.Color.Alpha != 0) {
 						// With Src on an opaque target, any non-zero alpha becomes 255; zero alpha
@@ -752,7 +752,7 @@ namespace SkiaBridge
 		void FillWithPaintContext(RallaLix.Awt.Shape shape, bool antialias)
 		{
 			var state = new ClipBitmapState {
-				antialias = antialias, clipPath = global::Adapters.PathConverter.A(shape, transform)
+				antialias = antialias, clipPath = global::Adapters.PathConverter.ToSkPath(shape, transform)
 			};
 			try {
 				// coordinates of a huge shape could overflow the bitmap allocation
@@ -837,11 +837,11 @@ namespace SkiaBridge
 				}
 			}
 			if (stroke is RallaLix.Awt.BasicStroke pathStroke && paint is RallaLix.Awt.Color) {
-				var state = new StrokePathState {path = global::Adapters.PathConverter.A(s, (RallaLix.Awt.AffineTransform)null)};
+				var state = new StrokePathState {path = global::Adapters.PathConverter.ToSkPath(s, (RallaLix.Awt.AffineTransform)null)};
 				try {
 					// The Skia stroke paint comes from the stroke. Antialiasing, blend mode and
 					// alpha are copied from the composite paint before the colour is applied.
-					state.paint = pathStroke.A();
+					state.paint = pathStroke.CreatePaint();
 					try {
 						using (var basePaint = CreatePaint(IsAntialiasOn())) {
 							state.paint.IsAntialias = basePaint.IsAntialias;
@@ -891,7 +891,7 @@ namespace SkiaBridge
 					lastDy = moveDy;
 				}
 				else {
-					var index = (global::b.PathSegments.A(segment) - 1) * 2;
+					var index = (global::RallaLix.Awt.PathSegments.A(segment) - 1) * 2;
 					var dx = SnapCoordinate(coords[index], ref state) - coords[index];
 					var dy = SnapCoordinate(coords[index + 1], ref state) - coords[index + 1];
 					coords[index] += dx;
@@ -1134,7 +1134,7 @@ namespace SkiaBridge
 		}
 		GlyphCacheKey CreateGlyphCacheKey(RallaLix.Awt.Font glyphFont, int glyphColor)
 		{
-			var typeface = glyphFont.aja?.H();
+			var typeface = glyphFont.nativeFont?.Tables();
 			var noFractionalMetrics = !HasHint(RallaLix.Awt.RenderingHints.KEY_FRACTIONALMETRICS, RallaLix.Awt.RenderingHints.VALUE_FRACTIONALMETRICS_ON);
 			// Without fractional metrics, masks are only cached for fonts with CFF data.
 			if (typeface == null || noFractionalMetrics && !typeface.HasCffData()) {
@@ -1154,12 +1154,12 @@ namespace SkiaBridge
 			var size = (long) (glyphFont.GetSize2D() * axisLength * 64d);
 			// The transform divided by the scale leaves only rotation and shear, stored as 16.16
 			// values so equal keys compare exactly.
-			return new GlyphCacheKey(typeface, size, ToFixed(scaleX / axisLength), ToFixed(-shearX / axisLength), ToFixed(-shearY / axisLength), ToFixed(scaleY / axisLength), glyphFont.a(), glyphFont.A(), noFractionalMetrics, glyphColor);
+			return new GlyphCacheKey(typeface, size, ToFixed(scaleX / axisLength), ToFixed(-shearX / axisLength), ToFixed(-shearY / axisLength), ToFixed(scaleY / axisLength), glyphFont.IsSyntheticBold(), glyphFont.IsSyntheticItalic(), noFractionalMetrics, glyphColor);
 		}
 		bool DrawCachedGlyph(GlyphCacheKey key, int glyph, int x, int y)
 		{
 			var source = new GlyphMaskSource();
-			source.maskData = global::Adapters.GlyphMaskRasterizer.A(key.Typeface(), glyph, key.Size(), key.ScaleX(), key.ShearX(), key.ShearY(), key.ScaleY(), key.UseHinting(), key.UseSubpixel(), key.UseFractionalMetrics(), x, y, out source.originX, out source.originY, out source.maskWidth, out source.maskHeight);
+			source.maskData = global::Adapters.GlyphMaskRasterizer.RasterizeCached(key.Typeface(), glyph, key.Size(), key.ScaleX(), key.ShearX(), key.ShearY(), key.ScaleY(), key.UseHinting(), key.UseSubpixel(), key.UseFractionalMetrics(), x, y, out source.originX, out source.originY, out source.maskWidth, out source.maskHeight);
 			if (source.maskData == null) {
 				// With no mask, the glyph counts as drawn if the typeface has it, as when the
 				// glyph is empty. Otherwise the caller falls back to the outline.
@@ -1196,7 +1196,7 @@ namespace SkiaBridge
 			}
 			state.paint = CreatePaint(false);
 			try {
-				state.image = SKImage.FromBitmap(bufferedImage.A());
+				state.image = SKImage.FromBitmap(bufferedImage.GetBitmap());
 				try {
 					state.sampling = GetSamplingOptions();
 					DrawOnCanvas(state.DrawTo);
@@ -1547,7 +1547,7 @@ namespace SkiaBridge
 			internal void DrawCopy(SKCanvas target) {
 				// The copy is drawn at the source position plus the delta, through the canvas
 				// transform.
-				target.DrawBitmap(image.A(), sourceX + deltaX, sourceY + deltaY, (SKPaint) null);
+				target.DrawBitmap(image.GetBitmap(), sourceX + deltaX, sourceY + deltaY, (SKPaint) null);
 			}
 		}
 		[global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto)]

@@ -8,6 +8,9 @@ using System.Runtime.CompilerServices;
 namespace A {
 	/// <summary>Converts between .NET and Java objects keeping track of proxies.</summary>
 	static partial class A {
+		/// <summary>Token of the internal wrapper constructors; only its default (null) is passed.</summary>
+		internal sealed class bab { }
+
 		/// <summary>
 		/// Holds the wrapper for each engine object without keeping that object alive, so the same
 		/// object always maps to the same wrapper.

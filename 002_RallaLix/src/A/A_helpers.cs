@@ -20,7 +20,7 @@ namespace A {
 			} catch (Exception e) when (shouldWrap(e)) {
 				// Exceptions raised directly by the action are wrapped here, while exceptions
 				// recorded by callbacks surface afterwards through rethrowPending.
-				throw JavaException.A(e);
+				throw JavaException.FromDotNet(e);
 			}
 			rethrowPending();
 			return result;
@@ -30,7 +30,7 @@ namespace A {
 			try {
 				action();
 			} catch (Exception e) when (shouldWrap(e)) {
-				throw JavaException.A(e);
+				throw JavaException.FromDotNet(e);
 			}
 			rethrowPending();
 		}

@@ -1,30 +1,29 @@
-using RallaLix.Engine.Utils;
 using RallaLix.Java.Lang;
 
 namespace RallaLix.Dom
 {
 	/// <summary>
-	/// Exposes an engine comment node; every access goes through ABridge.
+	/// Exposes an engine comment node; every access goes through A.A.bhb.
 	/// </summary>
 	public class Comment : Node
 	{
-		internal Comment(object node, ABridge aBridge) : base(node, aBridge)
+		internal Comment(object node, global::A.A.bab aBridge) : base(node, aBridge)
 		{
 		}
 
 		private Engine.Dom.Comment AsComment()
 		{
-			return (Engine.Dom.Comment)eyi;
+			return (Engine.Dom.Comment)Delegate;
 		}
 
 		public string GetData()
 		{
-			return ABridge.GetValue(() => AsComment().GetData());
+			return global::A.A.bhb(() => AsComment().GetData());
 		}
 
 		public void SetData(string data)
 		{
-			ABridge.RunVoid(() => AsComment().SetData(data));
+			global::A.A.bhb(() => AsComment().SetData(data));
 		}
 	}
 }

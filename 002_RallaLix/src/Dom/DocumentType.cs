@@ -1,31 +1,31 @@
-using static RallaLix.Internal.Bridge;
+using static A.A;
 
 namespace RallaLix.Dom;
 
 /// <summary>
-/// Read-only view of the engine's doctype node; all three getters pass straight through Invoke.
+/// Read-only view of the engine's doctype node; all three getters pass straight through bhb.
 /// </summary>
 public class DocumentType : Node
 {
-    internal DocumentType(object com, Key key)
+    internal DocumentType(object com, bab key)
         : base(com, key)
     {
     }
 
-    private Engine.Dom.DocumentType Peer => (Engine.Dom.DocumentType)com;
+    private Engine.Dom.DocumentType Peer => (Engine.Dom.DocumentType)Delegate;
 
     public string GetName()
     {
-        return Invoke(() => Peer.GetName());
+        return bhb(() => Peer.GetName());
     }
 
     public string GetPublicId()
     {
-        return Invoke(() => Peer.GetPublicId());
+        return bhb(() => Peer.GetPublicId());
     }
 
     public string GetSystemId()
     {
-        return Invoke(() => Peer.GetSystemId());
+        return bhb(() => Peer.GetSystemId());
     }
 }

@@ -1,84 +1,84 @@
 using System.Collections.Generic;
-using static RallaLix.Internal.Bridge;
+using static A.A;
 
 namespace RallaLix.Dom;
 
 /// <summary>
-/// Wrapper over an engine element, with reads and edits both routed through Invoke against the same
+/// Wrapper over an engine element, with reads and edits both routed through bhb against the same
 /// peer.
 /// </summary>
 public class Element : Node
 {
-    internal Element(object com, Key key)
+    internal Element(object com, bab key)
         : base(com, key)
     {
     }
 
     /// <summary>
-    /// Casts com on each access, so a wrapper built around a non-element peer fails at its first
+    /// Casts Delegate on each access, so a wrapper built around a non-element peer fails at its first
     /// call.
     /// </summary>
-    private Engine.Dom.Element Peer => (Engine.Dom.Element)com;
+    private Engine.Dom.Element Peer => (Engine.Dom.Element)Delegate;
 
     public Element Closest(string selectors)
     {
-        return Invoke(() => (Element)Cast(Peer.Closest(selectors)));
+        return bhb(() => (Element)bhb(Peer.Closest(selectors)));
     }
 
     /// <summary>
-    /// Attribute names and values come back as a read-only dictionary built by Cast from the
+    /// Attribute names and values come back as a read-only dictionary built by bhb from the
     /// engine's map.
     /// </summary>
     public IReadOnlyDictionary<string, string> GetAttributes()
     {
-        return Invoke(() => Cast(Peer.GetAttributes()));
+        return bhb(() => bhb(Peer.GetAttributes()));
     }
 
     public IReadOnlyList<Element> GetChildren()
     {
-        // Children are wrapped one by one through Cast, so the caller receives wrapper objects
+        // Children are wrapped one by one through bhb, so the caller receives wrapper objects
         // rather than engine elements.
-        return Invoke(() => Cast<Engine.Dom.Element, Element>(Peer.GetChildren(), e => (Element)Cast(e)));
+        return bhb(() => bhb<Engine.Dom.Element, Element>(Peer.GetChildren(), e => (Element)bhb(e)));
     }
 
     public Element GetFirstElementChild()
     {
-        return Invoke(() => (Element)Cast(Peer.GetFirstElementChild()));
+        return bhb(() => (Element)bhb(Peer.GetFirstElementChild()));
     }
 
     public Element GetLastElementChild()
     {
-        return Invoke(() => (Element)Cast(Peer.GetLastElementChild()));
+        return bhb(() => (Element)bhb(Peer.GetLastElementChild()));
     }
 
     public Element GetNextElementSibling()
     {
-        return Invoke(() => (Element)Cast(Peer.GetNextElementSibling()));
+        return bhb(() => (Element)bhb(Peer.GetNextElementSibling()));
     }
 
     public Element GetPreviousElementSibling()
     {
-        return Invoke(() => (Element)Cast(Peer.GetPreviousElementSibling()));
+        return bhb(() => (Element)bhb(Peer.GetPreviousElementSibling()));
     }
 
     public IReadOnlyList<Element> GetElementsByClassName(string names)
     {
-        return Invoke(() => Cast<Engine.Dom.Element, Element>(Peer.GetElementsByClassName(names), e => (Element)Cast(e)));
+        return bhb(() => bhb<Engine.Dom.Element, Element>(Peer.GetElementsByClassName(names), e => (Element)bhb(e)));
     }
 
     public IReadOnlyList<Element> GetElementsByTagName(string name)
     {
-        return Invoke(() => Cast<Engine.Dom.Element, Element>(Peer.GetElementsByTagName(name), e => (Element)Cast(e)));
+        return bhb(() => bhb<Engine.Dom.Element, Element>(Peer.GetElementsByTagName(name), e => (Element)bhb(e)));
     }
 
     public Element QuerySelector(string selectors)
     {
-        return Invoke(() => (Element)Cast(Peer.QuerySelector(selectors)));
+        return bhb(() => (Element)bhb(Peer.QuerySelector(selectors)));
     }
 
     public IReadOnlyList<Element> QuerySelectorAll(string selectors)
     {
-        return Invoke(() => Cast<Engine.Dom.Element, Element>(Peer.QuerySelectorAll(selectors), e => (Element)Cast(e)));
+        return bhb(() => bhb<Engine.Dom.Element, Element>(Peer.QuerySelectorAll(selectors), e => (Element)bhb(e)));
     }
 
     /// <summary>
@@ -86,22 +86,22 @@ public class Element : Node
     /// </summary>
     public IReadOnlyList<string> GetClassList()
     {
-        return Invoke(() => Cast<string, string>(Peer.GetClassList(), e => e));
+        return bhb(() => bhb<string, string>(Peer.GetClassList(), e => e));
     }
 
     public bool HasAttribute(string name)
     {
-        return Invoke(() => Peer.HasAttribute(name));
+        return bhb(() => Peer.HasAttribute(name));
     }
 
     public bool HasClass(string name)
     {
-        return Invoke(() => Peer.HasClass(name));
+        return bhb(() => Peer.HasClass(name));
     }
 
     public bool Matches(string selectors)
     {
-        return Invoke(() => Peer.Matches(selectors));
+        return bhb(() => Peer.Matches(selectors));
     }
 
     /// <summary>
@@ -109,67 +109,67 @@ public class Element : Node
     /// </summary>
     public bool ToggleClass(string name)
     {
-        return Invoke(() => Peer.ToggleClass(name));
+        return bhb(() => Peer.ToggleClass(name));
     }
 
     public string GetAttribute(string name)
     {
-        return Invoke(() => Peer.GetAttribute(name));
+        return bhb(() => Peer.GetAttribute(name));
     }
 
     public string GetClassName()
     {
-        return Invoke(() => Peer.GetClassName());
+        return bhb(() => Peer.GetClassName());
     }
 
     public string GetId()
     {
-        return Invoke(() => Peer.GetId());
+        return bhb(() => Peer.GetId());
     }
 
     public string GetInnerHTML()
     {
-        return Invoke(() => Peer.GetInnerHTML());
+        return bhb(() => Peer.GetInnerHTML());
     }
 
     public string GetOuterHTML()
     {
-        return Invoke(() => Peer.GetOuterHTML());
+        return bhb(() => Peer.GetOuterHTML());
     }
 
     public string GetTagName()
     {
-        return Invoke(() => Peer.GetTagName());
+        return bhb(() => Peer.GetTagName());
     }
 
     public void AddClass(string name)
     {
-        Invoke(() => Peer.AddClass(name));
+        bhb(() => Peer.AddClass(name));
     }
 
     public void RemoveAttribute(string name)
     {
-        Invoke(() => Peer.RemoveAttribute(name));
+        bhb(() => Peer.RemoveAttribute(name));
     }
 
     public void RemoveClass(string name)
     {
-        Invoke(() => Peer.RemoveClass(name));
+        bhb(() => Peer.RemoveClass(name));
     }
 
     public void SetAttribute(string name, string value)
     {
-        Invoke(() => Peer.SetAttribute(name, value));
+        bhb(() => Peer.SetAttribute(name, value));
     }
 
     public void SetClassName(string className)
     {
-        Invoke(() => Peer.SetClassName(className));
+        bhb(() => Peer.SetClassName(className));
     }
 
     public void SetId(string id)
     {
-        Invoke(() => Peer.SetId(id));
+        bhb(() => Peer.SetId(id));
     }
 
     /// <summary>
@@ -178,7 +178,7 @@ public class Element : Node
     /// </summary>
     public void SetInnerHTML(string html)
     {
-        Invoke(() => Peer.SetInnerHTML(html));
+        bhb(() => Peer.SetInnerHTML(html));
     }
 
     /// <summary>
@@ -187,6 +187,6 @@ public class Element : Node
     /// </summary>
     public void SetOuterHTML(string html)
     {
-        Invoke(() => Peer.SetOuterHTML(html));
+        bhb(() => Peer.SetOuterHTML(html));
     }
 }

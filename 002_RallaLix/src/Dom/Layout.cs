@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using RallaLix.Java.Lang;
-using static RallaLix.Internal.Bridge;
+using static A.A;
 
 namespace RallaLix.Dom;
 
@@ -15,7 +15,7 @@ public class Layout
     /// <summary>
     /// The key parameter is accepted and not stored.
     /// </summary>
-    internal Layout(object com, Key key)
+    internal Layout(object com, bab key)
     {
         this.com = com;
     }
@@ -24,45 +24,45 @@ public class Layout
 
     public Element ElementAt(int page, float x, float y)
     {
-        return Invoke(() => (Element)Cast(Peer.ElementAt(page, x, y)));
+        return bhb(() => (Element)bhb(Peer.ElementAt(page, x, y)));
     }
 
     public IReadOnlyList<LayoutBox> GetBoxes(Element element)
     {
-        // A null element passes null to the engine, since element?.com yields null.
-        return Invoke(() => Cast<Engine.Dom.LayoutBox, LayoutBox>(Peer.GetBoxes((Engine.Dom.Element)element?.com), e => (LayoutBox)Cast(e)));
+        // A null element passes null to the engine, since element?.Delegate yields null.
+        return bhb(() => bhb<Engine.Dom.LayoutBox, LayoutBox>(Peer.GetBoxes((Engine.Dom.Element)element?.Delegate), e => (LayoutBox)bhb(e)));
     }
 
     public IReadOnlyList<int> GetPages(Element element)
     {
         // Each nullable page number is unwrapped with .Value, so a null entry from the engine
         // throws InvalidOperationException.
-        return Invoke(() => Cast<int?, int>(Peer.GetPages((Engine.Dom.Element)element?.com), e => e.Value));
+        return bhb(() => bhb<int?, int>(Peer.GetPages((Engine.Dom.Element)element?.Delegate), e => e.Value));
     }
 
     public float GetPageHeight(int page)
     {
-        return Invoke(() => Peer.GetPageHeight(page));
+        return bhb(() => Peer.GetPageHeight(page));
     }
 
     public float GetPageWidth(int page)
     {
-        return Invoke(() => Peer.GetPageWidth(page));
+        return bhb(() => Peer.GetPageWidth(page));
     }
 
     public int GetPageCount()
     {
-        return Invoke(() => Peer.GetPageCount());
+        return bhb(() => Peer.GetPageCount());
     }
 
     public int GetPageNumber(int page)
     {
-        return Invoke(() => Peer.GetPageNumber(page));
+        return bhb(() => Peer.GetPageNumber(page));
     }
 
     public string GetComputedStyle(Element element, string property)
     {
-        return Invoke(() => Peer.GetComputedStyle((Engine.Dom.Element)element?.com, property));
+        return bhb(() => Peer.GetComputedStyle((Engine.Dom.Element)element?.Delegate, property));
     }
 
     /// <summary>

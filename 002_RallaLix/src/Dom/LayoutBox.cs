@@ -1,5 +1,5 @@
 using RallaLix.Java.Lang;
-using static RallaLix.Internal.Bridge;
+using static A.A;
 
 namespace RallaLix.Dom;
 
@@ -13,7 +13,7 @@ public class LayoutBox
     /// <summary>
     /// The key parameter is accepted and not stored.
     /// </summary>
-    internal LayoutBox(object com, Key key)
+    internal LayoutBox(object com, bab key)
     {
         this.com = com;
     }
@@ -22,27 +22,27 @@ public class LayoutBox
 
     public float GetHeight()
     {
-        return Invoke(() => Peer.GetHeight());
+        return bhb(() => Peer.GetHeight());
     }
 
     public float GetWidth()
     {
-        return Invoke(() => Peer.GetWidth());
+        return bhb(() => Peer.GetWidth());
     }
 
     public float GetX()
     {
-        return Invoke(() => Peer.GetX());
+        return bhb(() => Peer.GetX());
     }
 
     public float GetY()
     {
-        return Invoke(() => Peer.GetY());
+        return bhb(() => Peer.GetY());
     }
 
     public int GetPage()
     {
-        return Invoke(() => Peer.GetPage());
+        return bhb(() => Peer.GetPage());
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using RallaLix.Internal;
 using RallaLix.Java.Lang;
-using static RallaLix.Internal.Interop;
+using static A.A;
 
 namespace RallaLix.Dom;
 
@@ -10,10 +9,10 @@ public abstract class Node
     internal readonly object Delegate;
 
     /// <summary>
-    /// The token parameter is unused here; only code that can obtain an Interop.WrapToken can
+    /// The token parameter is unused here; only code that can obtain a bab can
     /// construct a wrapper.
     /// </summary>
-    internal Node(object @delegate, Interop.WrapToken token)
+    internal Node(object @delegate, bab token)
     {
         Delegate = @delegate;
     }
@@ -46,100 +45,99 @@ public abstract class Node
 
     public Document GetOwnerDocument()
     {
-        // Every call goes through IgnoreExceptions, so engine failures are handled by that shared
-        // helper instead of reaching callers directly.
-        return IgnoreExceptions(delegate { return (Document)Wrap(D.GetOwnerDocument()); });
+        // Every call goes through bhb, so engine failures reach callers as JavaException.
+        return bhb(delegate { return (Document)bhb(D.GetOwnerDocument()); });
     }
 
     public Element GetParentElement()
     {
-        return IgnoreExceptions(delegate { return (Element)Wrap(D.GetParentElement()); });
+        return bhb(delegate { return (Element)bhb(D.GetParentElement()); });
     }
 
     public Node AppendChild(Node child)
     {
         // A null child passes null to the engine; the result is re-wrapped so callers never see an
         // engine object.
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.AppendChild((RallaLix.Engine.Dom.Node)child?.Delegate)); });
+        return bhb(delegate { return (Node)bhb(D.AppendChild((RallaLix.Engine.Dom.Node)child?.Delegate)); });
     }
 
     public Node CloneNode(bool deep)
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.CloneNode(deep)); });
+        return bhb(delegate { return (Node)bhb(D.CloneNode(deep)); });
     }
 
     public Node GetFirstChild()
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.GetFirstChild()); });
+        return bhb(delegate { return (Node)bhb(D.GetFirstChild()); });
     }
 
     public Node GetLastChild()
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.GetLastChild()); });
+        return bhb(delegate { return (Node)bhb(D.GetLastChild()); });
     }
 
     public Node GetNextSibling()
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.GetNextSibling()); });
+        return bhb(delegate { return (Node)bhb(D.GetNextSibling()); });
     }
 
     public Node GetParentNode()
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.GetParentNode()); });
+        return bhb(delegate { return (Node)bhb(D.GetParentNode()); });
     }
 
     public Node GetPreviousSibling()
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.GetPreviousSibling()); });
+        return bhb(delegate { return (Node)bhb(D.GetPreviousSibling()); });
     }
 
     public Node InsertBefore(Node child, Node @ref)
     {
         // A null @ref is forwarded as null, and the engine decides what a missing reference node
         // means.
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.InsertBefore((RallaLix.Engine.Dom.Node)child?.Delegate, (RallaLix.Engine.Dom.Node)@ref?.Delegate)); });
+        return bhb(delegate { return (Node)bhb(D.InsertBefore((RallaLix.Engine.Dom.Node)child?.Delegate, (RallaLix.Engine.Dom.Node)@ref?.Delegate)); });
     }
 
     public Node RemoveChild(Node child)
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.RemoveChild((RallaLix.Engine.Dom.Node)child?.Delegate)); });
+        return bhb(delegate { return (Node)bhb(D.RemoveChild((RallaLix.Engine.Dom.Node)child?.Delegate)); });
     }
 
     public Node ReplaceChild(Node replacement, Node old)
     {
-        return IgnoreExceptions(delegate { return (Node)Wrap(D.ReplaceChild((RallaLix.Engine.Dom.Node)replacement?.Delegate, (RallaLix.Engine.Dom.Node)old?.Delegate)); });
+        return bhb(delegate { return (Node)bhb(D.ReplaceChild((RallaLix.Engine.Dom.Node)replacement?.Delegate, (RallaLix.Engine.Dom.Node)old?.Delegate)); });
     }
 
     public IReadOnlyList<Node> GetChildNodes()
     {
         // Each engine child is wrapped one by one, so the returned list holds wrappers rather than
         // engine nodes.
-        return IgnoreExceptions(delegate { return Map((IEnumerable<RallaLix.Engine.Dom.Node>)D.GetChildNodes(), (RallaLix.Engine.Dom.Node? it) => (Node)Wrap(it)); });
+        return bhb(delegate { return bhb((IEnumerable<RallaLix.Engine.Dom.Node>)D.GetChildNodes(), (RallaLix.Engine.Dom.Node? it) => (Node)bhb(it)); });
     }
 
     public bool Contains(Node other)
     {
-        return IgnoreExceptions(delegate { return D.Contains((RallaLix.Engine.Dom.Node)other?.Delegate); });
+        return bhb(delegate { return D.Contains((RallaLix.Engine.Dom.Node)other?.Delegate); });
     }
 
     public bool HasChildNodes()
     {
-        return IgnoreExceptions(delegate { return D.HasChildNodes(); });
+        return bhb(delegate { return D.HasChildNodes(); });
     }
 
     public string GetNodeName()
     {
-        return IgnoreExceptions(delegate { return D.GetNodeName(); });
+        return bhb(delegate { return D.GetNodeName(); });
     }
 
     public string GetTextContent()
     {
-        return IgnoreExceptions(delegate { return D.GetTextContent(); });
+        return bhb(delegate { return D.GetTextContent(); });
     }
 
     public void SetTextContent(string text)
     {
-        IgnoreExceptions(delegate
+        bhb(delegate
         {
             D.SetTextContent(text);
         });
@@ -147,12 +145,12 @@ public abstract class Node
 
     public string ToHtml()
     {
-        return IgnoreExceptions(delegate { return D.ToHtml(); });
+        return bhb(delegate { return D.ToHtml(); });
     }
 
     public void Remove()
     {
-        IgnoreExceptions(delegate
+        bhb(delegate
         {
             D.Remove();
         });

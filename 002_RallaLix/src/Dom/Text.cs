@@ -1,11 +1,10 @@
-using RallaLix.Internal;
-using static RallaLix.Internal.Interop;
+using static A.A;
 
 namespace RallaLix.Dom;
 
 public class Text : Node
 {
-    internal Text(object @delegate, Interop.WrapToken token) : base(@delegate, token)
+    internal Text(object @delegate, bab token) : base(@delegate, token)
     {
     }
 
@@ -17,19 +16,18 @@ public class Text : Node
 
     public bool IsWhitespace()
     {
-        return IgnoreExceptions(delegate { return D.IsWhitespace(); });
+        return bhb(delegate { return D.IsWhitespace(); });
     }
 
     public string GetData()
     {
-        return IgnoreExceptions(delegate { return D.GetData(); });
+        return bhb(delegate { return D.GetData(); });
     }
 
     public void SetData(string data)
     {
-        // Uses the same exception guard as the base class, so engine errors never propagate from
-        // here.
-        IgnoreExceptions(delegate
+        // Uses the same exception guard as the base class.
+        bhb(delegate
         {
             D.SetData(data);
         });

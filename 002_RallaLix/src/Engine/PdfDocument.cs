@@ -18,7 +18,7 @@ namespace RallaLix.Engine
     /// <remarks>
     /// It can be loaded from a byte array, an input stream or a URL, or produced by a writer.
     /// </remarks>
-    public class PdfDocument : PdfDocumentBase
+    public class PdfDocument : Pdf.PdfDocumentBase
     {
         /// <summary>Constructs a new PdfDocument from a byte array as source.</summary>
         /// <param name="bytes">a byte array that contains the PDF</param>
@@ -82,7 +82,7 @@ namespace RallaLix.Engine
             // the merge starts.
             sbyte[] bytes1 = Commons.GetBytesFromInputStream(pdf1);
             sbyte[] bytes2 = Commons.GetBytesFromInputStream(pdf2);
-            PdfMerger merger = new PdfMerger();
+            Pdf.Merge.PdfMerger merger = new Pdf.Merge.PdfMerger();
             try
             {
                 // The first source added comes first in the output; swapping these two lines would

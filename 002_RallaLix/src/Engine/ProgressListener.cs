@@ -1,7 +1,3 @@
-using RallaLix.Java.Util;
-using RallaLix.Java.Util.Concurrent;
-using RallaLix.Java.Util.Function;
-using RallaLix.Java.Util.Stream;
 
 namespace RallaLix.Engine;
 

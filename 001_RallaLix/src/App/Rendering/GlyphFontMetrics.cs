@@ -29,10 +29,10 @@ internal sealed class GlyphFontMetrics : FontMetrics
     public GlyphFontMetrics(RallaLix.Awt.Font font, FontRenderContext context)
         : base(font)
     {
-        transform = font.A(context);
-        ascent = transform.LeftOffset;
-        descent = transform.TopOffset;
-        leading = transform.AdvanceWidth;
+        transform = font.GetGlyphStrike(context);
+        ascent = transform.LeftOffset();
+        descent = transform.TopOffset();
+        leading = transform.AdvanceWidth();
     }
 
     public override int GetAscent()
@@ -62,7 +62,7 @@ internal sealed class GlyphFontMetrics : FontMetrics
 
     private float GetGlyphWidth(int codePoint)
     {
-        return transform.GetXOffset(font.aja.GetGlyphIndex(codePoint));
+        return transform.GetXOffset(font.nativeFont.GetGlyphIndex(codePoint));
     }
 
     public override int CharWidth(char ch)

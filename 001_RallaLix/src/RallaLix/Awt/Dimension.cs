@@ -1,3 +1,4 @@
+using ja;
 using RallaLix.Awt;
 
 namespace RallaLix.Awt {

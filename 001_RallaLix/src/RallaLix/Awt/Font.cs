@@ -1,5 +1,4 @@
 using Adapters;
-using RallaLix.Common.Drawing;
 using RallaLix.Java.Util;
 using System;
 using System.Collections.Generic;
@@ -126,7 +125,7 @@ namespace RallaLix.Awt
                 System.IO.File.ReadAllBytes(fontFile.GetPath()));
 
         public static Font[] CreateFonts(RallaLix.Java.Io.InputStream fontStream)
-            => LoadFonts(TRUETYPE_FONT, fontStream.ReadAllBytes());
+            => LoadFonts(TRUETYPE_FONT, ReadAll(fontStream.AsStream()));
 
         /// <summary>
         /// Every loaded face becomes a PLAIN font at point size 1 with kerning and ligatures off,
@@ -408,7 +407,7 @@ namespace RallaLix.Awt
                 limit - beginIndex);
         }
 
-        public RallaLix.Common.Drawing.Rectangle2D GetStringBounds(
+        public Rectangle2D GetStringBounds(
             string str, FontRenderContext frc)
         {
             var strike = GetScaledGlyphStrike(frc);
@@ -441,12 +440,12 @@ namespace RallaLix.Awt
             // Height uses the unscaled strike, made of the same three values LineMetrics reports
             // as ascent, descent and leading, with the top at minus the ascent.
             var metrics = GetGlyphStrike(frc);
-            return new RallaLix.Common.Drawing.Rectangle2D.Float(0f,
+            return new Rectangle2D.Float(0f,
                 -metrics.LeftOffset(), width,
                 metrics.LeftOffset() + metrics.TopOffset() + metrics.AdvanceWidth());
         }
 
-        public RallaLix.Common.Drawing.Rectangle2D GetStringBounds(
+        public Rectangle2D GetStringBounds(
             char[] chars, int beginIndex, int limit, FontRenderContext frc)
             => GetStringBounds(new string(chars, beginIndex, limit - beginIndex),
                 frc);

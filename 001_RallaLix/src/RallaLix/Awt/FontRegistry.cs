@@ -29,8 +29,8 @@ public static class FontRegistry
         {
             foreach (var f in registeredFonts)
             {
-                Register(f.FamilyName, f);
-                Register(f.FullName, f);
+                Register(f.FamilyName(), f);
+                Register(f.FullName(), f);
             }
         }
     }
@@ -66,7 +66,7 @@ public static class FontRegistry
                 bool italic = (style & Font.ITALIC) != 0;
                 // An exact bold and italic match wins; otherwise the first face registered under
                 // that name is used.
-                return value.FirstOrDefault(c => c.IsBold == bold && c.IsItalic == italic) ?? value[0];
+                return value.FirstOrDefault(c => c.IsBold() == bold && c.IsItalic() == italic) ?? value[0];
             }
         }
 

@@ -1,4 +1,3 @@
-using RallaLix.Common.Drawing;
 using System;
 
 namespace RallaLix.Awt

@@ -1,4 +1,3 @@
-using RallaLix.Common.Drawing;
 
 namespace RallaLix.Awt
 {

@@ -32,7 +32,7 @@ public class GlyphVector
 
 	internal static GlyphVector Create(Font font, FontRenderContext frc, int[] glyphCodes)
 	{
-		GlyphTransform transform = font.a(frc);
+		GlyphTransform transform = font.GetScaledGlyphStrike(frc);
 		// Holds one (x, y) pair per glyph plus a trailing pair for the pen position after the last
 		// glyph, so three glyphs take eight floats.
 		float[] positions = new float[glyphCodes.Length * 2 + 2];
@@ -132,7 +132,7 @@ public class GlyphVector
 
 	public GlyphMetrics GetGlyphMetrics(int glyphIndex)
 	{
-		float advance = font.a(renderContext).GetXOffset(glyphCodes[glyphIndex]);
+		float advance = font.GetScaledGlyphStrike(renderContext).GetXOffset(glyphCodes[glyphIndex]);
 		// Visual bounds come from the outline built at the origin, so they are relative to the
 		// glyph and ignore its stored position.
 		Rectangle2D visualBounds = BuildGlyphPath(glyphIndex, 0f, 0f).GetBounds2D();
@@ -141,7 +141,7 @@ public class GlyphVector
 
 	public Rectangle2D GetLogicalBounds()
 	{
-		GlyphTransform transform = font.A(renderContext);
+		GlyphTransform transform = font.GetGlyphStrike(renderContext);
 		float left = 0f;
 		float top = 0 - transform.LeftOffset();
 		float right = 0f;
@@ -223,13 +223,13 @@ public class GlyphVector
 		{
 			return generalPath;
 		}
-		using SKFont skFont = new SKFont(font.aja.Typeface(), font.A(renderContext).AdvanceScale());
+		using SKFont skFont = new SKFont(font.nativeFont.Typeface(), font.GetGlyphStrike(renderContext).AdvanceScale());
 		using SKPath skPath = skFont.GetGlyphPath((ushort)glyphCode);
 		if (skPath == null)
 		{
 			return generalPath;
 		}
-		state.Hinted = font.A();
+		state.Hinted = font.IsSyntheticItalic();
 		SKPath.RawIterator iterator = skPath.CreateRawIterator();
 		try
 		{

@@ -100,7 +100,7 @@ public static class ImageIO
             }
         }
 
-        return new BufferedImage(bitmap, type, isGray: isGray);
+        return new BufferedImage(bitmap, type, grayscale: isGray);
     }
 
     internal static int? DetectBitDepth(byte[] data)
@@ -266,7 +266,7 @@ public static class ImageIO
         {
             // TIFF bypasses SkiaSharp. The casts here and below throw if im is not a
             // BufferedImage.
-            TiffWriter.Write(output, [(BufferedImage)im!]);
+            TiffWriter.Write(output, [(BufferedImage)im!], false, false, 0);
             return true;
         }
         var skFmt = fmt switch
@@ -350,7 +350,7 @@ public static class ImageIO
         // iterator. At most one reader is returned.
         var bytes = input is ImageInputStream iis ? iis.GetData() : input as byte[];
         var fmt = DetectFormatName(bytes);
-        var list = new List<ImageReader>();
+        var list = new System.Collections.Generic.List<ImageReader>();
         if (fmt != null) list.Add(new ImageReader(fmt));
         return new ArrayList<ImageReader>(list).Iterator();
     }
@@ -358,7 +358,7 @@ public static class ImageIO
     public static Iterator<ImageWriter> GetImageWritersByFormatName(string formatName)
     {
         var fmt = formatName.ToLowerInvariant();
-        var list = new List<ImageWriter>();
+        var list = new System.Collections.Generic.List<ImageWriter>();
         // Only these names yield a writer; anything else gives an empty iterator.
         if (fmt is "png" or "jpeg" or "jpg" or "tiff" or "tif")
             list.Add(new ImageWriter(fmt));
@@ -501,7 +501,7 @@ public class ImageWriteParam
 public class IIOMetadata
 {
     private readonly string nativeFormatName;
-    private readonly List<IIOMetadataNode> roots = new();
+    private readonly System.Collections.Generic.List<IIOMetadataNode> roots = new();
 
     public IIOMetadata(string nativeFormat) => nativeFormatName = nativeFormat;
 
@@ -533,7 +533,7 @@ public class IIOMetadataNode
 {
     private readonly string name;
     private readonly Dictionary<string, string?> attributes = new();
-    private readonly List<IIOMetadataNode> children = new();
+    private readonly System.Collections.Generic.List<IIOMetadataNode> children = new();
 
     public IIOMetadataNode() { }
     public IIOMetadataNode(string nodeName) => name = nodeName;

@@ -1,3 +1,4 @@
+using ja;
 using SkiaSharp;
 
 namespace RallaLix.Awt;
@@ -19,8 +20,8 @@ public class ImageWriter
     {
         var bi = (BufferedImage)image.GetRenderedImage();
         if (format == Messages.hl() || format == Messages.hm())
-        { var (littleEndian, fieldValue) = ReadTiffOptions(streamMetadata, image.GetMetadata()); RallaLix.Imaging.TiffWriter.Write(output!.A(), new[] { bi }, UseCompression(param), littleEndian, fieldValue); }
-        else { var f = format == Messages.hj() ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg; var q = f == SKEncodedImageFormat.Jpeg ? (int)System.Math.Round((param?.GetCompressionQuality() ?? 0.75f) * 100f) : 100; ImageIO.A(bi, f, q, output!.A()); }
+        { var (littleEndian, fieldValue) = ReadTiffOptions(streamMetadata, image.GetMetadata()); RallaLix.Imaging.TiffWriter.Write(output!.GetStream(), new[] { bi }, UseCompression(param), littleEndian, fieldValue); }
+        else { var f = format == Messages.hj() ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg; var q = f == SKEncodedImageFormat.Jpeg ? (int)System.Math.Round((param?.GetCompressionQuality() ?? 0.75f) * 100f) : 100; ImageIO.EncodeImage(bi, f, q, output!.GetStream()); }
     }
     /// <summary>
     /// Compression needs explicit mode and a chosen type; a null param means uncompressed.
@@ -32,11 +33,11 @@ public class ImageWriter
     {
         // Explicit metadata wins over what the last GetDefault call cached; byte order is
         // little-endian only on an exact attribute match, otherwise big-endian.
-        var sm = c ?? streamMetadata; bool littleEndian = sm?.A(Messages.hq())?.GetAttribute(Messages.hR()) == Messages.b(); int fieldValue = 0;
+        var sm = c ?? streamMetadata; bool littleEndian = sm?.FindNode(Messages.hq())?.GetAttribute(Messages.hR()) == Messages.b(); int fieldValue = 0;
         // Reads the numeric field as "n/d" and keeps the integer quotient, so "300/1" gives 300
         // and "7/2" gives 3; a zero denominator or non-numeric parts fall back to parsing the
         // first part alone, and anything unparsable leaves 0.
-        var im = (d ?? imageMetadata)?.A(Messages.hr())?.A(Messages.hS()); if (im != null) { var p = im.GetAttribute(Messages.hR()).Split('/'); if (p.Length == 2 && int.TryParse(p[0], out int n) && int.TryParse(p[1], out int den) && den != 0) fieldValue = n / den; else if (int.TryParse(p[0], out int n2)) fieldValue = n2; }
+        var im = (d ?? imageMetadata)?.FindNode(Messages.hr())?.FindByName(Messages.hS()); if (im != null) { var p = im.GetAttribute(Messages.hR()).Split('/'); if (p.Length == 2 && int.TryParse(p[0], out int n) && int.TryParse(p[1], out int den) && den != 0) fieldValue = n / den; else if (int.TryParse(p[0], out int n2)) fieldValue = n2; }
         return (littleEndian, fieldValue);
     }
     public bool CanWriteSequence() => format == Messages.hl() || format == Messages.hm();
@@ -50,6 +51,6 @@ public class ImageWriter
     /// All pages are encoded in one call at the end; clearing the list makes a further
     /// WriteToSequence fail until PrepareWriteSequence runs again.
     /// </summary>
-    public void EndWriteSequence() { var (littleEndian, fieldValue) = ReadTiffOptions(sequenceStreamMetadata, sequenceImageMetadata); RallaLix.Imaging.TiffWriter.Write(output!.A(), sequenceImages!, UseCompression(sequenceParam), littleEndian, fieldValue); sequenceImages = null; }
+    public void EndWriteSequence() { var (littleEndian, fieldValue) = ReadTiffOptions(sequenceStreamMetadata, sequenceImageMetadata); RallaLix.Imaging.TiffWriter.Write(output!.GetStream(), sequenceImages!, UseCompression(sequenceParam), littleEndian, fieldValue); sequenceImages = null; }
     public void Dispose() { output = null; }
 }

@@ -1,3 +1,4 @@
+using ja;
 namespace RallaLix.Awt {
     using Adapters;
     using System;

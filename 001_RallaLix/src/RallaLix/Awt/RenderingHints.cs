@@ -78,7 +78,7 @@ namespace RallaLix.Awt
         {
             if (init != null)
             {
-                global::CollectionVariance.PutAll(this, init);
+                global::RallaLix.CollectionVariance.PutAll(this, init);
             }
         }
         /// <summary>

@@ -21,8 +21,8 @@ public class Toolkit
         // Only MemoryImageSource producers are supported; any other producer throws an invalid
         // cast here.
         var imageProducer = (MemoryImageSource) producer;
-        var image = new BufferedImage(imageProducer.A, imageProducer.a, 2);
-        image.SetRGB(0, 0, imageProducer.A, imageProducer.a, imageProducer.aom, imageProducer.B, imageProducer.b);
+        var image = new BufferedImage(imageProducer.Width, imageProducer.Height, 2);
+        image.SetRGB(0, 0, imageProducer.Width, imageProducer.Height, imageProducer.Pixels, imageProducer.Offset, imageProducer.ScanSize);
         return image;
     }
 

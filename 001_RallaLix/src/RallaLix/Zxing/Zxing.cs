@@ -23,6 +23,24 @@ namespace RallaLix.Zxing
         public static readonly ErrorCorrectionLevel H = new ErrorCorrectionLevel(global::ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
     }
 
+    /// <summary>
+    /// The hint kinds QRCodeWriter.Encode translates to ZXing's own.
+    /// </summary>
+    public enum EncodeHintType
+    {
+        ERROR_CORRECTION,
+        CHARACTER_SET,
+        MARGIN
+    }
+
+    /// <summary>
+    /// Only QR codes are written.
+    /// </summary>
+    public enum BarcodeFormat
+    {
+        QR_CODE
+    }
+
     public class WriterException : Exception
     {
         public WriterException(string message) : base(message) { }

@@ -4,13 +4,11 @@ using RallaLix.Java.Text;
 using RallaLix.Java.Util;
 
 using JavaString = RallaLix.Java.Lang.JString;
-using static RallaLix.Java.Lang.Primitives;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using RallaLix.Engine;
 using RallaLix.Engine.Cache;
-using RallaLix.Engine.Io;
 
 namespace RallaLix.Engine.Cache;
 

@@ -2,10 +2,8 @@ using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Net;
 using RallaLix.Java.Nio.Charset;
-using static RallaLix.Java.Lang.Primitives;
 using static RallaLix.Java.Lang.JString;
 using RallaLix.Engine;
-using RallaLix.Engine.Io;
 using RallaLix.Engine.Util;
 
 namespace RallaLix.Engine.Cache;

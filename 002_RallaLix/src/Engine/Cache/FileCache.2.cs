@@ -23,7 +23,7 @@ public sealed partial class FileCache : Base
         var fileCache = (FileCache?)owner.Get();
         fileCache?.Log(32, null, baa.bgq.BUq() + JString.ValueOf(key) + baa.bgq.Ba() + JClass.GetSimpleName(JObject.GetType(value)));
       }
-      catch (IOException)
+      catch (System.IO.IOException)
       {
       }
 
@@ -35,7 +35,7 @@ public sealed partial class FileCache : Base
         {
           cachedItem.Cleanup();
         }
-        catch (IOException e)
+        catch (System.IO.IOException e)
         {
         }
 

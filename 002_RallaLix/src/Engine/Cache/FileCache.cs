@@ -48,9 +48,11 @@ namespace RallaLix.Engine.Cache
 
         public static volatile Map<string, SoftReference<object>> cache;
 
+        private static LRUMapExt ete;
+
         protected internal readonly PD4ML pd4ml;
 
-        public ErrorPolicy? errorPolicy;
+        public Constants.ErrorPolicy? errorPolicy;
 
         private Map<string, CachedImage> imageCache;
 
@@ -126,13 +128,13 @@ namespace RallaLix.Engine.Cache
         public LengthFactory lengthFactory = new LengthFactory();
 
         public FileCache(PD4ML pd4ml, string base_, List<string> addedProviderClassNames,
-            Properties runtimeProperties, short debug, ErrorPolicy? policy)
+            Properties runtimeProperties, short debug, Constants.ErrorPolicy? policy)
             : this(pd4ml, base_, addedProviderClassNames, runtimeProperties, 0, debug, policy)
         {
         }
 
         public FileCache(PD4ML pd4ml, string base_, List<string> addedProviderClassNames,
-            Properties runtimeProperties, int threadPoolSize, short debug, ErrorPolicy? policy)
+            Properties runtimeProperties, int threadPoolSize, short debug, Constants.ErrorPolicy? policy)
             : base(debug, BASE_LOGGER)
         {
             this.base_ = base_;
@@ -246,7 +248,7 @@ namespace RallaLix.Engine.Cache
                     flush = true;
                     Log(NOTE, null, "pd4ml.cache.flush : " + JString.ValueOf(flush));
                 }
-                if (!Util.Util.IsVersionOlder15())
+                if (!RallaLix.Engine.Util.Util.IsVersionOlder15())
                 {
                     string s2 = runtimeProperties.GetProperty(Constants.PD4ML_SOCKET_TIMEOUT, "-1");
                     connectionTimeout = JInteger.ParseInt(s2);
@@ -291,7 +293,7 @@ namespace RallaLix.Engine.Cache
                 }
                 else
                 {
-                    Log(WARN, ErrorPolicy.NORMAL, "ResourceProvider Class " + name + " not found");
+                    Log(WARN, Constants.ErrorPolicy.NORMAL, "ResourceProvider Class " + name + " not found");
                 }
             }
             int num = 0;
@@ -317,21 +319,21 @@ namespace RallaLix.Engine.Cache
                     {
                         if (httpResponse != null)
                         {
-                            Log(WARN, ErrorPolicy.NORMAL, "HTTP support has not been compiled");
+                            Log(WARN, Constants.ErrorPolicy.NORMAL, "HTTP support has not been compiled");
                         }
                     }
                     catch (ClassNotFoundException exc)
                     {
                         if (httpResponse != null)
                         {
-                            Log(WARN, ErrorPolicy.NORMAL, "HTTP support has not been compiled");
+                            Log(WARN, Constants.ErrorPolicy.NORMAL, "HTTP support has not been compiled");
                         }
                     }
                 }
             }
             catch (Exception exc)
             {
-                Log(ERROR, ErrorPolicy.NORMAL, "Something is wrong with ResourceProvider(s)");
+                Log(ERROR, Constants.ErrorPolicy.NORMAL, "Something is wrong with ResourceProvider(s)");
                 JThrowable.PrintStackTrace(exc, JSystem.err);
             }
         }
@@ -342,14 +344,14 @@ namespace RallaLix.Engine.Cache
         }
 
         public FileCache(PD4ML pd4ml, string base_, List<string> addedProviderClassNames, string sessionID,
-            Properties runtimeProperties, int threadPoolSize, short debug, ErrorPolicy? policy)
+            Properties runtimeProperties, int threadPoolSize, short debug, Constants.ErrorPolicy? policy)
             : this(pd4ml, base_, addedProviderClassNames, runtimeProperties, threadPoolSize, debug, policy)
         {
             this.sessionID = sessionID;
         }
 
         public FileCache(PD4ML pd4ml, string base_, List<string> addedProviderClassNames, object httpRequest,
-            object httpResponse, Properties runtimeProperties, int threadPoolSize, short debug, ErrorPolicy? policy)
+            object httpResponse, Properties runtimeProperties, int threadPoolSize, short debug, Constants.ErrorPolicy? policy)
             : this(pd4ml, base_, addedProviderClassNames, runtimeProperties, threadPoolSize, debug, policy)
         {
             this.httpRequest = httpRequest;
@@ -365,7 +367,7 @@ namespace RallaLix.Engine.Cache
             }
         }
 
-        public new void Log(short level, ErrorPolicy? trigger, string message)
+        public new void Log(short level, Constants.ErrorPolicy? trigger, string message)
         {
             base.Log(level, errorPolicy, trigger, message);
         }
@@ -483,7 +485,7 @@ namespace RallaLix.Engine.Cache
             {
                 return null;
             }
-            string fullURI = Commons.ReplaceEntities(GetFullURI(base_, uri), false);
+            string fullURI = RallaLix.Engine.Util.Commons.ReplaceEntities(GetFullURI(base_, uri), false);
             if (JString.IndexOf(uri, ';') >= 0)
             {
                 return "Resource " + uri + " forbidden (dangerous ';' character)";
@@ -554,7 +556,7 @@ namespace RallaLix.Engine.Cache
                 string text = LocationRejection(uri);
                 if (text != null)
                 {
-                    Log(NOTE, ErrorPolicy.PEDANTIC, text);
+                    Log(NOTE, Constants.ErrorPolicy.PEDANTIC, text);
                     return null;
                 }
             }
@@ -685,7 +687,7 @@ namespace RallaLix.Engine.Cache
             }
             catch (Exception exception)
             {
-                Log(TRACE, ErrorPolicy.NONE, "base is " + base_ + ", spec = " + uri + " : ");
+                Log(TRACE, Constants.ErrorPolicy.NONE, "base is " + base_ + ", spec = " + uri + " : ");
             }
             return uri;
         }
@@ -781,7 +783,7 @@ namespace RallaLix.Engine.Cache
                 string item = (string)iterator.Next();
                 if (JString.IndexOf(path, item) >= 0)
                 {
-                    Log(TRACE, ErrorPolicy.PEDANTIC, "PHRASE IGNORE : '" + path + "' matches '" + item + "' ignoring CSS.");
+                    Log(TRACE, Constants.ErrorPolicy.PEDANTIC, "PHRASE IGNORE : '" + path + "' matches '" + item + "' ignoring CSS.");
                     return true;
                 }
             }

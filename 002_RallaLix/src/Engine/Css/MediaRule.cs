@@ -41,7 +41,7 @@ public class MediaRule
             // Statements that are neither rule kind are skipped without output.
             if (current is BaseRule)
             {
-                ((SelectorRule) current).Serialize(out_);
+                ((BaseRule) current).Serialize(out_);
                 out_.Println();
             }
             else if (current is MediaRule)

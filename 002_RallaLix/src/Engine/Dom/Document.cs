@@ -1,5 +1,4 @@
 using RallaLix.Engine.Html.Engine.Dom;
-using RallaLix.Java;
 using RallaLix.Java.Lang;
 using HtmlDocument = RallaLix.Engine.Html.Engine.Dom.Document;
 using HtmlElement = RallaLix.Engine.Html.Engine.Dom.Element;
@@ -92,7 +91,7 @@ namespace RallaLix.Engine.Dom
         {
             if (tagName == null || JString.IsEmpty(tagName.Trim()))
             {
-                throw new IllegalArgumentException(StaticIdentities.TagsHaveIIBeenYouWarnedToEat());
+                throw new IllegalArgumentException("Tag name must be non-empty");
             }
             HtmlElement htmlElement = new(tagName.Trim());
             Adopt(htmlElement);
@@ -126,7 +125,7 @@ namespace RallaLix.Engine.Dom
         {
             if (!(parsedDocument is HtmlDocument))
             {
-                throw new IllegalArgumentException(StaticIdentities.YouAwakenedPd4mlFromHerSlumber());
+                throw new IllegalArgumentException("Not a parsed document");
             }
             return new Document((HtmlDocument)parsedDocument);
         }

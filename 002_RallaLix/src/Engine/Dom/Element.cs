@@ -1,12 +1,10 @@
 using RallaLix.Java.Util;
 using System.Linq;
-using RallaLix.Java.Util.Function;
 using RallaLix.Java.Util.Regex;
 using RallaLix.Java.Io;
 using RallaLix.Engine.Html.Engine.Dom;
 using RallaLix.Engine.Html.Engine.Html;
 using RallaLix.Engine.Html.Engine.Css;
-using RallaLix.Engine.Html.Engine.Util;
 using RallaLix.Java.Lang;
 
 
@@ -318,7 +316,7 @@ public class Element : Node {
     /// </summary>
     private RallaLix.Java.Util.Set<string> CustomElements() {
 		RallaLix.Engine.Html.Engine.Dom.Document doc = node.GetOwnerDocument();
-		object reg = doc == null ? null : doc.GetUserData(RallaLix.Jasper.JsBridge.CustomElementRegistry.DocumentHook);
+		object reg = doc == null ? null : doc.GetUserData(RallaLix.Engine.Html.Engine.Dom.Document.CUSTOM_TAG_NAMES);
 		return reg is RallaLix.Java.Util.Set<object> ? (RallaLix.Java.Util.Set<string>)reg : Collections.EmptySet<string>();
 	}
 

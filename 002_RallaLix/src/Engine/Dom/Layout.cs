@@ -92,7 +92,7 @@ public sealed class Layout {
                 }
                 float top = page.GetContentTop();
                 float bottom = page.GetContentBottom();
-                PageSize size = page.GetSize();
+                var size = page.GetSize();
                 for (Iterator<Rectangle2D.Float> it = rects.Iterator(); it.HasNext(); ) {
                     Rectangle2D.Float r = it.Next();
                     if (r.width <= 0 && r.height <= 0) {
@@ -159,7 +159,7 @@ public sealed class Layout {
     /// </summary>
     public Element ElementAt(int page, float x, float y) {
         Page p = pageDocument.GetPage(PageIndex(page));
-        PageSize size = p.GetSize();
+        var size = p.GetSize();
         float cx = x / pointsPerPixel - size.GetMarginLeft();
         float cy = y / pointsPerPixel - size.GetMarginTop();
         if (cx < 0 || cy < 0 || cy > p.GetContentBottom() - p.GetContentTop()) {

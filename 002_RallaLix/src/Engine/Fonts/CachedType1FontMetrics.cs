@@ -40,7 +40,7 @@ namespace RallaLix.Engine.Fonts
         /// <param name="fontObj">the underlying font object (maybe <code>null</code>)</param>
         /// <param name="fontCache">the cache object</param>
         protected internal CachedType1FontMetrics(string fontFace, int style, float size, CachedItem fontObj, FontCache fontCache)
-            : base(fontCache.fileCache.GetLogLevel(), FileCache.LOG_FONTS)
+            : base(fontFace, style, size, fontObj, fontCache)
         {
             // The IN_SPACE and IN_HYPHEN strings are removed from the face name before it is
             // stored.
@@ -404,7 +404,7 @@ namespace RallaLix.Engine.Fonts
                 {
                     // Chars above 255 are mapped back into the 0..255 width table. Those that do
                     // not map get 0.6 em.
-                    ch = Commons.FromUnicode(ch);
+                    ch = RallaLix.Engine.Util.Commons.FromUnicode(ch);
                     if (ch >= 0 && ch <= 255)
                     {
                         width += widths[ch];

@@ -31,6 +31,8 @@ public sealed class FontCache : Base {
 	public const string FONT_DIR_LOCATION_KEY = "font.dir.location";
 	public const string FONT_COVERAGE_KEY = "font.coverage";
 	public const string FONT_COVERAGE_PREFIX = "font.coverage.";
+	/// <summary>The MIME type of TrueType font resources.</summary>
+	public const string ttfMime = "font/ttf";
 	private static Method CreateFontsMethod() {
 		try {
 			return JClass.GetMethod(typeof(Font), Strings.aox(), new System.Type[] { typeof(File) });
@@ -132,13 +134,13 @@ public sealed class FontCache : Base {
 					// A path with the listed prefix that names no property file is retried with
 					// the property-file suffix appended.
 					if (item == null && JString.StartsWith(p, Strings.bs()) && !JString.EndsWith(p, Strings.bu())) {
-						Log(128, ErrorPolicy.STRICT, Strings.BMe() + p + Strings.dB());
+						Log(128, Constants.ErrorPolicy.STRICT, Strings.BMe() + p + Strings.dB());
 						p += Strings.BMF();
 						item = fileCache.GetFontItem(p);
 					}
 					if (item == null || !item.Exists(fileCache) || (item.LocalFile() != null && !item.LocalFile().CanRead())) {
 						if (JString.Equals(Strings.BMf(), p)) {
-							Log(128, ErrorPolicy.NONE, Strings.BMG() + p + Strings.dB());
+							Log(128, Constants.ErrorPolicy.NONE, Strings.BMG() + p + Strings.dB());
 						}
 						// A missing or unreadable path is still used when it is a directory, so
 						// that its index can be generated below.
@@ -169,14 +171,14 @@ public sealed class FontCache : Base {
 						// is enabled. freeRam is forced on during the scan so that scanned fonts
 						// are not held in memory. Without enrichment, the path is skipped.
 						if (enrichmentEnabled) {
-							Log(128, ErrorPolicy.STRICT, Strings.BMH() + paths[i] + Strings.BMh());
+							Log(128, Constants.ErrorPolicy.STRICT, Strings.BMH() + paths[i] + Strings.BMh());
 							bool saveRam = fileCache.freeRam;
 							fileCache.freeRam = true;
 							props = ScanFontDirectory(font, null);
 							fileCache.freeRam = saveRam;
 						}
 						else {
-							Log(2, ErrorPolicy.NORMAL, Strings.BMH() + paths[i]);
+							Log(2, Constants.ErrorPolicy.NORMAL, Strings.BMH() + paths[i]);
 							continue;
 						}
 					}
@@ -189,11 +191,11 @@ public sealed class FontCache : Base {
 							propertiesFile.Load(new ByteArrayInputStream(fontCfgData));
 						}
 						catch (System.IO.IOException) {
-							Log(2, ErrorPolicy.NORMAL, p + Strings.BMI());
+							Log(2, Constants.ErrorPolicy.NORMAL, p + Strings.BMI());
 							continue;
 						}
 						catch (System.NullReferenceException) {
-							Log(2, ErrorPolicy.NORMAL, p + Strings.BMi());
+							Log(2, Constants.ErrorPolicy.NORMAL, p + Strings.BMi());
 							continue;
 						}
 						// The directory entry in the file redirects relative font names to another
@@ -270,7 +272,7 @@ public sealed class FontCache : Base {
 			}
 		}
 	}
-	public void Log(short level, ErrorPolicy? trigger, string message) {
+	public void Log(short level, Constants.ErrorPolicy? trigger, string message) {
 		Log(level, fileCache.errorPolicy, trigger, message);
 	}
 	public void ClearCache() {
@@ -459,7 +461,7 @@ public sealed class FontCache : Base {
 		string absoluteFileName = NormalizePath(uri);
 		CachedItem ttfItem = fileCache.GetItem(absoluteFileName);
 		if (ttfItem == null || ttfItem.NotFound(fileCache)) {
-			Log(16, ErrorPolicy.NORMAL, Strings.BMQ() + uri);
+			Log(16, Constants.ErrorPolicy.NORMAL, Strings.BMQ() + uri);
 			return false;
 		}
 		// The font is parsed once from a local copy before registration. A file that fails to
@@ -469,7 +471,7 @@ public sealed class FontCache : Base {
 			new TrueType(this, ttfItem.LocalFile().ToString());
 		}
 		catch (System.Exception any) {
-			Log(16, ErrorPolicy.NORMAL, Strings.BMq() + uri + Strings.A() + JThrowable.GetMessage(any));
+			Log(16, Constants.ErrorPolicy.NORMAL, Strings.BMq() + uri + Strings.A() + JThrowable.GetMessage(any));
 			return false;
 		}
 		CachedItem existing = fontItems.Get(key);
@@ -481,7 +483,7 @@ public sealed class FontCache : Base {
 				Log(128, null, Strings.BMR() + key + Strings.BMl() + absoluteFileName);
 			}
 			else {
-				Log(16, ErrorPolicy.NORMAL, Strings.BMr() + key + Strings.BMl() + absoluteFileName);
+				Log(16, Constants.ErrorPolicy.NORMAL, Strings.BMr() + key + Strings.BMl() + absoluteFileName);
 				return false;
 			}
 		}
@@ -1168,12 +1170,12 @@ public sealed class FontCache : Base {
 			metrics = null;
 			skipped.Add(fontFace);
 		}
-		if (metrics == null && fileCache.errorPolicy == ErrorPolicy.STRICT && fontFaces.Length > 0) {
+		if (metrics == null && fileCache.errorPolicy == Constants.ErrorPolicy.STRICT && fontFaces.Length > 0) {
 			StringBuilder sb = new StringBuilder(fontFaces[0]);
 			for (int i = 1; i < fontFaces.Length; i++) {
 				sb.Append(Strings.Ba()).Append(fontFaces[i]);
 			}
-			Log(128, ErrorPolicy.STRICT, Strings.Dq() + sb + Strings.DR());
+			Log(128, Constants.ErrorPolicy.STRICT, Strings.Dq() + sb + Strings.DR());
 		}
 		// with emulated styles:
 		if (metrics == null) {
@@ -2385,7 +2387,7 @@ public sealed class FontCache : Base {
 	public static void GenerateFontPropertiesFile(string fontDirPath, BufferedOutputStream bos, bool addFontDirReference, string filter, short logLevel, bool coverageIndex) {
 		// A throwaway cache with relaxed error policy is used, so that unreadable fonts are logged
 		// and skipped during indexing.
-		FontCache feaux = new FontCache(new FileCache(null, Strings.aop(), null, new Properties(), logLevel, ErrorPolicy.RELAXED));
+		FontCache feaux = new FontCache(new FileCache(null, Strings.aop(), null, new Properties(), logLevel, Constants.ErrorPolicy.RELAXED));
 		Properties fontDirFiles = feaux.ScanFontDirectory(fontDirPath, filter);
 		if(coverageIndex) {
 			feaux.AddCoverageIndex(fontDirFiles, fontDirPath);

@@ -12,6 +12,7 @@ using RallaLix.Java.Net;
 using InputStream = RallaLix.Java.Io.InputStream;
 using OutputStream = RallaLix.Java.Io.OutputStream;
 using URL = RallaLix.Java.Net.URL;
+using PageTree = RallaLix.Engine.Pdf.Cos.Util.PageTree;
 
 namespace RallaLix.Engine.Pdf
 {
@@ -65,6 +66,11 @@ namespace RallaLix.Engine.Pdf
         protected internal bool underlayFlag;
         
         protected internal bool newDocument;
+
+        /// <summary>
+        /// The parsed document; loaded on first use by ReadIfNeeded.
+        /// </summary>
+        protected internal COSDocument cosDoc;
 
         /// <summary>
         /// Whether the document has already been merged into or overlaid onto another document.

@@ -196,7 +196,7 @@ namespace RallaLix.Engine.Plugins
                 g.SetClip((int)x, (int)y, (int)width, (int)height);
                 g.Translate((int)x, (int)y);
                 SVGParser.Render(
-                    Commons.ReplaceEntities(GetInnerCode(), true),
+                    RallaLix.Engine.Util.Commons.ReplaceEntities(GetInnerCode(), true),
                     0, 0, width, height,
                     (int)containerWidth, (int)containerHeight,
                     g, CreateSvgParser());

@@ -5,6 +5,9 @@ namespace RallaLix.Engine.Util;
 
 public partial class LRUMap : SequencedHashMap
 {
+	/// <summary>The maximum number of entries.</summary>
+	protected internal int A;
+
 	public LRUMap()
 		: this(100)
 	{

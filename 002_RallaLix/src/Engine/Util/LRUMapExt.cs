@@ -6,6 +6,10 @@ namespace RallaLix.Engine.Util;
 /// </summary>
 public class LRUMapExt : LRUMap
 {
+    protected internal long maxVolume;
+
+    protected internal long currentVolume;
+
     /// <summary>
     /// Constructs LRUMap with default size and no memory limit.
     /// </summary>

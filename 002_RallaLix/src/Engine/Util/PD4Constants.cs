@@ -243,5 +243,8 @@ Use PD4ML.ENCRYPTION_ALLOW_PRINTING instead")]
 		public const string TIFF = "tiff";
 
 		public const string TIFF_COMPRESSED = "tiffcomp";
+
+		/// <summary>Log message prefix for an image that cannot be read, followed by its address.</summary>
+		public const string MSG_IMAGE_PARSING_FAIL = "Image parsing failed: ";
 	}
 }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;

@@ -15,6 +15,31 @@ public static class UCharacter
         public const int CLOSE = 2;
     }
 
+    /// <summary>ICU <c>UCharacterDirection</c> values: the bidi classes GetDirection returns.</summary>
+    public const int LEFT_TO_RIGHT = 0;
+    public const int RIGHT_TO_LEFT = 1;
+    public const int EUROPEAN_NUMBER = 2;
+    public const int EUROPEAN_NUMBER_SEPARATOR = 3;
+    public const int EUROPEAN_NUMBER_TERMINATOR = 4;
+    public const int ARABIC_NUMBER = 5;
+    public const int COMMON_NUMBER_SEPARATOR = 6;
+    public const int BLOCK_SEPARATOR = 7;
+    public const int SEGMENT_SEPARATOR = 8;
+    public const int WHITE_SPACE_NEUTRAL = 9;
+    public const int OTHER_NEUTRAL = 10;
+    public const int LEFT_TO_RIGHT_EMBEDDING = 11;
+    public const int LEFT_TO_RIGHT_OVERRIDE = 12;
+    public const int RIGHT_TO_LEFT_ARABIC = 13;
+    public const int RIGHT_TO_LEFT_EMBEDDING = 14;
+    public const int RIGHT_TO_LEFT_OVERRIDE = 15;
+    public const int POP_DIRECTIONAL_FORMAT = 16;
+    public const int DIR_NON_SPACING_MARK = 17;
+    public const int BOUNDARY_NEUTRAL = 18;
+    public const int FIRST_STRONG_ISOLATE = 19;
+    public const int LEFT_TO_RIGHT_ISOLATE = 20;
+    public const int RIGHT_TO_LEFT_ISOLATE = 21;
+    public const int POP_DIRECTIONAL_ISOLATE = 22;
+
     /// <summary><c>Character.DIRECTIONALITY_LEFT_TO_RIGHT</c> ordinal.</summary>
     public const sbyte DIRECTIONALITY_LEFT_TO_RIGHT = 0;
 

@@ -5,6 +5,7 @@ using RallaLix.Java.Crypto.Spec;
 using RallaLix.Java.Security;
 using RallaLix.Java.Security.Spec;
 using AlgorithmParameters = RallaLix.Java.Security.AlgorithmParameters;
+using ja;
 
 // ReSharper disable InconsistentNaming
 

@@ -46,7 +46,7 @@ public class CipherInputStream(InputStream input, Cipher cipher) : InputStream
             return -1;
         }
         // Returns fewer than len bytes when fewer remain.
-        var length = Math.Min(len, data.Length - index);
+        var length = System.Math.Min(len, data.Length - index);
         Array.Copy(data, index, b, off, length);
         index += length;
         return length;

@@ -45,7 +45,7 @@ public sealed class KeyGenerator
     /// </summary>
     public SecretKey GenerateKey()
     {
-        var key = RandomNumberGenerator.GetBytes(Math.Max(1, keysize / 8));
+        var key = RandomNumberGenerator.GetBytes(System.Math.Max(1, keysize / 8));
         return new SecretKeySpec((sbyte[])(object)key, algorithm);
     }
 }

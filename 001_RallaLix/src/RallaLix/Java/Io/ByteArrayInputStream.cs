@@ -17,7 +17,7 @@ namespace RallaLix.Java.Io
       this.pos = offset;
       // The end is clamped to the array length, so an oversized length reads only to the end of
       // buf.
-      this.count = Math.Min(offset + length, buf.Length);
+      this.count = System.Math.Min(offset + length, buf.Length);
       this.mark = offset;
     }
 
@@ -42,7 +42,7 @@ namespace RallaLix.Java.Io
     public override long Skip(long n)
     {
       // Clamped to the bytes remaining and to at least 0, so a negative n skips nothing.
-      long k = Math.Max(0, Math.Min(count - pos, n));
+      long k = System.Math.Max(0, System.Math.Min(count - pos, n));
       pos += (int) k;
       return k;
     }

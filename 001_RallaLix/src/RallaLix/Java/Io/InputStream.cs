@@ -39,10 +39,10 @@ namespace RallaLix.Java.Io
       long remaining = n;
       // The buffer is between 1 and 2048 bytes, so a zero or negative n still allocates. For
       // example, n = 5000 skips in reads of 2048, 2048 and 904.
-      var skipBuffer = new sbyte[(int)Math.Min(2048L, Math.Max(1L, n))];
+      var skipBuffer = new sbyte[(int)System.Math.Min(2048L, System.Math.Max(1L, n))];
       while (remaining > 0)
       {
-        int readCount = Read(skipBuffer, 0, (int)Math.Min(skipBuffer.Length, remaining));
+        int readCount = Read(skipBuffer, 0, (int)System.Math.Min(skipBuffer.Length, remaining));
         if (readCount < 0)
           break;
         remaining -= readCount;
@@ -135,7 +135,7 @@ namespace RallaLix.Java.Io
     /// streams report 0.
     /// </summary>
     public override int Available()
-      => s.CanSeek ? (int) Math.Min(int.MaxValue, s.Length - s.Position) : 0;
+      => s.CanSeek ? (int) System.Math.Min(int.MaxValue, s.Length - s.Position) : 0;
 
     public override void Close() => s.Dispose();
 

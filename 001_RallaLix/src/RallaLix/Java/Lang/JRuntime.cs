@@ -20,7 +20,7 @@ public sealed class JRuntime
     /// memory.
     /// </summary>
     public long FreeMemory() =>
-        Math.Max(0, GC.GetGCMemoryInfo().TotalAvailableMemoryBytes - GC.GetTotalMemory(false));
+        System.Math.Max(0, GC.GetGCMemoryInfo().TotalAvailableMemoryBytes - GC.GetTotalMemory(false));
 
     public long MaxMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
 

@@ -7,8 +7,8 @@ namespace RallaLix.Java.Lang;
 /// </summary>
 public static class JStrictMath
 {
-    public static double Sqrt(double a) => Math.Sqrt(a);
-    public static double Pow(double a, double b) => Math.Pow(a, b);
-    public static double Floor(double a) => Math.Floor(a);
-    public static double Ceil(double a) => Math.Ceiling(a);
+    public static double Sqrt(double a) => System.Math.Sqrt(a);
+    public static double Pow(double a, double b) => System.Math.Pow(a, b);
+    public static double Floor(double a) => System.Math.Floor(a);
+    public static double Ceil(double a) => System.Math.Ceiling(a);
 }

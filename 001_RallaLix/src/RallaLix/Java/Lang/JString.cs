@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using ja;
 using Adapters;
 using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Util;
@@ -98,6 +99,10 @@ public static class JString
 
     public static readonly Comparator<string> CASE_INSENSITIVE_ORDER = new CaseInsensitiveComparer();
 
+    /// <summary>The empty string, under both names callers use.</summary>
+    public const string Empty = "";
+    public const string EmptyString = Empty;
+
     /// <summary>
     /// Java's hash: h = 31*h + c over UTF-16 units. Overflow must wrap, as it does in C#'s default
     /// unchecked context. "ab" gives 31*97 + 98 = 3105, and an empty string gives 0.
@@ -126,7 +131,7 @@ public static class JString
     /// </summary>
     public static int CompareTo(string s, string other)
     {
-        var n = Math.Min(s.Length, other.Length);
+        var n = System.Math.Min(s.Length, other.Length);
         for (var i = 0; i < n; i++)
         {
             if (s[i] != other[i])
@@ -144,7 +149,7 @@ public static class JString
     /// </summary>
     public static int CompareToIgnoreCase(string s, string other)
     {
-        var n = Math.Min(s.Length, other.Length);
+        var n = System.Math.Min(s.Length, other.Length);
         for (var i = 0; i < n; i++)
         {
             var c1 = s[i];
@@ -210,7 +215,7 @@ public static class JString
     {
         // A negative fromIndex is treated as 0, and a fromIndex at or past the end gives -1 where
         // .NET would throw past the end.
-        return fromIndex < s.Length ? s.IndexOf(ch, Math.Max(0, fromIndex)) : -1;
+        return fromIndex < s.Length ? s.IndexOf(ch, System.Math.Max(0, fromIndex)) : -1;
     }
 
     public static int IndexOf(string s, int ch) => IndexOf(s, ch, 0);
@@ -230,7 +235,7 @@ public static class JString
     /// </summary>
     public static int IndexOf(string s, string str, int fromIndex)
     {
-        fromIndex = Math.Max(0, fromIndex);
+        fromIndex = System.Math.Max(0, fromIndex);
 
         return fromIndex > s.Length
             ? str.Length == 0 ? s.Length : -1
@@ -247,7 +252,7 @@ public static class JString
         }
 
         // Clamped to the last index because .NET throws for a start past the end.
-        return s.Length == 0 ? -1 : s.LastIndexOf(ch, Math.Min(fromIndex, s.Length - 1));
+        return s.Length == 0 ? -1 : s.LastIndexOf(ch, System.Math.Min(fromIndex, s.Length - 1));
     }
 
     public static int LastIndexOf(string s, int ch) => ch >= 65536
@@ -400,7 +405,7 @@ public static class JString
 
     private static int[] ToCodePoints(string c)
     {
-        var ret = new List<int>(c.Length);
+        var ret = new System.Collections.Generic.List<int>(c.Length);
         for (var i = 0; i < c.Length; i++)
         {
             var cp = CodePointAt(c, i);

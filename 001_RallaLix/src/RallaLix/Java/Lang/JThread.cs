@@ -8,6 +8,6 @@ public static class JThread
     /// <summary>
     /// Thread.Sleep takes an int, so longer waits are clamped to int.MaxValue milliseconds.
     /// </summary>
-    public static void Sleep(long millis) => Thread.Sleep((int)Math.Min(int.MaxValue, millis));
+    public static void Sleep(long millis) => Thread.Sleep((int)System.Math.Min(int.MaxValue, millis));
     public static bool Interrupted() => false;
 }

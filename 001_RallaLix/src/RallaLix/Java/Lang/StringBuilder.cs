@@ -1,3 +1,5 @@
+using ja;
+
 namespace RallaLix.Java.Lang;
 
 /// <summary>Java-compatible <c>StringBuilder</c> wrapper around <see cref="System.Text.StringBuilder" />.</summary>

@@ -6,6 +6,7 @@ using RallaLix.Java.Security.Cert;
 using RallaLix.Java.Util;
 using System.Formats.Asn1;
 using CertificateNs = RallaLix.Java.Security.Cert.Certificate;
+using ja;
 
 namespace RallaLix.Java.Security;
 
@@ -89,7 +90,7 @@ public sealed class KeyStore
             // the caller passes a fresh ToArray result.
             Pkcs12Info info = Pkcs12Info.Decode(data, out _, skipCopy: true);
             // (thumbprint, alias?, keyIdHex?) for each cert bag
-            List<(string Thumbprint, string? Alias, string? KeyId)> certsWithMeta = new();
+            System.Collections.Generic.List<(string Thumbprint, string? Alias, string? KeyId)> certsWithMeta = new();
             // alias per keyId for key bags
             Dictionary<string, string> keyBagAliases = new();
 

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using ja;
 
 namespace RallaLix.Java.Security;
 
@@ -105,7 +106,7 @@ public sealed class MessageDigest
     public int Digest(sbyte[] buf, int offset, int len)
     {
         var a = Digest();
-        Array.Copy(a, 0, buf, offset, Math.Min(len, a.Length));
+        Array.Copy(a, 0, buf, offset, System.Math.Min(len, a.Length));
         return a.Length;
     }
 

@@ -1,3 +1,4 @@
+using ja;
 namespace RallaLix.Java.Security;
 
 public class Provider

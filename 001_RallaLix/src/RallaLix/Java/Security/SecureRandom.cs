@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
+using ja;
 
 namespace RallaLix.Java.Security;
 

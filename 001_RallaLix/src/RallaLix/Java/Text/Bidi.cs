@@ -2,6 +2,7 @@ using RallaLix.Icu.Lang;
 using RallaLix.Icu.Text;
 using RallaLix.Java.Lang;
 using ICU_Bidi = RallaLix.Icu.Text.Bidi;
+using ja;
 
 namespace RallaLix.Java.Text;
 

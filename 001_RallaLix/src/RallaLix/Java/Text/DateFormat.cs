@@ -25,7 +25,7 @@ public abstract class DateFormat : Format
         // IllegalArgumentException rather than NullReferenceException.
         if (obj is not global::RallaLix.Java.Util.Date date)
         {
-            throw new global::RallaLix.Java.Lang.IllegalArgumentException(global::Messages.Ip());
+            throw new global::RallaLix.Java.Lang.IllegalArgumentException(global::ja.Messages.Ip());
         }
         return Format(date);
     }

@@ -61,7 +61,7 @@ public class DecimalFormat : Format
         // before either index is used.
         if (firstPlaceholder < 0)
         {
-            throw new global::RallaLix.Java.Lang.IllegalArgumentException("No format placeholders in: " + pattern + global::Messages.M());
+            throw new global::RallaLix.Java.Lang.IllegalArgumentException("No format placeholders in: " + pattern + global::ja.Messages.M());
         }
         positivePrefix = Quote(positive.Substring(0, firstPlaceholder));
         positiveSuffix = Quote(positive.Substring(lastPlaceholder, positive.Length - lastPlaceholder));
@@ -438,6 +438,6 @@ public class DecimalFormat : Format
                 : d;
         }
         // The error offset is always 0.
-        throw new global::RallaLix.Java.Text.ParseException("Unparseable number: " + text + global::Messages.M(), 0);
+        throw new global::RallaLix.Java.Text.ParseException("Unparseable number: " + text + global::ja.Messages.M(), 0);
     }
 }

@@ -265,6 +265,6 @@ public class SimpleDateFormat : DateFormat
         {
             return new global::RallaLix.Java.Util.Date(dto.ToUnixTimeMilliseconds());
         }
-        throw new ParseException("Unparseable date: " + source + global::Messages.M(), 0);
+        throw new ParseException("Unparseable date: " + source + global::ja.Messages.M(), 0);
     }
 }

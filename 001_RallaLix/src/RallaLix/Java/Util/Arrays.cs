@@ -83,6 +83,16 @@ namespace RallaLix.Java.Util
             Sort(a, 0, a.Length, c);
         }
 
+        /// <summary>
+        /// Stable, as Java's object sort is: OrderBy keeps elements that compare equal in their
+        /// order. A null comparator sorts by natural order.
+        /// </summary>
+        public static void Sort<T>(T[] a, int fromIndex, int toIndex, Comparator<T>? c)
+        {
+            var sorted = a.Skip(fromIndex).Take(toIndex - fromIndex).OrderBy(x => x, new ComparatorAdapter<T>(c)).ToArray();
+            System.Array.Copy(sorted, 0, a, fromIndex, sorted.Length);
+        }
+
         public static void Fill<T>(T[] a, T val)
         {
             System.Array.Fill(a, val);
@@ -97,7 +107,7 @@ namespace RallaLix.Java.Util
         {
             var copy = new T[newLength];
             // Slots beyond the original length keep default(T); a shorter newLength truncates.
-            System.Array.Copy(original, copy, Math.Min(original.Length, newLength));
+            System.Array.Copy(original, copy, System.Math.Min(original.Length, newLength));
             return copy;
         }
 
@@ -109,7 +119,7 @@ namespace RallaLix.Java.Util
             var copy = new T[to - from];
             // When to passes the end of the original, the copy is limited to what exists and the
             // tail stays default(T).
-            System.Array.Copy(original, from, copy, 0, Math.Min(original.Length - from, to - from));
+            System.Array.Copy(original, from, copy, 0, System.Math.Min(original.Length - from, to - from));
             return copy;
         }
 

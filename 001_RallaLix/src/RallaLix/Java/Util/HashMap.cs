@@ -76,7 +76,7 @@ public class HashMap<K, V> : Map<K, V>, IEnumerable<Map.Entry<K, V>>, System.Col
         {
             // Threshold temporarily stores the table size rounded up to a power of two, e.g. 10
             // becomes 16 and 0 becomes 1.
-            threshold = TableSizeFor(Math.Min(initialCapacity, MaximumCapacity));
+            threshold = TableSizeFor(System.Math.Min(initialCapacity, MaximumCapacity));
         }
     }
 
@@ -630,7 +630,7 @@ public class HashMap<K, V> : Map<K, V>, IEnumerable<Map.Entry<K, V>>, System.Col
     {
         // The entries are copied into a list first, so a foreach over the map does not see later
         // changes and does not throw on them.
-        return new List<Map.Entry<K, V>>(NodeSequence().Cast<Map.Entry<K, V>>()).GetEnumerator();
+        return new System.Collections.Generic.List<Map.Entry<K, V>>(NodeSequence().Cast<Map.Entry<K, V>>()).GetEnumerator();
     }
 
     /// <summary>
@@ -777,7 +777,7 @@ public class HashMap<K, V> : Map<K, V>, IEnumerable<Map.Entry<K, V>>, System.Col
     {
         private readonly HashMap<K, V> map;
         private readonly Func<HashMap<K, V>.HashMapNode, B> selector;
-        private readonly List<HashMap<K, V>.HashMapNode> nodes;
+        private readonly System.Collections.Generic.List<HashMap<K, V>.HashMapNode> nodes;
         private int index;
         private HashMap<K, V>.HashMapNode? current;
         private int expectedModCount;

@@ -55,7 +55,7 @@ public class HashSet<E> : AbstractCollection<E>, Set<E>, ICloneable
         var list = c.ToList();
         // The table is sized so all elements fit without resizing, never below 16, e.g. 100
         // elements gives 134, rounded to 256 slots.
-        backingMap = new HashMap<E, object>(Math.Max((int)(list.Count / 0.75f) + 1, 16));
+        backingMap = new HashMap<E, object>(System.Math.Max((int)(list.Count / 0.75f) + 1, 16));
         foreach (var e in list)
         {
             Add(e);

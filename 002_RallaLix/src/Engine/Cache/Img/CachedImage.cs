@@ -18,7 +18,7 @@ namespace RallaLix.Engine.Cache.Img {
 /// writer.
 /// </summary>
 public sealed class CachedImage : Base {
-    public CachedImage(FileCache cache, CachedItem item) : base(cache.GetLogLevel(), System.Console.Out) {
+    public CachedImage(FileCache cache, CachedItem item) : base(cache.GetLogLevel()) {
         presetWidth = -1;
         presetHeight = -1;
         this.cache = cache;
@@ -734,6 +734,10 @@ public sealed class CachedImage : Base {
     public bool grayscale;
 
     public string colorspace;
+
+    private const string deviceGray = StringConstants.ColorSpace_DeviceGray;
+
+    private const string deviceRGB = StringConstants.ColorSpace_DeviceRGB;
 
     public enum ImageType {
         PNGE,

@@ -19,6 +19,38 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public const int DEFAULT_FONT_SIZE = 16;
 
+	  // Property names and keywords read through Style by the elements and the target renderers.
+	  public const string FONT_FAMILY = CssConstants.FONT_FAMILY;
+	  public const string FONT_STYLE = CssConstants.FONT_STYLE;
+	  public const string FONT_WEIGHT = CssConstants.FONT_WEIGHT;
+	  public const string POSITION = CssConstants.POSITION;
+	  public const string WIDTH = CssConstants.WIDTH;
+	  public const string LEFT = CssConstants.LEFT;
+	  public const string TOP = CssConstants.TOP;
+	  public const string RIGHT = CssConstants.RIGHT;
+	  public const string BOTTOM = CssConstants.BOTTOM;
+	  public const string PAGE_BREAK_BEFORE = CssConstants.PAGE_BREAK_BEFORE;
+	  public const string PAGE_BREAK_AFTER = CssConstants.PAGE_BREAK_AFTER;
+	  public const string NORMAL = CssConstants.NORMAL;
+	  public const string ITALIC = CssConstants.ITALIC;
+	  public const string OBLIQUE = CssConstants.OBLIQUE;
+	  public const string BREAK_WORD = CssConstants.BREAK_WORD;
+	  public const string BREAK_ALL = CssConstants.BREAK_ALL;
+	  public const string KEEP_ALL = CssConstants.KEEP_ALL;
+	  public const string CAPITALIZE = "capitalize";
+	  public const string UPPERCASE = "uppercase";
+	  public const string SMALLCAPS = CssConstants.SMALL_CAPS;
+	  // Watermark attributes.
+	  public const string A_CSS_CLASS = CssConstants.CLASS;
+	  public const string STYLE_LEFT = CssConstants.LEFT;
+	  public const string STYLE_TOP = CssConstants.TOP;
+	  public const string A_ROTATION = CssConstants.ANGLE;
+	  public const string STYLE_MARGIN = CssConstants.MARGIN;
+	  public const string STYLE_OPACITY = CssConstants.OPACITY;
+	  public const string A_LAYER = "layer";
+	  public const string V_LAYER_BACK = "back";
+	  public const string V_LAYER_FRONT = "front";
+
 	  /// <summary>
 	  /// Shared across all instances and threads; every mutation of any style bumps it, so callers
 	  /// can compare two readings to tell whether any style changed in between.
@@ -1010,6 +1042,78 @@ namespace RallaLix.Engine.Html.Doc
 		return defaultValue;
 	  }
 
+	  // Callers also name keys by their CSSName; these forms look them up by its text.
+
+	  public virtual object GetAttributeObject(CSSName key)
+	  {
+		return GetAttributeObject(key.ToString());
+	  }
+
+	  public virtual CSSValue GetAttribute(CSSName key)
+	  {
+		return GetAttribute(key.ToString());
+	  }
+
+	  public virtual CSSName GetOwnAttribute(CSSName key)
+	  {
+		return GetOwnAttribute(key.ToString());
+	  }
+
+	  public virtual string GetOwnAttributeValue(CSSName key, string defaultValue)
+	  {
+		return GetOwnAttributeValue(key.ToString(), defaultValue);
+	  }
+
+	  public virtual string GetAttributeValue(CSSName key, string defaultValue)
+	  {
+		return GetAttributeValue(key.ToString(), defaultValue);
+	  }
+
+	  public virtual string[] GetAttributeValues(CSSName key)
+	  {
+		return GetAttributeValues(key.ToString());
+	  }
+
+	  public virtual Length GetLengthAttributeValue(CSSName key)
+	  {
+		return GetLengthAttributeValue(key.ToString());
+	  }
+
+	  public virtual Color GetColorAttributeValue(CSSName key, Color defaultColor)
+	  {
+		return GetColorAttributeValue(key.ToString(), defaultColor);
+	  }
+
+	  public virtual Color GetColorAttributeValue(CSSName key, Color defaultColor, bool askParent)
+	  {
+		return GetColorAttributeValue(key.ToString(), defaultColor, askParent);
+	  }
+
+	  public virtual Color GetOwnColorAttributeValue(CSSName key, Color defaultColor)
+	  {
+		return GetOwnColorAttributeValue(key.ToString(), defaultColor);
+	  }
+
+	  public virtual int GetIntAttributeValue(CSSName key, int defaultValue)
+	  {
+		return GetIntAttributeValue(key.ToString(), defaultValue);
+	  }
+
+	  public virtual float GetFloatAttributeValue(CSSName key, float defaultValue)
+	  {
+		return GetFloatAttributeValue(key.ToString(), defaultValue);
+	  }
+
+	  public virtual void Set(CSSName key, Length value)
+	  {
+		Set(key.ToString(), value);
+	  }
+
+	  public virtual void Unset(CSSName key)
+	  {
+		Unset(key.ToString());
+	  }
+
 	  public virtual TextAlign? TextAlign_()
 	  {
 		object v = Get(PropKeys.TEXT_ALIGN_KEY);
@@ -1210,7 +1314,7 @@ namespace RallaLix.Engine.Html.Doc
 		}
 		// Only the vertical-lr, vertical-rl and tb-rl writing modes count, compared
 		// case-insensitively.
-		if (JString.EqualsIgnoreCase(CSSWritingMode.VERTICAL_LR_VALUE, str) || JString.EqualsIgnoreCase(CSSWritingMode.VERTICAL_RL_VALUE, str) || JString.EqualsIgnoreCase(CSSWritingMode.TB_RL_VALUE, str))
+		if (JString.EqualsIgnoreCase(CSSName.VERTICAL_LR.ToString(), str) || JString.EqualsIgnoreCase(CSSName.VERTICAL_RL.ToString(), str) || JString.EqualsIgnoreCase("tb-rl", str))
 		{
 		  return true;
 		}
@@ -1239,7 +1343,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual string WordBreak()
 	  {
-		object v = Get( CSSText.WORD_BREAK );
+		object v = Get(CssConstants.WORD_BREAK);
 		// unset stops inheritance and gives null, unlike a missing value which asks the parent.
 		if( v == (object) CSSName.UNSET ){
 			return null;
@@ -1263,7 +1367,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual string OverflowWrap()
 	  {
-		object v = Get(CSSText.OVERFLOW_WRAP);
+		object v = Get(CssConstants.OVERFLOW_WRAP);
 		if (v == (object) CSSName.UNSET)
 		{
 		  return null;
@@ -1287,7 +1391,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual string WordWrap()
 	  {
-		object v = Get(CSSText.WORD_WRAP);
+		object v = Get(CssConstants.WORD_WRAP);
 		if (v == (object) CSSName.UNSET)
 		{
 		  return null;
@@ -2163,7 +2267,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual EBoxAlignment? BoxAlign()
 	  {
-		CSSValue align = this.GetAttribute(CSSDisplay.BOX_ALIGN_PROP);
+		CSSValue align = this.GetAttribute(CssConstants.BOX_ALIGN);
 		// A missing value and stretch both give BSTRETCH.
 		if (align == null || (object) CSSName.STRETCH == (object) align)
 		{
@@ -2197,7 +2301,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual EBoxOrient? BoxOrient()
 	  {
-		CSSValue orient = this.GetAttribute(CSSDisplay.BOX_ORIENT_PROP);
+		CSSValue orient = this.GetAttribute(CssConstants.BOX_ORIENT);
 		if (orient == null || (object) CSSName.HORIZONTAL == (object) orient)
 		{
 		  return EBoxOrient.HORIZONTAL;

@@ -17,9 +17,82 @@ using RallaLix.Java.Io;
 
 namespace RallaLix.Engine.Html.Engine;
 
+using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
 /// <summary>Public facade: HTML/CSS in, <see cref="RenderedDocument"/> out</summary>
 public class HtmlEngine
 {
+    /// <summary>Names, patterns and markup pieces the engine looks for or writes while parsing and rendering.</summary>
+    private static class Br
+    {
+        public const string GetdirectivePattern = "<pd4ml:include\\b([^>]*?)/?>";
+        public const string Getstyle__STYLE_ = "<pd4ml:include";
+        public const string Getcontent_URL = "src";
+        public const string Getimage_SET = "dynblock";
+        public const string Getvar_A_ZA_Z_0_9___A_ZA_Z_0_9____ = "dynvalue";
+        public const string GetChr39 = "\\b";
+        public const string Getx28 = "\\s*=\\s*'([^']*)'|\\b";
+        public const string Getx29_ = "\\s*=\\s*\"([^\"]*)\"";
+        public const string Getx4d_ = "";
+        public const string Getx26_G_ = "&amp;";
+        public const string Getx3c_L_ = "&lt;";
+        public const string Getx3e_G_ = "&gt;";
+        public const string Getlayout = "build";
+        public const string Getrasterize = "layout";
+        public const string GetlayoutPaint = "paginate";
+        public const string Getnone = "none";
+        public const string GetmulticolHeight = "display";
+        public const string GetmulticolWidth = "display";
+        public const string GetStyleSemi = "display:none;";
+        public const string GethtmlTag = "html";
+        public const string Getpage = "page";
+        public const string GetComma = ",";
+        public const string Getx20_body_Semi_display_x3a_inheritChr7d = " { display: inline-block; }";
+        public const string Getfont_family = "font-family";
+        public const string Getx3a_ = ":";
+        public const string Getx5f = "_";
+        public const string Getchr22_file_x3a_Chr22 = "truetype";
+        public const string Getchr22_http_x3a_Chr22 = "opentype";
+        public const string GetstrJava = "woff";
+        public const string Getstrgson = "woff2";
+        public const string Getstr_http_x3a_ = "collection";
+        public const string Getstr_body_o_x3a_ = "truetype-variations";
+        public const string Getchr22_AA_file_x3a_Chr22_AA_AA_http_x3a_Chr22_AA_AA_o_x3a_ = "opentype-variations";
+        public const string Getstr_x20_ttf_x20_Chr27_AA_AA_http_x3a_Chr27_AA_AA_o_x3a_ = "woff2-variations";
+        public const string GetbaseTag = "base";
+        public const string Getx5f_path = "href";
+        public const string Getlink = "link";
+        public const string GetstrChr2Fstyle = "style";
+        public const string GettextCssType = "text/css";
+        public const string Gettype = "type";
+        public const string Getbody = "link";
+        public const string Getcontent__STYLE_ = "style";
+        public const string Getrel = "rel";
+        public const string Getstylesheet = "stylesheet";
+        public const string Getx20_alternate = "alternate";
+        public const string Getmedia = "media";
+        public const string GetTestCss = "text/css";
+        public const string Getchr3a = "\n";
+        public const string Getx23 = "#";
+        public const string GetpageBreakTag = Pd4mlTags.PAGE_BREAK;
+
+        public static string GetprogressParse()
+        {
+            return "parse";
+        }
+
+        /// <summary>The document data key under which the custom tag names are kept, as the serializer reads it.</summary>
+        public static string GetpdCustomTagNames()
+        {
+            return baa.bgq.aAY();
+        }
+
+        public static string GetstreamPdf()
+        {
+            return "pages";
+        }
+    }
+
     /// <summary>Loads external resources (fonts, images, stylesheets)</summary>
     private ResourceLoader resourceLoader;
 
@@ -1988,7 +2061,7 @@ public class HtmlEngine
             string name = child.GetTagName();
             if (JString.Equals(name, (object)Br.Getlink) || JString.Equals(name, (object)Br.GetstrChr2Fstyle) && JString.EqualsIgnoreCase(Br.GettextCssType, child.GetAttribute(Br.Gettype)))
             {
-                string? href = child.GetAttribute(Br.Getcontent_URL);
+                string? href = child.GetAttribute(Br.Getx5f_path);
                 if (href != null && JString.Length(href) > 0)
                 {
                     resourceLoader.Prefetch(resourceLoader.Resolve(baseUri, href));

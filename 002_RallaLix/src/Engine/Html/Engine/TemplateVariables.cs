@@ -4,7 +4,6 @@ using DocumentType = RallaLix.Engine.Html.Engine.Dom.DocumentType;
 using Document = RallaLix.Engine.Html.Engine.Dom.Document;
 using Element = RallaLix.Engine.Html.Engine.Dom.Element;
 using Node = RallaLix.Engine.Html.Engine.Dom.Node;
-using NodeTraversor = RallaLix.Engine.Html.Engine.Dom.NodeTraversor;
 using NodeVisitor = RallaLix.Engine.Html.Engine.Dom.NodeVisitor;
 using TextNode = RallaLix.Engine.Html.Engine.Dom.TextNode;
 

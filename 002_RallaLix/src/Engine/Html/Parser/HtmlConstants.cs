@@ -1,6 +1,3 @@
-using RallaLix.Js;
-using RallaLix.Engine;
-
 namespace RallaLix.Engine.Html.Parser;
 
 public class HtmlConstants : Util.Base
@@ -526,6 +523,17 @@ public class HtmlConstants : Util.Base
     public const string COMMENT_ATTR = "comment";
 
     public const string MEDIA_ATTR = "media";
+    /// <summary>
+    /// The image type of an input element.
+    /// </summary>
+    public const string IMAGE = "image";
+    public const string EMPTY_STRING = "";
+    public const string DELIM_WHITESPACE = " ";
+    /// <summary>
+    /// Open and close an element's start tag in the dumps of the render tree.
+    /// </summary>
+    public const string ELSTART = "<";
+    public const string ELEND = ">";
 
     /// <summary>
     /// Static field initializers run in textual order before this body. This means every HtmlTag

@@ -7,6 +7,7 @@ using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using BaT = baa;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

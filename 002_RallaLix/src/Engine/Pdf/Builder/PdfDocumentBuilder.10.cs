@@ -1,32 +1,21 @@
 using RallaLix.Awt;
 using RallaLix.Engine.Cache;
 using RallaLix.Engine.Cache.Img;
-using RallaLix.Engine.Cache.Url;
 using RallaLix.Engine.Fonts;
-using RallaLix.Engine.Graph;
-using RallaLix.Engine.Graph.Svg.Parser;
 using RallaLix.Engine.Html;
-using RallaLix.Engine.Html.Basic;
 using RallaLix.Engine.Html.Doc;
-using RallaLix.Engine.Html.Doc.Attr;
-using RallaLix.Engine.Html.Doc.Render.To.Context;
-using RallaLix.Engine.Net;
-using RallaLix.Engine.Net.Ssl;
-using RallaLix.Engine.Net.Url;
+using static RallaLix.Engine.Html.Doc.Render.To.Context;
 using RallaLix.Engine.Pdf;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
-using RallaLix.Java.Beans;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Lang.Invoke;
 using RallaLix.Java.Lang.Ref;
 using RallaLix.Java.Lang.Reflect;
 using RallaLix.Java.Net;
 using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Nio.File;
 using RallaLix.Java.Security.Cert;
-using RallaLix.Java.Sql;
 using RallaLix.Java.Text;
 using RallaLix.Java.Util;
 using RallaLix.Java.Util.Concurrent;
@@ -53,7 +42,7 @@ namespace RallaLix.Engine.Pdf.Builder
 			InitStructNodeRoot();
 			// The element on top of the stack owns the content; the tree root is created first so
 			// the stack is never empty here.
-			DictObject element = dct.Peek();
+			DictObject element = structElementStack.Peek();
 			Array kids = (Array) element.Get(baa.bgq.re());
 			if (kids == null)
 			{
@@ -61,7 +50,7 @@ namespace RallaLix.Engine.Pdf.Builder
 				element.Set(baa.bgq.re(), kids);
 			}
 			kids.Add(new Int(mcid));
-			Array nums = (Array) dcv.Get(baa.bgq.rB());
+			Array nums = (Array) currentStructElement.Get(baa.bgq.rB());
 			Int key = new Int(currentPage.structID);
 			// The number tree alternates key and value, so the array for a page follows its key; a
 			// page gets one key followed by one array on first use.
@@ -74,9 +63,9 @@ namespace RallaLix.Engine.Pdf.Builder
 			}
 			// Keeps the next-key counter one above the highest page key in use, e.g. page key 4
 			// lifts it to 5.
-			if (currentPage.structID + 1 > dcu.value)
+			if (currentPage.structID + 1 > mcidCounter.value)
 			{
-				dcu.value = currentPage.structID + 1;
+				mcidCounter.value = currentPage.structID + 1;
 			}
 			Ref elementRef = new Ref(element.id, xref);
 			// Appended in call order, so the n-th reference matches the n-th mcid used on that
@@ -90,12 +79,12 @@ namespace RallaLix.Engine.Pdf.Builder
 		/// </summary>
 		private void PopStructElement()
 		{
-			if (dct == null)
+			if (structElementStack == null)
 			{
 				return ;
 			}
-			dct.Pop();
-			DictObject top = dct.Peek();
+			structElementStack.Pop();
+			DictObject top = structElementStack.Peek();
 			// An element marked this way is closed together with its child instead of staying
 			// open.
 			if (top.Get(baa.bgq.BSE()) != null)
@@ -118,9 +107,9 @@ namespace RallaLix.Engine.Pdf.Builder
 		/// </summary>
 		protected internal void InitStructNodeRoot()
 		{
-			if (dct == null)
+			if (structElementStack == null)
 			{
-				dct = new Stack<DictObject>();
+				structElementStack = new Stack<DictObject>();
 				DictObject structTreeRoot = null;
 				structTreeRoot = new DictObject(xref);
 				xref.Add(structTreeRoot);
@@ -130,13 +119,13 @@ namespace RallaLix.Engine.Pdf.Builder
 				markInfo.Set(baa.bgq.xR(), new Bool(true));
 				markInfo.Set(baa.bgq.BSm(), new Bool(false));
 				rootObj.Set(baa.bgq.xr(), markInfo);
-				dcv = new DictObject(xref);
+				currentStructElement = new DictObject(xref);
 				Array nums = new Array(xref);
-				dcv.Set(baa.bgq.rB(), nums);
-				structTreeRoot.Set(baa.bgq.rC(), dcv);
+				currentStructElement.Set(baa.bgq.rB(), nums);
+				structTreeRoot.Set(baa.bgq.rC(), currentStructElement);
 				// Starts at -1 so the first page key raises it to at least 0.
-				dcu = new Int(- 1);
-				structTreeRoot.Set(baa.bgq.ra(), dcu);
+				mcidCounter = new Int(- 1);
+				structTreeRoot.Set(baa.bgq.ra(), mcidCounter);
 				DictObject documentElement = new DictObject(xref);
 				xref.Add(documentElement);
 				documentElement.Set(baa.bgq.Rl(), new Name(baa.bgq.rE()));
@@ -149,8 +138,8 @@ namespace RallaLix.Engine.Pdf.Builder
 				structTreeRoot.Set(baa.bgq.re(), kids);
 				// The root goes under the document element so pops stop at the document element in
 				// normal nesting.
-				dct.Push(structTreeRoot);
-				dct.Push(documentElement);
+				structElementStack.Push(structTreeRoot);
+				structElementStack.Push(documentElement);
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace RallaLix.Engine.Pdf.Builder {
 
         /// <summary>
         /// Returns the single font object for these metrics, creating and registering it on first
-        /// use. The alias is the key into dcl, so the same metrics always map to the same object.
+        /// use. The alias is the key into fonts, so the same metrics always map to the same object.
         /// </summary>
         private PdfFontObject GetFontObject(CachedFontMetrics metrics) {
             string alias = metrics.GetAlias();
@@ -36,7 +36,7 @@ namespace RallaLix.Engine.Pdf.Builder {
                 metrics.SetAlias(alias);
             }
 
-            PdfFontObject font = dcl.Get(alias);
+            PdfFontObject font = fonts.Get(alias);
             if (font == null) {
                 if (metrics.IsTTF()) {
                     // PDF/A and PDF/UA force embedding even when the cache setting says not to,
@@ -61,14 +61,14 @@ namespace RallaLix.Engine.Pdf.Builder {
                     if (pdfFormat.IsPdfa()) {
                         Log(8, fontCache.fileCache.errorPolicy, Constants.ErrorPolicy.PEDANTIC,
                             Strings.BQl() + metrics.fontFace);
-                        dcq.statusMessages.Add(StatusMessage.GetMessage(2, null));
+                        renderContext.statusMessages.Add(StatusMessage.GetMessage(2, null));
                     }
                 }
 
-                // The object is added to xref before it goes into dcl, so anything cached there
+                // The object is added to xref before it goes into fonts, so anything cached there
                 // already has a cross-reference entry.
                 xref.Add(font);
-                dcl.Put(alias, font);
+                fonts.Put(alias, font);
             }
 
             return font;
@@ -242,14 +242,14 @@ namespace RallaLix.Engine.Pdf.Builder {
         /// it is read without being assigned.
         /// </summary>
         private DictObject GetEmbeddedFontObject(Ref reference, CachedFontMetrics metrics) {
-            PdfFontObject font = dcl.Get(metrics.GetAlias());
+            PdfFontObject font = fonts.Get(metrics.GetAlias());
             if (font == null) {
                 font = metrics.IsTTF()
                     ? new PdfTrueTypeFontObject(xref, fontCache, metrics, NewSubsetFontTag(), true, false,
                         pdfFormat.RequiresReliableUnicodeSemantics())
                     : new PdfFontObject(xref, reference);
                 xref.Add(font);
-                dcl.Put(metrics.GetAlias(), font);
+                fonts.Put(metrics.GetAlias(), font);
             }
 
             return font;

@@ -3,8 +3,6 @@ using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
-using RallaLix.Engine.Pdf.Parser.Op;
-using RallaLix.Engine.Pdf.Util.Collection;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Net;
 using RallaLix.Java.Util;
@@ -48,13 +46,13 @@ namespace RallaLix.Engine.Pdf.Builder
         /// <summary>Increment the q nesting level maintained by this builder.</summary>
         private void IncrementQLevel(int delta)
         {
-            dcp += delta;
+            alphaState += delta;
         }
 
         /// <summary>Return the QCounter for the html conversion.</summary>
         public int GetQCounter()
         {
-            return dcp;
+            return alphaState;
         }
 
         /// <summary>Write 'q'.</summary>
@@ -71,7 +69,7 @@ namespace RallaLix.Engine.Pdf.Builder
             // earlier PushContext or the counter goes negative.
             this.IncrementQLevel(-1);
             currentPage.Print(Operator.OP_Q);
-            ddf++;
+            lastColorMode++;
         }
 
         /// <summary>Register a bookmark.</summary>
@@ -83,20 +81,20 @@ namespace RallaLix.Engine.Pdf.Builder
             {
                 return;
             }
-            if (dcs == null)
+            if (renderedItems == null)
             {
-                dcs = new RallaLix.Java.Util.HashSet<RallaLix.Engine.Html.Doc.Render.Renderer>();
+                renderedItems = new RallaLix.Java.Util.HashSet<RallaLix.Engine.Html.Doc.Render.Renderer>();
             }
             else
             {
                 // Each renderer may contribute at most one bookmark; a renderer seen before is
                 // ignored so repeated layout passes do not duplicate outline entries.
-                if (((AbstractCollection<RallaLix.Engine.Html.Doc.Render.Renderer>)dcs).Contains((object)originator))
+                if (((AbstractCollection<RallaLix.Engine.Html.Doc.Render.Renderer>)renderedItems).Contains((object)originator))
                 {
                     return;
                 }
             }
-            ((RallaLix.Java.Util.AbstractCollection<RallaLix.Engine.Html.Doc.Render.Renderer>)dcs).Add(originator);
+            ((RallaLix.Java.Util.AbstractCollection<RallaLix.Engine.Html.Doc.Render.Renderer>)renderedItems).Add(originator);
             DictObject dictObject = null;
             Ref @ref = (Ref)rootObj.Get(PdfName.Outlines);
             // The first bookmark creates the Outlines dictionary with Count 0 and switches the
@@ -136,7 +134,7 @@ namespace RallaLix.Engine.Pdf.Builder
             Ref value = null;
             // The Dest entry is set only for links that point inside the document and resolve to a
             // destination reference. Other bookmarks get no Dest entry from this method.
-            if (dcq.LinkHasLocalDestination(href))
+            if (renderContext.LinkHasLocalDestination(href))
             {
                 value = GetObjectRefForDestinationName(href);
                 if (value != null)
@@ -204,9 +202,9 @@ namespace RallaLix.Engine.Pdf.Builder
         /// <summary>Return object reference for named destination.</summary>
         public Ref GetObjectRefForDestinationName(string destination)
         {
-            if (dci == null)
+            if (arrayCache == null)
             {
-                dci = new RallaLix.Java.Util.HashMap<string, Array>();
+                arrayCache = new RallaLix.Java.Util.HashMap<string, Array>();
             }
             if (!JString.StartsWith(destination, PdfConstants.InternalLink))
             {
@@ -217,7 +215,7 @@ namespace RallaLix.Engine.Pdf.Builder
             {
                 return null;
             }
-            Array array = dci.Get((object)destination);
+            Array array = arrayCache.Get((object)destination);
             if (array != null)
             {
                 return new Ref(array.id, xref);
@@ -230,28 +228,28 @@ namespace RallaLix.Engine.Pdf.Builder
 
         private Array CreateDestination(string destinationID)
         {
-            if (dci == null)
+            if (arrayCache == null)
             {
-                dci = new RallaLix.Java.Util.HashMap<string, Array>();
+                arrayCache = new RallaLix.Java.Util.HashMap<string, Array>();
             }
             Array array = new Array(xref);
             xref.Add(array);
-            dci.Put(destinationID, array);
+            arrayCache.Put(destinationID, array);
             return array;
         }
 
         /// <summary>Add a destination definition.</summary>
         public void AddDestination(float y, string destinationID)
         {
-            if (!dcq.DestinationReferenced(destinationID))
+            if (!renderContext.DestinationReferenced(destinationID))
             {
                 return;
             }
-            if (dci == null)
+            if (arrayCache == null)
             {
-                dci = new RallaLix.Java.Util.HashMap<string, Array>();
+                arrayCache = new RallaLix.Java.Util.HashMap<string, Array>();
             }
-            Array array = dci.Get((object)destinationID);
+            Array array = arrayCache.Get((object)destinationID);
             if (array != null)
             {
                 if (array.Size() > 0)
@@ -269,7 +267,7 @@ namespace RallaLix.Engine.Pdf.Builder
             array.Add(new Ref(currentPage.id, xref));
             array.Add(new Name(PdfName.XYZ));
             array.Add(new Real(currentPage.TranslateToPhysicalY(y)));
-            dci.Put(destinationID, array);
+            arrayCache.Put(destinationID, array);
         }
 
         /// <summary>Set base reference specification for hyperlinks.</summary>
@@ -442,13 +440,13 @@ namespace RallaLix.Engine.Pdf.Builder
             }
             if (zugferd)
             {
-                c = fileName;
+                auxText1 = fileName;
             }
             else
             {
-                dcx = fileName;
+                pendingTag = fileName;
             }
-            D = conformance;
+            auxText2 = conformance;
             Array array = GetAssociatedFiles();
             DictObject dictObject = new DictObject(xref);
             xref.Add(dictObject);

@@ -1,10 +1,8 @@
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Pdf.Parser;
-using RallaLix.Engine.Pdf.Parser.Entity;
 using RallaLix.Engine.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Logging;
 using static RallaLix.Java.Lang.JSystem;
 
 namespace RallaLix.Engine.Pdf.Builder;
@@ -124,28 +122,28 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
                              baa.bgq.Lr() + entry.GetValue()[1] + baa.bgq.Bqa();
         }
 
-        string keywordItems = ToRdfListItems(dcq.keywords);
-        string authorItems = ToRdfListItems(dcq.authorName);
+        string keywordItems = ToRdfListItems(renderContext.keywords);
+        string authorItems = ToRdfListItems(renderContext.authorName);
         // The same creation date string fills both date fields, so they always match.
         string xml = baa.bgq.BqB() + GetCreationDate(extraProperties, metadata: true) + baa.bgq.Bqb() +
                      GetCreationDate(extraProperties, metadata: true) + baa.bgq.BqC() +
                      Util.Util.PrepareForXML(tool) + baa.bgq.Bqc() +
-                     ((dcq.documentTitle == null)
+                     ((renderContext.documentTitle == null)
                          ? baa.bgq.M()
-                         : baa.bgq.BqD() + Util.Util.PrepareForXML(dcq.documentTitle) + baa.bgq.Bqd()) +
-                     ((dcq.authorName == null)
+                         : baa.bgq.BqD() + Util.Util.PrepareForXML(renderContext.documentTitle) + baa.bgq.Bqd()) +
+                     ((renderContext.authorName == null)
                          ? baa.bgq.M()
                          : baa.bgq.BqE() + authorItems + baa.bgq.Bqe()) +
-                     ((dcq.keywords == null)
+                     ((renderContext.keywords == null)
                          ? baa.bgq.M()
                          : baa.bgq.BqF() + keywordItems + baa.bgq.Bqf()) +
-                     ((dcq.subject == null)
+                     ((renderContext.subject == null)
                          ? baa.bgq.M()
-                         : baa.bgq.BqG() + Util.Util.PrepareForXML(dcq.subject) + baa.bgq.Bqg()) +
+                         : baa.bgq.BqG() + Util.Util.PrepareForXML(renderContext.subject) + baa.bgq.Bqg()) +
                      baa.bgq.BqH() +
-                     ((dcq.keywords == null)
+                     ((renderContext.keywords == null)
                          ? baa.bgq.M()
-                         : baa.bgq.Bqh() + Util.Util.PrepareForXML(dcq.keywords) + baa.bgq.BqI()) +
+                         : baa.bgq.Bqh() + Util.Util.PrepareForXML(renderContext.keywords) + baa.bgq.BqI()) +
                      baa.bgq.Bqi() + Util.Util.PrepareForXML(property) + baa.bgq.BqJ();
         // Bits 1 to 21 of xid each select one PdfSpec. Every set bit contributes its own
         // declaration, and the order of these loops fixes the order of the declarations in the
@@ -221,14 +219,14 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             }
         }
 
-        if (dcx != null)
+        if (pendingTag != null)
         {
-            xml = xml + baa.bgq.BqP() + dcx + baa.bgq.Bqp() + D + baa.bgq.BqQ();
+            xml = xml + baa.bgq.BqP() + pendingTag + baa.bgq.Bqp() + auxText2 + baa.bgq.BqQ();
         }
 
-        if (c != null)
+        if (auxText1 != null)
         {
-            xml = xml + baa.bgq.Bqq() + D + baa.bgq.BqR() + c + baa.bgq.Bqr();
+            xml = xml + baa.bgq.Bqq() + auxText2 + baa.bgq.BqR() + auxText1 + baa.bgq.Bqr();
         }
 
         // This runs only when no PDF/UA block has already taken schemaXml. An empty string here
@@ -256,9 +254,9 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
     {
         // The calendar is created only once. Every later call, for the info dictionary and for the
         // metadata alike, reuses the same moment.
-        if (dcr == null)
+        if (creationCalendar == null)
         {
-            dcr = new GregorianCalendar();
+            creationCalendar = new GregorianCalendar();
         }
 
         // In metadata mode a supplied property value is returned verbatim, without any date
@@ -273,7 +271,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
         }
 
         return RallaLix.Engine.Pdf.Parser.Util.GenerateDateString(
-            LookupProperty(extraProperties, baa.bgq.Y()), dcr, metadata);
+            LookupProperty(extraProperties, baa.bgq.Y()), creationCalendar, metadata);
     }
 
     /// <summary>

@@ -133,8 +133,8 @@ namespace RallaLix.Engine.Pdf.Builder
                 fields = new Array(xref);
                 f.Set(baa.bgq.RV(), fields);
 
-                Ref aff = new Ref(CreateFontResources(xref).id, xref);
-                Ref fontRef = new Ref(CreateFontDictionaries(aff, formFont).id, xref);
+                Ref aff = new Ref(CreateDifferencesEncoding(xref).id, xref);
+                Ref fontRef = new Ref(GetEmbeddedFontObject(aff, formFont).id, xref);
 
                 DictObject defaultDR = new DictObject(xref);
                 defaultDR.Set(baa.bgq.BqZ(), aff);
@@ -437,7 +437,7 @@ namespace RallaLix.Engine.Pdf.Builder
                     kid.Set(baa.bgq.BRB(), new Str(value));
                 }
 
-                Ref r = new Ref(CreateTextAppearance(width, height, type, value, null, formFont, color, align, 0).id, xref);
+                Ref r = new Ref(A(width, height, type, value, null, formFont, color, align, 0).id, xref);
 
                 DictObject rsObject = new DictObject(xref);
                 rsObject.Set(baa.bgq.RT(), r);
@@ -568,7 +568,7 @@ namespace RallaLix.Engine.Pdf.Builder
                     kid.Set(baa.bgq.BRh(), new Int(first));
                 }
 
-                Ref r = new Ref(CreateTextAppearance(width, height, type, null, options, formFont, color, align, (first > 0 && first >= size) ? first : 0).id, xref);
+                Ref r = new Ref(A(width, height, type, null, options, formFont, color, align, (first > 0 && first >= size) ? first : 0).id, xref);
 
                 DictObject rsObject = new DictObject(xref);
                 rsObject.Set(baa.bgq.RT(), r);
@@ -584,7 +584,7 @@ namespace RallaLix.Engine.Pdf.Builder
             // The structure parent counter advances for every widget, so the key stays unique for
             // tagging.
             kid.AddEntry(baa.bgq.rf(), new Int(pageStructIdCounter++));
-            AddTagForAnnotation(kid, title, null, lang, position.width, position.height, extras);
+            StartFormStructNode(kid, title, null, lang, (float)position.width, (float)position.height, extras);
         }
 
         /// <summary>
@@ -617,7 +617,7 @@ namespace RallaLix.Engine.Pdf.Builder
         /// </summary>
         private void RegisterFont(DictObject acroForm, CachedFontMetrics cm)
         {
-            PdfFontObject font = dcl.Get(cm.GetAlias());
+            PdfFontObject font = fonts.Get(cm.GetAlias());
             if (font == null)
             {
                 return;

@@ -112,12 +112,12 @@ namespace RallaLix.Engine.Pdf.Builder
             DictObject fontDict = new DictObject(xref);
             // The font is reused by alias and created only if it is not already registered.
             PdfFontObject font =
-                dcl.Get(fontMetric.GetAlias());
+                fonts.Get(fontMetric.GetAlias());
             if (font == null)
             {
                 try
                 {
-                    font = a(fontMetric);
+                    font = GetFontObject(fontMetric);
                 }
                 catch (IOException)
                 {
@@ -317,7 +317,7 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             string fontDescriptor = null;
             PdfFontObject font =
-                dcl.Get(fontMetric.GetAlias());
+                fonts.Get(fontMetric.GetAlias());
             if (fontMetric.IsTTF() && fontMetric.tt != null &&
                 fontMetric.tt.head.resolution > 0)
             {
@@ -481,7 +481,7 @@ namespace RallaLix.Engine.Pdf.Builder
             Ref dest = null;
             // The internal target is used only when the name resolves to an object. Otherwise the
             // href is written as a URI action.
-            if (dcq.LinkHasLocalDestination(href) &&
+            if (renderContext.LinkHasLocalDestination(href) &&
                 (dest = GetObjectRefForDestinationName(href)) != null)
             {
                 var adict = new DictObject(xref);
@@ -580,10 +580,10 @@ namespace RallaLix.Engine.Pdf.Builder
             // Each link takes the next structure id, and the counter moves forward even if nothing
             // else uses it.
             destination.AddEntry(baa.bgq.rf(), new Int(pageStructIdCounter++));
-            // The list in dcj is created on first use and collects every link annotation.
-            dcj = dcj ?? new
+            // The list in itemsToMCIDRefs is created on first use and collects every link annotation.
+            itemsToMCIDRefs = itemsToMCIDRefs ?? new
                 ArrayList<DictObject>();
-            dcj.Add(destination);
+            itemsToMCIDRefs.Add(destination);
             currentPage.GetAnnotationsArray().Add(
                 new Ref(destination.id, xref));
         }
@@ -602,11 +602,11 @@ namespace RallaLix.Engine.Pdf.Builder
                 y += 2;
             }
 
-            // Only outlines are shifted by half of dcn. Filled ovals keep their given position.
+            // Only outlines are shifted by half of lineWidth. Filled ovals keep their given position.
             if (adjustPositionToLineWidth && !fill)
             {
-                x += dcn / 2;
-                y += dcn / 2;
+                x += lineWidth / 2;
+                y += lineWidth / 2;
             }
 
             var radiusx = width /
@@ -661,12 +661,12 @@ namespace RallaLix.Engine.Pdf.Builder
         public void DrawRectangle(double x, double y, double width, double height, bool
                                                                                        adjustPositionToLineWidth)
         {
-            // The corner moves by half of dcn in both directions. Width and height are left
+            // The corner moves by half of lineWidth in both directions. Width and height are left
             // unchanged.
             if (adjustPositionToLineWidth)
             {
-                x += dcn / 2;
-                y += dcn / 2;
+                x += lineWidth / 2;
+                y += lineWidth / 2;
             }
 
             StringBuilder sb = new

@@ -1,9 +1,7 @@
 using RallaLix.Awt;
-using RallaLix.Engine.Html.Accounts;
 using RallaLix.Engine.Html.Doc;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Engine.Paint;
-using RallaLix.Engine.Pdf.Fonts;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Engine.Svg.Parser;
@@ -24,7 +22,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
             // Half the current line width is added so a stroke centred on the path lands inside
             // the box instead of straddling its edge.
-            double lineOffset = adjustPositionToLineWidth ? (double)dcn / 2f : 0f;
+            double lineOffset = adjustPositionToLineWidth ? (double)lineWidth / 2f : 0f;
             StringBuilder p = new StringBuilder(96);
             p.Append(A(ox + lineOffset)).Append(' ').Append(A(oy + lineOffset)).Append(' ')
                 .Append(A(ow)).Append(' ').Append(A(oh)).Append(Constants.RE);
@@ -45,39 +43,39 @@ namespace RallaLix.Engine.Pdf.Builder
             // Merging is attempted only for solid, opaque, inner-less rects when nothing has been
             // printed since the previous merged rect: the stream must be the same builder and its
             // length must equal the length recorded after that rect.
-            if (!ringHasInner && mergeRectFills && dco == 255 && stream != null
-                    && ddl == stream && stream.Length() == ddm && ddm >= 2)
+            if (!ringHasInner && mergeRectFills && currentAlpha == 255 && stream != null
+                    && pendingRectColor == stream && stream.Length() == pendingRectPage && pendingRectPage >= 2)
             {
                 // Drops the last two characters written for the previous rect; the merge only
                 // proceeds if the previous output ended with those two characters.
-                stream.SetLength(ddm - 2);
+                stream.SetLength(pendingRectPage - 2);
                 // stackedY means the new rect sits directly to the right of the previous one with
                 // the same top and height; stackedX means it sits directly below with the same
                 // left and width. A tolerance of 0.001 absorbs rounding from formatted
                 // coordinates.
-                bool stackedY = JMath.Abs(ry - ddi) < 0.001 && JMath.Abs(rh - ddk) < 0.001
-                    && JMath.Abs(rx - (ddh + ddj)) < 0.001;
-                bool stackedX = JMath.Abs(rx - ddh) < 0.001 && JMath.Abs(rw - ddj) < 0.001
-                    && JMath.Abs(ry - (ddi + ddk)) < 0.001;
-                // ddg is the stream offset where the previous rect's text began, so truncating
+                bool stackedY = JMath.Abs(ry - pendingRectY) < 0.001 && JMath.Abs(rh - pendingRectHeight) < 0.001
+                    && JMath.Abs(rx - (pendingRectX + pendingRectWidth)) < 0.001;
+                bool stackedX = JMath.Abs(rx - pendingRectX) < 0.001 && JMath.Abs(rw - pendingRectWidth) < 0.001
+                    && JMath.Abs(ry - (pendingRectY + pendingRectHeight)) < 0.001;
+                // pendingRectIndex is the stream offset where the previous rect's text began, so truncating
                 // there removes it entirely; the bounds check keeps SetLength from growing the
                 // stream or taking a negative value.
-                if ((stackedY || stackedX) && ddg >= 0 && ddg <= stream.Length())
+                if ((stackedY || stackedX) && pendingRectIndex >= 0 && pendingRectIndex <= stream.Length())
                 {
-                    stream.SetLength(ddg);
+                    stream.SetLength(pendingRectIndex);
                     if (stackedY)
                     {
                         // Widens the box to span both rects, e.g. previous x=10 w=20, new x=30
                         // w=15 gives x=10 w=35.
-                        rw = rx + rw - ddh;
-                        rx = ddh;
+                        rw = rx + rw - pendingRectX;
+                        rx = pendingRectX;
                     }
                     else
                     {
                         // Extends the box downward over both rects, e.g. previous y=5 h=10, new
                         // y=15 h=8 gives y=5 h=18.
-                        rh = ry + rh - ddi;
-                        ry = ddi;
+                        rh = ry + rh - pendingRectY;
+                        ry = pendingRectY;
                     }
                     p.SetLength(0);
                     p.Append(A(rx)).Append(' ').Append(A(ry)).Append(' ').Append(A(rw)).Append(' ').Append(A(rh)).Append(Constants.re);
@@ -92,15 +90,15 @@ namespace RallaLix.Engine.Pdf.Builder
             if (!ringHasInner && mergeRectFills)
             {
                 StringBuilder afterStream = currentPage.stream == null ? null : currentPage.stream.stream;
-                ddl = afterStream;
-                ddm = afterStream == null ? -1 : afterStream.Length();
+                pendingRectColor = afterStream;
+                pendingRectPage = afterStream == null ? -1 : afterStream.Length();
                 // If printing switched to another stream builder, the start offset from the old
                 // builder is meaningless, so -1 disables the next truncation.
-                ddg = afterStream == stream ? rectStart : -1;
-                ddh = rx;
-                ddi = ry;
-                ddj = rw;
-                ddk = rh;
+                pendingRectIndex = afterStream == stream ? rectStart : -1;
+                pendingRectX = rx;
+                pendingRectY = ry;
+                pendingRectWidth = rw;
+                pendingRectHeight = rh;
             }
         }
 
@@ -135,8 +133,8 @@ namespace RallaLix.Engine.Pdf.Builder
             }
             if (adjustPositionToLineWidth)
             {
-                x += ((float)dcn) / 2f;
-                y += ((float)dcn) / 2f;
+                x += ((float)lineWidth) / 2f;
+                y += ((float)lineWidth) / 2f;
             }
             // The radii arrive as full ellipse diameters and are halved here.
             radiusH = radiusH / 2f;
@@ -188,8 +186,8 @@ namespace RallaLix.Engine.Pdf.Builder
             // a given amount.
             if (correctionX < 0d)
             {
-                x += dcn / 2f;
-                y += dcn / 2f;
+                x += lineWidth / 2f;
+                y += lineWidth / 2f;
             }
             if (correctionX > 0d)
             {
@@ -244,7 +242,7 @@ namespace RallaLix.Engine.Pdf.Builder
             // width plus half the line width, so that they meet the neighbouring sides.
             if (!doubleBorderMode)
             {
-                int dcnInt2 = JavaCast.ToInt(dcn);
+                int dcnInt2 = JavaCast.ToInt(lineWidth);
                 if (i == 4 || i == 401)
                 {
                     y2 -= (JavaCast.ToInt(bb) / 2 + dcnInt2 / 2);
@@ -298,7 +296,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 {
                     if (i == 4 || i == 410)
                     {
-                        dcnInt = JavaCast.ToInt(bt) / 2 + JavaCast.ToInt(dcn) / 2;
+                        dcnInt = JavaCast.ToInt(bt) / 2 + JavaCast.ToInt(lineWidth) / 2;
                     }
                 }
                 p.Append(A(x)).Append(' ').Append(A(y + r2[0] + dcnInt)).Append(Constants.l);
@@ -444,12 +442,12 @@ namespace RallaLix.Engine.Pdf.Builder
 
         public bool HasTextStroke()
         {
-            return dcw != null;
+            return textStroke != null;
         }
 
         public void SetTextStroke(TextStroke stroke)
         {
-            dcw = stroke;
+            textStroke = stroke;
         }
 
         public void FillGradient(Shape s, CssGradient g, int opacity)
@@ -464,9 +462,9 @@ namespace RallaLix.Engine.Pdf.Builder
             bool hasAlpha = g.HasAlpha();
             SetOpacity(opacity);
             GradientShading shading = new GradientShading(xref);
-            string name = Constants.gs + (++d);
+            string name = Constants.gs + (++auxCounter);
             // The ALPHA mode is chosen only for PDF/A-1 gradients that have alpha.
-            string ops = shading.Ops(g, bbox, hasAlpha & pdfa1 ? GradientShading.Mode.ALPHA : GradientShading.Mode.NORMAL, currentPage.GetResourcesDict(), name);
+            string ops = shading.Ops(g, bbox, hasAlpha & pdfa1 ? GradientShading.Mode.ALPHA : GradientShading.Mode.COLOR, currentPage.GetResourcesDict(), name);
             StringBuilder p = new StringBuilder(Constants.q);
             currentPage.Print(p.ToString());
             // The shape is set as the clip before the shading, so the gradient is limited to its
@@ -551,9 +549,9 @@ namespace RallaLix.Engine.Pdf.Builder
             bool skipIteration = true;
             // When a text stroke is set, its outline is filled instead of stroking the shape
             // itself.
-            if (dcw != null)
+            if (textStroke != null)
             {
-                s = dcw.CreateStrokedShape(s);
+                s = textStroke.CreateStrokedShape(s);
                 fill = true;
             }
             PathIterator it = s.GetPathIterator(null);
@@ -570,8 +568,8 @@ namespace RallaLix.Engine.Pdf.Builder
                             float y = (float)data[1];
                             if (adjustPositionToLineWidth)
                             {
-                                x += ((float)dcn) / 2f;
-                                y += ((float)dcn) / 2f;
+                                x += ((float)lineWidth) / 2f;
+                                y += ((float)lineWidth) / 2f;
                             }
                             p.Append(Util.Util.FormatDouble(x)).Append(Constants.spaceChar).Append(Util.Util.FormatDouble(y)).Append(Constants.m);
                             lastX = x;
@@ -584,8 +582,8 @@ namespace RallaLix.Engine.Pdf.Builder
                             float y = (float)data[1];
                             if (adjustPositionToLineWidth)
                             {
-                                x += ((float)dcn) / 2f;
-                                y += ((float)dcn) / 2f;
+                                x += ((float)lineWidth) / 2f;
+                                y += ((float)lineWidth) / 2f;
                             }
                             p.Append(Util.Util.FormatDouble(x)).Append(Constants.spaceChar).Append(Util.Util.FormatDouble(y)).Append(Constants.l);
                             lastX = x;
@@ -600,10 +598,10 @@ namespace RallaLix.Engine.Pdf.Builder
                             float y = (float)data[3];
                             if (adjustPositionToLineWidth)
                             {
-                                x1 += ((float)dcn) / 2f;
-                                y1 += ((float)dcn) / 2f;
-                                x += ((float)dcn) / 2f;
-                                y += ((float)dcn) / 2f;
+                                x1 += ((float)lineWidth) / 2f;
+                                y1 += ((float)lineWidth) / 2f;
+                                x += ((float)lineWidth) / 2f;
+                                y += ((float)lineWidth) / 2f;
                             }
                             // Raises the quadratic curve to a cubic. Each control point lies 2/3
                             // of the way from an end point toward the quadratic control, e.g. from
@@ -630,12 +628,12 @@ namespace RallaLix.Engine.Pdf.Builder
                             float y = (float)data[5];
                             if (adjustPositionToLineWidth)
                             {
-                                x1 += ((float)dcn) / 2f;
-                                y1 += ((float)dcn) / 2f;
-                                x2 += ((float)dcn) / 2f;
-                                y2 += ((float)dcn) / 2f;
-                                x += ((float)dcn) / 2f;
-                                y += ((float)dcn) / 2f;
+                                x1 += ((float)lineWidth) / 2f;
+                                y1 += ((float)lineWidth) / 2f;
+                                x2 += ((float)lineWidth) / 2f;
+                                y2 += ((float)lineWidth) / 2f;
+                                x += ((float)lineWidth) / 2f;
+                                y += ((float)lineWidth) / 2f;
                             }
                             p.Append(Util.Util.FormatDouble(x1)).Append(Constants.spaceChar).Append(Util.Util.FormatDouble(y1)).Append(Constants.spaceChar);
                             p.Append(Util.Util.FormatDouble(x2)).Append(Constants.spaceChar).Append(Util.Util.FormatDouble(y2)).Append(Constants.spaceChar);
@@ -693,8 +691,8 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             if (adjustPositionToLineWidth)
             {
-                x += ((float)dcn) / 2f;
-                y += ((float)dcn) / 2f;
+                x += ((float)lineWidth) / 2f;
+                y += ((float)lineWidth) / 2f;
             }
             StringBuilder p = new StringBuilder();
             p.Append(A(x)).Append(Constants.spaceChar);
@@ -705,8 +703,8 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             if (adjustPositionToLineWidth)
             {
-                x += ((float)dcn) / 2f;
-                y += ((float)dcn) / 2f;
+                x += ((float)lineWidth) / 2f;
+                y += ((float)lineWidth) / 2f;
             }
             StringBuilder p = new StringBuilder();
             p.Append(A(x)).Append(Constants.spaceChar);
@@ -720,15 +718,15 @@ namespace RallaLix.Engine.Pdf.Builder
                 return;
             }
             // The colour is skipped if the same colour and alpha were already set on this page and
-            // ddf still equals the value recorded with it.
-            if (dedupeColors && ddc != null && ddd == currentPage && dde == ddf && color.alpha == dco && ddc.r == color.r && ddc.g == color.g && ddc.b == color.b && ddc.alpha == color.alpha)
+            // lastColorMode still equals the value recorded with it.
+            if (dedupeColors && textColor != null && lastColorObject == currentPage && lastColorIndex == lastColorMode && color.alpha == currentAlpha && textColor.r == color.r && textColor.g == color.g && textColor.b == color.b && textColor.alpha == color.alpha)
             {
                 return;
             }
             StringBuilder p = new StringBuilder();
-            // The graphics state is only rewritten when alpha changes; dco caches the alpha now in
+            // The graphics state is only rewritten when alpha changes; currentAlpha caches the alpha now in
             // effect.
-            if (color.alpha != dco)
+            if (color.alpha != currentAlpha)
             {
                 if (color.alpha == 255)
                 {
@@ -738,7 +736,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 {
                     SetOpacity(color.alpha);
                 }
-                dco = color.alpha;
+                currentAlpha = color.alpha;
             }
             // The same colour is set for both stroking and filling.
             p.Append((color.r & 255) / 255f).Append(Constants.spaceChar);
@@ -750,9 +748,9 @@ namespace RallaLix.Engine.Pdf.Builder
             currentPage.Print(p.ToString());
             if (dedupeColors)
             {
-                ddc = new Color(color);
-                ddd = currentPage;
-                dde = ddf;
+                textColor = new Color(color);
+                lastColorObject = currentPage;
+                lastColorIndex = lastColorMode;
             }
         }
         public void ResetOpacity()
@@ -765,14 +763,14 @@ namespace RallaLix.Engine.Pdf.Builder
             {
                 return;
             }
-            string opac = a(alpha);
+            string opac = CreateTransparencyGraphicsState(alpha);
             // Any alpha below 255 marks the page as a transparency group and adds output intents.
             // Under PDF/A-1 a status message is also logged, once per unique message.
             if (alpha < 255)
             {
                 if (pdfFormat.IsPdfa1())
                 {
-                    if (StatusMessage.AddUniqueMessage(dcq.statusMessages, StatusMessage.GetMessage(7, null)))
+                    if (StatusMessage.AddUniqueMessage(renderContext.statusMessages, StatusMessage.GetMessage(7, null)))
                     {
                         Log(8, fontCache.fileCache.errorPolicy, Constants.ErrorPolicy.PEDANTIC, "PDF/A-1 detected: Transparency is disabled");
                     }
@@ -789,13 +787,13 @@ namespace RallaLix.Engine.Pdf.Builder
             // again.
             if (thick > 0f)
             {
-                dcn = thick;
+                lineWidth = thick;
             }
             if (currentPage == null)
             {
                 return;
             }
-            currentPage.Print(A(dcn) + Constants.w);
+            currentPage.Print(A(lineWidth) + Constants.w);
         }
     }
 }

@@ -2,17 +2,14 @@ using System;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Html.Doc;
-using RallaLix.Engine.Html.Doc.Format;
-using RallaLix.Engine.Html.Doc.Style;
+using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Cache;
 using RallaLix.Engine.Html.Doc.Render.To;
-using RallaLix.Engine.Html.Doc.Render.To.Context;
+using static RallaLix.Engine.Html.Doc.Render.To.Context;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
-using RallaLix.Engine.Pdf.pdf.exchange;
 using RallaLix.Engine.Rtf;
-using RallaLix.Engine.Xfo;
 using RallaLix.Engine.Cache.Img;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
 
@@ -20,8 +17,8 @@ namespace RallaLix.Engine.Pdf.Builder;
 
 public sealed partial class PdfDocumentBuilder: PdfDoc {
     /// <summary>
-    /// Dotted lines use round caps (1) with equal dash and gap of twice dcn. Dashed lines use cap 2
-    /// with a dash of dcn and a gap of 2.5 times dcn. Otherwise the dash pattern is cleared.
+    /// Dotted lines use round caps (1) with equal dash and gap of twice lineWidth. Dashed lines use cap 2
+    /// with a dash of lineWidth and a gap of 2.5 times lineWidth. Otherwise the dash pattern is cleared.
     /// </summary>
     public void SetDottedDashed(bool dotted, bool dashed)
     {
@@ -34,12 +31,12 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             if (dotted)
             {
                 this.SetLineCapStyle(1);
-                this.currentPage.Print("[" + JString.ValueOf(this.dcn * 2) + "] 0 d");
+                this.currentPage.Print("[" + JString.ValueOf(this.lineWidth * 2) + "] 0 d");
             }
             else
             {
                 this.SetLineCapStyle();
-                this.currentPage.Print("[" + JString.ValueOf(this.dcn) + " " + JString.ValueOf(this.dcn * 2.5) + "] 0 d");
+                this.currentPage.Print("[" + JString.ValueOf(this.lineWidth) + " " + JString.ValueOf(this.lineWidth * 2.5) + "] 0 d");
             }
         }
         else
@@ -94,13 +91,13 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         {
             for (int i = 0; i < array.Length; ++i)
             {
-                builder.Append(this.Format(array[i]));
+                builder.Append(this.A(array[i]));
                 if (i < array.Length - 1)
                     builder.Append(" ");
             }
         }
         builder.Append("] ");
-        builder.Append(this.Format(phase)).Append(" d");
+        builder.Append(this.A(phase)).Append(" d");
         this.currentPage.Print(builder.ToString());
     }
 
@@ -157,10 +154,10 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
     {
         // The tagged portion is closed right after the node is created. The node stays open until
         // EndFormula, which must get back the same nodeCreated.
-        this.StartTaggedPortion(StructTag.Formula, id, lang);
-        bool nodeCreated = this.CreateStructNode(StructTag.Formula, null, 
+        this.StartStructNode(StructTag.Formula, id, lang);
+        bool nodeCreated = this.StartStructNode(StructTag.Formula, null, 
             alt, lang, width, height, null);
-        this.EndTaggedPortion(id, false);
+        this.StartMarkedContent(id, false);
         return nodeCreated;
     }
 
@@ -170,7 +167,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         {
             this.EndStructNode();
         }
-        this.EndTaggedPortion(StructTag.Formula);
+        this.EndStructNode(StructTag.Formula);
     }
 
     public bool StartImage(string? title, int id,
@@ -178,10 +175,10 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
     {
         // Same pairing as formulas: EndImage must get this return value so EndStructNode is called
         // only for a node that was created.
-        this.StartTaggedPortion(StructTag.Figure, id, lang);
-        bool nodeCreated = this.CreateStructNode(StructTag.Figure, title, 
+        this.StartStructNode(StructTag.Figure, id, lang);
+        bool nodeCreated = this.StartStructNode(StructTag.Figure, title, 
             title, lang, width, height, extras);
-        this.EndTaggedPortion(id, false);
+        this.StartMarkedContent(id, false);
         return nodeCreated;
     }
 
@@ -191,7 +188,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         {
             this.EndStructNode();
         }
-        this.EndTaggedPortion(StructTag.Figure);
+        this.EndStructNode(StructTag.Figure);
     }
 
     public bool DrawImage(CachedImage img, double x, double y,
@@ -238,10 +235,10 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         // operands are plain booleans.
         if (!inArtifact & taggedOutput)
         {
-            this.StartTaggedPortion(StructTag.Figure, id, lang);
-            nodeCreated = this.CreateStructNode(StructTag.Figure, 
+            this.StartStructNode(StructTag.Figure, id, lang);
+            nodeCreated = this.StartStructNode(StructTag.Figure, 
                 title, alt, lang, (float)iwidth, (float)iheight, extras);
-            this.EndTaggedPortion(id, false);
+            this.StartMarkedContent(id, false);
         }
         // Default placement is the matrix [w 0 0 -h x y+h]: PDF images occupy the unit square with
         // row 0 at the bottom, so the y scale is negated and the origin moved to the top edge. For
@@ -308,9 +305,9 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             }
         }
         StringBuilder s = new StringBuilder();
-        s.Append("q ").Append(this.Format(xu)).Append(" ").Append(this.Format(yv))
-         .Append(" ").Append(this.Format(xv)).Append(" ").Append(this.Format(yu))
-         .Append(" ").Append(this.Format(xOffset)).Append(" ").Append(this.Format(yOffset))
+        s.Append("q ").Append(this.A(xu)).Append(" ").Append(this.A(yv))
+         .Append(" ").Append(this.A(xv)).Append(" ").Append(this.A(yu))
+         .Append(" ").Append(this.A(xOffset)).Append(" ").Append(this.A(yOffset))
          .Append(" cm ")
          .Append("/" + alias + " Do")
          .Append(" Q");
@@ -323,7 +320,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             {
                 this.EndStructNode();
             }
-            this.EndTaggedPortion(StructTag.Figure);
+            this.EndStructNode(StructTag.Figure);
         }
         return true;
     }
@@ -374,7 +371,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
     public PdfImageObject? LookupImage(string? key, string? path,
         bool inArtifact)
     {
-        // A lookup by alias in docImages comes first; the path is looked up in dcg only when there
+        // A lookup by alias in docImages comes first; the path is looked up in tables only when there
         // is no alias or it is not found.
         if (key != null)
         {
@@ -386,7 +383,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         }
         if (path != null)
         {
-            return this.dcg.Get(path);
+            return this.tables.Get(path);
         }
         return null;
     }
@@ -399,7 +396,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         }
         try
         {
-            // Images are de-duplicated by path through dcg, so each source is embedded once per
+            // Images are de-duplicated by path through tables, so each source is embedded once per
             // document and only referenced again on later pages.
             PdfImageObject? imageObject = this.LookupImage(null, path, inArtifact);
             if (imageObject == null)
@@ -411,7 +408,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
                 this.docImages!.Put(name, imageObject); 
                 if (imageObject.img != null && imageObject.img.GetUri() != null)
                 {
-                    this.dcg.PutIfAbsent(imageObject.img.GetUri(), imageObject);
+                    this.tables.PutIfAbsent(imageObject.img.GetUri(), imageObject);
                 }
                 PdfImageMaskObject? transparency = imageObject.maskObject;
                 if (transparency != null)
@@ -425,7 +422,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
                             Constants.ErrorPolicy.PEDANTIC, 
                             "Transparency in image " + path 
                             + " is not permitted in PDF/A-1");
-                        this.dcq!.statusMessages.Add(
+                        this.renderContext!.statusMessages.Add(
                             StatusMessage.GetMessage(1, null));
                     }
                     else
@@ -508,15 +505,15 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
     {
         int? ialpha = JInteger.ValueOf(alpha);
         DictObject? gs = null;
-        // One ExtGState per alpha value is cached document-wide in dch. On the first call the map
+        // One ExtGState per alpha value is cached document-wide in structParentMap. On the first call the map
         // is created empty, so no lookup is needed.
-        if (this.dch == null)
+        if (this.structParentMap == null)
         {
-            this.dch = new HashMap<int?, DictObject>();
+            this.structParentMap = new HashMap<int?, DictObject>();
         }
         else
         {
-            gs = this.dch.Get(ialpha);
+            gs = this.structParentMap.Get(ialpha);
         }
         if (alpha != 255)
         {
@@ -549,7 +546,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             gs.Set(Keys.CA, ar);
             gs.Set(Keys.ca, ar);
             this.xref.Add(gs);
-            this.dch.Put(ialpha, gs);
+            this.structParentMap.Put(ialpha, gs);
         }
         // The shared state is linked by reference into the current page's ExtGState resources on
         // each call, so every page that uses it can resolve the name.
@@ -628,7 +625,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             // the structure tree on its own.
             watermarkDict.AddEntry(Keys.StructParent, 
                 new Int(this.pageStructIdCounter++));
-            CreateDocumentStructure(watermarkDict, alt, 
+            StartAnnotStructNode(watermarkDict, alt, 
                 null, this.lang, 0, 0, null);
         }
     }
@@ -638,14 +635,14 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         int topMargin, int rightMargin, int bottomMargin, 
         string title, string lang, string? extras)
     {
-        this.CreateStructNode(StructTag.Table, title, null, 
+        this.StartStructNode(StructTag.Table, title, null, 
             lang, width, height, extras);
     }
 
     public void StartTableSection(StructTag? type, string title,
         float width, float height, string lang, string? extras)
     {
-        this.CreateStructNode(type, title, null, lang, width, height, extras);
+        this.StartStructNode(type, title, null, lang, width, height, extras);
     }
 
     public void StartRow(TableCellDescription[]? cells,
@@ -653,14 +650,14 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         bool headerRow, string title, float width,
         float height, string lang, string? extras)
     {
-        this.CreateStructNode(StructTag.TR, title, null, 
+        this.StartStructNode(StructTag.TR, title, null, 
             lang, width, height, extras);
     }
 
     public void StartCell(StructTag? tag, bool skip, float lineHeight, string title,
         float width, float height, string lang, string? extras)
     {
-        this.CreateStructNode(tag, title, null, 
+        this.StartStructNode(tag, title, null, 
             lang, width, height, extras);
     }
 
@@ -764,7 +761,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         {
             structTag = StructTag.P;
         }
-        this.CreateStructNode(structTag, title, null, 
+        this.StartStructNode(structTag, title, null, 
             lang, width, height, extras);
     }
 
@@ -787,7 +784,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         string lang, string? extras)
     {
         // Only the exact, case-sensitive value "list" opens an L; anything else opens an LI.
-        this.CreateStructNode(JString.Equals("list", extras) ? StructTag.L : StructTag.LI,
+        this.StartStructNode(JString.Equals("list", extras) ? StructTag.L : StructTag.LI,
             title, null, lang, width, height, extras);
     }
 
@@ -813,7 +810,7 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             structTag = StructTag.LI;
             break;
         }
-        this.CreateStructNode(structTag, title, null, 
+        this.StartStructNode(structTag, title, null, 
             lang, width, height, extras);
     }
 

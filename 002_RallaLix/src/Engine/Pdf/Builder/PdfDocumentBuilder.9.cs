@@ -1,5 +1,5 @@
 using System;
-using RallaLix.Engine.Html.Doc.Render.To.Context;
+using static RallaLix.Engine.Html.Doc.Render.To.Context;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Java.Lang;
@@ -21,14 +21,14 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             InitStructNodeRoot();
 
-            String parentTag = dct.Peek().Get(bgq.qp()).ToString();
+            String parentTag = structElementStack.Peek().Get(bgq.qp()).ToString();
             if (!JString.Equals(parentTag, bgq.BSD()) &&
                 !JString.Equals(parentTag, bgq.Bjm()) &&!JString.StartsWith(parentTag, bgq.BSd()))
             {
                 // create an additional structure node because do not work with "Span" as an independent structure element
                 StartStructNode(StructTag.P, title, null, lang, width, height, extras);
                 // tag the "Span" with MCID
-                dct.Peek().Set(bgq.BSE(), new Name(bgq.BSe()));
+                structElementStack.Peek().Set(bgq.BSE(), new Name(bgq.BSe()));
             }
 
             // Extras equal to that one marker make the run a heading (H) instead of a Span; any
@@ -49,7 +49,7 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             EndStructNode(StructTag.Span, id);
 
-            DictObject d = dct.Peek();
+            DictObject d = structElementStack.Peek();
             if (d.Get(bgq.BSE())!=null)
             { // the additional structure node has to be closed too
                 // The marker is removed before closing so it never ends up in the written P
@@ -65,13 +65,13 @@ namespace RallaLix.Engine.Pdf.Builder
 
             // Unlike StartText, this check has no exception for the second tag name, so a link
             // under that kind of parent still gets a wrapping P.
-            String parentTag = dct.Peek().Get(bgq.qp()).ToString();
+            String parentTag = structElementStack.Peek().Get(bgq.qp()).ToString();
             if (!JString.Equals(parentTag, bgq.BSD()) && !JString.StartsWith(parentTag, bgq.BSd()))
             {
                 // create an additional structure node because do not work with "Link" as an independent structure element
                 StartStructNode(StructTag.P, title, null, lang, width, height, extras);
                 // tag the "Link" with MCID
-                dct.Peek().Set(bgq.BSE(), new Name(bgq.BSe()));
+                structElementStack.Peek().Set(bgq.BSE(), new Name(bgq.BSe()));
             }
 
             StartHyperlinkStructNode(title, null, lang, width, height, extras);
@@ -94,7 +94,7 @@ namespace RallaLix.Engine.Pdf.Builder
 
             this.EndStructNode();
 
-            DictObject d = dct.Peek();
+            DictObject d = structElementStack.Peek();
             if (d.Get(bgq.BSE())!=null)
             { // the additional structure node has to be closed too
                 d.Remove(bgq.BSE());
@@ -142,7 +142,7 @@ namespace RallaLix.Engine.Pdf.Builder
             EndArtifactStructNode();
         }
         /// <summary>
-        /// Creates a structure element, links it under the current top of dct, and pushes it. It
+        /// Creates a structure element, links it under the current top of structElementStack, and pushes it. It
         /// returns false only when a Figure is merged into a Figure parent, in which case nothing
         /// is pushed.
         /// </summary>
@@ -150,7 +150,7 @@ namespace RallaLix.Engine.Pdf.Builder
             double width, double height, String extras) {
             InitStructNodeRoot();
 
-            DictObject parent = dct.Peek();
+            DictObject parent = structElementStack.Peek();
             if (tag == StructTag.Figure && JString.Equals(parent.Get(bgq.qp()).ToString(), bgq.BSF()))
             {
                 // Values already set on the parent Figure are kept; only missing title, alt and
@@ -182,7 +182,7 @@ namespace RallaLix.Engine.Pdf.Builder
                     StartStructNode(StructTag.P, title, null, lang, width, height, extras);
                     // The freshly pushed P becomes the parent. The wrapper marker is set on it so
                     // the matching end call closes it too.
-                    parent = dct.Peek();
+                    parent = structElementStack.Peek();
                     // tag the "Figure" with MCID
                     parent.Set(bgq.BSE(), new Name(bgq.BSe()));
                 }
@@ -341,7 +341,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 parent.Set(bgq.re(), parentKids);
             }
             parentKids.Add(new Ref(current.id, xref));
-            dct.Push(current);
+            structElementStack.Push(current);
             return true;
         }
 
@@ -352,7 +352,7 @@ namespace RallaLix.Engine.Pdf.Builder
         private void StartAnnotStructNode(DictObject annot, string title, string alt, string lang, double width, double height, string extras) {
             InitStructNodeRoot();
 
-            DictObject parent = dct.Peek();
+            DictObject parent = structElementStack.Peek();
             Boolean addendum = false;
             String pTag = parent.Get(bgq.qp()).ToString();
             if (!JString.Equals(pTag, bgq.BSD()) && !JString.StartsWith(pTag, bgq.BSd()))
@@ -360,7 +360,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 // create additional "P" structure to be PDF/UA conform since otherwise we would get directly structure elements that are not allowed at the document root (except NonStruct and Private)
                 this.StartStructNode(StructTag.P, title, null, lang, width, height, extras);
                 addendum = true;
-                parent = dct.Peek();
+                parent = structElementStack.Peek();
             }
             DictObject current = new DictObject(xref);
             xref.Add(current);
@@ -377,7 +377,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
 
             // add new kid entry to parent first!
-            Array globalParentTree = (Array)dcv.Get(bgq.rB());
+            Array globalParentTree = (Array)currentStructElement.Get(bgq.rB());
             Int structParent = new Int(this.currentPage.structID);
             // Looks up the parent tree entry that follows this page's struct ID key. If there is
             // none, the key and an empty array are appended as a pair.
@@ -437,7 +437,7 @@ namespace RallaLix.Engine.Pdf.Builder
         private void StartFormStructNode(DictObject annot, string title, string alt, string lang, float width, float height, string extras) {
             InitStructNodeRoot();
 
-            DictObject parent = dct.Peek();
+            DictObject parent = structElementStack.Peek();
             Boolean addendum = false;
             String pTag = parent.Get(bgq.qp()).ToString();
             if (!JString.Equals(pTag, bgq.BSD()) && !JString.StartsWith(pTag, bgq.BSd()))
@@ -445,7 +445,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 // create additional "P" structure to be PDF/UA conform since otherwise we would get directly structure elements that are not allowed at the document root (except NonStruct and Private)
                 this.StartStructNode(StructTag.P, null, null, lang, width, height, extras);
                 addendum = true;
-                parent = dct.Peek();
+                parent = structElementStack.Peek();
             }
             DictObject current = new DictObject(xref);
             xref.Add(current);
@@ -460,7 +460,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
 
             // add new kid entry to parent first!
-            Array globalParentTree = (Array)dcv.Get(bgq.rB());
+            Array globalParentTree = (Array)currentStructElement.Get(bgq.rB());
             Int structParent = new Int(this.currentPage.structID);
             Array parentTree = (Array) globalParentTree.GetFollowing(structParent);
             if (parentTree == null) {
@@ -502,14 +502,14 @@ namespace RallaLix.Engine.Pdf.Builder
         }
 
         /// <summary>
-        /// Builds a Link element and pushes it. It expects the last entry of dcj to be the link
+        /// Builds a Link element and pushes it. It expects the last entry of itemsToMCIDRefs to be the link
         /// annotation this element belongs to.
         /// </summary>
         private void StartHyperlinkStructNode(string title, string alt, string lang, 
             float width, float height, string extras) {
             InitStructNodeRoot();
 
-            DictObject current = dct.Peek();
+            DictObject current = structElementStack.Peek();
             DictObject link = new DictObject(xref);
             xref.Add(link);
             link.Set(bgq.Rl(), new Name(bgq.rE()));
@@ -525,7 +525,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
 
             // add new kid entry to parent first!
-            Array globalParentTree = (Array) dcv.Get(bgq.rB());
+            Array globalParentTree = (Array) currentStructElement.Get(bgq.rB());
             Int structParent = new Int(this.currentPage.structID);
             Array parentTree = (Array) globalParentTree.GetFollowing(structParent);
             if (parentTree == null) {
@@ -543,8 +543,8 @@ namespace RallaLix.Engine.Pdf.Builder
             Array kids = new Array(xref);
             link.Set(bgq.re(), kids);
 
-            if (dcj != null) {
-                DictObject annot = dcj.Get(dcj.Size() - 1);
+            if (itemsToMCIDRefs != null) {
+                DictObject annot = itemsToMCIDRefs.Get(itemsToMCIDRefs.Size() - 1);
                 Ref annotRef = new Ref(annot.id, xref);
                 DictObject objref = new DictObject(xref);
                 xref.Add(objref);
@@ -573,7 +573,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 }
             }
 
-            // When dcj is null, addLink stays true and the new link is never attached to the
+            // When itemsToMCIDRefs is null, addLink stays true and the new link is never attached to the
             // parent, although it is still pushed.
             if (!addLink) {
                 // add kid entry to parent
@@ -586,7 +586,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
 
             currentPage.Set(bgq.BSM(), new Name(bgq.qp()));
-            dct.Push(link);
+            structElementStack.Push(link);
         }
     }
 }

@@ -10,14 +10,13 @@ using RallaLix.Engine.Html.Doc;
 using RallaLix.Engine.Html.Doc.Bidi;
 using RallaLix.Engine.Html.Doc.Render;
 using RallaLix.Engine.Html.Doc.Render.To;
-using RallaLix.Engine.Pdf.Opt;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Engine.Svg.Parser;
-using RallaLix.Engine.Trie;
 using RallaLix.Engine.Util;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
+using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Text;
 using RallaLix.Java.Util;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
@@ -513,7 +512,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
     }
     else
     {
-      colorGlyphs = A(currentFont);
+      colorGlyphs = GetColorGlyphs(currentFont);
       if (colorGlyphs != null)
       {
         if (DrawColorGlyphs(x, y, text, rtl, colorGlyphs))
@@ -523,7 +522,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
 
         // When colour drawing fails, the fallback outline font is registered on the page before
         // text is written with it.
-        currentPage.AddFont(a(currentFont));
+        currentPage.AddFont(GetFontObject(currentFont));
       }
     }
 
@@ -772,7 +771,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
                 break;
             }
 
-            sbyte[] bytes = JString.GetBytes(chars[i] + "", StandardCharsets.ISO_8859_1_);
+            sbyte[] bytes = JString.GetBytes(chars[i] + "", StandardCharsets.ISO_8859_1);
             if (bytes.Length != 0 && bytes[0] < 0)
             {
               chars[i] = (char)(0xFF & bytes[0]);
@@ -880,7 +879,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             }
 
             sbyte code = ((chars[i] >= 128)
-              ? JString.GetBytes(chars[i] + "", StandardCharsets.ISO_8859_1_)[0]
+              ? JString.GetBytes(chars[i] + "", StandardCharsets.ISO_8859_1)[0]
               : (sbyte)chars[i]);
             if (code < 0)
             {
@@ -950,9 +949,9 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
       return;
     }
 
-    // For fonts that A() accepts, only an alias is assigned here and the font is not added to the
+    // For fonts that GetColorGlyphs() accepts, only an alias is assigned here and the font is not added to the
     // page; DrawText adds the page font when it needs one.
-    if (A(font) != null)
+    if (GetColorGlyphs(font) != null)
     {
       if (font.GetAlias() == null)
       {
@@ -963,7 +962,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
       return;
     }
 
-    currentPage.AddFont(a(font));
+    currentPage.AddFont(GetFontObject(font));
     currentFont = font;
   }
 }

@@ -4,6 +4,7 @@ using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using System;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

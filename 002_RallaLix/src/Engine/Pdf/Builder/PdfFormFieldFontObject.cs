@@ -6,6 +6,7 @@ using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Util;
 using System;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

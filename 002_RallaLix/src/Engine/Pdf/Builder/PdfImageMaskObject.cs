@@ -8,6 +8,7 @@ using RallaLix.Java.Util;
 using System;
 using System.IO;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

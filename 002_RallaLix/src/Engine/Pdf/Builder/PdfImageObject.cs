@@ -7,6 +7,7 @@ using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Java.Util;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

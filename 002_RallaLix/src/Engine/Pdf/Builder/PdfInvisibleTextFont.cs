@@ -3,6 +3,7 @@ using RallaLix.Engine.Pdf.Parser.Obj;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
+using Objects = RallaLix.Engine.Pdf.Parser.Objects;
 
 namespace RallaLix.Engine.Pdf.Builder
 {

@@ -16,6 +16,9 @@ namespace RallaLix.Engine.Pdf.Cos {
         /// <summary>The reference this wrapper points at.</summary>
         private readonly COSObjectKey key;
 
+        /// <summary>The document the reference is resolved against. May be <c>null</c>.</summary>
+        private readonly COSDocument document;
+
         /// <summary>
         /// Cached resolved value. Volatile so the lazy resolution in <see cref="GetObject"/> is
         /// visible across any threads that happen to share the wrapper.

@@ -5,6 +5,8 @@ namespace RallaLix.Engine.Pdf.Cos;
 /// </summary>
 public interface ICOSVisitor<T>
 {
+	T VisitFromArray(COSArray array);
+
 	T VisitFromBoolean(COSBoolean @bool);
 
 	T VisitFromDictionary(COSDictionary dict);

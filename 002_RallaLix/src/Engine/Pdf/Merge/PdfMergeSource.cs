@@ -8,6 +8,7 @@ namespace RallaLix.Engine.Pdf.Merge
 public sealed partial class PdfMergeSource
 {
 
+    private readonly RallaLix.Engine.Pdf.Cos.COSDocument doc;
     private readonly int pageCount;
     private volatile int[] selectedIndices;
 

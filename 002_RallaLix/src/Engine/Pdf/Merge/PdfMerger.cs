@@ -274,7 +274,7 @@ public sealed class PdfMerger
             {
                 throw new PdfMergeException("source " + (si + 1) + " is not a valid PDF document");
             }
-            COSDictionary sourceStructRoot = sourceCat.GetDictionary(COSName.S_TRUCT_TREE_ROOT);
+            COSDictionary sourceStructRoot = sourceCat.GetDictionary(COSName.STRUCT_TREE_ROOT);
             if (language == null)
             {
                 language = sourceCat.GetString(COSName.LANG);
@@ -352,7 +352,7 @@ public sealed class PdfMerger
         COSObject structTreeRef = structureMerger.Finish();
         if (structTreeRef != null)
         {
-            catalog.SetItem(COSName.S_TRUCT_TREE_ROOT, structTreeRef);
+            catalog.SetItem(COSName.STRUCT_TREE_ROOT, structTreeRef);
             COSDictionary marked = new COSDictionary();
             marked.SetBoolean(COSName.MARKED, true);
             catalog.SetItem(COSName.MARK_INFO, marked);

@@ -1,5 +1,3 @@
-using RallaLix.Helpers;
-
 namespace RallaLix.Engine.Pdf.Optimizer
 {
     /// <summary>

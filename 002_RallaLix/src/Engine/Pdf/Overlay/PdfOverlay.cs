@@ -88,16 +88,16 @@ namespace RallaLix.Engine.Pdf.Overlay {
                                                           COSDocument srcDoc,
                                                           COSDictionary srcPage) {
             COSStream form = new COSStream();
-            form.SetName(COSName.Type, COSName.XObject);
-            form.SetName(COSName.Subtype, "Form");
+            form.SetName(COSName.TYPE, COSName.XOBJECT);
+            form.SetName(COSName.SUBTYPE, "Form");
 
-            COSArray mediaBox = PageAttributes.GetInheritedArray(srcPage, COSName.MediaBox);
+            COSArray mediaBox = PageAttributes.GetInheritedArray(srcPage, COSName.MEDIA_BOX);
             if (mediaBox != null) {
-                form.SetItem(COSName.BBox, importer.ImportValue(srcDoc, mediaBox));
+                form.SetItem(COSName.BBOX, importer.ImportValue(srcDoc, mediaBox));
             }
 
             COSDictionary srcResources = PageAttributes.GetInheritedResources(srcPage);
-            form.SetItem(COSName.Resources,
+            form.SetItem(COSName.RESOURCES,
                          srcResources != null
                              ? importer.ImportValue(srcDoc, srcResources)
                              : new COSDictionary());
@@ -119,7 +119,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
         /// contents gives an empty body.
         /// </summary>
         private static sbyte[] ReadContentBytes(COSDictionary page) {
-            COSBase contents = page.GetDictionaryObject(COSName.Contents);
+            COSBase contents = page.GetDictionaryObject(COSName.CONTENTS);
             if (contents is COSStream) {
                 return ((COSStream) contents).GetDecodedBytes();
             }
@@ -144,7 +144,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
                                       bool underlay,
                                       int opacityCounter) {
             COSDictionary resources = EnsureInheritedResources(importer, destPage);
-            COSDictionary xobjects = GetOrCreateDictionary(resources, COSName.XObject);
+            COSDictionary xobjects = GetOrCreateDictionary(resources, COSName.XOBJECT);
 
             string xobjectName = "PD4MLOverlayXObject" + opacityCounter;
             xobjects.SetItem(xobjectName, formObject);
@@ -153,7 +153,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
             // Opacity runs 0 to 255, and 255 or more needs no graphics state. For example, 128
             // gives an alpha of about 0.502, used for both stroking and non-stroking.
             if (opacity < 255) {
-                COSDictionary extGStates = GetOrCreateDictionary(resources, COSName.ExtGState);
+                COSDictionary extGStates = GetOrCreateDictionary(resources, COSName.EXT_G_STATE);
                 COSDictionary extGState = new COSDictionary();
                 float alpha = opacity / 255.0f;
                 extGState.SetFloat(COSName.CA, alpha);
@@ -186,7 +186,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
         /// shared parent dictionary would otherwise also change its other pages.
         /// </summary>
         private static COSDictionary EnsureInheritedResources(COSObjectImporter importer, COSDictionary page) {
-            COSBase item = page.GetItem(COSName.Resources);
+            COSBase item = page.GetItem(COSName.RESOURCES);
             if (item != null) {
                 COSBase resolved = item.Resolve();
                 if (resolved is COSDictionary) {
@@ -199,7 +199,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
                 ? new COSDictionary(inherited)
                 : new COSDictionary();
             COSObject dict = importer.Allocate(copy);
-            page.SetItem(COSName.Resources, dict);
+            page.SetItem(COSName.RESOURCES, dict);
             return copy;
         }
 
@@ -217,7 +217,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
         }
 
         private static COSArray ContentsAsArray(COSDictionary page) {
-            COSBase contents = page.GetItem(COSName.Contents);
+            COSBase contents = page.GetItem(COSName.CONTENTS);
             if (contents != null) {
                 COSBase resolved = contents.Resolve();
                 if (resolved is COSArray) {
@@ -228,12 +228,12 @@ namespace RallaLix.Engine.Pdf.Overlay {
                     // A reference is kept as a reference so the existing stream object is not
                     // copied inline.
                     array.Add(contents is COSObject ? contents : resolved);
-                    page.SetItem(COSName.Contents, array);
+                    page.SetItem(COSName.CONTENTS, array);
                     return array;
                 }
             }
             COSArray fresh = new COSArray();
-            page.SetItem(COSName.Contents, fresh);
+            page.SetItem(COSName.CONTENTS, fresh);
             return fresh;
         }
 
@@ -244,7 +244,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
                                                 COSDictionary destPage) {
             // Only Link annotations are copied. Indirect ones are imported by key so references
             // inside them are carried over.
-            COSArray srcAnnots = srcPage.GetArray(COSName.Annots);
+            COSArray srcAnnots = srcPage.GetArray(COSName.ANNOTS);
             if (srcAnnots == null) {
                 return;
             }
@@ -255,7 +255,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
                 if (!(resolved is COSDictionary)) {
                     continue;
                 }
-                if (!JString.Equals("Link", ((COSDictionary) resolved).GetNameAsString(COSName.Subtype))) {
+                if (!JString.Equals("Link", ((COSDictionary) resolved).GetNameAsString(COSName.SUBTYPE))) {
                     continue;
                 }
                 COSObjectKey key = resolved.GetKey();
@@ -267,7 +267,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
         }
 
         private static COSArray EnsureArray(COSDictionary dict) {
-            COSBase item = dict.GetItem(COSName.Annots);
+            COSBase item = dict.GetItem(COSName.ANNOTS);
             if (item != null) {
                 COSBase resolved = item.Resolve();
                 if (resolved is COSArray) {
@@ -275,7 +275,7 @@ namespace RallaLix.Engine.Pdf.Overlay {
                 }
             }
             COSArray created = new COSArray();
-            dict.SetItem(COSName.Annots, created);
+            dict.SetItem(COSName.ANNOTS, created);
             return created;
         }
 

@@ -54,7 +54,7 @@ public sealed class ObjectStreamPacker
     {
         // Streams cannot be nested inside an object stream and packed objects must be generation
         // 0, so these objects, and those without a real number, are written inline.
-        if (o.GetType() == ObjectType.XrefStream || o.GetType() == ObjectType.ObjectStream || o.id == null || o.id.newNum <= 0 || o.id.newGen != 0)
+        if (o.GetType() == Obj.Obj.STREAM || o.GetType() == Obj.Obj.NEWSTREAM || o.id == null || o.id.newNum <= 0 || o.id.newGen != 0)
         {
             o.Write(output, doc, offsets, num, gen);
             return;

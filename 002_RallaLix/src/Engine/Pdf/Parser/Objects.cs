@@ -503,7 +503,7 @@ namespace RallaLix.Engine.Pdf.Parser {
                             cXrefEntries.Put(currentObjnum, e);
                         }
                         //Skip past object to figure out if it is a cross-reference stream
-                        int endObj = Math.Min(Find(buf, start, objString) + 7, length - start);
+                        int endObj = System.Math.Min(Find(buf, start, objString) + 7, length - start);
                         sbyte[] candidateBuf = new sbyte[endObj];
                         JSystem.Arraycopy(buf, start, candidateBuf, 0, endObj);
 

@@ -4,6 +4,7 @@ namespace RallaLix.Engine.Pdf.Parser
     using RallaLix.Java.Lang;
     using System;
     using System.IO;
+    using Proc = RallaLix.Engine.Pdf.Parser.Obj.Obj;
 
     public sealed class Parser
     {

@@ -370,19 +370,19 @@ public class PdfDoc : Base
                 new AccessPermission(permissions));
             switch (encryptionMethod)
             {
-                case HtmlParams.ENCRYPTION_RC4_40:
+                case RC4_40BIT:
                     spp.SetPreferAES(false);
                     spp.SetEncryptionKeyLength(40);
                     break;
-                case HtmlParams.ENCRYPTION_RC4_128:
+                case RC4_128BIT:
                     spp.SetPreferAES(false);
                     spp.SetEncryptionKeyLength(128);
                     break;
-                case HtmlParams.ENCRYPTION_AES_128:
+                case AES_128BIT:
                     spp.SetPreferAES(true);
                     spp.SetEncryptionKeyLength(128);
                     break;
-                case HtmlParams.ENCRYPTION_AES_256:
+                case AES_256BIT:
                     spp.SetPreferAES(true);
                     spp.SetEncryptionKeyLength(256);
                     break;
@@ -421,7 +421,7 @@ public class PdfDoc : Base
         HashMap<Id, Ref> refMap = new HashMap<Id, Ref>();
         // Images and XObjects of this document are collected first. The other document's pages can
         // then be remapped onto them through refMap before numbering.
-        HashSet<Obj> newObjects = GetObjectsForOverlay(); // use all images and xobjects
+        HashSet<Obj.Obj> newObjects = GetObjectsForOverlay(); // use all images and xobjects
         if (newObjects.Size() > 0)
         {
             otherDocument.PrepareForOverlay(newObjects, refMap);
@@ -671,13 +671,13 @@ public class PdfDoc : Base
                     var it = ((Iterable<object>)ovrAnnots[pageIndex].elements).Iterator();
                     while (it.HasNext())
                     {
-                        Obj ao = (Obj)it.Next();
+                        Obj.Obj ao = (Obj.Obj)it.Next();
                         // Only indirect Widget annotations of the overlay are kept. All other
                         // annotations are left out of the merged page.
-                        if (ao.GetType() == PdfObject.REFERENCE)
+                        if (ao.GetType() == Obj.Obj.REF)
                         {
                             var refd = (PdfObject)otherDocument.xref.Fetch((Ref)ao);
-                            if (refd.GetType() == PdfObject.DICT)
+                            if (refd.GetType() == Obj.Obj.DICT)
                             {
                                 PdfObject subType = ((DictObject)refd).Get(Names.SUBTYPE);
                                 if (subType != null && JString.Equals(Names.WIDGET, (object)subType.ToString()))
@@ -824,32 +824,32 @@ public class PdfDoc : Base
                         // the element represented either by a standalone stream object or by an array of streams
                         switch (background.GetType())
                         {
-                            case PdfObject.REFERENCE:
+                            case Obj.Obj.REF:
                                 PdfObject obj = p.GetObject(Names.CONTENTS);
-                                if (obj.GetType() == PdfObject.STREAM)
+                                if (obj.GetType() == Obj.Obj.STREAM)
                                 {
                                     Array b = new Array(obj.xref);
-                                    b.Add((Obj)background);
+                                    b.Add((Obj.Obj)background);
                                     p.Set(Names.CONTENTS, b);
                                     background = b;
                                 }
 
-                                if (obj.GetType() == PdfObject.ARRAY)
+                                if (obj.GetType() == Obj.Obj.ARRAY)
                                     background = obj;
                                 break;
-                            case PdfObject.ARRAY:
+                            case Obj.Obj.ARRAY:
                                 break;
                         }
 
                         if (underlay)
                         {
-                            ((Array)background).Add(0, (Obj)ovrRef[idx]); // prepend
+                            ((Array)background).Add(0, (Obj.Obj)ovrRef[idx]); // prepend
                         }
                         else
                         {
-                            ((Array)background).Add(0, (Obj)refGStates); // prepend
-                            ((Array)background).Add((Obj)refResetGState); // append
-                            ((Array)background).Add((Obj)ovrRef[idx]); // append
+                            ((Array)background).Add(0, (Obj.Obj)refGStates); // prepend
+                            ((Array)background).Add((Obj.Obj)refResetGState); // append
+                            ((Array)background).Add((Obj.Obj)ovrRef[idx]); // append
                         }
 
                         n++;
@@ -973,7 +973,7 @@ public class PdfDoc : Base
 
         StringBuilder trailer = new StringBuilder();
         trailer.Append(ParameterNames.TRAILER)
-            .Append("<</")
+            .Append("<<")
             .Append(ParameterNames.INFO)
             .Append(infoObj.id.ToString())
             .Append(" R")
@@ -1011,13 +1011,13 @@ public class PdfDoc : Base
         PdfObject x = src.Get(key);
         if (x == null)
             return o;
-        if (x.GetType() == PdfObject.REFERENCE)
+        if (x.GetType() == Obj.Obj.REF)
         {
             PdfObject y = (PdfObject)x.xref.Fetch((Ref)x);
-            if (y.GetType() == PdfObject.DICT)
+            if (y.GetType() == Obj.Obj.DICT)
                 o = (DictObject)y;
         }
-        else if (x.GetType() == PdfObject.DICT)
+        else if (x.GetType() == Obj.Obj.DICT)
             o = (DictObject)x;
 
         return o;
@@ -1029,12 +1029,12 @@ public class PdfDoc : Base
         PdfObject x = src.Get(key);
         if (x == null)
             return o;
-        if (x.GetType() == PdfObject.REFERENCE)
+        if (x.GetType() == Obj.Obj.REF)
         {
             PdfObject y = (PdfObject)x.xref.Fetch((Ref)x);
-            if (y.GetType() == PdfObject.ARRAY) o = (Array)y;
+            if (y.GetType() == Obj.Obj.ARRAY) o = (Array)y;
         }
-        else if (x.GetType() == PdfObject.ARRAY) o = (Array)x;
+        else if (x.GetType() == Obj.Obj.ARRAY) o = (Array)x;
 
         return o;
     }
@@ -1050,7 +1050,7 @@ public class PdfDoc : Base
         {
             object key = it.Next();
             object val = o.entries.Get(key);
-            trans.AddEntry(prefix + key.ToString(), (Obj)val);
+            trans.AddEntry(prefix + key.ToString(), (Obj.Obj)val);
             //will not work with hexadecimal object names
             contents = RallaLix.Engine.Util.Commons.ReplaceString(contents, KEY_DENOTATION + key.ToString(), KEY_DENOTATION + prefix + key.ToString());
         }
@@ -1095,19 +1095,19 @@ public class PdfDoc : Base
                     new AccessPermission(permissions));
                 switch (encryptionMethod)
                 {
-                    case HtmlParams.ENCRYPTION_RC4_40:
+                    case RC4_40BIT:
                         spp.SetPreferAES(false);
                         spp.SetEncryptionKeyLength(40);
                         break;
-                    case HtmlParams.ENCRYPTION_RC4_128:
+                    case RC4_128BIT:
                         spp.SetPreferAES(false);
                         spp.SetEncryptionKeyLength(128);
                         break;
-                    case HtmlParams.ENCRYPTION_AES_128:
+                    case AES_128BIT:
                         spp.SetPreferAES(true);
                         spp.SetEncryptionKeyLength(128);
                         break;
-                    case HtmlParams.ENCRYPTION_AES_256:
+                    case AES_256BIT:
                         spp.SetPreferAES(true);
                         spp.SetEncryptionKeyLength(256);
                         break;
@@ -1153,7 +1153,7 @@ public class PdfDoc : Base
         HashMap<Id, Ref> refMap = new HashMap<Id, Ref>();
         if (otherDocument != null)
         {
-            HashSet<Obj> newObjects = GetObjectsForOverlay();
+            HashSet<Obj.Obj> newObjects = GetObjectsForOverlay();
             if (newObjects.Size() > 0)
             {
                 // The other document's pages are remapped onto this document's images and XObjects
@@ -1338,11 +1338,13 @@ public class PdfDoc : Base
             {
                 sbuilder.Append(ParameterNames.INFO)
                     .Append(infoObj.id.ToString())
+                    .Append(" R")
                     .Append(ParameterNames.EOL);
             }
 
             sbuilder.Append(ParameterNames.ROOT)
                 .Append(rootObj.id.ToString())
+                .Append(" R")
                 .Append(ParameterNames.EOL);
             sbuilder.Append("/ID [<")
                 .Append(Util.ToHexString(fingerprint))
@@ -1381,7 +1383,7 @@ public class PdfDoc : Base
         StringBuilder trailer = new StringBuilder();
 
         trailer.Append(ParameterNames.TRAILER)
-            .Append("<</");
+            .Append("<<");
         if (!pdfFormat.IsPdfa4())
         {
             trailer.Append(ParameterNames.INFO)
@@ -1599,10 +1601,10 @@ public class PdfDoc : Base
                     // Source pairs are appended after the destination pairs.
                     for (int i = 0; i < srcArr.Size(); i += 2)
                     {
-                        Obj key = srcArr.Get(i);
+                        Obj.Obj key = srcArr.Get(i);
                         destArr.Add(key);
                         Ref val = (Ref)srcArr.Get(i + 1);
-                        destArr.Add((Obj)val);
+                        destArr.Add((Obj.Obj)val);
                     }
                 }
             }
@@ -1620,7 +1622,7 @@ public class PdfDoc : Base
     {
         Dict dest = GetDocumentRoot();
         Dict src = otherDocument.GetDocumentRoot();
-        Obj destRootRef = dest.Get(Names.STRUCT_TREE_ROOT);
+        Obj.Obj destRootRef = dest.Get(Names.STRUCT_TREE_ROOT);
         Dict srcRoot = src.GetDict(otherDocument, Names.STRUCT_TREE_ROOT);
         if (!(destRootRef is Ref) || srcRoot == null)
         {
@@ -1633,12 +1635,12 @@ public class PdfDoc : Base
             return;
         }
 
-        Map<int?, Obj> destNums = new TreeMap<int?, Obj>();
+        Map<int?, Obj.Obj> destNums = new TreeMap<int?, Obj.Obj>();
         // The structure parent tree keys of this document end at their largest key; source keys
         // are shifted to start just after it. If the keys run 0..4, the offset is 5. An empty or
         // missing tree gives -1 + 1 = 0, and that means no shift.
-        int offset = CollectParentTree((Obj)destRoot.Get(Names.PARENT_TREE), destNums, 0) + 1;
-        Obj nextKey = Resolve((Obj)destRoot.Get(Names.PARENT_TREE_NEXT_KEY));
+        int offset = CollectParentTree((Obj.Obj)destRoot.Get(Names.PARENT_TREE), destNums, 0) + 1;
+        Obj.Obj nextKey = Resolve((Obj.Obj)destRoot.Get(Names.PARENT_TREE_NEXT_KEY));
         if (nextKey is Number)
         {
             // A larger ParentTreeNextKey wins over the largest key found. With keys 0..4 and a
@@ -1647,11 +1649,11 @@ public class PdfDoc : Base
             offset = JMath.Max(offset, JavaCast.ToInt((double)((Number)nextKey).GetValue()));
         }
 
-        Map<int?, Obj> srcNums = new TreeMap<int?, Obj>();
+        Map<int?, Obj.Obj> srcNums = new TreeMap<int?, Obj.Obj>();
         // This is the source's own next free key, found the same way. After the merge the combined
         // next key is offset + srcNextKey.
-        int srcNextKey = CollectParentTree((Obj)srcRoot.Get(Names.PARENT_TREE), srcNums, 0) + 1;
-        nextKey = Resolve((Obj)srcRoot.Get(Names.PARENT_TREE_NEXT_KEY));
+        int srcNextKey = CollectParentTree((Obj.Obj)srcRoot.Get(Names.PARENT_TREE), srcNums, 0) + 1;
+        nextKey = Resolve((Obj.Obj)srcRoot.Get(Names.PARENT_TREE_NEXT_KEY));
         if (nextKey is Number)
         {
             srcNextKey = JMath.Max(srcNextKey, JavaCast.ToInt((double)((Number)nextKey).GetValue()));
@@ -1663,7 +1665,7 @@ public class PdfDoc : Base
         {
             // This set compares by reference, not by value. An annotation or XObject shared by
             // several pages is shifted only once instead of once per page.
-            Set<Obj> visited = Collections.NewSetFromMap<Obj>(new IdentityHashMap<Obj, bool?>());
+            Set<Obj.Obj> visited = Collections.NewSetFromMap<Obj.Obj>(new IdentityHashMap<Obj.Obj, bool?>());
             for (int i = 0; i < otherDocument.GetNumPages(); i++)
             {
                 PdfPageObject page = otherDocument.GetPage(i);
@@ -1671,12 +1673,12 @@ public class PdfDoc : Base
                 // move by the same offset as the parent tree keys. Otherwise marked content points
                 // to the wrong parent entries.
                 ShiftKey(page, Names.STRUCT_PARENTS, offset);
-                Obj annots = Resolve((Obj)page.Get(Names.ANNOTS));
+                Obj.Obj annots = Resolve((Obj.Obj)page.Get(Names.ANNOTS));
                 if (annots is Array)
                 {
                     for (int k = 0; k < ((Array)annots).Size(); k++)
                     {
-                        Obj annot = Resolve(((Array)annots).Get(k));
+                        Obj.Obj annot = Resolve(((Array)annots).Get(k));
                         if (annot is Dict && visited.Add(annot))
                         {
                             ShiftKey((Dict)annot, Names.STRUCT_PARENT, offset);
@@ -1684,13 +1686,13 @@ public class PdfDoc : Base
                     }
                 }
 
-                Obj resources = Resolve((Obj)page.Get(Names.RESOURCES));
-                Obj xobjects = resources is Dict ? Resolve((Obj)((Dict)resources).Get(Names.XOBJECT)) : null;
+                Obj.Obj resources = Resolve((Obj.Obj)page.Get(Names.RESOURCES));
+                Obj.Obj xobjects = resources is Dict ? Resolve((Obj.Obj)((Dict)resources).Get(Names.XOBJECT)) : null;
                 if (xobjects is DictObject)
                 {
-                    foreach (Obj x in ((DictObject)xobjects).Values())
+                    foreach (Obj.Obj x in ((DictObject)xobjects).Values())
                     {
-                        Obj xobject = Resolve(x);
+                        Obj.Obj xobject = Resolve(x);
                         if (xobject is Dict && visited.Add(xobject))
                         {
                             ShiftKey((Dict)xobject, Names.STRUCT_PARENTS, offset);
@@ -1701,7 +1703,7 @@ public class PdfDoc : Base
             }
         }
 
-        foreach (Map.Entry<int?, Obj> entry in srcNums.EntrySet())
+        foreach (Map.Entry<int?, Obj.Obj> entry in srcNums.EntrySet())
         {
             // Shifted source keys are added to the destination map. Because offset exceeds every
             // destination key, no destination entry is overwritten.
@@ -1712,9 +1714,9 @@ public class PdfDoc : Base
         Array nums = new Array(xref);
         // The TreeMap yields keys in ascending order, as a flat Nums array requires. The old,
         // possibly multi-level tree is replaced by one flat node.
-        foreach (Map.Entry<int?, Obj> entry in destNums.EntrySet())
+        foreach (Map.Entry<int?, Obj.Obj> entry in destNums.EntrySet())
         {
-            nums.Add((Obj)new Int(entry.GetKey().Value));
+            nums.Add((Obj.Obj)new Int(entry.GetKey().Value));
             nums.Add(entry.GetValue());
         }
 
@@ -1723,7 +1725,7 @@ public class PdfDoc : Base
         // Example: an offset of 7 and a source next key of 3 give a next key of 10.
         destRoot.Set(Names.PARENT_TREE_NEXT_KEY, new Int(offset + srcNextKey));
         Array kids = new Array(xref);
-        Obj destK = Resolve((Obj)destRoot.Get(Names.K));
+        Obj.Obj destK = Resolve((Obj.Obj)destRoot.Get(Names.K));
         if (destK is Array)
         {
             kids.AddAll((Array)destK);
@@ -1732,12 +1734,12 @@ public class PdfDoc : Base
         {
             // The raw K entry is kept here, not the resolved one, so a single indirect kid stays a
             // reference.
-            kids.Add((Obj)destRoot.Get(Names.K));
+            kids.Add((Obj.Obj)destRoot.Get(Names.K));
         }
 
-        Obj srcKRaw = srcRoot.Get(Names.K);
-        Obj srcK = Resolve(srcKRaw);
-        List<Obj> srcKids = new ArrayList<Obj>();
+        Obj.Obj srcKRaw = srcRoot.Get(Names.K);
+        Obj.Obj srcK = Resolve(srcKRaw);
+        List<Obj.Obj> srcKids = new ArrayList<Obj.Obj>();
         if (srcK is Array)
         {
             for (int k = 0; k < ((Array)srcK).Size(); k++)
@@ -1754,9 +1756,9 @@ public class PdfDoc : Base
 
         Str destLang = GetString(dest.GetObject(Names.LANG));
         Str srcLang = GetString(src.GetObject(Names.LANG));
-        foreach (Obj kid in srcKids)
+        foreach (Obj.Obj kid in srcKids)
         {
-            Obj element = Resolve(kid);
+            Obj.Obj element = Resolve(kid);
             if (element is Dict)
             {
                 ((Dict)element).Set(Names.P, destRootRef);
@@ -1783,7 +1785,7 @@ public class PdfDoc : Base
         destRoot.Set(Names.K, kids);
         MergeStructDictionary(destRoot, srcRoot, otherDocument, Names.ROLE_MAP);
         MergeStructDictionary(destRoot, srcRoot, otherDocument, Names.CLASS_MAP);
-        Obj srcIdTree = srcRoot.Get(Names.ID_TREE);
+        Obj.Obj srcIdTree = srcRoot.Get(Names.ID_TREE);
         if (srcIdTree != null)
         {
             if (destRoot.Get(Names.ID_TREE) == null)
@@ -1792,15 +1794,15 @@ public class PdfDoc : Base
             }
             else
             {
-                Map<string, Obj[]> ids = new TreeMap<string, Obj[]>();
+                Map<string, Obj.Obj[]> ids = new TreeMap<string, Obj.Obj[]>();
                 // Source ids are collected first and destination ids second. On a duplicate id
                 // string the destination entry overwrites the source one. The TreeMap keeps names
                 // sorted, as a flat Names array requires.
                 CollectNameTree(srcIdTree, ids, 0);
-                CollectNameTree((Obj)destRoot.Get(Names.ID_TREE), ids, 0);
+                CollectNameTree((Obj.Obj)destRoot.Get(Names.ID_TREE), ids, 0);
                 DictObject idTree = new DictObject(xref);
                 Array idNames = new Array(xref);
-                foreach (Obj[] pair in ids.Values())
+                foreach (Obj.Obj[] pair in ids.Values())
                 {
                     idNames.Add(pair[0]);
                     idNames.Add(pair[1]);
@@ -1816,7 +1818,7 @@ public class PdfDoc : Base
         src.Remove(Names.STRUCT_TREE_ROOT);
     }
 
-    private static Obj Resolve(Obj obj)
+    private static Obj.Obj Resolve(Obj.Obj obj)
     {
         if (obj is Ref && ((Ref)obj).xref != null)
         {
@@ -1828,17 +1830,17 @@ public class PdfDoc : Base
 
     private static void ShiftKey(Dict dict, string key, int offset)
     {
-        Obj value = dict.Get(key);
+        Obj.Obj value = dict.Get(key);
         if (value is Number)
         {
             dict.Set(key, new Int(JavaCast.ToInt((double)((Number)value).GetValue()) + offset));
         }
     }
 
-    private static int CollectParentTree(Obj node, Map<int?, Obj> nums, int depth)
+    private static int CollectParentTree(Obj.Obj node, Map<int?, Obj.Obj> nums, int depth)
     {
         int max = -1;
-        Obj dict = Resolve(node);
+        Obj.Obj dict = Resolve(node);
         // The depth limit of 32 stops recursion through cyclic or very deep Kids chains. Deeper
         // nodes are silently ignored.
         if (!(dict is Dict) || depth > 32)
@@ -1846,14 +1848,14 @@ public class PdfDoc : Base
             return max;
         }
 
-        Obj numArray = Resolve((Obj)((Dict)dict).Get(Names.NUMS));
+        Obj.Obj numArray = Resolve((Obj.Obj)((Dict)dict).Get(Names.NUMS));
         if (numArray is Array)
         {
             // Nums is read as key/value pairs. A trailing odd element is skipped, and so are pairs
             // whose key is not a number.
             for (int i = 0; i + 1 < ((Array)numArray).Size(); i += 2)
             {
-                Obj key = Resolve(((Array)numArray).Get(i));
+                Obj.Obj key = Resolve(((Array)numArray).Get(i));
                 if (key is Number)
                 {
                     int k = JavaCast.ToInt((double)((Number)key).GetValue());
@@ -1863,7 +1865,7 @@ public class PdfDoc : Base
             }
         }
 
-        Obj kids = Resolve((Obj)((Dict)dict).Get(Names.KIDS));
+        Obj.Obj kids = Resolve((Obj.Obj)((Dict)dict).Get(Names.KIDS));
         if (kids is Array)
         {
             for (int i = 0; i < ((Array)kids).Size(); i++)
@@ -1877,30 +1879,30 @@ public class PdfDoc : Base
         return max;
     }
 
-    private static void CollectNameTree(Obj node, Map<string, Obj[]> names, int depth)
+    private static void CollectNameTree(Obj.Obj node, Map<string, Obj.Obj[]> names, int depth)
     {
-        Obj dict = Resolve(node);
+        Obj.Obj dict = Resolve(node);
         if (!(dict is Dict) || depth > 32)
         {
             return;
         }
 
-        Obj nameArray = Resolve((Obj)((Dict)dict).Get(Names.NAMES));
+        Obj.Obj nameArray = Resolve((Obj.Obj)((Dict)dict).Get(Names.NAMES));
         if (nameArray is Array)
         {
             // Names is read as string/value pairs. A later pair with the same string replaces an
             // earlier one in the map.
             for (int i = 0; i + 1 < ((Array)nameArray).Size(); i += 2)
             {
-                Obj key = Resolve(((Array)nameArray).Get(i));
+                Obj.Obj key = Resolve(((Array)nameArray).Get(i));
                 if (key is Str)
                 {
-                    names.Put(((Str)key).GetString(), new Obj[] { key, ((Array)nameArray).Get(i + 1) });
+                    names.Put(((Str)key).GetString(), new Obj.Obj[] { key, ((Array)nameArray).Get(i + 1) });
                 }
             }
         }
 
-        Obj kids = Resolve((Obj)((Dict)dict).Get(Names.KIDS));
+        Obj.Obj kids = Resolve((Obj.Obj)((Dict)dict).Get(Names.KIDS));
         if (kids is Array)
         {
             for (int i = 0; i < ((Array)kids).Size(); i++)
@@ -1965,10 +1967,10 @@ public class PdfDoc : Base
                 {
                     if (o != rootObj.id && o != infoObj.id)
                     {
-                        Obj po = xref.Fetch(o, false);
+                        Obj.Obj po = xref.Fetch(o, false);
                         if (po != null)
                         {
-                            if (po.GetType() == PdfObject.DICT)
+                            if (po.GetType() == Obj.Obj.DICT)
                             {
                                 PdfObject subType = ((DictObject)po).Get(Names.TYPE);
                                 if (subType != null && JString.Equals(Names.OC, (object)subType.ToString()))
@@ -2002,7 +2004,7 @@ public class PdfDoc : Base
         if (!appendAssignmentAllowed && obj is Dict)
         {
             Dict t = (Dict)obj;
-            Obj u = t.Get(Names.DEST);
+            Obj.Obj u = t.Get(Names.DEST);
             if (u is Str)
             {
                 Str s = new Str(id + ((Str)u).GetString());
@@ -2012,7 +2014,7 @@ public class PdfDoc : Base
             Name s0 = (Name)t.Get(Names.SUBTYPE);
             if (s0 != null && JString.Equals(Names.LINK, (object)s0.GetName()))
             {
-                Obj action = t.Get(Names.A);
+                Obj.Obj action = t.Get(Names.A);
                 if (action is Dict)
                 {
                     u = ((Dict)action).Get(Names.D);
@@ -2040,7 +2042,7 @@ public class PdfDoc : Base
                 // Width and height may be stored as integers or reals. After scaling they are
                 // truncated to integers. For example, 595.28 * 0.5 = 297.64 becomes 297.
                 PdfObject dim = (PdfObject)mbox.Get(2);
-                if (dim.GetType() == PdfObject.INT)
+                if (dim.GetType() == Obj.Obj.INT)
                     width = ((Int)dim).value;
                 else
                     width = ((Real)dim).value;
@@ -2049,7 +2051,7 @@ public class PdfDoc : Base
                 mbox.Set(2, new Int(JavaCast.ToInt(width)));
                 dim = (PdfObject)mbox.Get(3);
                 double height;
-                if (dim.GetType() == PdfObject.INT)
+                if (dim.GetType() == Obj.Obj.INT)
                     height = ((Int)dim).value;
                 else
                     height = ((Real)dim).value;
@@ -2109,18 +2111,18 @@ public class PdfDoc : Base
                 StreamObject bgObj = new StreamObject(bgDict, new Stream.Stream(ba));
                 int bgObjNum = xref.Add(bgObj);
                 Array ao;
-                if (o1.GetType() == PdfObject.ARRAY)
+                if (o1.GetType() == Obj.Obj.ARRAY)
                     ao = (Array)o1;
                 else
                 {
                     ao = new Array(xref);
-                    ao.Add((Obj)o1);
+                    ao.Add((Obj.Obj)o1);
                     page.Set(Names.CONTENTS, ao);
                 }
 
                 // The scale and background stream is put first in Contents, so it applies before
                 // all existing page content.
-                ao.Add(0, (Obj)new Ref(xref.GetId(bgObjNum, 0), xref));
+                ao.Add(0, (Obj.Obj)new Ref(xref.GetId(bgObjNum, 0), xref));
             }
         }
     }
@@ -2292,7 +2294,7 @@ public class PdfDoc : Base
                 // Each step back is shorter than the window by the length of EOF, so neighbouring
                 // windows overlap. A marker split across a window boundary is still found. If EOF
                 // were 5 characters, the step would be 1024 - 5 = 1019 bytes.
-                pos -= blockLength - JString.Length(EOF);
+                pos -= blockLength - JString.Length(RallaLix.Engine.Commons.Runes.EOF);
                 // The search clamps at the file start. The loop then ends after that window, even
                 // when nothing was found, and the offset stays 0.
                 if (pos < 0)
@@ -2300,7 +2302,7 @@ public class PdfDoc : Base
                 cur.pos = pos;
                 // The search runs backwards, so the last occurrence in the window is used. This
                 // makes an appended incremental update win over older sections.
-                found = FindMarker(cur, EOF, blockLength, true);
+                found = FindMarker(cur, RallaLix.Engine.Commons.Runes.EOF, blockLength, true);
             }
 
             if (found)
@@ -2398,8 +2400,8 @@ public class PdfDoc : Base
     {
         try
         {
-            Obj infoObj = xref.trailer.Get(Names.INFO);
-            if (infoObj != null && infoObj.GetType() == PdfObject.REFERENCE)
+            Obj.Obj infoObj = xref.trailer.Get(Names.INFO);
+            if (infoObj != null && infoObj.GetType() == Obj.Obj.REF)
             {
                 try
                 {
@@ -2433,7 +2435,7 @@ public class PdfDoc : Base
     {
         try
         {
-            Obj rootObj = xref.trailer.Get(Names.ROOT);
+            Obj.Obj rootObj = xref.trailer.Get(Names.ROOT);
             if (rootObj == null)
             {
                 throw new InvalidPdfFileFormatException(
@@ -2489,7 +2491,7 @@ public class PdfDoc : Base
             return encryptObj;
         try
         {
-            Obj encrObj = xref.trailer.Get(Names.ENCRYPT);
+            Obj.Obj encrObj = xref.trailer.Get(Names.ENCRYPT);
             if (encrObj == null)
             {
                 return null;
@@ -2544,7 +2546,7 @@ public class PdfDoc : Base
         if (v != null)
         {
             Str s;
-            if (v.GetType() == PdfObject.ARRAY)
+            if (v.GetType() == Obj.Obj.ARRAY)
                 s = (Str)((Array)v).Get(0);
             else
                 s = (Str)v;
@@ -2791,12 +2793,12 @@ public class PdfDoc : Base
         Dict lastNd = null;
         do
         {
-            Obj candidate = xref.FetchIfRef(o.Get(Names.NEXT));
+            Obj.Obj candidate = xref.FetchIfRef(o.Get(Names.NEXT));
             if (!(candidate is Dict))
                 candidate = null;
             Dict next = (Dict)candidate;
             PdfObject dest = o.Get(Names.DEST);
-            Obj target = dest == null ? null : xref.FetchIfRef(dest);
+            Obj.Obj target = dest == null ? null : xref.FetchIfRef(dest);
             if ((target is Array && pageRef.Equals((object)((Array)target).Get(0))) ||
                 (dest != null && destNames != null && destNames.Contains((object)dest))) // hedge for old 'named dest' pdfs
             {
@@ -2869,7 +2871,7 @@ public class PdfDoc : Base
             return js;
         }
 
-        if (docouts.GetType() == PdfObject.REFERENCE)
+        if (docouts.GetType() == Obj.Obj.REF)
         {
             docouts = (PdfObject)xref.FetchIfRef(docouts);
         }
@@ -2882,7 +2884,7 @@ public class PdfDoc : Base
             return js;
         }
 
-        if (docouts.GetType() == PdfObject.REFERENCE)
+        if (docouts.GetType() == Obj.Obj.REF)
         {
             docouts = (PdfObject)xref.FetchIfRef(docouts);
         }
@@ -2893,7 +2895,7 @@ public class PdfDoc : Base
             return js;
         }
 
-        if (docouts.GetType() == PdfObject.REFERENCE)
+        if (docouts.GetType() == Obj.Obj.REF)
         {
             docouts = (PdfObject)xref.FetchIfRef(docouts);
         }
@@ -2917,7 +2919,7 @@ public class PdfDoc : Base
                 {
                     Ref destRef = (Ref)names.Get(j--);
                     Str key = (Str)names.Get(j);
-                    Obj dest = xref.FetchIfRef(destRef);
+                    Obj.Obj dest = xref.FetchIfRef(destRef);
                     if (dest is Dict && ((Ref)((Array)((Dict)dest).Get(Names.D)).Get(0)).Equals((object)pageRef))
                     {
                         found.Add((object)key);
@@ -3040,9 +3042,9 @@ public class PdfDoc : Base
                                     // Widget actions that point at the deleted page are removed,
                                     // whether by an explicit array whose first element is the page
                                     // or by one of the collected names.
-                                    if (apage.GetType() == PdfObject.REFERENCE)
+                                    if (apage.GetType() == Obj.Obj.REF)
                                     {
-                                        Obj ebj = xref.FetchIfRef(apage);
+                                        Obj.Obj ebj = xref.FetchIfRef(apage);
                                         if (ebj is Array)
                                         {
                                             Array a = (Array)ebj;
@@ -3082,7 +3084,7 @@ public class PdfDoc : Base
         return GetNumPages();
     }
 
-    private void PrepareForOverlay(HashSet<Obj> objs, HashMap<Id, Ref> mapping)
+    private void PrepareForOverlay(HashSet<Obj.Obj> objs, HashMap<Id, Ref> mapping)
     {
         int n = GetNumPages();
         for (int i = 0; i < n; i++)
@@ -3091,9 +3093,9 @@ public class PdfDoc : Base
         }
     }
 
-    private HashSet<Obj> GetObjectsForOverlay()
+    private HashSet<Obj.Obj> GetObjectsForOverlay()
     {
-        ArrayList<Obj> objs = new ArrayList<Obj>();
+        ArrayList<Obj.Obj> objs = new ArrayList<Obj.Obj>();
         int n = GetNumPages();
         for (int i = 0; i < n; i++)
         {
@@ -3109,7 +3111,7 @@ public class PdfDoc : Base
             }
         }
 
-        return new HashSet<Obj>(objs);
+        return new HashSet<Obj.Obj>(objs);
     }
 
     public virtual DictObject CreateColorspaceStruct(Objects xref)
@@ -3119,45 +3121,45 @@ public class PdfDoc : Base
         {
             // Both DefaultRGB and DefaultGray share this single white point array object.
             Array whitePoint = new Array(xref); // 0.9505 1 1.0889
-            whitePoint.Add((Obj)new Real(0.9505f));
-            whitePoint.Add((Obj)new Real(1d));
-            whitePoint.Add((Obj)new Real(1.089f));
+            whitePoint.Add((Obj.Obj)new Real(0.9505f));
+            whitePoint.Add((Obj.Obj)new Real(1d));
+            whitePoint.Add((Obj.Obj)new Real(1.089f));
             Array matrix = new Array(xref); // coefficients for transformation between the device-independent CIE 1931 XYZ space and linear RGB
-            matrix.Add((Obj)new Real(0.4124f));
-            matrix.Add((Obj)new Real(0.2126f));
-            matrix.Add((Obj)new Real(0.0193f));
-            matrix.Add((Obj)new Real(0.3576f));
-            matrix.Add((Obj)new Real(0.7152f));
-            matrix.Add((Obj)new Real(0.1192f));
-            matrix.Add((Obj)new Real(0.1805f));
-            matrix.Add((Obj)new Real(0.0722f));
-            matrix.Add((Obj)new Real(0.9505f));
+            matrix.Add((Obj.Obj)new Real(0.4124f));
+            matrix.Add((Obj.Obj)new Real(0.2126f));
+            matrix.Add((Obj.Obj)new Real(0.0193f));
+            matrix.Add((Obj.Obj)new Real(0.3576f));
+            matrix.Add((Obj.Obj)new Real(0.7152f));
+            matrix.Add((Obj.Obj)new Real(0.1192f));
+            matrix.Add((Obj.Obj)new Real(0.1805f));
+            matrix.Add((Obj.Obj)new Real(0.0722f));
+            matrix.Add((Obj.Obj)new Real(0.9505f));
             Array gamma = new Array(xref);
-            gamma.Add((Obj)new Real(2.2f));
-            gamma.Add((Obj)new Real(2.2f));
-            gamma.Add((Obj)new Real(2.2f));
+            gamma.Add((Obj.Obj)new Real(2.2f));
+            gamma.Add((Obj.Obj)new Real(2.2f));
+            gamma.Add((Obj.Obj)new Real(2.2f));
             Array sig = new Array(xref);
             res.AddEntry(Names.DEFAULT_RGB, sig);
-            sig.Add((Obj)new Name(Names.XYZ));
+            sig.Add((Obj.Obj)new Name(Names.XYZ));
 
             DictObject intent = new DictObject(xref);
             intent.AddEntry(Names.MATRIX, matrix);
             intent.AddEntry(Names.GAMMA, gamma);
             intent.AddEntry(Names.WHITE_POINT, whitePoint);
-            sig.Add((Obj)intent);
+            sig.Add((Obj.Obj)intent);
 
             Array calgray = new Array(xref);
             DictObject grayParams = new DictObject(xref);
             grayParams.AddEntry(Names.WHITE_POINT, whitePoint);
-            calgray.Add((Obj)new Name(Names.CALGRAY));
-            calgray.Add((Obj)grayParams);
+            calgray.Add((Obj.Obj)new Name(Names.CALGRAY));
+            calgray.Add((Obj.Obj)grayParams);
             res.AddEntry(Names.DEFAULT_GRAY, calgray);
         }
 
         Array defcs = new Array(xref);
         res.AddEntry(Names.DEFAULT_CMYK, defcs);
-        defcs.Add((Obj)new Name(Names.COLORSPACE));
-        defcs.Add((Obj)new Name(Names.NORMAL));
+        defcs.Add((Obj.Obj)new Name(Names.COLORSPACE));
+        defcs.Add((Obj.Obj)new Name(Names.NORMAL));
         return res;
     }
 }

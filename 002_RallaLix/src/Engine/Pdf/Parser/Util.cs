@@ -9,6 +9,12 @@ namespace RallaLix.Engine.Pdf.Parser
 {
     public class Util
     {
+        /// <summary>The name of the standard security handler.</summary>
+        public const string FILTER_STANDARD = "Standard";
+
+        /// <summary>The charset of the PDF syntax written around the objects.</summary>
+        public static readonly RallaLix.Java.Nio.Charset.Charset DEFAULT_CHARSET = RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1;
+
         public static string ToHexString(sbyte[] data)
         {
             var b = new StringBuilder();

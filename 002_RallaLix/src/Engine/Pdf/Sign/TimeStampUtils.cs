@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;

@@ -151,14 +151,14 @@ public sealed partial class XfdfImporter
             {
                 throw new XfdfException(baa.bgq.pN(), e);
             }
-            PdfOptimizer.Options optimizerOptions = new PdfOptimizer.Options();
+            RallaLix.Engine.Pdf.Optimizer.PdfOptimizer.Options optimizerOptions = new RallaLix.Engine.Pdf.Optimizer.PdfOptimizer.Options();
             if (options.encryption != null)
             {
                 optimizerOptions.EncryptOutput(options.encryption);
             }
             try
             {
-                return PdfOptimizer.Optimize(written, optimizerOptions).GetOptimizedPdf();
+                return RallaLix.Engine.Pdf.Optimizer.PdfOptimizer.Optimize(written, optimizerOptions).GetOptimizedPdf();
             }
             catch (PdfOptimizeException e)
             {
@@ -185,6 +185,70 @@ public sealed partial class XfdfImporter
         catch (COSException e)
         {
             throw new XfdfException(baa.bgq.pN(), e);
+        }
+    }
+
+    private static void ImportAnnotation(XfdfAnnotation xa, COSDocument doc, COSDictionary catalog, bool updateIfExists,
+        Map<string, COSDictionary> annotIndex, List<XfdfImporter.PendingReply> replies, int[] addedUpdated,
+        StructureTreeUpdater updater)
+    {
+        // An annotation on a page the document does not have is skipped.
+        COSDictionary page = PageTree.FindPage(catalog, xa.GetPage());
+        if (page == null)
+        {
+            return;
+        }
+        string name = xa.GetName();
+        COSDictionary annotation = name != null ? annotIndex.Get(name) : null;
+        if (annotation != null)
+        {
+            // An annotation that is already there changes only when the caller asked for updates.
+            if (!updateIfExists)
+            {
+                return;
+            }
+            AnnotationMapper.ApplyToCOS(xa, annotation, doc);
+            addedUpdated[1]++;
+        }
+        else
+        {
+            annotation = new COSDictionary();
+            AnnotationMapper.ApplyToCOS(xa, annotation, doc);
+            // An element with no PDF subtype leaves the dictionary empty and is not added.
+            if (annotation.Size() == 0)
+            {
+                return;
+            }
+            doc.CreateNewIndirectObject(annotation);
+            AttachToPage(page, annotation, doc);
+            addedUpdated[0]++;
+            if (name != null)
+            {
+                annotIndex.Put(name, annotation);
+            }
+            if (updater != null)
+            {
+                updater.TagNewAnnotation(page, annotation);
+            }
+            XfdfAnnotation popup = xa.GetPopup();
+            if (popup != null)
+            {
+                COSDictionary popupDict = new COSDictionary();
+                AnnotationMapper.ApplyToCOS(popup, popupDict, doc);
+                if (popupDict.Size() != 0)
+                {
+                    doc.CreateNewIndirectObject(popupDict);
+                    popupDict.SetItem(COSName.PARENT, new COSObject(doc, annotation.GetKey()));
+                    annotation.SetItem(baa.bgq.pJ(), new COSObject(doc, popupDict.GetKey()));
+                    AttachToPage(page, popupDict, doc);
+                }
+            }
+        }
+        // A reply is linked to its parent once every annotation is in the index.
+        string inReplyTo = xa.GetAttribute(baa.bgq.po());
+        if (inReplyTo != null)
+        {
+            replies.Add(new XfdfImporter.PendingReply(annotation, inReplyTo));
         }
     }
 

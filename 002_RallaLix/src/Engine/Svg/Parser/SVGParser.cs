@@ -1,3 +1,4 @@
+using System;
 using RallaLix.Awt;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Html.Doc.Render.To;

@@ -1,6 +1,6 @@
+using System;
 using RallaLix.Awt;
 using RallaLix.Engine.Html.Doc.Elements;
-using RallaLix.Engine.Svg;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 

@@ -1,5 +1,5 @@
+using System;
 using RallaLix.Awt;
-using RallaLix.Engine.Css.Sheet;
 using RallaLix.Java.Lang;
 
 namespace RallaLix.Engine.Svg.Parser;

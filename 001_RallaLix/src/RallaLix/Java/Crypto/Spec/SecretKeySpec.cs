@@ -1,5 +1,6 @@
 using RallaLix.Java.Security;
 using RallaLix.Java.Security.Spec;
+using ja;
 
 namespace RallaLix.Java.Crypto.Spec;
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using ja;
 
 namespace RallaLix.Java.Nio.Charset
 {
@@ -22,7 +23,7 @@ namespace RallaLix.Java.Nio.Charset
         {
             // Lookup failures surface from EncodingLookup; Name() reports the mapped name, not the
             // one passed in.
-            return new Charset(MapName(charsetName), Adapters.EncodingLookup.A(charsetName));
+            return new Charset(MapName(charsetName), Adapters.EncodingLookup.GetCachedEncoding(charsetName));
         }
 
         public static bool IsSupported(string charsetName)
@@ -31,7 +32,7 @@ namespace RallaLix.Java.Nio.Charset
             // propagates.
             try
             {
-                Adapters.EncodingLookup.A(charsetName);
+                Adapters.EncodingLookup.GetCachedEncoding(charsetName);
                 return true;
             }
             catch (IOException)
@@ -111,9 +112,9 @@ namespace RallaLix.Java.Nio.Charset
     /// <summary>Standard Charsets.</summary>
     public static class StandardCharsets
     {
-        public static readonly Charset UTF_8 = new(Messages.G(), Adapters.EncodingLookup.abi);
-        public static readonly Charset ISO_8859_1 = new(Messages.g(), Adapters.EncodingLookup.A(Messages.g()));
-        public static readonly Charset US_ASCII = new(Messages.H(), Adapters.EncodingLookup.A(Messages.H()));
+        public static readonly Charset UTF_8 = new(Messages.G(), Adapters.EncodingLookup.Utf8);
+        public static readonly Charset ISO_8859_1 = new(Messages.g(), Adapters.EncodingLookup.GetCachedEncoding(Messages.g()));
+        public static readonly Charset US_ASCII = new(Messages.H(), Adapters.EncodingLookup.GetCachedEncoding(Messages.H()));
         public static readonly Charset UTF_16 = new(Messages.h(), new UnicodeEncoding(bigEndian: true, byteOrderMark: true));
         public static readonly Charset UTF_16BE = new(Messages.I(), new UnicodeEncoding(bigEndian: true, byteOrderMark: false));
         public static readonly Charset UTF_16LE = new(Messages.i(), new UnicodeEncoding(bigEndian: false, byteOrderMark: false));

@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using RallaLix.Java.Math;
 using RallaLix.Java.Util;
+using ja;
 namespace RallaLix.Java.Security.Cert;
 
 /// <summary>

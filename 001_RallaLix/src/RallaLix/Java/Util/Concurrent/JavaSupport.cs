@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using ja;
 
 namespace RallaLix.Java.Util.Concurrent
 {
@@ -93,7 +94,7 @@ namespace RallaLix.Java.Util.Concurrent
                     }
                     // Wait takes int milliseconds, so long remainders are capped, and the loop
                     // re-checks the deadline after each wake.
-                    Monitor.Wait(syncRoot, timeoutMillis < 0 ? -1 : (int)Math.Min(int.MaxValue, remaining));
+                    Monitor.Wait(syncRoot, timeoutMillis < 0 ? -1 : (int)System.Math.Min(int.MaxValue, remaining));
                 }
                 // Leaving the loop with the generation unchanged means another thread broke the
                 // barrier. A generation equal to resetGeneration means Reset advanced it while
@@ -204,6 +205,14 @@ namespace b
         public RallaLix.Java.Util.Concurrent.Future<object?> Submit(RallaLix.Java.Lang.Runnable task)
         {
             return new Adapters.TaskFuture<object?>(Schedule(task.Run), () => null);
+        }
+        /// <summary>
+        /// The result is read by the future after the task has finished.
+        /// </summary>
+        public RallaLix.Java.Util.Concurrent.Future<T> Submit<T>(RallaLix.Java.Util.Concurrent.Callable<T> task)
+        {
+            T result = default!;
+            return new Adapters.TaskFuture<T>(Schedule(() => result = task.Call()), () => result);
         }
         public RallaLix.Java.Util.List<RallaLix.Java.Util.Concurrent.Future<T>> InvokeAll<T>(RallaLix.Java.Util.Collection<RallaLix.Java.Util.Concurrent.Callable<T>> tasks)
         {
@@ -704,7 +713,7 @@ namespace RallaLix.Java.Util.Zip
             }
 
             output ??= Compress(input.ToArray(), level, nowrap);
-            int num = Math.Min(len, output.Length - outputPosition);
+            int num = System.Math.Min(len, output.Length - outputPosition);
             Array.Copy(output, outputPosition, (byte[])(object)b, off, num);
             outputPosition += num;
             return num;
@@ -724,9 +733,9 @@ namespace RallaLix.Java.Util.Zip
             MemoryStream memoryStream = new MemoryStream();
             // Without nowrap the output carries the zlib header and Adler-32 trailer; with nowrap
             // it is raw deflate.
-            using (Stream stream = (!nowrap
-                                            ? (Stream)new System.IO.Compression.ZLibStream(memoryStream, compressionLevel, leaveOpen: true)
-                                            : ((Stream)new System.IO.Compression.DeflateStream(memoryStream, compressionLevel, leaveOpen: true))))
+            using (System.IO.Stream stream = (!nowrap
+                                            ? (System.IO.Stream)new System.IO.Compression.ZLibStream(memoryStream, compressionLevel, leaveOpen: true)
+                                            : ((System.IO.Stream)new System.IO.Compression.DeflateStream(memoryStream, compressionLevel, leaveOpen: true))))
             {
                 // The final block is written when the compressor is disposed, so ToArray must
                 // follow the using block.
@@ -821,9 +830,9 @@ namespace RallaLix.Java.Util.Zip
             {
                 // Writes left the position at the end, so decoding has to rewind.
                 input.Position = 0L;
-                using (Stream stream = (!nowrap
-                                                ? (Stream)new System.IO.Compression.ZLibStream(input, System.IO.Compression.CompressionMode.Decompress, leaveOpen: true)
-                                                : ((Stream)new System.IO.Compression.DeflateStream(input, System.IO.Compression.CompressionMode.Decompress, leaveOpen: true))))
+                using (System.IO.Stream stream = (!nowrap
+                                                ? (System.IO.Stream)new System.IO.Compression.ZLibStream(input, System.IO.Compression.CompressionMode.Decompress, leaveOpen: true)
+                                                : ((System.IO.Stream)new System.IO.Compression.DeflateStream(input, System.IO.Compression.CompressionMode.Decompress, leaveOpen: true))))
                 {
                     byte[] array = new byte[16384];
                     int count;
@@ -860,7 +869,7 @@ namespace RallaLix.Java.Util.Zip
         public int Inflate(sbyte[] b, int off, int len)
         {
             EnsureInflated();
-            int num = Math.Min(len, output!.Length - outputPosition);
+            int num = System.Math.Min(len, output!.Length - outputPosition);
             Array.Copy(output, outputPosition, (byte[])(object)b, off, num);
             outputPosition += num;
             return num;

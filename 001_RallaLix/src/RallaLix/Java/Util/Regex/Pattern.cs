@@ -74,7 +74,7 @@ public sealed class Pattern
     /// </summary>
     public string[] Split(string input, int limit)
     {
-        var results = new List<string>();
+        var results = new System.Collections.Generic.List<string>();
         int count = 0;
         bool positiveLimit = limit > 0;
         var matcher = GetCompiledRegex().Matches(input);

@@ -3,7 +3,6 @@ using Adapters;
 using ja;
 using RallaLix.Org.W3c.Dom;
 using RallaLix.Org.Xml.Sax;
-using RallaLix.Org.Xml.Sax.Ext;
 using RallaLix.Org.Xml.Sax.Helpers;
 using RallaLix.Java.Io;
 using AttributesImpl = RallaLix.Org.Xml.Sax.Helpers.AttributesImpl;
@@ -237,7 +236,7 @@ namespace Adapters
                 string filePath = systemId.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
                     ? new Uri(systemId).LocalPath
                     : systemId;
-                reader = new XmlTextReader(File.OpenRead(filePath));
+                reader = new XmlTextReader(System.IO.File.OpenRead(filePath));
             }
             else
             {

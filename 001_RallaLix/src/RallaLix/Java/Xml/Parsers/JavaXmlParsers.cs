@@ -67,7 +67,7 @@ public class DocumentBuilder
     public Document Parse(InputStream input)
     {
         var w3cDoc = LoadDocument(input);
-        return (Document)RallaLix.Org.W3c.Dom.Node.A(w3cDoc);
+        return (Document)RallaLix.Org.W3c.Dom.Node.Wrap(w3cDoc);
     }
 
     public Document Parse(InputSource input)

@@ -43,7 +43,7 @@ namespace RallaLix.Engine.Html.Doc.Bidi
 		/// </summary>
 		protected internal sbyte[] orderLevels;
 
-		protected internal static readonly IntHashtable mirrorChars;
+		protected internal static readonly IntHashtableTemporalImplement mirrorChars;
 
 		/// <summary>
 		/// Passed unchanged to both ArabicLigaturizer calls. It defaults to 0.
@@ -446,7 +446,7 @@ namespace RallaLix.Engine.Html.Doc.Bidi
 		/// </summary>
 		static BidiText()
 		{
-			mirrorChars = new IntHashtable();
+			mirrorChars = new IntHashtableTemporalImplement();
 			mirrorChars.Put(unchecked((int)(0x0028)), unchecked((int)(0x0029)));
 			mirrorChars.Put(unchecked((int)(0x0029)), unchecked((int)(0x0028)));
 			mirrorChars.Put(unchecked((int)(0x003C)), unchecked((int)(0x003E)));

@@ -18,13 +18,13 @@ public sealed partial class CssRuntime : CssConstants
     {
         // A cache hit returns right away, so parsing errors for a repeated value are logged only
         // the first time that value is seen.
-        object result = eia.Get(value);
+        object result = properties.Get(value);
         if (result != null)
         {
             return result;
         }
 
-        CSSValue parsed = eic.ParseValue(value);
+        CSSValue parsed = parserScreen.ParseValue(value);
 
         // When the parser gives nothing, the raw text is kept as a quoted string, so this method
         // does not return null on that path.
@@ -67,7 +67,7 @@ public sealed partial class CssRuntime : CssConstants
         }
         // The key is interned, and the result is stored even when it is the quoted-string
         // fallback.
-        eia.Put(JString.Intern(value), result);
+        properties.Put(JString.Intern(value), result);
 
         return result;
     }
@@ -90,7 +90,7 @@ public sealed partial class CssRuntime : CssConstants
 
             string name = (string)entry.GetKey();
             string value = (string)entry.GetValue();
-            object cssName = getCssName(name);
+            object cssName = GetCachedName(name);
 
             // An empty value is passed through as is, but handling does not stop here; the value
             // still goes through the checks below.

@@ -1,6 +1,6 @@
 namespace RallaLix.Engine.Html.Doc.Css;
 
-public class CSSValueNormalizerImpl : Engine.Css.Util.CSSValueNormalizer
+public class CSSValueNormalizerImpl : RallaLix.Engine.Css.Util.CSSValueNormalizer
 {
     private CssRuntime runtime;
 
@@ -9,26 +9,28 @@ public class CSSValueNormalizerImpl : Engine.Css.Util.CSSValueNormalizer
         this.runtime = runtime;
     }
 
-    public virtual object Normalize(string name, Engine.Css.CSSValue value)
+    public virtual object Normalize(string name, RallaLix.Engine.Css.CSSValue value)
     {
         var exp = this.runtime.ExpandProperty(name, value);
-        if (exp is Engine.Css.CSSValue)
+        if (exp is RallaLix.Engine.Css.CSSValue)
         {
             // A single value is flattened from the original argument, not from the result of
             // ExpandProperty.
             return this.runtime.FlattenValue(name, value);
         }
-        // Replaces each entry in place while walking the key set; only values are overwritten, no
-        // keys are added or removed.
-        if (exp is Java.Util.HashMap<object, object>)
+        // Flattens each entry; the flattened values are no CSSValues, so they go into a map of
+        // their own with the same keys.
+        if (exp is Java.Util.Map<string, RallaLix.Engine.Css.CSSValue>)
         {
-            var it = ((Java.Util.HashMap<object, object>)exp).KeySet().Iterator();
+            var map = (Java.Util.Map<string, RallaLix.Engine.Css.CSSValue>)exp;
+            var flat = new Java.Util.HashMap<string, object>();
+            var it = map.KeySet().Iterator();
             while (it.HasNext())
             {
-                var key = (string)it.Next();
-                var cssValue = (Engine.Css.CSSValue)((Java.Util.HashMap<object, object>)exp).Get(key);
-                ((Java.Util.HashMap<object, object>)exp).Put(key, this.runtime.FlattenValue(key, cssValue));
+                var key = it.Next();
+                flat.Put(key, this.runtime.FlattenValue(key, map.Get(key)));
             }
+            return flat;
         }
         return exp;
     }
@@ -37,28 +39,28 @@ public class CSSValueNormalizerImpl : Engine.Css.Util.CSSValueNormalizer
     /// Unwraps an important value, expands the inner value, then wraps each result again so every
     /// longhand keeps the flag.
     /// </summary>
-    public virtual object Expand(string name, Engine.Css.CSSValue value)
+    public virtual object Expand(string name, RallaLix.Engine.Css.CSSValue value)
     {
-        if (value is Engine.Css.CSSImportant)
+        if (value is RallaLix.Engine.Css.CSSImportant)
         {
-            var cssValue = (Engine.Css.CSSValue)((Engine.Css.CSSImportant)value).GetValue();
+            var cssValue = (RallaLix.Engine.Css.CSSValue)((RallaLix.Engine.Css.CSSImportant)value).GetValue();
             var exp = this.runtime.ExpandProperty(name, cssValue);
             // When the inner value does not expand, the original important wrapper is returned
             // unchanged.
             if (exp is not null)
             {
-                if (exp is Java.Util.HashMap<object, object>)
+                if (exp is Java.Util.Map<string, RallaLix.Engine.Css.CSSValue>)
                 {
-                    var it = ((Java.Util.HashMap<object, object>)exp).KeySet().Iterator();
+                    var map = (Java.Util.Map<string, RallaLix.Engine.Css.CSSValue>)exp;
+                    var it = new Java.Util.ArrayList<string>(map.KeySet()).Iterator();
                     while (it.HasNext())
                     {
-                        var key = (string)it.Next();
-                        var e = ((Java.Util.HashMap<object, object>)exp).Get(key);
-                        ((Java.Util.HashMap<object, object>)exp).Put(key, new Engine.Css.CSSImportant((Engine.Css.CSSValue)e));
+                        var key = it.Next();
+                        map.Put(key, new RallaLix.Engine.Css.CSSImportant(map.Get(key)));
                     }
                     return exp;
                 }
-                return new Engine.Css.CSSImportant((Engine.Css.CSSValue)exp);
+                return new RallaLix.Engine.Css.CSSImportant((RallaLix.Engine.Css.CSSValue)exp);
             }
             return value;
         }

@@ -317,6 +317,10 @@ namespace RallaLix.Engine.Html.Doc.Css
         public const string FLEX_SHRINK = "flex-shrink";
 
         public const string FLEX_WRAP = "flex-wrap";
+        /// <summary>
+        /// The flex basis that flex: 2 or flex: auto implies.
+        /// </summary>
+        public const string ORIGIN = "0%";
 
         public const string ORDER = "order";
 
@@ -744,6 +748,213 @@ namespace RallaLix.Engine.Html.Doc.Css
         /// </summary>
         public const string BACKGROUND_SCROLL = "scroll";
         public const string BACKGROUND_FIXED = "fixed";
+        public const string OUTLINE = "outline";
+        public const string OUTLINE_WIDTH = "outline-width";
+        public const string OUTLINE_STYLE = "outline-style";
+        public const string OUTLINE_COLOR = "outline-color";
+        public const string COLUMN_RULE = "column-rule";
+        public const string COLUMN_RULE_WIDTH = "column-rule-width";
+        public const string COLUMN_RULE_STYLE = "column-rule-style";
+        public const string COLUMN_RULE_COLOR = "column-rule-color";
+        public const string CONTAIN = "contain";
+        public const string COVER = "cover";
+        public const string UNDERLINE = "underline";
+        public const string OVERLINE = "overline";
+        public const string LINE_THROUGH = "line-through";
+        public const string ROUND = "round";
+        public const string SLASH = "/";
+        /// <summary>
+        /// The ending of the gradient function names, such as linear-gradient.
+        /// </summary>
+        public const string GRADIENT = "gradient";
+        public const string HYPHENS = "hyphens";
+        public const string OVERFLOW_X = "overflow-x";
+        public const string OVERFLOW_Y = "overflow-y";
+        public const string TEXT_DECORATION_COLOR = "text-decoration-color";
+        public const string TEXT_DECORATION_LINE = "text-decoration-line";
+        public const string TEXT_DECORATION_STYLE = "text-decoration-style";
+        public const string INLINE = "inline";
+        public const string BLACK = "black";
+        public const string ZERO = "0";
+        public const string EIGHT = "8";
+        public const string EMPTY = "";
+        public const string DOT = ".";
+        /// <summary>
+        /// Units of FormatNumber: kilo, mega and giga.
+        /// </summary>
+        public const string THOUSANDS = "K";
+        public const string MILLIONS = "M";
+        public const string BILLIONS = "B";
+        /// <summary>
+        /// The units of CSSLength values.
+        /// </summary>
+        public const string CSS_PX = "px";
+        public const string CSS_EM = "em";
+        public const string CSS_REM = "rem";
+        public const string CSS_EX = "ex";
+        public const string CSS_PERCENTAGE = "%";
+        public const string CSS_CM = "cm";
+        public const string CSS_MM = "mm";
+        public const string CSS_IN = "in";
+        public const string CSS_PT = "pt";
+        public const string CSS_PC = "pc";
+        public const string CSS_PICA = "pica";
+        public const string CSS_DEG = "deg";
+        public const string CSS_RAD = "rad";
+        public const string CSS_GRAD = "grad";
+        public const string CSS_TURN = "turn";
+        public const string CSS_FR = "fr";
+        public const string CSS_PIXEL = "1px";
+        /// <summary>
+        /// The CSS colour names, keys of CssRuntime.COLOR_MAP.
+        /// </summary>
+        public const string CSS_ALICE_BLUE = "aliceblue";
+        public const string CSS_ANTIQUE_WHITE = "antiquewhite";
+        public const string CSS_AQUA = "aqua";
+        public const string CSS_AQUAMARINE = "aquamarine";
+        public const string CSS_AZURE = "azure";
+        public const string CSS_BEIGE = "beige";
+        public const string CSS_BISQUE = "bisque";
+        public const string CSS_BLACK = "black";
+        public const string CSS_BLANCHED_ALMOND = "blanchedalmond";
+        public const string CSS_BLUE = "blue";
+        public const string CSS_BLUEVIOLET = "blueviolet";
+        public const string CSS_BROWN = "brown";
+        public const string CSS_BURLYWOOD = "burlywood";
+        public const string CSS_CADETBLUE = "cadetblue";
+        public const string CSS_CHARTREUSE = "chartreuse";
+        public const string CSS_CHOCOLATE = "chocolate";
+        public const string CSS_CORAL = "coral";
+        public const string CSS_CORNFLOWER_BLUE = "cornflowerblue";
+        public const string CSS_CORNSILK = "cornsilk";
+        public const string CSS_CRIMSON = "crimson";
+        public const string CSS_CYAN = "cyan";
+        public const string CSS_DARK_BLUE = "darkblue";
+        public const string CSS_DARK_CYAN = "darkcyan";
+        public const string CSS_DARK_GOLDENROD = "darkgoldenrod";
+        public const string CSS_DARK_GRAY = "darkgray";
+        public const string CSS_DARK_GREEN = "darkgreen";
+        public const string CSS_DARK_GREY = "darkgrey";
+        public const string CSS_DARK_KHAKI = "darkkhaki";
+        public const string CSS_DARK_MAGENTA = "darkmagenta";
+        public const string CSS_DARK_OLIVE_GREEN = "darkolivegreen";
+        public const string CSS_DARK_ORANGE = "darkorange";
+        public const string CSS_DARK_ORCHID = "darkorchid";
+        public const string CSS_DARK_RED = "darkred";
+        public const string CSS_DARK_SALMON = "darksalmon";
+        public const string CSS_DARK_SEAGREEN = "darkseagreen";
+        public const string CSS_DARK_SLATE_BLUE = "darkslateblue";
+        public const string CSS_DARK_SLATE_GRAY = "darkslategray";
+        public const string CSS_DARK_SLATE_GREY = "darkslategrey";
+        public const string CSS_DARK_TURQUOISE = "darkturquoise";
+        public const string CSS_DARK_VIOLET = "darkviolet";
+        public const string CSS_DEEP_PINK = "deeppink";
+        public const string CSS_DEEP_SKY_BLUE = "deepskyblue";
+        public const string CSS_DIM_GRAY = "dimgray";
+        public const string CSS_DIM_GREY = "dimgrey";
+        public const string CSS_DODGER_BLUE = "dodgerblue";
+        public const string CSS_FIREBRICK = "firebrick";
+        public const string CSS_FLORAL_WHITE = "floralwhite";
+        public const string CSS_FOREST_GREEN = "forestgreen";
+        public const string CSS_FUCHSIA = "fuchsia";
+        public const string CSS_GAINSBORO = "gainsboro";
+        public const string CSS_GHOST_WHITE = "ghostwhite";
+        public const string CSS_GOLD = "gold";
+        public const string CSS_GOLDENROD = "goldenrod";
+        public const string CSS_GRAY = "gray";
+        public const string CSS_GREEN = "green";
+        public const string CSS_GREEN_YELLOW = "greenyellow";
+        public const string CSS_GREY = "grey";
+        public const string CSS_HONEYDEW = "honeydew";
+        public const string CSS_HOT_PINK = "hotpink";
+        public const string CSS_INDIAN_RED = "indianred";
+        public const string CSS_INDIGO = "indigo";
+        public const string CSS_IVORY = "ivory";
+        public const string CSS_KHAKI = "khaki";
+        public const string CSS_LAVENDER = "lavender";
+        public const string CSS_LAVENDER_BLUSH = "lavenderblush";
+        public const string CSS_LAWN_GREEN = "lawngreen";
+        public const string CSS_LEMON_CHIFFON = "lemonchiffon";
+        public const string CSS_LIGHTSLATE_GRAY = "lightslategray";
+        public const string CSS_LIGHTSLATE_GREY = "lightslategrey";
+        public const string CSS_LIGHT_BLUE = "lightblue";
+        public const string CSS_LIGHT_CORAL = "lightcoral";
+        public const string CSS_LIGHT_CYAN = "lightcyan";
+        public const string CSS_LIGHT_GOLDENROD_YELLOW = "lightgoldenrodyellow";
+        public const string CSS_LIGHT_GRAY = "lightgray";
+        public const string CSS_LIGHT_GREEN = "lightgreen";
+        public const string CSS_LIGHT_GREY = "lightgrey";
+        public const string CSS_LIGHT_PINK = "lightpink";
+        public const string CSS_LIGHT_SALMON = "lightsalmon";
+        public const string CSS_LIGHT_SEAGREEN = "lightseagreen";
+        public const string CSS_LIGHT_SKY_BLUE = "lightskyblue";
+        public const string CSS_LIGHT_STEEL_BLUE = "lightsteelblue";
+        public const string CSS_LIGHT_YELLOW = "lightyellow";
+        public const string CSS_LIME = "lime";
+        public const string CSS_LIME_GREEN = "limegreen";
+        public const string CSS_LINEN = "linen";
+        public const string CSS_MAGENTA = "magenta";
+        public const string CSS_MAROON = "maroon";
+        public const string CSS_MEDIUM_AQUAMARINE = "mediumaquamarine";
+        public const string CSS_MEDIUM_BLUE = "mediumblue";
+        public const string CSS_MEDIUM_ORCHID = "mediumorchid";
+        public const string CSS_MEDIUM_PURPLE = "mediumpurple";
+        public const string CSS_MEDIUM_SEAGREEN = "mediumseagreen";
+        public const string CSS_MEDIUM_SLATE_BLUE = "mediumslateblue";
+        public const string CSS_MEDIUM_SPRING_GREEN = "mediumspringgreen";
+        public const string CSS_MEDIUM_TURQUOISE = "mediumturquoise";
+        public const string CSS_MEDIUM_VIOLET_RED = "mediumvioletred";
+        public const string CSS_MIDNIGHT_BLUE = "midnightblue";
+        public const string CSS_MINT_CREAM = "mintcream";
+        public const string CSS_MISTY_ROSE = "mistyrose";
+        public const string CSS_MOCCASIN = "moccasin";
+        public const string CSS_NAVAJO_WHITE = "navajowhite";
+        public const string CSS_NAVY = "navy";
+        public const string CSS_OLD_LACE = "oldlace";
+        public const string CSS_OLIVE = "olive";
+        public const string CSS_OLIVE_DRAB = "olivedrab";
+        public const string CSS_ORANGE = "orange";
+        public const string CSS_ORANGE_RED = "orangered";
+        public const string CSS_ORCHID = "orchid";
+        public const string CSS_PALE_GOLDENROD = "palegoldenrod";
+        public const string CSS_PALE_GREEN = "palegreen";
+        public const string CSS_PALE_TURQUOISE = "paleturquoise";
+        public const string CSS_PALE_VIOLET_RED = "palevioletred";
+        public const string CSS_PAPAYA_WHIP = "papayawhip";
+        public const string CSS_PEACHPUFF = "peachpuff";
+        public const string CSS_PERU = "peru";
+        public const string CSS_PINK = "pink";
+        public const string CSS_PLUM = "plum";
+        public const string CSS_POWDER_BLUE = "powderblue";
+        public const string CSS_PURPLE = "purple";
+        public const string CSS_RED = "red";
+        public const string CSS_ROSY_BROWN = "rosybrown";
+        public const string CSS_ROYAL_BLUE = "royalblue";
+        public const string CSS_SADDLE_BROWN = "saddlebrown";
+        public const string CSS_SALMON = "salmon";
+        public const string CSS_SANDY_BROWN = "sandybrown";
+        public const string CSS_SEAGREEN = "seagreen";
+        public const string CSS_SEASHELL = "seashell";
+        public const string CSS_SIENNA = "sienna";
+        public const string CSS_SILVER = "silver";
+        public const string CSS_SKY_BLUE = "skyblue";
+        public const string CSS_SLATE_BLUE = "slateblue";
+        public const string CSS_SLATE_GRAY = "slategray";
+        public const string CSS_SLATE_GREY = "slategrey";
+        public const string CSS_SNOW = "snow";
+        public const string CSS_SPRING_GREEN = "springgreen";
+        public const string CSS_STEEL_BLUE = "steelblue";
+        public const string CSS_TAN = "tan";
+        public const string CSS_TEAL = "teal";
+        public const string CSS_THISTLE = "thistle";
+        public const string CSS_TOMATO = "tomato";
+        public const string CSS_TURQUOISE = "turquoise";
+        public const string CSS_VIOLET = "violet";
+        public const string CSS_WHEAT = "wheat";
+        public const string CSS_WHITE = "white";
+        public const string CSS_WHITE_SMOKE = "whitesmoke";
+        public const string CSS_YELLOW = "yellow";
+        public const string CSS_YELLOW_GREEN = "yellowgreen";
 
         /// <summary>
         /// C# runs this once, before the first access to any static member of the class, so the
@@ -751,16 +962,16 @@ namespace RallaLix.Engine.Html.Doc.Css
         /// </summary>
         static CssConstants()
         {
-            CONTEXTMENU = JString.intern("contextmenu");
-            INERT = JString.intern("inert");
-            ITEMID = JString.intern("itemid");
-            ITEMPROP = JString.intern("itemprop");
-            ITEMREF = JString.intern("itemref");
-            ITEMSCOPE = JString.intern("itemscope");
-            ITEMTYPE = JString.intern("itemtype");
-            ROLE = JString.intern("role");
-            TABINDEX = JString.intern("tabindex");
-            TRANSLATE = JString.intern("translate");
+            CONTEXTMENU = JString.Intern("contextmenu");
+            INERT = JString.Intern("inert");
+            ITEMID = JString.Intern("itemid");
+            ITEMPROP = JString.Intern("itemprop");
+            ITEMREF = JString.Intern("itemref");
+            ITEMSCOPE = JString.Intern("itemscope");
+            ITEMTYPE = JString.Intern("itemtype");
+            ROLE = JString.Intern("role");
+            TABINDEX = JString.Intern("tabindex");
+            TRANSLATE = JString.Intern("translate");
             // The list is filled once, before any static member of this class is first used, so
             // IsPresentational sees it complete. Entries written as constants (PRINT, PDF, BLOCK,
             // LTR, RTL, VERSION, WORD_WRAP and others) follow those constants' values. Entries
@@ -770,14 +981,14 @@ namespace RallaLix.Engine.Html.Doc.Css
             // CLASS, "size", "face" and the three background-position names, so all of these also
             // yield false. Several values occur more than once, for example "none" three times,
             // plus X_LARGE twice and both SUBMIT and "submit".
-            A = new ArrayList<string>(Arrays.AsList(new string[] { JString.intern("screen"), JString.intern(PRINT), JString.intern(PDF), JString.intern(PD4ML_MEDIA), JString.intern("all"), JString.intern("stylesheet"), JString.intern("auto"), JString.intern("initial"), JString.intern("inherit"), JString.intern(BLOCK), JString.intern(LTR), JString.intern(RTL), JString.intern("outside"), JString.intern("show"), JString.intern("hide"), JString.intern("absolute"), JString.intern("relative"), JString.intern("size"), JString.intern(VERSION), JString.intern("landscape"), JString.intern("face"),
-            JString.intern("bordercolor"), JString.intern("align"), JString.intern("nowrap"), JString.intern("pre-wrap"), JString.intern("pre-line"), JString.intern(WORD_WRAP), JString.intern("break-spaces"), JString.intern("pre"), JString.intern("break-word"), JString.intern("break-all"), JString.intern("keep-all"), JString.intern("hspace"), JString.intern("vspace"), JString.intern(BACKGROUND_REPEAT), JString.intern("bgcolor"), JString.intern("valign"), JString.intern("unset"), JString.intern("outset"), JString.intern("inset"),
-            JString.intern(RIDGE), JString.intern(GROOVE), JString.intern(DOUBLE), JString.intern(DOTTED), JString.intern(DASHED), JString.intern(THICK), JString.intern(THIN), JString.intern("none"), JString.intern(TRANSPARENT), JString.intern(X_LARGE), JString.intern("fixed"), JString.intern("sticky"), JString.intern("scroll"), JString.intern("scale"), JString.intern(REPEAT_Y), JString.intern(NO_REPEAT), JString.intern(REPEAT_X), JString.intern(REPEAT),
-            JString.intern(LIGHTER), JString.intern(OBLIQUE), JString.intern(ITALIC), JString.intern(FONT_SIZE), JString.intern(SOLID), JString.intern(SMALL_CAPS), JString.intern(BOLDER), JString.intern(BOLD), JString.intern(VISIBLE), JString.intern("normal"), JString.intern(X_LARGE), JString.intern("medium"), JString.intern("large"), JString.intern("larger"), JString.intern(SMALL), JString.intern(XX_SMALL), JString.intern("smaller"), JString.intern("x-small"),
-            JString.intern("xx-small"), JString.intern("middle"), JString.intern("absmiddle"), JString.intern(TEXT_TOP), JString.intern(TEXT_BOTTOM), JString.intern("center"), JString.intern(RIGHT), JString.intern("left"), JString.intern("inline-start"), JString.intern("inline-end"), JString.intern("bottom"), JString.intern("baseline"), JString.intern("justify"), JString.intern("match-parent"), JString.intern("top"), JString.intern("text"), JString.intern("angle"), JString.intern("opacity"), JString.intern(CLASS), JString.intern("false"),
-            JString.intern(CHECKBOX), JString.intern("radio"), JString.intern("password"), JString.intern("hidden"), JString.intern("submit"), JString.intern("reset"), JString.intern("button"), JString.intern(IMAGE), JString.intern("file"), JString.intern(SUBMIT), JString.intern("signature"), JString.intern("undefined"), JString.intern("inherited"), JString.intern(BLANK_LIST_ITEM), JString.intern("none"), JString.intern("disc"), JString.intern("circle"), JString.intern("square"), JString.intern("decimal"),
-            JString.intern("lower-roman"), JString.intern("upper-roman"), JString.intern("lower-alpha"), JString.intern("upper-alpha"), JString.intern(BACKGROUND_SCROLL),
-            JString.intern(BACKGROUND_FIXED), JString.intern(BACKGROUND_POSITION), JString.intern(BACKGROUND_POSITION_X), JString.intern(BACKGROUND_POSITION_Y)}));
+            A = new ArrayList<string>(Arrays.AsList(new string[] { JString.Intern("screen"), JString.Intern(PRINT), JString.Intern(PDF), JString.Intern(PD4ML_MEDIA), JString.Intern("all"), JString.Intern("stylesheet"), JString.Intern("auto"), JString.Intern("initial"), JString.Intern("inherit"), JString.Intern(BLOCK), JString.Intern(LTR), JString.Intern(RTL), JString.Intern("outside"), JString.Intern("show"), JString.Intern("hide"), JString.Intern("absolute"), JString.Intern("relative"), JString.Intern("size"), JString.Intern(VERSION), JString.Intern("landscape"), JString.Intern("face"),
+            JString.Intern("bordercolor"), JString.Intern("align"), JString.Intern("nowrap"), JString.Intern("pre-wrap"), JString.Intern("pre-line"), JString.Intern(WORD_WRAP), JString.Intern("break-spaces"), JString.Intern("pre"), JString.Intern("break-word"), JString.Intern("break-all"), JString.Intern("keep-all"), JString.Intern("hspace"), JString.Intern("vspace"), JString.Intern(BACKGROUND_REPEAT), JString.Intern("bgcolor"), JString.Intern("valign"), JString.Intern("unset"), JString.Intern("outset"), JString.Intern("inset"),
+            JString.Intern(RIDGE), JString.Intern(GROOVE), JString.Intern(DOUBLE), JString.Intern(DOTTED), JString.Intern(DASHED), JString.Intern(THICK), JString.Intern(THIN), JString.Intern("none"), JString.Intern(TRANSPARENT), JString.Intern(X_LARGE), JString.Intern("fixed"), JString.Intern("sticky"), JString.Intern("scroll"), JString.Intern("scale"), JString.Intern(REPEAT_Y), JString.Intern(NO_REPEAT), JString.Intern(REPEAT_X), JString.Intern(REPEAT),
+            JString.Intern(LIGHTER), JString.Intern(OBLIQUE), JString.Intern(ITALIC), JString.Intern(FONT_SIZE), JString.Intern(SOLID), JString.Intern(SMALL_CAPS), JString.Intern(BOLDER), JString.Intern(BOLD), JString.Intern(VISIBLE), JString.Intern("normal"), JString.Intern(X_LARGE), JString.Intern("medium"), JString.Intern("large"), JString.Intern("larger"), JString.Intern(SMALL), JString.Intern(XX_SMALL), JString.Intern("smaller"), JString.Intern("x-small"),
+            JString.Intern("xx-small"), JString.Intern("middle"), JString.Intern("absmiddle"), JString.Intern(TEXT_TOP), JString.Intern(TEXT_BOTTOM), JString.Intern("center"), JString.Intern(RIGHT), JString.Intern("left"), JString.Intern("inline-start"), JString.Intern("inline-end"), JString.Intern("bottom"), JString.Intern("baseline"), JString.Intern("justify"), JString.Intern("match-parent"), JString.Intern("top"), JString.Intern("text"), JString.Intern("angle"), JString.Intern("opacity"), JString.Intern(CLASS), JString.Intern("false"),
+            JString.Intern(CHECKBOX), JString.Intern("radio"), JString.Intern("password"), JString.Intern("hidden"), JString.Intern("submit"), JString.Intern("reset"), JString.Intern("button"), JString.Intern(IMAGE), JString.Intern("file"), JString.Intern(SUBMIT), JString.Intern("signature"), JString.Intern("undefined"), JString.Intern("inherited"), JString.Intern(BLANK_LIST_ITEM), JString.Intern("none"), JString.Intern("disc"), JString.Intern("circle"), JString.Intern("square"), JString.Intern("decimal"),
+            JString.Intern("lower-roman"), JString.Intern("upper-roman"), JString.Intern("lower-alpha"), JString.Intern("upper-alpha"), JString.Intern(BACKGROUND_SCROLL),
+            JString.Intern(BACKGROUND_FIXED), JString.Intern(BACKGROUND_POSITION), JString.Intern(BACKGROUND_POSITION_X), JString.Intern(BACKGROUND_POSITION_Y)}));
         }
 
         /// <summary>

@@ -117,268 +117,268 @@ public sealed class CssProperty
     private static readonly Map<string, CssProperty> PROPERTIES = new ConcurrentHashMap<string, CssProperty>();
 
     /// <summary>Background property</summary>
-    public static readonly CssProperty BACKGROUND = Get(CssConstants.BACKGROUND(), null, false);
+    public static readonly CssProperty BACKGROUND = Get(CssConstants.BACKGROUND, null, false);
 
     /// <summary>Background property</summary>
     public static readonly CssProperty BACKGROUND_ATTACHMENT = Get(
-            CssConstants.BACKGROUND_ATTACHMENT(), CssConstants.SCROLL(), false);
+            CssConstants.BACKGROUND_ATTACHMENT, CssConstants.SCROLL, false);
 
     /// <summary>Background property</summary>
     public static readonly CssProperty BACKGROUND_COLOR = Get(
-            CssConstants.BACKGROUND_COLOR(), CssConstants.TRANSPARENT(), false);
+            CssConstants.BACKGROUND_COLOR, CssConstants.TRANSPARENT, false);
 
     /// <summary>Background property</summary>
     public static readonly CssProperty BACKGROUND_IMAGE = Get(CssConstants
-            .BACKGROUND_IMAGE(), CssConstants.NONE(), false);
+            .BACKGROUND_IMAGE, CssConstants.NONE, false);
 
     /// <summary>Background property</summary>
     public static readonly CssProperty BACKGROUND_POSITION = Get(
-            CssConstants.BACKGROUND_POSITION(), null, false);
+            CssConstants.BACKGROUND_POSITION, null, false);
 
     /// <summary>Background property</summary>
     public static readonly CssProperty BACKGROUND_REPEAT = Get(
-            CssConstants.BACKGROUND_REPEAT(), CssConstants.REPEAT(), false);
+            CssConstants.BACKGROUND_REPEAT, CssConstants.REPEAT, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER = Get(CssConstants.BORDER(), null, false);
+    public static readonly CssProperty BORDER = Get(CssConstants.BORDER, null, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_BOTTOM = Get(CssConstants.BORDER_BOTTOM(), null, false);
+    public static readonly CssProperty BORDER_BOTTOM = Get(CssConstants.BORDER_BOTTOM, null, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_BOTTOM_WIDTH = Get(CssConstants.BORDER_BOTTOM_WIDTH(), CssConstants
-            .MEDIUM(), false);
+    public static readonly CssProperty BORDER_BOTTOM_WIDTH = Get(CssConstants.BORDER_BOTTOM_WIDTH, CssConstants
+            .MEDIUM, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_COLOR = Get(CssConstants.BORDER_COLOR(), CssConstants.BLACK(), false);
+    public static readonly CssProperty BORDER_COLOR = Get(CssConstants.BORDER_COLOR, CssConstants.BLACK, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_LEFT = Get(CssConstants.BORDER_LEFT(), null, false);
+    public static readonly CssProperty BORDER_LEFT = Get(CssConstants.BORDER_LEFT, null, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_LEFT_WIDTH = Get(CssConstants.BORDER_LEFT_WIDTH(), CssConstants.MEDIUM(),
+    public static readonly CssProperty BORDER_LEFT_WIDTH = Get(CssConstants.BORDER_LEFT_WIDTH, CssConstants.MEDIUM,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_RIGHT = Get(CssConstants.BORDER_RIGHT(), null, false);
+    public static readonly CssProperty BORDER_RIGHT = Get(CssConstants.BORDER_RIGHT, null, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_RIGHT_WIDTH = Get(CssConstants.BORDER_RIGHT_WIDTH(), CssConstants.MEDIUM(),
+    public static readonly CssProperty BORDER_RIGHT_WIDTH = Get(CssConstants.BORDER_RIGHT_WIDTH, CssConstants.MEDIUM,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_TOP = Get(CssConstants.BORDER_TOP(), null, false);
+    public static readonly CssProperty BORDER_TOP = Get(CssConstants.BORDER_TOP, null, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_TOP_WIDTH = Get(CssConstants.BORDER_TOP_WIDTH(), CssConstants.MEDIUM(),
+    public static readonly CssProperty BORDER_TOP_WIDTH = Get(CssConstants.BORDER_TOP_WIDTH, CssConstants.MEDIUM,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_STYLE = Get(CssConstants.BORDER_STYLE(), CssConstants.NONE(), false);
+    public static readonly CssProperty BORDER_STYLE = Get(CssConstants.BORDER_STYLE, CssConstants.NONE, false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_LEFT_STYLE = Get(CssConstants.BORDER_LEFT_STYLE(), CssConstants.NONE(),
+    public static readonly CssProperty BORDER_LEFT_STYLE = Get(CssConstants.BORDER_LEFT_STYLE, CssConstants.NONE,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_TOP_STYLE = Get(CssConstants.BORDER_TOP_STYLE(), CssConstants.NONE(),
+    public static readonly CssProperty BORDER_TOP_STYLE = Get(CssConstants.BORDER_TOP_STYLE, CssConstants.NONE,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_RIGHT_STYLE = Get(CssConstants.BORDER_RIGHT_STYLE(), CssConstants.NONE(),
+    public static readonly CssProperty BORDER_RIGHT_STYLE = Get(CssConstants.BORDER_RIGHT_STYLE, CssConstants.NONE,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_BOTTOM_STYLE = Get(CssConstants.BORDER_BOTTOM_STYLE(), CssConstants.NONE(),
+    public static readonly CssProperty BORDER_BOTTOM_STYLE = Get(CssConstants.BORDER_BOTTOM_STYLE, CssConstants.NONE,
             false);
 
     /// <summary>Border property</summary>
-    public static readonly CssProperty BORDER_WIDTH = Get(CssConstants.BORDER_WIDTH(), CssConstants.MEDIUM(), false);
+    public static readonly CssProperty BORDER_WIDTH = Get(CssConstants.BORDER_WIDTH, CssConstants.MEDIUM, false);
 
     /// <summary>Border property with inheritance</summary>
-    public static readonly CssProperty BORDER_SPACING = Get(CssConstants.BORDER_SPACING(), CssConstants.ZERO(), true);
+    public static readonly CssProperty BORDER_SPACING = Get(CssConstants.BORDER_SPACING, CssConstants.ZERO, true);
 
     /// <summary>Caption property with inheritance</summary>
-    public static readonly CssProperty CAPTION_SIDE = Get(CssConstants.CAPTION_SIDE(), CssConstants.TOP(), true);
+    public static readonly CssProperty CAPTION_SIDE = Get(CssConstants.CAPTION_SIDE, CssConstants.TOP, true);
 
     /// <summary>Clear property</summary>
-    public static readonly CssProperty CLEAR = Get(CssConstants.CLEAR(), CssConstants.NONE(), false);
+    public static readonly CssProperty CLEAR = Get(CssConstants.CLEAR, CssConstants.NONE, false);
 
     /// <summary>Color property with inheritance</summary>
-    public static readonly CssProperty COLOR = Get(CssConstants.COLOR(), CssConstants.BLACK(), true);
+    public static readonly CssProperty COLOR = Get(CssConstants.COLOR, CssConstants.BLACK, true);
 
     /// <summary>Display property</summary>
-    public static readonly CssProperty DISPLAY = Get(CssConstants.DISPLAY(), CssConstants.INLINE(), false);
+    public static readonly CssProperty DISPLAY = Get(CssConstants.DISPLAY, CssConstants.INLINE, false);
 
     /// <summary>Direction property with inheritance</summary>
-    public static readonly CssProperty DIRECTION = Get(CssConstants.DIRECTION(), CssConstants.LTR(), true);
+    public static readonly CssProperty DIRECTION = Get(CssConstants.DIRECTION, CssConstants.LTR, true);
 
     /// <summary>Emptycells property with inheritance</summary>
-    public static readonly CssProperty EMPTY_CELLS = Get(CssConstants.EMPTY_CELLS(), CssConstants.SHOW(), true);
+    public static readonly CssProperty EMPTY_CELLS = Get(CssConstants.EMPTY_CELLS, CssConstants.SHOW, true);
 
     /// <summary>Float property</summary>
-    public static readonly CssProperty FLOAT = Get(CssConstants.FLOAT(), CssConstants.NONE(), false);
+    public static readonly CssProperty FLOAT = Get(CssConstants.FLOAT, CssConstants.NONE, false);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT = Get(CssConstants.FONT(), null, true);
+    public static readonly CssProperty FONT = Get(CssConstants.FONT, null, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_FAMILY = Get(CssConstants.FONT_FAMILY(), null, true);
+    public static readonly CssProperty FONT_FAMILY = Get(CssConstants.FONT_FAMILY, null, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_SIZE = Get(CssConstants.FONT_SIZE(), CssConstants.MEDIUM(), true);
+    public static readonly CssProperty FONT_SIZE = Get(CssConstants.FONT_SIZE, CssConstants.MEDIUM, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_SIZE_ADJUST = Get(CssConstants.FONT_SIZE_ADJUST(), CssConstants.NONE(),
+    public static readonly CssProperty FONT_SIZE_ADJUST = Get(CssConstants.FONT_SIZE_ADJUST, CssConstants.NONE,
             true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_STRETCH = Get(CssConstants.FONT_STRETCH(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty FONT_STRETCH = Get(CssConstants.FONT_STRETCH, CssConstants.NORMAL, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_STYLE = Get(CssConstants.FONT_STYLE(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty FONT_STYLE = Get(CssConstants.FONT_STYLE, CssConstants.NORMAL, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_VARIANT = Get(CssConstants.FONT_VARIANT(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty FONT_VARIANT = Get(CssConstants.FONT_VARIANT, CssConstants.NORMAL, true);
 
     /// <summary>Font property with inheritance</summary>
-    public static readonly CssProperty FONT_WEIGHT = Get(CssConstants.FONT_WEIGHT(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty FONT_WEIGHT = Get(CssConstants.FONT_WEIGHT, CssConstants.NORMAL, true);
 
     /// <summary>Hanging punctuation property with inheritance</summary>
-    public static readonly CssProperty HANGING_PUNCTUATION = Get(CssConstants.HANGING_PUNCTUATION(), CssConstants
-            .NONE(), true);
+    public static readonly CssProperty HANGING_PUNCTUATION = Get(CssConstants.HANGING_PUNCTUATION, CssConstants
+            .NONE, true);
 
     /// <summary>Height property</summary>
-    public static readonly CssProperty HEIGHT = Get(CssConstants.HEIGHT(), CssConstants.AUTO(), false);
+    public static readonly CssProperty HEIGHT = Get(CssConstants.HEIGHT, CssConstants.AUTO, false);
 
     /// <summary>Letter spacing property with inheritance</summary>
-    public static readonly CssProperty LETTER_SPACING = Get(CssConstants.LETTER_SPACING(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty LETTER_SPACING = Get(CssConstants.LETTER_SPACING, CssConstants.NORMAL, true);
 
     /// <summary>Line height property with inheritance</summary>
-    public static readonly CssProperty LINE_HEIGHT = Get(CssConstants.LINE_HEIGHT(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty LINE_HEIGHT = Get(CssConstants.LINE_HEIGHT, CssConstants.NORMAL, true);
 
     /// <summary>List style property with inheritance</summary>
-    public static readonly CssProperty LIST_STYLE = Get(CssConstants.LIST_STYLE(), null, true);
+    public static readonly CssProperty LIST_STYLE = Get(CssConstants.LIST_STYLE, null, true);
 
     /// <summary>List style property with inheritance</summary>
-    public static readonly CssProperty LIST_STYLE_IMAGE = Get(CssConstants.LIST_STYLE_IMAGE(), CssConstants.NONE(),
+    public static readonly CssProperty LIST_STYLE_IMAGE = Get(CssConstants.LIST_STYLE_IMAGE, CssConstants.NONE,
             true);
 
     /// <summary>List style property with inheritance</summary>
-    public static readonly CssProperty LIST_STYLE_POSITION = Get(CssConstants.LIST_STYLE_POSITION(), CssConstants
-            .OUTSIDE(), true);
+    public static readonly CssProperty LIST_STYLE_POSITION = Get(CssConstants.LIST_STYLE_POSITION, CssConstants
+            .OUTSIDE, true);
 
     /// <summary>List style property with inheritance</summary>
-    public static readonly CssProperty LIST_STYLE_TYPE = Get(CssConstants.LIST_STYLE_TYPE(), CssConstants.DISC(),
+    public static readonly CssProperty LIST_STYLE_TYPE = Get(CssConstants.LIST_STYLE_TYPE, CssConstants.DISC,
             true);
 
     /// <summary>Margin property</summary>
-    public static readonly CssProperty MARGIN = Get(CssConstants.MARGIN(), null, false);
+    public static readonly CssProperty MARGIN = Get(CssConstants.MARGIN, null, false);
 
     /// <summary>Margin property</summary>
-    public static readonly CssProperty MARGIN_BOTTOM = Get(CssConstants.MARGIN_BOTTOM(), CssConstants.ZERO(), false);
+    public static readonly CssProperty MARGIN_BOTTOM = Get(CssConstants.MARGIN_BOTTOM, CssConstants.ZERO, false);
 
     /// <summary>Margin property</summary>
-    public static readonly CssProperty MARGIN_LEFT = Get(CssConstants.MARGIN_LEFT(), CssConstants.ZERO(), false);
+    public static readonly CssProperty MARGIN_LEFT = Get(CssConstants.MARGIN_LEFT, CssConstants.ZERO, false);
 
     /// <summary>Margin property</summary>
-    public static readonly CssProperty MARGIN_RIGHT = Get(CssConstants.MARGIN_RIGHT(), CssConstants.ZERO(), false);
+    public static readonly CssProperty MARGIN_RIGHT = Get(CssConstants.MARGIN_RIGHT, CssConstants.ZERO, false);
 
     /// <summary>Margin property</summary>
-    public static readonly CssProperty MARGIN_TOP = Get(CssConstants.MARGIN_TOP(), CssConstants.ZERO(), false);
+    public static readonly CssProperty MARGIN_TOP = Get(CssConstants.MARGIN_TOP, CssConstants.ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING = Get(CssConstants.PADDING(), null, false);
+    public static readonly CssProperty PADDING = Get(CssConstants.PADDING, null, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_BOTTOM = Get(CssConstants.PADDING_BOTTOM(), CssConstants.ZERO(), false);
+    public static readonly CssProperty PADDING_BOTTOM = Get(CssConstants.PADDING_BOTTOM, CssConstants.ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_LEFT = Get(CssConstants.PADDING_LEFT(), CssConstants.ZERO(), false);
+    public static readonly CssProperty PADDING_LEFT = Get(CssConstants.PADDING_LEFT, CssConstants.ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_RIGHT = Get(CssConstants.PADDING_RIGHT(), CssConstants.ZERO(), false);
+    public static readonly CssProperty PADDING_RIGHT = Get(CssConstants.PADDING_RIGHT, CssConstants.ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_TOP = Get(CssConstants.PADDING_TOP(), CssConstants.ZERO(), false);
+    public static readonly CssProperty PADDING_TOP = Get(CssConstants.PADDING_TOP, CssConstants.ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_BLOCK_START = Get(CssConstants.PADDING_BLOCK_START(), CssConstants
-            .ZERO(), false);
+    public static readonly CssProperty PADDING_BLOCK_START = Get(CssConstants.PADDING_BLOCK_START, CssConstants
+            .ZERO, false);
 
     /// <summary>Padding property</summary>
-    public static readonly CssProperty PADDING_BLOCK_END = Get(CssConstants.PADDING_BLOCK_END(), CssConstants.ZERO(),
+    public static readonly CssProperty PADDING_BLOCK_END = Get(CssConstants.PADDING_BLOCK_END, CssConstants.ZERO,
             false);
 
     /// <summary>Quotes property with inheritance</summary>
-    public static readonly CssProperty QUOTES = Get(CssConstants.QUOTES(), null, true);
+    public static readonly CssProperty QUOTES = Get(CssConstants.QUOTES, null, true);
 
     /// <summary>Tab size property</summary>
-    public static readonly CssProperty TAB_SIZE = Get(CssConstants.TAB_SIZE(), CssConstants.EIGHT(), true);
+    public static readonly CssProperty TAB_SIZE = Get(CssConstants.TAB_SIZE, CssConstants.EIGHT, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_ALIGN = Get(CssConstants.TEXT_ALIGN(), null, true);
+    public static readonly CssProperty TEXT_ALIGN = Get(CssConstants.TEXT_ALIGN, null, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_ALIGN_LAST = Get(CssConstants.TEXT_ALIGN_LAST(), null, true);
+    public static readonly CssProperty TEXT_ALIGN_LAST = Get(CssConstants.TEXT_ALIGN_LAST, null, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_DECORATION = Get(CssConstants.TEXT_DECORATION(), CssConstants.NONE(), true);
+    public static readonly CssProperty TEXT_DECORATION = Get(CssConstants.TEXT_DECORATION, CssConstants.NONE, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_INDENT = Get(CssConstants.TEXT_INDENT(), CssConstants.ZERO(), true);
+    public static readonly CssProperty TEXT_INDENT = Get(CssConstants.TEXT_INDENT, CssConstants.ZERO, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_JUSTIFY = Get(CssConstants.TEXT_JUSTIFY(), CssConstants.NONE(), true);
+    public static readonly CssProperty TEXT_JUSTIFY = Get(CssConstants.TEXT_JUSTIFY, CssConstants.NONE, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_SHADOW = Get(CssConstants.TEXT_SHADOW(), CssConstants.NONE(), true);
+    public static readonly CssProperty TEXT_SHADOW = Get(CssConstants.TEXT_SHADOW, CssConstants.NONE, true);
 
     /// <summary>Text property</summary>
-    public static readonly CssProperty TEXT_TRANSFORM = Get(CssConstants.TEXT_TRANSFORM(), CssConstants.NONE(), true);
+    public static readonly CssProperty TEXT_TRANSFORM = Get(CssConstants.TEXT_TRANSFORM, CssConstants.NONE, true);
 
     /// <summary>Vertical align property</summary>
-    public static readonly CssProperty VERTICAL_ALIGN = Get(CssConstants.VERTICAL_ALIGN(), CssConstants.BASELINE(),
+    public static readonly CssProperty VERTICAL_ALIGN = Get(CssConstants.VERTICAL_ALIGN, CssConstants.BASELINE,
             false);
 
     /// <summary>Unicode bidi property with inheritance</summary>
-    public static readonly CssProperty UNICODE_BIDI = Get(CssConstants.UNICODE_BIDI(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty UNICODE_BIDI = Get(CssConstants.UNICODE_BIDI, CssConstants.NORMAL, true);
 
     /// <summary>Visibility property with inheritance</summary>
-    public static readonly CssProperty VISIBILITY = Get(CssConstants.VISIBILITY(), CssConstants.VISIBLE(), true);
+    public static readonly CssProperty VISIBILITY = Get(CssConstants.VISIBILITY, CssConstants.VISIBLE, true);
 
     /// <summary>White space property with inheritance</summary>
-    public static readonly CssProperty WHITE_SPACE = Get(CssConstants.WHITE_SPACE(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty WHITE_SPACE = Get(CssConstants.WHITE_SPACE, CssConstants.NORMAL, true);
 
     /// <summary>Word break property with inheritance</summary>
-    public static readonly CssProperty WORD_BREAK = Get(CssConstants.WORD_BREAK(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty WORD_BREAK = Get(CssConstants.WORD_BREAK, CssConstants.NORMAL, true);
 
     /// <summary>Word spacing property with inheritance</summary>
-    public static readonly CssProperty WORD_SPACING = Get(CssConstants.WORD_SPACING(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty WORD_SPACING = Get(CssConstants.WORD_SPACING, CssConstants.NORMAL, true);
 
     /// <summary>Word wrap property with inheritance</summary>
-    public static readonly CssProperty WORD_WRAP = Get(CssConstants.WORD_WRAP(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty WORD_WRAP = Get(CssConstants.WORD_WRAP, CssConstants.NORMAL, true);
 
     /// <summary>Overflow wrap property with inheritance</summary>
-    public static readonly CssProperty OVERFLOW_WRAP = Get(CssConstants.OVERFLOW_WRAP(), CssConstants.NORMAL(), true);
+    public static readonly CssProperty OVERFLOW_WRAP = Get(CssConstants.OVERFLOW_WRAP, CssConstants.NORMAL, true);
 
     /// <summary>Width property</summary>
-    public static readonly CssProperty WIDTH = Get(CssConstants.WIDTH(), CssConstants.AUTO(), false);
+    public static readonly CssProperty WIDTH = Get(CssConstants.WIDTH, CssConstants.AUTO, false);
 
     /// <summary>Left margin property for an LTR element.</summary>
-    public static readonly CssProperty MARGIN_LEFT_LTR = Get(CssConstants.MARGIN_LEFT_LTR(), JInteger.ToString(
+    public static readonly CssProperty MARGIN_LEFT_LTR = Get(CssConstants.MARGIN_LEFT_LTR, JInteger.ToString(
             int.MinValue), false);
 
     /// <summary>Left margin property for an RTL element.</summary>
-    public static readonly CssProperty MARGIN_LEFT_RTL = Get(CssConstants.MARGIN_LEFT_RTL(), JInteger.ToString(
+    public static readonly CssProperty MARGIN_LEFT_RTL = Get(CssConstants.MARGIN_LEFT_RTL, JInteger.ToString(
             int.MinValue), false);
 
     /// <summary>Right margin property for an LTR element.</summary>
-    public static readonly CssProperty MARGIN_RIGHT_LTR = Get(CssConstants.MARGIN_RIGHT_LTR(), JInteger.ToString(
+    public static readonly CssProperty MARGIN_RIGHT_LTR = Get(CssConstants.MARGIN_RIGHT_LTR, JInteger.ToString(
             int.MinValue), false);
 
     /// <summary>Right margin property for an RTL element.</summary>
-    public static readonly CssProperty MARGIN_RIGHT_RTL = Get(CssConstants.MARGIN_RIGHT_RTL(), JInteger.ToString(
+    public static readonly CssProperty MARGIN_RIGHT_RTL = Get(CssConstants.MARGIN_RIGHT_RTL, JInteger.ToString(
             int.MinValue), false);
 
     /// <summary>An array of all four margins.</summary>

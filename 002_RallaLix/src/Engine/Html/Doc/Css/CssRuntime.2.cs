@@ -24,12 +24,12 @@ namespace RallaLix.Engine.Html.Doc.Css
             }
 
             // Factor from points to output units when a physical unit is turned into a fixed
-            // length. It is 1.35 unless eie is positive, in which case it is 1/eie. For example,
-            // eie = 2 gives 0.5, so 10pt becomes 5.
+            // length. It is 1.35 unless this.scale is positive, in which case it is 1/this.scale. For example,
+            // this.scale = 2 gives 0.5, so 10pt becomes 5.
             double scale = 1.35;
-            if (eie > 0)
+            if (this.scale > 0)
             {
-                scale = 1.0d / eie;
+                scale = 1.0d / this.scale;
             }
 
             // For keys starting with "border-", the value is rewritten first, so the type checks
@@ -66,7 +66,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         }
                         else if (param is CSSNumber)
                         {
-                            lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, JNumber.FloatValue(((CSSNumber)param).GetNumber()));
+                            lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, JNumber.FloatValue(((CSSNumber)param).GetNumber()));
                         }
                         else if (param is CSSLength)
                         {
@@ -74,91 +74,91 @@ namespace RallaLix.Engine.Html.Doc.Css
                             string unit = length.GetUnit();
                             if (baa.bgq.BF().Equals(unit))
                             {
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue());
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue());
                             }
                             else if ("em".Equals(unit))
                             {
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Relative, length.GetValue());
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Relative, length.GetValue());
                             }
                             else if ("rem".Equals(unit))
                             {
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.RootRelative, length.GetValue());
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.RootRelative, length.GetValue());
                             }
                             else if ("ex".Equals(unit))
                             {
                                 // ex is taken as half an em, so 3ex becomes a Relative length of
                                 // 1.5.
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Relative, length.GetValue() / 2.0D);
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Relative, length.GetValue() / 2.0D);
                             }
                             else if ("%".Equals(unit))
                             {
                                 // Percentages are stored as fractions, so 50% becomes 0.5.
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Percent, length.GetValue() / 100.0D);
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Percent, length.GetValue() / 100.0D);
                             }
                             else if ("cm".Equals(unit))
                             {
-                                // When eim is set, the physical unit is kept and conversion is
+                                // When keepPhysicalUnits is set, the physical unit is kept and conversion is
                                 // left to the Length. Otherwise the value is converted to points
                                 // and scaled here.
-                                if (eim)
+                                if (keepPhysicalUnits)
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.CM);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.CM);
                                 }
                                 else
                                 {
                                     // One millimetre is about 2.835 points, so 1cm = 28.35pt. At
                                     // the default scale, 2cm gives 2 * 28.35 * 1.35, about 76.5.
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 10.0D * 2.835D * scale);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 10.0D * 2.835D * scale);
                                 }
                             }
                             else if ("mm".Equals(unit))
                             {
-                                if (eim)
+                                if (keepPhysicalUnits)
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.MM);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.MM);
                                 }
                                 else
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 2.835D * scale);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 2.835D * scale);
                                 }
                             }
                             else if ("in".Equals(unit))
                             {
-                                if (eim)
+                                if (keepPhysicalUnits)
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.IN);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.IN);
                                 }
                                 else
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 72.0D * scale);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 72.0D * scale);
                                 }
                             }
                             else if ("pt".Equals(unit))
                             {
-                                if (eim)
+                                if (keepPhysicalUnits)
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.PT);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.PT);
                                 }
                                 else
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * scale);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * scale);
                                 }
                             }
                             else if ("pc".Equals(unit) || "pica".Equals(unit))
                             {
-                                if (eim)
+                                if (keepPhysicalUnits)
                                 {
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.PA);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue(), Length.PhysicalUnit.PA);
                                 }
                                 else
                                 {
                                     // One pica is 12 points, so 2pc at scale 1 gives 24.
-                                    lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 12.0D * scale);
+                                    lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fixed, length.GetValue() * 12.0D * scale);
                                 }
                             }
                             else if ("fr".Equals(unit))
                             {
-                                lengths[i] = eid.GetLengthFactory().Instance(Length.Type.Fraction, length.GetValue());
+                                lengths[i] = fontCache.GetLengthFactory().Instance(Length.Type.Fraction, length.GetValue());
                             }
                         }
                     }
@@ -337,82 +337,82 @@ namespace RallaLix.Engine.Html.Doc.Css
                     string lengthUnit = lengthVal.GetUnit();
                     if (baa.bgq.BF().Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue());
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue());
                     }
                     else if ("em".Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.Relative, lengthVal.GetValue());
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Relative, lengthVal.GetValue());
                     }
                     else if ("rem".Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.RootRelative, lengthVal.GetValue());
+                        return fontCache.GetLengthFactory().Instance(Length.Type.RootRelative, lengthVal.GetValue());
                     }
                     else if ("ex".Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.Relative, lengthVal.GetValue() / 2.0D);
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Relative, lengthVal.GetValue() / 2.0D);
                     }
                     else if ("%".Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.Percent, lengthVal.GetValue() / 100.0D);
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Percent, lengthVal.GetValue() / 100.0D);
                     }
                     else if ("cm".Equals(lengthUnit))
                     {
-                        if (eim)
+                        if (keepPhysicalUnits)
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.CM);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.CM);
                         }
                         else
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 10.0D * 2.835D * scale);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 10.0D * 2.835D * scale);
                         }
                     }
                     else if ("mm".Equals(lengthUnit))
                     {
-                        if (eim)
+                        if (keepPhysicalUnits)
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.MM);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.MM);
                         }
                         else
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 2.835D * scale);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 2.835D * scale);
                         }
                     }
                     else if ("in".Equals(lengthUnit))
                     {
-                        if (eim)
+                        if (keepPhysicalUnits)
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.IN);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.IN);
                         }
                         else
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 72.0D * scale);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 72.0D * scale);
                         }
                     }
                     else if ("pt".Equals(lengthUnit))
                     {
-                        if (eim)
+                        if (keepPhysicalUnits)
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.PT);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.PT);
                         }
                         else
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * scale);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * scale);
                         }
                     }
                     else if ("pc".Equals(lengthUnit) || "pica".Equals(lengthUnit))
                     {
-                        if (eim)
+                        if (keepPhysicalUnits)
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.PA);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue(), Length.PhysicalUnit.PA);
                         }
                         else
                         {
-                            return eid.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 12.0D * scale);
+                            return fontCache.GetLengthFactory().Instance(Length.Type.Fixed, lengthVal.GetValue() * 12.0D * scale);
                         }
                     }
                     else if ("fr".Equals(lengthUnit))
                     {
-                        return eid.GetLengthFactory().Instance(Length.Type.Fraction, lengthVal.GetValue());
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Fraction, lengthVal.GetValue());
                     }
                 }
                 else if (lvalue is CSSName)
@@ -471,7 +471,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         return string.Intern(cssName.ToString());
                     }
 
-                    if (ehy.Contains(key))
+                    if (URL_FUNCTIONS.Contains(key))
                     {
                         string name = cssName.ToString();
                         string lowerName = name.ToLowerInvariant();
@@ -492,7 +492,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                     {
                         // A unitless number for this key becomes a Relative length, so 1.5 acts
                         // like 1.5em.
-                        return eid.GetLengthFactory().Instance(Length.Type.Relative, JNumber.FloatValue(number));
+                        return fontCache.GetLengthFactory().Instance(Length.Type.Relative, JNumber.FloatValue(number));
                     }
                     else if (baa.bgq.Jy().Equals(key))
                     {
@@ -553,9 +553,9 @@ namespace RallaLix.Engine.Html.Doc.Css
                     try
                     {
                         // The link is resolved against its own base when it has one, and otherwise
-                        // against eik. If the result is malformed, the raw URI text is returned
+                        // against baseURL. If the result is malformed, the raw URI text is returned
                         // instead of failing.
-                        return new URL(url.GetBase() != null ? url.GetBase() : eik,
+                        return new URL(url.GetBase() != null ? url.GetBase() : baseURL,
                                 url.GetURI()).ToExternalForm();
                     }
                     catch (MalformedURLException)
@@ -567,7 +567,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                 {
                     // An unexpected value type is logged under the error policy, and the value is
                     // then returned unchanged below.
-                    Log(64, eid.fileCache.errorPolicy, Constants.ErrorPolicy.STRICT,
+                    Log(64, fontCache.fileCache.errorPolicy, Constants.ErrorPolicy.STRICT,
                             "invalid class for CSS value -> " + JClass.GetName(JObject.GetType(lvalue)));
                 }
             }
@@ -606,20 +606,20 @@ namespace RallaLix.Engine.Html.Doc.Css
         }
 
         /// <summary>
-        /// Passes false as the third argument of A.
+        /// Passes false as the third argument of getValue.
         /// </summary>
-        private object ResolveProperty(string cssName, string cssParam)
+        private object getValue(string cssName, string cssParam)
         {
-            return A(cssName, cssParam, false);
+            return getValue(cssName, cssParam, false);
         }
 
         /// <summary>
-        /// Looks up a name in eia. A cache entry that is not a CSSName is replaced by a new CSSName
+        /// Looks up a name in properties. A cache entry that is not a CSSName is replaced by a new CSSName
         /// stored under the interned key, so later calls return the same instance.
         /// </summary>
         private CSSName GetCachedName(string name)
         {
-            object cached = eia.Get(name);
+            object cached = properties.Get(name);
             if (cached is CSSName)
             {
                 return (CSSName)cached;
@@ -627,7 +627,7 @@ namespace RallaLix.Engine.Html.Doc.Css
             else
             {
                 CSSName cssName = CSSName.GetCSSName(name);
-                eia.Put(string.Intern(name), cssName);
+                properties.Put(string.Intern(name), cssName);
                 return cssName;
             }
         }

@@ -1,7 +1,6 @@
 using RallaLix.Engine.Css;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using RallaLix.Strings;
 
 namespace RallaLix.Engine.Html.Doc.Css
 {
@@ -15,23 +14,23 @@ namespace RallaLix.Engine.Html.Doc.Css
             // Each branch returns a map from longhand property name to value. The border-color
             // attribute branch is the exception: it only rewrites name and value, and lets later
             // checks handle them.
-            if (JString.Equals(CssStrings.Margin(), name))
+            if (JString.Equals(MARGIN, name))
             {
-                return ExpandBoxProperty(new string[] { CssStrings.MarginTop(), CssStrings.MarginRight(), CssStrings.MarginBottom(), CssStrings.MarginLeft() }, value);
+                return ExpandBoxShorthand(new string[] { MARGIN_TOP, MARGIN_RIGHT, MARGIN_BOTTOM, MARGIN_LEFT }, value);
             }
-            if (JString.Equals(CssStrings.ListStyle(), name))
+            if (JString.Equals(LIST_STYLE, name))
             {
-                return ExpandListStyleProperty(new string[] { CssStrings.ListStyleType(), CssStrings.ListStylePosition(), CssStrings.ListStyleImage() }, value);
+                return ExpandImageShorthand(new string[] { LIST_STYLE_TYPE, LIST_STYLE_POSITION, LIST_STYLE_IMAGE }, value);
             }
-            if (JString.Equals(CssStrings.Padding(), name))
+            if (JString.Equals(PADDING, name))
             {
-                return ExpandBoxProperty(new string[] { CssStrings.PaddingTop(), CssStrings.PaddingRight(), CssStrings.PaddingBottom(), CssStrings.PaddingLeft() }, value);
+                return ExpandBoxShorthand(new string[] { PADDING_TOP, PADDING_RIGHT, PADDING_BOTTOM, PADDING_LEFT }, value);
             }
-            if (JString.Equals(CssStrings.FourSidedProperty(), name))
+            if (JString.Equals(FLEX, name))
             {
-                return ExpandBoxProperty(value);
+                return ExpandFlexShorthand(value);
             }
-            if (JString.Equals(CssStrings.BorderColorAttribute(), name))
+            if (JString.Equals(BORDERCOLOR, name))
             {
                 // A border-color attribute is renamed to border-color only when its value looks
                 // like a color. Further down, the renamed property falls into the border-color box
@@ -40,7 +39,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                 {
                     if (value is CSSRGBColor || value is CSSFunction || IsColor(value.ToString()))
                     {
-                        name = CssStrings.BorderColor();
+                        name = BORDER_COLOR;
                     }
                 }
                 else
@@ -63,7 +62,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                                 // and any other items are discarded.
                                 if (expandedValues[i] is CSSRGBColor || expandedValues[i] is CSSFunction || IsColor(expandedValues[i].ToString()))
                                 {
-                                    name = CssStrings.BorderColor();
+                                    name = BORDER_COLOR;
                                     value = expandedValues[i];
                                     break;
                                 }
@@ -73,7 +72,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                 }
             }
             // A single value is handled as a one-item list, so the loop below covers both forms.
-            if (JString.Equals(CssStrings.SplitProperty(), name))
+            if (JString.Equals(FLEX_FLOW, name))
             {
                 CSSValue[] values;
                 if (value is CSSValueList)
@@ -90,57 +89,57 @@ namespace RallaLix.Engine.Html.Doc.Css
                     // Values are sorted by whether their lower-cased text contains the split
                     // marker. A HashMap keeps only the last value for each key, so a later value
                     // of the same kind overwrites an earlier one.
-                    if (-1 < JString.IndexOf(JString.ToLowerCase(v.ToString(), Locale.ROOT), CssStrings.SplitMarker()))
+                    if (-1 < JString.IndexOf(JString.ToLowerCase(v.ToString(), Locale.ROOT), WRAP))
                     {
-                        styles.Put(CssStrings.SplitMarkedKey(), v);
+                        styles.Put(FLEX_WRAP, v);
                     }
                     else
                     {
-                        styles.Put(CssStrings.SplitUnmarkedKey(), v);
+                        styles.Put(FLEX_DIRECTION, v);
                     }
                 }
                 return styles;
             }
-            if (JString.Equals(CssStrings.BorderWidth(), name))
+            if (JString.Equals(BORDER_WIDTH, name))
             {
-                return ExpandBoxProperty(new string[] { CssStrings.BorderTopWidth(), CssStrings.BorderRightWidth(), CssStrings.BorderBottomWidth(), CssStrings.BorderLeftWidth() }, value);
+                return ExpandBoxShorthand(new string[] { BORDER_TOP_WIDTH, BORDER_RIGHT_WIDTH, BORDER_BOTTOM_WIDTH, BORDER_LEFT_WIDTH }, value);
             }
-            if (JString.Equals(CssStrings.BorderColor(), name))
+            if (JString.Equals(BORDER_COLOR, name))
             {
-                return ExpandBoxProperty(new string[] { CssStrings.BorderTopColor(), CssStrings.BorderRightColor(), CssStrings.BorderBottomColor(), CssStrings.BorderLeftColor() }, value);
+                return ExpandBoxShorthand(new string[] { BORDER_TOP_COLOR, BORDER_RIGHT_COLOR, BORDER_BOTTOM_COLOR, BORDER_LEFT_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.BorderStyle(), name))
+            if (JString.Equals(BORDER_STYLE, name))
             {
-                return ExpandBoxProperty(new string[] { CssStrings.BorderTopStyle(), CssStrings.BorderRightStyle(), CssStrings.BorderBottomStyle(), CssStrings.BorderLeftStyle() }, value);
+                return ExpandBoxShorthand(new string[] { BORDER_TOP_STYLE, BORDER_RIGHT_STYLE, BORDER_BOTTOM_STYLE, BORDER_LEFT_STYLE }, value);
             }
-            if (JString.Equals(CssStrings.BorderTop(), name))
+            if (JString.Equals(BORDER_TOP, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.BorderTopWidth(), CssStrings.BorderTopStyle(), CssStrings.BorderTopColor() }, value);
+                return ExpandBorderShorthand(new string[] { BORDER_TOP_WIDTH, BORDER_TOP_STYLE, BORDER_TOP_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.BorderRight(), name))
+            if (JString.Equals(BORDER_RIGHT, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.BorderRightWidth(), CssStrings.BorderRightStyle(), CssStrings.BorderRightColor() }, value);
+                return ExpandBorderShorthand(new string[] { BORDER_RIGHT_WIDTH, BORDER_RIGHT_STYLE, BORDER_RIGHT_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.BorderBottom(), name))
+            if (JString.Equals(BORDER_BOTTOM, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.BorderBottomWidth(), CssStrings.BorderBottomStyle(), CssStrings.BorderBottomColor() }, value);
+                return ExpandBorderShorthand(new string[] { BORDER_BOTTOM_WIDTH, BORDER_BOTTOM_STYLE, BORDER_BOTTOM_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.BorderLeft(), name))
+            if (JString.Equals(BORDER_LEFT, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.BorderLeftWidth(), CssStrings.BorderLeftStyle(), CssStrings.BorderLeftColor() }, value);
+                return ExpandBorderShorthand(new string[] { BORDER_LEFT_WIDTH, BORDER_LEFT_STYLE, BORDER_LEFT_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.Border(), name))
+            if (JString.Equals(BORDER, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 // Every side receives the same value. Because each side writes to distinct keys,
                 // PutAll never overwrites another side's entries.
-                props.PutAll(ExpandBorderSideProperty(new string[] { CssStrings.BorderTopWidth(), CssStrings.BorderTopStyle(), CssStrings.BorderTopColor() }, value));
-                props.PutAll(ExpandBorderSideProperty(new string[] { CssStrings.BorderRightWidth(), CssStrings.BorderRightStyle(), CssStrings.BorderRightColor() }, value));
-                props.PutAll(ExpandBorderSideProperty(new string[] { CssStrings.BorderBottomWidth(), CssStrings.BorderBottomStyle(), CssStrings.BorderBottomColor() }, value));
-                props.PutAll(ExpandBorderSideProperty(new string[] { CssStrings.BorderLeftWidth(), CssStrings.BorderLeftStyle(), CssStrings.BorderLeftColor() }, value));
+                props.PutAll(ExpandBorderShorthand(new string[] { BORDER_TOP_WIDTH, BORDER_TOP_STYLE, BORDER_TOP_COLOR }, value));
+                props.PutAll(ExpandBorderShorthand(new string[] { BORDER_RIGHT_WIDTH, BORDER_RIGHT_STYLE, BORDER_RIGHT_COLOR }, value));
+                props.PutAll(ExpandBorderShorthand(new string[] { BORDER_BOTTOM_WIDTH, BORDER_BOTTOM_STYLE, BORDER_BOTTOM_COLOR }, value));
+                props.PutAll(ExpandBorderShorthand(new string[] { BORDER_LEFT_WIDTH, BORDER_LEFT_STYLE, BORDER_LEFT_COLOR }, value));
                 return props;
             }
-            if (JString.Equals(CssStrings.BorderSpacing(), name))
+            if (JString.Equals(BORDER_SPACING, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 if (value is CSSValueList)
@@ -150,29 +149,29 @@ namespace RallaLix.Engine.Html.Doc.Css
                     // the border-spacing key set below is written.
                     if (values.Length > 1)
                     {
-                        props.Put(CssStrings.BorderSpacingHorizontal(), values[0]);
-                        props.Put(CssStrings.BorderSpacingVertical(), values[1]);
+                        props.Put(BORDER_SPACING_HORIZONTAL, values[0]);
+                        props.Put(BORDER_SPACING_VERTICAL, values[1]);
                     }
                 }
                 else
                 {
-                    props.Put(CssStrings.BorderSpacingHorizontal(), value);
-                    props.Put(CssStrings.BorderSpacingVertical(), value);
+                    props.Put(BORDER_SPACING_HORIZONTAL, value);
+                    props.Put(BORDER_SPACING_VERTICAL, value);
                 }
                 // The original shorthand value is also stored under border-spacing itself, next to
                 // the split components.
-                props.Put(CssStrings.BorderSpacing(), value);
+                props.Put(BORDER_SPACING, value);
                 return props;
             }
-            if (JString.Equals(CssStrings.Outline(), name))
+            if (JString.Equals(OUTLINE, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.OutlineWidth(), CssStrings.OutlineStyle(), CssStrings.OutlineColor() }, value);
+                return ExpandBorderShorthand(new string[] { OUTLINE_WIDTH, OUTLINE_STYLE, OUTLINE_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.ColumnRule(), name))
+            if (JString.Equals(COLUMN_RULE, name))
             {
-                return ExpandBorderSideProperty(new string[] { CssStrings.ColumnRuleWidth(), CssStrings.ColumnRuleStyle(), CssStrings.ColumnRuleColor() }, value);
+                return ExpandBorderShorthand(new string[] { COLUMN_RULE_WIDTH, COLUMN_RULE_STYLE, COLUMN_RULE_COLOR }, value);
             }
-            if (JString.Equals(CssStrings.Font(), name))
+            if (JString.Equals(FONT, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 List<CSSValue> family = new ArrayList<CSSValue>();
@@ -234,21 +233,21 @@ namespace RallaLix.Engine.Html.Doc.Css
                         // An absolute or relative size keyword counts as the size only while no
                         // size has been found, so a later keyword falls through to the other
                         // checks.
-                        if (!sizeFound && (JString.Equals(CssStrings.XxSmall(), strValue) ||
-                            JString.Equals(CssStrings.XSmall(), strValue) ||
-                            JString.Equals(CssStrings.Small(), strValue) ||
-                            JString.Equals(CssStrings.Medium(), strValue) ||
-                            JString.Equals(CssStrings.Large(), strValue) ||
-                            JString.Equals(CssStrings.XLarge(), strValue) ||
-                            JString.Equals(CssStrings.XxLarge(), strValue) ||
-                            JString.Equals(CssStrings.Smaller(), strValue) ||
-                            JString.Equals(CssStrings.Larger(), strValue)))
+                        if (!sizeFound && (JString.Equals(XX_SMALL, strValue) ||
+                            JString.Equals(X_SMALL, strValue) ||
+                            JString.Equals(SMALL, strValue) ||
+                            JString.Equals(MEDIUM, strValue) ||
+                            JString.Equals(LARGE, strValue) ||
+                            JString.Equals(X_LARGE, strValue) ||
+                            JString.Equals(XX_LARGE, strValue) ||
+                            JString.Equals(SMALLER, strValue) ||
+                            JString.Equals(LARGER, strValue)))
                         {
                             size = v;
                             sizeFound = true;
                             continue;
                         }
-                        if (JString.Equals(CssStrings.Slash(), strValue))
+                        if (JString.Equals(SLASH, strValue))
                         {
                             // A slash that comes before any size means the value held as the
                             // weight was really the size. It is moved over before the next token
@@ -279,20 +278,20 @@ namespace RallaLix.Engine.Html.Doc.Css
                                 sizeFound = true;
                             }
                         }
-                        else if (JString.Equals(CssStrings.SmallCaps(), strValue))
+                        else if (JString.Equals(SMALL_CAPS, strValue))
                         {
                             variant = v;
                         }
-                        else if (JString.Equals(CssStrings.Italic(), strValue) || JString.Equals(CssStrings.Oblique(), strValue))
+                        else if (JString.Equals(ITALIC, strValue) || JString.Equals(OBLIQUE, strValue))
                         {
                             style = v;
                         }
-                        else if (JString.Equals(CssStrings.Bold(), strValue) || JString.Equals(CssStrings.Bolder(), strValue) || JString.Equals(CssStrings.Lighter(), strValue))
+                        else if (JString.Equals(BOLD, strValue) || JString.Equals(BOLDER, strValue) || JString.Equals(LIGHTER, strValue))
                         {
                             weight = v;
                             weightFound = true;
                         }
-                        else if (JString.Equals(CssStrings.Normal(), strValue))
+                        else if (JString.Equals(NORMAL, strValue))
                         {
                             // "normal" fills the first empty slot in the order style, variant,
                             // weight, and does nothing once all three are set.
@@ -335,73 +334,73 @@ namespace RallaLix.Engine.Html.Doc.Css
                 // given a default value.
                 if (size != null)
                 {
-                    props.Put(CssStrings.FontSize(), size);
+                    props.Put(FONT_SIZE, size);
                 }
                 if (style != null)
                 {
-                    props.Put(CssStrings.FontStyle(), style);
+                    props.Put(FONT_STYLE, style);
                 }
                 if (variant != null)
                 {
-                    props.Put(CssStrings.FontVariant(), variant);
+                    props.Put(FONT_VARIANT, variant);
                 }
                 if (weight != null)
                 {
-                    props.Put(CssStrings.FontWeight(), weight);
+                    props.Put(FONT_WEIGHT, weight);
                 }
                 if (lineHeight != null)
                 {
-                    props.Put(CssStrings.LineHeight(), lineHeight);
+                    props.Put(LINE_HEIGHT, lineHeight);
                 }
                 if (!family.IsEmpty())
                 {
                     CSSValue[] large = new CSSValue[family.Size()];
                     family.ToArray(large);
                     // The family names are rejoined with a space separator as one list value.
-                    props.Put(CssStrings.FontFamily(), new CSSValueList(' ', large));
+                    props.Put(FONT_FAMILY, new CSSValueList(' ', large));
                 }
                 return props;
             }
             // A corner radius given as a list is split into its horizontal and vertical radii. A
             // single value is not handled here and is returned unchanged by the final return.
-            if (JString.Equals(CssStrings.BorderTopLeftRadius(), name) && value is CSSValueList)
+            if (JString.Equals(BORDER_TOP_LEFT_RADIUS, name) && value is CSSValueList)
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
-                props.Put(CssStrings.BorderTopLeftRadius(), ((CSSValueList)value).values[0]);
-                props.Put(CssStrings.BorderTopLeftRadiusVertical(), ((CSSValueList)value).values[1]);
+                props.Put(BORDER_TOP_LEFT_RADIUS, ((CSSValueList)value).values[0]);
+                props.Put(BORDER_TOP_LEFT_RADIUS_2, ((CSSValueList)value).values[1]);
                 return props;
             }
-            if (JString.Equals(CssStrings.BorderTopRightRadius(), name) && value is CSSValueList)
+            if (JString.Equals(BORDER_TOP_RIGHT_RADIUS, name) && value is CSSValueList)
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
-                props.Put(CssStrings.BorderTopRightRadius(), ((CSSValueList)value).values[0]);
-                props.Put(CssStrings.BorderTopRightRadiusVertical(), ((CSSValueList)value).values[1]);
+                props.Put(BORDER_TOP_RIGHT_RADIUS, ((CSSValueList)value).values[0]);
+                props.Put(BORDER_TOP_RIGHT_RADIUS_2, ((CSSValueList)value).values[1]);
                 return props;
             }
-            if (JString.Equals(CssStrings.BorderBottomLeftRadius(), name) && value is CSSValueList)
+            if (JString.Equals(BORDER_BOTTOM_LEFT_RADIUS, name) && value is CSSValueList)
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
-                props.Put(CssStrings.BorderBottomLeftRadius(), ((CSSValueList)value).values[0]);
-                props.Put(CssStrings.BorderBottomLeftRadiusVertical(), ((CSSValueList)value).values[1]);
+                props.Put(BORDER_BOTTOM_LEFT_RADIUS, ((CSSValueList)value).values[0]);
+                props.Put(BORDER_BOTTOM_LEFT_RADIUS_2, ((CSSValueList)value).values[1]);
                 return props;
             }
-            if (JString.Equals(CssStrings.BorderBottomRightRadius(), name) && value is CSSValueList)
+            if (JString.Equals(BORDER_BOTTOM_RIGHT_RADIUS, name) && value is CSSValueList)
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
-                props.Put(CssStrings.BorderBottomRightRadius(), ((CSSValueList)value).values[0]);
-                props.Put(CssStrings.BorderBottomRightRadiusVertical(), ((CSSValueList)value).values[1]);
+                props.Put(BORDER_BOTTOM_RIGHT_RADIUS, ((CSSValueList)value).values[0]);
+                props.Put(BORDER_BOTTOM_RIGHT_RADIUS_2, ((CSSValueList)value).values[1]);
                 return props;
             }
-            if (JString.Equals(CssStrings.BorderRadius(), name))
+            if (JString.Equals(BORDER_RADIUS, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 // A single value applies to all four corners and sets only the horizontal keys.
                 if (!(value is CSSValueList))
                 {
-                    props.Put(CssStrings.BorderTopLeftRadius(), value);
-                    props.Put(CssStrings.BorderBottomLeftRadius(), value);
-                    props.Put(CssStrings.BorderTopRightRadius(), value);
-                    props.Put(CssStrings.BorderBottomRightRadius(), value);
+                    props.Put(BORDER_TOP_LEFT_RADIUS, value);
+                    props.Put(BORDER_BOTTOM_LEFT_RADIUS, value);
+                    props.Put(BORDER_TOP_RIGHT_RADIUS, value);
+                    props.Put(BORDER_BOTTOM_RIGHT_RADIUS, value);
                     return props;
                 }
                 List<CSSValue> horizontal = new ArrayList<CSSValue>();
@@ -485,10 +484,10 @@ namespace RallaLix.Engine.Html.Doc.Css
                     topRight[0] = second;
                     bottomRight[0] = third;
                 }
-                props.Put(CssStrings.BorderTopLeftRadius(), topLeft[0]);
-                props.Put(CssStrings.BorderBottomLeftRadius(), bottomLeft[0]);
-                props.Put(CssStrings.BorderTopRightRadius(), topRight[0]);
-                props.Put(CssStrings.BorderBottomRightRadius(), bottomRight[0]);
+                props.Put(BORDER_TOP_LEFT_RADIUS, topLeft[0]);
+                props.Put(BORDER_BOTTOM_LEFT_RADIUS, bottomLeft[0]);
+                props.Put(BORDER_TOP_RIGHT_RADIUS, topRight[0]);
+                props.Put(BORDER_BOTTOM_RIGHT_RADIUS, bottomRight[0]);
                 // Without a '/' only the horizontal keys are written, and no vertical radius keys
                 // appear in the result.
                 if (vertical.Size() == 0)
@@ -533,13 +532,13 @@ namespace RallaLix.Engine.Html.Doc.Css
                     topRight[1] = second;
                     bottomRight[1] = third;
                 }
-                props.Put(CssStrings.BorderTopLeftRadiusVertical(), topLeft[1]);
-                props.Put(CssStrings.BorderBottomLeftRadiusVertical(), bottomLeft[1]);
-                props.Put(CssStrings.BorderTopRightRadiusVertical(), topRight[1]);
-                props.Put(CssStrings.BorderBottomRightRadiusVertical(), bottomRight[1]);
+                props.Put(BORDER_TOP_LEFT_RADIUS_2, topLeft[1]);
+                props.Put(BORDER_BOTTOM_LEFT_RADIUS_2, bottomLeft[1]);
+                props.Put(BORDER_TOP_RIGHT_RADIUS_2, topRight[1]);
+                props.Put(BORDER_BOTTOM_RIGHT_RADIUS_2, bottomRight[1]);
                 return props;
             }
-            if (JString.Equals(CssStrings.TextDecoration(), name))
+            if (JString.Equals(TEXT_DECORATION, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 CSSValue[] values;
@@ -561,19 +560,19 @@ namespace RallaLix.Engine.Html.Doc.Css
                 foreach (CSSValue v in values)
                 {
                     string strValue = JString.ToLowerCase(v.ToString(), Locale.ROOT);
-                    if (JString.Equals(CssStrings.Underline(), strValue))
+                    if (JString.Equals(UNDERLINE, strValue))
                     {
                         underline = v;
                     }
-                    else if (JString.Equals(CssStrings.Overline(), strValue))
+                    else if (JString.Equals(OVERLINE, strValue))
                     {
                         overline = v;
                     }
-                    else if (JString.Equals(CssStrings.LineThrough(), strValue))
+                    else if (JString.Equals(LINE_THROUGH, strValue))
                     {
                         lineThrough = v;
                     }
-                    else if (JString.Equals(CssStrings.None(), strValue))
+                    else if (JString.Equals(NONE, strValue))
                     {
                         underline = v;
                         overline = v;
@@ -584,19 +583,19 @@ namespace RallaLix.Engine.Html.Doc.Css
                 // to a default.
                 if (underline != null)
                 {
-                    props.Put(CssStrings.TextDecorationUnderline(), underline);
+                    props.Put(TEXT_DECORATION_U, underline);
                 }
                 if (overline != null)
                 {
-                    props.Put(CssStrings.TextDecorationOverline(), overline);
+                    props.Put(TEXT_DECORATION_O, overline);
                 }
                 if (lineThrough != null)
                 {
-                    props.Put(CssStrings.TextDecorationLineThrough(), lineThrough);
+                    props.Put(TEXT_DECORATION_S, lineThrough);
                 }
                 return props;
             }
-            if (JString.Equals(CssStrings.Background(), name))
+            if (JString.Equals(BACKGROUND, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 CSSValue[] values;
@@ -638,7 +637,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                             sizes.Add(((CSSValueList)v).values[1]);
                         }
                     }
-                    else if (IsLengthOrNumber(v) || IsPositionKeyword(strValue) || sizes != null && IsSizeKeyword(strValue))
+                    else if (isNumber(v) || IsPositionKeyword(strValue) || sizes != null && IsMatchingKeyword(strValue))
                     {
                         if (!nextLayer)
                         {
@@ -659,34 +658,34 @@ namespace RallaLix.Engine.Html.Doc.Css
                             // A second URL or gradient after an image has already been seen marks
                             // the start of another layer. From then on, position and size tokens
                             // are ignored, so only the first layer's geometry is expanded.
-                            if (v is CSSURL || v is CSSFunction && JString.EndsWith(JString.ToLowerCase(((CSSFunction)v).ident, Locale.ROOT), CssStrings.Gradient()))
+                            if (v is CSSURL || v is CSSFunction && JString.EndsWith(JString.ToLowerCase(((CSSFunction)v).ident, Locale.ROOT), GRADIENT))
                             {
                                 nextLayer = true;
                             }
                         }
                         // "none" sets the image and also defaults the color to transparent when no
                         // color has been seen yet, so a later color token can still override it.
-                        if (JString.Equals(CssStrings.None(), strValue))
+                        if (JString.Equals(NONE, strValue))
                         {
                             image = v;
                             if (color == null)
                             {
-                                color = CSSName.GetCSSName(CssStrings.Transparent());
+                                color = CSSName.GetCSSName(TRANSPARENT);
                             }
                         }
-                        else if (JString.Equals(CssStrings.Repeat(), strValue) ||
-                            JString.Equals(CssStrings.RepeatX(), strValue) ||
-                            JString.Equals(CssStrings.RepeatY(), strValue) ||
-                            JString.Equals(CssStrings.NoRepeat(), strValue) ||
-                            JString.Equals(CssStrings.Round(), strValue))
+                        else if (JString.Equals(REPEAT, strValue) ||
+                            JString.Equals(REPEAT_X, strValue) ||
+                            JString.Equals(REPEAT_Y, strValue) ||
+                            JString.Equals(NO_REPEAT, strValue) ||
+                            JString.Equals(ROUND, strValue))
                         {
                             repeat = v;
                         }
-                        else if (JString.Equals(CssStrings.Scroll(), strValue) || JString.Equals(CssStrings.Fixed(), strValue))
+                        else if (JString.Equals(SCROLL, strValue) || JString.Equals(FIXED, strValue))
                         {
                             attachment = v;
                         }
-                        else if (JString.Equals(CssStrings.Transparent(), strValue))
+                        else if (JString.Equals(TRANSPARENT, strValue))
                         {
                             color = v;
                         }
@@ -694,7 +693,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         {
                             color = v;
                         }
-                        else if (v is CSSFunction && JString.EndsWith(JString.ToLowerCase(((CSSFunction)v).ident, Locale.ROOT), CssStrings.Gradient()))
+                        else if (v is CSSFunction && JString.EndsWith(JString.ToLowerCase(((CSSFunction)v).ident, Locale.ROOT), GRADIENT))
                         {
                             if (image == null)
                             {
@@ -705,7 +704,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         {
                             color = v;
                         }
-                        else if (JString.Equals(CssStrings.None(), strValue) || v is CSSURL)
+                        else if (JString.Equals(NONE, strValue) || v is CSSURL)
                         {
                             // A URL does not replace an image that is already a gradient function,
                             // so the first gradient keeps priority over a later url().
@@ -714,7 +713,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                                 image = v;
                             }
                         }
-                        else if (JString.Equals(CssStrings.Inherit(), strValue))
+                        else if (JString.Equals(INHERIT, strValue))
                         {
                             // "inherit" fills only the components that are still unset, so
                             // explicit tokens keep priority whatever their order.
@@ -760,18 +759,18 @@ namespace RallaLix.Engine.Html.Doc.Css
                     // shorthands follow the same keyword and offset rules. The values found by
                     // that expansion win over any position picked up by the fallback at the end of
                     // the token loop.
-                    object expanded = ExpandProperty(CssStrings.BackgroundPosition(), positions.Size() == 1 ? positions.Get(0) : new CSSValueList(' ', positions.ToArray(new CSSValue[0])));
+                    object expanded = ExpandProperty(BACKGROUND_POSITION, positions.Size() == 1 ? positions.Get(0) : new CSSValueList(' ', positions.ToArray(new CSSValue[0])));
                     if (expanded is Map<string, CSSValue> expandedPosition)
                     {
-                        positionX = expandedPosition.Get(CssStrings.BackgroundPositionX()) != null ? expandedPosition.Get(CssStrings.BackgroundPositionX()) : positionX;
-                        positionY = expandedPosition.Get(CssStrings.BackgroundPositionY()) != null ? expandedPosition.Get(CssStrings.BackgroundPositionY()) : positionY;
+                        positionX = expandedPosition.Get(BACKGROUND_POSITION_X) != null ? expandedPosition.Get(BACKGROUND_POSITION_X) : positionX;
+                        positionY = expandedPosition.Get(BACKGROUND_POSITION_Y) != null ? expandedPosition.Get(BACKGROUND_POSITION_Y) : positionY;
                     }
                 }
                 if (sizes != null && !sizes.IsEmpty())
                 {
                     // Size tokens are expanded through the background-size branch, and all of its
                     // resulting keys are copied into the result.
-                    object expanded = ExpandProperty(CssStrings.BackgroundSize(), sizes.Size() == 1 ? sizes.Get(0) : new CSSValueList(' ', sizes.ToArray(new CSSValue[0])));
+                    object expanded = ExpandProperty(BACKGROUND_SIZE, sizes.Size() == 1 ? sizes.Get(0) : new CSSValueList(' ', sizes.ToArray(new CSSValue[0])));
                     if (expanded is Map<string, CSSValue> expandedSize)
                     {
                         props.PutAll(expandedSize);
@@ -779,31 +778,31 @@ namespace RallaLix.Engine.Html.Doc.Css
                 }
                 if (color != null)
                 {
-                    props.Put(CssStrings.BackgroundColor(), color);
+                    props.Put(BACKGROUND_COLOR, color);
                 }
                 if (image != null)
                 {
-                    props.Put(CssStrings.BackgroundImage(), image);
+                    props.Put(BACKGROUND_IMAGE, image);
                 }
                 if (repeat != null)
                 {
-                    props.Put(CssStrings.BackgroundRepeat(), repeat);
+                    props.Put(BACKGROUND_REPEAT, repeat);
                 }
                 if (attachment != null)
                 {
-                    props.Put(CssStrings.BackgroundAttachment(), attachment);
+                    props.Put(BACKGROUND_ATTACHMENT, attachment);
                 }
                 if (positionX != null)
                 {
-                    props.Put(CssStrings.BackgroundPositionX(), positionX);
+                    props.Put(BACKGROUND_POSITION_X, positionX);
                 }
                 if (positionY != null)
                 {
-                    props.Put(CssStrings.BackgroundPositionY(), positionY);
+                    props.Put(BACKGROUND_POSITION_Y, positionY);
                 }
                 return props;
             }
-            if (JString.Equals(CssStrings.BackgroundPosition(), name))
+            if (JString.Equals(BACKGROUND_POSITION, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 CSSValue[] values;
@@ -832,42 +831,42 @@ namespace RallaLix.Engine.Html.Doc.Css
                         // An edge keyword takes the following length or number as its offset, and
                         // the pre-increment consumes that value so the loop does not read it again
                         // as a separate token. For example, "right 10px bottom 5px" gives x =
-                        // relative(10px) and y = relative(5px).
-                        CSSValue size = IsEdgeKeyword(strValue) && i + 1 < values.Length && IsLengthOrNumber(values[i + 1]) ? values[++i] : null;
+                        // calcPw(10px) and y = calcPw(5px).
+                        CSSValue size = IsEdgeKeyword(strValue) && i + 1 < values.Length && isNumber(values[i + 1]) ? values[++i] : null;
                         if (size is CSSNumber)
                         {
                             // A bare number is turned into a pixel length, so later code only ever
                             // sees an edge offset as a CSSLength.
-                            size = new CSSLength(JNumber.DoubleValue(((CSSNumber)size).GetNumber()), CssStrings.Px());
+                            size = new CSSLength(JNumber.DoubleValue(((CSSNumber)size).GetNumber()), CSS_PX);
                         }
-                        if (JString.Equals(CssStrings.Left(), strValue))
+                        if (JString.Equals(LEFT, strValue))
                         {
                             xvalue = size != null ? size : CSSName.LEFT;
                         }
                         else
                         {
-                            if (JString.Equals(CssStrings.Right(), strValue))
+                            if (JString.Equals(RIGHT, strValue))
                             {
                                 // For right and bottom offsets the length is passed through
-                                // relative(), so the offset is measured from the far edge rather
+                                // calcPw(), so the offset is measured from the far edge rather
                                 // than the left or top edge.
-                                xvalue = size != null ? relative(size) : CSSName.RIGHT;
+                                xvalue = size != null ? calcPw(size) : CSSName.RIGHT;
                             }
                             else
                             {
-                                if (JString.Equals(CssStrings.Top(), strValue))
+                                if (JString.Equals(TOP, strValue))
                                 {
                                     yvalue = size != null ? size : CSSName.TOP;
                                 }
                                 else
                                 {
-                                    if (JString.Equals(CssStrings.Bottom(), strValue))
+                                    if (JString.Equals(BOTTOM, strValue))
                                     {
-                                        yvalue = size != null ? relative(size) : CSSName.BOTTOM;
+                                        yvalue = size != null ? calcPw(size) : CSSName.BOTTOM;
                                     }
                                     else
                                     {
-                                        if (JString.Equals(CssStrings.Center(), strValue))
+                                        if (JString.Equals(CENTER, strValue))
                                         {
                                             value0 = values[i];
                                         }
@@ -879,8 +878,8 @@ namespace RallaLix.Engine.Html.Doc.Css
                     // X falls back to an explicit center token, and otherwise to CSSName.CENTER. Y
                     // falls back to CSSName.MIDDLE. Both axes are therefore always present when
                     // edge offsets are used.
-                    props.Put(CssStrings.BackgroundPositionX(), xvalue != null ? xvalue : value0 != null ? value0 : CSSName.CENTER);
-                    props.Put(CssStrings.BackgroundPositionY(), yvalue != null ? yvalue : CSSName.MIDDLE);
+                    props.Put(BACKGROUND_POSITION_X, xvalue != null ? xvalue : value0 != null ? value0 : CSSName.CENTER);
+                    props.Put(BACKGROUND_POSITION_Y, yvalue != null ? yvalue : CSSName.MIDDLE);
                     return props;
                 }
                 foreach (CSSValue v in values)
@@ -888,14 +887,14 @@ namespace RallaLix.Engine.Html.Doc.Css
                     string strValue = JString.ToLowerCase(v.ToString(), Locale.ROOT);
                     bool assigned = false;
                     // "inherit" stops the scan, and only the axes already assigned are kept.
-                    if (JString.Equals(CssStrings.Inherit(), strValue))
+                    if (JString.Equals(INHERIT, strValue))
                     {
                         break;
                     }
                     // The first non-percent length or number goes to x and the second to y, and
                     // assigning y ends the scan. Percentages follow the same order in the branch
                     // below.
-                    if (v is CSSNumber || v is CSSLength && !JString.Equals(CssStrings.Percent(), ((CSSLength)v).GetUnit()))
+                    if (v is CSSNumber || v is CSSLength && !JString.Equals(CSS_PERCENTAGE, ((CSSLength)v).GetUnit()))
                     {
                         assigned = true;
                         if (xvalue != null)
@@ -911,7 +910,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                     }
                     else
                     {
-                        if (v is CSSLength && JString.Equals(CssStrings.Percent(), ((CSSLength)v).GetUnit()))
+                        if (v is CSSLength && JString.Equals(CSS_PERCENTAGE, ((CSSLength)v).GetUnit()))
                         {
                             assigned = true;
                             if (xvalue != null)
@@ -931,25 +930,25 @@ namespace RallaLix.Engine.Html.Doc.Css
                             // always run here.
                             if (!assigned)
                             {
-                                if (JString.Equals(CssStrings.Top(), strValue))
+                                if (JString.Equals(TOP, strValue))
                                 {
                                     yvalue = v;
                                 }
                                 else
                                 {
-                                    if (JString.Equals(CssStrings.Bottom(), strValue))
+                                    if (JString.Equals(BOTTOM, strValue))
                                     {
                                         yvalue = v;
                                     }
                                     else
                                     {
-                                        if (JString.Equals(CssStrings.Left(), strValue))
+                                        if (JString.Equals(LEFT, strValue))
                                         {
                                             xvalue = v;
                                         }
                                         else
                                         {
-                                            if (JString.Equals(CssStrings.Right(), strValue))
+                                            if (JString.Equals(RIGHT, strValue))
                                             {
                                                 xvalue = v;
                                             }
@@ -977,23 +976,23 @@ namespace RallaLix.Engine.Html.Doc.Css
                 // neither was set, the result is empty.
                 if (xvalue != null)
                 {
-                    props.Put(CssStrings.BackgroundPositionX(), xvalue);
+                    props.Put(BACKGROUND_POSITION_X, xvalue);
                     if (yvalue == null)
                     {
-                        props.Put(CssStrings.BackgroundPositionY(), (CSSValue)CSSName.MIDDLE);
+                        props.Put(BACKGROUND_POSITION_Y, (CSSValue)CSSName.MIDDLE);
                     }
                 }
                 if (yvalue != null)
                 {
-                    props.Put(CssStrings.BackgroundPositionY(), yvalue);
+                    props.Put(BACKGROUND_POSITION_Y, yvalue);
                     if (xvalue == null)
                     {
-                        props.Put(CssStrings.BackgroundPositionX(), (CSSValue)CSSName.CENTER);
+                        props.Put(BACKGROUND_POSITION_X, (CSSValue)CSSName.CENTER);
                     }
                 }
                 return props;
             }
-            if (JString.Equals(CssStrings.BackgroundSize(), name))
+            if (JString.Equals(BACKGROUND_SIZE, name))
             {
                 Map<string, CSSValue> props = new HashMap<string, CSSValue>();
                 CSSValue[] values;
@@ -1015,7 +1014,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                 {
                     string strValue = JString.ToLowerCase(values[i].ToString(), Locale.ROOT);
                     // "inherit" stops the scan, and only the values already assigned are kept.
-                    if (JString.Equals(CssStrings.Inherit(), strValue))
+                    if (JString.Equals(INHERIT, strValue))
                     {
                         break;
                     }
@@ -1040,7 +1039,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                     {
                         if (!assigned)
                         {
-                            if (JString.Equals(CssStrings.Auto(), strValue))
+                            if (JString.Equals(AUTO, strValue))
                             {
                                 // "auto" is placed by its position: as the first value it sets the
                                 // width and as the second it sets the height. At any other
@@ -1058,13 +1057,13 @@ namespace RallaLix.Engine.Html.Doc.Css
                             {
                                 // "cover" and "contain" set both axes to the keyword and end the
                                 // scan.
-                                if (JString.Equals(CssStrings.Cover(), strValue))
+                                if (JString.Equals(COVER, strValue))
                                 {
                                     width = values[i];
                                     height = values[i];
                                     break;
                                 }
-                                if (JString.Equals(CssStrings.Contain(), strValue))
+                                if (JString.Equals(CONTAIN, strValue))
                                 {
                                     width = values[i];
                                     height = values[i];
@@ -1084,11 +1083,11 @@ namespace RallaLix.Engine.Html.Doc.Css
                 }
                 if (width != null)
                 {
-                    props.Put(CssStrings.BackgroundSizeX(), width);
+                    props.Put(BACKGROUND_SIZE_X, width);
                 }
                 if (height != null)
                 {
-                    props.Put(CssStrings.BackgroundSizeY(), height);
+                    props.Put(BACKGROUND_SIZE_Y, height);
                 }
                 return props;
             }

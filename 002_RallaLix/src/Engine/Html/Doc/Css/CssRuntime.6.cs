@@ -122,7 +122,7 @@ public sealed partial class CssRuntime : CssConstants
     /// </summary>
     private static Map<string, CSSValue> ExpandBorderShorthand(string[] names, CSSValue value)
     {
-        CSSValue width = ehz;
+        CSSValue width = INITIAL_BACKGROUND_COLOR;
         Map<string, CSSValue> result = new HashMap<string, CSSValue>();
         CSSValue[] values;
         if (value is CSSValueList)
@@ -151,7 +151,7 @@ public sealed partial class CssRuntime : CssConstants
             {
                 // Only the first width keyword is kept, and only while width still holds its
                 // starting value. A length seen later still overwrites it.
-                if (width == ehz)
+                if (width == INITIAL_BACKGROUND_COLOR)
                 {
                     width = item;
                 }
@@ -160,7 +160,7 @@ public sealed partial class CssRuntime : CssConstants
             {
                 // "none" forces width 0, but only if no width was seen yet. So "2px none" keeps
                 // 2px.
-                if (JString.Equals(NONE, lower) && width == ehz)
+                if (JString.Equals(NONE, lower) && width == INITIAL_BACKGROUND_COLOR)
                 {
                     width = new CSSNumber(0);
                 }
@@ -274,65 +274,65 @@ public sealed partial class CssRuntime : CssConstants
         switch (values.Length)
         {
             case 1:
-                // A lone number n gives DW=n, DX=1 and DV=ORIGIN. So "2" means 2, 1, ORIGIN.
+                // A lone number n gives FLEX_GROW=n, FLEX_SHRINK=1 and FLEX_BASIS=ORIGIN. So "2" means 2, 1, ORIGIN.
                 if (values[0] is CSSNumber)
                 {
-                    result.Put(DW, values[0]);
-                    result.Put(DX, (CSSValue)new CSSNumber(1));
-                    result.Put(DV, (CSSValue)CSSName.GetCSSName(ORIGIN));
+                    result.Put(FLEX_GROW, values[0]);
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_BASIS, (CSSValue)CSSName.GetCSSName(ORIGIN));
                 }
                 else if (values[0] == CSSName.AUTO)
                 {
-                    result.Put(DW, (CSSValue)new CSSNumber(1));
-                    result.Put(DX, (CSSValue)new CSSNumber(1));
-                    result.Put(DV, (CSSValue)CSSName.GetCSSName(ORIGIN));
+                    result.Put(FLEX_GROW, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_BASIS, (CSSValue)CSSName.GetCSSName(ORIGIN));
                 }
                 else if (values[0] == CSSName.NONE)
                 {
-                    result.Put(DW, (CSSValue)new CSSNumber(0));
-                    result.Put(DX, (CSSValue)new CSSNumber(0));
-                    result.Put(DV, (CSSValue)CSSName.GetCSSName(ORIGIN));
+                    result.Put(FLEX_GROW, (CSSValue)new CSSNumber(0));
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(0));
+                    result.Put(FLEX_BASIS, (CSSValue)CSSName.GetCSSName(ORIGIN));
                 }
                 else
                 {
-                    // Any other single value, such as a length, goes to DV with DW=0 and DX=1.
-                    result.Put(DW, (CSSValue)new CSSNumber(0));
-                    result.Put(DX, (CSSValue)new CSSNumber(1));
-                    result.Put(DV, values[0]);
+                    // Any other single value, such as a length, goes to FLEX_BASIS with FLEX_GROW=0 and FLEX_SHRINK=1.
+                    result.Put(FLEX_GROW, (CSSValue)new CSSNumber(0));
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_BASIS, values[0]);
                 }
                 break;
             case 2:
                 if (values[0] is CSSNumber && values[1] is CSSNumber)
                 {
-                    result.Put(DW, values[0]);
-                    result.Put(DX, values[1]);
-                    result.Put(DV, (CSSValue)CSSName.GetCSSName(ORIGIN));
+                    result.Put(FLEX_GROW, values[0]);
+                    result.Put(FLEX_SHRINK, values[1]);
+                    result.Put(FLEX_BASIS, (CSSValue)CSSName.GetCSSName(ORIGIN));
                 }
                 else if (values[0] is CSSNumber)
                 {
-                    result.Put(DW, values[0]);
-                    result.Put(DX, (CSSValue)new CSSNumber(1));
-                    result.Put(DV, values[1]);
+                    result.Put(FLEX_GROW, values[0]);
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_BASIS, values[1]);
                 }
                 else
                 {
-                    // Otherwise the order is taken as reversed: values[1] goes to DW and values[0]
-                    // to DV.
-                    result.Put(DW, values[1]);
-                    result.Put(DX, (CSSValue)new CSSNumber(1));
-                    result.Put(DV, values[0]);
+                    // Otherwise the order is taken as reversed: values[1] goes to FLEX_GROW and values[0]
+                    // to FLEX_BASIS.
+                    result.Put(FLEX_GROW, values[1]);
+                    result.Put(FLEX_SHRINK, (CSSValue)new CSSNumber(1));
+                    result.Put(FLEX_BASIS, values[0]);
                 }
                 break;
             case 3:
-                result.Put(DW, values[0]);
-                result.Put(DX, values[1]);
-                result.Put(DV, values[2]);
+                result.Put(FLEX_GROW, values[0]);
+                result.Put(FLEX_SHRINK, values[1]);
+                result.Put(FLEX_BASIS, values[2]);
                 break;
         }
         return result;
     }
     /// <summary>
-    /// Returns true only for an exact case-insensitive match against eio, and false for null.
+    /// Returns true only for an exact case-insensitive match against nameTable, and false for null.
     /// </summary>
     public static bool IsColor(string color)
     {
@@ -341,7 +341,7 @@ public sealed partial class CssRuntime : CssConstants
             return false;
         }
         string lower = JString.ToLowerCase(color, Locale.ROOT);
-        foreach (string name in eio)
+        foreach (string name in nameTable)
         {
             if (JString.Equals(name, lower))
             {

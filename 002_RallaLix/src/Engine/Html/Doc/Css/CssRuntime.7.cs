@@ -48,9 +48,9 @@ public sealed partial class CssRuntime : CssConstants
     /// Returns DEFAULT_0 for any value that is neither a length nor a number, and for an unknown
     /// unit.
     /// </summary>
-    public static Util.Length ToLength(Engine.Css.CSSValue lvalue, float scaleFactor, bool keepPhysicalUnits)
+    public static Util.Length ToLength(RallaLix.Engine.Css.CSSValue lvalue, float scaleFactor, bool keepPhysicalUnits)
     {
-        if (!(lvalue is Engine.Css.CSSLength) && !(lvalue is Engine.Css.CSSNumber))
+        if (!(lvalue is RallaLix.Engine.Css.CSSLength) && !(lvalue is RallaLix.Engine.Css.CSSNumber))
         {
             return Util.Length.DEFAULT_0;
         }
@@ -66,40 +66,40 @@ public sealed partial class CssRuntime : CssConstants
         double value;
         string unit = null;
 
-        if (lvalue is Engine.Css.CSSNumber)
+        if (lvalue is RallaLix.Engine.Css.CSSNumber)
         {
-            value = Java.Lang.JNumber.DoubleValue(((Engine.Css.CSSNumber)lvalue).GetNumber());
+            value = Java.Lang.JNumber.DoubleValue(((RallaLix.Engine.Css.CSSNumber)lvalue).GetNumber());
         }
         else
         {
-            value = ((Engine.Css.CSSLength)lvalue).GetValue();
-            unit = ((Engine.Css.CSSLength)lvalue).GetUnit();
+            value = ((RallaLix.Engine.Css.CSSLength)lvalue).GetValue();
+            unit = ((RallaLix.Engine.Css.CSSLength)lvalue).GetUnit();
         }
 
         // A bare number with no unit is treated the same as px.
-        if (unit is null || Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_PX, unit))
+        if (unit is null || Java.Lang.JString.Equals(CSS_PX, unit))
         {
             return Util.Length.Instance(Util.Length.Type.Fixed, value);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_EM, unit))
+        if (Java.Lang.JString.Equals(CSS_EM, unit))
         {
             return Util.Length.Instance(Util.Length.Type.Relative, value);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_REM, unit))
+        if (Java.Lang.JString.Equals(CSS_REM, unit))
         {
             return Util.Length.Instance(Util.Length.Type.RootRelative, value);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_EX, unit))
+        if (Java.Lang.JString.Equals(CSS_EX, unit))
         {
             // An ex is taken as half an em.
             return Util.Length.Instance(Util.Length.Type.Relative, value / 2.0);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_PERCENTAGE, unit))
+        if (Java.Lang.JString.Equals(CSS_PERCENTAGE, unit))
         {
             // Stored as a fraction: 50% becomes 0.5.
             return Util.Length.Instance(Util.Length.Type.Percent, value / 100.0);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_CM, unit))
+        if (Java.Lang.JString.Equals(CSS_CM, unit))
         {
             // With keepPhysicalUnits the value and unit are kept unscaled; otherwise they are
             // converted through points into scaled units. Example: 2cm is 20mm times POINTS_PER_MM
@@ -113,7 +113,7 @@ public sealed partial class CssRuntime : CssConstants
                 return Util.Length.Instance(Util.Length.Type.Fixed, value, Util.Length.PhysicalUnit.CM);
             }
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_MM, unit))
+        if (Java.Lang.JString.Equals(CSS_MM, unit))
         {
             if (!keepPhysicalUnits)
             {
@@ -124,7 +124,7 @@ public sealed partial class CssRuntime : CssConstants
                 return Util.Length.Instance(Util.Length.Type.Fixed, value, Util.Length.PhysicalUnit.MM);
             }
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_IN, unit))
+        if (Java.Lang.JString.Equals(CSS_IN, unit))
         {
             if (!keepPhysicalUnits)
             {
@@ -135,7 +135,7 @@ public sealed partial class CssRuntime : CssConstants
                 return Util.Length.Instance(Util.Length.Type.Fixed, value, Util.Length.PhysicalUnit.IN);
             }
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_PT, unit))
+        if (Java.Lang.JString.Equals(CSS_PT, unit))
         {
             if (!keepPhysicalUnits)
             {
@@ -146,7 +146,7 @@ public sealed partial class CssRuntime : CssConstants
                 return Util.Length.Instance(Util.Length.Type.Fixed, value, Util.Length.PhysicalUnit.PT);
             }
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_PC, unit) || Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_PICA, unit))
+        if (Java.Lang.JString.Equals(CSS_PC, unit) || Java.Lang.JString.Equals(CSS_PICA, unit))
         {
             if (!keepPhysicalUnits)
             {
@@ -158,26 +158,26 @@ public sealed partial class CssRuntime : CssConstants
                 return Util.Length.Instance(Util.Length.Type.Fixed, value, Util.Length.PhysicalUnit.PA);
             }
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_DEG, unit))
+        if (Java.Lang.JString.Equals(CSS_DEG, unit))
         {
             return Util.Length.Instance(Util.Length.Type.Fixed, value);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_RAD, unit))
+        if (Java.Lang.JString.Equals(CSS_RAD, unit))
         {
             // Radians and grads come back as a fraction of a full turn, not degrees: pi rad gives
             // 0.5, 100grad gives 0.25. Negative input keeps its sign, as % does.
             return Util.Length.Instance(Util.Length.Type.Fixed, value % (2.0 * System.Math.PI) / (2.0 * System.Math.PI));
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_GRAD, unit))
+        if (Java.Lang.JString.Equals(CSS_GRAD, unit))
         {
             return Util.Length.Instance(Util.Length.Type.Fixed, value % 400.0 / 400.0);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_TURN, unit))
+        if (Java.Lang.JString.Equals(CSS_TURN, unit))
         {
             // Turns come back in degrees within one turn: 1.25turn gives 90, 1turn gives 0.
             return Util.Length.Instance(Util.Length.Type.Fixed, (value * 360.0) % 360.0);
         }
-        if (Java.Lang.JString.Equals(CSSPrimitiveValue.CSS_FR, unit))
+        if (Java.Lang.JString.Equals(CSS_FR, unit))
         {
             return Util.Length.Instance(Util.Length.Type.Fraction, value);
         }

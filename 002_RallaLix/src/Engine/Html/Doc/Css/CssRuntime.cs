@@ -1,4 +1,5 @@
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Cache;
 using RallaLix.Engine.Css.Util;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Html.Doc.Util;
@@ -382,7 +383,7 @@ namespace RallaLix.Engine.Html.Doc.Css
 					{
 						string propertyName = (string)props.Next();
 						object value = pageRule.Get(propertyName);
-						if (JString.Equals(PROPERTY_SIZE, propertyName))
+						if (JString.Equals(SIZE, propertyName))
 						{
 							// size property
 							CSSValue[] values;
@@ -524,13 +525,13 @@ namespace RallaLix.Engine.Html.Doc.Css
 					{
 						string propertyName = (string)props.Next();
 						object value = fontRule.Get(propertyName);
-						if (JString.Equals(PROPERTY_FONT_FAMILY, propertyName))
+						if (JString.Equals(FONT_FAMILY, propertyName))
 						{
 							family = value.ToString();
 						}
-						else if (JString.Equals(PROPERTY_FONT_WEIGHT, propertyName))
+						else if (JString.Equals(FONT_WEIGHT, propertyName))
 						{
-							if (JString.Equals(VALUE_BOLD, value) || JString.Equals(VALUE_BOLDER, value))
+							if (JString.Equals(BOLD, value) || JString.Equals(BOLDER, value))
 							{
 								bold = true;
 								weight = 700;
@@ -548,13 +549,13 @@ namespace RallaLix.Engine.Html.Doc.Css
 								}
 								catch (NumberFormatException)
 								{
-									weight = JString.Equals(VALUE_NORMAL, value.ToString()) ? 400 : 0;
+									weight = JString.Equals(NORMAL, value.ToString()) ? 400 : 0;
 								}
 							}
 						}
-						else if (JString.Equals(PROPERTY_FONT_STYLE, propertyName))
+						else if (JString.Equals(FONT_STYLE, propertyName))
 						{
-							if (JString.Equals(VALUE_ITALIC, value) || JString.Equals(VALUE_OBLIQUE, value))
+							if (JString.Equals(ITALIC, value) || JString.Equals(OBLIQUE, value))
 							{
 								italic = true;
 							}
@@ -567,7 +568,7 @@ namespace RallaLix.Engine.Html.Doc.Css
 						{
 							fileName = value.ToString();
 						}
-						else if (JString.Equals(PROPERTY_SRC, propertyName))
+						else if (JString.Equals(SRC, propertyName))
 						{
 							object ty = fontRule.Get(propertyName);
 							if (ty is CSSURL)
@@ -829,12 +830,12 @@ namespace RallaLix.Engine.Html.Doc.Css
 
 		public HashMap<string, object> GetStyle(string localStyle)
 		{
-			return GetStyle(localStyle, cascadeEngine);
+			return GetInlineStyleProperties(localStyle, cascadeEngine);
 		}
 
 		public HashMap<string, object> GetDefaultStyle()
 		{
-			return GetStyle(null, cascadeEngineDefaults);
+			return GetInlineStyleProperties(null, cascadeEngineDefaults);
 		}
 
 		public void ResetStyleCaches()

@@ -18,18 +18,18 @@ namespace RallaLix.Engine.Html.Doc.Css
 			COLOR_MAP = new HashMap<string, int?>();
 			FONT_SIZE_STEPS = new HashMap<int?, Length>();
 			FONT_SIZE_NAMES = new HashMap<string, Length>();
-			ehy = new HashSet<string>(Arrays.AsList(CSS_BACKGROUND_COLOR,
-				CSS_BACKGROUND_IMAGE, CSS_BACKGROUND_POSITION, CSS_BACKGROUND_REPEAT, CSS_BORDER_COLLAPSE,
-				CSS_BORDER_SPACING, CSS_BORDER_BOTTOM_COLOR, CSS_BORDER_BOTTOM_STYLE, CSS_BORDER_BOTTOM_WIDTH,
-				CSS_BORDER_LEFT_COLOR, CSS_BORDER_LEFT_STYLE, CSS_BORDER_LEFT_WIDTH, CSS_BORDER_RIGHT_COLOR,
-				CSS_BORDER_RIGHT_STYLE, CSS_BORDER_RIGHT_WIDTH, CSS_BORDER_TOP_COLOR, CSS_BORDER_TOP_STYLE,
-				CSS_BORDER_TOP_WIDTH, CSS_CAPTION_SIDE, CSS_COLOR, CSS_DISPLAY, CSS_FONT_FAMILY, CSS_FONT_SIZE,
-				CSS_FONT_STRETCH, CSS_FONT_STYLE, CSS_FONT_VARIANT, CSS_FONT_WEIGHT, CSS_LETTER_SPACING, CSS_LIST_STYLE_IMAGE,
-				CSS_LIST_STYLE_POSITION, CSS_LIST_STYLE_TYPE, CSS_OVERFLOW_WRAP, CSS_OVERFLOW_X, CSS_OVERFLOW_Y, CSS_HYPHENS,
-				CSS_TAB_SIZE, CSS_TEXT_ALIGN, CSS_TEXT_ALIGN_LAST, CSS_TEXT_DECORATION_COLOR, CSS_TEXT_DECORATION_LINE,
-				CSS_TEXT_DECORATION_STYLE, CSS_TEXT_INDENT, CSS_TEXT_TRANSFORM, CSS_VERTICAL_ALIGN, CSS_WHITE_SPACE,
-				CSS_WORD_SPACING));
-			ehz = new CSSLength(3, CSS_PX);
+			URL_FUNCTIONS = new HashSet<string>(Arrays.AsList(BACKGROUND_COLOR,
+				BACKGROUND_IMAGE, BACKGROUND_POSITION, BACKGROUND_REPEAT, BORDER_COLLAPSE,
+				BORDER_SPACING, BORDER_BOTTOM_COLOR, BORDER_BOTTOM_STYLE, BORDER_BOTTOM_WIDTH,
+				BORDER_LEFT_COLOR, BORDER_LEFT_STYLE, BORDER_LEFT_WIDTH, BORDER_RIGHT_COLOR,
+				BORDER_RIGHT_STYLE, BORDER_RIGHT_WIDTH, BORDER_TOP_COLOR, BORDER_TOP_STYLE,
+				BORDER_TOP_WIDTH, CAPTION_SIDE, COLOR, DISPLAY, FONT_FAMILY, FONT_SIZE,
+				FONT_STRETCH, FONT_STYLE, FONT_VARIANT, FONT_WEIGHT, LETTER_SPACING, LIST_STYLE_IMAGE,
+				LIST_STYLE_POSITION, LIST_STYLE_TYPE, OVERFLOW_WRAP, OVERFLOW_X, OVERFLOW_Y, HYPHENS,
+				TAB_SIZE, TEXT_ALIGN, TEXT_ALIGN_LAST, TEXT_DECORATION_COLOR, TEXT_DECORATION_LINE,
+				TEXT_DECORATION_STYLE, TEXT_INDENT, TEXT_TRANSFORM, VERTICAL_ALIGN, WHITE_SPACE,
+				WORD_SPACING));
+			INITIAL_BACKGROUND_COLOR = new CSSLength(3, CSS_PX);
 
 			// The maps were created just above, so these emptiness checks always pass. Each table
 			// is filled exactly once.
@@ -188,10 +188,10 @@ namespace RallaLix.Engine.Html.Doc.Css
 				COLOR_MAP.Put(CSS_YELLOW_GREEN, 10145074);
 				// Transparent maps to null, so a Get returns null both for this name and for any
 				// name not in the table. Use ContainsKey to tell the two apart.
-				COLOR_MAP.Put(CSS_TRANSPARENT, null);
+				COLOR_MAP.Put(TRANSPARENT, null);
 				// Sized after every Put, so it must stay below the last colour entry. An entry
 				// added later would be missing from the array or overflow it.
-				eio = new string[COLOR_MAP.Size()];
+				nameTable = new string[COLOR_MAP.Size()];
 				// The key order follows HashMap iteration order, not the order of the Put calls
 				// above.
 				Iterator<string> iter = COLOR_MAP.KeySet().Iterator();
@@ -199,7 +199,7 @@ namespace RallaLix.Engine.Html.Doc.Css
 				while (iter.HasNext())
 				{
 					string key = iter.Next();
-					eio[x++] = key;
+					nameTable[x++] = key;
 				}
 			}
 
@@ -219,17 +219,17 @@ namespace RallaLix.Engine.Html.Doc.Css
 			{
 				// The seven keywords from xx-small to xx-large reuse the pixel values of steps 1
 				// to 7. For example, medium is 18, the same as step 4.
-				FONT_SIZE_NAMES.Put(CSS_XX_SMALL, Length.Instance(Length.Type.Fixed, 10));
-				FONT_SIZE_NAMES.Put(CSS_X_SMALL, Length.Instance(Length.Type.Fixed, 13));
-				FONT_SIZE_NAMES.Put(CSS_SMALL, Length.Instance(Length.Type.Fixed, 16));
-				FONT_SIZE_NAMES.Put(CSS_MEDIUM, Length.Instance(Length.Type.Fixed, 18));
-				FONT_SIZE_NAMES.Put(CSS_LARGE, Length.Instance(Length.Type.Fixed, 24));
-				FONT_SIZE_NAMES.Put(CSS_X_LARGE, Length.Instance(Length.Type.Fixed, 32));
-				FONT_SIZE_NAMES.Put(CSS_XX_LARGE, Length.Instance(Length.Type.Fixed, 48));
+				FONT_SIZE_NAMES.Put(XX_SMALL, Length.Instance(Length.Type.Fixed, 10));
+				FONT_SIZE_NAMES.Put(X_SMALL, Length.Instance(Length.Type.Fixed, 13));
+				FONT_SIZE_NAMES.Put(SMALL, Length.Instance(Length.Type.Fixed, 16));
+				FONT_SIZE_NAMES.Put(MEDIUM, Length.Instance(Length.Type.Fixed, 18));
+				FONT_SIZE_NAMES.Put(LARGE, Length.Instance(Length.Type.Fixed, 24));
+				FONT_SIZE_NAMES.Put(X_LARGE, Length.Instance(Length.Type.Fixed, 32));
+				FONT_SIZE_NAMES.Put(XX_LARGE, Length.Instance(Length.Type.Fixed, 48));
 				// Relative entries hold a factor, not pixels. For example, larger scales by 1.17
 				// and smaller by 0.83.
-				FONT_SIZE_NAMES.Put(CSS_LARGER, Length.Instance(Length.Type.Relative, 1.17d));
-				FONT_SIZE_NAMES.Put(CSS_SMALLER, Length.Instance(Length.Type.Relative, 0.83d));
+				FONT_SIZE_NAMES.Put(LARGER, Length.Instance(Length.Type.Relative, 1.17d));
+				FONT_SIZE_NAMES.Put(SMALLER, Length.Instance(Length.Type.Relative, 0.83d));
 				// These rem strings are matched only as exact text. "0.650rem" or "2.0rem" will
 				// not find an entry.
 				FONT_SIZE_NAMES.Put("0.65rem", Length.Instance(Length.Type.Relative, 0.65d));
@@ -313,12 +313,12 @@ namespace RallaLix.Engine.Html.Doc.Css
 		}
 
 		/// <summary>
-		/// Passes on the parser's error iterator without copying it, so whatever eic.Errors()
+		/// Passes on the parser's error iterator without copying it, so whatever parserScreen.Errors()
 		/// returns reaches the caller directly.
 		/// </summary>
 		public Iterator<object> Errors()
 		{
-			return eic.Errors();
+			return parserScreen.Errors();
 		}
 	}
 }

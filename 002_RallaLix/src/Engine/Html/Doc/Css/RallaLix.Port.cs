@@ -45,7 +45,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         }
                         // Errors are reset only after being logged, so with debugging off they
                         // stay with the parser.
-                        eic.ResetErrors();
+                        parserScreen.ResetErrors();
                     }
                 }
             }
@@ -147,14 +147,14 @@ namespace RallaLix.Engine.Html.Doc.Css
                     return null;
                 }
                 // These two types are rejected only when their flags are set.
-                if (eii)
+                if (screenMediaEnabled)
                 {
                     if (JString.EqualsIgnoreCase(baa.bgq.cw(), token))
                     {
                         return null;
                     }
                 }
-                if (eij)
+                if (printMediaEnabled)
                 {
                     if (JString.EqualsIgnoreCase(baa.bgq.cX(), token))
                     {

@@ -1,17 +1,12 @@
 using System;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix;
-using RallaLix.Auxilary;
 using RallaLix.Engine.Css;
-using RallaLix.Engine.Css.Media.both;
-using RallaLix.Engine.Css.Sewin.Impl;
-using RallaLix.Engine.Html.Doc.Action.Api;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Parser;
-using RallaLix.Fsm.Tableview;
 using RallaLix.Java;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using RallaLix.Util;
 using Array = System.Array;
 
 namespace RallaLix.Engine.Html.Doc.Elements
@@ -150,13 +145,13 @@ namespace RallaLix.Engine.Html.Doc.Elements
 
 					if (e.GetTag() == HtmlConstants.A)
 					{
-						CSSValue href = e.Style().GetAttribute(CSSName.HREF);
+						CSSValue href = e.Style().GetAttribute(CssConstants.HREF);
 						if (href != null)
 						{
 							ctx.RegisterLink(href.ToString());
 						}
 
-						CSSValue name = e.Style().GetAttribute(CSSName.NAME);
+						CSSValue name = e.Style().GetAttribute(CssConstants.NAME);
 						if (name != null)
 						{
 							ctx.RegisterDestination(name.ToString());
@@ -164,7 +159,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
 						}
 					}
 
-					CSSValue id = e.Style().GetAttribute(CSSName.ID);
+					CSSValue id = e.Style().GetAttribute(CssConstants.ID);
 					if (id != null)
 					{
 						ctx.RegisterDestination(id.ToString());
@@ -476,7 +471,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
 				if (e.GetDisplayType() == CSSName.LIST_ITEM)
 				{
 					// An explicit non-negative value resets the counter to value minus 1.
-					int v = e.Style().GetIntAttributeValue(CSSName.VALUE, -1);
+					int v = e.Style().GetIntAttributeValue(CssConstants.VALUE, -1);
 					if (v >= 0)
 					{
 						pos = v - 1;

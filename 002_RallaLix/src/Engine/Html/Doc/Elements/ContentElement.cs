@@ -1,6 +1,7 @@
 namespace RallaLix.Engine.Html.Doc.Elements
 {
     using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Doc.Css;
     using RallaLix.Engine.Fonts;
     using RallaLix.Engine.Html.Doc.Bidi;
     using RallaLix.Engine.Html.Doc.Render.To;
@@ -254,7 +255,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
             var fontStyle = Style().GetAttributeValue(CSSName.FONT_STYLE, "normal");
             // Bit 1 is bold (weight above 500), bit 2 is italic or oblique; this matches the flags
             // built in GetFontMetrics.
-            var styleFlags = (fontWeight > 500 ? 1 : 0) | (JString.Equals(CSSName.ITALIC, fontStyle) || JString.Equals(CSSName.OBLIQUE, fontStyle)
+            var styleFlags = (fontWeight > 500 ? 1 : 0) | (JString.Equals(CSSName.ITALIC, fontStyle) || JString.Equals(CssConstants.OBLIQUE, fontStyle)
                                                                                                                                 ? 2
                                                                                                                                 : 0);
             try
@@ -295,7 +296,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
                     styleFlags |= 1;
                 }
 
-                if (JString.Equals(CSSName.ITALIC, fontStyle) || JString.Equals(CSSName.OBLIQUE, fontStyle))
+                if (JString.Equals(CSSName.ITALIC, fontStyle) || JString.Equals(CssConstants.OBLIQUE, fontStyle))
                 {
                     styleFlags |= 2;
                 }
@@ -527,7 +528,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
 
         public override void SubstituteTocPlaceholders(Context ctx, Map<string, string> map)
         {
-            var href = Style().GetAttributeValue(CSSName.HREF, null);
+            var href = Style().GetAttributeValue(CssConstants.HREF, null);
             if (href != null && JString.StartsWith(href, "#"))
             {
                 var mark = JString.Substring(href, 1);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using RallaLix.Engine.Cache;
 using RallaLix.Engine.Cache.Img;
-using RallaLix.Engine.Cache.Res;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Doc.Render.To;

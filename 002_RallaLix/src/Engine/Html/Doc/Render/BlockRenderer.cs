@@ -1,4 +1,5 @@
 using RallaLix.Engine.Cache.Img;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
@@ -2643,7 +2644,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			if (height < contentHeight)
 			{
 				string alignment = element.Style().GetAttributeValue(CSSName.OVERFLOW, "");
-				if (heightObj.IsAuto() || !CSSName.VISIBLE.Equals(alignment) || IsTableCell())
+				if (heightObj.IsAuto() || !CssConstants.VISIBLE.Equals(alignment) || IsTableCell())
 				{
 					if (heightObj.IsAuto() || heightObj.IsPercentOrCalculated() || IsTableCell() || IsFlexibleBox() || IsBody() || ((this is PageMarkupRenderer) && HasOnlyDisplayedContent(element) && !hasDisplayedContent(height)))
 					{
@@ -3552,7 +3553,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 				return true;
 			}
 			string display = element.Style().GetOwnAttributeValue(CSSName.DISPLAY, "");
-			if (CSSName.NONE.Equals(display))
+			if (CssConstants.NONE.Equals(display))
 			{
 				return true;
 			}
@@ -3776,7 +3777,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 				return retVal;
 			}
 			string display = element.Style().GetAttributeValue(CSSName.DISPLAY, "");
-			if (!(CSSName.NONE.Equals(display)))
+			if (!(CssConstants.NONE.Equals(display)))
 			{
 				LayoutPoint orig_point = new LayoutPoint(x, GetOffsetInRow());
 				ctx.EnterContainer(orig_point);
@@ -3858,7 +3859,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 				ctx.borderToPrint = cachedBorderToPrint;
 				//text-wrap support
 				string textWrap = element.Style().GetAttributeValue(CSSName.OVERFLOW, "");
-				if (CSSName.VISIBLE.Equals(textWrap))
+				if (CssConstants.VISIBLE.Equals(textWrap))
 				{
 					LayoutPoint p = ctx.GetOffsetOnPage();
 					ctx.PushGContext();
@@ -4008,7 +4009,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 						}
 					}
 				}
-				if (CSSName.VISIBLE.Equals(textWrap))
+				if (CssConstants.VISIBLE.Equals(textWrap))
 				{
 					ctx.PopGContext();
 				}

@@ -3,10 +3,9 @@ using baa;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
-using RallaLix.Java.Awt;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using Style;
+using static RallaLix.Engine.Html.Doc.Style;
 
 namespace RallaLix.Engine.Html.Doc.Render
 {

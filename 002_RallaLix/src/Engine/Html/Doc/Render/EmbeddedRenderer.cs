@@ -1,4 +1,5 @@
 using RallaLix.Java.Lang;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Java.Util;
 using RallaLix.Engine;
 using RallaLix.Engine.Css;
@@ -321,7 +322,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			{
 				baseline = element.GetFontMetrics().GetBaseline(context.UsesAwt());
 			}
-			if (JString.EqualsIgnoreCase(CSSName.MIDDLE, align) || JString.EqualsIgnoreCase(CSSName.ABSMIDDLE, align))
+			if (JString.EqualsIgnoreCase(CSSName.MIDDLE, align) || JString.EqualsIgnoreCase(CssConstants.ABSMIDDLE, align))
 			{
 				if (GetOuterHeight() > baseline)
 				{

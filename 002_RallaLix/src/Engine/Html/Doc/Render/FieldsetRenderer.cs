@@ -1,4 +1,5 @@
 using RallaLix.Java.Lang;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Parser;
@@ -89,7 +90,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			if (legendBox != null)
 			{
 				int legendHeight = legendBox.GetOuterHeight();
-				float opacity = element.Style().GetFloatAttributeValue(CSSName.OPACITY, 1f);
+				float opacity = element.Style().GetFloatAttributeValue(CssConstants.OPACITY, 1f);
 				if (opacity < 1)
 				{
 					context.SetOpacity(opacity);

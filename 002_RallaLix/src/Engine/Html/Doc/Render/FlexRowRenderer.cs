@@ -1,5 +1,5 @@
 using RallaLix.Engine.Css;
-using RallaLix.Engine.Html.Doc.Style;
+using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Render.To;

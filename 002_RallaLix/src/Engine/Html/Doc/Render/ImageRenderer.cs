@@ -1,4 +1,5 @@
 using RallaLix.Engine.Cache.Img;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
@@ -477,7 +478,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return RStatus.OK;
         }
 
-        float opacity = element.Style().GetFloatAttributeValue(CSSName.OPACITY, 1f);
+        float opacity = element.Style().GetFloatAttributeValue(CssConstants.OPACITY, 1f);
         if (opacity < 1f)
         {
             context.SetOpacity(opacity);
@@ -506,12 +507,12 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             bool inLink = false;
             // The title takes precedence over alt. The result serves as both the alt text and the
             // fallback link title.
-            string altText = element.Style().GetAttributeValue(CSSName.TITLE, element.Style().GetAttributeValue(CSSName.ALT, null));
+            string altText = element.Style().GetAttributeValue(CssConstants.TITLE, element.Style().GetAttributeValue(CssConstants.ALT, null));
             CSSValue href;
             string title;
             if (IsTaggedOutput(context))
             {
-                href = element.Style().GetAttribute(CSSName.HREF);
+                href = element.Style().GetAttribute(CssConstants.HREF);
                 if (href != null)
                 {
                     title = GetTitle(context);
@@ -663,7 +664,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return GetOuterHeight();
         }
 
-        if (JString.EqualsIgnoreCase(CSSName.TEXT_BOTTOM, align))
+        if (JString.EqualsIgnoreCase(CssConstants.TEXT_BOTTOM, align))
         {
             return JavaCast.ToInt((double)baseline);
         }

@@ -39,4 +39,6 @@ public interface InlineItem
 	Element GetElement();
 
 	bool IsAnchor();
+
+	RStatus Render();
 }

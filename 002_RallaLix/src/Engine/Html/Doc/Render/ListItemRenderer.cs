@@ -4,7 +4,6 @@ using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Parser;
-using RallaLix.Engine.Style;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 

@@ -1,4 +1,5 @@
 using RallaLix.Awt;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Html.Doc.Elements;
@@ -106,7 +107,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 											  {
 													firstOptionWidth = contentWidth;
 											  }
-											  if (el.Style().GetAttributeValue(CSSName.SELECTED, null) != null)
+											  if (el.Style().GetAttributeValue(CssConstants.SELECTED, null) != null)
 											  {
 													// A single-select box keeps the last option marked
 													// selected; a multi-select box keeps the first one.
@@ -134,7 +135,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 							  {
 									firstOptionWidth = contentWidth;
 							  }
-							  if (option.Style().GetAttributeValue(CSSName.SELECTED, null) != null)
+							  if (option.Style().GetAttributeValue(CssConstants.SELECTED, null) != null)
 							  {
 									if (!multiselect || selectedIndex < 0)
 									{
@@ -175,7 +176,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			  // The scrollbar takes one line height of width unless scrollbar-width or
 			  // scrollbar-color is none. Widths are rounded half up, e.g. 57.6 becomes 58 before
 			  // the scrollbar is added.
-			  var scrollbarWidth = select.Style().GetAttribute(CSSName.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE ? 0 : JavaCast.ToInt(select.GetLineHeight());
+			  var scrollbarWidth = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE ? 0 : JavaCast.ToInt(select.GetLineHeight());
 
 			  cachedMinWidth = JMath.Max(JavaCast.ToInt(width + .5F), minWidth) + scrollbarWidth + VerticalBorderAndPaddingExtent();
 
@@ -250,12 +251,12 @@ namespace RallaLix.Engine.Html.Doc.Render
 			  usesAwt = ctx.UsesAwt();
 
 			  SelectElement select = (SelectElement) element;
-			  bool noScrollbar = select.Style().GetAttribute(CSSName.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE;
+			  bool noScrollbar = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE;
 			  scrollbarThickness = noScrollbar ? 0 : JavaCast.ToInt(select.GetLineHeight());
 
 			  // The size attribute sets the number of visible rows; values below 1 are raised to
 			  // 1, and 1 means a drop-down.
-			  visibleRows = JMath.Max(1, select.Style().GetIntAttributeValue(CSSName.SIZE, 1));
+			  visibleRows = JMath.Max(1, select.Style().GetIntAttributeValue(CssConstants.SIZE, 1));
 
 			  availableWidth = JavaCast.ToInt(ctx.GetContainerWidth());
 			  float newWidth = GetMinWidth(availableWidth);
@@ -439,7 +440,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 					if (scrollbarThickness > 0)
 					{
 						 Color scrollbar = element.Style().GetColorAttributeValue(CSSName.SCROLLBAR_COLOR, new Color(scrollbarHighlightColor));
-						 Color scrollbarArrow = element.Style().GetColorAttributeValue(CSSName.SCROLLBAR_ARROW_COLOR, new Color(scrollbarArrowColor));
+						 Color scrollbarArrow = element.Style().GetColorAttributeValue(CssConstants.SCROLLBAR_ARROW_COLOR, new Color(scrollbarArrowColor));
 						 // Arrow inset is a quarter of the line height, but never less than 2
 						 // pixels.
 						 int arrowMargin = JMath.Max(2, JavaCast.ToInt(lineHeight) / 4);
@@ -542,7 +543,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 							  }
 						 }
 					}
-					bool disabled = element.Style().GetAttribute(CSSName.DISABLED) != null;
+					bool disabled = element.Style().GetAttribute(CssConstants.DISABLED) != null;
 					try
 					{
 						 // Field kind 8 is used for a list box with more than one visible row and

@@ -1,26 +1,18 @@
 using System;
+using RallaLix.Engine.Html.Doc.Css;
 using System.Linq;
 using RallaLix;
 using RallaLix.Awt;
-using RallaLix.Contentalign;
-using RallaLix.Engine.Content;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html;
 using RallaLix.Engine.Html.Doc;
-using RallaLix.Engine.Html.Doc.Action;
 using RallaLix.Engine.Html.Doc.Elements;
-using RallaLix.Engine.Html.Doc.Media;
 using RallaLix.Engine.Html.Doc.Render;
 using RallaLix.Engine.Html.Doc.Render.To;
-using RallaLix.Engine.Html.Doc.Style;
+using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Parser;
-using RallaLix.Engine.Render;
 using RallaLix.Engine.Util;
-using RallaLix.Java.Awt;
-using RallaLix.Java.Awt.Geom;
-using RallaLix.Java.Awt.Image;
-using RallaLix.Java.Awt.Image.Renderable;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Net;
@@ -388,7 +380,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                 )
                 {
                     var href = element.Style().GetAttribute(
-                        CSSName.HREF);
+                        CssConstants.HREF);
                     if (ctx.IsDocx())
                     {
                         // Footnote and endnote references in DOCX emit a note marker instead of
@@ -977,7 +969,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return true;
             }
-            value = element.Style().GetAttribute(CSSName.ID);
+            value = element.Style().GetAttribute(CssConstants.ID);
             if (value != null
                 && IsDestinationReferenced(GetContext(),
                     value.ToString()))

@@ -1,24 +1,15 @@
 using System.Linq;
-using RallaLix.Content;
-using RallaLix.Contentalign;
-using RallaLix.Engine.Content;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html;
 using RallaLix.Engine.Html.Doc;
-using RallaLix.Engine.Html.Doc.Action;
 using RallaLix.Engine.Html.Doc.Elements;
-using RallaLix.Engine.Html.Doc.Input;
 using RallaLix.Engine.Html.Doc.Render;
-using RallaLix.Engine.Html.Doc.Render.ObjElements;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
-using RallaLix.Engine.Render;
-using RallaLix.Java.Awt;
-using RallaLix.Java.Awt.Geom;
+using RallaLix.Engine.Html.Parser;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using static RallaLix.Engine.Html.Doc.View.Viewport;
-using Console = RallaLix.Platform.ConsoleHelper;
 
 namespace RallaLix.Engine.Html.Doc.Render
 {
@@ -46,7 +37,7 @@ namespace RallaLix.Engine.Html.Doc.Render
         /// </summary>
         public bool BelowTable()
         {
-            return (object) element.Style().GetOwnAttribute(CSSName.CAPTION_SIDE)
+            return (object) element.Style().GetOwnAttribute(CssConstants.CAPTION_SIDE)
                    == (object) CSSName.BOTTOM;
         }
     }

@@ -1,4 +1,5 @@
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
@@ -24,7 +25,7 @@ public sealed class TableColgroupRenderer : BoxRenderer
 	{
 		if (element != null)
 		{
-			span = element.Style().GetIntAttributeValue(CSSName.SPAN, 1);
+			span = element.Style().GetIntAttributeValue(CssConstants.SPAN, 1);
 		}
 	}
 

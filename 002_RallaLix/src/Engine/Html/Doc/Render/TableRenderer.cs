@@ -1,4 +1,5 @@
 using System;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Awt;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
@@ -86,7 +87,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             minPrefWidth = short.MinValue;
             // The fixed layout is used only when table-layout is set to fixed on this element and
             // the width is not auto. Every other combination uses the auto layout.
-            if (CSSName.FIXED == element.Style().GetOwnAttribute(CSSName.TABLE_LAYOUT) && !this.GetWidthObj().IsAuto())
+            if (CSSName.FIXED == element.Style().GetOwnAttribute(CssConstants.TABLE_LAYOUT) && !this.GetWidthObj().IsAuto())
             {
                 tableLayout = new FixedTableLayout(this);
             }
@@ -1234,10 +1235,10 @@ namespace RallaLix.Engine.Html.Doc.Render
             Single tw = BorderTop();
             Single rw = BorderRight();
             Single botw = BorderBottom();
-            String ls = element.Style().GetAttributeValue(CSSName.BORDER_LEFT_STYLE, CSSName.NONE);
-            String rs = element.Style().GetAttributeValue(CSSName.BORDER_RIGHT_STYLE, CSSName.NONE);
-            String ts = element.Style().GetAttributeValue(CSSName.BORDER_TOP_STYLE, CSSName.NONE);
-            String bots = element.Style().GetAttributeValue(CSSName.BORDER_BOTTOM_STYLE, CSSName.NONE);
+            String ls = element.Style().GetAttributeValue(CSSName.BORDER_LEFT_STYLE, CSSName.NONE.ToString());
+            String rs = element.Style().GetAttributeValue(CSSName.BORDER_RIGHT_STYLE, CSSName.NONE.ToString());
+            String ts = element.Style().GetAttributeValue(CSSName.BORDER_TOP_STYLE, CSSName.NONE.ToString());
+            String bots = element.Style().GetAttributeValue(CSSName.BORDER_BOTTOM_STYLE, CSSName.NONE.ToString());
             // Auto border widths with an explicit style are drawn as 1 unit. Then a style of none
             // forces the width to 0, whatever came before.
             if (element.GetBorders().left.IsAuto() && element.Style().GetOwnAttribute(CSSName.BORDER_LEFT_STYLE) != null)
@@ -1256,19 +1257,19 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 botw = 1.0F;
             }
-            if (CSSName.NONE.Equals(ls))
+            if (CssConstants.NONE.Equals(ls))
             {
                 lw = 0.0F;
             }
-            if (CSSName.NONE.Equals(ts))
+            if (CssConstants.NONE.Equals(ts))
             {
                 tw = 0.0F;
             }
-            if (CSSName.NONE.Equals(rs))
+            if (CssConstants.NONE.Equals(rs))
             {
                 rw = 0.0F;
             }
-            if (CSSName.NONE.Equals(bots))
+            if (CssConstants.NONE.Equals(bots))
             {
                 botw = 0.0F;
             }
@@ -1406,12 +1407,12 @@ namespace RallaLix.Engine.Html.Doc.Render
                 // border is rectangular and monochromatic
                 context.SetColor(line);
                 context.SetStroke(new BasicStroke(lw));
-                context.SetDottedDashed(CSSName.DOTTED.Equals(ls), CSSName.DASHED.Equals(ls));
+                context.SetDottedDashed(CssConstants.DOTTED.Equals(ls), CssConstants.DASHED.Equals(ls));
                 Integer xs = x[0];
                 Integer ys = y[0];
                 if (corners != null)
                 {
-                    if (!CSSName.DOUBLE.Equals(ls))
+                    if (!CssConstants.DOUBLE.Equals(ls))
                     {
                         context.DrawCustomRect(xs, ys, x[2] - xs, y[2] - ys, corners[0], corners[1], false);
                     }
@@ -1427,7 +1428,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                 }
                 else
                 {
-                    if (!CSSName.DOTTED.Equals(ls) && !CSSName.DASHED.Equals(ls))
+                    if (!CssConstants.DOTTED.Equals(ls) && !CssConstants.DASHED.Equals(ls))
                     {
                         // On a broken page with an odd bottom width, the rectangle is one unit
                         // shorter.
@@ -1459,11 +1460,11 @@ namespace RallaLix.Engine.Html.Doc.Render
                             // or bottom border is missing.
                             r = 411 - (tw == 0 ? 1 : 0) - (botw == 0 ? 10 : 0);
                         }
-                        if (!CSSName.DOUBLE.Equals(ls))
+                        if (!CssConstants.DOUBLE.Equals(ls))
                         {
                             context.SetStroke(new BasicStroke(lw));
-                            context.SetDottedDashed(CSSName.DOTTED.Equals(ls), CSSName.DASHED.Equals(ls));
-                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2 - (x[3] - x[2]) / 2, y[3] - y[0] - (y[1] - y[0]) / 2 - (y[3] - y[2]) / 2, r, (x[1] - x[0]) / 2, (y[1] - y[0]) / 2, corners[0], corners[1], (int)tw, (int)botw, CSSName.DOUBLE.Equals(ls));
+                            context.SetDottedDashed(CssConstants.DOTTED.Equals(ls), CssConstants.DASHED.Equals(ls));
+                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2 - (x[3] - x[2]) / 2, y[3] - y[0] - (y[1] - y[0]) / 2 - (y[3] - y[2]) / 2, r, (x[1] - x[0]) / 2, (y[1] - y[0]) / 2, corners[0], corners[1], (int)tw, (int)botw, CssConstants.DOUBLE.Equals(ls));
                         }
                         else
                         {
@@ -1493,11 +1494,11 @@ namespace RallaLix.Engine.Html.Doc.Render
                         {
                             r = 211 - (botw == 0 ? 1 : 0) - (tw == 0 ? 10 : 0);
                         }
-                        if (!CSSName.DOUBLE.Equals(rs))
+                        if (!CssConstants.DOUBLE.Equals(rs))
                         {
                             context.SetStroke(new BasicStroke(rw));
-                            context.SetDottedDashed(CSSName.DOTTED.Equals(rs), CSSName.DASHED.Equals(rs));
-                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2 - (x[3] - x[2]) / 2, y[3] - y[0] - (y[1] - y[0]) / 2 - (y[3] - y[2]) / 2, r, (x[1] - x[0]) / 2, (y[1] - y[0]) / 2, corners[0], corners[1], (int)tw, (int)botw, CSSName.DOUBLE.Equals(rs));
+                            context.SetDottedDashed(CssConstants.DOTTED.Equals(rs), CssConstants.DASHED.Equals(rs));
+                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2 - (x[3] - x[2]) / 2, y[3] - y[0] - (y[1] - y[0]) / 2 - (y[3] - y[2]) / 2, r, (x[1] - x[0]) / 2, (y[1] - y[0]) / 2, corners[0], corners[1], (int)tw, (int)botw, CssConstants.DOUBLE.Equals(rs));
                         }
                         else
                         {
@@ -1522,10 +1523,10 @@ namespace RallaLix.Engine.Html.Doc.Render
                         {
                             context.SetColor(top);
                         }
-                        if (!CSSName.DOUBLE.Equals(ts))
+                        if (!CssConstants.DOUBLE.Equals(ts))
                         {
                             context.SetStroke(new BasicStroke(tw));
-                            context.SetDottedDashed(CSSName.DOTTED.Equals(ts), CSSName.DASHED.Equals(ts));
+                            context.SetDottedDashed(CssConstants.DOTTED.Equals(ts), CssConstants.DASHED.Equals(ts));
                             context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2 - (x[3] - x[2]) / 2, y[3] - y[0] - (y[1] - y[0]) / 2 - (y[3] - y[2]) / 2, 1, (x[1] - x[0]) / 2, (y[1] - y[0]) / 2, corners[0], corners[1], (int)tw, (int)botw, true);
                         }
                         else
@@ -1551,11 +1552,11 @@ namespace RallaLix.Engine.Html.Doc.Render
                         {
                             context.SetColor(bottom);
                         }
-                        if (!CSSName.DOUBLE.Equals(bots))
+                        if (!CssConstants.DOUBLE.Equals(bots))
                         {
                             context.SetStroke(new BasicStroke(botw));
-                            context.SetDottedDashed(CSSName.DOTTED.Equals(bots), CSSName.DASHED.Equals(bots));
-                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2.0d - (x[3] - x[2]) / 2.0d, y[3] - y[0] - (y[1] - y[0]) / 2.0d - (y[3] - y[2]) / 2.0d, 3, (x[1] - x[0]) / 2.0d, (y[1] - y[0]) / 2.0d, corners[0], corners[1], (int)tw, (int)botw, CSSName.DOUBLE.Equals(bots));
+                            context.SetDottedDashed(CssConstants.DOTTED.Equals(bots), CssConstants.DASHED.Equals(bots));
+                            context.DrawCurvedLine(x[0], y[0], x[3] - x[0] - (x[1] - x[0]) / 2.0d - (x[3] - x[2]) / 2.0d, y[3] - y[0] - (y[1] - y[0]) / 2.0d - (y[3] - y[2]) / 2.0d, 3, (x[1] - x[0]) / 2.0d, (y[1] - y[0]) / 2.0d, corners[0], corners[1], (int)tw, (int)botw, CssConstants.DOUBLE.Equals(bots));
                         }
                         else
                         {
@@ -1594,8 +1595,8 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return true;
             }
-            String visibility = element.Style().GetAttributeValue(CSSName.VISIBILITY, CSSName.VISIBLE);
-            if (CSSName.HIDDEN.Equals(visibility))
+            String visibility = element.Style().GetAttributeValue(CSSName.VISIBILITY, CssConstants.VISIBLE.ToString());
+            if (CssConstants.HIDDEN.Equals(visibility))
             {
                 return true;
             }
@@ -1725,8 +1726,8 @@ namespace RallaLix.Engine.Html.Doc.Render
         {
             TargetRenderContext context = (TargetRenderContext)GetContext();
             RStatus ret = RStatus.OK;
-            String visibility = element.Style().GetAttributeValue(CSSName.VISIBILITY, CSSName.VISIBLE);
-            if (CSSName.HIDDEN.Equals(visibility))
+            String visibility = element.Style().GetAttributeValue(CSSName.VISIBILITY, CssConstants.VISIBLE.ToString());
+            if (CssConstants.HIDDEN.Equals(visibility))
             {
                 return ret;
             }
@@ -1743,7 +1744,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             context.EnterContainer(offset);
             // Order of transformation is a subject for discussion
             bool hasTransform = ApplyTransform(context);
-            Float opacity = element.Style().GetFloatAttributeValue(CSSName.OPACITY, 1);
+            Float opacity = element.Style().GetFloatAttributeValue(CssConstants.OPACITY, 1);
             if (opacity < 1)
             {
                 context.SetOpacity(opacity);

@@ -1,4 +1,5 @@
 using System;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
@@ -470,7 +471,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 					return RStatus.DONE;
 				}
 
-				float opacity = element == null ? 1.0f : element.Style().GetFloatAttributeValue(CSSName.OPACITY, 1.0f);
+				float opacity = element == null ? 1.0f : element.Style().GetFloatAttributeValue(CssConstants.OPACITY, 1.0f);
 
 				if (opacity < 1.0f)
 				{

@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Html.Doc.Elements;
-using RallaLix.Engine.Html.Doc.Style;
+using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Pdf.Encryption;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Doc.Render.To;
-using static RallaLix.Engine.Html.Doc.CssConstants;
+using static RallaLix.Engine.Html.Doc.Css.CssConstants;
 
 namespace RallaLix.Engine.Html.Doc.Render
 {

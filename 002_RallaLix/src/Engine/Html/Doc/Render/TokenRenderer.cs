@@ -2,10 +2,10 @@ using System;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Html.Doc.Elements;
-using RallaLix.Engine.Html.Doc.Style;
+using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Doc.Render.To;
-using static RallaLix.Engine.Html.Doc.CssConstants;
+using static RallaLix.Engine.Html.Doc.Css.CssConstants;
 
 namespace RallaLix.Engine.Html.Doc.Render
 {

@@ -172,6 +172,16 @@ namespace RallaLix.Engine.Html.Engine.Css
                     return cursor < outer__.outer__.size;
                 }
 
+                public Map.Entry<string, V> Next()
+                {
+                    if (cursor >= outer__.outer__.size)
+                    {
+                        throw new NoSuchElementException();
+                    }
+                    removable = cursor++;
+                    return new Anon_SimpleEntry_3(this, removable, outer__.outer__.keys[removable], (V)outer__.outer__.vals[removable]);
+                }
+
                 public void Remove()
                 {
                     if (removable < 0)

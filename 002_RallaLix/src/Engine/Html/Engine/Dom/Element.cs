@@ -1,6 +1,7 @@
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using JavaString = RallaLix.Java.Lang.JString;
+using Tokens = baa.bgq;
 namespace RallaLix.Engine.Html.Engine.Dom
 {
     /// <summary>

@@ -1,5 +1,6 @@
 using RallaLix.Java.Lang;
 using JavaString = RallaLix.Java.Lang.JString;
+using Tokens = baa.bgq;
 namespace RallaLix.Engine.Html.Engine.Dom
 {
 	public class TextNode : Node

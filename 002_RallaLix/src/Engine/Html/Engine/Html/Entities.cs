@@ -4,7 +4,7 @@ namespace RallaLix.Engine.Html.Engine.Html;
 /// Decodes HTML character references ("entities"): numeric references and a
 /// fixed set of named ones.
 /// </summary>
-public sealed class Entities
+public sealed partial class Entities
 {
     /// <summary>
     /// Name to decoded text for references that may be written without a semicolon or matched as a

@@ -1,4 +1,3 @@
-using RallaLix.Java.Interop;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using baa;

@@ -29,31 +29,31 @@ public class FlexLayout
     public virtual float Layout(BlockBox container, float cbHeight, float forcedCross)
     {
         var style = container.style;
-        string dir = style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.aMy());
-        string wr = style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.aMZ());
-        string dis = style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.aMz());
+        string dir = style.Keyword(baa.bgq.aMy());
+        string wr = style.Keyword(baa.bgq.aMZ());
+        string dis = style.Keyword(baa.bgq.aMz());
 
-        bool vertical = RallaLix.Java.Lang.JString.StartsWith(dis, BeaverDigesterLoaderUtil.BgqInstance.amA()) ||
-                        RallaLix.Java.Lang.JString.StartsWith(dis, BeaverDigesterLoaderUtil.BgqInstance.ama());
-        bool horizontal = vertical && RallaLix.Java.Lang.JString.EndsWith(dis, BeaverDigesterLoaderUtil.BgqInstance.amB());
-        bool rtl = !RallaLix.Java.Lang.JString.StartsWith(dir, BeaverDigesterLoaderUtil.BgqInstance.aDe());
+        bool vertical = RallaLix.Java.Lang.JString.StartsWith(dis, baa.bgq.amA()) ||
+                        RallaLix.Java.Lang.JString.StartsWith(dis, baa.bgq.ama());
+        bool horizontal = vertical && RallaLix.Java.Lang.JString.EndsWith(dis, baa.bgq.amB());
+        bool rtl = !RallaLix.Java.Lang.JString.StartsWith(dir, baa.bgq.aDe());
         // isRow is true when exactly one of vertical and rtl holds. In a vertical mode the sense
         // of the direction keyword flips.
         this.isRow = vertical ? !rtl : rtl;
-        bool isrl = !vertical && style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aHf(), BeaverDigesterLoaderUtil.BgqInstance.aHG());
+        bool isrl = !vertical && style.Is_(baa.bgq.aHf(), baa.bgq.aHG());
         // Three conditions are combined with XOR, so each one that holds flips the reverse flag
         // once. For example, if two hold they cancel out. In C#, & binds tighter than ^, so each
         // "x & y" pair is one term.
-        this.reverse = RallaLix.Java.Lang.JString.EndsWith(dir, BeaverDigesterLoaderUtil.BgqInstance.amb()) ^ !rtl & horizontal ^ rtl & isrl;
+        this.reverse = RallaLix.Java.Lang.JString.EndsWith(dir, baa.bgq.amb()) ^ !rtl & horizontal ^ rtl & isrl;
 
-        this.wrapping = !RallaLix.Java.Lang.JString.Equals(wr, (object)BeaverDigesterLoaderUtil.BgqInstance.amC()) &&
+        this.wrapping = !RallaLix.Java.Lang.JString.Equals(wr, (object)baa.bgq.amC()) &&
                         !RallaLix.Java.Lang.JString.IsEmpty(wr);
         // Built the same way as reverse, with XOR, but the two axis terms are swapped: rtl &
         // horizontal here, !rtl & horizontal there.
-        this.wrapReverse = RallaLix.Java.Lang.JString.Equals(wr, (object)BeaverDigesterLoaderUtil.BgqInstance.amc()) ^ rtl & horizontal ^ !rtl & isrl;
+        this.wrapReverse = RallaLix.Java.Lang.JString.Equals(wr, (object)baa.bgq.amc()) ^ rtl & horizontal ^ !rtl & isrl;
 
-        float g1 = Resolve(style, BeaverDigesterLoaderUtil.BgqInstance.amD(), container);
-        float g2 = Resolve(style, BeaverDigesterLoaderUtil.BgqInstance.aMw(), container);
+        float g1 = Resolve(style, baa.bgq.amD(), container);
+        float g2 = Resolve(style, baa.bgq.aMw(), container);
         // The two gap values swap places when rtl is set, so mainGap always lies along the main
         // axis.
         this.mainGap = rtl ? g2 : g1;
@@ -66,7 +66,7 @@ public class FlexLayout
 
         // When the container has no definite width in a vertical mode, its main or cross extent is
         // left open (-1) here. The width is written back at the end from the laid-out lines.
-        bool autoMainSize = vertical && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(style.Get(BeaverDigesterLoaderUtil.BgqInstance.jX()));
+        bool autoMainSize = vertical && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(style.Get(baa.bgq.jX()));
         if (autoMainSize)
         {
             if (this.isRow) mainAvail = -1;
@@ -155,7 +155,7 @@ public class FlexLayout
 
     private float ResolveContent(BlockBox container, float cbHeight)
     {
-        var value = container.style.Get(BeaverDigesterLoaderUtil.BgqInstance.jx());
+        var value = container.style.Get(baa.bgq.jx());
         if (!RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(value)) return -1;
         // A percentage of an unknown containing-block height cannot be resolved, so it counts as
         // indefinite (-1).
@@ -164,7 +164,7 @@ public class FlexLayout
         float r = RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(value, JMath.Max(cbHeight, 0), -1);
         // Under the box-sizing keyword that includes edges, padding and border are taken off so
         // the result is a content height.
-        if (container.style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf()))
+        if (container.style.Is_(baa.bgq.aLZ(), baa.bgq.aJf()))
             r -= container.padding.Vertical() + container.border.Vertical();
         return JMath.Max(0, r);
     }
@@ -186,11 +186,11 @@ public class FlexLayout
 
             // Only block and replaced boxes become items; every other kind of child is skipped.
             if (!((kid as BlockBox) is not null || (kid as ReplacedBox) is not null)) continue;
-            if (kid is ReplacedBox rb && rb.element != null && rb.element.Is_(BeaverDigesterLoaderUtil.BgqInstance.aaL()))
+            if (kid is ReplacedBox rb && rb.element != null && rb.element.Is_(baa.bgq.aaL()))
             {
-                string ct = rb.element.GetAttribute(BeaverDigesterLoaderUtil.BgqInstance.aal());
-                rb.controlFullBox = RallaLix.Java.Lang.JString.EqualsIgnoreCase(BeaverDigesterLoaderUtil.BgqInstance.aHJ(), ct) ||
-                                    RallaLix.Java.Lang.JString.EqualsIgnoreCase(BeaverDigesterLoaderUtil.BgqInstance.aHh(), ct);
+                string ct = rb.element.GetAttribute(baa.bgq.aal());
+                rb.controlFullBox = RallaLix.Java.Lang.JString.EqualsIgnoreCase(baa.bgq.aHJ(), ct) ||
+                                    RallaLix.Java.Lang.JString.EqualsIgnoreCase(baa.bgq.aHh(), ct);
             }
 
             var item = new FlexLayout.Item();
@@ -198,7 +198,7 @@ public class FlexLayout
             // The index is the item's position among the kept children. The comparator uses it to
             // break ties when the order values are equal, so the sort keeps document order.
             item.index = result.Size();
-            item.order = JMath.Round(kid.style == null ? 0 : kid.style.Number(BeaverDigesterLoaderUtil.BgqInstance.ajv(), 0));
+            item.order = JMath.Round(kid.style == null ? 0 : kid.style.Number(baa.bgq.ajv(), 0));
             result.Add(item);
         }
 
@@ -214,8 +214,8 @@ public class FlexLayout
         var box = item.box;
         var style = box.style;
         this.engine.ComputeEdges(box, container.width);
-        item.grow = JMath.Max(0, style.Number(BeaverDigesterLoaderUtil.BgqInstance.amd(), 0));
-        item.shrink = JMath.Max(0, style.Number(BeaverDigesterLoaderUtil.BgqInstance.amE(), 1));
+        item.grow = JMath.Max(0, style.Number(baa.bgq.amd(), 0));
+        item.shrink = JMath.Max(0, style.Number(baa.bgq.amE(), 1));
 
         float mainEdges = this.isRow ? box.margin.Horizontal() + box.padding.Horizontal() + box.border.Horizontal()
             : box.margin.Vertical() + box.padding.Vertical() + box.border.Vertical();
@@ -223,8 +223,8 @@ public class FlexLayout
         // it is the amount taken off under the edge-including box sizing.
         float crossEdges = mainEdges - (this.isRow ? box.margin.Horizontal() : box.margin.Vertical());
 
-        var explicitMain = style.Get(BeaverDigesterLoaderUtil.BgqInstance.ame());
-        var longEdge = style.Get(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.jX() : BeaverDigesterLoaderUtil.BgqInstance.jx());
+        var explicitMain = style.Get(baa.bgq.ame());
+        var longEdge = style.Get(this.isRow ? baa.bgq.jX() : baa.bgq.jx());
         // The same threshold as in Layout. At or above it the main axis counts as unbounded, so
         // percentages against it must not be resolved.
         bool indefiniteMain = mainAvail >= 4.2535293e+37f;
@@ -236,7 +236,7 @@ public class FlexLayout
             !(indefiniteMain && RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsPercentageBased(explicitMain)))
         {
             baseVal = JMath.Max(0, RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(explicitMain, mainAvail, 0));
-            if (style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf()))
+            if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf()))
                 baseVal = JMath.Max(0, baseVal - crossEdges);
         }
         else if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(longEdge) &&
@@ -244,7 +244,7 @@ public class FlexLayout
                    (this.isRow ? mainAvail < 0 : indefiniteMain)))
         {
             baseVal = JMath.Max(0, RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(longEdge, mainAvail, 0));
-            if (style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf()))
+            if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf()))
                 baseVal = JMath.Max(0, baseVal - crossEdges);
         }
         else if (this.isRow)
@@ -277,13 +277,13 @@ public class FlexLayout
     {
         // An explicit minimum turns off the content-based minimum. So do the overflow keywords
         // tested next, and column mode.
-        if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(style.Get(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.alB() : BeaverDigesterLoaderUtil.BgqInstance.akt()))) return 0;
-        if (!style.IsAny(BeaverDigesterLoaderUtil.BgqInstance.aaQ(), new string[] { BeaverDigesterLoaderUtil.BgqInstance.aaq(), BeaverDigesterLoaderUtil.BgqInstance.M() }) ||
-            !style.IsAny(BeaverDigesterLoaderUtil.BgqInstance.aaR(), new string[] { BeaverDigesterLoaderUtil.BgqInstance.aaq(), BeaverDigesterLoaderUtil.BgqInstance.M() }))
+        if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(style.Get(this.isRow ? baa.bgq.alB() : baa.bgq.akt()))) return 0;
+        if (!style.IsAny(baa.bgq.aaQ(), new string[] { baa.bgq.aaq(), baa.bgq.M() }) ||
+            !style.IsAny(baa.bgq.aaR(), new string[] { baa.bgq.aaq(), baa.bgq.M() }))
             return 0;
         if (!this.isRow) return 0;
 
-        var explicitMain = style.Get(BeaverDigesterLoaderUtil.BgqInstance.jX());
+        var explicitMain = style.Get(baa.bgq.jX());
 
         // A plain block with a definite width uses its content minimum. Nested flex or grid boxes,
         // and blocks without a width, use their outer minimum.
@@ -301,7 +301,7 @@ public class FlexLayout
             v = JMath.Min(v, JMath.Max(0, a));
         }
 
-        var maxProp = style.Get(BeaverDigesterLoaderUtil.BgqInstance.ala());
+        var maxProp = style.Get(baa.bgq.ala());
         if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(maxProp))
         {
             float a = RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(maxProp, mainAvail, v);
@@ -313,21 +313,21 @@ public class FlexLayout
 
     private float MinMain(RallaLix.Engine.Html.Engine.Css.ComputedStyle style, float mainAvail, float mainEdges)
     {
-        var min = style.Get(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.alB() : BeaverDigesterLoaderUtil.BgqInstance.akt());
+        var min = style.Get(this.isRow ? baa.bgq.alB() : baa.bgq.akt());
         if (!RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(min) || (mainAvail >= 4.2535293e+37f && RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsPercentageBased(min)))
             return 0;
         float v = RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(min, mainAvail, 0);
-        if (style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf())) v -= mainEdges;
+        if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf())) v -= mainEdges;
         return JMath.Max(0, v);
     }
 
     private float MaxMain(RallaLix.Engine.Html.Engine.Css.ComputedStyle style, float mainAvail, float mainEdges)
     {
-        var max = style.Get(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.ala() : BeaverDigesterLoaderUtil.BgqInstance.alD());
+        var max = style.Get(this.isRow ? baa.bgq.ala() : baa.bgq.alD());
         if (!RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(max) || (mainAvail >= 4.2535293e+37f && RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsPercentageBased(max)))
             return float.MaxValue;
         float v = RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(max, mainAvail, float.MaxValue);
-        if (style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf())) v -= mainEdges;
+        if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf())) v -= mainEdges;
         return JMath.Max(0, v);
     }
 
@@ -344,18 +344,18 @@ public class FlexLayout
         // leaves none behind.
         container.columnRules = null;
         var style = container.style;
-        string spacing = style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.ajt());
+        string spacing = style.Keyword(baa.bgq.ajt());
         if (!this.isRow || RallaLix.Java.Lang.JString.IsEmpty(spacing) ||
-            RallaLix.Java.Lang.JString.Equals(spacing, BeaverDigesterLoaderUtil.BgqInstance.jB()) ||
-            RallaLix.Java.Lang.JString.Equals(spacing, BeaverDigesterLoaderUtil.BgqInstance.KM()))
+            RallaLix.Java.Lang.JString.Equals(spacing, baa.bgq.jB()) ||
+            RallaLix.Java.Lang.JString.Equals(spacing, baa.bgq.KM()))
             return;
 
-        var rule = style.Get(BeaverDigesterLoaderUtil.BgqInstance.aMX());
-        string ruleSty = rule is RallaLix.Engine.Html.Engine.Css.CssValue.Keyword kw ? kw.Lower() : BeaverDigesterLoaderUtil.BgqInstance.M();
-        float w = RallaLix.Java.Lang.JString.Equals(ruleSty, BeaverDigesterLoaderUtil.BgqInstance.aJq()) ? 1f :
-            RallaLix.Java.Lang.JString.Equals(ruleSty, BeaverDigesterLoaderUtil.BgqInstance.aJR()) ? 5f :
-            RallaLix.Java.Lang.JString.Equals(ruleSty, BeaverDigesterLoaderUtil.BgqInstance.amF()) ? 3f :
-            JMath.Max(0, style.Length(BeaverDigesterLoaderUtil.BgqInstance.aMX(), 0, 3));
+        var rule = style.Get(baa.bgq.aMX());
+        string ruleSty = rule is RallaLix.Engine.Html.Engine.Css.CssValue.Keyword kw ? kw.Lower() : baa.bgq.M();
+        float w = RallaLix.Java.Lang.JString.Equals(ruleSty, baa.bgq.aJq()) ? 1f :
+            RallaLix.Java.Lang.JString.Equals(ruleSty, baa.bgq.aJR()) ? 5f :
+            RallaLix.Java.Lang.JString.Equals(ruleSty, baa.bgq.amF()) ? 3f :
+            JMath.Max(0, style.Length(baa.bgq.aMX(), 0, 3));
 
         // A zero or negative width draws no dividers, and columnRules stays null.
         if (w <= 0) return;
@@ -383,7 +383,7 @@ public class FlexLayout
         if (!dividers.IsEmpty())
         {
             container.columnRules = dividers;
-            container.columnRuleColor = style.Color(BeaverDigesterLoaderUtil.BgqInstance.aMx());
+            container.columnRuleColor = style.Color(baa.bgq.aMx());
             container.columnRuleStyle = spacing;
         }
     }
@@ -394,15 +394,15 @@ public class FlexLayout
         if (style == null) return 0;
         // Counts how many of the item's two main-axis margins have the keyword tested here.
         // Position shares the free space equally among these margin slots.
-        return (style.Is_(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.aLE() : BeaverDigesterLoaderUtil.BgqInstance.aLc(), BeaverDigesterLoaderUtil.BgqInstance.mf()) ? 1 : 0) +
-               (style.Is_(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.aLD() : BeaverDigesterLoaderUtil.BgqInstance.aLd(), BeaverDigesterLoaderUtil.BgqInstance.mf()) ? 1 : 0);
+        return (style.Is_(this.isRow ? baa.bgq.aLE() : baa.bgq.aLc(), baa.bgq.mf()) ? 1 : 0) +
+               (style.Is_(this.isRow ? baa.bgq.aLD() : baa.bgq.aLd(), baa.bgq.mf()) ? 1 : 0);
     }
 
     private static bool IsAuto(string s)
     {
-        return RallaLix.Java.Lang.JString.Equals(s, BeaverDigesterLoaderUtil.BgqInstance.amf()) ||
-               RallaLix.Java.Lang.JString.Equals(s, BeaverDigesterLoaderUtil.BgqInstance.amG()) ||
-               RallaLix.Java.Lang.JString.Equals(s, BeaverDigesterLoaderUtil.BgqInstance.amg());
+        return RallaLix.Java.Lang.JString.Equals(s, baa.bgq.amf()) ||
+               RallaLix.Java.Lang.JString.Equals(s, baa.bgq.amG()) ||
+               RallaLix.Java.Lang.JString.Equals(s, baa.bgq.amg());
     }
 
     private static float BaseSafe(Box b)
@@ -650,21 +650,21 @@ public class FlexLayout
     private float CrossWidth(Box box, BlockBox container, float mainSize)
     {
         var style = box.style;
-        var explicitW = style.Get(BeaverDigesterLoaderUtil.BgqInstance.jX());
+        var explicitW = style.Get(baa.bgq.jX());
         float avail = container.width - box.margin.Horizontal() - box.padding.Horizontal() - box.border.Horizontal();
 
         if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(explicitW))
         {
             // If the width cannot be resolved, the fallback is the available width.
             float d = RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(explicitW, container.width, avail);
-            if (style.Is_(BeaverDigesterLoaderUtil.BgqInstance.aLZ(), BeaverDigesterLoaderUtil.BgqInstance.aJf()))
+            if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf()))
                 d -= box.padding.Horizontal() + box.border.Horizontal();
             return JMath.Max(0, d);
         }
 
         string align = Align(style, container.style);
-        if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.alC()) ||
-            RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.akc()))
+        if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.alC()) ||
+            RallaLix.Java.Lang.JString.Equals(align, baa.bgq.akc()))
             return JMath.Max(0, avail);
 
         // Otherwise the item shrinks to fit its content, but never grows past the available width.
@@ -673,13 +673,13 @@ public class FlexLayout
 
     private static string Align(RallaLix.Engine.Html.Engine.Css.ComputedStyle item, RallaLix.Engine.Html.Engine.Css.ComputedStyle container)
     {
-        string v = item.Keyword(BeaverDigesterLoaderUtil.BgqInstance.amH());
+        string v = item.Keyword(baa.bgq.amH());
         // An empty or inheriting item value falls back to the container's keyword. An empty
         // result, or the keyword tested next, becomes the default alignment.
-        if (RallaLix.Java.Lang.JString.IsEmpty(v) || RallaLix.Java.Lang.JString.Equals(v, BeaverDigesterLoaderUtil.BgqInstance.mf()))
-            v = container.Keyword(BeaverDigesterLoaderUtil.BgqInstance.amh());
-        if (RallaLix.Java.Lang.JString.IsEmpty(v) || RallaLix.Java.Lang.JString.Equals(v, BeaverDigesterLoaderUtil.BgqInstance.akc()))
-            v = BeaverDigesterLoaderUtil.BgqInstance.alC();
+        if (RallaLix.Java.Lang.JString.IsEmpty(v) || RallaLix.Java.Lang.JString.Equals(v, baa.bgq.mf()))
+            v = container.Keyword(baa.bgq.amh());
+        if (RallaLix.Java.Lang.JString.IsEmpty(v) || RallaLix.Java.Lang.JString.Equals(v, baa.bgq.akc()))
+            v = baa.bgq.alC();
         return v;
     }
 
@@ -687,15 +687,15 @@ public class FlexLayout
     {
         // The content-alignment keyword is read from the parent of the first item, which is this
         // container. With no items the starting default stays.
-        string align = BeaverDigesterLoaderUtil.BgqInstance.akg();
+        string align = baa.bgq.akg();
         if (!lines.IsEmpty() && lines.Get(0).items.Size() > 0)
         {
             var box = lines.Get(0).items.Get(0).box;
             if (box.parent != null && box.parent.style != null)
-                align = box.parent.style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.amI());
+                align = box.parent.style.Keyword(baa.bgq.amI());
         }
-        if (RallaLix.Java.Lang.JString.IsEmpty(align) || RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.akc()))
-            align = BeaverDigesterLoaderUtil.BgqInstance.alC();
+        if (RallaLix.Java.Lang.JString.IsEmpty(align) || RallaLix.Java.Lang.JString.Equals(align, baa.bgq.akc()))
+            align = baa.bgq.alC();
 
         float available = JMath.Max(0, availCross - cross);
         // free is non-zero only when the lines overflow. Then only the centring and end keywords
@@ -704,46 +704,46 @@ public class FlexLayout
         float offset = 0;
         float extraGap = 0;
 
-        if (free < 0 && RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.Lf()))
+        if (free < 0 && RallaLix.Java.Lang.JString.Equals(align, baa.bgq.Lf()))
         {
             offset = free / 2;
         }
-        else if (free < 0 && (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.akG()) ||
-                              RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.KU())))
+        else if (free < 0 && (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.akG()) ||
+                              RallaLix.Java.Lang.JString.Equals(align, baa.bgq.KU())))
         {
             offset = free;
         }
         else
         {
             // A single line with the default alignment is stretched to the full cross size.
-            if (lines.Size() == 1 && RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.alC()) && availCross > cross)
+            if (lines.Size() == 1 && RallaLix.Java.Lang.JString.Equals(align, baa.bgq.alC()) && availCross > cross)
             {
                 lines.Get(0).crossSize = availCross;
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.Lf()))
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.Lf()))
             {
                 offset = available / 2;
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.akG()) ||
-                     RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.KU()))
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.akG()) ||
+                     RallaLix.Java.Lang.JString.Equals(align, baa.bgq.KU()))
             {
                 offset = available;
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.ami()) && lines.Size() > 1)
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.ami()) && lines.Size() > 1)
             {
                 extraGap = available / (lines.Size() - 1);
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.amJ()) && lines.Size() > 0)
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.amJ()) && lines.Size() > 0)
             {
                 extraGap = available / lines.Size();
                 offset = extraGap / 2;
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.amj()) && lines.Size() > 0)
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.amj()) && lines.Size() > 0)
             {
                 extraGap = available / (lines.Size() + 1);
                 offset = extraGap;
             }
-            else if (RallaLix.Java.Lang.JString.Equals(align, BeaverDigesterLoaderUtil.BgqInstance.alC()) && lines.Size() > 1 && available > 0)
+            else if (RallaLix.Java.Lang.JString.Equals(align, baa.bgq.alC()) && lines.Size() > 1 && available > 0)
             {
                 // With several lines, the default alignment spreads the spare space evenly: for
                 // example, 30 spare over 3 lines adds 10 to each.
@@ -774,9 +774,9 @@ public class FlexLayout
     private void Position(BlockBox container, FlexLayout.Line line, float mainAvail, float crossAvail)
     {
         var style = container.style;
-        string justify = style.Keyword(BeaverDigesterLoaderUtil.BgqInstance.amK());
-        if (RallaLix.Java.Lang.JString.IsEmpty(justify) || RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.akc()))
-            justify = BeaverDigesterLoaderUtil.BgqInstance.akg();
+        string justify = style.Keyword(baa.bgq.amK());
+        if (RallaLix.Java.Lang.JString.IsEmpty(justify) || RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.akc()))
+            justify = baa.bgq.akg();
 
         float used = 0;
         for (int i = 0; i < line.items.Size(); i++) used += line.items.Get(i).mainOuter;
@@ -795,13 +795,13 @@ public class FlexLayout
             {
                 var item = line.items.Get(i);
                 var m = item.box.style;
-                if (m.Is_(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.aLE() : BeaverDigesterLoaderUtil.BgqInstance.aLc(), BeaverDigesterLoaderUtil.BgqInstance.mf()))
+                if (m.Is_(this.isRow ? baa.bgq.aLE() : baa.bgq.aLc(), baa.bgq.mf()))
                 {
                     if (this.isRow) item.box.WritableMargin().left += share;
                     else item.box.WritableMargin().top += share;
                     item.mainOuter += share;
                 }
-                if (m.Is_(this.isRow ? BeaverDigesterLoaderUtil.BgqInstance.aLD() : BeaverDigesterLoaderUtil.BgqInstance.aLd(), BeaverDigesterLoaderUtil.BgqInstance.mf()))
+                if (m.Is_(this.isRow ? baa.bgq.aLD() : baa.bgq.aLd(), baa.bgq.mf()))
                 {
                     if (this.isRow) item.box.WritableMargin().right += share;
                     else item.box.WritableMargin().bottom += share;
@@ -813,26 +813,26 @@ public class FlexLayout
 
         float offset = 0;
         float spacing = 0;
-        bool toStart = RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.akG()) ||
-                       RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.KU()) ||
-                       RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.Lg());
+        bool toStart = RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.akG()) ||
+                       RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.KU()) ||
+                       RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.Lg());
         // With reverse, the items are placed backwards, so the start and end keywords swap
         // meaning. A single item with the spacing keyword goes to the start.
-        if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.akg())) toStart = true;
-        else if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.akG())) toStart = false;
-        else if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.ami()) && line.items.Size() <= 1) toStart = true;
+        if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.akg())) toStart = true;
+        else if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.akG())) toStart = false;
+        else if (this.reverse && RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.ami()) && line.items.Size() <= 1) toStart = true;
 
         // Negative free space is applied only for centring and start-side alignment. It is not
         // applied when the main size is unbounded or when auto margins were found.
         float nbleed = mainAvail >= 4.2535293e+37f || autos > 0 ? 0 : JMath.Min(0, mainAvail - used);
 
-        if (nbleed < 0 && RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.Lf())) offset = nbleed / 2;
+        if (nbleed < 0 && RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.Lf())) offset = nbleed / 2;
         else if (nbleed < 0 & toStart) offset = nbleed;
-        else if (RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.Lf())) offset = free / 2;
+        else if (RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.Lf())) offset = free / 2;
         else if (toStart) offset = free;
-        else if (RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.ami()) && line.items.Size() > 1) spacing = free / (line.items.Size() - 1);
-        else if (RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.amJ()) && !line.items.IsEmpty()) { spacing = free / line.items.Size(); offset = spacing / 2; }
-        else if (RallaLix.Java.Lang.JString.Equals(justify, BeaverDigesterLoaderUtil.BgqInstance.amj()) && !line.items.IsEmpty()) { spacing = free / (line.items.Size() + 1); offset = spacing; }
+        else if (RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.ami()) && line.items.Size() > 1) spacing = free / (line.items.Size() - 1);
+        else if (RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.amJ()) && !line.items.IsEmpty()) { spacing = free / line.items.Size(); offset = spacing / 2; }
+        else if (RallaLix.Java.Lang.JString.Equals(justify, baa.bgq.amj()) && !line.items.IsEmpty()) { spacing = free / (line.items.Size() + 1); offset = spacing; }
 
         RallaLix.Java.Util.List<FlexLayout.Item> ordered = new ArrayList<Item>(line.items);
         // A copy is reversed, so line.items keeps the sorted order that Track and other passes
@@ -862,13 +862,13 @@ public class FlexLayout
 
             if (this.isRow && IsAuto(self))
                 pad = baseline - BaseLine(box);
-            else if (RallaLix.Java.Lang.JString.Equals(self, BeaverDigesterLoaderUtil.BgqInstance.Lf()))
+            else if (RallaLix.Java.Lang.JString.Equals(self, baa.bgq.Lf()))
                 pad = (size - outer) / 2;
-            else if (RallaLix.Java.Lang.JString.Equals(self, BeaverDigesterLoaderUtil.BgqInstance.akG()) || RallaLix.Java.Lang.JString.Equals(self, BeaverDigesterLoaderUtil.BgqInstance.KU()))
+            else if (RallaLix.Java.Lang.JString.Equals(self, baa.bgq.akG()) || RallaLix.Java.Lang.JString.Equals(self, baa.bgq.KU()))
                 pad = size - outer;
-            else if (RallaLix.Java.Lang.JString.Equals(self, BeaverDigesterLoaderUtil.BgqInstance.alC()))
+            else if (RallaLix.Java.Lang.JString.Equals(self, baa.bgq.alC()))
             {
-                if (this.isRow && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(box.style.Get(BeaverDigesterLoaderUtil.BgqInstance.jx())))
+                if (this.isRow && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(box.style.Get(baa.bgq.jx())))
                 {
                     float h = size - box.margin.Vertical() - box.padding.Vertical() - box.border.Vertical();
                     if (h > box.height && CbFull(box)) box.height = h;
@@ -881,7 +881,7 @@ public class FlexLayout
                         else this.engine.LayoutContents(stretched, null, h);
                     }
                 }
-                else if (!this.isRow && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(box.style.Get(BeaverDigesterLoaderUtil.BgqInstance.jX())))
+                else if (!this.isRow && !RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(box.style.Get(baa.bgq.jX())))
                 {
                     float w = size - box.margin.Horizontal() - box.padding.Horizontal() - box.border.Horizontal();
                     if (w > box.width && CbFull(box)) box.width = w;

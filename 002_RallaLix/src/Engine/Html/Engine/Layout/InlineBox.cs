@@ -1,7 +1,6 @@
 using RallaLix.Engine.Html.Engine;
 using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Engine.Html.Engine.Dom;
-using RallaLix.Engine.Render.Engine;
 
 namespace RallaLix.Engine.Html.Engine.Layout
 {

@@ -221,7 +221,7 @@ namespace RallaLix.Engine.Html.Engine.Layout
                 // A form control whose type attribute matches the checked keywords reports an
                 // intrinsic width that already includes padding and borders under border-box, so
                 // they come off here.
-                if (style != null && style.Is_(CSSName.BOX_SIZING, IdentValue.BORDER_BOX) && replaced.element != null && replaced.element.Is_(HtmlValues.TYPE_ATTR) && MatchesTypeKeyword(replaced.element.GetAttribute(HtmlValues.TYPE_ATTR))) {
+                if (style != null && style.Is_(CSSName.BOX_SIZING, IdentValue.BORDER_BOX) && replaced.element != null && replaced.element.Is_(HtmlValues.INPUT_ELEMENT) && MatchesTypeKeyword(replaced.element.GetAttribute(HtmlValues.TYPE_ATTR))) {
                     return JMath.Max(0.0F, replaced.intrinsicWidth - style.Length(CSSName.PADDING_LEFT, 0.0F, 0.0F) - style.Length(CSSName.PADDING_RIGHT, 0.0F, 0.0F) - BlockLayout.BorderWidthOf(style, CSSName.BORDER_LEFT_STYLE) - BlockLayout.BorderWidthOf(style, CSSName.BORDER_RIGHT_STYLE));
                 }
                 return ReplacedWidth(replaced, style);

@@ -16,6 +16,23 @@ namespace RallaLix.Engine.Html.Engine.Layout
     /// </summary>
     public sealed class MultiColumnLayout
     {
+        /// <summary>The properties the column flow reads.</summary>
+        private static class CssProperty
+        {
+            public const string BOX_SIZING = "box-sizing";
+            public const string COLUMN_COUNT = "column-count";
+            public const string COLUMN_FILL = "column-fill";
+            public const string COLUMN_GAP = "column-gap";
+            public const string COLUMN_RULE_COLOR = "column-rule-color";
+            public const string COLUMN_RULE_STYLE = "column-rule-style";
+            public const string COLUMN_RULE_WIDTH = "column-rule-width";
+            public const string COLUMN_SPAN = "column-span";
+            public const string COLUMN_WIDTH = "column-width";
+            public const string HEIGHT = "height";
+            public const string ORPHANS = "orphans";
+            public const string WIDOWS = "widows";
+        }
+
         /// <summary>
         /// One unbreakable unit of column flow, either a line of an inline-content block or a whole
         /// child box, with its vertical extent in single-column coordinates.
@@ -62,13 +79,10 @@ namespace RallaLix.Engine.Html.Engine.Layout
             {
                 switch (k.Value)
                 {
-                    case BlockBox.Kind.List:
-                    case BlockBox.Kind.Table:
-                    case BlockBox.Kind.Flex:
-                    case BlockBox.Kind.Grid:
-                    case BlockBox.Kind.TextArea:
-                    case BlockBox.Kind.Select:
-                    case BlockBox.Kind.Input:
+                    case BlockBox.Kind.LIST_ITEM:
+                    case BlockBox.Kind.TABLE:
+                    case BlockBox.Kind.FLEX:
+                    case BlockBox.Kind.GRID:
                         return false;
                     default:
                         break;
@@ -546,9 +560,9 @@ namespace RallaLix.Engine.Html.Engine.Layout
             {
                 switch (k.Value)
                 {
-                    case BlockBox.Kind.List:
-                    case BlockBox.Kind.Table:
-                    case BlockBox.Kind.Flex:
+                    case BlockBox.Kind.LIST_ITEM:
+                    case BlockBox.Kind.TABLE:
+                    case BlockBox.Kind.FLEX:
                         return false;
                     default:
                         break;

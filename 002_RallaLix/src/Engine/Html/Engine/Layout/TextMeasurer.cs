@@ -5,7 +5,6 @@ using RallaLix.Engine.Html.Engine;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Java.Util.Stream;
-using RallaLix.Awt.Geom;
 using RallaLix.Engine.Fonts;
 
 namespace RallaLix.Engine.Html.Engine.Layout

@@ -12,6 +12,18 @@ public sealed class WritingMode
     {
     }
 
+    private static class WritingVerticalLr { public const string CSS_VALUE = "vertical-lr"; }
+
+    private static class WritingVerticalRl { public const string CSS_VALUE = "vertical-rl"; }
+
+    private static class WritingSidewaysLr { public const string CSS_VALUE = "sideways-lr"; }
+
+    private static class WritingSidewaysRl { public const string CSS_VALUE = "sideways-rl"; }
+
+    private static class TextOrientationSideways { public const string CSS_VALUE = "sideways"; }
+
+    private static class TextOrientationUpright { public const string CSS_VALUE = "upright"; }
+
     public static bool IsVertical(ComputedStyle style)
     {
         // All four vertical and sideways writing modes count as vertical; a null style is

@@ -1,5 +1,5 @@
 using RallaLix.Engine.Html.Engine.Dom;
-using RallaLix.Engine.Html.Engine.Pd4ml.Pd4mlExtensions;
+using static RallaLix.Engine.Html.Engine.Pd4ml.Pd4mlExtensions;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 

@@ -22,6 +22,28 @@ using pc_TextNode = Dom.TextNode;
 /// </summary>
 public class FootnoteResolver
 {
+    private static class Strings
+    {
+        public const string EMPTY = "";
+        public const string SEMICOLON = ";";
+    }
+
+    /// <summary>The attribute and declarations set while a note renders alone; the same slots as in <see cref="WatermarkResolver"/>.</summary>
+    private static class StyleAttributes
+    {
+        public static string STYLE => baa.bgq.hR();
+        public static string STYLE_ => baa.bgq.aKw();
+        public const string WIDTH = "width";
+        public const string NEUTRAL_BODY_WIDTH_SUFFIX = ":auto!important";
+    }
+
+    /// <summary>The page number and page count placeholders, as <see cref="WatermarkResolver"/> fills them.</summary>
+    private static class KnownVariables
+    {
+        public static string PAGE_NUMBER_KEY => baa.bgq.dk();
+        public static string PAGE_COUNT_KEY => baa.bgq.dL();
+    }
+
     /// <summary>
     /// Notes are consumed strictly in list order through cursor, so the list must be in reference
     /// order for the anchor checks to stop at the right place.

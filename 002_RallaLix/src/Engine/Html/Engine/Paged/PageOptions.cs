@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using static RallaLix.Java.Lang.Statics;
-using static RallaLix.Java.Util.Statics;
 
 namespace RallaLix.Engine.Html.Engine.Paged
 {

@@ -2,8 +2,6 @@ using System;
 using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using static RallaLix.Java.Lang.Statics;
-using static RallaLix.Java.Util.Statics;
 
 namespace RallaLix.Engine.Html.Engine.Paged
 {
@@ -348,6 +346,12 @@ namespace RallaLix.Engine.Html.Engine.Paged
 		public bool IsEmpty()
 		{
 			return (rules).IsEmpty();
+		}
+
+		/// <summary>The page name of a page no <c>page:</c> name selected; <see cref="PageName"/> gives the same for the implicit <c>auto</c>.</summary>
+		public static string AnyPage()
+		{
+			return null;
 		}
 
 		/// <summary>The <c>page:</c> name a style selected - the implicit <c>auto</c> keyword (and an absent one) is no name.</summary>

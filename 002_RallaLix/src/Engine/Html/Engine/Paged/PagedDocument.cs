@@ -15,6 +15,21 @@ namespace RallaLix.Engine.Html.Engine.Paged
 	public class PagedDocument
 	{
 		/// <summary>
+		/// Artifact markers for the PDF tagger (headers and footers are pagination, backgrounds are
+		/// page artifacts) and the tag of the root's content child.
+		/// </summary>
+		private static class StructureElementName
+		{
+			public static string Header => baa.bgq.dk();
+
+			public static string Footer => baa.bgq.dk();
+
+			public static string Background => baa.bgq.asd();
+
+			public const string DocumentFragment = "body";
+		}
+
+		/// <summary>
 		/// The shared source tree: one segment in the common case; several when the target's link
 		/// scope or window size differs from the source render's (such targets are segmented, see
 		/// class doc). Never empty; never null.

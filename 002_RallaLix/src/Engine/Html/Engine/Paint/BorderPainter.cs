@@ -1,6 +1,5 @@
 using System;
 using RallaLix;
-using RallaLix.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Html.Engine.Css;
@@ -11,6 +10,11 @@ namespace RallaLix.Engine.Html.Engine.Paint
 {
 	public sealed class BorderPainter
 	{
+		private static class TAG
+		{
+			public const string FIELDSET = "fieldset";
+		}
+
 		private BorderPainter()
 		{
 		}
@@ -434,10 +438,7 @@ namespace RallaLix.Engine.Html.Engine.Paint
 			{
 				switch (k)
 				{
-				case BlockBox.Kind.ListItem:
-				case BlockBox.Kind.SwitchItem:
-				case BlockBox.Kind.ChoiceItem:
-				case BlockBox.Kind.DropItem:
+				case BlockBox.Kind.LIST_ITEM:
 					// List, switch, choice and drop items count only when their border style comes
 					// from the default origin. Their sides are drawn as plain rectangles without
 					// miters.

@@ -738,7 +738,7 @@ public class Painter {
                 tagContext.StartTable(null, true, width, height, 0, 0, 0, 0, null, language, null);
                 return;
             case Painter.TagKind.TABLE_SECTION:
-                System.Nullable<RallaLix.Engine.Html.Doc.Render.To.Context.StructTag> section = new System.Nullable<RallaLix.Engine.Html.Doc.Render.To.Context.StructTag>(RallaLix.Java.Lang.JString.Equals(tagName, (object)baa.bgq.agR()) ? RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.THEAD : RallaLix.Java.Lang.JString.Equals(tagName, (object)baa.bgq.ajO()) ? RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.TFOOT : RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.TBODY);
+                System.Nullable<RallaLix.Engine.Html.Doc.Render.To.Context.StructTag> section = new System.Nullable<RallaLix.Engine.Html.Doc.Render.To.Context.StructTag>(RallaLix.Java.Lang.JString.Equals(tagName, (object)baa.bgq.agR()) ? RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.THead : RallaLix.Java.Lang.JString.Equals(tagName, (object)baa.bgq.ajO()) ? RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.TFoot : RallaLix.Engine.Html.Doc.Render.To.Context.StructTag.TBody);
                 tagContext.StartTableSection(section, null, width, height, language, null);
                 return;
             case Painter.TagKind.TR:

@@ -16,6 +16,85 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 	/// </remarks>
 	public class Pd4mlExtensions
 	{
+		/// <summary>Tag, attribute and class names of the PD4ML directives and of the elements generated for them.</summary>
+		private static class XhtmlTags
+		{
+			public const string PD4ML_ATTACHMENT = Pd4mlTags.ATTACHMENT;
+			public const string PD4ML_BOOKMARK = Pd4mlTags.BOOKMARK;
+			public const string PD4ML__BOOKMARK = Pd4mlTags.BOOKMARK;
+			public const string PD4ML_PAGE_BREAK = Pd4mlTags.PAGE_BREAK;
+			public const string PD4ML_FOOTNOTE = Pd4mlTags.FOOTNOTE;
+			public const string PD4ML_FOOTNOTE_COLLECTION = Pd4mlTags.FOOTNOTE_CAPTION;
+			public const string DT = Pd4mlTags.FOOTNOTE_REF;
+			public const string PD4ML_FOOTNOTE_REF = Pd4mlTags.FOOTNOTE_DEST;
+			public const string PD4ML_ENDNOTE = Pd4mlTags.ENDNOTE;
+			public const string PD4ML_ENDNOTE_COLLECTION = Pd4mlTags.ENDNOTE_CAPTION;
+			public const string DD = Pd4mlTags.ENDNOTE_REF;
+			public const string PD4ML_ENDNOTE_REF = Pd4mlTags.ENDNOTE_DEST;
+			public const string PD4ML_FOOTER = Pd4mlTags.PAGE_FOOTER;
+			public const string PD4ML_HEADER = Pd4mlTags.PAGE_HEADER;
+			public const string PD4ML_BACKGROUND = Pd4mlTags.PAGE_BACKGROUND;
+			public const string PD4ML_WATERMARK = Pd4mlTags.WATERMARK;
+			public const string PD4ML_TABLEOFCONTENTS = Pd4mlTags.TOC;
+			public const string PD4ML_INCLUDE = Pd4mlTags.INCLUDE;
+			public const string PD4ML_PAGE_NUMBER = Pd4mlTags.PAGE_NUMBER;
+			public const string PD4ML_PAGENR = Pd4mlTags.PAGE_NUMBER;
+			public const string PD4ML_SPACER = Pd4mlTags.TOC_DOTS;
+			public const string PD4ML_NOTOOLTIP = "div";
+			public const string PD4ML_NEXT_PAGE = "div";
+			public const string A = "a";
+			public const string SPAN = "span";
+			public const string H1 = "h1";
+			public const string H2 = "h2";
+			public const string H3 = "h3";
+			public const string H4 = "h4";
+			public const string H5 = "h5";
+			public const string H6 = "h6";
+			public const string ID = "id";
+			public const string NAME = "name";
+			public const string HREF = "href";
+			public const string HREF_PREFIX = "#";
+			public const string SRC = "src";
+			public const string STYLE = "style";
+			public const string LEVEL = "class";
+			public const string WIDTH = "width";
+			public const string HEIGHT = "height";
+			public const string LEFT = "left";
+			public const string TOP = "top";
+			public const string ANGLE = "angle";
+			public const string SCALE = "scale";
+			public const string MEDIA = "media";
+			public const string SCOPE = "scope";
+			public const string ICON = "icon";
+			public const string DESCRIPTION = "description";
+			public const string DYNVALUE = "dynvalue";
+			public const string DYNBLOCK = "dynblock";
+			public const string PG_CORR = "pncorr";
+			public const string DIGITS = "digits";
+			public const string NOPAGENR = "nopagenr";
+			public const string PAGENUMBER = "#";
+			public const string FORMAT = "format";
+			public const string NEXT = "next";
+			public const string ODD = "odd";
+			public const string EVEN = "even";
+			public const string PAGE_COUNTER = "pagecounter";
+			public const string HTML_WIDTH = "htmlwidth";
+			public const string IF_SPACE_BELOW_LESS_THAN = "ifspacebelowlessthan";
+			public const string DATA_INDEX = "data-pd4ml-index";
+			public const string DATA_NUMBER = "nr";
+			public const string DATA_NOREF = "noref";
+			public const string DATA_ITEMS = "data-pd4ml-toc";
+			public const string DATA_OF = "of";
+			public const string DATA_INJECTED = "data-pd4ml-injected";
+			public const string TOCDESTPREFIX = "pd4ml-toc-";
+			public const string TOCVALUELEVEL = "-entry";
+			public const string TOCVALUENPN = "-title";
+			public const string TOCVALUEPAGENR = "-pagenr";
+			public const string TOCVALUE = "pd4ml-toc-link";
+			public const string TOCNULLVALUE = "pd4ml-toc-nopagenr";
+			public const string TOCGENERATED = "pd4ml-toc-number";
+		}
+
 		private readonly List<Pd4mlExtensions.Attachment> attachments;
 
 		private readonly List<Pd4mlExtensions.Bookmark> bookmarks;

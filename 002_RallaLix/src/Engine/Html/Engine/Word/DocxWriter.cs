@@ -1118,7 +1118,7 @@ public sealed class DocxWriter
         }
         if (p.marker != null)
         {
-            this.AppendInline(sb, p.marker);
+            this.AppendInlines(sb, p.marker);
         }
         for (int i = 0; i < p.lines.Size(); i++)
         {

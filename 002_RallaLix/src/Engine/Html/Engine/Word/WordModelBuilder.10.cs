@@ -1,5 +1,7 @@
 namespace RallaLix.Engine.Html.Engine.Word;
 
+
+using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
 using System.Text;
 using RallaLix.Awt;
 using RallaLix.Engine.Html.Engine.Css;
@@ -135,14 +137,14 @@ public sealed partial class WordModelBuilder
 		{
 			return;
 		}
-		WordModel.Paragraph paragraph = a();
+		WordModel.Paragraph paragraph = NewParagraph();
 		paragraph.lineHeight = JMath.Max(1, B(box.height));
 		paragraph.indentRight = -B(24f);
 		WordModel.Line line = new WordModel.Line();
 		if (box is TextBox)
 		{
 			TextBox text = (TextBox)box;
-			line.items.Add(new WordModel.Text(A(text), A(text.style, dgl.GetFontResolver().Resolve(text.style), null, 0f, null)));
+			line.items.Add(new WordModel.Text(A(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, 0f, null)));
 		}
 		else
 		{
@@ -162,19 +164,19 @@ public sealed partial class WordModelBuilder
 		paragraph.lines.Add(line);
 		// In flow mode the marker is an indented paragraph at its own y. Otherwise it becomes a
 		// shape placed on the page that holds box.y.
-		if (dgu || dhe)
+		if (insideTable || outlineSuppressed)
 		{
-			A(state, box.y, paragraph);
+			AdvanceToPage(state, box.y, paragraph);
 			paragraph.spaceBefore = JMath.Max(0, B(box.y - state.cursor));
 			paragraph.indentLeft = B(box.x - state.left);
-			A(state).Add(paragraph);
+			FrameBlocks(state).Add(paragraph);
 			state.cursor = JMath.Max(state.cursor, box.y + box.height);
 			return;
 		}
-		int pageIndex = A(box.y);
+		int pageIndex = PageIndexAt(box.y);
 		// The page index is clamped to the last page, since a marker may be laid out below the
 		// final page's start.
-		Page page = dgr.Get(JMath.Min(pageIndex, dgr.Size() - 1));
+		Page page = segmentPages.Get(JMath.Min(pageIndex, segmentPages.Size() - 1));
 		PageSize pageSize = d(page);
 		WordModel.Shape bullet = new WordModel.Shape();
 		bullet.x = B(pageSize.GetMarginLeft() + box.x);
@@ -185,7 +187,7 @@ public sealed partial class WordModelBuilder
 		bullet.blocks = new ArrayList<WordModel.Block>();
 		bullet.blocks.Add(paragraph);
 		bullet.props = new WordModel.RunProps();
-		A(bullet, box.y, pageIndex, state);
+		PlaceInline(bullet, box.y, pageIndex, state);
 	}
 
 	private WordModel.Paragraph A(ListMarkerPending marker, BlockBox item, float indentLeft)
@@ -195,7 +197,7 @@ public sealed partial class WordModelBuilder
 		{
 			return null;
 		}
-		WordModel.Paragraph paragraph = a();
+		WordModel.Paragraph paragraph = NewParagraph();
 		paragraph.spaceBefore = JMath.Max(0, B(lineBox.y - item.BorderTop()));
 		paragraph.lineHeight = JMath.Max(1, B(lineBox.height));
 		paragraph.indentLeft = B(marker.box.x - indentLeft);
@@ -205,9 +207,9 @@ public sealed partial class WordModelBuilder
 		{
 			TextBox text = (TextBox)marker.box;
 			// Shifts the glyph so its baseline sits at 80% of the paragraph line height. For
-			// example, a line height of 20 with a baseline of 14 at dgm 1 gives a shift of 2.
-			float baselineShift = (0.8f * (float)paragraph.lineHeight - lineBox.baseline * dgm) / dgm;
-			line.items.Add(new WordModel.Text(A(text), A(text.style, dgl.GetFontResolver().Resolve(text.style), null, baselineShift, null)));
+			// example, a line height of 20 with a baseline of 14 at effectiveTwipsPerPx 1 gives a shift of 2.
+			float baselineShift = (0.8f * (float)paragraph.lineHeight - lineBox.baseline * effectiveTwipsPerPx) / effectiveTwipsPerPx;
+			line.items.Add(new WordModel.Text(A(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, baselineShift, null)));
 		}
 		else
 		{
@@ -306,10 +308,10 @@ public sealed partial class WordModelBuilder
 	private void c(BlockBox box, Frame state)
 	{
 		Awt.Rectangle2D rectangle2D = box.BorderRect();
-		int pageIndex = A(box.BorderTop());
+		int pageIndex = PageIndexAt(box.BorderTop());
 		// A vector shape is preferred. A raster image is painted only when no shape can express
 		// the background.
-		WordModel.Shape shape = A(box, box.BorderRect(), 0f, 0f, pageIndex);
+		WordModel.Shape shape = Painted(box, box.BorderRect(), 0f, 0f, pageIndex);
 		WordModel.Image image = ((shape != null) ? null : A(box, rectangle2D));
 		if (shape != null)
 		{
@@ -320,32 +322,32 @@ public sealed partial class WordModelBuilder
 				WordModel.Image fallbackImage = A(box, rectangle2D);
 				if (fallbackImage != null)
 				{
-					shape.fallback = A(fallbackImage, rectangle2D, dgr.Get(pageIndex));
+					shape.fallback = A(fallbackImage, rectangle2D, segmentPages.Get(pageIndex));
 					shape.fallback.behind = true;
 				}
 			}
 			shape.props = new WordModel.RunProps();
-			WordModel.Paragraph paragraph = a();
-			A(state, box.BorderTop(), paragraph);
+			WordModel.Paragraph paragraph = NewParagraph();
+			AdvanceToPage(state, box.BorderTop(), paragraph);
 			// The background sits in its own one-line paragraph and is drawn behind the text. The
 			// content is emitted after it, on top.
 			paragraph.lineHeight = 1;
 			WordModel.Line line = new WordModel.Line();
 			line.items.Add(shape);
 			paragraph.lines.Add(line);
-			A(state).Add(paragraph);
+			FrameBlocks(state).Add(paragraph);
 		}
 		else if (image != null)
 		{
-			WordModel.Paragraph imageParagraph = a();
-			A(state, box.BorderTop(), imageParagraph);
-			WordModel.Anchored anchored = A(image, rectangle2D, dgr.Get(pageIndex));
+			WordModel.Paragraph imageParagraph = NewParagraph();
+			AdvanceToPage(state, box.BorderTop(), imageParagraph);
+			WordModel.Anchored anchored = A(image, rectangle2D, segmentPages.Get(pageIndex));
 			anchored.behind = true;
 			imageParagraph.lineHeight = 1;
 			WordModel.Line imageLine = new WordModel.Line();
 			imageLine.items.Add(anchored);
 			imageParagraph.lines.Add(imageLine);
-			A(state).Add(imageParagraph);
+			FrameBlocks(state).Add(imageParagraph);
 		}
 		if (!box.lines.IsEmpty())
 		{
@@ -353,7 +355,7 @@ public sealed partial class WordModelBuilder
 		}
 		else
 		{
-			A(box, state, null);
+			Visit(box, state, null);
 		}
 	}
 
@@ -368,7 +370,7 @@ public sealed partial class WordModelBuilder
 		box.lines.Clear();
 		try
 		{
-			float scale = A(rect.GetWidth(), rect.GetHeight());
+			float scale = RenderMagnification(rect.GetWidth(), rect.GetHeight());
 			// A negative scale means the rectangle cannot be rasterized, so the caller falls back
 			// to no image.
 			if (scale < 0f)
@@ -386,7 +388,7 @@ public sealed partial class WordModelBuilder
 				// Translating by the negative rectangle origin puts the box's top-left corner at
 				// pixel (0,0).
 				graphics2D.Translate(0.0 - rect.GetX(), 0.0 - rect.GetY());
-				dgq.GetPainter().Paint(graphics2D, box, rect);
+				renderedDocument.GetPainter().Paint(graphics2D, box, rect);
 			}
 			finally
 			{
@@ -402,7 +404,7 @@ public sealed partial class WordModelBuilder
 		{
 			box.children.AddAll(savedChildren);
 			box.lines.AddAll(savedLines);
-			dgq.GetPainter().Forget(box);
+			renderedDocument.GetPainter().Forget(box);
 		}
 	}
 
@@ -416,7 +418,7 @@ public sealed partial class WordModelBuilder
 	{
 		// Only one-page, non-table blocks with a visible border, greater than 0.5, are tried as
 		// text boxes.
-		if (dhe || dgu || box.style == null || box.kind.GetValueOrDefault() == global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE || A(box.BorderTop()) != A(box.BorderTop(), box.BorderTop() + box.BorderHeight()))
+		if (outlineSuppressed || insideTable || box.style == null || box.kind.GetValueOrDefault() == global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE || PageIndexAt(box.BorderTop()) != PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight()))
 		{
 			return false;
 		}
@@ -436,7 +438,7 @@ public sealed partial class WordModelBuilder
 		{
 			return false;
 		}
-		TextBoxPlan textBoxPlan = A(box, (AffineTransform)null, false);
+		TextBoxPlan textBoxPlan = Plan(box, (AffineTransform)null, false);
 		if (textBoxPlan == null)
 		{
 			return false;
@@ -444,9 +446,9 @@ public sealed partial class WordModelBuilder
 		float top = box.BorderTop();
 		// The cursor advances to the box top before the text box is placed. A spacer of the box's
 		// border height then keeps the flow in step.
-		a(state, top, (WordModel.Block)null);
-		A(box, textBoxPlan, state);
-		A(state).Add(a(box.BorderHeight()));
+		PlaceBlock(state, top, (WordModel.Block)null);
+		ReferenceTextBox(box, textBoxPlan, state);
+		FrameBlocks(state).Add(CreateSpacerParagraph(box.BorderHeight()));
 		state.cursor = top + box.BorderHeight();
 		return true;
 	}
@@ -455,7 +457,7 @@ public sealed partial class WordModelBuilder
 	{
 		// A decorated body block becomes a background shape only if it fits on one page, is not a
 		// table, and its element is not one of the two stretched kinds.
-		if (state.body && !dhe && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE && F(box) && A(box.BorderTop()) == A(box.BorderTop(), box.BorderTop() + box.BorderHeight()) && (box.element == null || (!box.element.Is_(baa.bgq.hn()) && !box.element.Is_(baa.bgq.hO()))))
+		if (state.body && !outlineSuppressed && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE && F(box) && PageIndexAt(box.BorderTop()) == PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight()) && (box.element == null || (!box.element.Is_(baa.bgq.hn()) && !box.element.Is_(baa.bgq.hO()))))
 		{
 			c(box, state);
 			return;
@@ -468,7 +470,7 @@ public sealed partial class WordModelBuilder
 		}
 		WordModel.Table[] table = new WordModel.Table[1] { new WordModel.Table() };
 		float top = box.BorderTop();
-		a(state, top, table[0]);
+		PlaceBlock(state, top, table[0]);
 		table[0].indent = B(box.BorderLeft() - state.left);
 		table[0].columns.Add(B(box.BorderWidth()));
 		WordModel.Row[] row = new WordModel.Row[1] { new WordModel.Row() };
@@ -505,7 +507,7 @@ public sealed partial class WordModelBuilder
 			{
 				markerCell.blocks.Add(paragraph);
 			}
-			a(markerCell);
+			EnsureTrailingParagraph(markerCell);
 			row[0].cells.Add(0, markerCell);
 			// The marker has been placed in its own cell, so the inner frame must not emit it
 			// again.
@@ -519,12 +521,12 @@ public sealed partial class WordModelBuilder
 		// can replace the table, row and cell and move rowTop when it splits.
 		if (state.body || state.splitter != null)
 		{
-			frame.page = (state.body ? dgs : state.page);
+			frame.page = (state.body ? currentPageIndex : state.page);
 			frame.splitter = new Anon_PageSplitter_8(this, frame, cell, row, stretch, rowTop, state, table, box, markerOutside, markerWidth);
 		}
 		if (box.kind.GetValueOrDefault() == global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE)
 		{
-			A(box, frame, true);
+			ConvertTableGrid(box, frame, true);
 		}
 		else if (!box.lines.IsEmpty())
 		{
@@ -532,17 +534,17 @@ public sealed partial class WordModelBuilder
 		}
 		else
 		{
-			A(box, frame, null);
+			Visit(box, frame, null);
 		}
 		// A stretched body block fills its row down to at least the bottom of the content area of
-		// page dgs, less the cell's padding and top border.
+		// page currentPageIndex, less the cell's padding and top border.
 		if (stretch && state.body)
 		{
-			Page page = dgr.Get(JMath.Min(dgr.Size() - 1, JMath.Max(0, dgs)));
+			Page page = segmentPages.Get(JMath.Min(segmentPages.Size() - 1, JMath.Max(0, currentPageIndex)));
 			float bottom = JMath.Max(box.BorderTop() + box.BorderHeight(), A(page, true));
 			row[0].height = JMath.Max(1, B(bottom - rowTop[0] - A(cell[0])));
 		}
-		else if (rowTop[0] == top && box.lines.IsEmpty() && dhl.ContainsAll(box.children))
+		else if (rowTop[0] == top && box.lines.IsEmpty() && paintedBackgroundBoxes.ContainsAll(box.children))
 		{
 			row[0].exact = true;
 			// The exact height takes off half the bottom border; the row height below takes off
@@ -552,9 +554,9 @@ public sealed partial class WordModelBuilder
 		}
 		else if (rowTop[0] == top)
 		{
-			// Row height is capped so the row never reaches past dhn, measured from the border top
+			// Row height is capped so the row never reaches past lowestBlockTop, measured from the border top
 			// and allowing for the bottom border.
-			float height = JMath.Min(box.BorderHeight(), dhn - box.BorderTop() + box.border.bottom);
+			float height = JMath.Min(box.BorderHeight(), lowestBlockTop - box.BorderTop() + box.border.bottom);
 			row[0].height = JMath.Max(1, B(height - box.padding.top - box.padding.bottom - box.border.top));
 			if (!box.lines.IsEmpty() && box.border.bottom > 0f && box.padding.top < 0.5f && box.padding.bottom < 0.5f && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.LIST_ITEM && !markerOutside)
 			{
@@ -566,16 +568,16 @@ public sealed partial class WordModelBuilder
 		{
 			row[0].height = JMath.Max(1, B(box.BorderTop() + box.BorderHeight() - rowTop[0] - A(cell[0])));
 		}
-		a(cell[0]);
+		EnsureTrailingParagraph(cell[0]);
 		if (state.body)
 		{
 			A(state, table[0]);
 		}
 		else
 		{
-			A(state).Add(table[0]);
+			FrameBlocks(state).Add(table[0]);
 		}
-		state.cursor = box.BorderTop() + JMath.Min(box.BorderHeight(), dhn - box.BorderTop() + box.border.bottom);
+		state.cursor = box.BorderTop() + JMath.Min(box.BorderHeight(), lowestBlockTop - box.BorderTop() + box.border.bottom);
 		// A row that is not exact and was not split can grow with its content, so the cursor moves
 		// past the last laid-out line plus bottom padding and border.
 		if (!row[0].exact && rowTop[0] == top && !stretch)
@@ -595,16 +597,16 @@ public sealed partial class WordModelBuilder
 
 	private float A(WordModel.Cell cell)
 	{
-		// width8 is in eighths of a point; times 20 gives twips, and dividing by dgm gives layout
+		// width8 is in eighths of a point; times 20 gives twips, and dividing by effectiveTwipsPerPx gives layout
 		// units.
-		float border = ((cell.borderTop == null) ? 0f : ((float)cell.borderTop.width8 / 8f * 20f / dgm));
-		return ((float)cell.paddingTop + (float)cell.paddingBottom) / dgm + border;
+		float border = ((cell.borderTop == null) ? 0f : ((float)cell.borderTop.width8 / 8f * 20f / effectiveTwipsPerPx));
+		return ((float)cell.paddingTop + (float)cell.paddingBottom) / effectiveTwipsPerPx + border;
 	}
 
 	private void a(BlockBox box, WordModel.Cell cell)
 	{
 		ComputedStyle style = box.style;
-		if (style == null || dgu)
+		if (style == null || insideTable)
 		{
 			return;
 		}
@@ -623,8 +625,8 @@ public sealed partial class WordModelBuilder
 		{
 			return;
 		}
-		int pageIndex = JMath.Min(A(box.BorderTop()), dgr.Size() - 1);
-		Page page = dgr.Get(pageIndex);
+		int pageIndex = JMath.Min(PageIndexAt(box.BorderTop()), segmentPages.Size() - 1);
+		Page page = segmentPages.Get(pageIndex);
 		PageSize pageSize = d(page);
 		WordModel.Shape shape = new WordModel.Shape();
 		shape.gradient = gradient;
@@ -668,10 +670,10 @@ public sealed partial class WordModelBuilder
 		{
 			return;
 		}
-		cell.borderTop = A(style, baa.bgq.Mm(), box.border.top);
-		cell.borderRight = A(style, baa.bgq.Lg(), box.border.right);
-		cell.borderBottom = A(style, baa.bgq.Mn(), box.border.bottom);
-		cell.borderLeft = A(style, baa.bgq.mb(), box.border.left);
+		cell.borderTop = ToWordBorder(style, baa.bgq.Mm(), box.border.top);
+		cell.borderRight = ToWordBorder(style, baa.bgq.Lg(), box.border.right);
+		cell.borderBottom = ToWordBorder(style, baa.bgq.Mn(), box.border.bottom);
+		cell.borderLeft = ToWordBorder(style, baa.bgq.mb(), box.border.left);
 		Color color = style.Color(baa.bgq.aar());
 		if (color != null && color.GetAlpha() > 0)
 		{

@@ -56,7 +56,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				// Top and left are the light sides of a bevel; inset and outset swap which sides
 				// get the lightened or darkened colour.
 				var lightSide = JString.Equals(side, "top") || JString.Equals(side, "left");
-				var accurateBevel = dgl.GetConfig().useBrowserAccurateBevelColors;
+				var accurateBevel = htmlEngine.GetConfig().useBrowserAccurateBevelColors;
 				var baseColor = color == null ? Color.BLACK : color;
 				// A blended thin-bevel colour takes precedence over the plain lighten or darken
 				// below.
@@ -75,10 +75,10 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 			}
 
-			// Border size is in eighths of a point; width is scaled by dgm, divided by 20 and
-			// multiplied by 8, then clamped to 2..96. For example, if width * dgm / 20 is 1.5, the
+			// Border size is in eighths of a point; width is scaled by effectiveTwipsPerPx, divided by 20 and
+			// multiplied by 8, then clamped to 2..96. For example, if width * effectiveTwipsPerPx / 20 is 1.5, the
 			// size is 12, that is 1.5 pt.
-			int size = JMath.Max(2, JMath.Round(width * dgm / 20f * 8f));
+			int size = JMath.Max(2, JMath.Round(width * effectiveTwipsPerPx / 20f * 8f));
 			return new Border(wordStyle, JMath.Min(96, size), A(color, 0));
 		}
 
@@ -95,7 +95,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				frame.alignedStart = false;
 				frame.cursor = top;
 			}
-			var pageBreak = A(frame, top, (Block)null);
+			var pageBreak = AdvanceToPage(frame, top, (Block)null);
 			var blocks = A(frame);
 			float gap = top - frame.cursor;
 			// A gap between blocks is represented by an empty paragraph whose height equals the gap; one is always
@@ -361,7 +361,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			}
 
 			bool paged = frame.body || frame.splitter != null;
-			int pageIndex = frame.body ? dgs : frame.splitter != null ? frame.page : -1;
+			int pageIndex = frame.body ? currentPageIndex : frame.splitter != null ? frame.page : -1;
 			var current = wordTable;
 			for (int rowIndex = 0; rowIndex < rowCount; rowIndex++)
 			{
@@ -397,7 +397,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				bool breakInCell = false;
 				if (paged)
 				{
-					int rowPage = this.A(rowBox.BorderTop());
+					int rowPage = this.PageIndexAt(rowBox.BorderTop());
 					// The first row never triggers a split, even if it begins on a later page.
 					if (rowPage > pageIndex && rowIndex > 0)
 					{
@@ -414,14 +414,14 @@ namespace RallaLix.Engine.Html.Engine.Word
 							breakInCell = true;
 							// The break is then placed inside the spanning cell rather than
 							// splitting the table.
-							dgs = JMath.Max(dgs, rowPage);
+							currentPageIndex = JMath.Max(currentPageIndex, rowPage);
 						}
 						else if (frame.body)
 						{
 							A(frame, current);
 							Paragraph spacer = this.CreateSpacerParagraph(0.75f);
-							A(frame, dgr.Get(rowPage).GetContentTop(), (Block)spacer);
-							this.A(frame).Add(spacer);
+							AdvanceToPage(frame, segmentPages.Get(rowPage).GetContentTop(), (Block)spacer);
+							this.FrameBlocks(frame).Add(spacer);
 							current = A(wordTable);
 						}
 						else
@@ -431,10 +431,10 @@ namespace RallaLix.Engine.Html.Engine.Word
 							current = A(wordTable);
 						}
 					}
-					int endPage = this.A(rowBox.BorderTop(), rowBox.BorderTop() + rowBox.BorderHeight());
+					int endPage = this.PageIndexOfRange(rowBox.BorderTop(), rowBox.BorderTop() + rowBox.BorderHeight());
 					// A row that itself crosses a page boundary is split by a separate routine,
 					// but only when every cell starts and ends in this row.
-					if (endPage > this.A(rowBox.BorderTop()) && !breakInCell && HasOnlySingleRowCells(grid, rowIndex, columnCount, startRow))
+					if (endPage > this.PageIndexAt(rowBox.BorderTop()) && !breakInCell && HasOnlySingleRowCells(grid, rowIndex, columnCount, startRow))
 					{
 						current = this.A(wordTable, current, rowBox, grid[rowIndex], columnCount, frame);
 						pageIndex = endPage;
@@ -518,9 +518,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 							wordCell.valign = 0;
 							content.alignedStart = false;
 						}
-						// The dgv nesting counter must be decremented even if conversion throws,
+						// The listDepth nesting counter must be decremented even if conversion throws,
 						// hence the finally.
-						dgv++;
+						listDepth++;
 						try
 						{
 							if (!A(cellBox, wordCell))
@@ -531,13 +531,13 @@ namespace RallaLix.Engine.Html.Engine.Word
 								}
 								else
 								{
-									A((Layout.Box)cellBox, content, (ListMarkerPending)null);
+									Visit((Layout.Box)cellBox, content, (ListMarkerPending)null);
 								}
 							}
 						}
 						finally
 						{
-							dgv--;
+							listDepth--;
 						}
 						// A cell continued after a page break starts its content on the new page.
 						if (breakInCell && !wordCell.blocks.IsEmpty())
@@ -564,7 +564,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// The remaining columns of the cell are covered by gridSpan.
 					column += span;
 				}
-				wordRow.header = dgy && A(rowBox) && A(current.rows);
+				wordRow.header = accessibleOutput && A(rowBox) && AllHeaderRows(current.rows);
 				current.rows.Add(wordRow);
 			}
 
@@ -576,7 +576,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 				else
 				{
-					A(frame).Add(current);
+					FrameBlocks(frame).Add(current);
 				}
 			}
 

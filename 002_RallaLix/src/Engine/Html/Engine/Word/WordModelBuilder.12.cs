@@ -7,6 +7,8 @@ using RallaLix.Java.Util;
 using RallaLix.Java.Util.Regex;
 
 namespace RallaLix.Engine.Html.Engine.Word {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
     /// <summary>
     /// Word document structural model builder (WordML): maps the laid-out page model to a body tree of
     /// paragraphs and tables.
@@ -21,10 +23,10 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// </summary>
         private WordModel.Table A(WordModel.Table template, WordModel.Table table, BlockBox row,
             BlockBox[] slots, int colCount, Frame frame) {
-            int pageStart = this.A(row.BorderTop());
+            int pageStart = this.PageIndexAt(row.BorderTop());
             // Counts pages inclusively. A row whose top falls on page 3 and whose bottom falls on
             // page 4 gives 4 - 3 + 1 = 2 pieces.
-            int numPages = (this.A(row.BorderTop(), row.BorderTop() + row.BorderHeight()) - pageStart) + 1;
+            int numPages = (this.PageIndexOfRange(row.BorderTop(), row.BorderTop() + row.BorderHeight()) - pageStart) + 1;
             var cells = new ArrayList<WordModel.Cell>();
             var grids = new ArrayList<List<List<WordModel.Block>>>();
             for (int col = 0; col < colCount; ) {
@@ -64,16 +66,16 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     inner.splitter = new Anon_PageSplitter_9(this, inner, grid, numPages, pageStart);
                     // The finally block restores the counter even when layout throws, which keeps
                     // increments and decrements balanced.
-                    this.dgv++;
+                    this.listDepth++;
                     try {
                         if (!slot.lines.IsEmpty()) {
                             this.B(slot, inner);
                         } else {
-                            this.A(slot, inner, (ListMarkerPending) null);
+                            this.Visit(slot, inner, (ListMarkerPending) null);
                         }
                     }
                     finally {
-                        this.dgv--;
+                        this.listDepth--;
                     }
                 }
                 cells.Add(cell);
@@ -81,7 +83,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 col += span;
             }
             for (int part = 0; part < numPages; part++) {
-                Page page = this.dgr.Get(pageStart + part);
+                Page page = this.segmentPages.Get(pageStart + part);
                 // Only the first piece starts at the row's own top, and only the last piece ends
                 // at the row's own bottom. Middle pieces fill the whole content area of their
                 // page.
@@ -107,7 +109,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     piece.borderBottom = part == numPages - 1 ? cell2.borderBottom : null;
                     piece.paddingBottom = part == numPages - 1 ? cell2.paddingBottom : 0;
                     piece.blocks.AddAll(grids.Get(index).Get(part));
-                    this.a(piece);
+                    this.EnsureTrailingParagraph(piece);
                     tallest = Math.Max(tallest, this.A(piece));
                     word.cells.Add(piece);
                 }
@@ -127,9 +129,9 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 // straight to the frame's output and the frame moves to the next page.
                 if (frame.body) {
                     this.A(frame, table);
-                    WordModel.Paragraph spacer = this.a(0.75f);
-                    this.A(frame, this.dgr.Get(np).GetContentTop(), (WordModel.Block) spacer);
-                    this.A(frame).Add(spacer);
+                    WordModel.Paragraph spacer = this.CreateSpacerParagraph(0.75f);
+                    this.AdvanceToPage(frame, this.segmentPages.Get(np).GetContentTop(), (WordModel.Block) spacer);
+                    this.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(table);
                     a(frame, np);
@@ -163,14 +165,14 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// between them and the table.
         /// </summary>
         private void A(Frame frame, WordModel.Table table) {
-            List<WordModel.Block> sink = this.A(frame);
-            if (frame.body && !this.dhf.IsEmpty()) {
+            List<WordModel.Block> sink = this.FrameBlocks(frame);
+            if (frame.body && !this.pendingBlocks.IsEmpty()) {
                 if (table.pageBreakBefore) {
-                    (this.dhf.Get(0)).pageBreakBefore = true;
+                    (this.pendingBlocks.Get(0)).pageBreakBefore = true;
                     table.pageBreakBefore = false;
                 }
-                sink.AddAll(this.dhf);
-                this.dhf.Clear();
+                sink.AddAll(this.pendingBlocks);
+                this.pendingBlocks.Clear();
             }
             sink.Add(table);
         }
@@ -196,7 +198,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
             if (!blockBox.lines.IsEmpty()) {
                 this.B(blockBox, frame);
             } else {
-                this.A(blockBox, frame, (ListMarkerPending) null);
+                this.Visit(blockBox, frame, (ListMarkerPending) null);
             }
         }
 
@@ -291,39 +293,39 @@ namespace RallaLix.Engine.Html.Engine.Word {
         }
 
         /// <summary>
-        /// Scales the page to the output resolution by dividing by dgm / dgn. When the ratio is
+        /// Scales the page to the output resolution by dividing by effectiveTwipsPerPx / baseTwipsPerPx. When the ratio is
         /// within 0.0001 of 1, the page's own size is returned. Otherwise the result is cached per
         /// page. The bottom margin is whatever height is left after the top margin and content, and
         /// is never negative.
         /// </summary>
         private PageSize d(Page page) {
             var original = page.GetSize();
-            float scale = dgm / dgn;
+            float scale = effectiveTwipsPerPx / baseTwipsPerPx;
             if (Math.Abs(scale - 1f) < 0.0001f) {
                 return original;
             }
-            var cached = dio.Get(page);
+            var cached = pageSizeCache.Get(page);
             if (cached == null) {
                 float width = original.GetWidth() / scale;
                 float height = original.GetHeight() / scale;
                 float marginTop = original.GetMarginTop() / scale;
                 cached = new PageSize(width, height, marginTop, original.GetMarginRight() / scale,
                     Math.Max(0f, height - marginTop - original.GetContentHeight()), original.GetMarginLeft() / scale);
-                dio.Put(page, cached);
+                pageSizeCache.Put(page, cached);
             }
             return cached;
         }
 
         private int B(float port) {
-            return JMath.Round(port * dgm);
+            return JMath.Round(port * effectiveTwipsPerPx);
         }
 
         /// <summary>
         /// Output size is rounded at one tenth of the scaled value, with a floor of 2. For example,
-        /// with dgm at 1, a size of 12 gives round(1.2) = 1, which is raised to 2.
+        /// with effectiveTwipsPerPx at 1, a size of 12 gives round(1.2) = 1, which is raised to 2.
         /// </summary>
         private int b(float size) {
-            return Math.Max(2, JMath.Round(size * dgm / 10f));
+            return Math.Max(2, JMath.Round(size * effectiveTwipsPerPx / 10f));
         }
         private sealed class H {
             public WordModelBuilder dip;
@@ -533,16 +535,16 @@ namespace RallaLix.Engine.Html.Engine.Word {
             /// updated in place, so the caller sees the new table, row and cell.
             /// </summary>
             public void ToPage(int pg) {
-                Page page = outer__.dgr.Get(Math.Max(0, inner.page));
+                Page page = outer__.segmentPages.Get(Math.Max(0, inner.page));
                 cell[0].borderBottom = null;
                 cell[0].paddingBottom = 0;
                 row[0].height = Math.Max(1, outer__.B(WordModelBuilder.A(page, canvasBox) - pieceTop[0] - outer__.A(cell[0])));
-                outer__.a(cell[0]);
-                WordModel.Paragraph spacer = outer__.a(0.75f);
+                outer__.EnsureTrailingParagraph(cell[0]);
+                WordModel.Paragraph spacer = outer__.CreateSpacerParagraph(0.75f);
                 if (frame.body) {
                     outer__.A(frame, t[0]);
-                    outer__.A(frame, (outer__.dgr.Get(pg)).GetContentTop(), (WordModel.Block) spacer);
-                    outer__.A(frame).Add(spacer);
+                    outer__.AdvanceToPage(frame, (outer__.segmentPages.Get(pg)).GetContentTop(), (WordModel.Block) spacer);
+                    outer__.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(t[0]);
                     WordModelBuilder.a(frame, pg);
@@ -564,7 +566,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 if (markerCell) {
                     WordModel.Cell m = new WordModel.Cell();
                     m.width = markerWidth;
-                    outer__.a(m);
+                    outer__.EnsureTrailingParagraph(m);
                     r.cells.Add(m);
                 }
                 r.cells.Add(c);
@@ -573,7 +575,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 row[0] = r;
                 cell[0] = c;
                 inner.out_ = (c).blocks;
-                pieceTop[0] = (outer__.dgr.Get(pg)).GetContentTop();
+                pieceTop[0] = (outer__.segmentPages.Get(pg)).GetContentTop();
             }
         }
         /// <summary>

@@ -7,6 +7,8 @@ using RallaLix.Engine.Html.Engine.Layout;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
     /// <remarks>
     /// Builds a
     /// <see cref="WordModel"/>
@@ -30,7 +32,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 g.SetRenderingHint(RenderingHints.KEY_ANTIALIASING, RenderingHints.VALUE_ANTIALIAS_ON);
                 g.SetRenderingHint(RenderingHints.KEY_TEXT_ANTIALIASING, RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
                 g.Scale(scale, scale);
-                any = dgk.PaintWatermarks(g, page);
+                any = pagedDocument.PaintWatermarks(g, page);
             }
             catch (RuntimeException)
             {
@@ -46,7 +48,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return;
             }
-            WordModel.Image embedded = ToImage(image, size.GetWidth(), size.GetHeight());
+            WordModel.Image embedded = A(image, size.GetWidth(), size.GetHeight());
             if (embedded == null)
             {
                 return;
@@ -56,7 +58,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             anchored.width = embedded.width;
             anchored.height = embedded.height;
             anchored.props = new WordModel.RunProps();
-            AddBlock(anchored);
+            AddToHeader(anchored);
         }
 
         private List<WordModel.Block> BuildMarkupBlocks(PagedDocument.MarkupPlacement placement)
@@ -64,25 +66,25 @@ namespace RallaLix.Engine.Html.Engine.Word
             // The current document, offset, section and markup flag are saved here and restored in
             // finally, so a failure while visiting markup cannot leave the builder pointing at the
             // placement's document.
-            RenderedDocument previous = this.dgq;
-            int previousOffset = this.dgs;
-            WordModel.Section previousSection = this.dgt;
+            RenderedDocument previous = this.renderedDocument;
+            int previousOffset = this.currentPageIndex;
+            WordModel.Section previousSection = this.currentSection;
             List<WordModel.Block> blocks = new ArrayList<WordModel.Block>();
-            bool wasMarkup = this.dhe;
+            bool wasMarkup = this.outlineSuppressed;
             try
             {
-                this.dhe = true;
-                this.dgq = placement.document;
+                this.outlineSuppressed = true;
+                this.renderedDocument = placement.document;
                 Frame frame = new Frame(0, placement.width, 0, false);
                 frame.out_ = blocks;
                 Visit(placement.document.GetRootBox(), frame, null);
             }
             finally
             {
-                this.dhe = wasMarkup;
-                this.dgq = previous;
-                this.dgs = previousOffset;
-                this.dgt = previousSection;
+                this.outlineSuppressed = wasMarkup;
+                this.renderedDocument = previous;
+                this.currentPageIndex = previousOffset;
+                this.currentSection = previousSection;
             }
             // Content that is empty or ends with a table gets a trailing indented block, so the
             // returned list never ends on a table.
@@ -137,12 +139,12 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // Boxes already pulled into a table as nested side-by-side content are skipped here,
             // so they are not written a second time.
-            if (!dhl.IsEmpty())
+            if (!paintedBackgroundBoxes.IsEmpty())
             {
                 List<Box> unshielded = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
                 {
-                    if (!dhl.Contains(child))
+                    if (!paintedBackgroundBoxes.Contains(child))
                     {
                         unshielded.Add(child);
                     }
@@ -156,7 +158,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // Shielded blocks are dropped only while the limit is finite; float.MaxValue means the
             // limit is turned off.
-            if (dhn < float.MaxValue)
+            if (lowestBlockTop < float.MaxValue)
             {
                 List<Box> outlineCleaned = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
@@ -199,7 +201,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 return Collections.EmptyList<Box>();
             }
             BlockBox bb = (BlockBox)box;
-            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsDisplayCssBlock(bb) || !bb.lines.IsEmpty() || IsTableLike(bb.element) || JString.Matches(bb.style.Keyword(CSSProperty.Clear.None), CSSProperty.Clear.Left))
+            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsDisplayCssBlock(bb) || !bb.lines.IsEmpty() || A(bb.element) || JString.Matches(bb.style.Keyword(CSSProperty.Clear.None), CSSProperty.Clear.Left))
             {
                 return Collections.EmptyList<Box>();
             }
@@ -228,7 +230,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private bool TryTableColumns(List<Box> row, Frame f)
         {
-            if (dhe)
+            if (outlineSuppressed)
             {
                 return false;
             }
@@ -258,7 +260,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // In body or split frames, columns are only used when the whole row falls on one
                 // flow page; if it crosses a page break, the caller falls back to ordinary
                 // handling.
-                return FlowPageAt(rowTop) == FlowPageAt(rowTop, rowBottom);
+                return PageIndexAt(rowTop) == PageIndexOfRange(rowTop, rowBottom);
             }
             return true;
         }
@@ -298,7 +300,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     // Nested boxes are recorded so the later visit of their parent skips them, and
                     // they are flattened into the same ink list with the parent.
-                    dhl.AddAll(nested);
+                    paintedBackgroundBoxes.AddAll(nested);
                     Partition(nested, ink, dead);
                 }
             }
@@ -342,9 +344,9 @@ namespace RallaLix.Engine.Html.Engine.Word
                 WordModel.Table table = new WordModel.Table();
                 AttachImageId(f, top, table);
                 float first = ColumnLeft(stacks.Get(0));
-                table.indent = TwipsFrom((first - f.left));
+                table.indent = B((first - f.left));
                 WordModel.Row row2 = new WordModel.Row();
-                row2.height = JMath.Max(1, TwipsFrom((bottom - top)));
+                row2.height = JMath.Max(1, B((bottom - top)));
                 float cursorLeft = first;
                 foreach (List<Box> column in stacks)
                 {
@@ -355,13 +357,13 @@ namespace RallaLix.Engine.Html.Engine.Word
                     if ((columnLeft - cursorLeft) >= 0.5f)
                     {
                         WordModel.Cell gap = new WordModel.Cell();
-                        gap.width = JMath.Max(1, TwipsFrom((columnLeft - cursorLeft)));
+                        gap.width = JMath.Max(1, B((columnLeft - cursorLeft)));
                         table.columns.Add(gap.width);
                         AttachBgColor(gap);
                         row2.cells.Add(gap);
                     }
                     WordModel.Cell cell = new WordModel.Cell();
-                    cell.width = JMath.Max(1, TwipsFrom((columnRight - columnLeft)));
+                    cell.width = JMath.Max(1, B((columnRight - columnLeft)));
                     table.columns.Add(cell.width);
                     Frame child = new Frame(columnLeft, columnRight, top, false);
                     child.out_ = cell.blocks;
@@ -375,7 +377,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 table.rows.Add(row2);
                 if (f.body)
                 {
-                    AddFloat(f, table);
+                    A(f, table);
                 }
                 else
                 {
@@ -457,7 +459,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // Table-like elements count only while rendering markup, where they can sit in grids
             // like any other sized block.
-            if (dhe || !IsTableLike(block.element))
+            if (outlineSuppressed || !A(block.element))
             {
                 if (block.BorderWidth() > 0.5f)
                 {
@@ -531,33 +533,33 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 // A grid that crosses a flow page boundary is handed to the multi-page writer,
                 // because a single fixed-height row cannot be split across pages.
-                if (FlowPageAt(top, bottom) > FlowPageAt(top))
+                if (PageIndexOfRange(top, bottom) > PageIndexAt(top))
                 {
-                    WriteGridAcrossPages(row, f, top, bottom);
+                    A(row, f, top, bottom);
                     return;
                 }
             }
             WordModel.Table table = new WordModel.Table();
             AttachImageId(f, top, table);
             float first = row.Get(0).BorderLeft();
-            table.indent = TwipsFrom((first - f.left));
+            table.indent = B((first - f.left));
             WordModel.Row r = new WordModel.Row();
             // Row height and cell widths are at least 1 twip, so degenerate sizes still give valid
             // table geometry.
-            r.height = JMath.Max(1, TwipsFrom((bottom - top)));
+            r.height = JMath.Max(1, B((bottom - top)));
             float cursorLeft = first;
             foreach (Box b in row)
             {
                 if ((b.BorderLeft() - cursorLeft) >= 0.5f)
                 {
                     WordModel.Cell gap = new WordModel.Cell();
-                    gap.width = JMath.Max(1, TwipsFrom((b.BorderLeft() - cursorLeft)));
+                    gap.width = JMath.Max(1, B((b.BorderLeft() - cursorLeft)));
                     table.columns.Add(gap.width);
                     AttachBgColor(gap);
                     r.cells.Add(gap);
                 }
                 WordModel.Cell cell = new WordModel.Cell();
-                cell.width = JMath.Max(1, TwipsFrom(b.BorderWidth()));
+                cell.width = JMath.Max(1, B(b.BorderWidth()));
                 table.columns.Add(cell.width);
                 Frame child = new Frame(b.BorderLeft(), (b.BorderLeft() + b.BorderWidth()), top, false);
                 child.out_ = cell.blocks;
@@ -576,7 +578,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             table.rows.Add(r);
             if (f.body)
             {
-                AddFloat(f, table);
+                A(f, table);
             }
             else
             {

@@ -2,16 +2,10 @@ using RallaLix.Java.Util;
 using RallaLix;
 using RallaLix.Java.Lang;
 using RallaLix.Awt;
-using RallaLix.Engine.Html.Engine.Font;
-using RallaLix.Engine.Html.Dom.Html;
-using RallaLix.Engine.Html.Dom.Svg;
 using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Engine.Html.Engine.Layout;
 using RallaLix.Engine.Html.Engine.Paged;
 using RallaLix.Engine.Html.Engine.Paint;
-using RallaLix.Engine.Html.Engine.Svg;
-using RallaLix.Io;
-using RallaLix.Engine.Html.Dom;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
@@ -26,8 +20,8 @@ public sealed partial class WordModelBuilder
   {
     // The row spans every page from the one holding top through the one holding bottom; one table
     // is built per page and all share the same column list.
-    int firstPage = A(top);
-    int lastPage = A(top, bottom);
+    int firstPage = PageIndexAt(top);
+    int lastPage = PageIndexOfRange(top, bottom);
     float left = boxes.Get(0).BorderLeft();
     List<int?> columns = new ArrayList<int?>();
     List<int?> cellIndexes = new ArrayList<int?>();
@@ -70,7 +64,7 @@ public sealed partial class WordModelBuilder
 
     // Only the first page's table is positioned at top here; later slices are placed below, after
     // their cell content is known.
-    a(frame, top, (WordModel.Block)tables.Get(0));
+    PlaceBlock(frame, top, (WordModel.Block)tables.Get(0));
     for (int index = 0; index < boxes.Size(); index++)
     {
       Box box = boxes.Get(index);
@@ -94,7 +88,7 @@ public sealed partial class WordModelBuilder
     for (int slice = 0; slice < tables.Size(); slice++)
     {
       int pageIndex = firstPage + slice;
-      Page page = dgr.Get(pageIndex);
+      Page page = segmentPages.Get(pageIndex);
       float sliceTop = slice == 0 ? top : page.GetContentTop();
       float sliceBottom = slice == tables.Size() - 1 ? bottom : A(page, false);
       WordModel.Table table = tables.Get(slice);
@@ -103,7 +97,7 @@ public sealed partial class WordModelBuilder
 
       // Every cell is finished, including spacer cells that received no content.
       foreach (WordModel.Cell cell in row.cells)
-        a(cell);
+        EnsureTrailingParagraph(cell);
 
       if (slice > 0)
       {
@@ -111,9 +105,9 @@ public sealed partial class WordModelBuilder
         {
           /* In the body, a thin separator paragraph is placed at the top of each
            * following page, ahead of that page's slice of the table. */
-          WordModel.Paragraph separator = a(0.75f);
-          A(frame, page.GetContentTop(), (WordModel.Block)separator);
-          A(frame).Add(separator);
+          WordModel.Paragraph separator = CreateSpacerParagraph(0.75f);
+          AdvanceToPage(frame, page.GetContentTop(), (WordModel.Block)separator);
+          FrameBlocks(frame).Add(separator);
         }
         else
         {
@@ -126,7 +120,7 @@ public sealed partial class WordModelBuilder
       if (frame.body)
         A(frame, table);
       else
-        A(frame).Add(table);
+        FrameBlocks(frame).Add(table);
     }
 
     // The frame continues below the whole row, on its last page.
@@ -141,7 +135,7 @@ public sealed partial class WordModelBuilder
   {
     // Half a unit of tolerance so a box starting just above the floor through rounding still
     // counts as below it.
-    return box.BorderTop() >= dhn - 0.5f;
+    return box.BorderTop() >= lowestBlockTop - 0.5f;
   }
 
   /** A subtree with zero opacity paints nothing and is dropped. */
@@ -158,28 +152,28 @@ public sealed partial class WordModelBuilder
   private void a(Box box, Frame frame)
   {
     // Every 256th routed box resets the counter and runs the periodic step.
-    int count = ++dgx;
-    if (count >= 256) { dgx = 0; A(); }
+    int count = ++tableDepth;
+    if (count >= 256) { tableDepth = 0; A(); }
 
     if (C(box))
       return;
 
     // The floor and level are changed only for this subtree and are restored in the finally block,
     // even if routing throws.
-    float savedFloor = dhn;
-    int savedLevel = dgz;
+    float savedFloor = lowestBlockTop;
+    int savedLevel = currentOutlineLevel;
     // A negative value from the level lookup leaves the inherited level in place.
-    if (dgy && A(box) >= 0)
-      dgz = A(box);
+    if (accessibleOutput && A(box) >= 0)
+      currentOutlineLevel = HeadingLevel(box);
 
-    if (box is BlockBox && box.style != null && !dhe && !((BlockBox)(object)box).rootBox
+    if (box is BlockBox && box.style != null && !outlineSuppressed && !((BlockBox)(object)box).rootBox
         && (box.element == null || !box.element.Is_(baa.bgq.hn()) && !box.element.Is_(baa.bgq.hO()))
         && JString.Matches(box.style.Keyword(baa.bgq.aaR()), baa.bgq.agT()))
     {
       BlockBox block = (BlockBox)(object)box;
       // A matching block lowers the floor to its padding bottom at most; min keeps a tighter floor
       // set by an ancestor.
-      dhn = JMath.Min(dhn, block.y + block.height + block.padding.bottom);
+      lowestBlockTop = JMath.Min(lowestBlockTop, block.y + block.height + block.padding.bottom);
     }
 
     try
@@ -188,8 +182,8 @@ public sealed partial class WordModelBuilder
     }
     finally
     {
-      dhn = savedFloor;
-      dgz = savedLevel;
+      lowestBlockTop = savedFloor;
+      currentOutlineLevel = savedLevel;
     }
   }
 
@@ -210,8 +204,8 @@ public sealed partial class WordModelBuilder
       if (block.style != null && !block.style.IsVisible() && block.GetChildren().IsEmpty() && block.lines.IsEmpty())
         return;
 
-      // Elements with one of the listed tags are skipped, except while the dhe flag is set.
-      if (!dhe && A(block.element))
+      // Elements with one of the listed tags are skipped, except while the outlineSuppressed flag is set.
+      if (!outlineSuppressed && A(block.element))
         return;
 
       BlockBox.Kind? kind = block.kind;
@@ -250,7 +244,7 @@ public sealed partial class WordModelBuilder
       }
       else
       {
-        A((Box)block, frame, (ListMarkerPending)null);
+        Visit((Box)block, frame, (ListMarkerPending)null);
       }
 
       // The marker is flushed only if nothing consumed it, so an item with no text still shows its
@@ -304,8 +298,8 @@ public sealed partial class WordModelBuilder
   private bool c(Box box)
   {
     ComputedStyle style = box.style;
-    // While dhe is set nothing is captured, so all content flows.
-    if (style == null || dhe || box is TextBox || box is InlineBox)
+    // While outlineSuppressed is set nothing is captured, so all content flows.
+    if (style == null || outlineSuppressed || box is TextBox || box is InlineBox)
       return false;
 
     if (box is BlockBox)
@@ -385,7 +379,7 @@ public sealed partial class WordModelBuilder
   {
     // Float and non-float results use separate caches because the same box gives different answers
     // per case.
-    Map<Box, bool?> cache = floatCase ? dho : dhp;
+    Map<Box, bool?> cache = floatCase ? handledFragmentBoxes : handledBoxes;
     bool? result = cache.Get(box);
     if (result == null)
     {
@@ -549,7 +543,7 @@ public sealed partial class WordModelBuilder
     // is kept in the picture.
     if (capture.dit == null && !clipped)
     {
-      float[] extent = dgq.GetPainter().ExtentOf(capture.dis);
+      float[] extent = renderedDocument.GetPainter().ExtentOf(capture.dis);
       if (extent != null && extent[2] > extent[0] && extent[3] > extent[1])
         rect = rect.CreateUnion(new Rectangle2D.Float(extent[0], extent[1], extent[2] - extent[0], extent[3] - extent[1]));
     }
@@ -557,23 +551,23 @@ public sealed partial class WordModelBuilder
     if (rect.GetWidth() < 0.5 || rect.GetHeight() < 0.5 || style != null && !style.IsVisible())
       return;
 
-    if (capture.dis is BlockBox && A((BlockBox)(object)capture.dis, capture.dit, frame))
+    if (capture.dis is BlockBox && ReferenceTextBox((BlockBox)(object)capture.dis, capture.dit, frame))
       return;
 
-    int firstPage = A((float)rect.GetY());
-    int lastPage = A((float)rect.GetMinY(), (float)rect.GetMaxY());
+    int firstPage = PageIndexAt((float)rect.GetY());
+    int lastPage = PageIndexOfRange((float)rect.GetMinY(), (float)rect.GetMaxY());
     bool paintOwn = (!(capture.dis is ReplacedBox) || !((ReplacedBox)(object)capture.dis).HasImage()) &&
-                    A(capture.dis, capture.dit);
+                    AffineUprightOnly(capture.dis, capture.dit);
 
     // Later pages are sliced first, from last back to one after the first; the remaining rect is
     // then cut to the first page's content bottom.
-    if (!dhe && lastPage > firstPage)
+    if (!outlineSuppressed && lastPage > firstPage)
     {
       for (int pageIndex = lastPage; pageIndex > firstPage; pageIndex--)
       {
         WordModelBuilder.I slice = new WordModelBuilder.I();
         slice.div = capture;
-        Page page = dgr.Get(pageIndex);
+        Page page = segmentPages.Get(pageIndex);
         float top = JMath.Max((float)rect.GetY(), page.GetContentTop());
         float bottom = JMath.Min((float)rect.GetMaxY(), page.GetContentBottom());
         // Slices thinner than half a unit on a page are skipped.
@@ -588,7 +582,7 @@ public sealed partial class WordModelBuilder
         }
       }
 
-      Page first = dgr.Get(firstPage);
+      Page first = segmentPages.Get(firstPage);
       rect = new Rectangle2D.Float((float)rect.GetX(), (float)rect.GetY(), (float)rect.GetWidth(),
                                    first.GetContentBottom() - (float)rect.GetY());
       if (rect.GetHeight() < 0.5)
@@ -623,15 +617,15 @@ public sealed partial class WordModelBuilder
     if (picture == null)
       return;
 
-    int anchorIndex = A((float)rect.GetY());
+    int anchorIndex = PageIndexAt((float)rect.GetY());
     // The anchor page index is clamped to the last page, since the rect may start past the paged
     // range.
-    Page anchorPage = dgr.Get(JMath.Min(anchorIndex, dgr.Size() - 1));
+    Page anchorPage = segmentPages.Get(JMath.Min(anchorIndex, segmentPages.Size() - 1));
     WordModel.Anchored anchored = A(picture, rect, anchorPage);
     anchored.props = new WordModel.RunProps();
-    A((WordModel.Inline)anchored, (float)rect.GetY(), anchorIndex, frame);
+    PlaceInline((WordModel.Inline)anchored, (float)rect.GetY(), anchorIndex, frame);
     if (paintOwn)
-      A(capture.dis, capture.dit, frame);
+      AffineBlocks(capture.dis, capture.dit, frame);
   }
 
 
@@ -641,7 +635,7 @@ public sealed partial class WordModelBuilder
   private bool a(BlockBox block)
   {
     List<BlockBox> blocks = new ArrayList<BlockBox>();
-    A((Box)block, blocks, null);
+    GatherBlocks((Box)block, blocks, null);
     return blocks.Size() == 1 && blocks.Get(0) == block;
   }
 
@@ -665,17 +659,17 @@ public sealed partial class WordModelBuilder
 
     // Both flags are forced on only while the block's content is laid out, and restored even if
     // that throws.
-    bool savedDhq = dhq, savedDgu = dgu;
-    dhq = true;
-    dgu = true;
+    bool savedDhq = listMarkerEmitted, savedDgu = insideTable;
+    listMarkerEmitted = true;
+    insideTable = true;
     try
     {
       B(block, inner);
     }
     finally
     {
-      dhq = savedDhq;
-      dgu = savedDgu;
+      listMarkerEmitted = savedDhq;
+      insideTable = savedDgu;
     }
 
     return new WordModel.Shape()
@@ -694,7 +688,7 @@ public sealed partial class WordModelBuilder
  */
   private T A<T>(System.Func<T> action)
   {
-    Painter painter = dgq.GetPainter();
+    Painter painter = renderedDocument.GetPainter();
     bool suppressed = painter.IsTextSuppressed();
     // The previous suppression state is restored rather than cleared, so nested calls keep the
     // outer setting.

@@ -9,6 +9,8 @@ using RallaLix.Java.Util;
 
 namespace RallaLix.Engine.Html.Engine.Word;
 
+
+using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
 /// <summary>
 /// places framed boxes as text-box shapes.
 /// a frame that lies on several pages becomes one shape per page, each
@@ -21,7 +23,7 @@ public sealed partial class WordModelBuilder
 {
 	private bool AffineUprightOnly(Box box, AffineTransform entry)
 	{
-		if (this.dgu || this.dhe || this.dhq)
+		if (this.insideTable || this.outlineSuppressed || this.listMarkerEmitted)
 		{
 			return false;
 		}
@@ -48,7 +50,7 @@ public sealed partial class WordModelBuilder
 				return false;
 			}
 			// a turned frame must keep its text on one page.
-			if (entry != null && this.PageOfRange(frame.y, frame.y + frame.height) > this.PageOf(frame.y))
+			if (entry != null && this.PageIndexOfRange(frame.y, frame.y + frame.height) > this.PageIndexAt(frame.y))
 			{
 				return false;
 			}
@@ -62,7 +64,7 @@ public sealed partial class WordModelBuilder
 		// the box given as ancestor is never tested against itself.
 		if (((box != ancestor) && !(box is TextBox) && (box.style != null)) && (box.parent == null || box.style != box.parent.style))
 		{
-			if (this.EntryFrom(box, box.style) != null)
+			if (A(box, box.style) != null)
 			{
 				return true;
 			}
@@ -198,22 +200,22 @@ public sealed partial class WordModelBuilder
 				// The page range is taken from the shifted top, so a box moved down by its
 				// transform is counted on the page it lands on.
 				float y = plan.rect.y + plan.dy;
-				plan.firstPage = this.PageOf(y);
-				plan.lastPage = this.PageOfRange(y, y + plan.rect.height);
+				plan.firstPage = this.PageIndexAt(y);
+				plan.lastPage = this.PageIndexOfRange(y, y + plan.rect.height);
 				plan.look = new WordModel.Shape();
 				plan.look.rotation = plan.rotation;
 				// These two fields hand the marker to the shared text-box path and are always
 				// cleared afterwards, even when that path throws.
-				this.dhq = true;
-				this.dhr = pending;
+				this.listMarkerEmitted = true;
+				this.pendingListMarker = pending;
 				try
 				{
 					this.ReferenceTextBox(block, plan, frame);
 				}
 				finally
 				{
-					this.dhq = false;
-					this.dhr = null;
+					this.listMarkerEmitted = false;
+					this.pendingListMarker = null;
 				}
 			}
 		}
@@ -222,15 +224,15 @@ public sealed partial class WordModelBuilder
 	private void PlaceInline(WordModel.Inline item, float cursorGhost, int page, WordModelBuilder.Frame frame)
 	{
 		// Page numbers past the last laid-out page fall back to the last page.
-		Page at = this.dgr.Get(JMath.Min(page, this.dgr.Size() - 1));
+		Page at = this.segmentPages.Get(JMath.Min(page, this.segmentPages.Size() - 1));
 		// The two early returns emit the item straight onto a page and skip building the
 		// paragraph.
-		if (frame.body && !this.dhe && page < this.dgs)
+		if (frame.body && !this.outlineSuppressed && page < this.currentPageIndex)
 		{
-			this.EmitOnThe(at, item);
+			this.A(at, item);
 			return;
 		}
-		WordModel.Paragraph paragraph = this.Cell();
+		WordModel.Paragraph paragraph = this.NewParagraph();
 		if (frame.body)
 		{
 			// The anchor never goes above the frame's current cursor.
@@ -240,22 +242,22 @@ public sealed partial class WordModelBuilder
 		WordModel.Line line = new WordModel.Line();
 		line.items.Add(item);
 		paragraph.lines.Add(line);
-		if ((frame.body || this.dhe))
+		if ((frame.body || this.outlineSuppressed))
 		{
-			this.Receptacle(frame).Add(paragraph);
+			this.FrameBlocks(frame).Add(paragraph);
 			return;
 		}
 		if (page > 0)
 		{
-			this.EmitOnThe(at, item);
+			this.A(at, item);
 			return;
 		}
-		this.dhf.Add(paragraph);
+		this.pendingBlocks.Add(paragraph);
 	}
 
 	private WordModelBuilder.TextBoxPlan Plan(BlockBox frame, AffineTransform entry, bool innerFrame)
 	{
-		if (this.dgu || this.dhe || frame.verticalGlyphs != null || frame.style == null)
+		if (this.insideTable || this.outlineSuppressed || frame.verticalGlyphs != null || frame.style == null)
 		{
 			return null;
 		}
@@ -275,8 +277,8 @@ public sealed partial class WordModelBuilder
 			plan.dy = (float)(moved.GetY() - pivot.GetY());
 		}
 		float y = plan.rect.y + plan.dy;
-		plan.firstPage = this.PageOf(y);
-		plan.lastPage = this.PageOfRange(y, y + plan.rect.height);
+		plan.firstPage = this.PageIndexAt(y);
+		plan.lastPage = this.PageIndexOfRange(y, y + plan.rect.height);
 		// a turned frame over several pages, or one holding a frame of its
 		// own, is not taken as a text box.
 		if ((plan.lastPage > plan.firstPage && JMath.Abs(plan.rotation) > 0.01f) || this.HoldsArc(frame))
@@ -298,9 +300,9 @@ public sealed partial class WordModelBuilder
 				return null;
 			}
 			// the text starts inside border and padding.
-			plan.look.insetLeft = this.Twips(frame.border.left + frame.padding.left);
-			plan.look.insetTop = this.Twips(frame.border.top + frame.padding.top);
-			plan.look.insetRight = this.Twips(frame.border.right + frame.padding.right);
+			plan.look.insetLeft = this.B(frame.border.left + frame.padding.left);
+			plan.look.insetTop = this.B(frame.border.top + frame.padding.top);
+			plan.look.insetRight = this.B(frame.border.right + frame.padding.right);
 		}
 		plan.look.insetBottom = 0;
 		plan.look.rotation = plan.rotation;
@@ -311,7 +313,7 @@ public sealed partial class WordModelBuilder
 
 	private void AffineTextBox(BlockBox frame, WordModelBuilder.Frame page)
 	{
-		if ((this.dgu || this.dhe || this.dht) || frame.style == null || frame.IsAbsolute() || frame.IsFloating())
+		if ((this.insideTable || this.outlineSuppressed || this.catchingUp) || frame.style == null || frame.IsAbsolute() || frame.IsFloating())
 		{
 			return;
 		}
@@ -350,8 +352,8 @@ public sealed partial class WordModelBuilder
 		}
 		WordModelBuilder.TextBoxPlan plan = new WordModelBuilder.TextBoxPlan();
 		plan.rect = frame.BorderRect();
-		plan.firstPage = this.PageOf(plan.rect.y);
-		plan.lastPage = this.PageOfRange(plan.rect.y, plan.rect.y + plan.rect.height);
+		plan.firstPage = this.PageIndexAt(plan.rect.y);
+		plan.lastPage = this.PageIndexOfRange(plan.rect.y, plan.rect.y + plan.rect.height);
 		plan.look = this.Painted(frame, plan.rect, 0, 0, plan.firstPage);
 		if (plan.look == null)
 		{
@@ -361,14 +363,14 @@ public sealed partial class WordModelBuilder
 		plan.look.behind = true;
 		// The flag is set only while the text box is built, and is cleared even when building
 		// throws.
-		this.dht = true;
+		this.catchingUp = true;
 		try
 		{
 			this.ReferenceTextBox(frame, plan, page);
 		}
 		finally
 		{
-			this.dht = false;
+			this.catchingUp = false;
 		}
 	}
 
@@ -396,10 +398,10 @@ public sealed partial class WordModelBuilder
 		}
 		WordModelBuilder.Frame host = (plan.table || plan.contentFrame) ? new WordModelBuilder.Frame(rect.x, rect.x + rect.width, rect.y, false) : new WordModelBuilder.Frame(frame.x, frame.x + frame.width, frame.y, false);
 		host.out_ = foreign.Get(0);
-		if (this.dhq)
+		if (this.listMarkerEmitted)
 		{
-			host.marker = this.dhr;
-			this.dhr = null;
+			host.marker = this.pendingListMarker;
+			this.pendingListMarker = null;
 		}
 		if (spans > 1)
 		{
@@ -408,13 +410,13 @@ public sealed partial class WordModelBuilder
 			host.page = first;
 			host.splitter = new WordModelBuilder.Anon_PageSplitter_6(this, host, foreign, first);
 		}
-		bool presentingBefore = this.dgu;
+		bool presentingBefore = this.insideTable;
 		// The presenting flag stays set while the frame's content is laid out and is put back to
 		// its earlier value afterwards, so nested frames cannot start text boxes of their own.
-		this.dgu = true;
+		this.insideTable = true;
 		try
 		{
-			if (this.dht)
+			if (this.catchingUp)
 			{
 				// a panel's shape alone is the whole of the frame.
 			}
@@ -428,17 +430,17 @@ public sealed partial class WordModelBuilder
 			}
 			else
 			{
-				this.PresentReferenced((Box)frame, host, null);
+				this.Visit((Box)frame, host, null);
 			}
 		}
 		finally
 		{
-			this.dgu = presentingBefore;
+			this.insideTable = presentingBefore;
 		}
 		for (int s = 0; s < spans; ++s)
 		{
 			int page2 = plan.firstPage + s;
-			Page at = this.dgr.Get(JMath.Min(page2, this.dgr.Size() - 1));
+			Page at = this.segmentPages.Get(JMath.Min(page2, this.segmentPages.Size() - 1));
 			WordModel.Shape look = CopyOf(plan.look);
 			float before = rect.y + plan.dy;
 			float after = before + rect.height;
@@ -453,7 +455,7 @@ public sealed partial class WordModelBuilder
 			{
 				// A slice with no fill, line or gradient draws nothing itself, so it may reach
 				// past the page bottom to hold its content, but never past the end of the frame.
-				bottom = JMath.Max(bottom, JMath.Min(after, this.ExtentOver(frame, top, at.GetContentBottom())));
+				bottom = JMath.Max(bottom, JMath.Min(after, MaxLineBottom(frame, top, at.GetContentBottom())));
 			}
 			// A slice under half a point high is dropped, and its gathered blocks are never
 			// emitted.
@@ -463,11 +465,11 @@ public sealed partial class WordModelBuilder
 			}
 			// a border is drawn on its centre line.
 			float outset = look.line != null ? frame.border.top / 2 : 0;
-			PageSize size = this.Size(at);
-			look.x = this.Twips(size.GetMarginLeft() + rect.x + plan.dx + outset);
-			look.y = this.Twips(size.GetMarginTop() + top - at.GetContentTop() + outset);
-			look.width = this.Twips(rect.width - (2 * outset));
-			look.height = this.Twips(bottom - top - (2 * outset));
+			PageSize size = this.d(at);
+			look.x = this.B(size.GetMarginLeft() + rect.x + plan.dx + outset);
+			look.y = this.B(size.GetMarginTop() + top - at.GetContentTop() + outset);
+			look.width = this.B(rect.width - (2 * outset));
+			look.height = this.B(bottom - top - (2 * outset));
 			if (s > 0)
 			{
 				// Only the first slice keeps the top inset; later slices carry on text that is
@@ -478,13 +480,13 @@ public sealed partial class WordModelBuilder
 			{
 				// a table's shape is widened by its widest border and some slack
 				// on every side, and by a little more along the bottom.
-				int slack = this.Twips(JMath.Max(JMath.Max(frame.border.left, frame.border.right), JMath.Max(frame.border.top, frame.border.bottom)) + 3);
+				int slack = this.B(JMath.Max(JMath.Max(frame.border.left, frame.border.right), JMath.Max(frame.border.top, frame.border.bottom)) + 3);
 				look.x -= slack;
 				look.y -= slack;
 				look.width += 2 * slack;
 				// A turned table gets no extra bottom space; only an upright one gets the
 				// additional 12 points.
-				look.height += (2 * slack) + (JMath.Abs(plan.rotation) > 0.01f ? 0 : this.Twips(12));
+				look.height += (2 * slack) + (JMath.Abs(plan.rotation) > 0.01f ? 0 : this.B(12));
 				look.insetLeft += slack;
 				// The slack is added to the top inset only on the first slice, matching the reset
 				// of insetTop on later slices.
@@ -509,12 +511,12 @@ public sealed partial class WordModelBuilder
 			{
 				// When the frame has no transform of its own, its style's transform is used for
 				// the image; with neither, the image bounds are just the slice.
-				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : this.EntryFrom(frame, frame.style);
+				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : A(frame, frame.style);
 				Rectangle2D bounds = over != null ? over.CreateTransformedShape(rect).GetBounds2D() : new Rectangle2D.Float(rect.x, top, rect.width, bottom - top);
-				WordModel.Image image = plan.regionTransform != null ? this.RegionIsolated(frame, plan.regionTransform, bounds) : over != null ? this.RegionIsolated(frame, bounds) : this.RegionPainted(frame, bounds);
+				WordModel.Image image = plan.regionTransform != null ? this.A(frame, plan.regionTransform, bounds) : over != null ? this.RegionIsolated(frame, bounds) : this.RegionPainted(frame, bounds);
 				if (image != null)
 				{
-					look.fallback = this.RegionImage(image, bounds, at);
+					look.fallback = this.A(image, bounds, at);
 				}
 			}
 			// The first slice is anchored in the flow at its top, and later slices go straight
@@ -525,7 +527,7 @@ public sealed partial class WordModelBuilder
 			}
 			else
 			{
-				this.EmitOnThe(at, look);
+				this.A(at, look);
 			}
 		}
 	}
@@ -538,7 +540,7 @@ public sealed partial class WordModelBuilder
 
 	private void SpanningFrontier(BlockBox frame, Rectangle2D.Float rect, WordModel.Shape look)
 	{
-		float[] paint = this.dgq.GetPainter().ExtentOf(frame);
+		float[] paint = this.renderedDocument.GetPainter().ExtentOf(frame);
 		// The paint extent is only used for a shape with no fill, line or shadow that is not
 		// turned, because a painted or turned shape would show the added margin.
 		if ((paint == null) || (paint[2] <= paint[0]) || look.fill >= 0 || look.line != null || look.shadowColor >= 0 || JMath.Abs(look.rotation) > 0.01f)
@@ -555,36 +557,36 @@ public sealed partial class WordModelBuilder
 		// Spills of half a point or less are left alone.
 		if (left > eps || top > eps || right > eps || bottom > eps)
 		{
-			look.x -= this.Twips(left);
-			look.y -= this.Twips(top);
-			look.width += this.Twips(left) + this.Twips(right);
-			look.height += this.Twips(top) + this.Twips(bottom);
+			look.x -= this.B(left);
+			look.y -= this.B(top);
+			look.width += this.B(left) + this.B(right);
+			look.height += this.B(top) + this.B(bottom);
 			// Growing the shape upward must not move the text, so the same amount goes into the
 			// top inset.
-			look.insetTop += this.Twips(top);
+			look.insetTop += this.B(top);
 			string align = frame.style == null ? baa.bgq.M() : frame.style.Keyword(baa.bgq.aHA());
 			if (this.HoldsColumns(frame))
 			{
-				look.insetLeft += this.Twips(left);
+				look.insetLeft += this.B(left);
 			}
 			else if (JString.Equals(align, baa.bgq.Lf()))
 			{
 				// For this alignment only the difference between the two spills is put into the
 				// insets, so 4 left and 10 right gives 0 left and 6 right, which keeps the text in
 				// its place.
-				look.insetLeft += this.Twips(JMath.Max(0, left - right));
-				look.insetRight += this.Twips(JMath.Max(0, right - left));
+				look.insetLeft += this.B(JMath.Max(0, left - right));
+				look.insetRight += this.B(JMath.Max(0, right - left));
 			}
 			else
 			{
-				look.insetRight += this.Twips(right);
+				look.insetRight += this.B(right);
 			}
 		}
 	}
 
 	private WordModelBuilder.TextBoxPlan Panel(BlockBox frame)
 	{
-		if (!this.HoldsArc(frame) || this.EntryFrom(frame, frame.style) != null || this.ColumnsIn(frame))
+		if (!this.HoldsArc(frame) || A(frame, frame.style) != null || this.ColumnsIn(frame))
 		{
 			return null;
 		}
@@ -643,8 +645,8 @@ public sealed partial class WordModelBuilder
 		if ((edge > 0 || frame.border.left > 0 || frame.border.bottom > 0 || frame.border.right > 0))
 		{
 			// the shape takes one line only, so all four sides must match.
-			WordModel.Border top = this.EdgeBorder(style, baa.bgq.Mm(), edge);
-			WordModel.Border[] sides = new WordModel.Border[] { this.EdgeBorder(style, baa.bgq.Lg(), frame.border.right), this.EdgeBorder(style, baa.bgq.Mn(), frame.border.bottom), this.EdgeBorder(style, baa.bgq.mb(), frame.border.left) };
+			WordModel.Border top = this.ToWordBorder(style, baa.bgq.Mm(), edge);
+			WordModel.Border[] sides = new WordModel.Border[] { this.ToWordBorder(style, baa.bgq.Lg(), frame.border.right), this.ToWordBorder(style, baa.bgq.Mn(), frame.border.bottom), this.ToWordBorder(style, baa.bgq.mb(), frame.border.left) };
 			foreach (WordModel.Border side in sides)
 			{
 				if (top == null || side == null || side.width8 != top.width8 || side.color != top.color || !JString.Equals(side.style, top.style))
@@ -654,7 +656,7 @@ public sealed partial class WordModelBuilder
 			}
 			look.line = top;
 		}
-		if (this.BackgroundImage(style))
+		if (A(style))
 		{
 			Color background = style.Color(baa.bgq.aar());
 			// The fill keeps only the 24 colour bits; the alpha is stored on its own.
@@ -669,16 +671,16 @@ public sealed partial class WordModelBuilder
 			surface = JMath.Max(surface, style.Length(corner, rect.width, 0));
 		}
 		// For example, radii of 40 on a 60 by 30 box are cut to 15.
-		look.radius = this.Twips(JMath.Min(surface, JMath.Min(rect.width, rect.height) / 2));
-		this.Shadow(style, look);
-		Page at = this.dgr.Get(JMath.Min(page, this.dgr.Size() - 1));
-		PageSize size = this.Size(at);
+		look.radius = this.B(JMath.Min(surface, JMath.Min(rect.width, rect.height) / 2));
+		this.A(style, look);
+		Page at = this.segmentPages.Get(JMath.Min(page, this.segmentPages.Size() - 1));
+		PageSize size = this.d(at);
 		// a border is drawn on its centre line.
 		float outset = look.line != null ? edge / 2 : 0;
-		look.x = this.Twips(size.GetMarginLeft() + rect.x + shiftX + outset);
-		look.y = this.Twips(size.GetMarginTop() + rect.y + shiftY - at.GetContentTop() + outset);
-		look.width = this.Twips(rect.width - (2 * outset));
-		look.height = this.Twips(rect.height - (2 * outset));
+		look.x = this.B(size.GetMarginLeft() + rect.x + shiftX + outset);
+		look.y = this.B(size.GetMarginTop() + rect.y + shiftY - at.GetContentTop() + outset);
+		look.width = this.B(rect.width - (2 * outset));
+		look.height = this.B(rect.height - (2 * outset));
 		return look;
 	}
 }

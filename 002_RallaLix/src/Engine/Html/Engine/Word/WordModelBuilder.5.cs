@@ -2,6 +2,8 @@ using System.Runtime.CompilerServices;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
     /// <summary>Turns the library's layout tree into a <see cref="WordModel"/> for Word conversion.</summary>
     public sealed partial class WordModelBuilder
     {
@@ -272,11 +274,11 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// <summary>Files an inline under its page, creating the page's list on first use.</summary>
         private void A(RallaLix.Engine.Html.Engine.Paged.Page page, WordModel.Inline inline)
         {
-            RallaLix.Java.Util.List<WordModel.Inline> col = dhv.Get(page);
+            RallaLix.Java.Util.List<WordModel.Inline> col = pageOverlayItems.Get(page);
             if (col == null)
             {
                 col = new RallaLix.Java.Util.ArrayList<WordModel.Inline>();
-                dhv.Put(page, col);
+                pageOverlayItems.Put(page, col);
             }
             col.Add(inline);
         }
@@ -305,7 +307,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             RallaLix.Awt.Rectangle2D cb = pe.CreateUnion(b.BorderRect());
             // A negative scale means the picture can't be made at this size, and no image is
             // produced.
-            float sc = A(cb.GetWidth(), cb.GetHeight());
+            float sc = RenderMagnification(cb.GetWidth(), cb.GetHeight());
             if (sc < 0f)
             {
                 return null;
@@ -320,7 +322,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 g.Scale(sc, sc);
                 // Scale first, then translate, so cb's top-left lands on pixel (0, 0).
                 g.Translate(-cb.GetX(), -cb.GetY());
-                this.dgq.GetPainter().Paint(g, b, cb);
+                this.renderedDocument.GetPainter().Paint(g, b, cb);
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -347,7 +349,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             float y = (float)pe.GetY();
             float w = (float)pe.GetWidth();
             float h = (float)pe.GetHeight();
-            float sc = A((double)w, (double)h);
+            float sc = RenderMagnification((double)w, (double)h);
             if (sc < 0f)
             {
                 return null;
@@ -360,7 +362,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
                 g.Scale(sc, sc);
                 g.Translate(-x, -y);
-                this.dgq.GetPainter().Paint(g, b, new RallaLix.Awt.Rectangle2D.Float(x, y, w, h));
+                this.renderedDocument.GetPainter().Paint(g, b, new RallaLix.Awt.Rectangle2D.Float(x, y, w, h));
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -376,7 +378,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// <summary>Snapshots a box under the given transform, painting its border box together with everything it reaches out to, on a pocket of the given extent.</summary>
         private WordModel.Image A(RallaLix.Engine.Html.Engine.Layout.Box b, RallaLix.Awt.AffineTransform xf, RallaLix.Awt.Rectangle2D ext)
         {
-            float sc = A(ext.GetWidth(), ext.GetHeight());
+            float sc = RenderMagnification(ext.GetWidth(), ext.GetHeight());
             if (sc < 0f)
             {
                 return null;
@@ -393,14 +395,14 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // (page) coordinates.
                 g.Transform(xf);
                 RallaLix.Awt.Rectangle2D cl = b.BorderRect();
-                float[] reach = this.dgq.GetPainter().ExtentOf(b);
+                float[] reach = this.renderedDocument.GetPainter().ExtentOf(b);
                 // The painter's reach is used only if it is a non-empty rectangle given as x0, y0,
                 // x1, y1.
                 if (reach != null && reach[2] > reach[0] && reach[3] > reach[1])
                 {
                     cl = cl.CreateUnion(new RallaLix.Awt.Rectangle2D.Float(reach[0], reach[1], reach[2] - reach[0], reach[3] - reach[1]));
                 }
-                this.dgq.GetPainter().Paint(g, b, cl);
+                this.renderedDocument.GetPainter().Paint(g, b, cl);
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -440,7 +442,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         {
             // Content hash, so repeated paints of identical pixels share one stored image.
             long h = a(image);
-            System.Nullable<int> id = dhw.Get(h);
+            System.Nullable<int> id = elementListIds.Get(h);
             if (id == null)
             {
                 WordModel.ImageData data = new WordModel.ImageData();
@@ -457,11 +459,11 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     return null;
                 }
-                // The new id is the store's current size, so ids match positions in images; dhw is
+                // The new id is the store's current size, so ids match positions in images; elementListIds is
                 // updated only after the add succeeds.
-                id = this.dgo.images.Size();
-                this.dgo.images.Add(data);
-                dhw.Put(h, id);
+                id = this.document.images.Size();
+                this.document.images.Add(data);
+                elementListIds.Put(h, id);
             }
             return new WordModel.Image()
             {
@@ -585,14 +587,14 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return;
             }
-            // When dhq is set only the lines are emitted, skipping boxes, replaced content and
+            // When listMarkerEmitted is set only the lines are emitted, skipping boxes, replaced content and
             // nested blocks.
-            if (dhq)
+            if (listMarkerEmitted)
             {
                 this.b(block, frame);
                 return;
             }
-            RallaLix.Engine.Html.Engine.Layout.BlockBox table = this.D(block);
+            RallaLix.Engine.Html.Engine.Layout.BlockBox table = this.FindSoleInlineBlock(block);
             if (table != null)
             {
                 // A table with lines is emitted as a block; one without lines goes through A with
@@ -602,7 +604,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     this.B(table, frame);
                     return;
                 }
-                this.A(table, frame, (WordModelBuilder.ListMarkerPending)null);
+                this.Visit(table, frame, (WordModelBuilder.ListMarkerPending)null);
                 return;
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.Box> inlineBoxes = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.Box>(0);
@@ -612,7 +614,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 this.C(inl, frame);
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.ReplacedBox> repls = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.ReplacedBox>(0);
-            this.A(block, repls);
+            this.CollectInlineReplacedBoxes(block, repls);
             foreach (RallaLix.Engine.Html.Engine.Layout.ReplacedBox ir in repls)
             {
                 this.A(ir, frame);
@@ -622,15 +624,15 @@ namespace RallaLix.Engine.Html.Engine.Word
             foreach (RallaLix.Engine.Html.Engine.Layout.BlockBox nb in nested)
             {
                 // A nested block with a text-box plan is emitted as a text box; otherwise it is
-                // added to dhs only if every condition holds.
+                // added to emittedBlockBoxes only if every condition holds.
                 WordModelBuilder.TextBoxPlan plan = this.b(nb);
                 if (plan != null)
                 {
-                    this.A(nb, plan, frame);
+                    this.ReferenceTextBox(nb, plan, frame);
                 }
-                else if (E(nb) && !this.d(nb) && A(nb, nb.style) == null && !nb.lines.IsEmpty() && this.A(nb, (RallaLix.Awt.AffineTransform)null) && this.a(nb))
+                else if (E(nb) && !d(nb) && A(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.a(nb))
                 {
-                    dhs.Add(nb);
+                    emittedBlockBoxes.Add(nb);
                 }
             }
             // The lines come last, after the boxes, replaced content and nested blocks found in

@@ -58,15 +58,15 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private void EmitParagraph(RallaLix.Engine.Html.Engine.Layout.BlockBox block, WordModelBuilder.Frame frame, Java.Util.List<RallaLix.Engine.Html.Engine.Layout.LineBox> lines, bool isFirst)
         {
-            if (this.dhn < float.MaxValue)
+            if (this.lowestBlockTop < float.MaxValue)
             {
                 Java.Util.List<RallaLix.Engine.Html.Engine.Layout.LineBox> visible = new Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.LineBox>(((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)lines).Size());
                 foreach (RallaLix.Engine.Html.Engine.Layout.LineBox candidate in (System.Collections.Generic.IEnumerable<RallaLix.Engine.Html.Engine.Layout.LineBox>)lines)
                 {
-                    // Only lines whose vertical midpoint lies above dhn - 0.5 are kept. For
-                    // example, with dhn 700, a line at y 690 and height 30 has its midpoint at 705
+                    // Only lines whose vertical midpoint lies above lowestBlockTop - 0.5 are kept. For
+                    // example, with lowestBlockTop 700, a line at y 690 and height 30 has its midpoint at 705
                     // and is dropped.
-                    if ((candidate.y + (candidate.height / 2f)) < (this.dhn - 0.5f))
+                    if ((candidate.y + (candidate.height / 2f)) < (this.lowestBlockTop - 0.5f))
                     {
                         ((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)visible).Add(candidate);
                     }
@@ -78,10 +78,10 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 lines = visible;
             }
-            WordModel.Paragraph paragraph = this.a();
+            WordModel.Paragraph paragraph = this.NewParagraph();
             RallaLix.Engine.Html.Engine.Layout.LineBox firstBox = lines.Get(0);
-            this.A(frame, firstBox.y, (WordModel.Block)paragraph);
-            Java.Util.List<WordModel.Block> output = this.A(frame);
+            this.AdvanceToPage(frame, firstBox.y, (WordModel.Block)paragraph);
+            Java.Util.List<WordModel.Block> output = this.FrameBlocks(frame);
             paragraph.spaceBefore = Java.Lang.JMath.Max(0, this.B(firstBox.y - frame.cursor));
             if (frame.alignedStart)
             {
@@ -237,7 +237,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 paragraph.markSize = this.MarkFontSize(block, lines);
                 if (isFirst)
                 {
-                    A(block.element, paragraph);
+                    AddBookmark(block.element, paragraph);
                 }
                 for (int index = 0; index < ((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)lines).Size(); index++)
                 {
@@ -247,7 +247,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // never starts while the current paragraph is still empty.
                     if (splitByHeight && (index > 0) && (Java.Lang.JMath.Abs(line.height - currentHeight) > 0.75f) && !((Java.Util.Collection<WordModel.Line>)paragraph.lines).IsEmpty())
                     {
-                        A(output, paragraph);
+                        AddParagraphSplittingBreak(output, paragraph);
                         paragraph = ContinueParagraph(paragraph);
                         paragraph.lineHeight = Java.Lang.JMath.Max(1, this.B(line.height));
                         currentHeight = line.height;
@@ -255,39 +255,39 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // Outside the body, a line that falls on a later page closes the paragraph and
                     // moves output to that page's frame. The cursor resets to the page's content
                     // top, so spaceBefore is not measured across pages.
-                    if ((index > 0) && !frame.body && (frame.splitter != null) && (this.A(line.y) > frame.page))
+                    if ((index > 0) && !frame.body && (frame.splitter != null) && (this.PageIndexAt(line.y) > frame.page))
                     {
                         if (!((Java.Util.Collection<WordModel.Line>)paragraph.lines).IsEmpty())
                         {
-                            A(output, paragraph);
+                            AddParagraphSplittingBreak(output, paragraph);
                             paragraph = ContinueParagraph(paragraph);
                         }
-                        int targetPage = this.A(line.y);
+                        int targetPage = this.PageIndexAt(line.y);
                         a(frame, targetPage);
                         output = frame.out_;
-                        frame.cursor = dgr.Get(targetPage).GetContentTop();
+                        frame.cursor = segmentPages.Get(targetPage).GetContentTop();
                     }
                     if ((index > 0) && frame.body)
                     {
-                        int pageIndex = this.A(line.y);
+                        int pageIndex = this.PageIndexAt(line.y);
                         // In the body, reaching a new page either starts new output or marks the
-                        // line with pageBreakBefore. dgs records the last page handled, so each
+                        // line with pageBreakBefore. currentPageIndex records the last page handled, so each
                         // page break is emitted only once.
-                        if (pageIndex > dgs)
+                        if (pageIndex > currentPageIndex)
                         {
-                            RallaLix.Engine.Html.Engine.Paged.Page page = dgr.Get(pageIndex);
+                            RallaLix.Engine.Html.Engine.Paged.Page page = segmentPages.Get(pageIndex);
                             if (!this.B(page) && !((Java.Util.Collection<WordModel.Line>)paragraph.lines).IsEmpty())
                             {
-                                A(output, paragraph);
+                                AddParagraphSplittingBreak(output, paragraph);
                                 this.b(page);
-                                output = dgt.blocks;
+                                output = currentSection.blocks;
                                 paragraph = ContinueParagraph(paragraph);
                             }
                             else
                             {
                                 wordLine.pageBreakBefore = true;
                             }
-                            dgs = pageIndex;
+                            currentPageIndex = pageIndex;
                             frame.cursor = page.GetContentTop();
                         }
                     }
@@ -302,8 +302,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                     }
                     // With exact spacing the runs are shifted so the baseline sits at 0.8 of the
                     // line height. At-least spacing needs no shift.
-                    float baselineShift = paragraph.lineHeightAtLeast ? 0f : (((0.8f * paragraph.lineHeight) - (line.baseline * this.dgm)) / this.dgm);
-                    this.A(line, block, wordLine, paragraph, baselineShift);
+                    float baselineShift = paragraph.lineHeightAtLeast ? 0f : (((0.8f * paragraph.lineHeight) - (line.baseline * this.effectiveTwipsPerPx)) / this.effectiveTwipsPerPx);
+                    this.EmitLineFragments(line, block, wordLine, paragraph, baselineShift);
                     this.CondenseOverflowingText(line, wordLine, frame);
                     // A line with no items would collapse. A placeholder run sized line.height /
                     // 1.15 keeps its height: a 23-high line gets size this.b(20f).
@@ -315,7 +315,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     }
                     ((Java.Util.Collection<WordModel.Line>)paragraph.lines).Add(wordLine);
                 }
-                A(output, paragraph);
+                AddParagraphSplittingBreak(output, paragraph);
                 // The cursor ends at the bottom of the last laid-out line, which the next
                 // paragraph's spaceBefore is measured from.
                 frame.cursor = lines.Get(((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)lines).Size() - 1).Bottom();
@@ -323,12 +323,12 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>
-        /// Text running more than 2880 / dgm past the frame's right edge gets negative letter
+        /// Text running more than 2880 / effectiveTwipsPerPx past the frame's right edge gets negative letter
         /// spacing on its trailing characters, so the line stays on one line.
         /// </summary>
         private void CondenseOverflowingText(RallaLix.Engine.Html.Engine.Layout.LineBox line, WordModel.Line wordLine, WordModelBuilder.Frame frame)
         {
-            float limit = frame.right + (2880f / this.dgm);
+            float limit = frame.right + (2880f / this.effectiveTwipsPerPx);
             float overflow = ContentRight(line) - limit;
             if (overflow <= 0f)
             {
@@ -388,7 +388,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// </summary>
         private RallaLix.Engine.Html.Engine.Layout.BlockBox FindSoleInlineBlock(RallaLix.Engine.Html.Engine.Layout.BlockBox block)
         {
-            if ((((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)block.lines).Size() != 1) || (!this.dgu && !this.dhe))
+            if ((((Java.Util.Collection<RallaLix.Engine.Html.Engine.Layout.LineBox>)block.lines).Size() != 1) || (!this.insideTable && !this.outlineSuppressed))
             {
                 return null;
             }
@@ -483,15 +483,15 @@ namespace RallaLix.Engine.Html.Engine.Word
             paragraph.indentLeft = Java.Lang.JMath.Min(paragraph.indentLeft, 0);
             float left = frame.left;
             float width = Java.Lang.JMath.Max(1f, frame.right - frame.left);
-            int pageIndex = this.A(line.y);
-            int lastPage = this.A(line.y, line.Bottom());
+            int pageIndex = this.PageIndexAt(line.y);
+            int lastPage = this.PageIndexOfRange(line.y, line.Bottom());
             WordModel.Line current = wordLine;
             bool first = true;
             float imageScale = c(line);
             for (; pageIndex <= lastPage; pageIndex++)
             {
                 this.A();
-                RallaLix.Engine.Html.Engine.Paged.Page page = dgr.Get(pageIndex);
+                RallaLix.Engine.Html.Engine.Paged.Page page = segmentPages.Get(pageIndex);
                 float top = Java.Lang.JMath.Max(line.y, page.GetContentTop());
                 float bottom = Java.Lang.JMath.Min(line.Bottom(), page.GetContentBottom());
                 if ((bottom - top) < 0.5f)
@@ -506,18 +506,18 @@ namespace RallaLix.Engine.Html.Engine.Word
                     if (frame.body)
                     {
                         current.pageBreakBefore = true;
-                        dgs = pageIndex;
+                        currentPageIndex = pageIndex;
                     }
                     else
                     {
-                        A(output, paragraph);
+                        AddParagraphSplittingBreak(output, paragraph);
                         a(frame, pageIndex);
                         output = frame.out_;
                         paragraph = ContinueParagraph(paragraph);
                         paragraph.firstLine = 0;
                     }
                 }
-                WordModel.Image image = this.A(left, top, width, bottom - top, imageScale);
+                WordModel.Image image = this.VectorImage(left, top, width, bottom - top, imageScale);
                 if (image != null)
                 {
                     image.props = new WordModel.RunProps();
@@ -626,7 +626,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     }
                 }
             }
-            Awt.Font font = block.style == null ? null : dgl.GetFontResolver().Resolve(block.style);
+            Awt.Font font = block.style == null ? null : htmlEngine.GetFontResolver().Resolve(block.style);
             return (object)font != null ? this.b(font.GetSize2D()) : 24;
         }
 
@@ -637,13 +637,13 @@ namespace RallaLix.Engine.Html.Engine.Word
             if (markerBox is RallaLix.Engine.Html.Engine.Layout.TextBox)
             {
                 RallaLix.Engine.Html.Engine.Layout.TextBox textBox = (RallaLix.Engine.Html.Engine.Layout.TextBox)markerBox;
-                WordModel.RunProps props = this.A(textBox.style, dgl.GetFontResolver().Resolve(textBox.style), (RallaLix.Engine.Html.Engine.Layout.InlineFragment)null, 0f, (RallaLix.Engine.Html.Engine.Layout.BlockBox)null);
+                WordModel.RunProps props = this.BuildRunProps(textBox.style, htmlEngine.GetFontResolver().Resolve(textBox.style), (RallaLix.Engine.Html.Engine.Layout.InlineFragment)null, 0f, (RallaLix.Engine.Html.Engine.Layout.BlockBox)null);
                 ((Java.Util.Collection<WordModel.Inline>)items).Add(new WordModel.Text(A(textBox), props));
                 ((Java.Util.Collection<WordModel.Inline>)items).Add(new WordModel.Tab(props));
             }
             else if ((markerBox is RallaLix.Engine.Html.Engine.Layout.ReplacedBox) && ((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox).HasImage())
             {
-                WordModel.Image image = dhq ? e(markerBox) : this.B((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox);
+                WordModel.Image image = listMarkerEmitted ? e(markerBox) : this.B((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox);
                 if (image != null)
                 {
                     ((Java.Util.Collection<WordModel.Inline>)items).Add(image);
@@ -670,7 +670,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 return;
             }
             // Without a measured first line, the text start is rebuilt from the left indent.
-            float textStart = Java.Lang.JFloat.IsNaN(firstLeft) ? (frame.left + (paragraph.indentLeft / this.dgm)) : firstLeft;
+            float textStart = Java.Lang.JFloat.IsNaN(firstLeft) ? (frame.left + (paragraph.indentLeft / this.effectiveTwipsPerPx)) : firstLeft;
             // A marker left of the text becomes a negative first-line indent (a hanging marker),
             // and the tab stop lands on the text start.
             if (markerBox.x < textStart)

@@ -1,18 +1,27 @@
 using RallaLix.Awt;
-using RallaLix.Engine.Html.Dom;
-using RallaLix.Engine.Html.Dom.Nodes;
 using RallaLix.Engine.Html.Engine;
 using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Engine.Html.Engine.Layout;
 using RallaLix.Engine.Html.Engine.Paged;
-using RallaLix.Engine.Html.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
     public sealed partial class WordModelBuilder
     {
+        /// <summary>Attribute names and values of form inputs.</summary>
+        private static class HTML
+        {
+            public const string ATTR_TYPE = "type";
+            public const string ATTR_CHECKED = "checked";
+            public const string ATTR_VALUE_TEXT = "text";
+            public const string ATTR_VALUE_CHECKBOX = "checkbox";
+            public const string ATTR_VALUE_ON = "radio";
+        }
+
         // Builds one shape per inline box on the line whose style has a gradient background. The shape covers the
         // box's fragments plus its padding and border and is placed behind the text.
         private Map<InlineBox, WordModel.Shape> BuildGradientShapes(LineBox line)
@@ -20,7 +29,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             Map<InlineBox, WordModel.Shape> shapes = new IdentityHashMap<InlineBox, WordModel.Shape>();
             // Returns an empty map, so no gradient shapes are drawn, under these flags or when the
             // line has no fragments.
-            if (dhq || dgu || dgv > 0 || ((Collection<InlineFragment>)line.fragments).IsEmpty())
+            if (listMarkerEmitted || insideTable || listDepth > 0 || ((Collection<InlineFragment>)line.fragments).IsEmpty())
             {
                 return shapes;
             }
@@ -86,8 +95,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     // Clamped to the last page so a box whose top maps past the final page still
                     // resolves to an existing page.
-                    int pageIndex = JMath.Min(A(area.y), ((Collection<Page>)dgr).Size() - 1);
-                    Page page = dgr.Get(pageIndex);
+                    int pageIndex = JMath.Min(PageIndexAt(area.y), ((Collection<Page>)segmentPages).Size() - 1);
+                    Page page = segmentPages.Get(pageIndex);
                     PageSize pageSize = d(page);
                     WordModel.Shape shape = new WordModel.Shape
                     {
@@ -120,7 +129,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         shape.relX = B(area.x - textFragment.x);
                     }
                     shapes.Put(box, shape);
-                    ((Collection<InlineBox>)dhy).Add(box);
+                    ((Collection<InlineBox>)processedInlineBoxes).Add(box);
                 }
             }
             return shapes;
@@ -144,12 +153,12 @@ namespace RallaLix.Engine.Html.Engine.Word
                         continue;
                     }
                     RallaLix.Engine.Html.Engine.Css.ComputedStyle computedStyle = (fragment.box != null && fragment.box.style != null) ? fragment.box.style : block.style;
-                    RallaLix.Awt.Font font = fragment.font ?? dgl.GetFontResolver().Resolve(computedStyle);
+                    RallaLix.Awt.Font font = fragment.font ?? htmlEngine.GetFontResolver().Resolve(computedStyle);
                     // Rise is the fragment's baseline offset from the line baseline, plus the
                     // caller's shift. A fragment raised 3 units above the line baseline gives a
                     // rise of 3 plus the shift.
                     float rise = baselineY - (fragment.y + fragment.baseline) + shift;
-                    WordModel.RunProps props = A(computedStyle, font, fragment, rise, block);
+                    WordModel.RunProps props = BuildRunProps(computedStyle, font, fragment, rise, block);
                     if (!gradientShapes.IsEmpty() && fragment.ancestors != null)
                     {
                         foreach (InlineBox ancestor in fragment.ancestors)
@@ -166,7 +175,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     A(target, A(fragment), props);
                     if (fragment.startsBox)
                     {
-                        A(fragment, paragraph);
+                        AddBookmarks(fragment, paragraph);
                     }
                 }
                 else if (fragment.box is ReplacedBox && CheckableInputType((ReplacedBox)fragment.box) != null)
@@ -178,41 +187,41 @@ namespace RallaLix.Engine.Html.Engine.Word
                     float bottom = input.BorderTop() + input.BorderHeight();
                     // The run is lowered by 12% of the glyph size, which moves the glyph's visible
                     // square onto the box bottom rather than onto the baseline.
-                    WordModel.RunProps props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift - glyphSize * 0.12f, block);
+                    WordModel.RunProps props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift - glyphSize * 0.12f, block);
                     // At least 2, so a tiny input still gives a positive font size.
                     props.size = JMath.Max(2, b(glyphSize));
                     bool isChecked = input.element.HasAttribute(HTML.ATTR_CHECKED);
                     props.color = isChecked ? 1733608 : 7763574;
-                    A(target, input.margin.left);
+                    AppendIndent(target, input.margin.left);
                     ((Collection<WordModel.Inline>)target.items).Add(new WordModel.CheckBox(isChecked, JString.Equals(HTML.ATTR_VALUE_ON, CheckableInputType(input)), props));
-                    A(target, input.margin.right);
+                    AppendIndent(target, input.margin.right);
                 }
                 else if (fragment.box is ReplacedBox)
                 {
                     ReplacedBox replacedBox = (ReplacedBox)fragment.box;
-                    // Form controls, and every replaced box when dhq is set, get a sized
+                    // Form controls, and every replaced box when listMarkerEmitted is set, get a sized
                     // placeholder here instead of their rendered image.
-                    WordModel.Image image = IsFormControl(replacedBox) || dhq ? PlaceholderImage(replacedBox) : B(replacedBox);
+                    WordModel.Image image = IsFormControl(replacedBox) || listMarkerEmitted ? PlaceholderImage(replacedBox) : B(replacedBox);
                     if (image != null)
                     {
                         float bottom = fragment.box.BorderTop() + fragment.box.BorderHeight();
-                        image.props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
-                        A(target, fragment.box.margin.left);
+                        image.props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
+                        AppendIndent(target, fragment.box.margin.left);
                         ((Collection<WordModel.Inline>)target.items).Add(image);
-                        A(target, fragment.box.margin.right);
+                        AppendIndent(target, fragment.box.margin.right);
                     }
                 }
                 else if (fragment.box is BlockBox)
                 {
                     BlockBox inlineBlock = (BlockBox)fragment.box;
-                    if (dhq)
+                    if (listMarkerEmitted)
                     {
                         WordModel.Image image = PlaceholderImage(inlineBlock);
                         float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
-                        image.props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
-                        A(target, inlineBlock.margin.left);
+                        image.props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
+                        AppendIndent(target, inlineBlock.margin.left);
                         ((Collection<WordModel.Inline>)target.items).Add(image);
-                        A(target, inlineBlock.margin.right);
+                        AppendIndent(target, inlineBlock.margin.right);
                     }
                     else if (!E(inlineBlock) || !TryEmitInlineBlockLine(inlineBlock, target, baselineY + shift))
                     {
@@ -220,30 +229,30 @@ namespace RallaLix.Engine.Html.Engine.Word
                         {
                             WordModel.Image image = PlaceholderImage(inlineBlock);
                             float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
-                            image.props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
-                            A(target, inlineBlock.margin.left);
+                            image.props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
+                            AppendIndent(target, inlineBlock.margin.left);
                             ((Collection<WordModel.Inline>)target.items).Add(image);
-                            A(target, inlineBlock.margin.right);
+                            AppendIndent(target, inlineBlock.margin.right);
                         }
                         else
                         {
                             if (E(inlineBlock))
                             {
-                                // A shape is only built for inline blocks registered in dhs.
-                                WordModel.Shape shape = ((Collection<Box>)dhs).Contains(inlineBlock) ? B(inlineBlock) : null;
+                                // A shape is only built for inline blocks registered in emittedBlockBoxes.
+                                WordModel.Shape shape = ((Collection<Box>)emittedBlockBoxes).Contains(inlineBlock) ? B(inlineBlock) : null;
                                 if (shape != null)
                                 {
                                     float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
-                                    shape.props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
+                                    shape.props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
                                     if (shape.inlineFallback != null)
                                     {
                                         // The fallback shares the same run properties, so it is
                                         // positioned like the shape.
                                         shape.inlineFallback.props = shape.props;
                                     }
-                                    A(target, inlineBlock.margin.left);
+                                    AppendIndent(target, inlineBlock.margin.left);
                                     ((Collection<WordModel.Inline>)target.items).Add(shape);
-                                    A(target, inlineBlock.margin.right);
+                                    AppendIndent(target, inlineBlock.margin.right);
                                     // The continue skips the generic A call below, so the block is
                                     // not emitted twice.
                                     continue;
@@ -252,10 +261,10 @@ namespace RallaLix.Engine.Html.Engine.Word
                                 if (image != null)
                                 {
                                     float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
-                                    image.props = A(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
-                                    A(target, inlineBlock.margin.left);
+                                    image.props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift, block);
+                                    AppendIndent(target, inlineBlock.margin.left);
                                     ((Collection<WordModel.Inline>)target.items).Add(image);
-                                    A(target, inlineBlock.margin.right);
+                                    AppendIndent(target, inlineBlock.margin.right);
                                     continue;
                                 }
                             }
@@ -283,7 +292,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 // The top colour stands for all sides, which IsSimpleInlineBlock has already
                 // checked to be uniform.
-                border = A(computedStyle, CSSName.BORDER_TOP_COLOR, top);
+                border = ToWordBorder(computedStyle, CSSName.BORDER_TOP_COLOR, top);
             }
             int background = -1;
             if (A(computedStyle))
@@ -292,7 +301,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // non-negative. Staying at -1 means no background.
                 background = computedStyle.Color(CSSName.BGCOLOR).GetRGB() & 0xFFFFFF;
             }
-            A(target, box.margin.left);
+            AppendIndent(target, box.margin.left);
             float lineStart = B(lineBox);
             float lineEnd = b(lineBox);
             // The left padding run also covers any gap between the box's left edge and where the
@@ -303,8 +312,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 if (fragment.text != null && !JString.IsEmpty(fragment.text))
                 {
                     RallaLix.Engine.Html.Engine.Css.ComputedStyle fragmentStyle = (fragment.box != null && fragment.box.style != null) ? fragment.box.style : computedStyle;
-                    RallaLix.Awt.Font font = fragment.font ?? dgl.GetFontResolver().Resolve(fragmentStyle);
-                    WordModel.RunProps props = A(fragmentStyle, font, fragment, baselineY - (fragment.y + fragment.baseline), box);
+                    RallaLix.Awt.Font font = fragment.font ?? htmlEngine.GetFontResolver().Resolve(fragmentStyle);
+                    WordModel.RunProps props = BuildRunProps(fragmentStyle, font, fragment, baselineY - (fragment.y + fragment.baseline), box);
                     // Every text run carries the same border and background, so the runs and the
                     // padding runs form one continuous bordered strip.
                     props.border = border;
@@ -318,7 +327,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // Symmetric with the left side: right padding plus the gap between the line end and
             // the box's right edge.
             AddPaddingRun(target, box.padding.right + JMath.Max(0f, box.x + box.width - lineEnd), border, background);
-            A(target, box.margin.right);
+            AppendIndent(target, box.margin.right);
             return true;
         }
 
@@ -378,12 +387,12 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     return false;
                 }
-                border = A(computedStyle, CSSName.BORDER_TOP_COLOR, top);
+                border = ToWordBorder(computedStyle, CSSName.BORDER_TOP_COLOR, top);
                 WordModel.Border[] sides = new WordModel.Border[]
                 {
-                    A(computedStyle, CSSName.BORDER_RIGHT_COLOR, top),
-                    A(computedStyle, CSSName.BORDER_BOTTOM_COLOR, top),
-                    A(computedStyle, CSSName.BORDER_LEFT_COLOR, top)
+                    ToWordBorder(computedStyle, CSSName.BORDER_RIGHT_COLOR, top),
+                    ToWordBorder(computedStyle, CSSName.BORDER_BOTTOM_COLOR, top),
+                    ToWordBorder(computedStyle, CSSName.BORDER_LEFT_COLOR, top)
                 };
                 foreach (WordModel.Border side in sides)
                 {
@@ -402,7 +411,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private bool IsFormControl(ReplacedBox box)
         {
-            if (dgu || dhe || box.element == null)
+            if (insideTable || outlineSuppressed || box.element == null)
             {
                 return false;
             }
@@ -412,7 +421,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // The type is lower-cased with the English locale so the match does not depend on the
             // culture. The accepted types come from dib.
-            return box.element.Is_(CSSName.INPUT) && ((Collection<string>)dib).Contains(JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, JString.CSS_TokenText), Locale.ENGLISH));
+            return box.element.Is_(CSSName.INPUT) && ((Collection<string>)dib).Contains(JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, HTML.ATTR_VALUE_TEXT), Locale.ENGLISH));
         }
 
         // Collects the form-control replaced boxes nested inside inline boxes.
@@ -435,9 +444,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private WordModel.Image PlaceholderImage(Box box)
         {
-            // The 1x1 image is created once and its id cached in dic. Every later placeholder
+            // The 1x1 image is created once and its id cached in lastListId. Every later placeholder
             // reuses that id with its own size.
-            if (dic < 0)
+            if (lastListId < 0)
             {
                 WordModel.Image image = A(new BufferedImage(1, 1, 2), 1f, 1f);
                 if (image == null)
@@ -446,11 +455,11 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // of a placeholder.
                     return (!(box is ReplacedBox)) ? F(box) : B((ReplacedBox)box);
                 }
-                dic = image.id;
+                lastListId = image.id;
             }
             return new WordModel.Image()
             {
-                id = dic,
+                id = lastListId,
                 width = JMath.Max(1, B(box.BorderWidth())),
                 height = JMath.Max(1, B(box.BorderHeight()))
             };
@@ -466,8 +475,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return;
             }
-            int pageIndex = A(bounds.y);
-            Page page = dgr.Get(JMath.Min(pageIndex, ((Collection<Page>)dgr).Size() - 1));
+            int pageIndex = PageIndexAt(bounds.y);
+            Page page = segmentPages.Get(JMath.Min(pageIndex, ((Collection<Page>)segmentPages).Size() - 1));
             PageSize pageSize = d(page);
             WordModel.Shape shape = new WordModel.Shape();
             string colorProperty = CSSName.BORDER_TOP_COLOR;
@@ -489,7 +498,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 colorProperty = CSSName.BORDER_RIGHT_COLOR;
                 borderWidth = box.border.right;
             }
-            shape.line = A(computedStyle, colorProperty, borderWidth);
+            shape.line = ToWordBorder(computedStyle, colorProperty, borderWidth);
             if (A(computedStyle))
             {
                 shape.fill = computedStyle.Color(CSSName.BGCOLOR).GetRGB() & 0xFFFFFF;
@@ -515,8 +524,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             // Text fields and drop-downs are centred vertically. Textareas and list boxes start at
             // the top.
             shape.middle = !isTextArea && !isListBox;
-            RallaLix.Awt.Font resolved = dgl.GetFontResolver().Resolve(computedStyle);
-            WordModel.RunProps props = A(computedStyle, resolved, (InlineFragment)null, 0f, (BlockBox)null);
+            RallaLix.Awt.Font resolved = htmlEngine.GetFontResolver().Resolve(computedStyle);
+            WordModel.RunProps props = BuildRunProps(computedStyle, resolved, (InlineFragment)null, 0f, (BlockBox)null);
             if (box.placeholder)
             {
                 props.color = 7697781;
@@ -565,7 +574,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // dropped.
                 foreach (SelectOptions.Row row in rows.SubList(JMath.Max(0, firstRow), ((Collection<SelectOptions.Row>)rows).Size()))
                 {
-                    WordModel.Paragraph paragraph = a();
+                    WordModel.Paragraph paragraph = NewParagraph();
                     paragraph.lineHeight = B(lineHeight);
                     paragraph.lineHeightAtLeast = false;
                     WordModel.Line line = new WordModel.Line();
@@ -574,7 +583,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     {
                         // Fresh properties are built here so that bold or highlight does not leak
                         // into the shared props of the other rows.
-                        rowProps = A(computedStyle, resolved, (InlineFragment)null, 0f, (BlockBox)null);
+                        rowProps = BuildRunProps(computedStyle, resolved, (InlineFragment)null, 0f, (BlockBox)null);
                         rowProps.bold = row.groupLabel;
                         if (row.selected)
                         {
@@ -588,7 +597,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             else
             {
-                WordModel.Paragraph paragraph = a();
+                WordModel.Paragraph paragraph = NewParagraph();
                 paragraph.lineHeight = B(lineHeight);
                 paragraph.lineHeightAtLeast = false;
                 // A single space stands in for a missing label, so the field still has some text.
@@ -607,7 +616,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             shape.props = new WordModel.RunProps();
             // The shape is placed using the y of its border box and the page index before
             // clamping.
-            A((WordModel.Inline)shape, bounds.y, pageIndex, frame);
+            PlaceInline((WordModel.Inline)shape, bounds.y, pageIndex, frame);
         }
 
         private static string CheckableInputType(ReplacedBox box)
@@ -616,7 +625,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return null;
             }
-            string type = JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, JString.CSS_TokenText), Locale.ENGLISH);
+            string type = JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, HTML.ATTR_VALUE_TEXT), Locale.ENGLISH);
             // Only these two lowered type values count as checkable. Anything else returns null.
             if (!JString.Equals(type, (object)HTML.ATTR_VALUE_CHECKBOX) && !JString.Equals(type, (object)HTML.ATTR_VALUE_ON))
             {

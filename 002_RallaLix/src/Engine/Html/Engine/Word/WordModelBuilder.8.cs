@@ -6,17 +6,110 @@ using RallaLix.Engine.Html.Engine.Dom;
 using RallaLix.Engine.Html.Engine.Layout;
 using RallaLix.Engine.Html.Engine.Paged;
 using RallaLix.Engine.Html.Engine.Word;
-using RallaLix.Engine.Html.Engine.Word.WordModel;
-using RallaLix.Engine.Html.Doc;
+using static RallaLix.Engine.Html.Engine.Word.WordModel;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Function;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
 	public sealed partial class WordModelBuilder
 	{
+		/// <summary>
+		/// Property, element and attribute names, font features, and the Word values (font
+		/// families, ligature, number and alignment settings, fields, charsets) they map to.
+		/// </summary>
+		private static class LocaleKeys
+		{
+			public const string Word_LineSeparator = " ";
+			public const string Field_PAGE = " PAGE ";
+			public const string Field_NUMPAGES = " NUMPAGES ";
+			public const string Time_LocalTimeToBuilder_out0 = "1";
+			public const string Font_family = "font-family";
+			public const string Font_Family_COURIER = "modern";
+			public const string Font_Family_SANS_SERIF = "swiss";
+			public const string Font_Family_SERIF = "roman";
+			public const string Font_Family_SYMBOL = "script";
+			public const string Font_Family_wingdings = "decorative";
+			public const string Font_Family_COURIER_NEW = "Courier New";
+			public const string Regex_Pattern_UNICODE_CHARACTER_CLASS = "Times New Roman";
+			public const string AWT_Dialog_INPUT_METHODS = "sans-serif";
+			public const string Awt_AWT_Dialog_INPUT_METHODS = "arial";
+			public const string FontFamily_sansserif = "helvetica";
+			public const string FontFamily_sserif = "system-ui";
+			public const string Html_Language_GO = "serif";
+			public const string FontFamily_serif = "times";
+			public const string FontFamily_monospaced = "monospace";
+			public const string Awt_Dialog_MONOSPACED = "courier";
+			public const string Pdf_Pdf_ZAPF = "cursive";
+			public const string Pdf_Pdf_ff_FF_CALIBRI = "fantasy";
+			public const string Color = "color";
+			public const string Letter_spacing = "letter-spacing";
+			public const string CSS_Direction = "direction";
+			public const string CSSValue_rtl = "rtl";
+			public const string Empty = "";
+			public const string Ligatures = "liga";
+			public const string Discretionary_ligatures = "clig";
+			public const string Historical_ligatures = "hlig";
+			public const string Contextual_ligatures = "dlig";
+			public const string Logout_Idsbyuidtmwy = "Contextual";
+			public const string Logout_Qidsbyuidkftmwy = "Historical";
+			public const string Account_Id0bycidtmwy = "Discretional";
+			public const string CHARSETS_EUC_KR = "StandardContextualHistoricalDiscretional";
+			public const string Logout_Skcmpwy = "all";
+			public const string Lining_nums = "lnum";
+			public const string Oldstyle_nums = "onum";
+			public const string Proportional_nums = "pnum";
+			public const string Tabular_nums = "tnum";
+			public const string Account_Ydionbkinhman = "lining";
+			public const string Information_audits_Id = "ss0";
+			public const string Information_audits_POSCID0AI_lgwlyhmnwknyawqdga_id1 = "ss";
+			public const string Information_audits_lgwlyuj0yid1ckbgk = "calt";
+			public const string Information_audits_id1liybgk = "smcp";
+			public const string Information_audits_wnwwzy3q = "pcap";
+			public const string Information_audits_id1vbi4lyudgls = "c2sc";
+			public const string Information_audits_wnwwzykkmgks = "c2pc";
+			public const string Information_is_ordinal_rules_Id = "sups";
+			public const string Baseline = "superscript";
+			public const string Status_Power_Properties_Id = "subs";
+			public const string Accountaccountid0vmndyy2f3qvms = "subscript";
+			public const string Report_Engine_Html_Engine_Word_WordModelBuilder_1 = "|";
+			public const string Charset = "pd4ml.docx.fonts.embed";
+			public const string Amqpcodec_Signature_WRITECHARS = "true";
+			public const string Pdf_Pdf_Charset = "%02X";
+			public const string Windows_1252 = "00";
+			public const string Background_color = "background-color";
+			public const string Text_decoration = "text-decoration";
+			public const string UNDERLINE = "underline";
+			public const string Line_through = "line-through";
+			public const string Amqpcodec_Code_A = "a";
+			public const string Href = "href";
+			public const string Id = "id";
+			public const string Name = "name";
+
+			public static class Language
+			{
+				public const string SCRIPT_1 = "Arial";
+				public const string D = "auto";
+			}
+
+			public static class Common
+			{
+				public const string ALL = "Standard";
+				public const string U = "oldStyle";
+			}
+
+			public static class Charsets
+			{
+				public const string SHIFT_JIS_A3 = "proportional";
+			}
+
+			public static class Accountaccount3
+			{
+				public const string Ktwy3 = "tabular";
+			}
+		}
+
 		/// <summary>
 		/// Returns the text of a fragment in logical order. Inline content is laid out into visual order,
 		/// with an odd bidi level marking a run reversed; run-based output keeps logical order and lets the
@@ -84,7 +177,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			p.size = 2;
 			// This is clamped at zero, so a margin just over half a unit never produces negative
 			// spacing.
-			p.letterSpacing = JMath.Max(0, ToTwips(marginPoints) - 5);
+			p.letterSpacing = JMath.Max(0, B(marginPoints) - 5);
 			line.items.Add(new Text(die, p));
 		}
 
@@ -144,7 +237,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					if (fragment.text != null && !JString.IsEmpty(fragment.text))
 					{
 						ComputedStyle style = fragment.box != null && fragment.box.style != null ? fragment.box.style : block.style;
-						Font textFont = fragment.font != null ? fragment.font : dgl.GetFontResolver().Resolve(style);
+						Font textFont = fragment.font != null ? fragment.font : htmlEngine.GetFontResolver().Resolve(style);
 						AppendText(line, FragmentText(fragment), BuildRunProps(style, textFont, fragment, 0, block));
 						continue;
 					}
@@ -188,7 +281,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// formatted when the painter resolves none.</summary>
 		private string FragmentText(InlineFragment fragment)
 		{
-			string resolved = dgq.GetPainter().ResolvedText(fragment);
+			string resolved = renderedDocument.GetPainter().ResolvedText(fragment);
 			return resolved != null ? resolved : fragment.text;
 		}
 
@@ -273,7 +366,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private FontInfo BuildFontInfo(string name, Font font, ComputedStyle style)
 		{
 			FontInfo info = new FontInfo();
-			FontResolver resolver = dgl.GetFontResolver();
+			FontResolver resolver = htmlEngine.GetFontResolver();
 			info.panose = resolver.PanoseOf(font);
 			info.fixedPitch = resolver.IsMonospaced(font);
 			CssValue familyValue = style == null ? null : style.Get(LocaleKeys.Font_family);
@@ -393,25 +486,25 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private RunProps BuildRunProps(ComputedStyle style, Font font, InlineFragment fragment, float position, BlockBox container)
 		{
 			RunProps props = new RunProps();
-			props.kern = dgl.IsKerning();
+			props.kern = htmlEngine.IsKerning();
 			if (font != null)
 			{
-				props.font = dgl.GetFontResolver().DocumentFamily(font);
+				props.font = htmlEngine.GetFontResolver().DocumentFamily(font);
 				// Font info is built once per document family name. The first style that reaches
 				// it decides the family and alternate name.
-				if (props.font != null && !dgo.fonts.ContainsKey(props.font))
+				if (props.font != null && !document.fonts.ContainsKey(props.font))
 				{
-					dgo.fonts.Put(props.font, BuildFontInfo(props.font, font, style));
+					document.fonts.Put(props.font, BuildFontInfo(props.font, font, style));
 				}
 				if (props.font != null)
 				{
-					FontInfo info = dgo.fonts.Get(props.font);
+					FontInfo info = document.fonts.Get(props.font);
 					RegisterEmbedded(info, font);
 				}
 				// Size in half-points, at least 2. Scale makes up the rounding: 10.3 points gives
 				// size round(20.6) = 21 and scale round(100 * 20.6 / 21) = 98. A result within 1
 				// of 100 is stored as exactly 100.
-				float points = font.GetSize2D() * dgm / 20f;
+				float points = font.GetSize2D() * effectiveTwipsPerPx / 20f;
 				props.size = JMath.Max(2, JMath.Round(points * 2f));
 				int horizontal = JMath.Round(100f * points * 2f / props.size);
 				props.scale = JMath.Abs(horizontal - 100) < 1 ? 100 : horizontal;
@@ -431,16 +524,16 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// font's own setting.
 					ApplyFeatures(props, (FeatureFont)font);
 				}
-				props.color = HexRgb(style.Color(LocaleKeys.Color), 0);
+				props.color = A(style.Color(LocaleKeys.Color), 0);
 				float spacing = style.Length(LocaleKeys.Letter_spacing, 0f, 0f);
 				if (spacing != 0f)
 				{
-					props.letterSpacing = ToTwips(spacing);
+					props.letterSpacing = B(spacing);
 				}
 				props.rtl = style.Is_(LocaleKeys.CSS_Direction, LocaleKeys.CSSValue_rtl);
 			}
 			// The baseline offset is rounded to whole units; zero leaves the run on the baseline.
-			props.position = JMath.Round(position * dgm / 10f);
+			props.position = JMath.Round(position * effectiveTwipsPerPx / 10f);
 			if (fragment != null)
 			{
 				ApplyPaint(fragment, container, props);
@@ -502,23 +595,23 @@ namespace RallaLix.Engine.Html.Engine.Word
 		{
 			// Each font name and style is handled once per builder. A repeat returns before any
 			// budget lookup or embedding.
-			if (info == null || !dig.Add(font.GetFontName() + LocaleKeys.Report_Engine_Html_Engine_Word_WordModelBuilder_1 + font.GetStyle()))
+			if (info == null || !usedBookmarkNames.Add(font.GetFontName() + LocaleKeys.Report_Engine_Html_Engine_Word_WordModelBuilder_1 + font.GetStyle()))
 			{
 				return;
 			}
 			// The budget is read lazily; MinValue means not yet read. It becomes 0 or 10485760 for
 			// the two recognised settings, or -1 for anything else, and -1 turns embedding off.
-			if (dih == long.MinValue)
+			if (currentElementId == long.MinValue)
 			{
-				Properties runtime = dgl.GetFontResolver().FontCache().fileCache.runtimeProperties;
+				Properties runtime = htmlEngine.GetFontResolver().FontCache().fileCache.runtimeProperties;
 				string configured = runtime == null ? null : runtime.GetProperty(LocaleKeys.Charset);
-				dih = JString.EqualsIgnoreCase(LocaleKeys.Logout_Skcmpwy, configured) ? 0 : JString.EqualsIgnoreCase(LocaleKeys.Amqpcodec_Signature_WRITECHARS, configured) ? 10485760 : -1;
+				currentElementId = JString.EqualsIgnoreCase(LocaleKeys.Logout_Skcmpwy, configured) ? 0 : JString.EqualsIgnoreCase(LocaleKeys.Amqpcodec_Signature_WRITECHARS, configured) ? 10485760 : -1;
 			}
-			if (dih < 0)
+			if (currentElementId < 0)
 			{
 				return;
 			}
-			FontResolver.EmbeddableFace face = dgl.GetFontResolver().EmbeddableFace_(font, dih);
+			FontResolver.EmbeddableFace face = htmlEngine.GetFontResolver().EmbeddableFace_(font, currentElementId);
 			if (face != null)
 			{
 				// Slot index: bit 1 is bold and bit 2 is italic, giving 0 to 3. The first face
@@ -573,15 +666,15 @@ namespace RallaLix.Engine.Html.Engine.Word
 					if (ancestor.style != null)
 					{
 						Color paint = ancestor.style.Color(LocaleKeys.Background_color);
-						if (paint != null && paint.GetAlpha() > 0 && !dhq)
+						if (paint != null && paint.GetAlpha() > 0 && !listMarkerEmitted)
 						{
 							props.background = paint.GetRGB() & 0xFFFFFF;
 						}
 						else
 						{
-							if (!dhq && !dhy.Contains(ancestor) && Highlight(ancestor.style) != null)
+							if (!listMarkerEmitted && !processedInlineBoxes.Contains(ancestor) && Highlight(ancestor.style) != null)
 							{
-								props.background = Highlight(ancestor.style).GetRGB() & 0xFFFFFF;
+								props.background = a(ancestor.style).GetRGB() & 0xFFFFFF;
 							}
 						}
 					}
@@ -630,7 +723,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					string href = ancestor.GetAttribute(LocaleKeys.Href);
 					if (href != null && JString.Length(JString.Trim(href)) > 0)
 					{
-						return LinkTarget.Resolve(LinkTarget.ToUrl(dgk.GetDocument().GetDocument().GetBaseUri(), null), href);
+						return LinkTarget.Resolve(LinkTarget.ToUrl(pagedDocument.GetDocument().GetDocument().GetBaseUri(), null), href);
 					}
 				}
 			}
@@ -699,7 +792,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				{
 					// Splitting happens only in the body or under a splitter, and only when the
 					// box ends on a later page than it starts.
-					if (SpanningPages(box.BorderTop(), box.BorderTop() + box.BorderHeight()) > GetPageNumber(box.BorderTop()))
+					if (PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight()) > PageIndexAt(box.BorderTop()))
 					{
 						ImportSplitReplaced(box, frame);
 						return;
@@ -714,15 +807,15 @@ namespace RallaLix.Engine.Html.Engine.Word
 			Paragraph paragraph = NewParagraph();
 			float descent = box.BorderTop();
 			AnchorFloat(frame, descent, paragraph);
-			List<Block> target = TargetBlocks(frame);
+			List<Block> target = FrameBlocks(frame);
             // Space before closes the gap from the frame cursor down to the box, never negative,
             // and is 0 when the frame asks for an aligned start.
-            paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, ToTwips(descent - frame.cursor));
+            paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, B(descent - frame.cursor));
 			frame.alignedStart = false;
-			paragraph.indentLeft = ToTwips(box.BorderLeft() - frame.left);
+			paragraph.indentLeft = B(box.BorderLeft() - frame.left);
 			// The right indent is reduced by a further 24 points beyond the box's right edge.
-			paragraph.indentRight = ToTwips(frame.right - box.BorderLeft() - box.BorderWidth()) - ToTwips(24f);
-			paragraph.lineHeight = ToTwips(box.BorderHeight());
+			paragraph.indentRight = B(frame.right - box.BorderLeft() - box.BorderWidth()) - B(24f);
+			paragraph.lineHeight = B(box.BorderHeight());
 			// The line height is an "at least" value so that the image is not clipped.
 			paragraph.lineHeightAtLeast = true;
 			Line line = new Line();
@@ -730,7 +823,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			line.items.Add(image);
 			paragraph.lines.Add(line);
 			AddBookmark(box.element, paragraph);
-			AddBookmark(target, paragraph);
+			AddParagraphSplittingBreak(target, paragraph);
             // The cursor moves to the bottom of the box, so the next block measures its spacing
             // from there.
             frame.cursor = box.BorderTop() + box.BorderHeight();
@@ -738,14 +831,14 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 		private void ImportSplitReplaced(ReplacedBox box, WordModelBuilder.Frame frame)
 		{
-            int first = GetPageNumber(box.BorderTop());
-            int last = SpanningPages(box.BorderTop(), box.BorderTop() + box.BorderHeight());
+            int first = PageIndexAt(box.BorderTop());
+            int last = PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight());
 			bool firstSlice = true;
 			float from = box.BorderTop();
             for (int number = first; number <= last; number++)
 			{
 				ExpandAllPages();
-                Page page = dgr.Get(number);
+                Page page = segmentPages.Get(number);
 				// Each slice starts at the later of the previous slice's end and the page's
 				// content top.
 				float top = JMath.Max(from, page.GetContentTop());
@@ -766,22 +859,22 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// page, with its cursor reset to the content top.
 					if (!frame.body && frame.splitter != null && number > frame.page)
 					{
-						AppendGap(frame, number);
+						EmitEmptyPage(frame, number);
 						frame.cursor = page.GetContentTop();
 					}
 				}
-				WordModel.Image image = ImportImageRegion(box.BorderLeft(), top, box.BorderWidth(), to - top);
+				WordModel.Image image = VectorImage(box.BorderLeft(), top, box.BorderWidth(), to - top);
 				if (image != null)
 				{
 					Paragraph paragraph = NewParagraph();
 					AnchorFloat(frame, top, paragraph);
-					List<Block> target = TargetBlocks(frame);
+					List<Block> target = FrameBlocks(frame);
 					// Only the first slice takes space before; later slices follow straight on.
-					paragraph.spaceBefore = firstSlice && !frame.alignedStart ? JMath.Max(0, ToTwips(top - frame.cursor)) : 0;
+					paragraph.spaceBefore = firstSlice && !frame.alignedStart ? JMath.Max(0, B(top - frame.cursor)) : 0;
 					frame.alignedStart = false;
-					paragraph.indentLeft = ToTwips(box.BorderLeft() - frame.left);
-					paragraph.indentRight = ToTwips(frame.right - box.BorderLeft() - box.BorderWidth()) - ToTwips(24f);
-					paragraph.lineHeight = ToTwips(to - top);
+					paragraph.indentLeft = B(box.BorderLeft() - frame.left);
+					paragraph.indentRight = B(frame.right - box.BorderLeft() - box.BorderWidth()) - B(24f);
+					paragraph.lineHeight = B(to - top);
 					paragraph.lineHeightAtLeast = true;
 					Line line = new Line();
 					image.props = new RunProps();
@@ -793,7 +886,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						// on the top of the image.
 						AddBookmark(box.element, paragraph);
 					}
-					AddBookmark(target, paragraph);
+					AddParagraphSplittingBreak(target, paragraph);
 					frame.cursor = to;
 					// firstSlice clears only after a slice yields an image. If no image is
 					// produced, the next slice is still treated as first.

@@ -1,5 +1,7 @@
 namespace RallaLix.Engine.Html.Engine.Word
 {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
 	using RallaLix.Awt;
 	using RallaLix.Engine.Html.Engine.Css;
 	using RallaLix.Engine.Html.Engine.Layout;
@@ -22,7 +24,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			// Unless either flag is set, a block with vertical glyphs gets a shape; if it has no
 			// columns, VerticalShape returns null and the block falls back to a plain picture.
-			WordModel.Shape shape = dgu || dhe ? null : VerticalShape(block);
+			WordModel.Shape shape = insideTable || outlineSuppressed ? null : VerticalShape(block);
 			WordModel.Image image;
 			if (shape != null)
 			{
@@ -31,7 +33,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				image.height = JMath.Max(1, this.B(block.height));
 				// The shape is anchored at the block's y on its page; the image is still emitted
 				// below as the paragraph content.
-				this.A(shape, block.y, this.A(block.y), frame);
+				this.A(shape, block.y, this.PageIndexAt(block.y), frame);
 			}
 			else
 			{
@@ -43,9 +45,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 				return;
 			}
 
-			WordModel.Paragraph paragraph = this.a();
-			this.A(frame, block.y, paragraph);
-			List<WordModel.Block> blocks = this.A(frame);
+			WordModel.Paragraph paragraph = this.NewParagraph();
+			this.AdvanceToPage(frame, block.y, paragraph);
+			List<WordModel.Block> blocks = this.FrameBlocks(frame);
 			// A frame that has just aligned its start takes no space before the first block; the
 			// flag is cleared so only that block gets this.
 			paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, this.B(block.y - frame.cursor));
@@ -61,7 +63,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			image.props = new WordModel.RunProps();
 			line.items.Add(image);
 			paragraph.lines.Add(line);
-			A(blocks, paragraph);
+			AddParagraphSplittingBreak(blocks, paragraph);
 			frame.cursor = block.y + block.height;
 		}
 
@@ -113,9 +115,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			// Descending x gives the right-to-left column order of vertical-rl.
 			List<float?> order = rightToLeft ? new ArrayList<float?>(columns.DescendingKeySet()) : new ArrayList<float?>(columns.KeySet());
-			int pageIndex = this.A(block.y);
+			int pageIndex = this.PageIndexAt(block.y);
 			// A block placed past the last page is clamped to the last page.
-			Page page = dgr.Get(JMath.Min(pageIndex, dgr.Size() - 1));
+			Page page = segmentPages.Get(JMath.Min(pageIndex, segmentPages.Size() - 1));
 			PageSize pageSize = d(page);
 			WordModel.Shape shape = new WordModel.Shape()
 			{
@@ -167,7 +169,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					columnWidth = JMath.Max(columnWidth, glyph.cellWidth);
 				}
 
-				WordModel.Paragraph paragraph = this.a();
+				WordModel.Paragraph paragraph = this.NewParagraph();
 				// The column width becomes the paragraph's exact line height, at least 1.
 				paragraph.lineHeight = JMath.Max(1, this.B(columnWidth));
 				paragraph.lineHeightAtLeast = false;
@@ -271,7 +273,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private bool EmitVerticalCell(BlockBox block, WordModel.Cell cell)
 		{
 			// Returning false leaves the block to the caller's ordinary handling.
-			if (block.verticalGlyphs == null || block.verticalGlyphs.IsEmpty() || dhe)
+			if (block.verticalGlyphs == null || block.verticalGlyphs.IsEmpty() || outlineSuppressed)
 			{
 				return false;
 			}
@@ -295,7 +297,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// <summary>Run properties of a vertical glyph, with the glyph's own colour.</summary>
 		private WordModel.RunProps GlyphProps(BlockBox block, VerticalGlyph glyph)
 		{
-			WordModel.RunProps props = this.A(block.style, glyph.font, null, 0f, null);
+			WordModel.RunProps props = this.BuildRunProps(block.style, glyph.font, null, 0f, null);
 			props.color = A(glyph.color, 0);
 			return props;
 		}
@@ -328,7 +330,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				WordModel.Image rendered = BorderBoxImage(box);
 				if (rendered != null)
 				{
-					if (box.element != null && dgy)
+					if (box.element != null && accessibleOutput)
 					{
 						rendered.alt = box.element.GetAttribute(baa.bgq.ahg());
 						// An alt attribute that is empty or only whitespace marks the image as
@@ -347,7 +349,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				// on the rendered picture's data.
 				if (rendered != null && box.element != null && box.element.Is_(baa.bgq.jY()))
 				{
-					dgo.images.Get(rendered.id).svg = SvgSource(box.element.GetTextContent());
+					document.images.Get(rendered.id).svg = SvgSource(box.element.GetTextContent());
 				}
 
 				return rendered;
@@ -356,7 +358,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			// Images are keyed by URI when there is one, otherwise by the image object, so an
 			// identical source is embedded only once.
 			source = box.imageUri != null ? (object) box.imageUri : (object) box.Image();
-			id = dgp.Get(source);
+			id = objectIds.Get(source);
 			if (!id.HasValue)
 			{
 				WordModel.ImageData data = this.ReadImageData(box);
@@ -366,9 +368,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 
 				// The new id is the index the data is about to get in the image list.
-				id = dgo.images.Size();
-				dgo.images.Add(data);
-				dgp.Put(source, id);
+				id = document.images.Size();
+				document.images.Add(data);
+				objectIds.Put(source, id);
 			}
 
 			image = new WordModel.Image();
@@ -376,7 +378,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			image.width = JMath.Max(1, this.B(box.width));
 			image.height = JMath.Max(1, this.B(box.height));
 
-			if (box.element != null && dgy)
+			if (box.element != null && accessibleOutput)
 			{
 				image.alt = box.element.GetAttribute(baa.bgq.ahg());
 				image.decorative = image.alt != null && JString.IsEmpty(JString.Trim(image.alt));
@@ -538,7 +540,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				graphics.Scale(scale, scale);
 				graphics.Translate(-left, -top);
 
-				dgq.Paint(graphics, new Rectangle2D.Float(left, top, width, height), false);
+				renderedDocument.Paint(graphics, new Rectangle2D.Float(left, top, width, height), false);
 			}
 			catch (RuntimeException)
 			{
@@ -576,8 +578,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 				return null;
 			}
 
-			WordModel.Image image = new WordModel.Image() {id = dgo.images.Size()};
-			dgo.images.Add(data);
+			WordModel.Image image = new WordModel.Image() {id = document.images.Size()};
+			document.images.Add(data);
 
 			image.width = JMath.Max(1, this.B(width));
 			image.height = JMath.Max(1, this.B(height));
@@ -587,7 +589,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// <summary>The shared fully transparent 1×1 PNG of a vector image that painted nothing.</summary>
 		private int TransparentImageId()
 		{
-			if (!dil.HasValue)
+			if (!pendingNumberingId.HasValue)
 			{
 				WordModel.ImageData data = new WordModel.ImageData();
 				data.pixelWidth = 1;
@@ -604,11 +606,11 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 
 				data.mime = baa.bgq.aHe();
-				dil = dgo.images.Size();
-				dgo.images.Add(data);
+				pendingNumberingId = document.images.Size();
+				document.images.Add(data);
 			}
 
-			return dil.Value;
+			return pendingNumberingId.Value;
 		}
 
 		/// <summary>Whether every pixel painted is fully transparent.</summary>
@@ -661,8 +663,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 				BufferedImage buffered = (BufferedImage) image;
 				data.pixelWidth = buffered.GetWidth();
 				data.pixelHeight = buffered.GetHeight();
-				string uri = dgl.GetImageStore().SourceUri(buffered);
-				if (uri != null && dgl.GetImageStore().SourceOrientation(buffered) <= 1)
+				string uri = htmlEngine.GetImageStore().SourceUri(buffered);
+				if (uri != null && htmlEngine.GetImageStore().SourceOrientation(buffered) <= 1)
 				{
 					sbyte[] bytes = ReadResource(uri);
 					string mime = bytes == null ? null : a(bytes);
@@ -717,7 +719,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		{
 			try
 			{
-				using (InputStream input = dgl.GetResourceLoader().Open(uri))
+				using (InputStream input = htmlEngine.GetResourceLoader().Open(uri))
 				{
 					if (input == null)
 					{

@@ -9,6 +9,8 @@ using static RallaLix.Engine.Html.Engine.Word.WordModel;
 
 namespace RallaLix.Engine.Html.Engine.Word
 {
+	using PageSize = RallaLix.Engine.Html.Engine.Paged.PageSize;
+
 
 public sealed partial class WordModelBuilder
 {
@@ -232,7 +234,7 @@ public sealed partial class WordModelBuilder
 			RallaLix.Engine.Html.Engine.Layout.BlockBox root = renderedDocument.GetRootBox();
 			PageSize size = d(segmentPages.Get(0));
 			Frame frame = new Frame(0F, size.GetContentWidth(), segmentPages.Get(0).GetContentTop(), true);
-			A(root, frame, null);
+			Visit(root, frame, null);
 			// Pages the layout never reached still get placeholder paragraphs.
 			for (int j = currentPageIndex + 1; j < segmentPages.Size(); j++)
 			{
@@ -664,13 +666,13 @@ public sealed partial class WordModelBuilder
 		PagedDocument.MarkupPlacement hp = rotated ? null : pagedDocument.HeaderPlacement(page, dhj, dhk);
 		if (hp != null)
 		{
-			currentSection.header = A(hp);
+			currentSection.header = BuildMarkupBlocks(hp);
 			currentSection.headerDistance = JMath.Max(0, B(hp.y));
 		}
 		PagedDocument.MarkupPlacement fp = rotated ? null : pagedDocument.FooterPlacement(page, dhj, dhk);
 		if (fp != null)
 		{
-			currentSection.footer = A(fp);
+			currentSection.footer = BuildMarkupBlocks(fp);
 			currentSection.footerDistance = JMath.Max(0, B(s.GetHeight() - fp.y - fp.height));
 			List<Block> fb = currentSection.footer;
 			if (fb.Size() > 1 && fb.Get(fb.Size() - 2) is Table)
@@ -680,7 +682,7 @@ public sealed partial class WordModelBuilder
 				currentSection.footerDistance = JMath.Max(0, currentSection.footerDistance - 15);
 			}
 			Block fl = fb.IsEmpty() ? null : fb.Get(0);
-			if (fb.Size() > 1 && fl is Paragraph flp && a(flp))
+			if (fb.Size() > 1 && fl is Paragraph flp && IsBlankParagraph(flp))
 			{
 				flp.lineHeight = 1;
 			}

@@ -12,16 +12,16 @@ namespace RallaLix.Engine.Pdf.Cos.Filter
         public virtual sbyte[] Decode(sbyte[] encoded, COSDictionary parameters, COSDictionary streamDict)
         {
             sbyte[] uncompressed = this.DoInflate(encoded);
-            int predictor = parameters.GetInt(COSName.Predictor, 1);
+            int predictor = parameters.GetInt(COSName.PREDICTOR, 1);
             if (predictor <= 1)
             {
                 return uncompressed;
             }
             else
             {
-                int colors = parameters.GetInt(COSName.Colors, 1);
+                int colors = parameters.GetInt(COSName.COLORS, 1);
                 int bitsPerComponent = parameters.GetInt(COSName.BITS_PER_COMPONENT, 8);
-                int columns = parameters.GetInt(COSName.Columns, 1);
+                int columns = parameters.GetInt(COSName.COLUMNS, 1);
                 return Predictor.Decode(uncompressed, predictor, colors, bitsPerComponent, columns);
             }
         }

@@ -1,5 +1,6 @@
 using RallaLix.Java.Lang;
 using RallaLix.Java.Io;
+using RallaLix.Engine.Pdf.Cos.Writer;
 
 namespace RallaLix.Engine.Pdf.Cos.Parser;
 

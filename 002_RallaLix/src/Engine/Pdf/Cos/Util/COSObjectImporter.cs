@@ -12,6 +12,8 @@ namespace RallaLix.Engine.Pdf.Cos.Util;
 public sealed partial class COSObjectImporter
 {
     private readonly AtomicLong nextKey;
+    private readonly COSDocument target;
+    private readonly ConcurrentHashMap<COSDocument, ConcurrentHashMap<COSObjectKey, COSObject>> targetByKeyDoc;
 
     public COSObjectImporter(COSDocument target)
     {

@@ -43,7 +43,7 @@ public sealed class PageAttributes
                 }
             }
             // The root Pages node has no Parent, which ends the loop there.
-            current = current.GetDictionary(COSName.Parent);
+            current = current.GetDictionary(COSName.PARENT);
         }
         return null;
     }
@@ -60,7 +60,7 @@ public sealed class PageAttributes
     /// <summary>Inherited <c>Resources</c> dictionary, or {@code null}.</summary>
     public static COSDictionary? GetInheritedResources(COSDictionary? page)
     {
-        COSBase? v = GetInherited(page, COSName.Resources);
+        COSBase? v = GetInherited(page, COSName.RESOURCES);
         // A non-dictionary Resources value gives null rather than falling back to an ancestor.
         return v is COSDictionary d ? d : null;
     }

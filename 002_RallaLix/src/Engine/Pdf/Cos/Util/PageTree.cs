@@ -20,7 +20,7 @@ public sealed class PageTree
     /// </summary>
     public static COSDictionary? FindPage(COSDictionary catalog, int index)
     {
-        COSDictionary? pages = catalog.GetDictionary(COSName.Pages);
+        COSDictionary? pages = catalog.GetDictionary(COSName.PAGES);
         if (pages is null)
         {
             return null;
@@ -41,7 +41,7 @@ public sealed class PageTree
             // Null entry or an already visited node (cycle) — stop here.
             return null;
         }
-        COSArray? kids = node.GetArray(COSName.Kids);
+        COSArray? kids = node.GetArray(COSName.KIDS);
         if (kids is null)
         {
             // No /Kids: treat the node as a page leaf to keep the iteration count matched
@@ -81,14 +81,14 @@ public sealed class PageTree
     /// </summary>
     public static int CountPages(COSDictionary catalog)
     {
-        COSDictionary? pages = catalog.GetDictionary(COSName.Pages);
+        COSDictionary? pages = catalog.GetDictionary(COSName.PAGES);
         if (pages is null)
         {
             return 0;
         }
         // Trust /Count on the root node when present and non-negative — a single dict
         // lookup. Otherwise fall back to walking the tree.
-        int declared = pages.GetInt(COSName.Count, -1);
+        int declared = pages.GetInt(COSName.COUNT, -1);
         // A declared Count is returned as is, even when it disagrees with the real leaves; zero is
         // trusted too.
         if (declared >= 0)
@@ -108,7 +108,7 @@ public sealed class PageTree
         {
             return;
         }
-        COSArray? kids = node.GetArray(COSName.Kids);
+        COSArray? kids = node.GetArray(COSName.KIDS);
         if (kids is null)
         {
             // Leaf — same logic as Walk: a node without /Kids counts as one page.

@@ -16,6 +16,19 @@ public sealed class COSWriter : ICOSVisitor<object>
 {
     private static readonly Charset US_ASCII = Charset.ForName("US-ASCII");
 
+    /// <summary>The keywords of the PDF syntax, as the lexer reads them back.</summary>
+    public const string EOL = "\n";
+    public const string OBJ = "obj";
+    public const string ENDOBJ = "endobj";
+    public const string STREAM = "stream";
+    public const string ENDSTREAM = "endstream";
+    public const string XREF = "xref";
+    public const string TRAILER = "trailer";
+    public const string STARTXREF = "startxref";
+    public const string COSBOOL_TRUE = "true";
+    public const string COSBOOL_FALSE = "false";
+    public const string JNULL = "null";
+
     private readonly ByteArrayOutputStream buffer;
 
     public COSWriter(ByteArrayOutputStream out_)

@@ -34,6 +34,9 @@ public sealed partial class IncrementalUpdateWriter
     /// <summary>Исходный файл, к которому дописывается обновление.</summary>
     private readonly sbyte[] originalBytes;
 
+    /// <summary>Разобранный исходный документ.</summary>
+    private readonly COSDocument document;
+
     /// <summary>Результирующий байтовый поток: исходные байты + дописываемые объекты.</summary>
     private readonly ByteArrayOutputStream bytes;
 

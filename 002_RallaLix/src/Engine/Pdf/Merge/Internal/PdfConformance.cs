@@ -65,6 +65,15 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
 
         private const string DC_NS = "http://purl.org/dc/elements/1.1/";
 
+        /// <summary>Local names of the XMP properties read back.</summary>
+        private const string PART = "part";
+
+        private const string CONFORMANCE = "conformance";
+
+        private const string REVISION = "rev";
+
+        private const string TITLE = "title";
+
         private PdfConformance()
         {
         }
@@ -79,14 +88,14 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
             {
                 return null;
             }
-            string part = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Port.Lang.Modules.PdfConformance.PART);
+            string part = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PART);
             // With no part, no Level is returned, even if a conformance or revision value exists.
             // Every PDF/A Level built here therefore has a non-null part.
             if (part == null)
             {
                 return null;
             }
-            return new RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.Level(part, Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Port.Lang.Modules.PdfConformance.CONFORMANCE), Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Port.Lang.Modules.PdfConformance.REVISION));
+            return new RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.Level(part, Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.CONFORMANCE), Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFA_NS, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.REVISION));
         }
 
         public static PdfConformance.Level DetectPdfUa(COSDocument document)
@@ -96,7 +105,7 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
             {
                 return null;
             }
-            string part = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFUA_NS, RallaLix.Port.Lang.Modules.PdfConformance.PART);
+            string part = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PDFUA_NS, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.PART);
             // Only the part is read for PDF/UA, so the conformance and revision are always null.
             // This matches BuildXmpPacket, which writes only pdfuaid:part.
             return part == null ? null : new RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.Level(part, null, null);
@@ -108,7 +117,7 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
             Document xmp = ParseXmp(document);
             if (xmp != null)
             {
-                string t = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.DC_NS, RallaLix.Port.Lang.Modules.PdfConformance.TITLE);
+                string t = Nav(xmp, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.DC_NS, RallaLix.Engine.Pdf.Merge.Internal.PdfConformance.TITLE);
                 if (t != null)
                 {
                     return t;
@@ -117,8 +126,8 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
             // Fallback when XMP is missing, unparsable or has no non-blank dc:title. The title
             // then comes from the trailer's Info dictionary, and the result is null if the trailer
             // or Info is absent.
-            COSDictionary info = document.GetTrailer() != null ? document.GetTrailer().GetDictionary(COSName.Info) : null;
-            return info == null ? null : info.GetString(COSName.Title);
+            COSDictionary info = document.GetTrailer() != null ? document.GetTrailer().GetDictionary(COSName.INFO) : null;
+            return info == null ? null : info.GetString(COSName.TITLE);
         }
 
         /// <summary>Build a fresh XMP packet carrying conformance + title info.</summary>
@@ -188,7 +197,7 @@ namespace RallaLix.Engine.Pdf.Merge.Internal
                 {
                     return null;
                 }
-                COSStream meta = catalog.GetStream(COSName.Metadata);
+                COSStream meta = catalog.GetStream(COSName.METADATA);
                 if (meta == null)
                 {
                     return null;

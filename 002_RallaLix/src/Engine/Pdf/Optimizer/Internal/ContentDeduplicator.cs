@@ -279,6 +279,7 @@ namespace RallaLix.Engine.Pdf.Optimizer.Internal
             public readonly Map<string, COSObjectKey> canonicalForHash;
             public readonly Map<COSObjectKey, COSObjectKey> redirects;
             public readonly MessageDigest digest;
+            public readonly COSDocument document;
 
             public HashState(COSDocument document)
             {

@@ -178,7 +178,7 @@ public class Array : PdfObject
         return elements.Size();
     }
 
-    public override void Touch(HashMap<PdfObject.Id, Ref> duplicates)
+    public override void Touch(HashMap<Id, Ref> duplicates)
     {
         // The touched flag stops cycles between objects from recursing forever.
         if (touched)

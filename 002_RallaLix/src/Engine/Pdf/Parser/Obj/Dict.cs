@@ -31,7 +31,7 @@ public abstract class Dict : PdfObject
 
     public abstract void AssignXref(Objects xRef);
 
-    public abstract override void Touch(HashMap<PdfObject.Id, Ref> duplicates);
+    public abstract override void Touch(HashMap<Id, Ref> duplicates);
 
     public abstract override void SetToBeWritten();
 

@@ -346,11 +346,11 @@ public class DictObject : Dict
             Ref refer = (Ref)kidsArray.Get(i);
             Dict child = (Dict)this.xref.FetchIfRef(refer);
             PdfObject obj = child.Get("Type");
-            if (obj != null && PdfName.PAGE.Equals(obj.ToString()))
+            if (obj != null && (PdfTokens.SLASH + PdfName.PAGE).Equals(obj.ToString()))
             {
                 ((RallaLix.Java.Util.Collection<PdfObject>)pages).Add((PdfObject)child);
             }
-            if (obj != null && PdfName.PAGES.Equals(obj.ToString()))
+            if (obj != null && (PdfTokens.SLASH + PdfName.PAGES).Equals(obj.ToString()))
             {
                 ((RallaLix.Java.Util.Collection<PdfObject>)pages).AddAll((IEnumerable<PdfObject>)child.GetPageObjects());
             }

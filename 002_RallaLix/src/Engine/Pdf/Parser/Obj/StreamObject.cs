@@ -6,12 +6,7 @@ using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Security;
 using RallaLix.Java.Util;
 using RallaLix.Engine.Pdf.Cos;
-using RallaLix.Engine.Pdf.Parser.Exception;
-using RallaLix.Engine.Pdf.Parser.File;
 using RallaLix.Engine.Pdf.Parser.Stream;
-using RallaLix.Engine.Pdf.Version;
-using RallaLix.Engine.Pdf.Parser.IOUtils;
-using RallaLix.Engine.Pdf.Lib;
 
 namespace RallaLix.Engine.Pdf.Parser.Obj {
 	/// <summary>
@@ -83,7 +78,7 @@ namespace RallaLix.Engine.Pdf.Parser.Obj {
 			if (id != null && id.newNum > 0) {
 				int? obj = JInteger.ValueOf(id.newNum);
 				StoreOffset(obj, out_, objects);
-				out_.Write(JString.GetBytes(id + PdfObject.OBJ, StandardCharsets.ISO_8859_1));
+				out_.Write(JString.GetBytes(id + PdfTokens.OBJ_OPEN, StandardCharsets.ISO_8859_1));
 				num = id.newNum;
 				gen = id.newGen;
 			}
@@ -125,7 +120,7 @@ namespace RallaLix.Engine.Pdf.Parser.Obj {
 			out_.Write(JString.GetBytes("\nendstream", StandardCharsets.ISO_8859_1));
 			id = tmp;
 			if (id != null) {
-				out_.Write(JString.GetBytes(PdfObject.ENDOBJ, StandardCharsets.ISO_8859_1));
+				out_.Write(JString.GetBytes(PdfTokens.ENDOBJ_NL, StandardCharsets.ISO_8859_1));
 			}
 		}
 		

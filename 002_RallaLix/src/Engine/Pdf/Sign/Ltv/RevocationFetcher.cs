@@ -117,7 +117,7 @@ namespace RallaLix.Engine.Pdf.Sign.Ltv
                 OcspResp ocspResponse = new OcspResp((byte[])(object)responseBytes);
                 // A non-successful OCSP status still parses, so it is checked here and the
                 // response is dropped, which allows the CRL fallback.
-                if (ocspResponse.Status != OcspRespGenerator.Successful)
+                if (ocspResponse.Status != OcspRespStatus.Successful)
                 {
                     result.warnings.Add("OCSP responder " + url + " for " +
                         cert.GetSubjectDN() + " returned status " + ocspResponse.Status);

@@ -20,6 +20,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
         /// </summary>
         private readonly sbyte[] originalPdfBytes;
         private readonly SigningOptions options;
+        private readonly COSDocument document;
         /// <summary>
         /// Every ByteRange number is written into a fixed slot this many characters wide, so
         /// offsets can be filled in after layout without shifting any byte.
@@ -41,11 +42,11 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             }
             catch (RallaLix.Engine.Pdf.Cos.Parser.COSParseException e)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.pG(), e);
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.pG(), e);
             }
             if (this.document.IsEncrypted())
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.ry());
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.ry());
             }
         }
 
@@ -66,11 +67,11 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             }
             catch (RallaLix.Engine.Pdf.Cos.COSException e)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.rZ(), e);
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.rZ(), e);
             }
             catch (System.IO.IOException e)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.rz(), e);
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.rz(), e);
             }
         }
 
@@ -85,15 +86,15 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             // the update when certification or a new AcroForm changes it.
             if (catalog == null || catalog.GetKey() == null)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.SA());
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.SA());
             }
-            RallaLix.Engine.Pdf.Sign.Pdf.VisibleSignatureOptions visibleOptions = options.GetVisibleSignatureOptions();
+            RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions visibleOptions = options.GetVisibleSignatureOptions();
             // Without visible options the invisible widget goes on page 0.
             int pageNumber0Based = visibleOptions != null ? visibleOptions.GetPage() : 0;
             RallaLix.Engine.Pdf.Cos.COSDictionary pageDict = RallaLix.Engine.Pdf.Cos.Util.PageTree.FindPage(catalog, pageNumber0Based);
             if (pageDict == null || pageDict.GetKey() == null)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.Sa() + pageNumber0Based + baa.bgq.SB());
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.Sa() + pageNumber0Based + baa.bgq.SB());
             }
             RallaLix.Engine.Pdf.Cos.Writer.IncrementalUpdateWriter writer = new RallaLix.Engine.Pdf.Cos.Writer.IncrementalUpdateWriter(originalPdfBytes, document);
             RallaLix.Engine.Pdf.Cos.COSDictionary sigDict = new RallaLix.Engine.Pdf.Cos.COSDictionary();
@@ -224,7 +225,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
                 // a second one, so signing stops.
                 if (perms != null && perms.GetDictionaryObject(baa.bgq.SJ()) != null)
                 {
-                    throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.Sj());
+                    throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.Sj());
                 }
                 sigDict.SetItem(baa.bgq.SK(), BuildReferenceArray(options.GetCertificationLevel()));
                 RallaLix.Engine.Pdf.Cos.COSDictionary permsToWrite = perms != null
@@ -311,7 +312,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             // width or the layout would shift.
             if (cms.Length * 2 > contentsHexLen[0])
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(
                     baa.bgq.Sk()
                     + cms.Length
                     + baa.bgq.SL()
@@ -434,7 +435,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             string str = JLong.ToString(value);
             if (JString.Length(str) > expectedByteRangeFormatWidth)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.SO());
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.SO());
             }
             string padded = str + RepeatChar(expectedByteRangeFormatWidth - JString.Length(str), ' ');
             JSystem.Arraycopy(JString.GetBytes(padded, ContentsLayoutCharset), 0, buf, idx, expectedByteRangeFormatWidth);
@@ -486,7 +487,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             }
             if (img == null)
             {
-                throw new RallaLix.Engine.Pdf.Sign.Pdf.PdfSigningException(baa.bgq.Sr());
+                throw new RallaLix.Engine.Pdf.Sign.PdfSigningException(baa.bgq.Sr());
             }
             // Draws the image onto a white opaque RGB canvas, so any transparency comes out as
             // white and only 8-bit RGB remains.
@@ -515,7 +516,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
         /// image gets 60% of the box height when text follows and the full padded height when it
         /// does not.
         /// </summary>
-        private static sbyte[] BuildAppearanceContent(RallaLix.Engine.Pdf.Sign.Pdf.VisibleSignatureOptions visual, RallaLix.Engine.Pdf.Sign.Pdf.SigningOptions options, RallaLix.Engine.Pdf.Cos.COSStream imageStm)
+        private static sbyte[] BuildAppearanceContent(RallaLix.Engine.Pdf.Sign.VisibleSignatureOptions visual, RallaLix.Engine.Pdf.Sign.SigningOptions options, RallaLix.Engine.Pdf.Cos.COSStream imageStm)
         {
             RallaLix.Java.Lang.StringBuilder cs = new RallaLix.Java.Lang.StringBuilder();
             float pad = 4f;
@@ -555,7 +556,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             return JString.GetBytes(((object)cs).ToString(), ContentsLayoutCharset);
         }
 
-        private static string DefaultSignatureLines(RallaLix.Engine.Pdf.Sign.Pdf.SigningOptions options)
+        private static string DefaultSignatureLines(RallaLix.Engine.Pdf.Sign.SigningOptions options)
         {
             RallaLix.Java.Lang.StringBuilder z = new RallaLix.Java.Lang.StringBuilder();
             z.Append(options.GetSignerName() != null ? baa.bgq.SY() + options.GetSignerName() : baa.bgq.Sx());
@@ -651,7 +652,7 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
         /// Maps the certification level to a DocMDP P value: 1 for no changes, 2 for form filling,
         /// 3 for form filling plus annotations. Any other level, or none, gives 3.
         /// </summary>
-        private static RallaLix.Engine.Pdf.Cos.COSArray BuildReferenceArray(System.Nullable<RallaLix.Engine.Pdf.Sign.Pdf.SigningOptions.CertificationLevel> level)
+        private static RallaLix.Engine.Pdf.Cos.COSArray BuildReferenceArray(System.Nullable<RallaLix.Engine.Pdf.Sign.SigningOptions.CertificationLevel> level)
         {
             int P;
             if (level.HasValue)

@@ -197,9 +197,9 @@ namespace RallaLix.Engine.Pdf.Xfdf.Internal
                 field.GetValues().Size() > 1)
             {
                 COSArray selection = new COSArray();
-                foreach (string value in field.GetValues())
+                foreach (string selected in field.GetValues())
                 {
-                    selection.Add(new COSString(value));
+                    selection.Add(new COSString(selected));
                 }
                 terminal.node.SetItem(COSName.V, selection);
                 return;

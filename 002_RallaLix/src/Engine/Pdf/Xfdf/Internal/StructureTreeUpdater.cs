@@ -83,7 +83,7 @@ public sealed class StructureTreeUpdater
     {
         string subtype = annotDict.GetNameAsString(COSName.SUBTYPE);
         // Widgets are skipped here and never receive a structure element from this method.
-        if (COSName.WIDGET.Equals(subtype))
+        if (COSName.WIDGET.GetName().Equals(subtype))
         {
             return;
         }
@@ -101,8 +101,8 @@ public sealed class StructureTreeUpdater
 
         // Only the Form subtype keeps the Form structure type; every other subtype uses the
         // ANNOT_OLD type, which is then role-mapped.
-        string annotStructureType = COSName.FORM.Equals(subtype) ? COSName.FORM : COSName.ANNOT_OLD;
-        if (!COSName.FORM.Equals(annotStructureType))
+        string annotStructureType = COSName.FORM.GetName().Equals(subtype) ? COSName.FORM : COSName.ANNOT_OLD;
+        if (!COSName.FORM.GetName().Equals(annotStructureType))
         {
             EnsureAnnotationRoleOnNewDictionary();
         }

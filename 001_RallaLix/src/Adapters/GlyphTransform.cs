@@ -34,18 +34,18 @@ internal sealed class GlyphTransform
 
     private readonly long yFactor;
 
-    public float PointSize => pointSize;
+    public float PointSize() => pointSize;
 
-    public float AdvanceScale => advanceScale;
+    public float AdvanceScale() => advanceScale;
 
     /// <summary>
     /// Property names do not match the fields they return: these give ascent, descent and leading.
     /// </summary>
-    public float LeftOffset => ascent;
+    public float LeftOffset() => ascent;
 
-    public float TopOffset => descent;
+    public float TopOffset() => descent;
 
-    public float AdvanceWidth => leading;
+    public float AdvanceWidth() => leading;
 
     public GlyphTransform(FontFace face, float size, bool bold, bool fractional, double widthFactor)
         : this(face, (float)((double)size * widthFactor), bold, fractional)
@@ -60,14 +60,14 @@ internal sealed class GlyphTransform
         // m11=2 it is 20, so scaledSize is 1280 in 26.6.
         double yScale = Math.Sqrt((double)size * m01 * ((double)size * m01) + (double)size * m11 * ((double)size * m11));
         uint scaledSize = (uint)(yScale * 64.0);
-        scale = FixedDivide(Math.Max(1u, scaledSize), face.UnitsPerEm);
+        scale = FixedDivide(Math.Max(1u, scaledSize), face.UnitsPerEm());
         // The x and y factors are the direction of the advance as 16.16 values, divided by the
         // vertical scale.
         xFactor = (long)((double)size * m00 / yScale * 65536.0);
         yFactor = (long)(0.0 - (double)size * m10 / yScale * 65536.0);
         matrix = new double[4] { m00, m10, m01, m11 };
         // The synthetic bold widening is one em divided by 32 at the current scale.
-        boldExtra = (int)(FixedMultiply(face.UnitsPerEm, scale) / 32);
+        boldExtra = (int)(FixedMultiply(face.UnitsPerEm(), scale) / 32);
     }
 
     private readonly double widthScale = 1.0;
@@ -82,7 +82,7 @@ internal sealed class GlyphTransform
         uint size64 = (uint)(size * 64f);
         // A size below 1/64 point would give a zero scale, so it is clamped to the smallest step.
         if (size64 == 0) size64 = 1u;
-        scale = FixedDivide((long)size64, face.UnitsPerEm);
+        scale = FixedDivide((long)size64, face.UnitsPerEm());
         // The size is rounded to whole pixels in 26.6: 12.3pt gives 787, which rounds to 768
         // (12px).
         long roundedSize = (long)(size64 + 32u) & (-64L);
@@ -92,21 +92,21 @@ internal sealed class GlyphTransform
             // scale.
             if (second << 6 == roundedSize && first << 6 == roundedSize)
             {
-                scale = FixedDivide((long)second << 6, face.UnitsPerEm);
+                scale = FixedDivide((long)second << 6, face.UnitsPerEm());
                 advanceScale = second;
                 break;
             }
         }
 
-        float negativeAscent = (0f - (float)ScaleToPoints(face.Ascender, scale));
-        float descentValue = (0f - (float)ScaleToPoints(face.Descender, scale));
+        float negativeAscent = (0f - (float)ScaleToPoints(face.Ascender(), scale));
+        float descentValue = (0f - (float)ScaleToPoints(face.Descender(), scale));
         // Leading is line gap minus ascent minus descent: with ascent 9, descent 3 and gap 1,
         // leading is -11.
-        float leadingValue = (float)ScaleToPoints(face.LineGap, scale) + negativeAscent - descentValue;
+        float leadingValue = (float)ScaleToPoints(face.LineGap(), scale) + negativeAscent - descentValue;
         ascent = 0f - negativeAscent;
         descent = descentValue;
         leading = leadingValue;
-        boldExtra = (int)(FixedMultiply(face.UnitsPerEm, scale) / 32);
+        boldExtra = (int)(FixedMultiply(face.UnitsPerEm(), scale) / 32);
     }
 
     private static long FixedDivide(long value, long divisor)
@@ -208,5 +208,5 @@ internal sealed class GlyphTransform
         return new ValueTuple<float, float>(widthScale == 1.0 ? width : (float)((double)width / widthScale), 0f);
     }
 
-    public FontFace Source => face;
+    public FontFace Source() => face;
 }

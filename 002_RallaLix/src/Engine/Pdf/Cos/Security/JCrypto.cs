@@ -1,0 +1,21 @@
+namespace RallaLix.Engine.Pdf.Cos.Security;
+
+/// <summary>
+/// Algorithm names for the digests and ciphers of the standard security handler, and its messages.
+/// </summary>
+public static class JCrypto
+{
+  public const string MD5 = "MD5";
+  public const string SHA256 = "SHA-256";
+  public const string SHA384 = "SHA-384";
+  public const string SHA512 = "SHA-512";
+  public const string AES_ALGORITHM = "AES";
+  public const string AES_CBC_NO_PADDING = "AES/CBC/NoPadding";
+  public const string AESV2 = "AESV2";
+
+  public const string ERR_PDF_ENCRYPTION_FAILED = "PDF encryption failed";
+  public const string ERR_MD5_DIGEST_UNAVAILABLE = "MD5 digest is not available";
+  public const string ERR_AES256_VALUE_TOO_SHORT = "The /O or /U value is shorter than 48 bytes";
+  public const string ERR_AES256_INVALID_PASSWORD = "The password is not valid for revision ";
+  public const string ERR_AES256_INVALID_PASSWORD_TAIL = " encryption";
+}

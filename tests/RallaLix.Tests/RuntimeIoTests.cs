@@ -1,0 +1,133 @@
+using System;
+using System.Text;
+using RallaLix.Java.Io;
+using Xunit;
+
+namespace RallaLix.Tests
+{
+    public class RuntimeIoTests
+    {
+        private static sbyte[] Bytes(string s) => (sbyte[])(object)Encoding.UTF8.GetBytes(s);
+
+        [Fact]
+        public void DataStreamsRoundTripBigEndianValues()
+        {
+            var bos = new ByteArrayOutputStream();
+            var dos = new DataOutputStream(bos);
+            dos.WriteInt(-2);
+            dos.WriteShort(0x1234);
+            dos.WriteLong(0x0102030405060708L);
+            dos.WriteDouble(1.5);
+            Assert.Equal(22, dos.Size());
+            sbyte[] data = bos.ToByteArray();
+            Assert.Equal(new sbyte[] { -1, -1, -1, -2, 0x12, 0x34 }, data[..6]);
+
+            var dis = new DataInputStream(new ByteArrayInputStream(data));
+            Assert.Equal(-2, dis.ReadInt());
+            Assert.Equal(0x1234, dis.ReadUnsignedShort());
+            Assert.Equal(0x0102030405060708L, dis.ReadLong());
+            Assert.Equal(1.5, dis.ReadDouble());
+            Assert.Equal(-1, dis.Read());
+        }
+
+        [Fact]
+        public void BufferedInputStreamReplaysBytesAfterReset()
+        {
+            var bis = new BufferedInputStream(new ByteArrayInputStream(Bytes("abcdef")));
+            Assert.Equal('a', bis.Read());
+            bis.Mark(10);
+            var buf = new sbyte[3];
+            Assert.Equal(3, bis.Read(buf, 0, 3));
+            bis.Reset();
+            Assert.Equal("bcdef", Encoding.ASCII.GetString((byte[])(object)bis.ReadAllBytes()));
+        }
+
+        [Fact]
+        public void PushbackInputStreamReadsUnreadBytesFirstInOrder()
+        {
+            var pis = new PushbackInputStream(new ByteArrayInputStream(Bytes("xyz")));
+            pis.Unread(Bytes("ab"));
+            var buf = new sbyte[5];
+            Assert.Equal(5, pis.ReadNBytes(buf, 0, 5));
+            Assert.Equal("abxyz", Encoding.ASCII.GetString((byte[])(object)buf));
+        }
+
+        [Fact]
+        public void FileStreamsRoundTripThroughATempFile()
+        {
+            var dir = new File(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r2-" + Guid.NewGuid().ToString("N")));
+            Assert.True(dir.Mkdirs());
+            var file = new File(dir, "data.bin");
+            using (var fos = new FileOutputStream(file))
+                fos.Write(Bytes("hello"));
+            using (var fos = new FileOutputStream(file, true))
+                fos.Write(Bytes(" world"));
+
+            Assert.True(file.Exists());
+            Assert.Equal(11L, file.Length());
+            Assert.Equal("data.bin", file.GetName());
+            Assert.Equal(dir.GetPath(), file.GetParentFile().GetPath());
+            Assert.Equal(new[] { "data.bin" }, dir.List());
+            using (var fis = new FileInputStream(file))
+                Assert.Equal("hello world", Encoding.ASCII.GetString((byte[])(object)fis.ReadAllBytes()));
+
+            Assert.True(file.Delete());
+            Assert.False(file.Exists());
+            Assert.True(dir.Delete());
+        }
+
+        [Fact]
+        public void BufferedReaderSplitsLinesAtLfCrAndCrLf()
+        {
+            var reader = new BufferedReader(new InputStreamReader(new ByteArrayInputStream(Bytes("one\r\ntwo\rthree\n\nfour"))));
+            Assert.Equal("one", reader.ReadLine());
+            Assert.Equal("two", reader.ReadLine());
+            Assert.Equal("three", reader.ReadLine());
+            Assert.Equal("", reader.ReadLine());
+            Assert.Equal("four", reader.ReadLine());
+            Assert.Null(reader.ReadLine());
+        }
+
+        [Fact]
+        public void InputStreamReaderDecodesUtf8AcrossReads()
+        {
+            var reader = new InputStreamReader(new ByteArrayInputStream(Bytes("h\u00e9\u20ac")));
+            var buf = new char[8];
+            int n = reader.Read(buf, 0, buf.Length);
+            Assert.Equal("h\u00e9\u20ac", new string(buf, 0, n));
+            Assert.Equal(-1, reader.Read(buf, 0, buf.Length));
+        }
+
+        [Fact]
+        public void PrintStreamWritesJavaTextFormsAsUtf8()
+        {
+            var bos = new ByteArrayOutputStream();
+            var ps = new PrintStream(bos);
+            ps.Print(1.0f);
+            ps.Print((object)null);
+            ps.Print("\u00e9");
+            ps.Flush();
+            Assert.Equal("1.0null\u00e9", Encoding.UTF8.GetString((byte[])(object)bos.ToByteArray()));
+        }
+
+        [Fact]
+        public void PrintWriterWritesToItsWriter()
+        {
+            var sw = new StringWriter();
+            var pw = new PrintWriter(sw);
+            pw.Print("a");
+            pw.Print(2.5);
+            pw.Println();
+            Assert.Equal("a2.5" + Environment.NewLine, sw.ToString());
+        }
+
+        [Fact]
+        public void StreamAdaptersCarryBytesBothWays()
+        {
+            var bos = new ByteArrayOutputStream();
+            using (var s = new ByteArrayInputStream(Bytes("stream")).AsStream())
+                s.CopyTo(bos.AsStream());
+            Assert.Equal("stream", Encoding.ASCII.GetString((byte[])(object)bos.ToByteArray()));
+        }
+    }
+}
