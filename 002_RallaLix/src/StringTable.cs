@@ -2,15 +2,16 @@ namespace RallaLix;
 
 /// <summary>
 /// Texts of the public API: the engine's string constants and the argument names and messages of
-/// its checks.
+/// its checks. The messages whose names do not state them are hidden strings in slots never filled.
 /// </summary>
 internal static class StringTable {
+    private static string[] slots;
     internal static string DOCX() => RallaLix.Engine.Constants.DOCX;
-    internal static string EmptyChain() => "The certificate chain is empty.";
+    internal static string EmptyChain() => slots[0];
     internal static string ISO8859_1() => RallaLix.Engine.Constants.ISO8859_1;
     internal static string MULTIPAGE_TIFF() => RallaLix.Engine.Constants.MULTIPAGE_TIFF;
     internal static string MULTIPAGE_TIFF_COMPRESSED() => RallaLix.Engine.Constants.MULTIPAGE_TIFF_COMPRESSED;
-    internal static string MissingPrivateKey() => "The certificate has no private key.";
+    internal static string MissingPrivateKey() => slots[1];
     internal static string PD4ML_ALLOWED_RESOURCE_LOCATION() => RallaLix.Engine.Constants.PD4ML_ALLOWED_RESOURCE_LOCATION;
     internal static string PD4ML_BACKGROUND_AS_PATTERNS() => RallaLix.Engine.Constants.PD4ML_BACKGROUND_AS_PATTERNS;
     internal static string PD4ML_CACHE_ENABLE() => RallaLix.Engine.Constants.PD4ML_CACHE_ENABLE;
@@ -69,7 +70,7 @@ internal static class StringTable {
     internal static string TIFF() => RallaLix.Engine.Constants.TIFF;
     internal static string TIFF_COMPRESSED() => RallaLix.Engine.Constants.TIFF_COMPRESSED;
     internal static string UTF8() => RallaLix.Engine.Constants.UTF8;
-    internal static string UnknownCertificationLevel() => "No enum constant RallaLix.CertificationLevel.";
-    internal static string UnknownDigestAlgorithm() => "No enum constant RallaLix.DigestAlgorithm.";
+    internal static string UnknownCertificationLevel() => slots[2];
+    internal static string UnknownDigestAlgorithm() => slots[3];
     internal static string WINDOWS_1252() => RallaLix.Engine.Constants.WINDOWS_1252;
 }

@@ -100,6 +100,68 @@ public class Constants : Base
   public const string ISO8859_1 = "ISO8859_1";
   public const string WINDOWS_1252 = "WINDOWS-1252";
   public const string UTF8 = "UTF8";
+  public const string PD4ML_CACHE_SIZE = "pd4ml.cache.size";
+  public const string PD4ML_CACHE_TIMEOUT = "pd4ml.cache.timeout";
+  public const string PD4ML_CACHE_FLUSH = "pd4ml.cache.flush";
+  public const string PD4ML_CSS_IGNORE = "pd4ml.css.ignore";
+  public const string EMPTY = "";
+  public const string empty = "";
+  public const string NONE = "none";
+  public const string SQRT = "sqrt";
+  public const string SIN = "sin";
+  public const string COS = "cos";
+  public const string TAN = "tan";
+
+  /// <summary>
+  /// Log levels of the file cache and its resource providers, on the flags of Base.
+  /// </summary>
+  public const short NOTE = LOG_CACHE;
+  public const short WARN = LOG_WARN;
+  public const short ERROR = LOG_ERROR;
+  public const short TRACE = LOG_TRACE;
+
+  public static class DebugOption
+  {
+    public const short HTTP = LOG_CACHE;
+    public const short FILES = LOG_CACHE;
+    /// <summary>Retrieval times are logged at the trace level, as ResourceProvider does.</summary>
+    public const short PERF = LOG_TRACE;
+  }
+
+  public static class FileCacheMessageType
+  {
+    /// <summary>An inaccessible resource, the warning level.</summary>
+    public const short RESOURCE_LOAD = LOG_WARN;
+  }
+
+  /// <summary>Hidden strings: their names do not state their text, and the slots are never filled.</summary>
+  private static string[] slots;
+
+  internal static string PATH => slots[0];
+  internal static string PD4ML_SESSION_ID => slots[1];
+  internal static string BASE_LOGGER => slots[2];
+  internal static string UNKNOWN_FUNCTION => slots[3];
+  internal static string PAGE_PLACEHOLDER => slots[4];
+  internal static string TOTAL_PAGES_PLACEHOLDER => slots[5];
+  internal static string ToolId => slots[6];
+  internal static string _1342 => slots[7];
+  internal static string logLogFonts => slots[8];
+  internal static string logCachedFonts => slots[9];
+  internal static string prefixSpace => slots[10];
+  internal static string prefixFonts => slots[11];
+  internal static string prefixContaining => slots[12];
+  internal static string prefixReportBug => slots[13];
+  internal static string msgTrueTypeLoadFailed => slots[14];
+  internal static string msgFontWithoutUri => slots[15];
+  internal static string msgFontCreateFailed => slots[16];
+  internal static string markerConvertible => slots[17];
+  internal static string markerConvertibleVariant => slots[18];
+  internal static string propConvertFonts => slots[19];
+  internal static string propConvertFontsVariant => slots[20];
+  internal static string propEnabled => slots[21];
+  internal static string fallbackFontFace => slots[22];
+  internal static string hexEncoding => slots[23];
+  internal static string hexPadding => slots[24];
 
   /// <summary>
   /// Members are listed from most lenient to strictest; reordering them changes their integer

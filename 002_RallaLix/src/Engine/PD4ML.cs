@@ -1151,7 +1151,7 @@ namespace RallaLix.Engine
 			// returned.
 			foreach (Map.Entry<string, PageMargins> entry in this.pageMarginsByScope.EntrySet())
 			{
-				if (Commons.PageInRange(pageNum, pageNum, entry.GetKey()))
+				if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, pageNum, entry.GetKey()))
 				{
 					return entry.GetValue();
 				}
@@ -1917,7 +1917,7 @@ namespace RallaLix.Engine
 				}
 				// Pages are checked only up to a limit worked out from the scope expressions.
 				// Indices stored in the options are zero-based, so page i is stored at i - 1.
-				int last = Commons.PageScopeProbeLimit(expressions, @out.GetMaxPages());
+				int last = RallaLix.Engine.Util.Commons.PageScopeProbeLimit(expressions, @out.GetMaxPages());
 				for (int i = 1; i <= last; i++)
 				{
 					RallaLix.Engine.Html.Engine.Paged.PageSize dim = this.GetPagedSize(i, pixelsPerPoint, imageGeneration);
@@ -2842,7 +2842,7 @@ namespace RallaLix.Engine
 			{
 				// The range expression uses 1-based page numbers, while the indices returned are
 				// 0-based.
-				if (Commons.PageInRange(ip + 1, pages, pageRange))
+				if (RallaLix.Engine.Util.Commons.PageInRange(ip + 1, pages, pageRange))
 				{
 					indexList.Add(JInteger.ValueOf(ip));
 				}

@@ -80,8 +80,8 @@ namespace RallaLix.Engine
         {
             // Both inputs are read to the end before merging, so neither stream is touched once
             // the merge starts.
-            sbyte[] bytes1 = Commons.GetBytesFromInputStream(pdf1);
-            sbyte[] bytes2 = Commons.GetBytesFromInputStream(pdf2);
+            sbyte[] bytes1 = RallaLix.Engine.Util.Commons.GetBytesFromInputStream(pdf1);
+            sbyte[] bytes2 = RallaLix.Engine.Util.Commons.GetBytesFromInputStream(pdf2);
             Pdf.Merge.PdfMerger merger = new Pdf.Merge.PdfMerger();
             try
             {
@@ -112,7 +112,7 @@ namespace RallaLix.Engine
             // the bytes already held.
             if (this.stream != null)
             {
-                bytes = Commons.GetBytesFromInputStream(this.stream);
+                bytes = RallaLix.Engine.Util.Commons.GetBytesFromInputStream(this.stream);
                 stream.Close();
                 this.stream = null;
             }

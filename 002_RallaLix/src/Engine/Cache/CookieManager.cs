@@ -4,9 +4,6 @@ using RallaLix.Java.Text;
 using RallaLix.Java.Util;
 
 using JavaString = RallaLix.Java.Lang.JString;
-using System;
-using System.Linq;
-using System.Runtime.InteropServices;
 using RallaLix.Engine;
 using RallaLix.Engine.Cache;
 

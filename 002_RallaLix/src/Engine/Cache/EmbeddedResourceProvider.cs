@@ -1,6 +1,5 @@
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Net;
 using RallaLix.Java.Nio.Charset;
 using static RallaLix.Java.Lang.JString;
 using RallaLix.Engine;

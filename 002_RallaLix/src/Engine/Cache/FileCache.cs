@@ -152,7 +152,7 @@ namespace RallaLix.Engine.Cache
             ArrayList<Type> arrayList = new ArrayList<Type>();
             try
             {
-                sessionIDVariable = JSystem.GetProperty(Constants.PD4ML_SESSION_ID_VARNAME, sessionIDVariable);
+                sessionIDVariable = JSystem.GetProperty(Constants.PD4ML_SESSIONID_VARNAME, sessionIDVariable);
                 string b = JSystem.GetProperty(Constants.PD4ML_SESSIONID_APPEND, "true");
                 if (JString.EqualsIgnoreCase("false", b))
                 {
@@ -211,7 +211,7 @@ namespace RallaLix.Engine.Cache
                 catch (NumberFormatException exc)
                 {
                 }
-                sessionIDVariable = runtimeProperties.GetProperty(Constants.PD4ML_SESSION_ID_VARNAME, sessionIDVariable);
+                sessionIDVariable = runtimeProperties.GetProperty(Constants.PD4ML_SESSIONID_VARNAME, sessionIDVariable);
                 string c = runtimeProperties.GetProperty(Constants.PD4ML_SESSIONID_APPEND, "true");
                 if (JString.EqualsIgnoreCase("false", c))
                 {

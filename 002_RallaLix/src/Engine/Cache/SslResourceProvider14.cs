@@ -7,7 +7,6 @@ using RallaLix.Java.Net.Ssl;
 using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Security;
 using RallaLix.Java.Security.Cert;
-using RallaLix.Java.Util;
 using RallaLix.Java.Util.Zip;
 using IOException = System.IO.IOException;
 using FileNotFoundException = System.IO.FileNotFoundException;

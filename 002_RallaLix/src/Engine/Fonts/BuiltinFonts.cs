@@ -1,4 +1,3 @@
-using System;
 using RallaLix.Java.Lang;
 using RallaLix.Awt;
 using RallaLix.Java.Io;

@@ -1,4 +1,3 @@
-using System;
 using RallaLix;
 using RallaLix.Awt;
 using RallaLix.Engine.Cache;

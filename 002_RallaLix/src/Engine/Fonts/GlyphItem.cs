@@ -1,4 +1,3 @@
-using RallaLix.Java;
 using RallaLix.Java.Lang;
 
 namespace RallaLix.Engine.Fonts {

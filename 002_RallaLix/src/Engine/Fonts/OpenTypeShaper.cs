@@ -1,5 +1,3 @@
-using System;
-using RallaLix.Java;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Nio.Charset;
 using RallaLix.Java.Util;

@@ -1,11 +1,9 @@
 using baa;
 using RallaLix.Awt;
 using RallaLix.Engine.Fonts;
-using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using RallaLix.Zxing;
-using System;
 
 namespace RallaLix.Engine.Plugins
 {

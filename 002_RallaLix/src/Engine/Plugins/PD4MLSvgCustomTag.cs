@@ -1,18 +1,12 @@
 using baa;
 using RallaLix.Awt;
-using RallaLix.Engine.Css.Util;
 using RallaLix.Engine.Fonts;
-using RallaLix.Engine.Html.Doc.Render;
 using RallaLix.Engine.Html.Doc.Render.To;
-using RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Svg.Parser;
-using RallaLix.Engine.Util;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using System;
-using System.Text;
-using static RallaLix.Engine.Svg.Parser.SVGParser;
 using StderrRedirector = RallaLix.Engine.Css.Util.StderrRedirector;
 
 namespace RallaLix.Engine.Plugins

@@ -1,5 +1,4 @@
-using RallaLix.Engine.Html.Doc.Style;
-using RallaLix.Engine.Html.Doc.Util;
+using static RallaLix.Engine.Html.Doc.Style;
 using BoxWidths = RallaLix.Engine.Html.Doc.Util.BoxWidths;
 
 namespace RallaLix.Engine.Rtf

@@ -1,4 +1,3 @@
-using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 namespace RallaLix.Engine.Util
 {

@@ -1,5 +1,4 @@
 using RallaLix.Java.Lang;
-using RallaLix.Java.Util;
 using RallaLix.Java.Io;
 namespace RallaLix.Engine.Util
 {

@@ -2,7 +2,6 @@ using RallaLix.Awt;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
 using System;
-using System.Security;
 using System.Threading;
 
 namespace RallaLix.Engine.Cache.Img;

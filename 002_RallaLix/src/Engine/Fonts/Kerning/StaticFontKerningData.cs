@@ -1,3 +1,4 @@
+using System;
 using RallaLix.Engine.Cache;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;

@@ -19,6 +19,11 @@ namespace RallaLix.Engine.Html.Doc
         /// </summary>
         public bool hasAbsPositioned = true;
 
+        /// <summary>
+        /// False once the document is known to hold no right-to-left content.
+        /// </summary>
+        private bool hasRtl = true;
+
         private Element body;
 
         private Element tocTable;
@@ -55,6 +60,11 @@ namespace RallaLix.Engine.Html.Doc
         public virtual Element GetBody()
         {
             return body;
+        }
+
+        public virtual bool HasRTL()
+        {
+            return hasRtl;
         }
 
         public virtual bool IsTocDefined()

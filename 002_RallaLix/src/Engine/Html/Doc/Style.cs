@@ -1049,6 +1049,11 @@ namespace RallaLix.Engine.Html.Doc
 		return GetAttributeObject(key.ToString());
 	  }
 
+	  public virtual object GetAttributeObject(CSSName key, object defValue)
+	  {
+		return GetAttributeObject(key.ToString(), defValue);
+	  }
+
 	  public virtual CSSValue GetAttribute(CSSName key)
 	  {
 		return GetAttribute(key.ToString());

@@ -25,61 +25,61 @@ public class HtmlEngine
     /// <summary>Names, patterns and markup pieces the engine looks for or writes while parsing and rendering.</summary>
     private static class Br
     {
-        public const string GetdirectivePattern = "<pd4ml:include\\b([^>]*?)/?>";
-        public const string Getstyle__STYLE_ = "<pd4ml:include";
-        public const string Getcontent_URL = "src";
-        public const string Getimage_SET = "dynblock";
-        public const string Getvar_A_ZA_Z_0_9___A_ZA_Z_0_9____ = "dynvalue";
-        public const string GetChr39 = "\\b";
-        public const string Getx28 = "\\s*=\\s*'([^']*)'|\\b";
-        public const string Getx29_ = "\\s*=\\s*\"([^\"]*)\"";
-        public const string Getx4d_ = "";
-        public const string Getx26_G_ = "&amp;";
-        public const string Getx3c_L_ = "&lt;";
-        public const string Getx3e_G_ = "&gt;";
-        public const string Getlayout = "build";
-        public const string Getrasterize = "layout";
-        public const string GetlayoutPaint = "paginate";
+        /// <summary>Never filled: the members read from here are hidden strings.</summary>
+        private static string[] slots;
+
+        internal static string GetdirectivePattern => slots[0];
+        internal static string Getstyle__STYLE_ => slots[1];
+        internal static string Getcontent_URL => slots[2];
+        internal static string Getimage_SET => slots[3];
+        internal static string Getvar_A_ZA_Z_0_9___A_ZA_Z_0_9____ => slots[4];
+        internal static string GetChr39 => slots[5];
+        internal static string Getx28 => slots[6];
+        internal static string Getx29_ => slots[7];
+        internal static string Getx4d_ => slots[8];
+        internal static string Getx26_G_ => slots[9];
+        internal static string Getx3c_L_ => slots[10];
+        internal static string Getx3e_G_ => slots[11];
+        internal static string Getlayout => slots[12];
+        internal static string Getrasterize => slots[13];
+        internal static string GetlayoutPaint => slots[14];
         public const string Getnone = "none";
-        public const string GetmulticolHeight = "display";
-        public const string GetmulticolWidth = "display";
-        public const string GetStyleSemi = "display:none;";
+        internal static string GetmulticolHeight => slots[15];
+        internal static string GetmulticolWidth => slots[16];
+        internal static string GetStyleSemi => slots[17];
         public const string GethtmlTag = "html";
         public const string Getpage = "page";
         public const string GetComma = ",";
-        public const string Getx20_body_Semi_display_x3a_inheritChr7d = " { display: inline-block; }";
+        internal static string Getx20_body_Semi_display_x3a_inheritChr7d => slots[18];
         public const string Getfont_family = "font-family";
         public const string Getx3a_ = ":";
         public const string Getx5f = "_";
-        public const string Getchr22_file_x3a_Chr22 = "truetype";
-        public const string Getchr22_http_x3a_Chr22 = "opentype";
-        public const string GetstrJava = "woff";
-        public const string Getstrgson = "woff2";
-        public const string Getstr_http_x3a_ = "collection";
-        public const string Getstr_body_o_x3a_ = "truetype-variations";
-        public const string Getchr22_AA_file_x3a_Chr22_AA_AA_http_x3a_Chr22_AA_AA_o_x3a_ = "opentype-variations";
-        public const string Getstr_x20_ttf_x20_Chr27_AA_AA_http_x3a_Chr27_AA_AA_o_x3a_ = "woff2-variations";
+        internal static string Getchr22_file_x3a_Chr22 => slots[19];
+        internal static string Getchr22_http_x3a_Chr22 => slots[20];
+        internal static string GetstrJava => slots[21];
+        internal static string Getstrgson => slots[22];
+        internal static string Getstr_http_x3a_ => slots[23];
+        internal static string Getstr_body_o_x3a_ => slots[24];
+        internal static string Getchr22_AA_file_x3a_Chr22_AA_AA_http_x3a_Chr22_AA_AA_o_x3a_ => slots[25];
+        internal static string Getstr_x20_ttf_x20_Chr27_AA_AA_http_x3a_Chr27_AA_AA_o_x3a_ => slots[26];
         public const string GetbaseTag = "base";
-        public const string Getx5f_path = "href";
+        internal static string Getx5f_path => slots[27];
         public const string Getlink = "link";
-        public const string GetstrChr2Fstyle = "style";
+        internal static string GetstrChr2Fstyle => slots[28];
         public const string GettextCssType = "text/css";
         public const string Gettype = "type";
-        public const string Getbody = "link";
-        public const string Getcontent__STYLE_ = "style";
+        internal static string Getbody => slots[29];
+        internal static string Getcontent__STYLE_ => slots[30];
         public const string Getrel = "rel";
         public const string Getstylesheet = "stylesheet";
-        public const string Getx20_alternate = "alternate";
+        internal static string Getx20_alternate => slots[31];
         public const string Getmedia = "media";
-        public const string GetTestCss = "text/css";
-        public const string Getchr3a = "\n";
+        internal static string GetTestCss => slots[32];
+        internal static string Getchr3a => slots[33];
         public const string Getx23 = "#";
         public const string GetpageBreakTag = Pd4mlTags.PAGE_BREAK;
 
-        public static string GetprogressParse()
-        {
-            return "parse";
-        }
+        internal static string GetprogressParse() => slots[34];
 
         /// <summary>The document data key under which the custom tag names are kept, as the serializer reads it.</summary>
         public static string GetpdCustomTagNames()
@@ -87,10 +87,7 @@ public class HtmlEngine
             return baa.bgq.aAY();
         }
 
-        public static string GetstreamPdf()
-        {
-            return "pages";
-        }
+        internal static string GetstreamPdf() => slots[35];
     }
 
     /// <summary>Loads external resources (fonts, images, stylesheets)</summary>
@@ -2061,7 +2058,7 @@ public class HtmlEngine
             string name = child.GetTagName();
             if (JString.Equals(name, (object)Br.Getlink) || JString.Equals(name, (object)Br.GetstrChr2Fstyle) && JString.EqualsIgnoreCase(Br.GettextCssType, child.GetAttribute(Br.Gettype)))
             {
-                string? href = child.GetAttribute(Br.Getx5f_path);
+                string? href = child.GetAttribute(Br.Getcontent_URL);
                 if (href != null && JString.Length(href) > 0)
                 {
                     resourceLoader.Prefetch(resourceLoader.Resolve(baseUri, href));

@@ -11,6 +11,7 @@ namespace RallaLix.Engine.Pdf.Builder
     using RallaLix.Java.Net;
     using RallaLix.Java.Nio.Charset;
     using RallaLix.Java.Util;
+    using Point = RallaLix.Awt.Point;
     public sealed partial class PdfDocumentBuilder : PdfDoc
     {
         /// <summary>

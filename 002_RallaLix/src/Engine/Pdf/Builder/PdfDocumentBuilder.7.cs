@@ -163,7 +163,7 @@ namespace RallaLix.Engine.Pdf.Builder
             p.Append(A(x - radiusH)).Append(' ').Append(A(y - bezierV)).Append(' ').Append(A(x - bezierH)).Append(' ').Append(A(y - radiusV)).Append(' ').Append(A(x)).Append(' ').Append(A(y - radiusV)).Append(Constants.c);
             if (fill)
             {
-                p.Append(Constants.F);
+                p.Append(Constants.f);
             }
             else
             {
@@ -416,7 +416,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
             if (fill)
             {
-                p.Append(Constants.k);
+                p.Append(Constants.f);
             }
             else
             {
@@ -426,7 +426,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 }
                 p.Append(Constants.s);
             }
-            p.Append(Constants.Q);
+            p.Append(Constants.QD);
             currentPage.Print(p.ToString());
         }
 

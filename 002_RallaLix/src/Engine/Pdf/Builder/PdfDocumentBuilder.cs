@@ -21,6 +21,7 @@ using RallaLix.Java.Text;
 using RallaLix.Java.Util;
 using Array = RallaLix.Engine.Pdf.Parser.Obj.Array;
 using Color = RallaLix.Engine.Html.Doc.Color;
+using Properties = RallaLix.Java.Util.Properties;
 
 namespace RallaLix.Engine.Pdf.Builder;
 

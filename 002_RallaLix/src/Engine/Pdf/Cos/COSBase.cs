@@ -20,7 +20,7 @@ public abstract class COSBase : COSObjectable
   /// Sets the key under which this object is stored in its document.
   /// </summary>
   /// <param name="key">The object key.</param>
-  public void SetKey(COSObjectKey key)
+  public virtual void SetKey(COSObjectKey key)
   {
     this.key = key;
   }

@@ -39,6 +39,13 @@ public sealed class COSBoolean : COSBase
     return value ? TRUE : FALSE;
   }
 
+  /// <summary>
+  /// Shared objects stand for themselves everywhere, so they take no object key.
+  /// </summary>
+  public override void SetKey(COSObjectKey key)
+  {
+  }
+
   /// <inheritdoc />
   public override string ToString()
   {

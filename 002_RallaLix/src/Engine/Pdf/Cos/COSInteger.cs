@@ -52,6 +52,13 @@ public sealed class COSInteger : COSNumber
     return new COSInteger(val);
   }
 
+  /// <summary>
+  /// Shared objects stand for themselves everywhere, so they take no object key.
+  /// </summary>
+  public override void SetKey(COSObjectKey key)
+  {
+  }
+
   /// <inheritdoc />
   public override float FloatValue() => value;
 

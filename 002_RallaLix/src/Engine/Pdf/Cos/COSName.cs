@@ -135,6 +135,13 @@ public sealed class COSName : COSBase
   public string GetName() => name;
 
   /// <summary>
+  /// Shared objects stand for themselves everywhere, so they take no object key.
+  /// </summary>
+  public override void SetKey(COSObjectKey key)
+  {
+  }
+
+  /// <summary>
   /// A name stands for its text where a key or value is given as a string.
   /// </summary>
   public static implicit operator string(COSName name) => name?.GetName();

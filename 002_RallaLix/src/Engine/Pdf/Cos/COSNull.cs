@@ -14,6 +14,13 @@ public sealed class COSNull : COSBase
   {
   }
 
+  /// <summary>
+  /// Shared objects stand for themselves everywhere, so they take no object key.
+  /// </summary>
+  public override void SetKey(COSObjectKey key)
+  {
+  }
+
   /// <inheritdoc />
   public override string ToString()
   {

@@ -5,7 +5,6 @@ using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Svg;
 using RallaLix.Java.Io;
 using RallaLix.Java.Lang;
-using RallaLix.Java.Util;
 using RallaLix.Java.Xml.Parsers;
 using RallaLix.Org.Xml.Sax;
 using Font = RallaLix.Awt.Font;

@@ -1,6 +1,4 @@
 using System;
-using RallaLix.Awt;
-using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 

@@ -2,7 +2,6 @@ namespace RallaLix.Engine.Svg.Parser
 {
     using RallaLix.Awt;
     using RallaLix.Java.Lang;
-    using RallaLix.Java.Util;
 
     /** A factory for converting "transform" strings into AffineTransforms.
 	* These transform strings are to appear in SVG files.

@@ -184,6 +184,8 @@ namespace RallaLix.Engine.Html.Doc.Css
 
         public const string CAPTION_SIDE = "caption-side";
 
+        public const string CARET_COLOR = "caret-color";
+
         //Browser-specific
         public const string SCROLLBAR = "scrollbar";
 

@@ -241,7 +241,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                         hsl[0] = JMath.Max(JMath.Min(hsl[0], 1.0D), 0.0D);
                         hsl[1] = JMath.Max(JMath.Min(hsl[1], 1.0D), 0.0D);
                         hsl[2] = JMath.Max(JMath.Min(hsl[2], 1.0D), 0.0D);
-                        int[] rgb = Commons.HslToRgb((float)hsl[0], (float)hsl[1], (float)hsl[2]);
+                        int[] rgb = RallaLix.Engine.Util.Commons.HslToRgb((float)hsl[0], (float)hsl[1], (float)hsl[2]);
                         if (function.params_.Length == 4)
                         {
                             value = function.params_[3];

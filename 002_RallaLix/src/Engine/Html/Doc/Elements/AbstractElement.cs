@@ -2,6 +2,7 @@ namespace RallaLix.Engine.Html.Doc.Elements;
 
 using System;
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
@@ -39,6 +40,13 @@ public partial class AbstractElement : Element, HtmlElement
 
     protected internal const int VALUE_NOT_SET = -10000;
     public const string DEFAULT_ALIGN = "left";
+
+    /// <summary>The empty text: content of elements that hold none.</summary>
+    public const string NIRVANA = "";
+
+    private const string NOPARSE_STR = "<";
+
+    private const string NOPARSE_ATTR = " ";
 
     public const string DEFAULT_IMG_ALIGN = "bottom";
 
@@ -489,7 +497,7 @@ public partial class AbstractElement : Element, HtmlElement
         for (var index = children.Size() - 1; index >= 0; index--)
         {
             var child = children.Get(index);
-            if (child is InlineElement && child.GetChildCount() < 1 && child.Style().GetHtmlAttribute(HtmlConstants.ID) != null && child.Style().GetHtmlAttribute(HtmlConstants.NAME) != null)
+            if (child is InlineElement && child.GetChildCount() < 1 && child.Style().GetHtmlAttribute(CssConstants.ID) != null && child.Style().GetHtmlAttribute(CssConstants.NAME) != null)
             {
                 children.Remove(index);
             }
@@ -510,19 +518,19 @@ public partial class AbstractElement : Element, HtmlElement
         }
         foreach (var child in children)
         {
-            CSSValue href = child.Style().GetAttribute(HtmlConstants.HREF);
+            CSSValue href = child.Style().GetAttribute(CssConstants.HREF);
             // Links and destinations are registered only when a render context is given. A null
             // context just builds the flow.
             if (href != null && ctx != null)
             {
                 ctx.RegisterLink(href.ToString());
             }
-            CSSValue dest = child.Style().GetAttribute(HtmlConstants.NAME);
+            CSSValue dest = child.Style().GetAttribute(CssConstants.NAME);
             if (dest != null && ctx != null)
             {
                 ctx.RegisterDestination(dest.ToString());
             }
-            CSSValue destId = child.Style().GetAttribute(HtmlConstants.ID);
+            CSSValue destId = child.Style().GetAttribute(CssConstants.ID);
             if (destId != null && ctx != null)
             {
                 ctx.RegisterDestination(destId.ToString());
@@ -707,7 +715,7 @@ public partial class AbstractElement : Element, HtmlElement
             {
                 childInvalid = true;
             }
-            else if (child is InlineElement || (child.GetDisplayType() != null && (child.GetDisplayType().ToString().IndexOf(CSSConstants.INLINE, StringComparison.Ordinal) >= 0)) || child is FootnoteElement)
+            else if (child is InlineElement || (child.GetDisplayType() != null && (child.GetDisplayType().ToString().IndexOf(CssConstants.INLINE, StringComparison.Ordinal) >= 0)) || child is FootnoteElement)
             {
                 result = ((AbstractElement) child).GetLastContentElement();
                 if (result != null)

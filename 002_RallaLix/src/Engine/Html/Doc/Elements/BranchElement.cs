@@ -243,7 +243,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
 				Element e = GetChildAt(i);
 				if (e is ContentElement)
 				{
-					sb.Append(JString.Trim(((ContentElement)e).GetContent())).Append(JString.Empty);
+					sb.Append(JString.Trim(((ContentElement)e).GetContent())).Append(string.Empty);
 				}
 
 				if (e.GetTag() == HtmlConstants.HR)
@@ -252,7 +252,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
 				}
 				else if (e is BranchElement && sb.Length() <= 10000)
 				{
-					sb.Append(((BranchElement)e).GetContent()).Append(JString.Empty);
+					sb.Append(((BranchElement)e).GetContent()).Append(string.Empty);
 				}
 			}
 

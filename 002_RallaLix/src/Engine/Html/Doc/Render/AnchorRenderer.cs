@@ -106,8 +106,8 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 if (parent.element != null)
                 {
-                    if (parent.element.Style().GetAttribute(baa.bgq.jS()) is Engine.Css.CSSFunction || 
-                        parent.element.Style().GetAttribute(baa.bgq.jS()) is Engine.Css.CSSValueList || 
+                    if (parent.element.Style().GetAttribute(baa.bgq.jS()) is RallaLix.Engine.Css.CSSFunction || 
+                        parent.element.Style().GetAttribute(baa.bgq.jS()) is RallaLix.Engine.Css.CSSValueList || 
                         parent.element.Style().GetFloatAttributeValue(baa.bgq.Jy(), 1) < 1f || 
                         !JString.Equals(baa.bgq.aaq(), parent.element.Style().GetAttributeValue(baa.bgq.atT(), baa.bgq.aaq())) ||
                         parent.IsTBRL())

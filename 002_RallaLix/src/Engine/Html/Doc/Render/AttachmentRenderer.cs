@@ -518,7 +518,7 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		}
 		else
 		{
-			dump.Append(JString.Empty);
+			dump.Append(string.Empty);
 		}
 		return dump;
 	}

@@ -17,6 +17,12 @@ namespace RallaLix.Engine.Html.Doc.Render
 	{
 		public const float MIN_ROW_WIDTH = 1.0f;
 
+		/// <summary>
+		/// Start of the log text given when layout stops retrying an element, and of the marker
+		/// runs around DOCX note references.
+		/// </summary>
+		private const string GENERATE_PARTIAL = "partial ";
+
 		private const int END_PUNCTUATION = 22;
 
 		private const int OTHER_PUNCTUATION = 24;
@@ -4082,7 +4088,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 					// Ignore TOC Table Cell
 					if (tcr.Table().GetElement().GetTag() == HtmlConstants.TOC)
 					{
-						context.StartParagraph(false, 0, 0, 0, 0, bordertoprint, null, GetTitle(context), contentWidth, contentHeight, GetLang(), PARAGRAPH
+						context.StartParagraph(false, 0, 0, 0, 0, bordertoprint, null, GetTitle(context), contentWidth, contentHeight, GetLang(), HtmlConstants.P.ToString()
 							, false);
 						return;
 					}

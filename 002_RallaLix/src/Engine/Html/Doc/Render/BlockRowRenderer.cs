@@ -1,6 +1,7 @@
 using System;
 using RallaLix.Engine;
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render;
 using RallaLix.Engine.Html.Doc.Render.To;
@@ -8,8 +9,6 @@ using static RallaLix.Engine.Html.Doc.Render.To.Context;
 using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
-using static RallaLix.Java.Lang.StringExtensions;
-using static RallaLix.Java.Lang.ExceptionExtensions;
 
 namespace RallaLix.Engine.Html.Doc.Render;
 
@@ -114,7 +113,7 @@ public class BlockRowRenderer : RowRenderer
 		context.SetNewContainerWidth(contentWidth);
 		if (item != null)
 		{
-			CSSValue destination = ((Renderer)item).element.Style().GetAttribute(CommonCss.ID);
+			CSSValue destination = ((Renderer)item).element.Style().GetAttribute(CssConstants.ID);
 			if (destination != null)
 			{
 				float absoluteY = context.GetOffsetOnPage().Y();

@@ -121,6 +121,27 @@ public class BoxBaseRenderer : Renderer
         return CreateAssignedPageBreak(above, 0);
     }
 
+    /// <summary>
+    /// A break that also changes the page: a new size (turned to landscape or portrait when asked),
+    /// a rotation, or a new width; a null size with a negative width resets earlier changes.
+    /// requestedSpace is the room a conditional break needs on the page.
+    /// </summary>
+    public virtual Context.PageBreakRef CreateAssignedPageBreak(bool above, int extent, PageSize newFormat, bool rotate, bool landscape, bool portrait, Length newWidth, int requestedSpace)
+    {
+        Context.PageBreakRef pageBreak = CreateAssignedPageBreak(above, extent);
+        if (newFormat != null && ((landscape && newFormat.height > newFormat.width) || (portrait && newFormat.width > newFormat.height)))
+        {
+            newFormat = newFormat.Rotate();
+        }
+
+        pageBreak.newFormat = newFormat;
+        pageBreak.rotatePage = rotate;
+        pageBreak.newWidth = newWidth;
+        pageBreak.requestedSpace = requestedSpace;
+        pageBreak.resetPageFormatChanges = newFormat == null && !rotate && newWidth != null && newWidth.IsNegative();
+        return pageBreak;
+    }
+
     public virtual int PageBreakTopOverhang()
     {
         return 0;

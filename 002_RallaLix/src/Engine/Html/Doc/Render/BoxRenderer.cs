@@ -56,7 +56,7 @@ public class BoxRenderer : BoxBaseRenderer
         this.computedBottomMargin = int.MinValue;
         if (element != null)
         {
-            CSSValue avoidPageBreakValue = element.Style().GetAttribute(CSSProperty.PAGE_BREAK_INSIDE);
+            CSSValue avoidPageBreakValue = element.Style().GetAttribute(CssConstants.PAGE_BREAK_INSIDE);
             if (avoidPageBreakValue == CSSName.AVOID)
             {
                 // Bit 1 records page-break-inside: avoid; it is read by IsAvoidPageBreak and
@@ -813,12 +813,12 @@ public class BoxRenderer : BoxBaseRenderer
 
     protected internal virtual int BorderSpacingHorizontal()
     {
-        return Length.ComputeIntValue(this.GetElement().ObjectToLength(this.element.Style().GetAttributeObject(CSSProperty.BORDER_SPACING), this.element.KeepPhysicalUnits()), (float) this.availableWidth, this.element);
+        return Length.ComputeIntValue(this.GetElement().ObjectToLength(this.element.Style().GetAttributeObject(CssConstants.BORDER_SPACING), this.element.KeepPhysicalUnits()), (float) this.availableWidth, this.element);
     }
 
     protected internal virtual int BorderSpacingVertical()
     {
-        return Length.ComputeIntValue(this.GetElement().ObjectToLength(this.element.Style().GetAttributeObject(CSSProperty.BORDER_SPACING_VERTICAL), this.element.KeepPhysicalUnits()), (float) this.availableWidth, this.element);
+        return Length.ComputeIntValue(this.GetElement().ObjectToLength(this.element.Style().GetAttributeObject(CssConstants.BORDER_SPACING_VERTICAL), this.element.KeepPhysicalUnits()), (float) this.availableWidth, this.element);
     }
 
     public override int HorizontalExtent()
@@ -913,7 +913,7 @@ public class BoxRenderer : BoxBaseRenderer
             return this.element.Style().AlignItems().GetValueOrDefault() == ItemPosition.ItemPositionEnd || this.element.Style().AlignItems().GetValueOrDefault() == ItemPosition.ItemPositionFlexEnd || this.element.Style().AlignContent().GetValueOrDefault() == ItemPosition.ItemPositionEnd || this.element.Style().AlignContent().GetValueOrDefault() == ItemPosition.ItemPositionFlexEnd;
         }
 
-        return this.element.Style().GetOwnAttribute(CSSProperty.VERTICAL_ALIGN) == CSSName.BOTTOM;
+        return this.element.Style().GetOwnAttribute(CssConstants.VERTICAL_ALIGN) == CSSName.BOTTOM;
     }
 
     protected internal virtual bool AlignedMiddle()
@@ -923,7 +923,7 @@ public class BoxRenderer : BoxBaseRenderer
             return this.element.Style().AlignItems().GetValueOrDefault() == ItemPosition.ItemPositionCenter || this.element.Style().AlignContent().GetValueOrDefault() == ItemPosition.ItemPositionCenter;
         }
 
-        return this.element.Style().GetOwnAttribute(CSSProperty.VERTICAL_ALIGN) == CSSName.MIDDLE || this.element.Style().GetOwnAttribute(CSSProperty.VERTICAL_ALIGN) == CSSName.CENTER;
+        return this.element.Style().GetOwnAttribute(CssConstants.VERTICAL_ALIGN) == CSSName.MIDDLE || this.element.Style().GetOwnAttribute(CssConstants.VERTICAL_ALIGN) == CSSName.CENTER;
     }
 
     protected internal virtual void SetMarginEnd(int value)
@@ -945,17 +945,17 @@ public class BoxRenderer : BoxBaseRenderer
 
     public virtual Length LogicalHeight()
     {
-        return this.element.Style().GetLengthAttributeValue(CSSProperty.HEIGHT);
+        return this.element.Style().GetLengthAttributeValue(CssConstants.HEIGHT);
     }
 
     public virtual Length LogicalMinHeight()
     {
-        return this.element.Style().GetLengthAttributeValue(CSSProperty.MIN_HEIGHT);
+        return this.element.Style().GetLengthAttributeValue(CssConstants.MIN_HEIGHT);
     }
 
     public virtual Length LogicalMaxHeight()
     {
-        return this.element.Style().GetLengthAttributeValue(CSSProperty.MAX_HEIGHT);
+        return this.element.Style().GetLengthAttributeValue(CssConstants.MAX_HEIGHT);
     }
 
     /// <summary>
@@ -1308,7 +1308,7 @@ public class BoxRenderer : BoxBaseRenderer
         }
 
         Context.PageBreakRef pageBreak = null;
-        CSSValue breakBefore = this.element.Style().GetAttribute(CSSProperty.PAGE_BREAK_BEFORE);
+        CSSValue breakBefore = this.element.Style().GetAttribute(CssConstants.PAGE_BREAK_BEFORE);
         if (breakBefore == CSSName.ALWAYS)
         {
             pageBreak = this.CreateAssignedPageBreak(true);
@@ -1322,7 +1322,7 @@ public class BoxRenderer : BoxBaseRenderer
             pageBreak = this.CreateAssignedPageBreak(true);
         }
 
-        CSSValue breakAfter = this.element.Style().GetAttribute(CSSProperty.PAGE_BREAK_AFTER);
+        CSSValue breakAfter = this.element.Style().GetAttribute(CssConstants.PAGE_BREAK_AFTER);
         if (breakAfter == CSSName.ALWAYS)
         {
             pageBreak = this.CreateAssignedPageBreak(false);
@@ -1425,7 +1425,7 @@ public class BoxRenderer : BoxBaseRenderer
 
     protected internal virtual bool ApplyTransform(Context context)
     {
-        CSSValue val = this.element.Style().GetAttribute(CSSProperty.TRANSFORM);
+        CSSValue val = this.element.Style().GetAttribute(CssConstants.TRANSFORM);
         CSSFunction[] funcs;
         if (val is CSSValueList)
         {
@@ -1713,7 +1713,7 @@ public class BoxRenderer : BoxBaseRenderer
     /// </summary>
     protected internal virtual void ForceCssPageBreak(TargetRenderContext context, Element element, bool before)
     {
-        CSSValue @value = element.Style().GetAttribute(before ? CSSProperty.PAGE_BREAK_BEFORE : CSSProperty.PAGE_BREAK_AFTER);
+        CSSValue @value = element.Style().GetAttribute(before ? CssConstants.PAGE_BREAK_BEFORE : CssConstants.PAGE_BREAK_AFTER);
         if (@value == CSSName.ALWAYS || @value == CSSName.LEFT || @value == CSSName.RIGHT)
         {
             context.PageBreak();

@@ -243,7 +243,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			FillBackground(context);
 			bool done = false;
 			// Alt text falls back to the title attribute when alt is absent.
-			string altText = element.Style().GetAttributeValue(HtmlConstants.ALT, element.Style().GetAttributeValue(HtmlConstants.TITLE, null));
+			string altText = element.Style().GetAttributeValue(CssConstants.ALT, element.Style().GetAttributeValue(CssConstants.TITLE, null));
 			if (IsTaggedOutput(context))
 			{
 				done = context.StartImage(altText, GetOuterWidth(), GetOuterHeight(), GetLang(), null);
@@ -256,10 +256,10 @@ namespace RallaLix.Engine.Html.Doc.Render
 				{
 					// Image decode, termination or encoding failures leave the SVG undrawn but let
 					// borders and tagging finish.
-					string svg = URLEncoder.Encode(embeddedHandler.GetInnerCode(), CSSName.UTF_8);
+					string svg = URLEncoder.Encode(embeddedHandler.GetInnerCode(), "UTF-8");
 					CachedImage image = element.GetDocument().GetDataCache().GetImage("data:image/svg+xml," + svg);
 					context.DrawImage(image, JavaCast.ToInt(offsetOnPage.X()), JavaCast.ToInt(offsetOnPage.Y()), JavaCast.ToInt(GetWidth
-						()), GetHeight(), GetID(context), GetTitle(context), altText, GetLang(), CSSName.BASELINE, IsTaggedOutput(context));
+						()), GetHeight(), GetID(context), GetTitle(context), altText, GetLang(), CssConstants.BASELINE, IsTaggedOutput(context));
 				}
 				catch (ImageFileFormatException)
 				{
@@ -309,7 +309,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			{
 				return GetOuterHeight();
 			}
-			string align = element.Style().GetAttributeValue(HtmlConstants.VALIGN, null);
+			string align = element.Style().GetAttributeValue(CssConstants.VALIGN, null);
 			float baseline;
 			Renderer prevItem;
 			// The font baseline comes from the previous item in the row when there is one, so the
@@ -322,7 +322,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			{
 				baseline = element.GetFontMetrics().GetBaseline(context.UsesAwt());
 			}
-			if (JString.EqualsIgnoreCase(CSSName.MIDDLE, align) || JString.EqualsIgnoreCase(CssConstants.ABSMIDDLE, align))
+			if (JString.EqualsIgnoreCase(CssConstants.MIDDLE, align) || JString.EqualsIgnoreCase(CssConstants.ABSMIDDLE, align))
 			{
 				if (GetOuterHeight() > baseline)
 				{
@@ -332,26 +332,26 @@ namespace RallaLix.Engine.Html.Doc.Render
 			}
 			else
 			{
-				if (JString.EqualsIgnoreCase(CSSName.BOTTOM, align))
+				if (JString.EqualsIgnoreCase(CssConstants.BOTTOM, align))
 				{
 					return GetOuterHeight();
 				}
 				else
 				{
-					if (JString.EqualsIgnoreCase(CSSName.BASELINE, align))
+					if (JString.EqualsIgnoreCase(CssConstants.BASELINE, align))
 					{
 						// default align mode, aligns bottom margin to baseline
 						return GetOuterHeight();
 					}
 					else
 					{
-						if (JString.EqualsIgnoreCase(CSSName.TEXTTOP, align))
+						if (JString.EqualsIgnoreCase("texttop", align))
 						{
 							return JavaCast.ToInt(baseline);
 						}
 						else
 						{
-							if (JString.EqualsIgnoreCase(CSSName.ABSBOTTOM, align))
+							if (JString.EqualsIgnoreCase("absbottom", align))
 							{
 								return JavaCast.ToInt(baseline);
 							}

@@ -341,16 +341,16 @@ namespace RallaLix.Engine.Html.Doc.Render
                 while (iter.HasNext())
                 {
                     InlineItem item = iter.Next();
-                    if (!(item is AnchorRenderer) && item.element != null)
+                    if (!(item is AnchorRenderer) && item.GetElement() != null)
                     {
-                        RallaLix.Engine.Css.CSSValue name = item.element.Style().GetAttribute(baa.bgq.avd());
+                        RallaLix.Engine.Css.CSSValue name = item.GetElement().Style().GetAttribute(baa.bgq.avd());
                         if (name != null)
                         {
                             // Destinations are set at the row top, less its top padding.
                             context.AddDestination(offset.Y() - PaddingTop(), name.ToString());
                             if (context.GenerateBookmarksFromAnchors())
                             {
-                                string bookmarkName = item.element.GetContent();
+                                string bookmarkName = item.GetElement().GetContent();
                                 // When the element has no visible text, the bookmark title falls
                                 // back to the anchor name.
                                 if (RallaLix.Java.Lang.JString.Length(RallaLix.Java.Lang.JString.Trim(bookmarkName)) == 0)
@@ -367,7 +367,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                                 }
                             }
                         }
-                        name = item.element.Style().GetAttribute(baa.bgq.jl());
+                        name = item.GetElement().Style().GetAttribute(baa.bgq.jl());
                         if (name != null)
                         {
                             context.AddDestination(offset.Y() - PaddingTop(), name.ToString());

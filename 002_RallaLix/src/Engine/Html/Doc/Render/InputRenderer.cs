@@ -1,6 +1,6 @@
 namespace RallaLix.Engine.Html.Doc.Render
 {
-    using Color = RallaLix.Awt.Color;
+    using Color = RallaLix.Engine.Html.Doc.Color;
 
     using BasicStroke = RallaLix.Awt.BasicStroke;
 
@@ -14,7 +14,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 
     using CSSValue = RallaLix.Engine.Css.CSSValue;
 
-    using CommonMethods = RallaLix.Engine.Html.Doc.CommonMethods;
+    using CssConstants = RallaLix.Engine.Html.Doc.Css.CssConstants;
 
     using ReflowPhase = RallaLix.Engine.Html.Doc.Render.Renderer.ReflowPhase;
 
@@ -393,7 +393,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                     ctx.FillRect(x + width - bordright, y + bordtop, bordright - 1, height - bordtop - bordbottom);
                 }
             }
-            ctx.SetColor(element.Style().GetColorAttributeValue(CommonMethods.BORDER_COLOR_LEFT, FrameColor));
+            ctx.SetColor(element.Style().GetColorAttributeValue(CssConstants.BORDER_LEFT_COLOR, FrameColor));
             ctx.SetStroke(new BasicStroke(1));
             ctx.DrawRect(x, y, width - 1, height - 1);
             ctx.SetColor(saveC);

@@ -43,7 +43,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 try
                 {
-                    Engine.Cache.Img.CachedImage image = element.GetDocument().GetDataCache().GetImage(imageURI);
+                    RallaLix.Engine.Cache.Img.CachedImage image = element.GetDocument().GetDataCache().GetImage(imageURI);
                     if (image != null && !image.NotFound())
                     {
                         this.image = image;
@@ -176,7 +176,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             }
             // RTL mode is set on the context before the base content renders, so its text runs
             // shape with the right direction.
-            context.RtlMode(GetElement().HasRtlContent());
+            context.RtlMode(GetElement().HasRtlContent(), false);
             string direction = (IsRTL() || element.IsRTL()) ? "rtl" : null;
             RStatus result;
             float offsetAmount;
@@ -192,7 +192,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 CSSValue listStyleType = element.Style().GetAttribute(CSSName.LIST_STYLE_TYPE);
                 bool isListStyleTypeNone = (listStyleType == CSSName.DISC || listStyleType == CSSName.CIRCLE || listStyleType == CSSName.SQUARE || listStyleType == CSSName.NONE);
-                context.StartListItem(0, !isListStyleTypeNone, null, 0, GetTitle(context), contentWidth, contentHeight, null, GetLang(), direction);
+                context.StartListItem(0, !isListStyleTypeNone, null, 0, GetTitle(context), contentWidth, contentHeight, null, GetLang(), direction, false);
             }
             result = base.Render();
             context.EnterContainer(this.offset);
@@ -208,7 +208,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 if (IsTaggedOutput(context))
                 {
-                    context.EndListItem();
+                    context.EndListItem(null, false);
                 }
                 context.ExitContainer();
                 return RStatus.OK;
@@ -220,7 +220,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             isNone = lst == CSSName.DISC || lst == CSSName.CIRCLE || lst == CSSName.SQUARE || lst == CSSName.NONE;
             if (IsTaggedOutput(context))
             {
-                context.StartListItem(-2, !isNone, null, 0, GetTitle(context), contentWidth, contentHeight, null, GetLang(), direction);
+                context.StartListItem(-2, !isNone, null, 0, GetTitle(context), contentWidth, contentHeight, null, GetLang(), direction, false);
             }
             if (image != null)
             {
@@ -347,8 +347,8 @@ namespace RallaLix.Engine.Html.Doc.Render
             context.ExitContainer();
             if ((IsTaggedOutput(context)))
             {
-                context.EndListItem();
-                context.EndListItem();
+                context.EndListItem(null, false);
+                context.EndListItem(null, false);
             }
             return result;
         }

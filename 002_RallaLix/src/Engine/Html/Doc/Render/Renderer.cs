@@ -32,6 +32,25 @@ namespace RallaLix.Engine.Html.Doc.Render
             Stretch
         }
 
+        /// <summary>
+        /// Text size markers passed as extras to the target: note texts are set reduced, a
+        /// footnote reference mark special.
+        /// </summary>
+        public static class Size
+        {
+            public const string Special = "special";
+
+            public const string Reduced = "reduced";
+        }
+
+        /// <summary>
+        /// Structure marks passed as list item level; -3 tags a table of contents entry.
+        /// </summary>
+        public static class XmlMark
+        {
+            public const int TOC = -3;
+        }
+
         protected internal Element element;
 
         protected internal BoxRenderer parent;

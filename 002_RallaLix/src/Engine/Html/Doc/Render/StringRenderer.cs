@@ -51,6 +51,23 @@ namespace RallaLix.Engine.Html.Doc.Render
 
         private const float SubSupTolerance = 0.1f;
 
+        /// <summary>DOCX extras of endnote and footnote reference marks.</summary>
+        private const string END_SUP = "endnote-ref ";
+
+        private const string FOOTNOTE_SUP = "footnote-ref ";
+
+        private const string TEXT_ALIGN_EXTRA = CssConstants.TEXT_ALIGN + ":";
+
+        private const string ELIPSIS = "\u2026";
+
+        private const string TEXT_DUMP = "text: \"";
+
+        private const string TEXT_DUMP_POS = "\" x = ";
+
+        private const string TEXT_DUMP_WIDTH = ", width = ";
+
+        private const string END_CR = "\n";
+
         private string cachedText = null;
 
         public StringRenderer(Element element, BoxRenderer parent
@@ -405,11 +422,11 @@ namespace RallaLix.Engine.Html.Doc.Render
                             }
                             var endNote = (object) GetParent().GetElement()
                                               .GetTag() == (object) HtmlConstants.ENDNOTEREF
-                                ? HtmlConstants.END_SUP
-                                : HtmlConstants.FOOTNOTE_SUP;
+                                ? END_SUP
+                                : FOOTNOTE_SUP;
                             var talign = element.TextAlign();
                             endNote = endNote + (talign != null
-                                          ? HtmlCommon.TEXT_ALIGN
+                                          ? TEXT_ALIGN_EXTRA
                                             + talign
                                             + HtmlConstants.DELIM_WHITESPACE
                                           : HtmlConstants.EMPTY_STRING);
@@ -455,7 +472,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                 // are trimmed from the end until the ellipsis fits.
                 if (GetWidth() > lineWidth)
                 {
-                    corrwd = JString.Equals(AlignmentConstants.JUSTIFY,
+                    corrwd = JString.Equals(CssConstants.JUSTIFY,
                         element.Style().GetAttributeValue(
                             CSSName.TEXT_ALIGN, null));
                     if (corrwd)
@@ -470,7 +487,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                     {
                         var dotWidth = element.GetFontMetrics()
                             .GetStringWidth(
-                                HtmlConstants.ELIPSIS,
+                                ELIPSIS,
                                 ctx.UsesAwt());
                         // Excess width to remove, plus room for the ellipsis. For example width
                         // 120, line 100 and ellipsis 8 give 28.
@@ -518,7 +535,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                                                     .GetStringWidth(
                                                         token,
                                                         ctx.UsesAwt()));
-                        ctx.DrawString(HtmlConstants.ELIPSIS, rightX + 1,
+                        ctx.DrawString(ELIPSIS, rightX + 1,
                             JavaCast.ToInt(coffOnPage
                                 .Y()));
                     }
@@ -854,11 +871,11 @@ namespace RallaLix.Engine.Html.Doc.Render
             var padding = GetIndent(indent);
             var text = ToString();
             return (new StringBuilder(padding.ToString())).Append
-                    (HtmlConstants.TEXT_DUMP)
-                .Append(text).Append(HtmlConstants.TEXT_DUMP_POS).Append(x)
-                .Append(HtmlConstants.TEXT_DUMP_WIDTH).Append(contentWidth)
+                    (TEXT_DUMP)
+                .Append(text).Append(TEXT_DUMP_POS).Append(x)
+                .Append(TEXT_DUMP_WIDTH).Append(contentWidth)
                 .Append
-                    (HtmlConstants.END_CR);
+                    (END_CR);
         }
 
         protected internal override int BorderLeft()

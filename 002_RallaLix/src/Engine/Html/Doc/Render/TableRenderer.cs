@@ -1936,7 +1936,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             // Rows needed in all cases for margin-left calculation in crossreftable
             if (tblisempty)
             {
-                context.StartTableSection(Context.StructTag.TBody, HtmlConstants.BODY, GetOuterWidth(), 1.0f, GetLang(), null);
+                context.StartTableSection(Context.StructTag.TBody, HtmlConstants.BODY.ToString(), GetOuterWidth(), 1.0f, GetLang(), null);
                 context.EndTableSection();
             }
             if (ret == RStatus.OK && tfoot != null)

@@ -10,6 +10,7 @@ using static RallaLix.Engine.Html.Doc.Style;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Pdf.Encryption;
 using RallaLix.Engine.Html.Doc.Util;
+using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Render.To;
 using static RallaLix.Engine.Html.Doc.Css.CssConstants;
 
@@ -87,7 +88,7 @@ public sealed class TextareaRenderer : BlockRenderer
 	        TextareaElement element = (TextareaElement)this.element;
 	        // Despite the local name, a true value here means overflow is none and so no scroll
 	        // bar is drawn.
-	        bool hasScrollbar = element.Style().GetAttribute(PaintingProperties.Overflowx) == CSSName.NONE || element.Style().GetAttribute(PaintingProperties.Overflowy) == CSSName.NONE;
+	        bool hasScrollbar = element.Style().GetAttribute(OVERFLOW_X) == CSSName.NONE || element.Style().GetAttribute(OVERFLOW_Y) == CSSName.NONE;
 	        this.scrollbarWidth = (hasScrollbar ? 0 : JavaCast.ToInt((double)element.GetLineHeight()));
 	    }
 	    return num + this.scrollbarWidth;
@@ -253,14 +254,14 @@ public sealed class TextareaRenderer : BlockRenderer
     {
         var ctx = GetContext();
         var textarea = (TextareaElement)this.element;
-        bool noScrollbar = textarea.Style().GetAttribute(PaintingProperties.Overflowx) == CSSName.NONE || textarea.Style().GetAttribute(PaintingProperties.Overflowy) == CSSName.NONE;
+        bool noScrollbar = textarea.Style().GetAttribute(OVERFLOW_X) == CSSName.NONE || textarea.Style().GetAttribute(OVERFLOW_Y) == CSSName.NONE;
         scrollbarWidth = noScrollbar ? 0 : JavaCast.ToInt((double)textarea.GetLineHeight());
         // Columns default to 20 and are capped at 10000 so an oversized attribute cannot overflow
         // the width product.
-        int visibleCols = JMath.Min(10000, textarea.Style().GetIntAttributeValue(ATTR_COLS, 20));
+        int visibleCols = JMath.Min(10000, textarea.Style().GetIntAttributeValue(HtmlConstants.COLS_ATTR, 20));
         // Width is columns times one reference glyph width plus scroll bar and horizontal extent;
         // for example 20 columns of 7 units, a 14 unit bar and 6 of extent give 160.
-        int width = visibleCols * JavaCast.ToInt((double)this.element.GetFontMetrics().GetStringWidth(BOX_CHAR[7], ctx.UsesAwt())) + scrollbarWidth + HorizontalExtent();
+        int width = visibleCols * JavaCast.ToInt((double)this.element.GetFontMetrics().GetStringWidth("0", ctx.UsesAwt())) + scrollbarWidth + HorizontalExtent();
         this.contentWidth = width;
         // Content is laid out in a container fixed to the computed width and forbidden to stretch;
         // the previous stretch flag is restored afterwards.
@@ -276,7 +277,7 @@ public sealed class TextareaRenderer : BlockRenderer
             return status;
         }
         // Rows default to 2 and are capped at 10000; the height is rows times line height.
-        int visibleRows = JMath.Min(10000, textarea.Style().GetIntAttributeValue(ATTR_ROWS, 2));
+        int visibleRows = JMath.Min(10000, textarea.Style().GetIntAttributeValue(HtmlConstants.ROWS_ATTR, 2));
         var height = visibleRows * this.element.GetLineHeight();
         status = AdjustBoxSizes(ctx, width, height, false);
         return status;
@@ -292,19 +293,19 @@ public sealed class TextareaRenderer : BlockRenderer
         }
         ctx.RtlMode(GetElement().HasRtlContent(), false);
 
-        var dir = IsRTL() || this.element.IsRTL() ? TargetRenderContext.DIRECTION_RTL : null;
+        var dir = IsRTL() || this.element.IsRTL() ? RTL : null;
 
         if (ctx.GenerateForms())
         {
-            var n1 = this.element.Style().GetOwnAttribute(NAME_DISABLED);
-            var readonly1 = this.element.Style().GetOwnAttribute(ATTR_READONLY);
+            var n1 = this.element.Style().GetOwnAttribute(DISABLED);
+            var readonly1 = this.element.Style().GetOwnAttribute(READONLY);
             LayoutPoint point2 = new LayoutPoint(this.x, GetOffsetInRow());
             ctx.EnterContainer(point2);
             bool translateContainerForRelativePositioning = false;
             if (IsRelPositioned())
             {
-                int x = this.element.Style().GetLengthAttributeValue(ATTR_LEFT).ComputeIntValue(this.availableWidth, this.element);
-                int y = this.element.Style().GetLengthAttributeValue(ATTR_TOP).ComputeIntValue(this.availableWidth, this.element);
+                int x = this.element.Style().GetLengthAttributeValue(Css.CssConstants.LEFT).ComputeIntValue(this.availableWidth, this.element);
+                int y = this.element.Style().GetLengthAttributeValue(Css.CssConstants.TOP).ComputeIntValue(this.availableWidth, this.element);
                 var childPoint = new LayoutPoint(x, y);
                 ctx.EnterContainer(childPoint);
                 translateContainerForRelativePositioning = true;
@@ -374,7 +375,7 @@ public sealed class TextareaRenderer : BlockRenderer
 
             LayoutPoint offsetOnPage = ctx.GetOffsetOnPage();
             TextareaElement textarea = (TextareaElement)this.element;
-            Color borderColor = this.element.Style().GetColorAttributeValue(PaintingProperties.Bordercolor, null);
+            Color borderColor = this.element.Style().GetColorAttributeValue(BORDER_COLOR, null);
 
             Color originalColor = ctx.GetColor();
             if (borderColor != null)
@@ -395,8 +396,8 @@ public sealed class TextareaRenderer : BlockRenderer
             int a = this.element.IsRTL() ? 0 : JavaCast.ToInt((double)this.contentWidth) - s - origin - 1 + PaddingRight();
             int b = origin / 2 + s / 4;
 
-            Color color1 = this.element.Style().GetColorAttributeValue(PaintingProperties.Scrollbarhighlightcolor, new Color(BoxRenderer.scrollbarHighlightColor));
-            Color color2 = this.element.Style().GetColorAttributeValue(PaintingProperties.Scrollbararrowcolor, new Color(BoxRenderer.scrollbarArrowColor));
+            Color color1 = this.element.Style().GetColorAttributeValue(SCROLLBAR_HIGHLIGHT_COLOR, new Color(BoxRenderer.scrollbarHighlightColor));
+            Color color2 = this.element.Style().GetColorAttributeValue(SCROLLBAR_ARROW_COLOR, new Color(BoxRenderer.scrollbarArrowColor));
             ctx.SetColor(color1);
             ctx.FillRect(offsetX + (this.element.Style().IsRTL() ? -PaddingLeft() : JavaCast.ToInt((double)this.contentWidth) - JavaCast.ToInt((double)textarea.GetLineHeight()) + PaddingRight()), offsetY - PaddingTop(), scrollbarWidth, this.height + PaddingTop() + PaddingBottom());
 

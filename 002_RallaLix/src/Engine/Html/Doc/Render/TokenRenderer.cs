@@ -11,6 +11,9 @@ namespace RallaLix.Engine.Html.Doc.Render
 {
 public class TokenRenderer : StringRenderer
 {
+    /// <summary>The empty token that a line break leaves in its row.</summary>
+    private const string ESC_NEWLINE = "";
+
     public string string_;
 
     private bool useLineHeight;

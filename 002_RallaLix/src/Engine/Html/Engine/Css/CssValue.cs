@@ -76,6 +76,15 @@ namespace RallaLix.Engine.Html.Engine.Css
         public static readonly CssValue.Color TRANSPARENT = new CssValue.Color(0);
         /// <summary>Opaque black.</summary>
         public static readonly CssValue.Color BLACK = new CssValue.Color(unchecked((int)0xFF000000));
+        /// <summary>Keyword texts, lower case as keywords are compared.</summary>
+        public const string VALUE_ALL = "all";
+        public const string VALUE_AUTO = "auto";
+        public const string VALUE_BORDER_BOX = "border-box";
+        public const string VALUE_HIDDEN = "hidden";
+        public const string VALUE_MEDIUM = "medium";
+        public const string VALUE_NONE = "none";
+        public const string VALUE_THICK = "thick";
+        public const string VALUE_THIN = "thin";
 
         /// <summary>The cached keyword instance for the given name.</summary>
         /// <param name="s">The keyword text.</param>

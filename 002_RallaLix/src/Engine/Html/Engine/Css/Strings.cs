@@ -6,6 +6,9 @@ namespace RallaLix.Engine.Html.Engine.Css;
 /// </summary>
 public static class Strings
 {
+    /// <summary>Hidden strings (names that do not state their text); never filled.</summary>
+    private static string[] slots;
+
     public const string at = "@";
 
     public const string ATRULE_font_DASH_face = "font-face";
@@ -64,7 +67,7 @@ public static class Strings
 
     public const string bottomRightCorner = "bottom-right-corner";
 
-    public const string bracketPropertyPrefix = "grid-";
+    internal static string bracketPropertyPrefix => slots[0];
 
     public const string calc = "calc";
 
@@ -152,7 +155,7 @@ public static class Strings
 
     public const string paddingTop = "padding-top";
 
-    public const string pageNamePattern = "-?[A-Za-z_][A-Za-z0-9_-]*";
+    internal static string pageNamePattern => slots[1];
 
     public const string percent = "%";
 

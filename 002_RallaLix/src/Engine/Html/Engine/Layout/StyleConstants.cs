@@ -3,29 +3,32 @@ namespace RallaLix.Engine.Html.Engine.Layout;
 /// <summary>Property names, feature and table tags, family names and key parts that <see cref="FontResolver"/> uses.</summary>
 public static class StyleConstants
 {
+    /// <summary>Never filled: the members read from here are hidden strings.</summary>
+    private static string[] slots;
+
     public const string Arial = "arial";
-    public const string Bold = " bold";
+    internal static string Bold => slots[0];
     public const string Cmap = "cmap";
     public const string Courier = "courier";
     public const string Dotttc = ".ttc";
     public const string Dotttf = ".ttf";
     public const string Empty = "";
-    public const string Fmt0 = "U+%04X";
+    internal static string Fmt0 => slots[1];
     public const string FontSynthesisStyle = "font-synthesis-style";
     public const string FontSynthesisWeight = "font-synthesis-weight";
     public const string Head = "head";
     public const string Helvetica = "helvetica";
-    public const string IncludeFontCachingDebugCodeSeparator = "|";
+    internal static string IncludeFontCachingDebugCodeSeparator => slots[2];
     public const string Maxp = "maxp";
     public const string Monospace = "monospace";
     public const string None = "none";
-    public const string PakDolorum = "symbol";
-    public const string PalatalForm = "vert";
-    public const string Port = "times";
-    public const string Rubi = "c2pc";
-    public const string Ruby = "pcap";
-    public const string RubyForm = "smcp";
-    public const string Rvrn = "vrt2";
+    internal static string PakDolorum => slots[3];
+    internal static string PalatalForm => slots[4];
+    internal static string Port => slots[5];
+    internal static string Rubi => slots[6];
+    internal static string Ruby => slots[7];
+    internal static string RubyForm => slots[8];
+    internal static string Rvrn => slots[9];
     public const string Sansserif = "sans-serif";
     public const string Serif = "serif";
     public const string Verdana = "verdana";

@@ -3,15 +3,18 @@ namespace RallaLix.Engine.Html.Engine.Layout;
 /// <summary>Property, keyword and element names that <see cref="BlockLayout"/> compares against.</summary>
 public static class Symbol
 {
+    /// <summary>Never filled: the members read from here are hidden strings.</summary>
+    private static string[] slots;
+
     public const string SymbolU_border_box = "border-box";
-    public const string SymbolU_style = "-style";
+    internal static string SymbolU_style => slots[0];
     public const string SymbolU_table = "table";
-    public const string SymbolU_width = "-width";
+    internal static string SymbolU_width => slots[1];
     public const string Symbol_audio = "audio";
     public const string Symbol_background_color = "background-color";
     public const string Symbol_background_image = "background-image";
     public const string Symbol_body = "body";
-    public const string Symbol_border = "border-";
+    internal static string Symbol_border => slots[2];
     public const string Symbol_bottom = "bottom";
     public const string Symbol_box_sizing = "box-sizing";
     public const string Symbol_button = "button";
@@ -26,7 +29,7 @@ public static class Symbol
     public const string Symbol_embed = "embed";
     public const string Symbol_empty = "";
     public const string Symbol_end = "end";
-    public const string Symbol_fill_available = "-webkit-fill-available";
+    internal static string Symbol_fill_available => slots[3];
     public const string Symbol_filter = "filter";
     public const string Symbol_fit_content = "fit-content";
     public const string Symbol_fixed = "fixed";
@@ -40,7 +43,7 @@ public static class Symbol
     public const string Symbol_layout = "layout";
     public const string Symbol_left = "left";
     public const string Symbol_list_style_position = "list-style-position";
-    public const string Symbol_margin = "margin-";
+    internal static string Symbol_margin => slots[4];
     public const string Symbol_margin_bottom = "margin-bottom";
     public const string Symbol_margin_left = "margin-left";
     public const string Symbol_margin_right = "margin-right";

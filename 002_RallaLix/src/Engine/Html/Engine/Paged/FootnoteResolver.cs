@@ -28,20 +28,26 @@ public class FootnoteResolver
         public const string SEMICOLON = ";";
     }
 
-    /// <summary>The attribute and declarations set while a note renders alone; the same slots as in <see cref="WatermarkResolver"/>.</summary>
+    /// <summary>The attribute and declarations set while a note renders alone.</summary>
     private static class StyleAttributes
     {
-        public static string STYLE => baa.bgq.hR();
-        public static string STYLE_ => baa.bgq.aKw();
+        /// <summary>Never filled: the members read from here are hidden strings.</summary>
+        private static string[] slots;
+
+        public const string STYLE = "style";
+        internal static string STYLE_ => slots[0];
         public const string WIDTH = "width";
-        public const string NEUTRAL_BODY_WIDTH_SUFFIX = ":auto!important";
+        internal static string NEUTRAL_BODY_WIDTH_SUFFIX => slots[1];
     }
 
-    /// <summary>The page number and page count placeholders, as <see cref="WatermarkResolver"/> fills them.</summary>
+    /// <summary>The page number and page count placeholders.</summary>
     private static class KnownVariables
     {
-        public static string PAGE_NUMBER_KEY => baa.bgq.dk();
-        public static string PAGE_COUNT_KEY => baa.bgq.dL();
+        /// <summary>Never filled: the members read from here are hidden strings.</summary>
+        private static string[] slots;
+
+        internal static string PAGE_NUMBER_KEY => slots[0];
+        internal static string PAGE_COUNT_KEY => slots[1];
     }
 
     /// <summary>

@@ -4,7 +4,6 @@ using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Engine.Html.Engine.Dom;
 using RallaLix.Engine.Html.Engine.Layout;
 using RallaLix.Engine.Html.Engine.Pd4ml;
-using RallaLix.Engine.Util;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 using static RallaLix.Engine.Html.Engine.Pd4ml.Pd4mlExtensions;
@@ -102,7 +101,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 					continue;
 				}
 				// A null scope means the area is not limited to certain pages.
-				if (area.scope != null && !Commons.PageInRange(pageNum, maxPage, area.scope))
+				if (area.scope != null && !RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, area.scope))
 				{
 					continue;
 				}
@@ -137,7 +136,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 				{
 					continue;
 				}
-				if (Commons.PageInRange(pageNum, maxPage, area.scope))
+				if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, area.scope))
 				{
 					matched = area;
 				}

@@ -20,13 +20,16 @@ namespace RallaLix.Engine.Html.Engine.Paged
 		/// </summary>
 		private static class StructureElementName
 		{
-			public static string Header => baa.bgq.dk();
+			/// <summary>Never filled: the members read from here are hidden strings.</summary>
+			private static string[] slots;
 
-			public static string Footer => baa.bgq.dk();
+			internal static string Header => slots[0];
 
-			public static string Background => baa.bgq.asd();
+			internal static string Footer => slots[1];
 
-			public const string DocumentFragment = "body";
+			internal static string Background => slots[2];
+
+			internal static string DocumentFragment => slots[3];
 		}
 
 		/// <summary>

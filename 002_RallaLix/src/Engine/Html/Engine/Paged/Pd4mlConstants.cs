@@ -6,35 +6,35 @@ namespace RallaLix.Engine.Html.Engine.Paged
 	/// </summary>
 	public static class Pd4mlConstants
 	{
+		/// <summary>Never filled: the members read from here are hidden strings.</summary>
+		private static string[] slots;
+
 		public const string A = "a";
 
 		public const string Name = "name";
 
-		public const string Pd4mlBoxContainer = "body";
+		internal static string Pd4mlBoxContainer => slots[0];
 
-		public const string ForwardedDocHeightProperty = "height";
+		internal static string ForwardedDocHeightProperty => slots[1];
 
-		/// <summary>The style attribute, the same slot <see cref="WatermarkResolver"/> sets.</summary>
-		public static string MarkerAttrClass => baa.bgq.hR();
+		internal static string MarkerAttrClass => slots[2];
 
-		public const string MarkupClassBlock1 = ";";
+		internal static string MarkupClassBlock1 => slots[3];
 
-		public const string MarkupClassBlock2 = "margin:0;padding:0;";
+		internal static string MarkupClassBlock2 => slots[4];
 
-		public const string MarkupClassPage3 = "display:block;margin:0;";
+		internal static string MarkupClassPage3 => slots[5];
 
-		public const string Pd4mlPageW = "width:";
+		internal static string Pd4mlPageW => slots[6];
 
-		public const string PageH = "px;height:";
+		internal static string PageH => slots[7];
 
-		public const string Pd4mlPageH = "height:";
+		internal static string Pd4mlPageH => slots[8];
 
-		public const string StyleSuffix = "px;";
+		internal static string StyleSuffix => slots[9];
 
-		/// <summary>The page number placeholder, as <see cref="WatermarkResolver"/> fills it.</summary>
-		public static string PlaceholderPageNumber => baa.bgq.dk();
+		internal static string PlaceholderPageNumber => slots[10];
 
-		/// <summary>The page count placeholder, as <see cref="WatermarkResolver"/> fills it.</summary>
-		public static string PlaceholderPageCount => baa.bgq.dL();
+		internal static string PlaceholderPageCount => slots[11];
 	}
 }

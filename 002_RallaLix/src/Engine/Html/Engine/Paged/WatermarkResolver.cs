@@ -1,6 +1,5 @@
 using RallaLix.Engine.Html.Engine.Dom;
 using RallaLix.Engine.Html.Engine.Pd4ml;
-using RallaLix.Engine.Util;
 using RallaLix.Java;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
@@ -75,7 +74,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 				{
 					continue;
 				}
-				if (Commons.PageInRange(pageNum, maxPage, watermark.scope) && watermark.AppliesTo(print))
+				if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, watermark.scope) && watermark.AppliesTo(print))
 				{
 					result.Add(watermark);
 				}

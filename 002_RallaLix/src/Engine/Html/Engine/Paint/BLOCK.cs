@@ -3,29 +3,31 @@ namespace RallaLix.Engine.Html.Engine.Paint
 	/// <summary>Border and outline property names, sides and styles that <see cref="BorderPainter"/> reads.</summary>
 	public static class BLOCK
 	{
+		/// <summary>Never filled: the members read from here are hidden strings.</summary>
+		private static string[] slots;
+
 		public const string AUTO = "auto";
-		public const string B = "border-";
-		public const string STYLE = "-style";
-		public const string COLOR = "-color";
-		public const string MTOP = "top";
-		public const string MRIGHT = "right";
-		public const string MBOTTOM = "bottom";
-		public const string MLEFT = "left";
-		public const string BSTYLE = "border-right-style";
-		public const string BTSTYLE = "border-top-style";
-		public const string BLSTYLE = "border-left-style";
-		public const string BBSTYLE = "border-bottom-style";
-		public const string BCOLOR = "border-right-color";
-		public const string BTCOLOR = "border-top-color";
-		public const string BLCOLOR = "border-left-color";
-		public const string BBCOLOR = "border-bottom-color";
-		/// <summary>Marks a border style that came from the default style sheet.</summary>
-		public const string BSTYLE_ORIGIN = "-pd4ml-border-style-origin";
+		internal static string B => slots[0];
+		internal static string STYLE => slots[1];
+		internal static string COLOR => slots[2];
+		internal static string MTOP => slots[3];
+		internal static string MRIGHT => slots[4];
+		internal static string MBOTTOM => slots[5];
+		internal static string MLEFT => slots[6];
+		internal static string BSTYLE => slots[7];
+		internal static string BTSTYLE => slots[8];
+		internal static string BLSTYLE => slots[9];
+		internal static string BBSTYLE => slots[10];
+		internal static string BCOLOR => slots[11];
+		internal static string BTCOLOR => slots[12];
+		internal static string BLCOLOR => slots[13];
+		internal static string BBCOLOR => slots[14];
+		internal static string BSTYLE_ORIGIN => slots[15];
 		public const string DEFAULT = "default";
-		public const string OSTYLE = "outline-style";
-		public const string OWIDTH = "outline-width";
-		public const string OOFFSET = "outline-offset";
-		public const string OCOLOR = "outline-color";
+		internal static string OSTYLE => slots[16];
+		internal static string OWIDTH => slots[17];
+		internal static string OOFFSET => slots[18];
+		internal static string OCOLOR => slots[19];
 		public const string SOLID = "solid";
 		public const string DASHED = "dashed";
 		public const string DOTTED = "dotted";

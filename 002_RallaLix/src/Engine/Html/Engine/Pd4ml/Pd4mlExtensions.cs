@@ -19,18 +19,21 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 		/// <summary>Tag, attribute and class names of the PD4ML directives and of the elements generated for them.</summary>
 		private static class XhtmlTags
 		{
+			/// <summary>Never filled: the members read from here are hidden strings.</summary>
+			private static string[] slots;
+
 			public const string PD4ML_ATTACHMENT = Pd4mlTags.ATTACHMENT;
 			public const string PD4ML_BOOKMARK = Pd4mlTags.BOOKMARK;
-			public const string PD4ML__BOOKMARK = Pd4mlTags.BOOKMARK;
+			internal static string PD4ML__BOOKMARK => slots[0];
 			public const string PD4ML_PAGE_BREAK = Pd4mlTags.PAGE_BREAK;
 			public const string PD4ML_FOOTNOTE = Pd4mlTags.FOOTNOTE;
-			public const string PD4ML_FOOTNOTE_COLLECTION = Pd4mlTags.FOOTNOTE_CAPTION;
-			public const string DT = Pd4mlTags.FOOTNOTE_REF;
-			public const string PD4ML_FOOTNOTE_REF = Pd4mlTags.FOOTNOTE_DEST;
+			internal static string PD4ML_FOOTNOTE_COLLECTION => slots[1];
+			internal static string DT => slots[2];
+			internal static string PD4ML_FOOTNOTE_REF => slots[3];
 			public const string PD4ML_ENDNOTE = Pd4mlTags.ENDNOTE;
-			public const string PD4ML_ENDNOTE_COLLECTION = Pd4mlTags.ENDNOTE_CAPTION;
-			public const string DD = Pd4mlTags.ENDNOTE_REF;
-			public const string PD4ML_ENDNOTE_REF = Pd4mlTags.ENDNOTE_DEST;
+			internal static string PD4ML_ENDNOTE_COLLECTION => slots[4];
+			internal static string DD => slots[5];
+			internal static string PD4ML_ENDNOTE_REF => slots[6];
 			public const string PD4ML_FOOTER = Pd4mlTags.PAGE_FOOTER;
 			public const string PD4ML_HEADER = Pd4mlTags.PAGE_HEADER;
 			public const string PD4ML_BACKGROUND = Pd4mlTags.PAGE_BACKGROUND;
@@ -38,10 +41,10 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 			public const string PD4ML_TABLEOFCONTENTS = Pd4mlTags.TOC;
 			public const string PD4ML_INCLUDE = Pd4mlTags.INCLUDE;
 			public const string PD4ML_PAGE_NUMBER = Pd4mlTags.PAGE_NUMBER;
-			public const string PD4ML_PAGENR = Pd4mlTags.PAGE_NUMBER;
-			public const string PD4ML_SPACER = Pd4mlTags.TOC_DOTS;
-			public const string PD4ML_NOTOOLTIP = "div";
-			public const string PD4ML_NEXT_PAGE = "div";
+			internal static string PD4ML_PAGENR => slots[7];
+			internal static string PD4ML_SPACER => slots[8];
+			internal static string PD4ML_NOTOOLTIP => slots[9];
+			internal static string PD4ML_NEXT_PAGE => slots[10];
 			public const string A = "a";
 			public const string SPAN = "span";
 			public const string H1 = "h1";
@@ -53,10 +56,10 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 			public const string ID = "id";
 			public const string NAME = "name";
 			public const string HREF = "href";
-			public const string HREF_PREFIX = "#";
+			internal static string HREF_PREFIX => slots[11];
 			public const string SRC = "src";
 			public const string STYLE = "style";
-			public const string LEVEL = "class";
+			internal static string LEVEL => slots[12];
 			public const string WIDTH = "width";
 			public const string HEIGHT = "height";
 			public const string LEFT = "left";
@@ -69,30 +72,30 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 			public const string DESCRIPTION = "description";
 			public const string DYNVALUE = "dynvalue";
 			public const string DYNBLOCK = "dynblock";
-			public const string PG_CORR = "pncorr";
+			internal static string PG_CORR => slots[13];
 			public const string DIGITS = "digits";
 			public const string NOPAGENR = "nopagenr";
-			public const string PAGENUMBER = "#";
+			internal static string PAGENUMBER => slots[14];
 			public const string FORMAT = "format";
 			public const string NEXT = "next";
 			public const string ODD = "odd";
 			public const string EVEN = "even";
-			public const string PAGE_COUNTER = "pagecounter";
-			public const string HTML_WIDTH = "htmlwidth";
-			public const string IF_SPACE_BELOW_LESS_THAN = "ifspacebelowlessthan";
-			public const string DATA_INDEX = "data-pd4ml-index";
-			public const string DATA_NUMBER = "nr";
-			public const string DATA_NOREF = "noref";
-			public const string DATA_ITEMS = "data-pd4ml-toc";
-			public const string DATA_OF = "of";
-			public const string DATA_INJECTED = "data-pd4ml-injected";
-			public const string TOCDESTPREFIX = "pd4ml-toc-";
-			public const string TOCVALUELEVEL = "-entry";
-			public const string TOCVALUENPN = "-title";
-			public const string TOCVALUEPAGENR = "-pagenr";
-			public const string TOCVALUE = "pd4ml-toc-link";
-			public const string TOCNULLVALUE = "pd4ml-toc-nopagenr";
-			public const string TOCGENERATED = "pd4ml-toc-number";
+			internal static string PAGE_COUNTER => slots[15];
+			internal static string HTML_WIDTH => slots[16];
+			internal static string IF_SPACE_BELOW_LESS_THAN => slots[17];
+			internal static string DATA_INDEX => slots[18];
+			internal static string DATA_NUMBER => slots[19];
+			internal static string DATA_NOREF => slots[20];
+			internal static string DATA_ITEMS => slots[21];
+			internal static string DATA_OF => slots[22];
+			internal static string DATA_INJECTED => slots[23];
+			internal static string TOCDESTPREFIX => slots[24];
+			internal static string TOCVALUE => slots[25];
+			internal static string TOCNULLVALUE => slots[26];
+			internal static string TOCGENERATED => slots[27];
+			internal static string TOCVALUELEVEL => slots[28];
+			internal static string TOCVALUENPN => slots[29];
+			internal static string TOCVALUEPAGENR => slots[30];
 		}
 
 		private readonly List<Pd4mlExtensions.Attachment> attachments;

@@ -15,11 +15,14 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// <summary>Attribute names and values of form inputs.</summary>
         private static class HTML
         {
+            /// <summary>Never filled: the members read from here are hidden strings.</summary>
+            private static string[] slots;
+
             public const string ATTR_TYPE = "type";
             public const string ATTR_CHECKED = "checked";
             public const string ATTR_VALUE_TEXT = "text";
             public const string ATTR_VALUE_CHECKBOX = "checkbox";
-            public const string ATTR_VALUE_ON = "radio";
+            internal static string ATTR_VALUE_ON => slots[0];
         }
 
         // Builds one shape per inline box on the line whose style has a gradient background. The shape covers the

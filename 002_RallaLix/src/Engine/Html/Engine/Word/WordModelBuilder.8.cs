@@ -21,92 +21,95 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// </summary>
 		private static class LocaleKeys
 		{
-			public const string Word_LineSeparator = " ";
-			public const string Field_PAGE = " PAGE ";
-			public const string Field_NUMPAGES = " NUMPAGES ";
-			public const string Time_LocalTimeToBuilder_out0 = "1";
+			/// <summary>Never filled: the members read from here are hidden strings.</summary>
+			private static string[] slots;
+
+			internal static string Word_LineSeparator => slots[0];
+			internal static string Field_PAGE => slots[1];
+			internal static string Field_NUMPAGES => slots[2];
+			internal static string Time_LocalTimeToBuilder_out0 => slots[3];
 			public const string Font_family = "font-family";
-			public const string Font_Family_COURIER = "modern";
-			public const string Font_Family_SANS_SERIF = "swiss";
-			public const string Font_Family_SERIF = "roman";
-			public const string Font_Family_SYMBOL = "script";
-			public const string Font_Family_wingdings = "decorative";
+			internal static string Font_Family_COURIER => slots[4];
+			internal static string Font_Family_SANS_SERIF => slots[5];
+			internal static string Font_Family_SERIF => slots[6];
+			internal static string Font_Family_SYMBOL => slots[7];
+			internal static string Font_Family_wingdings => slots[8];
 			public const string Font_Family_COURIER_NEW = "Courier New";
-			public const string Regex_Pattern_UNICODE_CHARACTER_CLASS = "Times New Roman";
-			public const string AWT_Dialog_INPUT_METHODS = "sans-serif";
-			public const string Awt_AWT_Dialog_INPUT_METHODS = "arial";
-			public const string FontFamily_sansserif = "helvetica";
-			public const string FontFamily_sserif = "system-ui";
-			public const string Html_Language_GO = "serif";
-			public const string FontFamily_serif = "times";
-			public const string FontFamily_monospaced = "monospace";
-			public const string Awt_Dialog_MONOSPACED = "courier";
-			public const string Pdf_Pdf_ZAPF = "cursive";
-			public const string Pdf_Pdf_ff_FF_CALIBRI = "fantasy";
+			internal static string Regex_Pattern_UNICODE_CHARACTER_CLASS => slots[9];
+			internal static string AWT_Dialog_INPUT_METHODS => slots[10];
+			internal static string Awt_AWT_Dialog_INPUT_METHODS => slots[11];
+			internal static string FontFamily_sansserif => slots[12];
+			internal static string FontFamily_sserif => slots[13];
+			internal static string Html_Language_GO => slots[14];
+			internal static string FontFamily_serif => slots[15];
+			internal static string FontFamily_monospaced => slots[16];
+			internal static string Awt_Dialog_MONOSPACED => slots[17];
+			internal static string Pdf_Pdf_ZAPF => slots[18];
+			internal static string Pdf_Pdf_ff_FF_CALIBRI => slots[19];
 			public const string Color = "color";
 			public const string Letter_spacing = "letter-spacing";
 			public const string CSS_Direction = "direction";
 			public const string CSSValue_rtl = "rtl";
 			public const string Empty = "";
-			public const string Ligatures = "liga";
-			public const string Discretionary_ligatures = "clig";
-			public const string Historical_ligatures = "hlig";
-			public const string Contextual_ligatures = "dlig";
-			public const string Logout_Idsbyuidtmwy = "Contextual";
-			public const string Logout_Qidsbyuidkftmwy = "Historical";
-			public const string Account_Id0bycidtmwy = "Discretional";
-			public const string CHARSETS_EUC_KR = "StandardContextualHistoricalDiscretional";
-			public const string Logout_Skcmpwy = "all";
-			public const string Lining_nums = "lnum";
-			public const string Oldstyle_nums = "onum";
-			public const string Proportional_nums = "pnum";
-			public const string Tabular_nums = "tnum";
-			public const string Account_Ydionbkinhman = "lining";
-			public const string Information_audits_Id = "ss0";
-			public const string Information_audits_POSCID0AI_lgwlyhmnwknyawqdga_id1 = "ss";
-			public const string Information_audits_lgwlyuj0yid1ckbgk = "calt";
-			public const string Information_audits_id1liybgk = "smcp";
-			public const string Information_audits_wnwwzy3q = "pcap";
-			public const string Information_audits_id1vbi4lyudgls = "c2sc";
-			public const string Information_audits_wnwwzykkmgks = "c2pc";
-			public const string Information_is_ordinal_rules_Id = "sups";
-			public const string Baseline = "superscript";
-			public const string Status_Power_Properties_Id = "subs";
-			public const string Accountaccountid0vmndyy2f3qvms = "subscript";
-			public const string Report_Engine_Html_Engine_Word_WordModelBuilder_1 = "|";
-			public const string Charset = "pd4ml.docx.fonts.embed";
-			public const string Amqpcodec_Signature_WRITECHARS = "true";
-			public const string Pdf_Pdf_Charset = "%02X";
-			public const string Windows_1252 = "00";
+			internal static string Ligatures => slots[20];
+			internal static string Discretionary_ligatures => slots[21];
+			internal static string Historical_ligatures => slots[22];
+			internal static string Contextual_ligatures => slots[23];
+			internal static string Logout_Idsbyuidtmwy => slots[24];
+			internal static string Logout_Qidsbyuidkftmwy => slots[25];
+			internal static string Account_Id0bycidtmwy => slots[26];
+			internal static string CHARSETS_EUC_KR => slots[27];
+			internal static string Logout_Skcmpwy => slots[28];
+			internal static string Lining_nums => slots[29];
+			internal static string Oldstyle_nums => slots[30];
+			internal static string Proportional_nums => slots[31];
+			internal static string Tabular_nums => slots[32];
+			internal static string Account_Ydionbkinhman => slots[33];
+			internal static string Information_audits_Id => slots[34];
+			internal static string Information_audits_POSCID0AI_lgwlyhmnwknyawqdga_id1 => slots[35];
+			internal static string Information_audits_lgwlyuj0yid1ckbgk => slots[36];
+			internal static string Information_audits_id1liybgk => slots[37];
+			internal static string Information_audits_wnwwzy3q => slots[38];
+			internal static string Information_audits_id1vbi4lyudgls => slots[39];
+			internal static string Information_audits_wnwwzykkmgks => slots[40];
+			internal static string Information_is_ordinal_rules_Id => slots[41];
+			internal static string Baseline => slots[42];
+			internal static string Status_Power_Properties_Id => slots[43];
+			internal static string Accountaccountid0vmndyy2f3qvms => slots[44];
+			internal static string Report_Engine_Html_Engine_Word_WordModelBuilder_1 => slots[45];
+			internal static string Charset => slots[46];
+			internal static string Amqpcodec_Signature_WRITECHARS => slots[47];
+			internal static string Pdf_Pdf_Charset => slots[48];
+			internal static string Windows_1252 => slots[49];
 			public const string Background_color = "background-color";
 			public const string Text_decoration = "text-decoration";
 			public const string UNDERLINE = "underline";
 			public const string Line_through = "line-through";
-			public const string Amqpcodec_Code_A = "a";
+			internal static string Amqpcodec_Code_A => slots[50];
 			public const string Href = "href";
 			public const string Id = "id";
 			public const string Name = "name";
 
-			public static class Language
+			internal static class Language
 			{
-				public const string SCRIPT_1 = "Arial";
-				public const string D = "auto";
+				internal static string SCRIPT_1 => slots[51];
+				internal static string D => slots[52];
 			}
 
-			public static class Common
+			internal static class Common
 			{
-				public const string ALL = "Standard";
-				public const string U = "oldStyle";
+				internal static string ALL => slots[53];
+				internal static string U => slots[54];
 			}
 
-			public static class Charsets
+			internal static class Charsets
 			{
-				public const string SHIFT_JIS_A3 = "proportional";
+				internal static string SHIFT_JIS_A3 => slots[55];
 			}
 
-			public static class Accountaccount3
+			internal static class Accountaccount3
 			{
-				public const string Ktwy3 = "tabular";
+				internal static string Ktwy3 => slots[56];
 			}
 		}
 

@@ -1,3 +1,4 @@
+using RallaLix.Java.Lang;
 using RallaLix.Java.Util;
 
 namespace RallaLix.Engine.Pdf.Cos.Util;

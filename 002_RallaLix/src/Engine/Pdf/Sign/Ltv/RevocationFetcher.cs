@@ -305,9 +305,9 @@ namespace RallaLix.Engine.Pdf.Sign.Ltv
             return null;
         }
 
-        private static Org.BouncyCastle.X509.X509Certificate ToBcCert(X509Certificate cert)
+        private static global::Org.BouncyCastle.X509.X509Certificate ToBcCert(X509Certificate cert)
         {
-            return new Org.BouncyCastle.X509.X509Certificate((byte[])(object)cert.GetEncoded());
+            return new global::Org.BouncyCastle.X509.X509Certificate((byte[])(object)cert.GetEncoded());
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace RallaLix.Engine.Pdf.Sign.Ltv
         /// </summary>
         private static bool IsSelfSigned(X509Certificate cert)
         {
-            Org.BouncyCastle.X509.X509Certificate bc = ToBcCert(cert);
+            global::Org.BouncyCastle.X509.X509Certificate bc = ToBcCert(cert);
             try
             {
                 bc.Verify(bc.GetPublicKey());

@@ -215,8 +215,8 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 				page++;
 				psi = GetPageFormat(page, 0);
 				pm = GetPageMargins(page, 0);
-				((Context)imageRenderContext).pageSize = psi;
-				((Context)imageRenderContext).pageMargin = pm;
+				((TargetRenderContext)imageRenderContext).pageSize = psi;
+				((TargetRenderContext)imageRenderContext).pageMargin = pm;
 				int newContainerWidth = JavaCast.ToInt((double)((psi.width - pm.left - pm.right)
 					 * scal * 1.35f));
 				imageRenderContext.SetNewContainerWidth(newContainerWidth);
@@ -417,7 +417,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 					pageNumberRendererRow.UpdatePositions();
 				}
 			}
-			int maxPageInRange = Commons.MaxPageNumInRange(scope);
+			int maxPageInRange = RallaLix.Engine.Util.Commons.MaxPageNumInRange(scope);
 			int lnBlank = int.MaxValue;
 			string value = doc.GetRuntimeProperty(RuntimePropertyName.DROP_LAST_BLANK_PAGE);
 			// Trailing blank pages are dropped unless the runtime property is exactly "false",
@@ -456,8 +456,8 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 				}
 				psi = GetPageFormat(page, actualNumberOfPages);
 				pm = GetPageMargins(page, actualNumberOfPages);
-				((Context)imageRenderContext).pageSize = psi;
-				((Context)imageRenderContext).pageMargin = pm;
+				((TargetRenderContext)imageRenderContext).pageSize = psi;
+				((TargetRenderContext)imageRenderContext).pageMargin = pm;
 				PdfPageMarkupRenderer pagBackRend = (PdfPageMarkupRenderer)
 					GetPageBackground(page, actualNumberOfPages, y, empty);
 				PdfPageMarkupRenderer pageHeaderRenderer = (PdfPageMarkupRenderer
@@ -621,7 +621,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 				pd4ml.TestTermination();
 				// page is incremented after the check, so each rendered page is tested against the
 				// scope with its own number before moving on.
-				if (Commons.PageInRange(page++, actualNumberOfPages, scope)
+				if (RallaLix.Engine.Util.Commons.PageInRange(page++, actualNumberOfPages, scope)
 					)
 				{
 					if (imagesDirectory == null)

@@ -9,7 +9,7 @@ using RallaLix.Engine.Svg.Parser;
 using RallaLix.Java.Lang;
 using RallaLix.Java.Text;
 using RallaLix.Java.Util;
-using RallaLix.Java.Util.Logging;
+using Rectangle = RallaLix.Awt.Rectangle;
 
 namespace RallaLix.Engine.Html.Doc.Render.To
 {

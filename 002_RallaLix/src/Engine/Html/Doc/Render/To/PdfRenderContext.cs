@@ -14,10 +14,8 @@ using RallaLix.Engine.Cache;
 using RallaLix.Engine.Cache.Img;
 using RallaLix.Engine.Pdf;
 using RallaLix.Engine.Pdf.Builder;
-using RallaLix.Engine.Pdf.Draw;
 using RallaLix.Engine.Pdf.Encryption;
 using RallaLix.Engine.Pdf.Parser;
-using RallaLix.Engine.Util.Node.Models;
 using RallaLix.Engine.Svg.Parser;
 using RallaLix.Engine.Util;
 using RallaLix.Engine.Util.GOST;
@@ -63,7 +61,12 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
 		public Auth license;
 
-		public PdfRenderContext(PD4ML pd4ml, TargetRenderer targetRenderer, PdfSpec pdfFormat, RallaLix.Engine.Util.Constants.ErrorPolicy? policy, float containerWidth, float containerHeight, bool generateForms, FontCache cache, Vector<StatusMessage> statusMessages, ProgressMeter progressMeter) : base(pd4ml, targetRenderer, containerWidth, containerHeight, 0, 0, policy, statusMessages)
+		/// <summary>
+		/// Label of the link annotations written for HTML hyperlinks; a null label would write none.
+		/// </summary>
+		public const string xpRefName = "xpRef";
+
+		public PdfRenderContext(PD4ML pd4ml, TargetRenderer targetRenderer, PdfSpec pdfFormat, Constants.ErrorPolicy? policy, float containerWidth, float containerHeight, bool generateForms, FontCache cache, Vector<StatusMessage> statusMessages, ProgressMeter progressMeter) : base(pd4ml, targetRenderer, containerWidth, containerHeight, 0, 0, policy, statusMessages)
 		{
 			foreground = new Color(0, 0, 0);
 			isUnitTestMode = -1;
@@ -317,7 +320,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 			// valid.
 			for (int i = doc.GetNumPages(); i >= 1; i--)
 			{
-				if (!Commons.PageInRange(i, maxPage, scope))
+				if (!RallaLix.Engine.Util.Commons.PageInRange(i, maxPage, scope))
 				{
 					doc.DeletePage(i);
 				}

@@ -1,13 +1,5 @@
 using RallaLix;
 using RallaLix.Awt;
-using RallaLix.Awt.Image;
-using RallaLix.Cssbox;
-using RallaLix.Cssbox.Awt;
-using RallaLix.Cssbox.Dom;
-using RallaLix.Cssbox.Media;
-using RallaLix.Cssbox.Layout;
-using RallaLix.Engine.Boxing;
-using RallaLix.Engine.Core;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Util;
 using RallaLix.Java.Lang;

@@ -1219,7 +1219,7 @@ public class PdfTargetRenderer42 : TargetRenderer
         if (style != null)
         {
             field.fontSize = style.GetFontSize();
-            field.color = new Color(style.Color("color"));
+            field.color = new RallaLix.Engine.Html.Doc.Color(style.Color("color"));
             string? align = style.Keyword("text-align");
             // Center and justify map to center, right and end map to right, and everything else
             // maps to left.
@@ -1601,7 +1601,7 @@ public class PdfTargetRenderer42 : TargetRenderer
         public int size;
         public int align;
         public float fontSize = 12f;
-        public Color? color;
+        public RallaLix.Engine.Html.Doc.Color? color;
         public string? title;
         public string? lang;
     }

@@ -254,13 +254,13 @@ public abstract class TargetRenderer
             {
                 renderer.GetElement().AddChild(endnoteCaption.GetElement());
                 endnoteCaption.GetElement().SetParent((BranchElement)renderer.GetElement());
-                ((BoxRenderer)renderer).AddChild(endnoteCaption);
+                ((BoxRenderer)renderer).AddChild((Renderer)endnoteCaption);
             }
             foreach (var endnote in endnotes)
             {
                 renderer.GetElement().AddChild(endnote.GetElement());
                 endnote.GetElement().SetParent((BranchElement)renderer.GetElement());
-                ((BoxRenderer)renderer).AddChild(endnote);
+                ((BoxRenderer)renderer).AddChild((Renderer)endnote);
             }
         }
 
@@ -537,7 +537,7 @@ public abstract class TargetRenderer
 
         foreach (var entry in pageFormats.EntrySet())
         {
-            if (Commons.PageInRange(pageNum, maxPage, entry.GetKey()))
+            if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, entry.GetKey()))
                 return entry.GetValue();
         }
         return PageSize.A4;
@@ -556,7 +556,7 @@ public abstract class TargetRenderer
 
         foreach (var entry in pageMargins.EntrySet())
         {
-            if (Commons.PageInRange(pageNum, maxPage, entry.GetKey()))
+            if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, entry.GetKey()))
                 return entry.GetValue();
         }
         return result;
@@ -587,7 +587,7 @@ public abstract class TargetRenderer
                     else if (firstBelow == null)
                         firstBelow = handler;
                 }
-                else if (Commons.PageInRange(pageNum, maxPage, pg) && pos - topMargin <= y)
+                else if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, pg) && pos - topMargin <= y)
                 {
                     result = handler;
                 }
@@ -604,7 +604,7 @@ public abstract class TargetRenderer
             if (handler.GetElement().Style().GetAttributeValue(MarkupStyleKeys.Global(), null) != null)
             {
                 string pg = handler.GetElement().Style().GetAttributeValue(MarkupStyleKeys.Pages(), null);
-                if (Commons.PageInRange(pageNum, maxPage, pg))
+                if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, pg))
                     result = handler;
             }
         }
@@ -654,7 +654,7 @@ public abstract class TargetRenderer
         foreach (var handler in cfg)
         {
             string pg = handler.GetElement().Style().GetAttributeValue(MarkupStyleKeys.Pages(), null);
-            if (Commons.PageInRange(pageNum, maxPage, pg))
+            if (RallaLix.Engine.Util.Commons.PageInRange(pageNum, maxPage, pg))
                 result.Add(handler);
         }
         return result;

@@ -1,0 +1,20 @@
+using RallaLix.Engine.Html.Doc.Css;
+
+namespace RallaLix.Engine.Html.Doc.Render.To;
+
+/// <summary>
+/// Attributes of page markup (headers, footers, watermarks): the page scope it applies to, and
+/// the flag that makes it apply over the per-position choice.
+/// </summary>
+internal static class MarkupStyleKeys
+{
+    public static string Pages()
+    {
+        return CssConstants.SCOPE;
+    }
+
+    public static string Global()
+    {
+        return "global";
+    }
+}
