@@ -9,6 +9,26 @@ namespace RallaLix.Engine
     /// <summary>Generic interface for a resource that can be processed by the library</summary>
     public abstract class ResourceProvider : Base
     {
+        /// <summary>
+        /// Class names of the built-in providers: hidden strings, their slots are never filled.
+        /// </summary>
+        private static string[] slots;
+
+        /// <summary>Texts of the scrambled literals, by literal: hidden like baa.bgq, never filled in this source.</summary>
+        private static System.Collections.Generic.Dictionary<string, string> literals;
+
+        internal static string C(string scrambled) => literals[scrambled];
+
+        internal static string Base64_CLASS_NAME => slots[0];
+        internal static string INTERNET_CLASS_NAME => slots[1];
+        internal static string MAILTO_CLASS_NAME => slots[2];
+        internal static string RMISTREAM_CLASS_NAME => slots[3];
+        internal static string CID_CLASS_NAME => slots[4];
+        internal static string FTP_CLASS_NAME => slots[5];
+        internal static string LOCAL_CLASS_NAME => slots[6];
+        internal static string DATA_CLASS_NAME => slots[7];
+        internal static string FILE_CLASS_NAME => slots[8];
+
         public string mime;
         protected internal string encoding;
         protected internal bool dir;

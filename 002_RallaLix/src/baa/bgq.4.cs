@@ -3327,5 +3327,13 @@ namespace baa
         public static string Bsq() => fek[7365];
         public static string Bst() => fek[7371];
         public static string BTa() => fek[7385];
+        public static string Ez() => fek[467];
+        public static string PB() => fek[1562];
+        public static string PC() => fek[1564];
+        public static string PD() => fek[1566];
+        public static string PE() => fek[1568];
+        public static string PG() => fek[1572];
+        public static string PH() => fek[1574];
+        public static string Zz() => fek[2651];
     }
 }

@@ -46,6 +46,13 @@ namespace RallaLix.Engine.Cache
 
         public const string ISO8859_1 = "ISO8859_1";
 
+        /// <summary>Runtime property that switches CSS quirks mode on (QUIRKS_MODE_ON) or off.</summary>
+        public const string PROP_QUIRKS_MODE = "pd4ml.quirks.mode";
+
+        public const string QUIRKS_MODE_ON = "on";
+
+        public const string QUIRKS_MODE_OFF = "off";
+
         public static volatile Map<string, SoftReference<object>> cache;
 
         private static LRUMapExt ete;

@@ -572,6 +572,32 @@ namespace RallaLix.Engine.Css {
         /// constants ever carried the same text, the later Put would replace the earlier entry, and
         /// only the later instance would be shared.
         /// </summary>
+        /// <summary>
+        /// Names the renderers read whose texts are hidden like the bgq ones above; nothing fills
+        /// these slots in this source.
+        /// </summary>
+        private static CSSName[] hidden;
+
+        public static CSSName BOOKMARK_LEVEL => hidden[0];
+        public static CSSName BOOKMARK_OPEN => hidden[1];
+        public static CSSName BOOKMARK_REF => hidden[2];
+        public static CSSName DEFAULT => hidden[3];
+        public static CSSName DOCX_ENDNOTE_REF_RUN_ENVELOPMENT => hidden[4];
+        public static CSSName DOCX_FOOTNOTE_REF_RUN_ENVELOPMENT => hidden[5];
+        public static CSSName DOCX_HAS_FOOT_OR_END_NOTE_REFS => hidden[6];
+        public static CSSName DefaultsReferenceIdAttribute => hidden[7];
+        public static CSSName ENDNOTE_ID => hidden[8];
+        public static CSSName EXCLUDE_FROM_BOOKMARKS => hidden[9];
+        public static CSSName FOOTNOTE_ID => hidden[10];
+        public static CSSName INDENT => hidden[11];
+        public static CSSName INTERNAL_ID => hidden[12];
+        public static CSSName INTERNAL_OPACITY => hidden[13];
+        public static CSSName LISTENER => hidden[14];
+        public static CSSName LIST_ITEM_NUMBER => hidden[15];
+        public static CSSName PD4ML_FORM_FIELD_FONT_NAME => hidden[16];
+        public static CSSName RENDERER_NAME => hidden[17];
+        public static CSSName XREF_ID => hidden[18];
+
         static CSSName() {
             names.Put(NORMAL.ToString(), NORMAL);
             names.Put(PRE.ToString(), PRE);

@@ -55,7 +55,7 @@ namespace RallaLix.Engine.Fonts
                 if (!verticalFormsLoaded)
                 {
                     verticalFormsLoaded = true;
-                    if (tables != null && tables.ContainsKey(JString.Intern("GSUB"))
+                    if (tables != null && tables.ContainsKey(JString.Intern("vert"))
                         && fontFile != null)
                     {
                         try
@@ -65,7 +65,7 @@ namespace RallaLix.Engine.Fonts
                         }
                         catch (Exception)
                         {
-                            //ignore missing/bad GSUB tables for now.
+                            //ignore missing/bad vert tables for now.
                             verticalForms = null;
                         }
                     }
@@ -83,7 +83,7 @@ namespace RallaLix.Engine.Fonts
                 {
                     semanticPresenceLoaded = true;
 
-                    if (tables != null && tables.ContainsKey(JString.Intern("GSUB"))
+                    if (tables != null && tables.ContainsKey(JString.Intern("vert"))
                         && fontFile != null)
                     {
                         try

@@ -172,7 +172,7 @@ namespace RallaLix.Engine.Fonts
             rf.SkipBytes(6);
             for (int k = 0; k < numTables; k++)
             {
-                string tag = rf.ReadString(4);
+                string tag = ReadTag(rf);
                 int checksum = rf.ReadInt();
                 int offset = rf.ReadInt();
                 int length = rf.ReadInt();
@@ -314,6 +314,17 @@ namespace RallaLix.Engine.Fonts
                 PutShort(metrics, i * 4 + 2, lsb);
             }
             return metrics;
+        }
+
+        /// <summary>Reads a four-letter table tag.</summary>
+        internal static string ReadTag(BytesReader data)
+        {
+            char[] tag = new char[4];
+            for (int i = 0; i < 4; i++)
+            {
+                tag[i] = (char)data.ReadUnsignedByte();
+            }
+            return new string(tag);
         }
 
         private sbyte[] ReadTable(string tag)

@@ -14,6 +14,8 @@ public class RuntimeException : Exception
 
     public RuntimeException(Exception cause) : base(cause == null ? null : JThrowable.ToString(cause), cause) { _hasMessage = cause != null; }
 
+    protected RuntimeException(string message, Exception cause, bool enableSuppression, bool writableStackTrace) : this(message, cause) { }
+
     public override string Message => _hasMessage ? base.Message : null;
 }
 

@@ -93,7 +93,7 @@ namespace RallaLix.Engine.Fonts.Kerning
             ArrayList<int?> kernFeatures = new ArrayList<int?>();
             for (int i = 0; i < featureCount; i++)
             {
-                string tag = data.ReadString(4);
+                string tag = TrueTypeWriter.ReadTag(data);
                 int offset = data.ReadUnsignedShort();
                 if (JString.Equals("kern", tag))
                 {

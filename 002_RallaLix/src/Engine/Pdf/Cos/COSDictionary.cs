@@ -37,14 +37,6 @@ public class COSDictionary : COSBase
   public virtual int Size() => items.Size();
 
   /// <summary>
-  /// This will clear all items in the dictionary.
-  /// </summary>
-  public virtual void Clear()
-  {
-    items.Clear();
-  }
-
-  /// <summary>
   /// This will get an object from this dictionary. If the object is a reference then it will
   /// dereference it. A PDF null object gives null.
   /// </summary>
@@ -124,11 +116,6 @@ public class COSDictionary : COSBase
   /// This is a convenience method that will convert the value to a COSName object.
   /// </summary>
   public virtual void SetName(string key, string value) => SetName(COSName.GetPDFName(key), value);
-
-  /// <summary>
-  /// This is a convenience method that will set a name value.
-  /// </summary>
-  public virtual void SetName(COSName key, COSName value) => SetItem(key, value);
 
   /// <summary>
   /// This is a convenience method that will convert the value to a COSString object. If it is null
@@ -231,17 +218,11 @@ public class COSDictionary : COSBase
   /// <param name="key">The key to the item in the dictionary.</param>
   /// <param name="defaultValue">The value returned if the entry is null.</param>
   /// <returns>The value converted to a boolean.</returns>
-  public virtual bool GetBoolean(COSName key, bool defaultValue)
+  public virtual bool GetBoolean(string key, bool defaultValue)
   {
     var value = GetDictionaryObject(key);
     return value is COSBoolean ? ((COSBoolean)value).GetValue() : defaultValue;
   }
-
-  /// <summary>
-  /// This is a convenience method that will get the dictionary object that is expected to be a
-  /// boolean.
-  /// </summary>
-  public virtual bool GetBoolean(string key, bool defaultValue) => GetBoolean(COSName.GetPDFName(key), defaultValue);
 
   /// <summary>
   /// This is a convenience method that will get the dictionary object that is expected to be an
@@ -269,17 +250,11 @@ public class COSDictionary : COSBase
   /// <param name="key">The key to the item in the dictionary.</param>
   /// <param name="defaultValue">The value to return if the dictionary item is null.</param>
   /// <returns>The dictionary value as a long.</returns>
-  public virtual long GetLong(COSName key, long defaultValue)
+  public virtual long GetLong(string key, long defaultValue)
   {
     var obj = GetDictionaryObject(key);
     return obj is COSNumber ? ((COSNumber)obj).LongValue() : defaultValue;
   }
-
-  /// <summary>
-  /// This is a convenience method that will get the dictionary object that is expected to be a
-  /// long.
-  /// </summary>
-  public virtual long GetLong(string key, long defaultValue) => GetLong(COSName.GetPDFName(key), defaultValue);
 
   /// <summary>
   /// This is a convenience method that will get the dictionary object that is expected to be a
@@ -288,17 +263,11 @@ public class COSDictionary : COSBase
   /// <param name="key">The key to the item in the dictionary.</param>
   /// <param name="defaultValue">The value to return if the dictionary item is null.</param>
   /// <returns>The dictionary value as a float.</returns>
-  public virtual float GetFloat(COSName key, float defaultValue)
+  public virtual float GetFloat(string key, float defaultValue)
   {
     var obj = GetDictionaryObject(key);
     return obj is COSNumber ? ((COSNumber)obj).FloatValue() : defaultValue;
   }
-
-  /// <summary>
-  /// This is a convenience method that will get the dictionary object that is expected to be a
-  /// float.
-  /// </summary>
-  public virtual float GetFloat(string key, float defaultValue) => GetFloat(COSName.GetPDFName(key), defaultValue);
 
   /// <summary>
   /// This is a convenience method that will get the dictionary object that is expected to be a
@@ -366,11 +335,6 @@ public class COSDictionary : COSBase
   }
 
   /// <summary>
-  /// This will remove an item for the dictionary.
-  /// </summary>
-  public virtual COSBase RemoveItem(string key) => RemoveItem(COSName.GetPDFName(key));
-
-  /// <summary>
   /// This will do a lookup into the dictionary, without resolving a reference.
   /// </summary>
   /// <param name="key">The key to the object.</param>
@@ -425,15 +389,6 @@ public class COSDictionary : COSBase
   public virtual Collection<COSBase> Values()
   {
     return items.Values();
-  }
-
-  /// <summary>
-  /// This will add all of the dictionaries keys/values to this dictionary.
-  /// </summary>
-  /// <param name="dict">The dictionary to get the keys from.</param>
-  public virtual void AddAll(COSDictionary dict)
-  {
-    items.PutAll(dict.items);
   }
 
   /// <inheritdoc />

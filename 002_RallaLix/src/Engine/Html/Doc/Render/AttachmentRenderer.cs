@@ -61,19 +61,19 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		{
 			SetWidth(40);
 			SetHeight(40);
-			iconName = PdfBook.PG;
+			iconName = baa.bgq.PG();
 		}
 		else if (JString.EqualsIgnoreCase(subtype, AttachmentTags.subTypeAttachment))
 		{
 			SetWidth(40);
 			SetHeight(40);
-			iconName = PdfBook.PB;
+			iconName = baa.bgq.PB();
 		}
 		else if (JString.EqualsIgnoreCase(subtype, AttachmentTags.subTypeThumbnail))
 		{
 			SetWidth(20);
 			SetHeight(44);
-			iconName = PdfBook.PH;
+			iconName = baa.bgq.PH();
 			// Only the thumbnail subtype lets the w/h attributes override its 20x44 default.
 			// ApplySizeAttributes ignores values of 0 or less.
 			ApplySizeAttributes(element);
@@ -82,7 +82,7 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		{
 			SetWidth(30);
 			SetHeight(40);
-			iconName = PdfBook.PC;
+			iconName = baa.bgq.PC();
 		}
 		else if (JString.EqualsIgnoreCase(subtype, AttachmentTags.subTypeLayer))
 		{
@@ -109,11 +109,11 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 			}
 			else if (JString.EndsWith(subtype, PdOperators.CFods))
 			{
-				embeddedFileName = PdfBook.PD;
+				embeddedFileName = baa.bgq.PD();
 			}
 			else if (JString.EndsWith(subtype, PdOperators.CXfd))
 			{
-				embeddedFileName = PdfBook.PE;
+				embeddedFileName = baa.bgq.PE();
 			}
 			else if (JString.EndsWith(subtype, AttachmentTags.suffixJson))
 			{
@@ -155,7 +155,7 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		{
 			SetWidth(40);
 			SetHeight(40);
-			iconName = PdfBook.PG;
+			iconName = baa.bgq.PG();
 		}
 		if (iconName != null)
 		{
@@ -198,15 +198,15 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		}
 		catch (ParserConfigurationException configurationError)
 		{
-			throw new IOException((isXfdfData ? PdOperators.Ez : PdOperators.Zz) + AttachmentTags.sampleModifiedXfdf, configurationError);
+			throw new IOException((isXfdfData ? baa.bgq.Ez() : baa.bgq.Zz()) + AttachmentTags.sampleModifiedXfdf, configurationError);
 		}
 		catch (Org.Xml.Sax.SAXException parseError)
 		{
-			throw new IOException((isXfdfData ? PdOperators.Ez : PdOperators.Zz) + AttachmentTags.sampleModifiedXfdf, parseError);
+			throw new IOException((isXfdfData ? baa.bgq.Ez() : baa.bgq.Zz()) + AttachmentTags.sampleModifiedXfdf, parseError);
 		}
 		catch (IOException readError)
 		{
-			throw new IOException((isXfdfData ? PdOperators.Ez : PdOperators.Zz) + AttachmentTags.sampleModifiedXfdf, readError);
+			throw new IOException((isXfdfData ? baa.bgq.Ez() : baa.bgq.Zz()) + AttachmentTags.sampleModifiedXfdf, readError);
 		}
 	}
 
@@ -357,7 +357,7 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 		// Nothing is drawn or embedded when there is no source, or when the source lacks the NK
 		// prefix and the W runtime property equals CF (case-insensitive). Only a missing source is
 		// logged as WR0013; the prefix check skips silently.
-		if (source == null || !JString.StartsWith(source, PdOperators.NK) && JString.EqualsIgnoreCase(PdOperators.CF, element.GetDocument().GetRuntimeProperty(PdOperators.W)))
+		if (source == null || !JString.StartsWith(source, baa.bgq.NK()) && JString.EqualsIgnoreCase(baa.bgq.CF(), element.GetDocument().GetRuntimeProperty(baa.bgq.W())))
 		{
 			if (source == null)
 			{
@@ -513,7 +513,7 @@ public sealed class AttachmentRenderer : BoxRenderer, InlineItem
 			}
 			else
 			{
-				dump.Append(" offset ").Append(offset.X() + x).Append(PdOperators.Ba).Append(offset.Y()).Append(" size ").Append(JavaCast.ToInt(contentWidth)).Append(PdOperators.BQ).Append(height).Append(AttachmentTags.data);
+				dump.Append(" offset ").Append(offset.X() + x).Append(baa.bgq.Ba()).Append(offset.Y()).Append(" size ").Append(JavaCast.ToInt(contentWidth)).Append(baa.bgq.BQ()).Append(height).Append(AttachmentTags.data);
 			}
 		}
 		else

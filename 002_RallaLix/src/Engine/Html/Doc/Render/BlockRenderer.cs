@@ -2775,7 +2775,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			CheckForPageBreaks(ctx);
 			if (ctx.HasTocTable())
 			{
-				string destination = element.Style().GetAttributeValue(CSSName.DESTINATION, null);
+				string destination = element.Style().GetAttributeValue(CssConstants.DESTINATION_NAME, null);
 				if (destination != null)
 				{
 					ctx.RegisterTocDestination(this, destination);
@@ -4006,7 +4006,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 						}
 						if (ctx.HasTocTable())
 						{
-							string destination = element.Style().GetAttributeValue(CSSName.DESTINATION, null);
+							string destination = element.Style().GetAttributeValue(CssConstants.DESTINATION_NAME, null);
 							if (destination != null)
 							{
 								ctx.RegisterDestination(destination);

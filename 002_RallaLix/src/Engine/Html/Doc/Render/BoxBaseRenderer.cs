@@ -77,6 +77,30 @@ public class BoxBaseRenderer : Renderer
         contentWidth = width - HorizontalExtent();
     }
 
+    /// <summary>
+    /// Absolute position of the content box: the row position and own offset added to the
+    /// parent's position; a missing row or offset counts as zero.
+    /// </summary>
+    public override int GetAbsVerticalPosition()
+    {
+        if (GetParent() != null)
+        {
+            return (row == null ? 0 : JavaCast.ToInt(row.pos.Y())) + (offset == null ? 0 : JavaCast.ToInt(offset.Y())) + GetParent().GetAbsVerticalPosition();
+        }
+
+        return offset == null ? VerticalOffset() : JavaCast.ToInt(offset.Y());
+    }
+
+    public override int GetAbsHorizontalPosition()
+    {
+        if (GetParent() != null)
+        {
+            return (row == null ? 0 : JavaCast.ToInt(row.pos.X())) + (offset == null ? 0 : JavaCast.ToInt(offset.X())) + GetParent().GetAbsHorizontalPosition();
+        }
+
+        return offset == null ? HorizontalOffset() : JavaCast.ToInt(offset.X());
+    }
+
     public virtual BoxRenderer ContainingBlock()
     {
         return GetParent();
@@ -600,9 +624,9 @@ public class BoxBaseRenderer : Renderer
     }
 
     /// <summary>
-    /// Draws the border sides around the padding box. borderToPrint 0 only collects the widths in
-    /// context.borders, -1 draws every side, any other value the sides of that width (collapsed
-    /// table borders are drawn thinnest first).
+    /// Draws the border sides around the padding box. borderToPrint -1 draws every side; 0 collects
+    /// the widths in context.borders and draws the one-unit sides; any other value draws the sides
+    /// of that width, so collapsed table borders can be drawn thinnest first.
     /// </summary>
     protected internal virtual void DrawBorders(TargetRenderContext context)
     {
@@ -615,7 +639,8 @@ public class BoxBaseRenderer : Renderer
         int tw = BorderTop();
         int rw = BorderRight();
         int bw = BorderBottom();
-        if (context.borderToPrint == 0)
+        bool collect = context.borderToPrint == 0;
+        if (collect)
         {
             if (context.borders == null)
             {
@@ -626,14 +651,13 @@ public class BoxBaseRenderer : Renderer
             context.borders.Add(tw);
             context.borders.Add(rw);
             context.borders.Add(bw);
-            return;
         }
 
         bool all = context.borderToPrint == -1f;
-        bool isLeft = lw > 0 && (all || context.borderToPrint == lw);
-        bool isTop = tw > 0 && (all || context.borderToPrint == tw);
-        bool isRight = rw > 0 && (all || context.borderToPrint == rw);
-        bool isBottom = bw > 0 && (all || context.borderToPrint == bw);
+        bool isLeft = lw > 0 && (all || context.borderToPrint == lw || (collect && lw == 1));
+        bool isTop = tw > 0 && (all || context.borderToPrint == tw || (collect && tw == 1));
+        bool isRight = rw > 0 && (all || context.borderToPrint == rw || (collect && rw == 1));
+        bool isBottom = bw > 0 && (all || context.borderToPrint == bw || (collect && bw == 1));
         if (!(isLeft || isTop || isRight || isBottom))
         {
             return;

@@ -1,6 +1,7 @@
 namespace RallaLix.Engine.Html.Doc.Render
 {
     using RallaLix.Engine.Css;
+    using RallaLix.Engine.Html.Parser;
     using RallaLix.Engine.Html.Doc.Elements;
     using RallaLix.Engine.Html.Doc.Render.To;
     using RallaLix.Engine.Html.Doc.Util;
@@ -241,7 +242,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 
         public override string ToString()
         {
-            return CSSName.HR.Lf();
+            return HtmlConstants.HR.ToString();
         }
 
         public override StringBuilder Dump(int mode, int indent)

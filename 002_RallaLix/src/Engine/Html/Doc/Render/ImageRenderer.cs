@@ -1,4 +1,5 @@
 using RallaLix.Engine.Cache.Img;
+using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Css;
 using RallaLix.Engine.Html.Doc.Elements;
@@ -23,7 +24,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
     public ImageRenderer(Element element) : base(element)
     {
         id = -1;
-        string imageRef = element.Style().GetAttributeValue(CSSName.BGWMRCF, null);
+        string imageRef = element.Style().GetAttributeValue(HtmlConstants.SRC_ATTR, null);
         if (imageRef != null)
         {
             try
@@ -51,7 +52,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
                 // The SVG is parsed once here and cached in svgTag for Render.
                 if (image.GetType().GetValueOrDefault() == CachedImage.ImageType.SVG && svgTag == null)
                 {
-                    svgTag = image.cache.GetTagHandler(CSSName.Svg).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
+                    svgTag = image.cache.GetTagHandler(HtmlConstants.SVG.ToString()).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
                     minWidth = svgTag.GetWidth(JavaCast.ToInt((double)base_));
                 }
                 else
@@ -144,7 +145,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             }
             else if (image.GetType().GetValueOrDefault() == CachedImage.ImageType.SVG)
             {
-                CustomTag svg = image.cache.GetTagHandler(CSSName.Svg).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
+                CustomTag svg = image.cache.GetTagHandler(HtmlConstants.SVG.ToString()).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
                 intrinsicWidth = svg.GetWidth(availableWidth - hExtent);
                 // The SVG height is measured against the available width minus the vertical
                 // extent, the same base the width uses.
@@ -489,7 +490,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         // constructor, so it is looked up again.
         if (image == null)
         {
-            string imageRef = element.Style().GetAttributeValue(CSSName.BGWMRCF, null);
+            string imageRef = element.Style().GetAttributeValue(HtmlConstants.SRC_ATTR, null);
             if (imageRef != null)
             {
                 try
@@ -540,7 +541,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
                 {
                     if (svgTag == null)
                     {
-                        svgTag = image.cache.GetTagHandler(CSSName.Svg).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
+                        svgTag = image.cache.GetTagHandler(HtmlConstants.SVG.ToString()).GetInstance(JString.NewString(image.GetBytes(), StandardCharsets.UTF_8), GetElement().GetDocument().GetFontCache());
                     }
 
                     // The SVG handler gets a square area, with availableWidth used on both sides,
@@ -643,7 +644,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             baseline = element.GetFontMetrics().GetBaseline(context.UsesAwt());
         }
 
-        if (JString.EqualsIgnoreCase(CSSName.Center, align) || JString.EqualsIgnoreCase(CSSName.AlignMiddle, align))
+        if (JString.EqualsIgnoreCase(CssConstants.MIDDLE, align) || JString.EqualsIgnoreCase(CssConstants.ABSMIDDLE, align))
         {
             if (GetOuterHeight() > baseline)
             {
@@ -654,12 +655,12 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return JavaCast.ToInt((double)(baseline / 2f));
         }
 
-        if (JString.EqualsIgnoreCase(CSSName.Bottom, align))
+        if (JString.EqualsIgnoreCase(CssConstants.BOTTOM, align))
         {
             return GetOuterHeight();
         }
 
-        if (JString.EqualsIgnoreCase(CSSName.ALIGN_TOP, align))
+        if (JString.EqualsIgnoreCase(CssConstants.TOP, align))
         {
             return GetOuterHeight();
         }
@@ -669,7 +670,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return JavaCast.ToInt((double)baseline);
         }
 
-        if (JString.EqualsIgnoreCase(CSSName.ALIGN_TEXT_TOP, align))
+        if (JString.EqualsIgnoreCase("texttop", align))
         {
             return JavaCast.ToInt((double)baseline);
         }
@@ -709,7 +710,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
     public override StringBuilder Dump(int mode, int indent)
     {
         StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-        StringBuilder header = sb.Append(CSSName.CNT_IMG);
+        StringBuilder header = sb.Append(HtmlConstants.ELSTART);
         object tag;
         if (element != null)
         {
@@ -717,17 +718,17 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         }
         else
         {
-            tag = CSSName.NEW;
+            tag = "null";
         }
 
         header.Append(tag);
         if (mode > 4)
         {
-            sb.Append(CSSName.Xmp).Append(offset.X() + inlineX).Append(CSSName.Y).Append(offset.Y()).Append(CSSName.Track).Append(JavaCast.ToInt((double)contentWidth)).Append(CSSName.HEIGHT).Append(height).Append(CSSName.Footer);
+            sb.Append(" x = ").Append(offset.X() + inlineX).Append(", y = ").Append(offset.Y()).Append(", width = ").Append(JavaCast.ToInt((double)contentWidth)).Append(", height = ").Append(height).Append(HtmlConstants.ELEND).Append("\n");
         }
         else
         {
-            sb.Append(CSSName.Desc);
+            sb.Append(HtmlConstants.ELEND).Append("\n");
         }
 
         return sb;

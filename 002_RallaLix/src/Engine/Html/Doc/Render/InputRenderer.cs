@@ -669,7 +669,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                     shift = 1;
                 }
                 ctx.SetStroke(new BasicStroke(shift));
-                Color fieldBg = element.Style().GetOwnColorAttributeValue("background-color", Color.white);
+                Color fieldBg = element.Style().GetOwnColorAttributeValue("background-color", new Color(RallaLix.Awt.Color.white));
                 if (fieldBg != null && fieldBg.alpha > 0)
                 {
                     ctx.SetColor(fieldBg);
@@ -735,7 +735,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             }
             else if (input.GetType() == CSSName.CHECKBOX)
             {
-                Color fieldBg = element.Style().GetOwnColorAttributeValue("background-color", Color.white);
+                Color fieldBg = element.Style().GetOwnColorAttributeValue("background-color", new Color(RallaLix.Awt.Color.white));
                 if (fieldBg != null && fieldBg.alpha > 0)
                 {
                     ctx.SetColor(fieldBg);

@@ -1,4 +1,5 @@
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
@@ -771,7 +772,7 @@ public class TableCellRenderer : BlockRenderer
 	public override StringBuilder Dump(int mode, int indent)
 	{
 		StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-		StringBuilder append = sb.Append(CSSName.SMALLER_THAN_SIGN);
+		StringBuilder append = sb.Append(HtmlConstants.ELSTART);
 		object obj;
 		if (element != null)
 		{
@@ -779,10 +780,10 @@ public class TableCellRenderer : BlockRenderer
 		}
 		else
 		{
-			obj = CSSName.NULL_TAG;
+			obj = "null";
 		}
-		append.Append(obj).Append(CSSName.CELL_TAG_END);
-		sb.Append(CSSName.HEIGHT_LABEL).Append(GetOuterHeight()).Append(CSSName.DUMP_LINE_END);
+		append.Append(obj).Append(HtmlConstants.ELEND);
+		sb.Append(" height = ").Append(GetOuterHeight()).Append("\n");
 		sb.Append(base.Dump(mode, indent + 2));
 		return sb;
 	}

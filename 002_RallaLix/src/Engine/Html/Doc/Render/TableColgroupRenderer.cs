@@ -1,4 +1,5 @@
 using RallaLix.Engine.Css;
+using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Java.Lang;
@@ -79,7 +80,7 @@ public sealed class TableColgroupRenderer : BoxRenderer
 	public override StringBuilder Dump(int mode, int indent)
 	{
 		StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-		StringBuilder append = sb.Append(CSSName.SMALLER_THAN_SIGN);
+		StringBuilder append = sb.Append(HtmlConstants.ELSTART);
 		object obj;
 		if (element != null)
 		{
@@ -87,9 +88,9 @@ public sealed class TableColgroupRenderer : BoxRenderer
 		}
 		else
 		{
-			obj = CSSName.NULL_TAG;
+			obj = "null";
 		}
-		append.Append(obj).Append(CSSName.GREATER_THAN_SIGN);
+		append.Append(obj).Append(HtmlConstants.ELEND);
 		if (cols != null)
 		{
 			Iterator<TableColumnRenderer> i = cols.Iterator();

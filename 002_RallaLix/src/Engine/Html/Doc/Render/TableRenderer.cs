@@ -1774,7 +1774,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 if (GetElement().GetTag() == HtmlConstants.TOC)
                 {
-                    context.StartList(false, -1, -1, GetTitle(context), GetOuterWidth(), (Float)GetOuterHeight(), GetLang(), CSSName.TOC);
+                    context.StartList(false, -1, -1, GetTitle(context), GetOuterWidth(), (Float)GetOuterHeight(), GetLang(), HtmlConstants.TOC.ToString());
                 }
                 else
                 {

@@ -152,7 +152,7 @@ public sealed partial class WordModelBuilder
 			{
 				return;
 			}
-			WordModel.Image image = B((ReplacedBox)box);
+			WordModel.Image image = InlineImage((ReplacedBox)box);
 			if (image == null)
 			{
 				return;
@@ -192,7 +192,7 @@ public sealed partial class WordModelBuilder
 
 	private WordModel.Paragraph A(ListMarkerPending marker, BlockBox item, float indentLeft)
 	{
-		LineBox lineBox = f(item);
+		LineBox lineBox = f((Box)item);
 		if (lineBox == null)
 		{
 			return null;
@@ -217,7 +217,7 @@ public sealed partial class WordModelBuilder
 			{
 				return null;
 			}
-			WordModel.Image image = B((ReplacedBox)marker.box);
+			WordModel.Image image = InlineImage((ReplacedBox)marker.box);
 			if (image == null)
 			{
 				return null;
@@ -290,7 +290,7 @@ public sealed partial class WordModelBuilder
 		{
 			// A line overflowing the block by more than half a unit on either side counts as
 			// decoration that needs a painted background.
-			if (B(line) < outer.x - 0.5f || b(line) > outer.x + outer.width + 0.5f)
+			if (ContentLeft(line) < outer.x - 0.5f || ContentRight(line) > outer.x + outer.width + 0.5f)
 			{
 				return true;
 			}

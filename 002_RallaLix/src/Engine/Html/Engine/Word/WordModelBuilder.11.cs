@@ -96,7 +96,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				frame.cursor = top;
 			}
 			var pageBreak = AdvanceToPage(frame, top, (Block)null);
-			var blocks = A(frame);
+			var blocks = FrameBlocks(frame);
 			float gap = top - frame.cursor;
 			// A gap between blocks is represented by an empty paragraph whose height equals the gap; one is always
 			// added after a table.
@@ -140,7 +140,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 		private Paragraph CreateSpacerParagraph(float height)
 		{
-			var paragraph = this.a();
+			var paragraph = this.NewParagraph();
 			// The line height is at least 1 after conversion, so tiny gaps still give a valid
 			// paragraph.
 			paragraph.lineHeight = JMath.Max(1, this.B(height));
@@ -523,7 +523,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						listDepth++;
 						try
 						{
-							if (!A(cellBox, wordCell))
+							if (!EmitVerticalCell(cellBox, wordCell))
 							{
 								if (!cellBox.lines.IsEmpty())
 								{
@@ -564,7 +564,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// The remaining columns of the cell are covered by gridSpan.
 					column += span;
 				}
-				wordRow.header = accessibleOutput && A(rowBox) && AllHeaderRows(current.rows);
+				wordRow.header = accessibleOutput && IsItemContainer(rowBox) && AllHeaderRows(current.rows);
 				current.rows.Add(wordRow);
 			}
 

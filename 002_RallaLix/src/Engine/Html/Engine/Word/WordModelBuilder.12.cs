@@ -333,7 +333,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
 
             internal WordModel.Image A()
             {
-                return dip.F(diq);
+                return dip.BorderBoxImage(diq);
             }
         }
         private sealed class h {

@@ -90,7 +90,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // returned list never ends on a table.
             if ((blocks.IsEmpty() || blocks.Get(blocks.Size() - 1) is WordModel.Table))
             {
-                blocks.Add(NewIndent(0.75f));
+                blocks.Add(CreateSpacerParagraph(0.75f));
             }
             return blocks;
         }
@@ -101,7 +101,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // that list before it is returned.
             if (f.out_ == null)
             {
-                FlushRunning(f, f.cursor, null);
+                AdvanceToPage(f, f.cursor, null);
             }
             return f.out_;
         }
@@ -114,18 +114,18 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             if (((b is BlockBox) && ((BlockBox)b).verticalGlyphs != null) && !((BlockBox)b).verticalGlyphs.IsEmpty())
             {
-                WriteGlyphs((BlockBox)b, parent);
+                EmitBlockImage((BlockBox)b, parent);
                 return;
             }
             List<Box> mapped = b.GetChildren();
             // In this branch children are reordered with the child order comparator, so
             // right-floated boxes are not emitted in raw source order.
-            if ((b.style != null) && JString.Matches(b.style.Keyword(CSSProperty.Float.Right), CSSProperty.Float.Right.Padding))
+            if ((b.style != null) && JString.Matches(b.style.Keyword(baa.bgq.jb()), baa.bgq.agS()))
             {
                 mapped = new ArrayList<Box>(mapped);
-                Collections.Sort(mapped, new ChildOrderComparator(this));
+                Collections.Sort(mapped, new Anon_Comparator_1(this));
             }
-            if (ShouldVoidHiddenPartly(b))
+            if (D(b))
             {
                 List<Box> cleaned = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
@@ -163,7 +163,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 List<Box> outlineCleaned = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
                 {
-                    if (!IsShieldedBlock(child))
+                    if (!this.b(child))
                     {
                         outlineCleaned.Add(child);
                     }
@@ -188,7 +188,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 else
                 {
-                    WriteLines(mapped.Get(i), parent);
+                    this.a(mapped.Get(i), parent);
                     i++;
                 }
             }
@@ -196,12 +196,12 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private List<Box> InlineSanctuaries(Box box)
         {
-            if ((!(box is BlockBox) || IsFlowBlock(box)))
+            if ((!(box is BlockBox) || this.c(box)))
             {
                 return Collections.EmptyList<Box>();
             }
             BlockBox bb = (BlockBox)box;
-            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsDisplayCssBlock(bb) || !bb.lines.IsEmpty() || A(bb.element) || JString.Matches(bb.style.Keyword(CSSProperty.Clear.None), CSSProperty.Clear.Left))
+            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsBlockLike(bb) || !bb.lines.IsEmpty() || A(bb.element) || JString.Matches(bb.style.Keyword(baa.bgq.aaR()), baa.bgq.agT()))
             {
                 return Collections.EmptyList<Box>();
             }
@@ -211,7 +211,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             List<Box> found = null;
             foreach (Box child in bb.GetChildren())
             {
-                if (((child is TextBox) || IsFlowBlock(child) || (child.BorderHeight() <= 0.5f)) || (child.BorderTop() + child.BorderHeight()) <= threshold || !IsGridBlock(child))
+                if (((child is TextBox) || this.c(child) || (child.BorderHeight() <= 0.5f)) || (child.BorderTop() + child.BorderHeight()) <= threshold || !IsGridBlock(child))
                 {
                     continue;
                 }
@@ -239,7 +239,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             float rowBottom = 0;
             foreach (Box b in row)
             {
-                if ((b is TextBox) || IsFlowBlock(b))
+                if ((b is TextBox) || this.c(b))
                 {
                     continue;
                 }
@@ -272,7 +272,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             Partition(row, ink, dead);
             foreach (Box ghost in dead)
             {
-                WriteLines(ghost, f);
+                this.a(ghost, f);
             }
             TabularGrid(ink, f);
         }
@@ -289,7 +289,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         continue;
                     }
                 }
-                else if (IsFlowBlock(b))
+                else if (this.c(b))
                 {
                     dead.Add(b);
                     continue;
@@ -309,7 +309,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         private void TabularGrid(List<Box> row, Frame f)
         {
             List<Box> boxes = new ArrayList<Box>(row);
-            Collections.Sort(boxes, new TopOrderComparator(this));
+            Collections.Sort(boxes, new Anon_Comparator_2(this));
             int i = 0;
             while (i < boxes.Size())
             {
@@ -342,7 +342,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     continue;
                 }
                 WordModel.Table table = new WordModel.Table();
-                AttachImageId(f, top, table);
+                PlaceBlock(f, top, table);
                 float first = ColumnLeft(stacks.Get(0));
                 table.indent = B((first - f.left));
                 WordModel.Row row2 = new WordModel.Row();
@@ -359,7 +359,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         WordModel.Cell gap = new WordModel.Cell();
                         gap.width = JMath.Max(1, B((columnLeft - cursorLeft)));
                         table.columns.Add(gap.width);
-                        AttachBgColor(gap);
+                        EnsureTrailingParagraph(gap);
                         row2.cells.Add(gap);
                     }
                     WordModel.Cell cell = new WordModel.Cell();
@@ -370,7 +370,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // Each column is laid out again recursively, so boxes stacked within a column
                     // can themselves form nested tables.
                     TabularGrid(column, child);
-                    AttachBgColor(cell);
+                    EnsureTrailingParagraph(cell);
                     row2.cells.Add(cell);
                     cursorLeft = columnRight;
                 }
@@ -391,7 +391,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         private static List<List<Box>> ColumnStacks(List<Box> run)
         {
             ArrayList<Box> sorted = new ArrayList<Box>(run);
-            Collections.Sort(sorted, new LeftOrderComparator());
+            Collections.Sort(sorted, new Anon_Comparator_3());
             List<List<Box>> stacks = new ArrayList<List<Box>>();
             float previousRight = float.MinValue;
             foreach (Box b in sorted)
@@ -434,21 +434,21 @@ namespace RallaLix.Engine.Html.Engine.Word
         {
             if (((b is ReplacedBox) && !(b is BlockBox)))
             {
-                VisitImage((ReplacedBox)b, f);
+                ImportReplaced((ReplacedBox)b, f);
                 return;
             }
-            WriteLines(b, f);
+            this.a(b, f);
         }
 
         private bool IsGridBlock(Box b)
         {
-            if (((b is ReplacedBox) && b.IsFloating()) && !IsFlowBlock(b))
+            if (((b is ReplacedBox) && b.IsFloating()) && !this.c(b))
             {
                 // A floating image counts as a grid block only if both sides exceed 0.5, so
                 // zero-size images never create cells.
                 return ((b.BorderWidth() > 0.5f) && (b.BorderHeight() > 0.5f));
             }
-            if (!(b is BlockBox) || IsFlowBlock(b))
+            if (!(b is BlockBox) || this.c(b))
             {
                 return false;
             }
@@ -521,7 +521,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         {
             // Sorting puts the cells in order, and the first box's left edge then sets the table
             // indent relative to the frame.
-            Collections.Sort(row, new GridOrderComparator(this));
+            Collections.Sort(row, new Anon_Comparator_4(this));
             float top = float.MaxValue;
             float bottom = 0;
             foreach (Box b in row)
@@ -540,7 +540,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
             }
             WordModel.Table table = new WordModel.Table();
-            AttachImageId(f, top, table);
+            PlaceBlock(f, top, table);
             float first = row.Get(0).BorderLeft();
             table.indent = B((first - f.left));
             WordModel.Row r = new WordModel.Row();
@@ -555,7 +555,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     WordModel.Cell gap = new WordModel.Cell();
                     gap.width = JMath.Max(1, B((b.BorderLeft() - cursorLeft)));
                     table.columns.Add(gap.width);
-                    AttachBgColor(gap);
+                    EnsureTrailingParagraph(gap);
                     r.cells.Add(gap);
                 }
                 WordModel.Cell cell = new WordModel.Cell();
@@ -565,13 +565,13 @@ namespace RallaLix.Engine.Html.Engine.Word
                 child.out_ = cell.blocks;
                 if (b is ReplacedBox)
                 {
-                    VisitImage((ReplacedBox)b, child);
+                    ImportReplaced((ReplacedBox)b, child);
                 }
                 else
                 {
-                    WriteLines(b, child);
+                    this.a(b, child);
                 }
-                AttachBgColor(cell);
+                EnsureTrailingParagraph(cell);
                 r.cells.Add(cell);
                 cursorLeft = (b.BorderLeft() + b.BorderWidth());
             }

@@ -77,7 +77,7 @@ public sealed partial class WordModelBuilder
       cellFrame.splitter = new Anon_PageSplitter_5(this, tables, firstPage, cellFrame, cellIndex);
 
       if (box is ReplacedBox)
-        a((ReplacedBox)(object)box, cellFrame);
+        ImportReplaced((ReplacedBox)(object)box, cellFrame);
       else
         a(box, cellFrame);
     }
@@ -153,7 +153,7 @@ public sealed partial class WordModelBuilder
   {
     // Every 256th routed box resets the counter and runs the periodic step.
     int count = ++tableDepth;
-    if (count >= 256) { tableDepth = 0; A(); }
+    if (count >= 256) { tableDepth = 0; CheckTerminated(); }
 
     if (C(box))
       return;
@@ -163,7 +163,7 @@ public sealed partial class WordModelBuilder
     float savedFloor = lowestBlockTop;
     int savedLevel = currentOutlineLevel;
     // A negative value from the level lookup leaves the inherited level in place.
-    if (accessibleOutput && A(box) >= 0)
+    if (accessibleOutput && HeadingLevel(box) >= 0)
       currentOutlineLevel = HeadingLevel(box);
 
     if (box is BlockBox && box.style != null && !outlineSuppressed && !((BlockBox)(object)box).rootBox
@@ -211,7 +211,7 @@ public sealed partial class WordModelBuilder
       BlockBox.Kind? kind = block.kind;
       if (kind == BlockBox.Kind.TABLE)
       {
-        E(block, frame);
+        ConvertTable(block, frame);
         return;
       }
 
@@ -229,7 +229,7 @@ public sealed partial class WordModelBuilder
         frame.marker = pending;
       }
 
-      a(block, frame);
+      AffineTextBox(block, frame);
 
       /* A list marker still pending after the item's content is flushed. */
       ListMarkerPending listMarker = block.kind == BlockBox.Kind.LIST_ITEM ? frame.marker : null;
@@ -257,7 +257,7 @@ public sealed partial class WordModelBuilder
 
     if (box is ReplacedBox && box.IsBlockLevel())
     {
-      a((ReplacedBox)(object)box, frame);
+      ImportReplaced((ReplacedBox)(object)box, frame);
       return;
     }
 
@@ -496,7 +496,7 @@ public sealed partial class WordModelBuilder
     // box.
     if (box is ReplacedBox && !(box is BlockBox))
     {
-      a((ReplacedBox)(object)box, frame);
+      ImportReplaced((ReplacedBox)(object)box, frame);
       return;
     }
     a(box, frame);
@@ -595,7 +595,7 @@ public sealed partial class WordModelBuilder
     if (capture.dit == null && lastPage == firstPage && capture.dis is ReplacedBox &&
         ((ReplacedBox)(object)capture.dis).HasImage())
     {
-      picture = B((ReplacedBox)(object)capture.dis);
+      picture = InlineImage((ReplacedBox)(object)capture.dis);
       rect = new Rectangle2D.Float(capture.dis.x, capture.dis.y, capture.dis.width, capture.dis.height);
     }
 
@@ -677,7 +677,7 @@ public sealed partial class WordModelBuilder
       inline = true, picture = image.id, width = image.width, height = image.height,
       insetLeft = B(block.border.left + block.padding.left), insetTop = B(block.border.top + block.padding.top),
       insetRight = 0, insetBottom = 0,
-      blocks = blocks, inlineFallback = F((Box)block)
+      blocks = blocks, inlineFallback = BorderBoxImage((Box)block)
     };
   }
 

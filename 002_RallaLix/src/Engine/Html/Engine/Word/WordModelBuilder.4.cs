@@ -236,7 +236,7 @@ public sealed partial class WordModelBuilder
 		if (frame.body)
 		{
 			// The anchor never goes above the frame's current cursor.
-			this.AnchorAt(frame, cursorGhost < frame.cursor ? frame.cursor : cursorGhost, (WordModel.Block)paragraph);
+			this.PlaceBlock(frame, cursorGhost < frame.cursor ? frame.cursor : cursorGhost, (WordModel.Block)paragraph);
 		}
 		paragraph.lineHeight = 1;
 		WordModel.Line line = new WordModel.Line();
@@ -422,11 +422,11 @@ public sealed partial class WordModelBuilder
 			}
 			else if (plan.table)
 			{
-				this.Present(frame, host);
+				this.ConvertTable(frame, host);
 			}
 			else if (!frame.lines.IsEmpty())
 			{
-				this.AffineTableCell(frame, host);
+				this.A(frame, host);
 			}
 			else
 			{
@@ -513,7 +513,7 @@ public sealed partial class WordModelBuilder
 				// the image; with neither, the image bounds are just the slice.
 				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : A(frame, frame.style);
 				Rectangle2D bounds = over != null ? over.CreateTransformedShape(rect).GetBounds2D() : new Rectangle2D.Float(rect.x, top, rect.width, bottom - top);
-				WordModel.Image image = plan.regionTransform != null ? this.A(frame, plan.regionTransform, bounds) : over != null ? this.RegionIsolated(frame, bounds) : this.RegionPainted(frame, bounds);
+				WordModel.Image image = plan.regionTransform != null ? this.A(frame, plan.regionTransform, bounds) : over != null ? this.A((Box)frame, bounds) : this.a(frame, bounds);
 				if (image != null)
 				{
 					look.fallback = this.A(image, bounds, at);
@@ -565,7 +565,7 @@ public sealed partial class WordModelBuilder
 			// top inset.
 			look.insetTop += this.B(top);
 			string align = frame.style == null ? baa.bgq.M() : frame.style.Keyword(baa.bgq.aHA());
-			if (this.HoldsColumns(frame))
+			if (this.IsStartAligned(frame))
 			{
 				look.insetLeft += this.B(left);
 			}
@@ -586,7 +586,7 @@ public sealed partial class WordModelBuilder
 
 	private WordModelBuilder.TextBoxPlan Panel(BlockBox frame)
 	{
-		if (!this.HoldsArc(frame) || A(frame, frame.style) != null || this.ColumnsIn(frame))
+		if (!this.HoldsArc(frame) || A(frame, frame.style) != null || this.F(frame))
 		{
 			return null;
 		}
@@ -597,7 +597,7 @@ public sealed partial class WordModelBuilder
 	{
 		foreach (Box child in box.GetChildren())
 		{
-			if (child is BlockBox && ((BlockBox)child).atomicInline && !this.FormattedAsPageDoesItself(child))
+			if (child is BlockBox && ((BlockBox)child).atomicInline && !this.c(child))
 			{
 				into.Add((BlockBox)child);
 			}
@@ -612,7 +612,7 @@ public sealed partial class WordModelBuilder
 	{
 		foreach (Box child in box.GetChildren())
 		{
-			if ((this.FormattedAsPageDoesItself(child) || (child is BlockBox && ((BlockBox)child).verticalGlyphs != null) || this.HoldsArc(child)))
+			if ((this.c(child) || (child is BlockBox && ((BlockBox)child).verticalGlyphs != null) || this.HoldsArc(child)))
 			{
 				return true;
 			}

@@ -14,7 +14,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// </remarks>
         public static WordModel.Gradient GradientOf(RallaLix.Engine.Html.Engine.Css.ComputedStyle s, RallaLix.Awt.Rectangle2D.Float shape, RallaLix.Awt.Rectangle2D.Float origin)
         {
-            RallaLix.Engine.Html.Engine.Css.CssValue v = s.Get(RallaLix.Engine.Html.Engine.Css.Properties.BACKGROUND_IMAGE);
+            RallaLix.Engine.Html.Engine.Css.CssValue v = s.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_IMAGE);
             if (v is RallaLix.Engine.Html.Engine.Css.CssValue.ValueList layers && layers.separator == ',')
             {
                 RallaLix.Engine.Html.Engine.Css.CssValue firstNonNone = null;
@@ -35,7 +35,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return null;
             }
-            RallaLix.Engine.Html.Engine.Css.CssValue size = s.Get(RallaLix.Engine.Html.Engine.Css.Properties.BACKGROUND_SIZE);
+            RallaLix.Engine.Html.Engine.Css.CssValue size = s.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_SIZE);
             if (size != null && !size.IsAuto() && !RallaLix.Java.Lang.JString.Equals("background", RallaLix.Java.Lang.JString.Trim(size.CssText())))
             {
                 return null;
@@ -162,7 +162,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 return null;
             }
             // Translucent stops are composited over an opaque background colour; otherwise they keep their alpha.
-            RallaLix.Awt.Color bgGradient = s.Color(RallaLix.Engine.Html.Engine.Css.Properties.BACKGROUND_COLOR);
+            RallaLix.Awt.Color bgGradient = s.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_COLOR);
             bool opaqueBg = bgGradient != null && bgGradient.GetAlpha() == 255;
             int total = stops.Count;
             w.positions = new double[total];
@@ -202,7 +202,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// <summary>Takes box-shadow's first layer for Word's drop shadow; inset shadows and further layers are left out.</summary>
         private void A(RallaLix.Engine.Html.Engine.Css.ComputedStyle style, WordModel.Shape shape)
         {
-            RallaLix.Engine.Html.Engine.Css.CssValue bs = style.Get(RallaLix.Engine.Html.Engine.Css.Properties.BOX_SHADOW);
+            RallaLix.Engine.Html.Engine.Css.CssValue bs = style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BOX_SHADOW);
             if (bs == null || bs.IsNone())
             {
                 return;
@@ -258,7 +258,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             if (c == null)
             {
-                c = style.Color(RallaLix.Engine.Html.Engine.Css.Properties.CARET_COLOR);
+                c = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.CARET_COLOR);
             }
             // Shadow colour falls back to mid grey when neither the value nor caret-color gives
             // one; only the RGB bits are kept here, alpha goes to shadowAlpha.
@@ -507,7 +507,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             if (block.element != null)
             {
                 // Asides and blockquotes with only a background don't count as decorated.
-                if (block.element.Is_(RallaLix.Engine.Html.Engine.Html.Tags.ASIDE) || block.element.Is_(RallaLix.Engine.Html.Engine.Html.Tags.BLOCKQUOTE))
+                if (block.element.Is_(RallaLix.Engine.Html.Parser.NAMES.ASIDE) || block.element.Is_(RallaLix.Engine.Html.Parser.NAMES.BLOCKQUOTE))
                 {
                     return block.border.top > 0f || block.border.right > 0f || block.border.bottom > 0f || block.border.left > 0f;
                 }
@@ -517,7 +517,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private static bool A(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
         {
-            RallaLix.Awt.Color c = style.Color(RallaLix.Engine.Html.Engine.Css.Properties.BACKGROUND_COLOR);
+            RallaLix.Awt.Color c = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_COLOR);
             // A fully transparent background counts as none.
             return c != null && c.GetAlpha() > 0;
         }
@@ -529,7 +529,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// </remarks>
         private static RallaLix.Awt.Color a(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
         {
-            RallaLix.Engine.Html.Engine.Css.CssValue v = style == null ? null : style.Get(RallaLix.Engine.Html.Engine.Css.Properties.BACKGROUND_IMAGE);
+            RallaLix.Engine.Html.Engine.Css.CssValue v = style == null ? null : style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_IMAGE);
             if (v == null || v.IsNone())
             {
                 return null;
@@ -591,7 +591,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // nested blocks.
             if (listMarkerEmitted)
             {
-                this.b(block, frame);
+                this.EmitBlockLines(block, frame);
                 return;
             }
             RallaLix.Engine.Html.Engine.Layout.BlockBox table = this.FindSoleInlineBlock(block);
@@ -617,27 +617,27 @@ namespace RallaLix.Engine.Html.Engine.Word
             this.CollectInlineReplacedBoxes(block, repls);
             foreach (RallaLix.Engine.Html.Engine.Layout.ReplacedBox ir in repls)
             {
-                this.A(ir, frame);
+                this.AddFormControlShape(ir, frame);
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.BlockBox> nested = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.BlockBox>(0);
-            this.A(block, nested);
+            this.Spans(block, nested);
             foreach (RallaLix.Engine.Html.Engine.Layout.BlockBox nb in nested)
             {
                 // A nested block with a text-box plan is emitted as a text box; otherwise it is
                 // added to emittedBlockBoxes only if every condition holds.
-                WordModelBuilder.TextBoxPlan plan = this.b(nb);
+                WordModelBuilder.TextBoxPlan plan = this.Panel(nb);
                 if (plan != null)
                 {
                     this.ReferenceTextBox(nb, plan, frame);
                 }
-                else if (E(nb) && !d(nb) && A(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.a(nb))
+                else if (IsBlockLike(nb) && !d(nb) && A(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.a(nb))
                 {
                     emittedBlockBoxes.Add(nb);
                 }
             }
             // The lines come last, after the boxes, replaced content and nested blocks found in
             // them.
-            this.b(block, frame);
+            this.EmitBlockLines(block, frame);
         }
     }
 }

@@ -276,10 +276,10 @@ namespace RallaLix.Engine.Html.Engine.Word
                         if (pageIndex > currentPageIndex)
                         {
                             RallaLix.Engine.Html.Engine.Paged.Page page = segmentPages.Get(pageIndex);
-                            if (!this.B(page) && !((Java.Util.Collection<WordModel.Line>)paragraph.lines).IsEmpty())
+                            if (!this.SameSectionLayout(page) && !((Java.Util.Collection<WordModel.Line>)paragraph.lines).IsEmpty())
                             {
                                 AddParagraphSplittingBreak(output, paragraph);
-                                this.b(page);
+                                this.StartSection(page);
                                 output = currentSection.blocks;
                                 paragraph = ContinueParagraph(paragraph);
                             }
@@ -294,7 +294,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // Lines for which this.A(line) holds are emitted as images. The returned
                     // paragraph may be a continuation, so both paragraph and output are taken from
                     // the call.
-                    if ((frame.body || (frame.splitter != null)) && !line.IsEmpty() && this.A(line))
+                    if ((frame.body || (frame.splitter != null)) && !line.IsEmpty() && this.CrossesPageBottom(line))
                     {
                         paragraph = this.EmitRasterizedLine(line, frame, paragraph, wordLine, output);
                         output = frame.body ? output : frame.out_;
@@ -417,7 +417,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     found = candidate;
                 }
             }
-            return (found != null) && E(found) ? found : null;
+            return (found != null) && IsBlockLike(found) ? found : null;
         }
 
         /// <summary>
@@ -487,10 +487,10 @@ namespace RallaLix.Engine.Html.Engine.Word
             int lastPage = this.PageIndexOfRange(line.y, line.Bottom());
             WordModel.Line current = wordLine;
             bool first = true;
-            float imageScale = c(line);
+            float imageScale = LineMagnification(line);
             for (; pageIndex <= lastPage; pageIndex++)
             {
-                this.A();
+                this.CheckTerminated();
                 RallaLix.Engine.Html.Engine.Paged.Page page = segmentPages.Get(pageIndex);
                 float top = Java.Lang.JMath.Max(line.y, page.GetContentTop());
                 float bottom = Java.Lang.JMath.Min(line.Bottom(), page.GetContentBottom());
@@ -553,7 +553,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     {
                         if ((fragment.box.BorderWidth() > 0f) || (fragment.box.BorderHeight() > 0f))
                         {
-                            if (!((fragment.box is RallaLix.Engine.Html.Engine.Layout.ReplacedBox) && (a((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)fragment.box) != null)))
+                            if (!((fragment.box is RallaLix.Engine.Html.Engine.Layout.ReplacedBox) && (CheckableInputType((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)fragment.box) != null)))
                             {
                                 return true;
                             }
@@ -643,7 +643,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             else if ((markerBox is RallaLix.Engine.Html.Engine.Layout.ReplacedBox) && ((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox).HasImage())
             {
-                WordModel.Image image = listMarkerEmitted ? e(markerBox) : this.B((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox);
+                WordModel.Image image = listMarkerEmitted ? PlaceholderImage(markerBox) : this.InlineImage((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox);
                 if (image != null)
                 {
                     ((Java.Util.Collection<WordModel.Inline>)items).Add(image);

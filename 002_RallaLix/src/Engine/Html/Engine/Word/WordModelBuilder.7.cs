@@ -175,7 +175,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                             }
                         }
                     }
-                    A(target, A(fragment), props);
+                    AppendText(target, FragmentText(fragment), props);
                     if (fragment.startsBox)
                     {
                         AddBookmarks(fragment, paragraph);
@@ -204,7 +204,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     ReplacedBox replacedBox = (ReplacedBox)fragment.box;
                     // Form controls, and every replaced box when listMarkerEmitted is set, get a sized
                     // placeholder here instead of their rendered image.
-                    WordModel.Image image = IsFormControl(replacedBox) || listMarkerEmitted ? PlaceholderImage(replacedBox) : B(replacedBox);
+                    WordModel.Image image = IsFormControl(replacedBox) || listMarkerEmitted ? PlaceholderImage(replacedBox) : InlineImage(replacedBox);
                     if (image != null)
                     {
                         float bottom = fragment.box.BorderTop() + fragment.box.BorderHeight();
@@ -226,9 +226,9 @@ namespace RallaLix.Engine.Html.Engine.Word
                         ((Collection<WordModel.Inline>)target.items).Add(image);
                         AppendIndent(target, inlineBlock.margin.right);
                     }
-                    else if (!E(inlineBlock) || !TryEmitInlineBlockLine(inlineBlock, target, baselineY + shift))
+                    else if (!IsBlockLike(inlineBlock) || !TryEmitInlineBlockLine(inlineBlock, target, baselineY + shift))
                     {
-                        if (b(inlineBlock) != null)
+                        if (Panel(inlineBlock) != null)
                         {
                             WordModel.Image image = PlaceholderImage(inlineBlock);
                             float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
@@ -239,7 +239,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         }
                         else
                         {
-                            if (E(inlineBlock))
+                            if (IsBlockLike(inlineBlock))
                             {
                                 // A shape is only built for inline blocks registered in emittedBlockBoxes.
                                 WordModel.Shape shape = ((Collection<Box>)emittedBlockBoxes).Contains(inlineBlock) ? B(inlineBlock) : null;
@@ -260,7 +260,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                                     // not emitted twice.
                                     continue;
                                 }
-                                WordModel.Image image = F((Box)inlineBlock);
+                                WordModel.Image image = BorderBoxImage((Box)inlineBlock);
                                 if (image != null)
                                 {
                                     float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
@@ -271,7 +271,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                                     continue;
                                 }
                             }
-                            A(inlineBlock, target, block, baselineY + shift);
+                            FlattenBlock(inlineBlock, target, block, baselineY + shift);
                         }
                     }
                 }
@@ -305,8 +305,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 background = computedStyle.Color(CSSName.BGCOLOR).GetRGB() & 0xFFFFFF;
             }
             AppendIndent(target, box.margin.left);
-            float lineStart = B(lineBox);
-            float lineEnd = b(lineBox);
+            float lineStart = ContentLeft(lineBox);
+            float lineEnd = ContentRight(lineBox);
             // The left padding run also covers any gap between the box's left edge and where the
             // line content starts.
             AddPaddingRun(target, box.padding.left + JMath.Max(0f, lineStart - box.x), border, background);
@@ -324,7 +324,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     {
                         props.background = background;
                     }
-                    A(target, A(fragment), props);
+                    AppendText(target, FragmentText(fragment), props);
                 }
             }
             // Symmetric with the left side: right padding plus the gap between the line end and
@@ -456,7 +456,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     // If the image cannot be created, the box's own rendering is returned instead
                     // of a placeholder.
-                    return (!(box is ReplacedBox)) ? F(box) : B((ReplacedBox)box);
+                    return (!(box is ReplacedBox)) ? BorderBoxImage(box) : InlineImage((ReplacedBox)box);
                 }
                 lastListId = image.id;
             }

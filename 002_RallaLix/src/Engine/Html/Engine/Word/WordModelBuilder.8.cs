@@ -191,7 +191,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// </summary>
 		private bool IsBlockLike(BlockBox box)
 		{
-			if (box.kind == BlockBox.Kind.TABLE || IsPageBreakBox(box) || box.lines.Size() > 1)
+			if (box.kind == BlockBox.Kind.TABLE || this.c(box) || box.lines.Size() > 1)
 			{
 				return true;
 			}
@@ -199,7 +199,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			{
 				if (child is BlockBox)
 				{
-					if (!((BlockBox)child).atomicInline || IsPageBreakBox(child) || IsBlockLike((BlockBox)child))
+					if (!((BlockBox)child).atomicInline || this.c(child) || IsBlockLike((BlockBox)child))
 					{
 						return true;
 					}
@@ -244,9 +244,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 						AppendText(line, FragmentText(fragment), BuildRunProps(style, textFont, fragment, 0, block));
 						continue;
 					}
-					if (fragment.text == null && fragment.box is ReplacedBox && !IsPageBreakBox(fragment.box) && GeneratedContent((ReplacedBox)fragment.box) == null && !IsBitmapReplaced((ReplacedBox)fragment.box))
+					if (fragment.text == null && fragment.box is ReplacedBox && !this.c(fragment.box) && CheckableInputType((ReplacedBox)fragment.box) == null && !IsFormControl((ReplacedBox)fragment.box))
 					{
-						WordModel.Image image = ImportImage((ReplacedBox)fragment.box);
+						WordModel.Image image = InlineImage((ReplacedBox)fragment.box);
 						if (image != null)
 						{
 							// The image is positioned against the bottom of its border box,
@@ -261,7 +261,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					}
 					// Add returns false for a block already flattened, which guards against a
 					// block appearing in more than one fragment.
-					if (fragment.text == null && fragment.box is BlockBox && !IsPageBreakBox(fragment.box) && handled.Add(fragment.box))
+					if (fragment.text == null && fragment.box is BlockBox && !this.c(fragment.box) && handled.Add(fragment.box))
 					{
 						AppendIndent(line, fragment.box.margin.left);
 						FlattenFragments((BlockBox)fragment.box, line, container, top);
@@ -675,7 +675,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						}
 						else
 						{
-							if (!listMarkerEmitted && !processedInlineBoxes.Contains(ancestor) && Highlight(ancestor.style) != null)
+							if (!listMarkerEmitted && !processedInlineBoxes.Contains(ancestor) && a(ancestor.style) != null)
 							{
 								props.background = a(ancestor.style).GetRGB() & 0xFFFFFF;
 							}
@@ -784,10 +784,10 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private void ImportReplaced(ReplacedBox box, WordModelBuilder.Frame frame)
 		{
 			// Bitmap replaced boxes are never split across pages; only other images are sliced.
-			bool bitmap = IsBitmapReplaced(box);
+			bool bitmap = IsFormControl(box);
 			if (bitmap)
 			{
-				EnterImageRegion(box, frame);
+				AddFormControlShape(box, frame);
 			}
 			if (!bitmap)
 			{
@@ -802,14 +802,14 @@ namespace RallaLix.Engine.Html.Engine.Word
 					}
 				}
 			}
-			WordModel.Image image = bitmap ? BitmapOf(box) : ImportImage(box);
+			WordModel.Image image = bitmap ? PlaceholderImage(box) : InlineImage(box);
 			if (image == null)
 			{
 				return;
 			}
 			Paragraph paragraph = NewParagraph();
 			float descent = box.BorderTop();
-			AnchorFloat(frame, descent, paragraph);
+			AdvanceToPage(frame, descent, paragraph);
 			List<Block> target = FrameBlocks(frame);
             // Space before closes the gap from the frame cursor down to the box, never negative,
             // and is 0 when the frame asks for an aligned start.
@@ -840,7 +840,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			float from = box.BorderTop();
             for (int number = first; number <= last; number++)
 			{
-				ExpandAllPages();
+				CheckTerminated();
                 Page page = segmentPages.Get(number);
 				// Each slice starts at the later of the previous slice's end and the page's
 				// content top.
@@ -870,7 +870,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				if (image != null)
 				{
 					Paragraph paragraph = NewParagraph();
-					AnchorFloat(frame, top, paragraph);
+					AdvanceToPage(frame, top, paragraph);
 					List<Block> target = FrameBlocks(frame);
 					// Only the first slice takes space before; later slices follow straight on.
 					paragraph.spaceBefore = firstSlice && !frame.alignedStart ? JMath.Max(0, B(top - frame.cursor)) : 0;

@@ -28,12 +28,12 @@ namespace RallaLix.Engine.Html.Engine.Word
 			WordModel.Image image;
 			if (shape != null)
 			{
-				image = e(block);
+				image = PlaceholderImage(block);
 				image.width = JMath.Max(1, this.B(block.width));
 				image.height = JMath.Max(1, this.B(block.height));
 				// The shape is anchored at the block's y on its page; the image is still emitted
 				// below as the paragraph content.
-				this.A(shape, block.y, this.PageIndexAt(block.y), frame);
+				this.PlaceInline(shape, block.y, this.PageIndexAt(block.y), frame);
 			}
 			else
 			{

@@ -688,7 +688,7 @@ public sealed partial class WordModelBuilder
 			}
 		}
 		AddPageBackground(page);
-		D(page);
+		RenderWatermarks(page);
 	}
 
 	private void AddPageBackground(Page page)

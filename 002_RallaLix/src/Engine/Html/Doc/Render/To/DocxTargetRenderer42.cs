@@ -1,3 +1,4 @@
+using System;
 using RallaLix.Engine.Cache;
 using RallaLix.Engine.Fonts;
 using RallaLix.Engine.Html.Doc.Render.To;
@@ -30,7 +31,7 @@ public class DocxTargetRenderer42 : TargetRenderer
 
     public override RStatus Render(Document doc, PD4ML pd4ml, int containerWidth, OutputStream os)
     {
-        throw new NotSupportedException(Message.NO_42_TARGET_RENDERER);
+        throw new NotSupportedException("Markup rendering is not supported! Please use rho flavour instead");
     }
 
     public virtual RStatus Render42(Engine.HtmlEngine engine, Engine.Dom.Document parsedDoc, PD4ML pd4ml, int userSpaceWidth,

@@ -30,7 +30,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 			CSSName display = (element is ContentElement) ? null : element.GetDisplayType();
 
 			// CSS if display is none do not show.
-			if (display == Css.CSSName.NONE)
+			if (display == CSSName.NONE)
 			{
 				// Display none produces no renderer at all.
 				return null;

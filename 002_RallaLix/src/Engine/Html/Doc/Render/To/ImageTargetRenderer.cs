@@ -600,11 +600,11 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 						imageRenderContext.ResetNewContainerWidth();
 					}
 					bool containsWaterMark = JString.Contains(renderer.GetElement()
-						.GetContent(), StringConstants.HP);
+						.GetContent(), baa.bgq.HP());
 					containsWaterMark |= JString.Contains(renderer.GetElement().GetContent
 						(), StringConstants.TAGPD4ML1);
 					containsWaterMark2 |= (containsWaterMark && JString.Contains(renderer
-						.GetElement().GetContent(), StringConstants.F));
+						.GetElement().GetContent(), baa.bgq.F()));
 				}
 				if (!containsWaterMark2)
 				{

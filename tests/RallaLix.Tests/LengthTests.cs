@@ -1,0 +1,28 @@
+using RallaLix.Engine.Html.Doc.Util;
+using Xunit;
+
+namespace RallaLix.Tests
+{
+    public class LengthTests
+    {
+        [Fact]
+        public void PercentResolvesAgainstTheBaseAndRoundsHalfAwayFromZero()
+        {
+            Assert.Equal(100, Length.Instance(Length.Type.Percent, 0.5).ComputeIntValue(200f, 16f, 16f));
+            Assert.Equal(-3, Length.Instance(Length.Type.Fixed, -2.5).ComputeIntValue(0f, 16f, 16f));
+        }
+
+        [Fact]
+        public void EmUsesTheFontSizeTruncatedToWholeUnits()
+        {
+            Assert.Equal(19.5f, Length.Instance(Length.Type.Relative, 1.5).ComputeValue(0f, 13.6f, 16f));
+        }
+
+        [Fact]
+        public void MissingLengthCountsAsZero()
+        {
+            Assert.Equal(0, Length.ComputeIntValue(null, 100f, 16f, 16f));
+            Assert.Equal(0f, Length.UNDEFINED.ComputeValue(100f, 16f, 16f));
+        }
+    }
+}
