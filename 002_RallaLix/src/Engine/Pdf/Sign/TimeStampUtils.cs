@@ -55,7 +55,7 @@ namespace RallaLix.Engine.Pdf.Sign
                 if (username != null && !JString.IsEmpty(username))
                 {
                     var auth = username + BzzzzzE.dA() + password;
-                    var encodedAuth = Base64.GetEncoder().EncodeToString(
+                    var encodedAuth = RallaLix.Engine.Util.Base64.EncodeBytes(
                         JString.GetBytes(auth, BzzzzzE.ax()));
                     urlConnection.SetRequestProperty(BzzzzzE.rV(), BzzzzzE.rv() + encodedAuth);
                 }

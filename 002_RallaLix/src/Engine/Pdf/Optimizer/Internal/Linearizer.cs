@@ -728,7 +728,7 @@ public sealed class Linearizer
 
         COSStream hintStream = new COSStream();
         hintStream.SetName(FILTER, FLATE_DECODE);
-        hintStream.SetInt(SIZE, sharedHintOffset);
+        hintStream.SetInt(S, sharedHintOffset);
         if (outlineHintOffset >= 0) {
             hintStream.SetInt(FIRST_PAGE_OBJECT, outlineHintOffset);
         }

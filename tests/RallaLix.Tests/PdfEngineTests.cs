@@ -1,0 +1,127 @@
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using RallaLix.Engine.Pdf.Cos;
+using RallaLix.Engine.Pdf.Cos.Filter;
+using RallaLix.Engine.Pdf.Merge.Internal;
+using RallaLix.Engine.Pdf.Parser;
+using RallaLix.Engine.Pdf.Parser.Obj;
+using Xunit;
+
+namespace RallaLix.Tests
+{
+    public class PdfEngineTests
+    {
+        private static sbyte[] Bytes(string s) => (sbyte[])(object)Encoding.Latin1.GetBytes(s);
+
+        private static string Text(sbyte[] b) => Encoding.Latin1.GetString((byte[])(object)b);
+
+        [Fact]
+        public void NamesAreSharedAndKeyDictionariesByText()
+        {
+            Assert.Same(COSName.TYPE, COSName.GetPDFName("Type"));
+            COSDictionary dict = new COSDictionary();
+            dict.SetInt("Count", 3);
+            Assert.Equal(3, dict.GetInt(COSName.COUNT, -1));
+            dict.SetItem(COSName.COUNT, null);
+            Assert.False(dict.ContainsKey("Count"));
+        }
+
+        [Fact]
+        public void DictionaryObjectResolvesReferencesAndTreatsNullAsMissing()
+        {
+            COSDocument doc = new COSDocument();
+            COSObject pages = doc.CreateNewIndirectObject(new COSDictionary());
+            COSDictionary catalog = new COSDictionary();
+            catalog.SetItem(COSName.PAGES, pages);
+            catalog.SetItem(COSName.OUTLINES, COSNull.NULL);
+            Assert.Same(pages.GetObject(), catalog.GetDictionary(COSName.PAGES));
+            Assert.Null(catalog.GetDictionaryObject(COSName.OUTLINES));
+            Assert.NotNull(catalog.GetItem(COSName.OUTLINES));
+        }
+
+        [Fact]
+        public void EqualDictionariesHashAlikeWhateverTheEntryOrder()
+        {
+            COSDictionary a = new COSDictionary();
+            a.SetName(COSName.TYPE, "Page");
+            a.SetFloat("UserUnit", 2.5f);
+            COSDictionary b = new COSDictionary();
+            b.SetFloat("UserUnit", 2.5f);
+            b.SetName(COSName.TYPE, "Page");
+            Assert.Equal(a, b);
+            Assert.Equal(a.GetHashCode(), b.GetHashCode());
+            Assert.NotEqual<object>(COSInteger.Get(1), new COSFloat(1f));
+        }
+
+        [Fact]
+        public void NumbersParseAsIntegersOrReals()
+        {
+            Assert.Equal(COSInteger.Get(-12), COSNumber.Get("-12"));
+            Assert.Equal(-0.5f, COSNumber.Get("-.5").FloatValue());
+            Assert.Throws<COSException>(() => COSNumber.Get("1x"));
+        }
+
+        [Fact]
+        public void StreamDecodesFlateData()
+        {
+            byte[] plain = Encoding.ASCII.GetBytes("BT /F1 12 Tf (Hello) Tj ET");
+            MemoryStream deflated = new MemoryStream();
+            using (ZLibStream z = new ZLibStream(deflated, CompressionLevel.Optimal, true))
+            {
+                z.Write(plain, 0, plain.Length);
+            }
+            COSStream stream = new COSStream();
+            stream.SetItem(COSName.FILTER, COSName.FLATE_DECODE);
+            stream.SetRawData((sbyte[])(object)deflated.ToArray());
+            Assert.Equal("BT /F1 12 Tf (Hello) Tj ET", Text(stream.GetDecodedBytes()));
+        }
+
+        [Fact]
+        public void Ascii85FilterDecodesItsExample()
+        {
+            sbyte[] decoded = new ASCII85DecodeFilter().Decode(Bytes("87cURD]i,\"Ebo80~>"), new COSDictionary(), new COSDictionary());
+            Assert.Equal("Hello World!", Text(decoded));
+        }
+
+        [Fact]
+        public void SweeperDropsOnlyUnreachableObjects()
+        {
+            COSDocument doc = new COSDocument();
+            COSDictionary catalog = new COSDictionary();
+            doc.GetTrailer().SetItem(COSName.ROOT, doc.CreateNewIndirectObject(catalog));
+            catalog.SetItem(COSName.PAGES, doc.CreateNewIndirectObject(new COSDictionary()));
+            COSObject orphan = doc.CreateNewIndirectObject(new COSDictionary());
+            UnreachableObjectSweeper.Sweep(doc);
+            Assert.Equal(2, doc.Size());
+            Assert.False(doc.HasObject(orphan.GetIndirectKey()));
+        }
+
+        [Fact]
+        public void LexerReadsDictionaryTokens()
+        {
+            Lexer lexer = new Lexer(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("<</Ty#70e/Page/N -3 /R 1.5/S(a\\)b)/H<414>>> % c\nendobj")));
+            Assert.Same(Cmd.Get("<<"), lexer.GetObj());
+            Assert.Equal(new Name(Bytes("Type")), lexer.GetObj());
+            Assert.Equal(new Name(Bytes("Page")), lexer.GetObj());
+            lexer.GetObj();
+            Assert.Equal(-3, ((Int)lexer.GetObj()).value);
+            lexer.GetObj();
+            Assert.Equal(1.5, ((Real)lexer.GetObj()).value);
+            lexer.GetObj();
+            Assert.Equal("a)b", Text(((Str)lexer.GetObj()).GetBytes()));
+            lexer.GetObj();
+            Assert.Equal("A@", Text(((Str)lexer.GetObj()).GetBytes()));
+            Assert.Same(Cmd.Get(">>"), lexer.GetObj());
+            Assert.Same(Cmd.Get("endobj"), lexer.GetObj());
+            Assert.Same(EOF.OBJ, lexer.GetObj());
+        }
+
+        [Fact]
+        public void PageScopeSelectsRangesAndOddPages()
+        {
+            Assert.Equal(new[] { true, false, true, true, false }, RallaLix.Engine.Pdf.PdfDocumentBase.ComputeScope("1,3-4", 5));
+            Assert.Equal(new[] { true, false, true, false, true }, RallaLix.Engine.Pdf.PdfDocumentBase.ComputeScope("odd", 5));
+        }
+    }
+}
