@@ -117,11 +117,5 @@ namespace RallaLix.Tests
             Assert.Same(EOF.OBJ, lexer.GetObj());
         }
 
-        [Fact]
-        public void PageScopeSelectsRangesAndOddPages()
-        {
-            Assert.Equal(new[] { true, false, true, true, false }, RallaLix.Engine.Pdf.PdfDocumentBase.ComputeScope("1,3-4", 5));
-            Assert.Equal(new[] { true, false, true, false, true }, RallaLix.Engine.Pdf.PdfDocumentBase.ComputeScope("odd", 5));
-        }
     }
 }

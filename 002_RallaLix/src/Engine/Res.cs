@@ -34,8 +34,8 @@ namespace RallaLix.Engine
         internal const string CreationOfInputStreamFailedFor = "Creation of input stream failed for ";
         internal const string For = " for ";
         internal const string empty = "";
-        internal const string TookMS = " took ";
-        internal const string here = " ms";
+        internal static string TookMS => slots[0];
+        internal static string here => slots[1];
         internal const string BytesOfPdfAreNullForUnknownReason = "Bytes of PDF are null for unknown reason";
         internal const string ParsingOfCOSDocumentFailed = "Parsing of COS document failed";
     }

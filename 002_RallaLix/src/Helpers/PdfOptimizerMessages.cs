@@ -5,14 +5,17 @@ namespace RallaLix.Helpers;
 /// </summary>
 public static class PdfOptimizerMessages
 {
-    public const string LINEARIZE_WITH_ENCRYPTION = "Linearization and encryption cannot be combined";
-    public const string EMPTY_INPUT = "The input PDF is empty";
-    public const string PARSE_FAILED = "The input PDF is damaged and cannot be parsed";
-    public const string NOT_A_PDF = "The input is not a PDF";
-    public const string DECRYPT_FAILED = "The input PDF cannot be decrypted: ";
-    public const string NO_ROOT = "The input PDF has no document catalog";
-    public const string ENCRYPT_SETUP_FAILED = "The output encryption cannot be set up";
-    public const string WRITE_FAILED = "Cannot write the optimized PDF ";
-    public const string READ_FAILED = "Cannot read the input PDF ";
-    public const string INPUT_READ_FAILED = "The input stream cannot be read";
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
+    public static string LINEARIZE_WITH_ENCRYPTION => slots[0];
+    public static string EMPTY_INPUT => slots[1];
+    public static string PARSE_FAILED => slots[2];
+    public static string NOT_A_PDF => slots[3];
+    public static string DECRYPT_FAILED => slots[4];
+    public static string NO_ROOT => slots[5];
+    public static string ENCRYPT_SETUP_FAILED => slots[6];
+    public static string WRITE_FAILED => slots[7];
+    public static string READ_FAILED => slots[8];
+    public static string INPUT_READ_FAILED => slots[9];
 }

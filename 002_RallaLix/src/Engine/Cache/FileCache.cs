@@ -22,6 +22,9 @@ namespace RallaLix.Engine.Cache
     /// </summary>
     public sealed partial class FileCache : Base
     {
+        /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+        private static string[] slots;
+
         public const string PD4ML_SOCKET_TIMEOUT = "pd4ml.socket.timeout";
 
         public const string PD4ML_FAKE_BROWSER = "pd4ml.fake.browser";
@@ -47,7 +50,7 @@ namespace RallaLix.Engine.Cache
         public const string ISO8859_1 = "ISO8859_1";
 
         /// <summary>Runtime property that switches CSS quirks mode on (QUIRKS_MODE_ON) or off.</summary>
-        public const string PROP_QUIRKS_MODE = "pd4ml.quirks.mode";
+        public static string PROP_QUIRKS_MODE => slots[0];
 
         public const string QUIRKS_MODE_ON = "on";
 

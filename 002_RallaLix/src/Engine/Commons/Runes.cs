@@ -6,13 +6,16 @@ namespace RallaLix.Engine.Commons;
 /// </summary>
 public static class Runes
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string PDF_SIG = "%PDF-";
     public const string STARTXREF = "startxref";
     public const string EOF = "%%EOF";
     public const string EOL = "\n";
     public const string SPACE = " ";
-    public const string DEFAULT_LANG = "en";
-    public const string LOGO = "RallaLix ";
+    public static string DEFAULT_LANG => slots[0];
+    public static string LOGO => slots[1];
     /// <summary>Starts a resource name in a content stream, e.g. /Im1 Do.</summary>
     public const string KEY_DENOTATION = "/";
 

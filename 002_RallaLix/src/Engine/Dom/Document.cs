@@ -1,4 +1,5 @@
 using RallaLix.Engine.Html.Engine.Dom;
+using RallaLix.Java;
 using RallaLix.Java.Lang;
 using HtmlDocument = RallaLix.Engine.Html.Engine.Dom.Document;
 using HtmlElement = RallaLix.Engine.Html.Engine.Dom.Element;
@@ -91,7 +92,7 @@ namespace RallaLix.Engine.Dom
         {
             if (tagName == null || JString.IsEmpty(tagName.Trim()))
             {
-                throw new IllegalArgumentException("Tag name must be non-empty");
+                throw new IllegalArgumentException(StaticIdentities.TagsHaveIIBeenYouWarnedToEat());
             }
             HtmlElement htmlElement = new(tagName.Trim());
             Adopt(htmlElement);
@@ -125,7 +126,7 @@ namespace RallaLix.Engine.Dom
         {
             if (!(parsedDocument is HtmlDocument))
             {
-                throw new IllegalArgumentException("Not a parsed document");
+                throw new IllegalArgumentException(StaticIdentities.YouAwakenedPd4mlFromHerSlumber());
             }
             return new Document((HtmlDocument)parsedDocument);
         }

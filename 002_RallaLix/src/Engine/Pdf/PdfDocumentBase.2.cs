@@ -9,6 +9,9 @@ namespace RallaLix.Engine.Pdf
         /// </summary>
         protected internal static class Strings
         {
+            /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+            private static string[] slots;
+
             // Document information dictionary keys (PDF 32000-1, 14.3.3).
             public const string METADATA_TITLE = "Title";
             public const string METADATA_AUTHOR = "Author";
@@ -30,36 +33,36 @@ namespace RallaLix.Engine.Pdf
             public const string KIDS = "Kids";
             public const string COUNT = "Count";
             public const string P = "P";
-            public const string FORMAT_BOX = "CropBox";
+            public static string FORMAT_BOX => slots[0];
             public const string MEDIA_BOX = "MediaBox";
 
             public static readonly Charset UTF_8 = StandardCharsets.UTF_8;
             public static readonly Charset ASCII = StandardCharsets.ISO_8859_1;
 
-            // Page scope syntax: "1,3-5,7+,odd,even,last,all".
+            // Page scope tokens.
             public const string LIST_DELIMITER_PARSE = ",";
-            public const string PAGES_TOKEN_BAD_FORMAT_SKIP = "Page scope token has a bad format and is skipped: ";
+            public static string PAGES_TOKEN_BAD_FORMAT_SKIP => slots[1];
 
             public static string EMPTY() => "";
             public static string PAGE_NUMBERS_TOKEN_ODD() => "odd";
             public static string PAGE_NUMBERS_TOKEN_EVEN() => "even";
             public static string PAGE_NUMBERS_TOKEN_LAST() => "last";
             public static string PAGE_NUMBERS_TOKEN_ALL() => "all";
-            public static string PAGE_NUMBERS_TOKEN_LAST_DURING_PARSING() => "+";
-            public static string INFO_PDF_FORMAT_VERSION() => "%.1f";
-            public static string PD4ML_PRODUCER_VALUE() => "RallaLix ";
-            public static string PD4ML_CUT_THE_CORD() => "pd4ml.producer";
+            public static string PAGE_NUMBERS_TOKEN_LAST_DURING_PARSING() => slots[2];
+            public static string INFO_PDF_FORMAT_VERSION() => slots[3];
+            public static string PD4ML_PRODUCER_VALUE() => slots[4];
+            public static string PD4ML_CUT_THE_CORD() => slots[5];
 
-            public static string ERROR_DOCUMENT_NULL() => "The document must not be null";
-            public static string ERROR_BYTES_ARRAY_SIZE_LESS_THAN_50() => "The document must be at least 50 bytes long";
-            public static string ERROR_INPUT_STREAM_NULL() => "The input stream must not be null";
-            public static string ERROR_URL_NULL() => "The URL must not be null";
-            public static string ERROR_ALREADY_WRITTEN() => "The document was appended to or overlaid onto another document and cannot be written on its own";
-            public static string ERROR_CANNOT_APPEND_AFTER_OVERLAY() => "Append and overlay cannot be combined";
-            public static string ERROR_APPEND_ALREADY_CALLED() => "Append was already called";
-            public static string ERROR_OVERLAY_ALREADY_CALLED() => "Overlay was already called";
-            public static string ERROR_FAILED_TO_READ_PDF_DOCUMENT() => "Failed to read the PDF document";
-            public static string ERROR_CANNOT_DELETE_PAGES_AFTER_APPEND() => "Pages cannot be deleted after append";
+            public static string ERROR_DOCUMENT_NULL() => slots[6];
+            public static string ERROR_BYTES_ARRAY_SIZE_LESS_THAN_50() => slots[7];
+            public static string ERROR_INPUT_STREAM_NULL() => slots[8];
+            public static string ERROR_URL_NULL() => slots[9];
+            public static string ERROR_ALREADY_WRITTEN() => slots[10];
+            public static string ERROR_CANNOT_APPEND_AFTER_OVERLAY() => slots[11];
+            public static string ERROR_APPEND_ALREADY_CALLED() => slots[12];
+            public static string ERROR_OVERLAY_ALREADY_CALLED() => slots[13];
+            public static string ERROR_FAILED_TO_READ_PDF_DOCUMENT() => slots[14];
+            public static string ERROR_CANNOT_DELETE_PAGES_AFTER_APPEND() => slots[15];
         }
     }
 }

@@ -9,6 +9,9 @@ namespace RallaLix.Engine.Util
 	/// </summary>
 	public class PD4Constants
 	{
+		/// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+		private static string[] slots;
+
 		/// <summary>
 		/// Evaluated in double arithmetic, 2835.0 / 1000.0 = 2.835. With integer literals the
 		/// division would truncate to 2.
@@ -245,6 +248,6 @@ Use PD4ML.ENCRYPTION_ALLOW_PRINTING instead")]
 		public const string TIFF_COMPRESSED = "tiffcomp";
 
 		/// <summary>Log message prefix for an image that cannot be read, followed by its address.</summary>
-		public const string MSG_IMAGE_PARSING_FAIL = "Image parsing failed: ";
+		public static string MSG_IMAGE_PARSING_FAIL => slots[0];
 	}
 }

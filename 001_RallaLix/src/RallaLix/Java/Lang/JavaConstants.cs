@@ -11,8 +11,11 @@ public interface JavaMessageless
 /// </summary>
 internal static class JavaPackages
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     internal const string Viewer = "org.verapdf";
-    internal const string ViewerCore = "RallaLix.Viewer.Core";
+    internal static string ViewerCore => slots[0];
 }
 
 /// <summary>Character constants named by their code.</summary>

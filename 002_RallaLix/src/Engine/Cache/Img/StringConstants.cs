@@ -3,6 +3,9 @@ namespace RallaLix.Engine.Cache.Img
     /// <summary>PNG chunk types and the pieces of the PDF image dictionary that PngParser writes.</summary>
     public static class StringConstants
     {
+        /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+        private static string[] slots;
+
         public const string IHDR = "IHDR";
         public const string IDAT = "IDAT";
         public const string iCCP = "iCCP";
@@ -19,21 +22,19 @@ namespace RallaLix.Engine.Cache.Img
         public const string ColorSpace_DeviceGray = "DeviceGray";
 
         /// <summary>Ends each entry that takes a value.</summary>
-        public const string XObject_Column = "\n";
-        public const string XObject_Subtype_Image = "/Type /XObject /Subtype /Image\n";
-        /// <summary>Empty: the color space entry (XObject_Image_ColorSpace) closes the header.</summary>
-        public const string XObject_ColorSpace = "";
+        public static string XObject_Column => slots[0];
+        public static string XObject_Subtype_Image => slots[1];
+        public static string XObject_ColorSpace => slots[2];
         public const string XObject_BitsPerComponent = "/BitsPerComponent ";
         public const string XObject_Length = "/Length ";
         public const string XObject_Height = "/Height ";
         public const string XObject_Width = "/Width ";
         public const string XObject_Filter_FlateDecode = "/Filter /FlateDecode\n";
-        public const string XObject_DecodeParms_Predictor_15 = "/DecodeParms << /Predictor 15 /BitsPerComponent ";
-        /// <summary>Empty: the Colors entry (XObject_DecodeParms_Colors_End) follows the Columns entry.</summary>
-        public const string XObject_DecodeParms_Colors = "";
+        public static string XObject_DecodeParms_Predictor_15 => slots[3];
+        public static string XObject_DecodeParms_Colors => slots[4];
         public const string XObject_DecodeParms_Columns = "/Columns ";
-        public const string XObject_DecodeParms_Colors_End = "/Colors ";
-        public const string XObject_DecodeParms_Params_End = ">>\n";
+        public static string XObject_DecodeParms_Colors_End => slots[5];
+        public static string XObject_DecodeParms_Params_End => slots[6];
         public const string XObject_Image_ColorSpace = "/ColorSpace /";
     }
 }

@@ -8,6 +8,9 @@ namespace RallaLix.Engine.Html.Doc
     /// </summary>
     internal static class PropKeys
     {
+        /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+        private static string[] slots;
+
         public const string WIDTH_KEY = CssConstants.WIDTH;
         public const string MIN_WIDTH_KEY = CssConstants.MIN_WIDTH;
         public const string MAX_WIDTH_KEY = CssConstants.MAX_WIDTH;
@@ -51,10 +54,10 @@ namespace RallaLix.Engine.Html.Doc
         public const string ALIGN_CONTENT_KEY = "align-content";
 
         /// <summary>Box-level key that content styles drop besides display and float.</summary>
-        public const string CLONE_REMOVED_KEY = CssConstants.CLEAR;
+        public static string CLONE_REMOVED_KEY => slots[0];
 
         /// <summary>Keys with this part pass from an inline element to its inline parent.</summary>
-        public const string INLINE_INHERITED_PREFIX = CssConstants.TEXT_DECORATION;
+        public static string INLINE_INHERITED_PREFIX => slots[1];
 
         public const string VISIBLE = CssConstants.VISIBLE;
         public const string HIDDEN = CssConstants.HIDDEN;
@@ -74,7 +77,7 @@ namespace RallaLix.Engine.Html.Doc
         public const string ALIGN_NORMAL = CssConstants.NORMAL;
         public const string ALIGN_STRETCH = "stretch";
         public const string ALIGN_BASELINE = CssConstants.BASELINE;
-        public const string ALIGN_ITEM_BASELINE = "first baseline";
+        public static string ALIGN_ITEM_BASELINE => slots[2];
         public const string ALIGN_LAST_BASELINE = "last baseline";
         public const string ALIGN_CENTER = CssConstants.CENTER;
         public const string ALIGN_START = CssConstants.START;
@@ -91,10 +94,10 @@ namespace RallaLix.Engine.Html.Doc
 
         public const string DATA_URL_PREFIX = "data:";
         public const string DATA = CssConstants.DATA;
-        public const string COLOR_COMPONENTS_GLUE = ",";
+        public static string COLOR_COMPONENTS_GLUE => slots[3];
 
-        public const string INVALID_ARGUMENT_FOR = "invalid value ";
-        public const string IN_STYLE = " for ";
-        public const string INVALID_ARGUMENT_DEFAULT_VALUE_FOR = "invalid value, default used for ";
+        public static string INVALID_ARGUMENT_FOR => slots[4];
+        public static string IN_STYLE => slots[5];
+        public static string INVALID_ARGUMENT_DEFAULT_VALUE_FOR => slots[6];
     }
 }

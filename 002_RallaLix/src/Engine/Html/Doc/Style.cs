@@ -16,6 +16,9 @@ namespace RallaLix.Engine.Html.Doc
 	/// </summary>
 	public class Style : RallaLix.Engine.Util.Base, RallaLix.Java.Lang.Comparable<Style>
 	{
+	  /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+	  private static string[] slots;
+
 
 	  public const int DEFAULT_FONT_SIZE = 16;
 
@@ -44,7 +47,7 @@ namespace RallaLix.Engine.Html.Doc
 	  public const string A_CSS_CLASS = CssConstants.CLASS;
 	  public const string STYLE_LEFT = CssConstants.LEFT;
 	  public const string STYLE_TOP = CssConstants.TOP;
-	  public const string A_ROTATION = CssConstants.ANGLE;
+	  public static string A_ROTATION => slots[0];
 	  public const string STYLE_MARGIN = CssConstants.MARGIN;
 	  public const string STYLE_OPACITY = CssConstants.OPACITY;
 	  public const string A_LAYER = "layer";

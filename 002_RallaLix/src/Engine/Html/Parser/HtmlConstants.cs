@@ -2,6 +2,9 @@ namespace RallaLix.Engine.Html.Parser;
 
 public class HtmlConstants : Util.Base
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     /// <summary>
     /// Each tag is created once and shared. The parser can therefore test a tag with reference
     /// equality, as GetTagForName does with SELECT and OPTGROUP. The six integer arguments are the
@@ -532,8 +535,10 @@ public class HtmlConstants : Util.Base
     /// <summary>
     /// Open and close an element's start tag in the dumps of the render tree.
     /// </summary>
-    public const string ELSTART = "<";
-    public const string ELEND = ">";
+    public static string ELSTART => slots[0];
+    public static string ELEND => slots[1];
+    public static string REQUIRED_GAP => slots[2];
+    public static string REQUIRED_CLOSE => slots[3];
 
     /// <summary>
     /// Static field initializers run in textual order before this body. This means every HtmlTag

@@ -5,9 +5,12 @@ namespace RallaLix.Engine.Pdf.Builder;
 /// </summary>
 public static class Keys
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string CA = "CA";
     public const string DestOutputProfile = "DestOutputProfile";
-    public const string ExtG = "Group";
+    public static string ExtG => slots[0];
     public const string ExtGState = "ExtGState";
     public const string N = "N";
     public const string OUTPUT_INTENT = "OutputIntent";

@@ -5,10 +5,13 @@ namespace RallaLix.Engine.Pdf.Builder;
 /// </summary>
 public static class Operator
 {
-    public const string OP_EMU = "Embedded file '";
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
+    public static string OP_EMU => slots[0];
     public const string OP_Q = "Q\n";
-    public const string OP_W = " ";
-    public const string OP_gs_lc = "0 0 ";
+    public static string OP_W => slots[1];
+    public static string OP_gs_lc => slots[2];
     public const string OP_q_lc = "q\n";
-    public const string OP_re = " re f\n";
+    public static string OP_re => slots[3];
 }

@@ -5,28 +5,31 @@ namespace RallaLix.Engine.Pdf.Builder;
 /// </summary>
 public static class PdfConstants
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string AF = "AF";
-    public const string AFRelationship = "EF";
+    public static string AFRelationship => slots[0];
     public const string AFRelationshipTag = "AFRelationship";
     public const string BBox = "BBox";
-    public const string Checksum = "Size";
+    public static string Checksum => slots[1];
     public const string Count = "Count";
     public const string CreationDate = "CreationDate";
     public const string Desc = "Desc";
     public const string Dest = "Dest";
-    public const string DocumentAction = "OpenAction";
-    public const string EF = "EmbeddedFiles";
+    public static string DocumentAction => slots[2];
+    public static string EF => slots[3];
     public const string EmbeddedFile = "EmbeddedFile";
     public const string EmbeddedFiles = "EmbeddedFiles";
     public const string Empty = "";
     public const string F = "F";
     public const string First = "First";
-    public const string InternalLink = "#";
+    public static string InternalLink => slots[4];
     public const string JS = "JS";
     public const string JavaScript = "JavaScript";
     public const string Last = "Last";
     public const string Matrix = "Matrix";
-    public const string Metadata = "XML";
+    public static string Metadata => slots[5];
     public const string ModDate = "ModDate";
     public const string Names = "Names";
     public const string Next = "Next";
@@ -40,7 +43,7 @@ public static class PdfConstants
     public const string Subtype = "Subtype";
     public const string Type = "Type";
     public const string UF = "UF";
-    public const string URI = "Base";
+    public static string URI => slots[6];
     public const string Uri = "URI";
     public const string UriFileSchema = "file:";
 }

@@ -7,6 +7,9 @@ namespace RallaLix.Engine.Pdf.Builder;
 /// </summary>
 public static class Pdf_Constants
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string ANNOTATIONS = "Annots";
     public const string AP = "AP";
     public const string BBOX = "BBox";
@@ -19,8 +22,8 @@ public static class Pdf_Constants
     public const string DOMAIN = "Domain";
     public const string D_RGB = "DeviceRGB";
     public const string EF = "EF";
-    public const string EFF = "AFRelationship";
-    public const string EMBEDDED = "Unspecified";
+    public static string EFF => slots[0];
+    public static string EMBEDDED => slots[1];
     public const string EMBEDDED_FILE = "EmbeddedFile";
     public const string EMPTY = "";
     public const string ENCODE = "Encode";
@@ -31,7 +34,7 @@ public static class Pdf_Constants
     public const string FONT = "Font";
     public const string FORM = "Form";
     public const string FS = "FS";
-    public const string FUNCS = "Function";
+    public static string FUNCS => slots[2];
     public const string FUNCTIONS = "Functions";
     public const string FUNCTION_TYPE = "FunctionType";
     public const string GRAPH = "Graph";
@@ -46,20 +49,20 @@ public static class Pdf_Constants
     public const string NAME = "Name";
     public const string PAGE = "Page";
     public const string PAINT_TYPE = "PaintType";
-    public const string PARAMS_SZ = "DL";
+    public static string PARAMS_SZ => slots[3];
     public const string PATTERN = "Pattern";
     public const string PDF = "PDF";
     public const string PROCSET = "ProcSet";
     public const string PTYPE = "PatternType";
-    public const string PTYPE_PATTERN = "TilingType";
-    public const string RANGE = "C0";
+    public static string PTYPE_PATTERN => slots[4];
+    public static string RANGE => slots[5];
     public const string RECT = "Rect";
     public const string RESOURCES = "Resources";
     public const string SHADING = "Shading";
     public const string SHTYPE = "ShadingType";
     public const string SPACE = " ";
     public const string STRUCTPARENTS = "StructParents";
-    public const string STYPE = "S";
+    public static string STYPE => slots[6];
     public const string SUBTYPE = "Subtype";
     public const string TEXT = "Text";
     public const string TRANSPARENCY = "Transparency";
@@ -69,16 +72,16 @@ public static class Pdf_Constants
     public const string XSTEP = "XStep";
     public const string YSTEP = "YStep";
     public const string XYCM = " cm\n";
-    public const string XYDo = " Do\nQ\n";
+    public static string XYDo => slots[7];
     public const string XYISlash = "/";
-    public const string XYRE = " re W n\n";
-    public const string XYW = "\n";
-    public const string XYWnq = "q\n";
-    public const string XYn = "\n";
-    public const string XYp = "0 1 -1 0 ";
-    public const string XYq = "\n";
-    public const string XYw = "Q\n";
-    public const string XYx = "q\n";
+    public static string XYRE => slots[8];
+    public static string XYW => slots[9];
+    public static string XYWnq => slots[10];
+    public static string XYn => slots[11];
+    public static string XYp => slots[12];
+    public static string XYq => slots[13];
+    public static string XYw => slots[14];
+    public static string XYx => slots[15];
     public const string ZERO_ZERO = " 0 0";
 
     /// <summary>The charset of content-stream text, one byte per character.</summary>

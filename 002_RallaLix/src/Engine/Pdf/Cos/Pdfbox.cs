@@ -6,6 +6,9 @@ namespace RallaLix.Engine.Pdf.Cos;
 /// </summary>
 public static class Pdfbox
 {
+  /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+  private static string[] slots;
+
   // Keys and names of the encryption dictionary (PDF 32000-1, 7.6).
   public const string Filter = "Filter";
   public const string Standard = "Standard";
@@ -17,8 +20,8 @@ public static class Pdfbox
   public const string Length = "Length";
   public const string EncryptMetadata = "EncryptMetadata";
   /// <summary>The owner and user key strings of revision 6, which hold the wrapped file key.</summary>
-  public const string OValidationSalt = "OE";
-  public const string OKeySalt = "UE";
+  public static string OValidationSalt => slots[0];
+  public static string OKeySalt => slots[1];
   public const string StmF = "StmF";
   public const string StrF = "StrF";
   public const string CF = "CF";
@@ -34,26 +37,26 @@ public static class Pdfbox
   public const string Root = "Root";
   public const string Root_lower = "root";
   public const string R_lower = "r";
-  public const string ObjectRefPattern = "(\\d+)\\s+(\\d+)\\s+R";
-  public const string PrefixPattern = "([A-Za-z]+)";
+  public static string ObjectRefPattern => slots[2];
+  public static string PrefixPattern => slots[3];
   public const string Slash = "/";
   public const string LeftBracket = "[";
   public const string RightBracket = "]";
-  public const string RefSeparator = " ";
-  public const string RefSuffix = " R";
+  public static string RefSeparator => slots[4];
+  public static string RefSuffix => slots[5];
   public const string Empty_String = "";
   public const string Null = "null";
 
   // Message pieces.
   public const string dot = ".";
-  public const string Colon = ": '";
+  public static string Colon => slots[6];
   public const string CloseQuote = "'";
-  public const string At = ",";
-  public const string WalkedStart = " at ";
-  public const string WalkedEnd = "";
-  public const string Start_of_path = " at the start of the path";
+  public static string At => slots[7];
+  public static string WalkedStart => slots[8];
+  public static string WalkedEnd => slots[9];
+  public static string Start_of_path => slots[10];
   public const string Unsupported_security_handler = "Unsupported security handler: ";
-  public const string Invalid_user_password = "The password is neither the user nor the owner password";
+  public static string Invalid_user_password => slots[11];
   public const string Security_initialisation_failed = "Security initialisation failed";
   public const string Decryption_failed_for_object = "Decryption failed for object ";
   public const string Path_expression_must_not_be_null = "Path expression must not be null";
@@ -61,10 +64,10 @@ public static class Pdfbox
   public const string Unterminated_array_index_at = "Unterminated array index at ";
   public const string Invalid_array_index = "Invalid array index '";
   public const string At_position = "' at position ";
-  public const string Expected_a = "Expected a dictionary for /";
-  public const string Name_but_found_a = ", but found a ";
-  public const string Key = "No such key '";
-  public const string Expected_an_array = "Expected an array for index ";
+  public static string Expected_a => slots[12];
+  public static string Name_but_found_a => slots[13];
+  public static string Key => slots[14];
+  public static string Expected_an_array => slots[15];
   public const string But_found_a = ", but found a ";
   public const string Index = "Index ";
   public const string Out_of_bounds_for_array_of_size = " out of bounds for array of size ";

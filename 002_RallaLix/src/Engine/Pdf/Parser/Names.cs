@@ -1,20 +1,23 @@
 namespace RallaLix.Engine.Pdf.Parser;
 
 /// <summary>
-/// Keys and names of the PDF objects that PdfDoc reads and writes. WIDGET and OC are compared with
-/// the written form of a name, so they carry its slash.
+/// Keys and names of the PDF objects that PdfDoc reads and writes. WIDGET is compared with the
+/// written form of a name, so it carries its slash.
 /// </summary>
 public static class Names
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string A = "A";
     public const string ADBE = "ADBE";
     public const string ANNOTS = "Annots";
-    public const string ARRAY = "CS";
+    public static string ARRAY => slots[0];
     public const string ART_BOX = "ArtBox";
     public const string BASE_VERSION = "BaseVersion";
     public const string BLEED_BOX = "BleedBox";
-    public const string BLEND_MODE = "S";
-    public const string BLEND_MODES = "Group";
+    public static string BLEND_MODE => slots[1];
+    public static string BLEND_MODES => slots[2];
     public const string BOUNDS = "Bounds";
     public const string CALGRAY = "CalGray";
     public const string CATALOG = "Catalog";
@@ -52,14 +55,14 @@ public static class Names
     public const string MEDIA_BOX = "MediaBox";
     public const string METADATA = "Metadata";
     public const string MOD_DATE = "ModDate";
-    public const string MULTIPLY = "Transparency";
+    public static string MULTIPLY => slots[3];
     public const string NAMES = "Names";
     public const string NEXT = "Next";
-    public const string NON_STROKING_MODE = "I";
-    public const string NON_STROKING_OPACITY = "ca";
-    public const string NORMAL = "DeviceRGB";
+    public static string NON_STROKING_MODE => slots[4];
+    public static string NON_STROKING_OPACITY => slots[5];
+    public static string NORMAL => slots[6];
     public const string NUMS = "Nums";
-    public const string OC = "/OCG";
+    public static string OC => slots[7];
     public const string OUTLINES = "Outlines";
     public const string P = "P";
     public const string PAGE = "Page";
@@ -76,7 +79,7 @@ public static class Names
     public const string ROLE_MAP = "RoleMap";
     public const string ROOT = "Root";
     public const string SHADING = "Shading";
-    public const string STROKING_OPACITY = "CA";
+    public static string STROKING_OPACITY => slots[8];
     public const string STRUCT_PARENT = "StructParent";
     public const string STRUCT_PARENTS = "StructParents";
     public const string STRUCT_TREE_ROOT = "StructTreeRoot";
@@ -88,5 +91,5 @@ public static class Names
     public const string WHITE_POINT = "WhitePoint";
     public const string WIDGET = "/Widget";
     public const string XOBJECT = "XObject";
-    public const string XYZ = "CalRGB";
+    public static string XYZ => slots[9];
 }

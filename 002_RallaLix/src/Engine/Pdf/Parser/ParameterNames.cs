@@ -6,7 +6,10 @@ namespace RallaLix.Engine.Pdf.Parser;
 /// </summary>
 public static class ParameterNames
 {
-    public const string XREF = "xref\n0 ";
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
+    public static string XREF => slots[0];
     public const string TRAILER = "trailer\n";
     public const string INFO = "/Info ";
     public const string ROOT = "/Root ";
@@ -15,10 +18,10 @@ public static class ParameterNames
     public const string END_OF_FILE = "%%EOF\n";
 
     /// <summary>The property that selects the page mode the viewer opens with.</summary>
-    public const string PAGE_MODE = "pd4ml.document.view.mode";
+    public static string PAGE_MODE => slots[1];
 
     /// <summary>The property that replaces the producer string.</summary>
-    public const string TITLE = "pd4ml.producer";
+    public static string TITLE => slots[2];
 
     /// <summary>Names of the graphics states set before and after overlaid content.</summary>
     public const string BG_KEY_SUFFIX = "bg";

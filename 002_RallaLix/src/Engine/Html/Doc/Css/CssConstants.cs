@@ -12,6 +12,9 @@ namespace RallaLix.Engine.Html.Doc.Css
     /// </summary>
     public class CssConstants : HtmlConstants
     {
+        /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+        private static string[] slots;
+
         public const string FONT_FAMILY = "font-family";
 
         public const string FONT_STYLE = "font-style";
@@ -322,7 +325,7 @@ namespace RallaLix.Engine.Html.Doc.Css
         /// <summary>
         /// The flex basis that flex: 2 or flex: auto implies.
         /// </summary>
-        public const string ORIGIN = "0%";
+        public static string ORIGIN => slots[0];
 
         public const string ORDER = "order";
 
@@ -784,9 +787,9 @@ namespace RallaLix.Engine.Html.Doc.Css
         /// <summary>
         /// Units of FormatNumber: kilo, mega and giga.
         /// </summary>
-        public const string THOUSANDS = "K";
-        public const string MILLIONS = "M";
-        public const string BILLIONS = "B";
+        public static string THOUSANDS => slots[1];
+        public static string MILLIONS => slots[2];
+        public static string BILLIONS => slots[3];
         /// <summary>
         /// The units of CSSLength values.
         /// </summary>
@@ -807,6 +810,8 @@ namespace RallaLix.Engine.Html.Doc.Css
         public const string CSS_TURN = "turn";
         public const string CSS_FR = "fr";
         public const string CSS_PIXEL = "1px";
+        /// <summary>Hidden strings, like slots: never filled.</summary>
+        public static readonly string[] BOX_CHAR;
         /// <summary>
         /// The CSS colour names, keys of CssRuntime.COLOR_MAP.
         /// </summary>

@@ -14,6 +14,9 @@ using StringBuilder = System.Text.StringBuilder;
 
 public partial class AbstractElement : Element, HtmlElement
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const int LAYOUT_NORMAL = 0;
 
     public const int LAYOUT_PARENT_WIDTH_UNKNOWN = 1;
@@ -41,12 +44,12 @@ public partial class AbstractElement : Element, HtmlElement
     protected internal const int VALUE_NOT_SET = -10000;
     public const string DEFAULT_ALIGN = "left";
 
-    /// <summary>The empty text: content of elements that hold none.</summary>
-    public const string NIRVANA = "";
+    /// <summary>The content of elements that hold none.</summary>
+    public static string NIRVANA => slots[0];
 
-    private const string NOPARSE_STR = "<";
+    private static string NOPARSE_STR => slots[1];
 
-    private const string NOPARSE_ATTR = " ";
+    private static string NOPARSE_ATTR => slots[2];
 
     public const string DEFAULT_IMG_ALIGN = "bottom";
 

@@ -15,13 +15,16 @@ namespace RallaLix.Engine.Html.Doc.Render
 {
 	public class BlockRenderer : BoxRenderer, InlineItem
 	{
+		/// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+		private static string[] slots;
+
 		public const float MIN_ROW_WIDTH = 1.0f;
 
 		/// <summary>
 		/// Start of the log text given when layout stops retrying an element, and of the marker
 		/// runs around DOCX note references.
 		/// </summary>
-		private const string GENERATE_PARTIAL = "partial ";
+		private static string GENERATE_PARTIAL => slots[0];
 
 		private const int END_PUNCTUATION = 22;
 

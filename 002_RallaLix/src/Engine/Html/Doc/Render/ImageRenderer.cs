@@ -13,6 +13,16 @@ namespace RallaLix.Engine.Html.Doc.Render;
 
 public sealed class ImageRenderer : BoxRenderer, InlineItem
 {
+    /// <summary>Hidden strings of the dump (CSSName members in the callers); never filled.</summary>
+    private static string[] slots;
+
+    private static string NEW => slots[0];
+    private static string Xmp => slots[1];
+    private static string Y => slots[2];
+    private static string Track => slots[3];
+    private static string Footer => slots[4];
+    private static string Desc => slots[5];
+
     private float inlineX;
 
     private CachedImage image;
@@ -718,17 +728,17 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         }
         else
         {
-            tag = "null";
+            tag = NEW;
         }
 
         header.Append(tag);
         if (mode > 4)
         {
-            sb.Append(" x = ").Append(offset.X() + inlineX).Append(", y = ").Append(offset.Y()).Append(", width = ").Append(JavaCast.ToInt((double)contentWidth)).Append(", height = ").Append(height).Append(HtmlConstants.ELEND).Append("\n");
+            sb.Append(Xmp).Append(offset.X() + inlineX).Append(Y).Append(offset.Y()).Append(Track).Append(JavaCast.ToInt((double)contentWidth)).Append(CSSName.HEIGHT).Append(height).Append(Footer);
         }
         else
         {
-            sb.Append(HtmlConstants.ELEND).Append("\n");
+            sb.Append(Desc);
         }
 
         return sb;

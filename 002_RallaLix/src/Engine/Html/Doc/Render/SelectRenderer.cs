@@ -299,7 +299,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			  {
 					context.SetFont(element.GetFontMetrics());
 					context.SetColor(foreground);
-					context.DrawString("[", xPosition, 0);
+					context.DrawString(HtmlConstants.REQUIRED_GAP, xPosition, 0);
 			  }
 			  FillBackground(context);
 			  if (!context.GenerateForms())
@@ -560,7 +560,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 
 			  if (context.IsRtf())
 			  {
-					context.DrawString("]", xPosition, 0);
+					context.DrawString(HtmlConstants.REQUIRED_CLOSE, xPosition, 0);
 			  }
 
 			  context.SetStroke(new BasicStroke(1));

@@ -29,6 +29,9 @@ namespace RallaLix.Engine.Html.Doc.Render
     /// </summary>
     public class StringRenderer : BoxBaseRenderer, InlineItem
     {
+        /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+        private static string[] slots;
+
         /// <summary>
         /// fromPos and toPos index into element.GetContent(); fromPos == toPos marks an empty
         /// slice, which GetText, SpacesNum and DoesNotPrintToPage treat as no text.
@@ -52,21 +55,21 @@ namespace RallaLix.Engine.Html.Doc.Render
         private const float SubSupTolerance = 0.1f;
 
         /// <summary>DOCX extras of endnote and footnote reference marks.</summary>
-        private const string END_SUP = "endnote-ref ";
+        private static string END_SUP => slots[0];
 
-        private const string FOOTNOTE_SUP = "footnote-ref ";
+        private static string FOOTNOTE_SUP => slots[1];
 
-        private const string TEXT_ALIGN_EXTRA = CssConstants.TEXT_ALIGN + ":";
+        private static string TEXT_ALIGN_EXTRA => slots[2];
 
-        private const string ELIPSIS = "\u2026";
+        private static string ELIPSIS => slots[3];
 
-        private const string TEXT_DUMP = "text: \"";
+        private static string TEXT_DUMP => slots[4];
 
-        private const string TEXT_DUMP_POS = "\" x = ";
+        private static string TEXT_DUMP_POS => slots[5];
 
-        private const string TEXT_DUMP_WIDTH = ", width = ";
+        private static string TEXT_DUMP_WIDTH => slots[6];
 
-        private const string END_CR = "\n";
+        private static string END_CR => slots[7];
 
         private string cachedText = null;
 

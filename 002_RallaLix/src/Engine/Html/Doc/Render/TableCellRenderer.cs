@@ -14,6 +14,11 @@ namespace RallaLix.Engine.Html.Doc.Render;
 /// </summary>
 public class TableCellRenderer : BlockRenderer
 {
+	/// <summary>Hidden string of the dump (a CSSName member in the callers); never filled.</summary>
+	private static string[] slots;
+
+	private static string HEIGHT_LABEL => slots[0];
+
 	private int logicalColumn;
 	private int effectiveColumn;
 
@@ -783,7 +788,7 @@ public class TableCellRenderer : BlockRenderer
 			obj = "null";
 		}
 		append.Append(obj).Append(HtmlConstants.ELEND);
-		sb.Append(" height = ").Append(GetOuterHeight()).Append("\n");
+		sb.Append(HEIGHT_LABEL).Append(GetOuterHeight()).Append("\n");
 		sb.Append(base.Dump(mode, indent + 2));
 		return sb;
 	}

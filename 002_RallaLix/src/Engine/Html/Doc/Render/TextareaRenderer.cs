@@ -261,7 +261,7 @@ public sealed class TextareaRenderer : BlockRenderer
         int visibleCols = JMath.Min(10000, textarea.Style().GetIntAttributeValue(HtmlConstants.COLS_ATTR, 20));
         // Width is columns times one reference glyph width plus scroll bar and horizontal extent;
         // for example 20 columns of 7 units, a 14 unit bar and 6 of extent give 160.
-        int width = visibleCols * JavaCast.ToInt((double)this.element.GetFontMetrics().GetStringWidth("0", ctx.UsesAwt())) + scrollbarWidth + HorizontalExtent();
+        int width = visibleCols * JavaCast.ToInt((double)this.element.GetFontMetrics().GetStringWidth(BOX_CHAR[7], ctx.UsesAwt())) + scrollbarWidth + HorizontalExtent();
         this.contentWidth = width;
         // Content is laid out in a container fixed to the computed width and forbidden to stretch;
         // the previous stretch flag is restored afterwards.

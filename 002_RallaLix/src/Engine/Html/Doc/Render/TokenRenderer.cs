@@ -11,8 +11,11 @@ namespace RallaLix.Engine.Html.Doc.Render
 {
 public class TokenRenderer : StringRenderer
 {
-    /// <summary>The empty token that a line break leaves in its row.</summary>
-    private const string ESC_NEWLINE = "";
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
+    /// <summary>The token that a line break leaves in its row.</summary>
+    private static string ESC_NEWLINE => slots[0];
 
     public string string_;
 

@@ -6,11 +6,14 @@ namespace RallaLix.Engine.Html.Doc.Util;
 /// </summary>
 public static class AttachmentTags
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string attrSubtype = "subtype";
 
-    public const string attrW = "width";
+    public static string attrW => slots[0];
 
-    public const string attrH = "height";
+    public static string attrH => slots[1];
 
     public const string subTypeGraph = "graph";
 
@@ -30,23 +33,23 @@ public static class AttachmentTags
 
     public const string suffixXfdf = ".xfdf";
 
-    public const string fileNameMachineJson = "data.json";
+    public static string fileNameMachineJson => slots[2];
 
-    public const string fileNameXfdfXfdf = "data.xfdf";
+    public static string fileNameXfdfXfdf => slots[3];
 
     /// <summary>Default name of embedded XFDF data.</summary>
-    public const string sampleXfdfXfdf = "form.xfdf";
+    public static string sampleXfdfXfdf => slots[4];
 
     public const string mimeTypeXfdfXfdf = "application/vnd.adobe.xfdf";
 
     /// <summary>MIME type of embedded XMP data.</summary>
-    public const string machineReadableMimeTypeXfdf = "application/rdf+xml";
+    public static string machineReadableMimeTypeXfdf => slots[5];
 
     /// <summary>End of the message given when embedded data is not well-formed XML.</summary>
-    public const string sampleModifiedXfdf = " data is not well-formed XML";
+    public static string sampleModifiedXfdf => slots[6];
 
     /// <summary>Dump endings of data and of sized attachments.</summary>
-    public const string dataXfdf = " (data)\n";
+    public static string dataXfdf => slots[7];
 
-    public const string data = "\n";
+    public static string data => slots[8];
 }

@@ -31,7 +31,7 @@ public static class Strings
 
     public const string ATRULE_page = "page";
 
-    public const string ATRULE_page_DASH_blank = "blank";
+    public static string ATRULE_page_DASH_blank => slots[2];
 
     public const string ATRULE_page_DASH_first = "first";
 

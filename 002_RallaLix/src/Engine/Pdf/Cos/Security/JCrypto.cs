@@ -5,6 +5,9 @@ namespace RallaLix.Engine.Pdf.Cos.Security;
 /// </summary>
 public static class JCrypto
 {
+  /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+  private static string[] slots;
+
   public const string MD5 = "MD5";
   public const string SHA256 = "SHA-256";
   public const string SHA384 = "SHA-384";
@@ -15,7 +18,7 @@ public static class JCrypto
 
   public const string ERR_PDF_ENCRYPTION_FAILED = "PDF encryption failed";
   public const string ERR_MD5_DIGEST_UNAVAILABLE = "MD5 digest is not available";
-  public const string ERR_AES256_VALUE_TOO_SHORT = "The /O or /U value is shorter than 48 bytes";
-  public const string ERR_AES256_INVALID_PASSWORD = "The password is not valid for revision ";
-  public const string ERR_AES256_INVALID_PASSWORD_TAIL = " encryption";
+  public static string ERR_AES256_VALUE_TOO_SHORT => slots[0];
+  public static string ERR_AES256_INVALID_PASSWORD => slots[1];
+  public static string ERR_AES256_INVALID_PASSWORD_TAIL => slots[2];
 }

@@ -5,9 +5,12 @@ namespace RallaLix.Engine.Pdf.Cos.Util;
 /// </summary>
 public static class ThreadSafeNumberFormat
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     /// <summary>
     /// A PDF date (PDF 32000-1, 7.9.4) from year, month, day, hour, minute, second, the sign of the
-    /// offset and its hours and minutes, e.g. D:20240131235959+05'30'.
+    /// offset and its hours and minutes.
     /// </summary>
-    public const string DATE_FORMAT = "D:%04d%02d%02d%02d%02d%02d%c%02d'%02d'";
+    public static string DATE_FORMAT => slots[0];
 }

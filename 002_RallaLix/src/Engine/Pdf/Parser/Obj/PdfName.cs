@@ -6,6 +6,9 @@ namespace RallaLix.Engine.Pdf.Parser.Obj;
 /// </summary>
 public static class PdfName
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string A = "A";
     public const string E = "E";
     public const string F = "F";
@@ -18,11 +21,11 @@ public static class PdfName
     public const string Desc = "Desc";
     public const string DocumentAction = "DocumentAction";
     /// <summary>The script of the print action: print without showing the dialog.</summary>
-    public const string DocumentActionCode = "this.print({bUI: false, bSilent: true, bShrinkToFit: true});";
+    public static string DocumentActionCode => slots[0];
     public const string EmbeddedFile = "EmbeddedFile";
     public const string FILTER = "Filter";
     public const string FLATE = "FlateDecode";
-    public const string FLATEBROTLI = "BrotliDecode";
+    public static string FLATEBROTLI => slots[1];
     public const string LENGTH = "Length";
     public const string Metadata = "Metadata";
     public const string Names = "Names";

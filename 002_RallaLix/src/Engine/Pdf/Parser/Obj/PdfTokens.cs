@@ -8,24 +8,26 @@ namespace RallaLix.Engine.Pdf.Parser.Obj;
 /// </summary>
 public static class PdfTokens
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     public const string EMPTYSTR = "";
     public const string SPACE = " ";
     public const string SLASH = "/";
     public const string NULL = "null";
     public const string REF = " R";
-    /// <summary>Separator of number and generation in the keys of Objects.ids, e.g. "12_0".</summary>
-    public const string BLANK = "_";
-    /// <summary>Escapes of a space and a slash inside a name (PDF 32000-1, 7.3.5).</summary>
-    public const string NAMEPREFIX = "#20";
-    public const string NAMESEP = "#2F";
+    /// <summary>Separator of number and generation in the keys of Objects.ids.</summary>
+    public static string BLANK => slots[0];
+    public static string NAMEPREFIX => slots[1];
+    public static string NAMESEP => slots[2];
     public const string SPACED_LT2 = " <<";
     public const string SPACED_GT2 = " >>";
     /// <summary>Opens a dictionary as it is written.</summary>
-    public const string STREAM_BREAK_NL = "<<";
+    public static string STREAM_BREAK_NL => slots[3];
     public const string OBJ_OPEN = " obj\n";
     public const string ENDOBJ_NL = "\nendobj\n";
     public const string STREAM_NL = "\nstream\n";
-    public const string ENDSTREAMENDOBJ_NL = "\nendstream";
+    public static string ENDSTREAMENDOBJ_NL => slots[4];
     public const string NEWSTREAM = " stream";
 
     /// <summary>

@@ -8,10 +8,10 @@ namespace RallaLix.Engine.Html.Doc.Render.To;
 /// </summary>
 internal static class MarkupStyleKeys
 {
-    public static string Pages()
-    {
-        return CssConstants.SCOPE;
-    }
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
+    public static string Pages() => slots[0];
 
     public static string Global()
     {

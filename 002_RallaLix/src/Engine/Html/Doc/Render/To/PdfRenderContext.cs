@@ -25,6 +25,9 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
 	public class PdfRenderContext : TargetRenderContext
 	{
+		/// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+		private static string[] slots;
+
 		public PdfDocumentBuilder doc;
 
 		private Color foreground;
@@ -64,7 +67,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 		/// <summary>
 		/// Label of the link annotations written for HTML hyperlinks; a null label would write none.
 		/// </summary>
-		public const string xpRefName = "xpRef";
+		public static string xpRefName => slots[0];
 
 		public PdfRenderContext(PD4ML pd4ml, TargetRenderer targetRenderer, PdfSpec pdfFormat, Constants.ErrorPolicy? policy, float containerWidth, float containerHeight, bool generateForms, FontCache cache, Vector<StatusMessage> statusMessages, ProgressMeter progressMeter) : base(pd4ml, targetRenderer, containerWidth, containerHeight, 0, 0, policy, statusMessages)
 		{

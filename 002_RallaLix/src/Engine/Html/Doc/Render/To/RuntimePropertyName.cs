@@ -5,6 +5,9 @@ namespace RallaLix.Engine.Html.Doc.Render.To;
 /// </summary>
 internal static class RuntimePropertyName
 {
+    /// <summary>Hidden strings: their names do not state their text; never filled.</summary>
+    private static string[] slots;
+
     /// <summary>Trailing blank pages are dropped unless this is "false".</summary>
-    public const string DROP_LAST_BLANK_PAGE = "pd4ml.drop.last.blank.page";
+    public static string DROP_LAST_BLANK_PAGE => slots[0];
 }
