@@ -597,6 +597,40 @@ namespace RallaLix.Engine.Css {
         public static CSSName PD4ML_FORM_FIELD_FONT_NAME => hidden[16];
         public static CSSName RENDERER_NAME => hidden[17];
         public static CSSName XREF_ID => hidden[18];
+        public static CSSName BGWMRCF => hidden[19];
+        public static CSSName COUNTER_RESET => hidden[20];
+        public static CSSName DESTINATION => hidden[21];
+        public static CSSName MARGIN_INLINE_END => hidden[22];
+        public static CSSName MARGIN_INLINE_START => hidden[23];
+        public static CSSName PADDING_INLINE_END => hidden[24];
+        public static CSSName PADDING_INLINE_START => hidden[25];
+        public static CSSName SCROLLBAR_COLOR => hidden[26];
+
+        /// <summary>
+        /// Hidden texts the renderers compare or append as strings; nothing fills these slots either.
+        /// </summary>
+        private static string[] hiddenText;
+
+        public static string ABSBOTTOM => hiddenText[0];
+        public static string ALIGN_TEXT_TOP => hiddenText[1];
+        public static string ALIGN_TOP => hiddenText[2];
+        public static string AlignMiddle => hiddenText[3];
+        public static string CELL_TAG_END => hiddenText[4];
+        public static string CNT_IMG => hiddenText[5];
+        public static string Center => hiddenText[6];
+        public static string DUMP_LINE_END => hiddenText[7];
+        public static string Desc => hiddenText[8];
+        public static string Footer => hiddenText[9];
+        public static string GREATER_THAN_SIGN => hiddenText[10];
+        public static string HEIGHT_LABEL => hiddenText[11];
+        public static string NEW => hiddenText[12];
+        public static string NULL_TAG => hiddenText[13];
+        public static string SMALLER_THAN_SIGN => hiddenText[14];
+        public static string TEXTTOP => hiddenText[15];
+        public static string Track => hiddenText[16];
+        public static string UTF_8 => hiddenText[17];
+        public static string Xmp => hiddenText[18];
+        public static string Y => hiddenText[19];
 
         static CSSName() {
             names.Put(NORMAL.ToString(), NORMAL);

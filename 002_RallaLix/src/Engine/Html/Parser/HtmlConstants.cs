@@ -539,6 +539,8 @@ public class HtmlConstants : Util.Base
     public static string ELEND => slots[1];
     public static string REQUIRED_GAP => slots[2];
     public static string REQUIRED_CLOSE => slots[3];
+    public static string BOOKMARK_STRUCTURAL_LEVEL => slots[4];
+    public static string BOOKMARK_LABEL => slots[5];
 
     /// <summary>
     /// Static field initializers run in textual order before this body. This means every HtmlTag

@@ -111,8 +111,8 @@ namespace RallaLix.Engine.Html.Doc.Elements
                 // Table cells and rows have no margins here and always get UNDEFINED.
                 if (!(this is TableCellElement) && !(this is TableRowElement))
                 {
-                    var marginStart = Style().GetAttributeObject("margin-inline-start");
-                    var marginInlineEnd = Style().GetAttributeObject("margin-inline-end");
+                    var marginStart = Style().GetAttributeObject(CSSName.MARGIN_INLINE_START);
+                    var marginInlineEnd = Style().GetAttributeObject(CSSName.MARGIN_INLINE_END);
                     var marginLeft = Style().GetAttributeObject(CSSName.MARGIN_LEFT);
                     var marginRight = Style().GetAttributeObject(CSSName.MARGIN_RIGHT);
                     Length start = null;
@@ -191,8 +191,8 @@ namespace RallaLix.Engine.Html.Doc.Elements
             {
                 Length paddingLeft = null;
                 Length paddingRight = null;
-                var paddingStart = Style().GetAttributeObject("padding-inline-start");
-                var paddingEnd = Style().GetAttributeObject("padding-inline-end");
+                var paddingStart = Style().GetAttributeObject(CSSName.PADDING_INLINE_START);
+                var paddingEnd = Style().GetAttributeObject(CSSName.PADDING_INLINE_END);
                 var paddingLeft0 = Style().GetAttributeObject(CSSName.PADDING_LEFT);
                 var paddingRight0 = Style().GetAttributeObject(CSSName.PADDING_RIGHT);
                 // As with margins, physical padding-left and padding-right override the logical

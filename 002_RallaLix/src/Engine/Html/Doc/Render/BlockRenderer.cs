@@ -2778,7 +2778,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			CheckForPageBreaks(ctx);
 			if (ctx.HasTocTable())
 			{
-				string destination = element.Style().GetAttributeValue(CssConstants.DESTINATION_NAME, null);
+				string destination = element.Style().GetAttributeValue(CSSName.DESTINATION, null);
 				if (destination != null)
 				{
 					ctx.RegisterTocDestination(this, destination);
@@ -4009,7 +4009,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 						}
 						if (ctx.HasTocTable())
 						{
-							string destination = element.Style().GetAttributeValue(CssConstants.DESTINATION_NAME, null);
+							string destination = element.Style().GetAttributeValue(CSSName.DESTINATION, null);
 							if (destination != null)
 							{
 								ctx.RegisterDestination(destination);

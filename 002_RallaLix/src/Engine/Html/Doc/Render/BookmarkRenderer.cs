@@ -12,11 +12,6 @@ namespace RallaLix.Engine.Html.Doc.Render;
 
 public sealed class BookmarkRenderer : BlockRenderer, InlineItem
 {
-	/// <summary>Attribute giving a bookmark its own depth, and the one giving its label.</summary>
-	private const string BOOKMARK_STRUCTURAL_LEVEL = "depth";
-
-	private const string BOOKMARK_LABEL = "label";
-
 	/// <param name="element">Element</param>
 	public BookmarkRenderer(Element element) : base(element)
 	{
@@ -43,7 +38,7 @@ public sealed class BookmarkRenderer : BlockRenderer, InlineItem
 		/* Within the tree we want to bookmark, find the first ancestor bookmark
 		element that has a custom "depth" (relative to its sibling and ancestor nesting).
 		Do not go beyond 6 levels deep. */
-		int depth = element.Style().GetIntAttributeValue(BOOKMARK_STRUCTURAL_LEVEL, 0);
+		int depth = element.Style().GetIntAttributeValue(HtmlConstants.BOOKMARK_STRUCTURAL_LEVEL, 0);
 		if (depth < 1 || depth > 6)
 		{
 			depth = 1;
@@ -55,7 +50,7 @@ public sealed class BookmarkRenderer : BlockRenderer, InlineItem
 				// 6.
 				if (decendingElement.GetTag() == HtmlConstants.BOOKMARK)
 				{
-					int lastMarkDepth = decendingElement.Style().GetIntAttributeValue(BOOKMARK_STRUCTURAL_LEVEL, 0);
+					int lastMarkDepth = decendingElement.Style().GetIntAttributeValue(HtmlConstants.BOOKMARK_STRUCTURAL_LEVEL, 0);
 					if (lastMarkDepth > 0)
 					{
 						depth += lastMarkDepth;
@@ -77,7 +72,7 @@ public sealed class BookmarkRenderer : BlockRenderer, InlineItem
 				decendingElement = decendingElement.GetParent();
 			}
 		}
-		string label = element.Style().GetAttributeValue(BOOKMARK_LABEL, string.Empty);
+		string label = element.Style().GetAttributeValue(HtmlConstants.BOOKMARK_LABEL, string.Empty);
 		string destination = JString.Trim(element.Style().GetAttributeValue(CssConstants.NAME, string.Empty));
 		// A cryptography failure while adding the outline entry is only logged, and the bookmark's
 		// content still renders.

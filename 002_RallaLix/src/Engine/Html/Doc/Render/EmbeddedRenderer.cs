@@ -256,7 +256,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 				{
 					// Image decode, termination or encoding failures leave the SVG undrawn but let
 					// borders and tagging finish.
-					string svg = URLEncoder.Encode(embeddedHandler.GetInnerCode(), "UTF-8");
+					string svg = URLEncoder.Encode(embeddedHandler.GetInnerCode(), CSSName.UTF_8);
 					CachedImage image = element.GetDocument().GetDataCache().GetImage("data:image/svg+xml," + svg);
 					context.DrawImage(image, JavaCast.ToInt(offsetOnPage.X()), JavaCast.ToInt(offsetOnPage.Y()), JavaCast.ToInt(GetWidth
 						()), GetHeight(), GetID(context), GetTitle(context), altText, GetLang(), CssConstants.BASELINE, IsTaggedOutput(context));
@@ -345,13 +345,13 @@ namespace RallaLix.Engine.Html.Doc.Render
 					}
 					else
 					{
-						if (JString.EqualsIgnoreCase("texttop", align))
+						if (JString.EqualsIgnoreCase(CSSName.TEXTTOP, align))
 						{
 							return JavaCast.ToInt(baseline);
 						}
 						else
 						{
-							if (JString.EqualsIgnoreCase("absbottom", align))
+							if (JString.EqualsIgnoreCase(CSSName.ABSBOTTOM, align))
 							{
 								return JavaCast.ToInt(baseline);
 							}

@@ -13,16 +13,6 @@ namespace RallaLix.Engine.Html.Doc.Render;
 
 public sealed class ImageRenderer : BoxRenderer, InlineItem
 {
-    /// <summary>Hidden strings of the dump (CSSName members in the callers); never filled.</summary>
-    private static string[] slots;
-
-    private static string NEW => slots[0];
-    private static string Xmp => slots[1];
-    private static string Y => slots[2];
-    private static string Track => slots[3];
-    private static string Footer => slots[4];
-    private static string Desc => slots[5];
-
     private float inlineX;
 
     private CachedImage image;
@@ -34,7 +24,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
     public ImageRenderer(Element element) : base(element)
     {
         id = -1;
-        string imageRef = element.Style().GetAttributeValue(HtmlConstants.SRC_ATTR, null);
+        string imageRef = element.Style().GetAttributeValue(CSSName.BGWMRCF, null);
         if (imageRef != null)
         {
             try
@@ -500,7 +490,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         // constructor, so it is looked up again.
         if (image == null)
         {
-            string imageRef = element.Style().GetAttributeValue(HtmlConstants.SRC_ATTR, null);
+            string imageRef = element.Style().GetAttributeValue(CSSName.BGWMRCF, null);
             if (imageRef != null)
             {
                 try
@@ -654,7 +644,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             baseline = element.GetFontMetrics().GetBaseline(context.UsesAwt());
         }
 
-        if (JString.EqualsIgnoreCase(CssConstants.MIDDLE, align) || JString.EqualsIgnoreCase(CssConstants.ABSMIDDLE, align))
+        if (JString.EqualsIgnoreCase(CSSName.Center, align) || JString.EqualsIgnoreCase(CSSName.AlignMiddle, align))
         {
             if (GetOuterHeight() > baseline)
             {
@@ -670,7 +660,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return GetOuterHeight();
         }
 
-        if (JString.EqualsIgnoreCase(CssConstants.TOP, align))
+        if (JString.EqualsIgnoreCase(CSSName.ALIGN_TOP, align))
         {
             return GetOuterHeight();
         }
@@ -680,7 +670,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
             return JavaCast.ToInt((double)baseline);
         }
 
-        if (JString.EqualsIgnoreCase("texttop", align))
+        if (JString.EqualsIgnoreCase(CSSName.ALIGN_TEXT_TOP, align))
         {
             return JavaCast.ToInt((double)baseline);
         }
@@ -720,7 +710,7 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
     public override StringBuilder Dump(int mode, int indent)
     {
         StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-        StringBuilder header = sb.Append(HtmlConstants.ELSTART);
+        StringBuilder header = sb.Append(CSSName.CNT_IMG);
         object tag;
         if (element != null)
         {
@@ -728,17 +718,17 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         }
         else
         {
-            tag = NEW;
+            tag = CSSName.NEW;
         }
 
         header.Append(tag);
         if (mode > 4)
         {
-            sb.Append(Xmp).Append(offset.X() + inlineX).Append(Y).Append(offset.Y()).Append(Track).Append(JavaCast.ToInt((double)contentWidth)).Append(CSSName.HEIGHT).Append(height).Append(Footer);
+            sb.Append(CSSName.Xmp).Append(offset.X() + inlineX).Append(CSSName.Y).Append(offset.Y()).Append(CSSName.Track).Append(JavaCast.ToInt((double)contentWidth)).Append(CSSName.HEIGHT).Append(height).Append(CSSName.Footer);
         }
         else
         {
-            sb.Append(Desc);
+            sb.Append(CSSName.Desc);
         }
 
         return sb;

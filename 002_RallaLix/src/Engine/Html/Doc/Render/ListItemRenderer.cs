@@ -63,7 +63,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                 // A non-negative counter-reset overrides the position in the list. The value is
                 // treated as one-based and cast to short, so counter-reset 5 gives itemNo 4, which
                 // prints as "5." in decimal.
-                int CSS_VALUE = element.Style().GetIntAttributeValue("counter-reset", -1);
+                int CSS_VALUE = element.Style().GetIntAttributeValue(CSSName.COUNTER_RESET, -1);
                 if (CSS_VALUE >= 0)
                 {
                     itemNo = (short)(CSS_VALUE - 1);

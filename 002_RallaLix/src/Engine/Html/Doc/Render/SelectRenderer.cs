@@ -176,7 +176,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			  // The scrollbar takes one line height of width unless scrollbar-width or
 			  // scrollbar-color is none. Widths are rounded half up, e.g. 57.6 becomes 58 before
 			  // the scrollbar is added.
-			  var scrollbarWidth = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute("scrollbar-color") == CSSName.NONE ? 0 : JavaCast.ToInt(select.GetLineHeight());
+			  var scrollbarWidth = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE ? 0 : JavaCast.ToInt(select.GetLineHeight());
 
 			  cachedMinWidth = JMath.Max(JavaCast.ToInt(width + .5F), minWidth) + scrollbarWidth + VerticalBorderAndPaddingExtent();
 
@@ -251,7 +251,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			  usesAwt = ctx.UsesAwt();
 
 			  SelectElement select = (SelectElement) element;
-			  bool noScrollbar = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute("scrollbar-color") == CSSName.NONE;
+			  bool noScrollbar = select.Style().GetAttribute(CssConstants.SCROLLBAR_WIDTH) == CSSName.NONE || select.Style().GetAttribute(CSSName.SCROLLBAR_COLOR) == CSSName.NONE;
 			  scrollbarThickness = noScrollbar ? 0 : JavaCast.ToInt(select.GetLineHeight());
 
 			  // The size attribute sets the number of visible rows; values below 1 are raised to
@@ -439,7 +439,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 					resetTransform = ApplyTransform(context);
 					if (scrollbarThickness > 0)
 					{
-						 Color scrollbar = element.Style().GetColorAttributeValue("scrollbar-color", new Color(scrollbarHighlightColor));
+						 Color scrollbar = element.Style().GetColorAttributeValue(CSSName.SCROLLBAR_COLOR, new Color(scrollbarHighlightColor));
 						 Color scrollbarArrow = element.Style().GetColorAttributeValue(CssConstants.SCROLLBAR_ARROW_COLOR, new Color(scrollbarArrowColor));
 						 // Arrow inset is a quarter of the line height, but never less than 2
 						 // pixels.

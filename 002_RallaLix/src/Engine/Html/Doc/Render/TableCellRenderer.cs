@@ -1,5 +1,4 @@
 using RallaLix.Engine.Css;
-using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Engine.Html.Doc.Render.To;
 using RallaLix.Engine.Html.Doc.Util;
@@ -14,11 +13,6 @@ namespace RallaLix.Engine.Html.Doc.Render;
 /// </summary>
 public class TableCellRenderer : BlockRenderer
 {
-	/// <summary>Hidden string of the dump (a CSSName member in the callers); never filled.</summary>
-	private static string[] slots;
-
-	private static string HEIGHT_LABEL => slots[0];
-
 	private int logicalColumn;
 	private int effectiveColumn;
 
@@ -777,7 +771,7 @@ public class TableCellRenderer : BlockRenderer
 	public override StringBuilder Dump(int mode, int indent)
 	{
 		StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-		StringBuilder append = sb.Append(HtmlConstants.ELSTART);
+		StringBuilder append = sb.Append(CSSName.SMALLER_THAN_SIGN);
 		object obj;
 		if (element != null)
 		{
@@ -785,10 +779,10 @@ public class TableCellRenderer : BlockRenderer
 		}
 		else
 		{
-			obj = "null";
+			obj = CSSName.NULL_TAG;
 		}
-		append.Append(obj).Append(HtmlConstants.ELEND);
-		sb.Append(HEIGHT_LABEL).Append(GetOuterHeight()).Append("\n");
+		append.Append(obj).Append(CSSName.CELL_TAG_END);
+		sb.Append(CSSName.HEIGHT_LABEL).Append(GetOuterHeight()).Append(CSSName.DUMP_LINE_END);
 		sb.Append(base.Dump(mode, indent + 2));
 		return sb;
 	}

@@ -1,5 +1,4 @@
 using RallaLix.Engine.Css;
-using RallaLix.Engine.Html.Parser;
 using RallaLix.Engine.Html.Doc.Css;
 using RallaLix.Engine.Html.Doc.Elements;
 using RallaLix.Java.Lang;
@@ -80,7 +79,7 @@ public sealed class TableColgroupRenderer : BoxRenderer
 	public override StringBuilder Dump(int mode, int indent)
 	{
 		StringBuilder sb = new StringBuilder(GetIndent(indent).ToString());
-		StringBuilder append = sb.Append(HtmlConstants.ELSTART);
+		StringBuilder append = sb.Append(CSSName.SMALLER_THAN_SIGN);
 		object obj;
 		if (element != null)
 		{
@@ -88,9 +87,9 @@ public sealed class TableColgroupRenderer : BoxRenderer
 		}
 		else
 		{
-			obj = "null";
+			obj = CSSName.NULL_TAG;
 		}
-		append.Append(obj).Append(HtmlConstants.ELEND);
+		append.Append(obj).Append(CSSName.GREATER_THAN_SIGN);
 		if (cols != null)
 		{
 			Iterator<TableColumnRenderer> i = cols.Iterator();
