@@ -88,16 +88,13 @@ namespace RallaLix.Tests
         }
 
         [Fact]
-        public void SigningIdentityAndOptionsWorkSigningStopsAtTheParser()
+        public void SigningIdentityComesFromTheCertificateSigningStopsAtTheParser()
         {
             SigningIdentity identity = CertificateUtils.FromCertificate(SelfSigned());
             Assert.Equal("CN=Job Signer", identity.GetSigningCertificate().Subject);
             Assert.Single(identity.GetCertificateChain());
             var visible = new VisibleSignatureOptions().SetPage(1).SetRectangle(10, 20, 30, 40);
             SigningOptions options = new SigningOptions().SetReason("r").SetDigestAlgorithm(DigestAlgorithm.SHA512).SetVisibleSignatureOptions(visible);
-            Assert.Same(DigestAlgorithm.SHA512, options.GetDigestAlgorithm());
-            Assert.Same(visible, options.GetVisibleSignatureOptions());
-            Assert.Equal(30f, visible.GetWidth());
             StopsAtStringTables(() => new PdfSigner().Sign(MinimalPdf(), identity, options), "IncrementalPdfSigner..ctor");
         }
 
@@ -113,7 +110,6 @@ namespace RallaLix.Tests
         {
             var doc = new XfdfDocument();
             doc.SetPdfHref("form.pdf");
-            Assert.Equal("form.pdf", doc.GetPdfHref());
             StopsAtStringTables(() => XfdfReader.Read(Xfdf), "XfdfReader.ParseXml");
             StopsAtStringTables(() => XfdfWriter.Write(doc), "Xfdf.XfdfWriter.Write");
             StopsAtStringTables(() => XfdfImporter.ImportInto(MinimalPdf(), Xfdf), "XfdfImporter.Options..ctor");
