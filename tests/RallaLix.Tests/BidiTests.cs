@@ -1,4 +1,5 @@
 using RallaLix.Engine.Html.Doc.Bidi;
+using RallaLix.Icu.Text;
 using Xunit;
 
 namespace RallaLix.Tests
@@ -35,6 +36,15 @@ namespace RallaLix.Tests
         public void BracketsAroundRightToLeftTextStayMirroredInVisualOrder()
         {
             Assert.Equal("(\u05D0\u05D1)", new BidiText("(\u05D1\u05D0)", true).GetProcessedText());
+        }
+
+        [Fact]
+        public void LevelsAfterAnEmbeddingComeFromTheExplicitLevels()
+        {
+            var bidi = new Bidi();
+            bidi.SetPara("\u05D0\u202A\u05D1\u202C 1 2", 0, null);
+            Assert.Equal(new sbyte[] { 1, 3, 0, 0, 0, 0 }, new[] { bidi.GetLevelAt(0), bidi.GetLevelAt(2),
+                bidi.GetLevelAt(4), bidi.GetLevelAt(5), bidi.GetLevelAt(6), bidi.GetLevelAt(7) });
         }
     }
 }

@@ -394,6 +394,7 @@ public sealed class Bidi
         }
 
         var sequence = new System.Collections.Generic.List<int>();
+        sbyte[] explicitLevels = (sbyte[])levels.Clone();
         for (int r = 0; r < runCount; r++)
         {
             if (continued[r]) continue;
@@ -406,11 +407,11 @@ public sealed class Bidi
                 lastK = RunLimit(run) - 1;
             }
             int level = levels[sequence[0]];
-            int before = firstK > 0 ? levels[kept[firstK - 1]] : paraLevel;
+            int before = firstK > 0 ? explicitLevels[kept[firstK - 1]] : paraLevel;
             int lastChar = sequence[sequence.Count - 1];
             int after = IsIsolateInitiator(initialTypes[lastChar]) || lastK + 1 >= kept.Count
                 ? paraLevel
-                : levels[kept[lastK + 1]];
+                : explicitLevels[kept[lastK + 1]];
             int sos = (System.Math.Max(before, level) & 1) != 0 ? R : L;
             int eos = (System.Math.Max(after, level) & 1) != 0 ? R : L;
             ResolveSequence(text, types, sequence, level, sos, eos);
