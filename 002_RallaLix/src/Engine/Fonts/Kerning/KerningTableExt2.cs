@@ -38,31 +38,17 @@ namespace RallaLix.Engine.Fonts.Kerning
 
                 data.Seek(subtableOffset + leftGlyphClassDef);
                 leftClassRanges = new ArrayList<ClassRange>();
-                leftClassStarts = ReadClassDef(data, leftClassRanges);
+                ReadClassDef(data, leftClassRanges);
 
                 data.Seek(subtableOffset + rightGlyphClassDef);
                 rightClassRanges = new ArrayList<ClassRange>();
                 rightClassStarts = ReadClassDef(data, rightClassRanges);
 
-                int glyphIdLimit = kerningData.maxGlyphID;
-                for (int i = 0; i < glyphIdLimit; i++)
-                {
-                    if (leftClassStarts.Get(i).HasValue)
-                    {
-                        int j = 0;
-                        for (; j < coverageSize; j++)
-                        {
-                            if (coverageArray.Get(j).Value == i)
-                            {
-                                break;
-                            }
-                        }
-                        if (j == coverageSize)
-                        {
-                            leftClassStarts.Remove(i);
-                        }
-                    }
-                }
+                // Class 0 of the left glyphs: the covered glyphs that no class range holds.
+                leftClassStarts = new HashMap<int?, int?>();
+                for (int j = 0; j < coverageSize; j++) leftClassStarts.Put(coverageArray.Get(j), 1);
+                foreach (ClassRange r in leftClassRanges)
+                    for (int g = r.start; g <= r.end && r.classVal != 0; g++) leftClassStarts.Remove(g);
             }
         }
 
@@ -92,7 +78,7 @@ namespace RallaLix.Engine.Fonts.Kerning
             data.Seek(classRecordsOffset - 4);
             int class1Count = data.ReadUnsignedShort();
             int class2Count = data.ReadUnsignedShort();
-            int elemSize = (valueFormat & 0x40) != 0 ? 4 : 2;
+            int elemSize = 2 * System.Numerics.BitOperations.PopCount((uint)valueFormat);
 
             TreeSet<int?> values = new TreeSet<int?>();
             foreach (ClassRange r1 in leftClassRanges)
@@ -131,7 +117,7 @@ namespace RallaLix.Engine.Fonts.Kerning
 
             foreach (int value in values)
             {
-                data.Seek(classRecordsOffset + value * elemSize);
+                data.Seek(classRecordsOffset + value * elemSize + 2 * System.Numerics.BitOperations.PopCount((uint)valueFormat & 3));
                 int val = data.ReadShort();
                 if (val != 0)
                 {
@@ -162,11 +148,9 @@ namespace RallaLix.Engine.Fonts.Kerning
             {
                 for (int y = 0; y < class2Count; y++)
                 {
+                    for (int f = 1; f < 4; f <<= 1) if ((valueFormat & f) != 0) data.ReadShort();
                     int val = data.ReadShort();
-                    if ((valueFormat & 0x40) != 0)
-                    {
-                        data.ReadUnsignedShort();
-                    }
+                    for (int f = 8; f < 0x100; f <<= 1) if ((valueFormat & f) != 0) data.ReadShort();
                     if (val != 0)
                     {
                         if (x != 0 && y != 0)
