@@ -55,7 +55,7 @@ namespace RallaLix.Engine.Fonts
                 if (!verticalFormsLoaded)
                 {
                     verticalFormsLoaded = true;
-                    if (tables != null && tables.ContainsKey(JString.Intern("vert"))
+                    if (tables != null && tables.ContainsKey(TABLE_GSUB)
                         && fontFile != null)
                     {
                         try
@@ -65,7 +65,7 @@ namespace RallaLix.Engine.Fonts
                         }
                         catch (Exception)
                         {
-                            //ignore missing/bad vert tables for now.
+                            //ignore a missing/bad GSUB vert feature for now.
                             verticalForms = null;
                         }
                     }
@@ -83,7 +83,7 @@ namespace RallaLix.Engine.Fonts
                 {
                     semanticPresenceLoaded = true;
 
-                    if (tables != null && tables.ContainsKey(JString.Intern("vert"))
+                    if (tables != null && tables.ContainsKey(TABLE_GSUB)
                         && fontFile != null)
                     {
                         try
@@ -1648,7 +1648,7 @@ namespace RallaLix.Engine.Fonts
             buf.Seek(post[0] + 4);
             short mantissa = buf.ReadShort();
             int fraction = buf.ReadUnsignedShort();
-            italicAngle = mantissa + fraction / 16384.0;
+            italicAngle = mantissa + fraction / 65536.0;
             buf.SkipBytes(4);
             isMonospaced = buf.ReadInt() != 0;
         }
