@@ -117,5 +117,12 @@ namespace RallaLix.Tests
             Assert.Same(EOF.OBJ, lexer.GetObj());
         }
 
+        [Fact]
+        public void LexerReadsLineEndsInLiteralStringsAsOneLineFeed()
+        {
+            Lexer lexer = new Lexer(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("(a\r\nb\rc\nd)")));
+            Assert.Equal("a\nb\nc\nd", Text(((Str)lexer.GetObj()).GetBytes()));
+        }
+
     }
 }

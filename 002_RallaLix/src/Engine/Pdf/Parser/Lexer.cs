@@ -292,6 +292,15 @@ namespace RallaLix.Engine.Pdf.Parser
                             break;
                     }
                 }
+                else if (ch == '\r')
+                {
+                    bytes.Write('\n');
+                    if ((ch = NextChar()) == '\n')
+                    {
+                        ch = NextChar();
+                    }
+                    continue;
+                }
                 else
                 {
                     bytes.Write(ch);
