@@ -180,9 +180,9 @@ public sealed class COSWriter : ICOSVisitor<object>
         for (var i = 0; i < name.Length; i++)
         {
             var c = name[i];
-            // Space, control characters, DEL, the delimiters and '#' itself are escaped so the
+            // Every character outside '!'..'~', the delimiters and '#' itself are escaped so the
             // name reads back as one token. Example: "A B" becomes "/A#20B".
-            if (c <= ' ' || c == 127 || c > 255
+            if (c <= ' ' || c > '~'
                 || c == '(' || c == ')' || c == '<' || c == '>'
                 || c == '[' || c == ']' || c == '{' || c == '}'
                 || c == '/' || c == '%' || c == '#')
