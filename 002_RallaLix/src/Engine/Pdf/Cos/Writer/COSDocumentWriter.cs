@@ -377,11 +377,10 @@ namespace RallaLix.Engine.Pdf.Cos.Writer
             foreach (COSName entry in document.GetTrailer().KeySet())
             {
                 string entryName = entry.GetName();
-                // Size is set fresh below, and Prev and XRefStm refer to the source file layout,
-                // so they are not carried over.
-                if (!JString.Equals(entryName, "Size")
-                    && !JString.Equals(entryName, "Prev")
-                    && !JString.Equals(entryName, "XRefStm"))
+                // Only the entries the document needs are carried over; Size, Prev, XRefStm and a
+                // source xref stream's own keys (W, Index, DecodeParms...) describe the old layout.
+                if (JString.Equals(entryName, "Root") || JString.Equals(entryName, "Info")
+                    || JString.Equals(entryName, "ID") || JString.Equals(entryName, "Encrypt"))
                 {
                     xrefStream.SetItem(entry, document.GetTrailer().GetItem(entry));
                 }
