@@ -1056,9 +1056,9 @@ public sealed class Linearizer
     }
 
     private static string LinearizationDictionary(long number, long fileLength, long hintOffset, long hintLength, long firstPageObject, long firstPageEnd, int pageCount, long xrefEntry) {
-        return number + " 0 obj\n<</Type/XRef/W[1 " + Pad(fileLength) + "]/Index[" + Pad(hintOffset) + " " + Pad(hintLength) +
-                "]/Info " + Pad(firstPageObject) + " 0 R/Root " + Pad(firstPageEnd) + " 0 R/Size " + pageCount + "/ID[" +
-                Pad(xrefEntry) + "<ffffffffffffffffffffffffffffffff><ffffffffffffffffffffffffffffffff>]>>stream\n";
+        return number + " 0 obj\n<</Linearized 1/L " + Pad(fileLength) + "/H[" + Pad(hintOffset) + " " + Pad(hintLength) +
+                "]/O " + Pad(firstPageObject) + "/E " + Pad(firstPageEnd) + "/N " + pageCount + "/T " +
+                Pad(xrefEntry) + ">>\nendobj\n";
     }
 
     private static string XrefTable(long first, int count, long[] offsets, long size, long root, string info, string id, long prev) {
@@ -1068,19 +1068,18 @@ public sealed class Linearizer
         foreach (long offset in offsets) {
             stringBuilder.Append(XrefEntry(offset, 0, 'n'));
         }
-        stringBuilder.Append("trailer\n<</Size ").Append(size).Append("/Info ")
-                .Append(root).Append(" 0 R/Root ").Append(info).Append(" 0 R/ID[<ffffffffffffffffffffffffffffffff>")
-                .Append(id).Append("<ffffffffffffffffffffffffffffffff>]/Prev ")
+        stringBuilder.Append("trailer\n<</Size ").Append(size).Append(info)
+                .Append("/Root ").Append(root).Append(" 0 R/ID")
+                .Append(id).Append("/Prev ")
                 .Append(Pad(prev)).Append(">>\nstartxref\n");
         return stringBuilder.ToString();
     }
 
     private static string XrefStream(long number, long first, int count, sbyte[] entries, long size, long root, string info, string id, long prev) {
-        return number + " 0 obj\n<</Filter/FlateDecode/DecodeParms" +
-                "<</Columns " + entries.Length + "/Predictor 12>>" +
+        return number + " 0 obj\n<</ID" + id +
                 "/Index[" + first + " " + count + "]" +
-                "/Info " + size + " 0 R/Length " + root + " 0 R/Prev " + info + "/Root " + id +
-                " 0 R/Size " + Pad(prev) + "/Type/XRef/W[1 4 2]>>stream\n" + JString.NewString(entries, Latin1) + "\nendstream\nendobj\n";
+                info + "/Length " + entries.Length + "/Prev " + Pad(prev) + "/Root " + root +
+                " 0 R/Size " + size + "/Type/XRef/W[1 4 2]>>stream\n" + JString.NewString(entries, Latin1) + "\nendstream\nendobj\n";
     }
 
     /// <summary>
