@@ -63,8 +63,10 @@ public sealed partial class IncrementalUpdateWriter
         this.document = document;
         bytes = new ByteArrayOutputStream(originalBytes.Length + 8192);
         // The original bytes go in first, so every later bytes.Size() is an absolute file offset,
-        // which xref entries and startxref need.
+        // which xref entries and startxref need; a line end follows so the update never starts on
+        // the source's %%EOF line.
         bytes.Write(originalBytes, 0, originalBytes.Length);
+        bytes.Write('\n');
         writer = new COSWriter(bytes);
         // Numbering continues after the source's highest object number, so new objects never reuse
         // an existing number.
@@ -184,7 +186,7 @@ public sealed partial class IncrementalUpdateWriter
         trailer.SetItem(COSName.ID, GetOrCreateId());
         writer.WriteAscii("trailer\n");
         writer.WriteTrailerDictionary(trailer);
-        writer.WriteAscii("\nstartxref\n" + xrefPosition + "\n%%EOF");
+        writer.WriteAscii("\nstartxref\n" + xrefPosition + "\n%%EOF\n");
         return bytes.ToByteArray();
     }
 
@@ -224,7 +226,7 @@ public sealed partial class IncrementalUpdateWriter
             {
                 COSObjectKey key = keys.Get(i);
                 long offset = offsetsByKey.Get(key).Value;
-                writer.WriteAscii(JString.Format("%010d %05d n\n", offset, key.GetGeneration()));
+                writer.WriteAscii(JString.Format("%010d %05d n \n", offset, key.GetGeneration()));
             }
         }
     }

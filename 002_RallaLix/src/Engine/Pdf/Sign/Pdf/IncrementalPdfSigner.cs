@@ -288,22 +288,21 @@ namespace RallaLix.Engine.Pdf.Sign.Pdf
             sbyte[] incrementalBinary = writer.Finish();
             // Offsets below are relative to the update buffer alone, because r1Start is also used
             // as the length of the first copied range. Example: Contents hex at 500 with length
-            // 16384 in a buffer of 20000 gives ranges [0,500) and [16884,20000), so r2Len = 3116.
+            // 16384 in a buffer of 20000 gives ranges [0,499) and [16885,20000), so r2Len = 3115.
             int L = incrementalBinary.Length;
-            // contentsHexStart points just past the '<' delimiter, so one less is the '<'. r1Start
-            // equals contentsHexStart, which puts the '<' inside the first range and the '>' at
-            // the start of the second.
+            // contentsHexStart points just past the '<' delimiter, so one less is the '<', and the
+            // '>' follows the digits. Both delimiters stay out of the ranges (PDF 32000-1, 12.8.1).
             int contentsHexLtIdx = contentsHexStart[0] - 1;
             int afterContentsIdxInclusive = contentsHexStart[0] + contentsHexLen[0];
-            long r1Start = contentsHexLtIdx + 1;
-            long r2Start = afterContentsIdxInclusive;
-            long r2Len = L - afterContentsIdxInclusive;
+            long r1Start = contentsHexLtIdx;
+            long r2Start = afterContentsIdxInclusive + 1;
+            long r2Len = L - r2Start;
             // ByteRange slots are patched before the digest input is copied, because the ByteRange
             // values themselves are part of the signed bytes.
             DoWrite(incrementalBinary, byteRangeSlotStarts[0], r1Start);
             DoWrite(incrementalBinary, byteRangeSlotStarts[1], r2Start);
             DoWrite(incrementalBinary, byteRangeSlotStarts[2], r2Len);
-            // Digest input is both ranges joined together, excluding only the Contents hex digits.
+            // Digest input is both ranges joined together, excluding the whole Contents hex string.
             sbyte[] digestInput = new sbyte[(int)(r1Start + r2Len)];
             JSystem.Arraycopy(incrementalBinary, 0, digestInput, 0, (int)r1Start);
             JSystem.Arraycopy(incrementalBinary, (int)r2Start, digestInput, (int)r1Start, (int)r2Len);
