@@ -858,11 +858,11 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 				if (!firstSlice)
 				{
-					// A frame that is not the body but has a splitter gets a gap up to the new
+					// A frame that is not the body but has a splitter is moved to the new
 					// page, with its cursor reset to the content top.
 					if (!frame.body && frame.splitter != null && number > frame.page)
 					{
-						EmitEmptyPage(frame, number);
+						a(frame, number);
 						frame.cursor = page.GetContentTop();
 					}
 				}
