@@ -61,7 +61,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // and the main language stays 1033. Otherwise the mapped language code is used, and
             // 1033 is used when accessible mode is off.
             bool eastAsian = document.accessible && document.lang != null && DocxWriter.IsEastAsian(document.lang);
-            rtf.Append("\\deff0\\deflang").Append(document.accessible && !eastAsian ? Lcid(document.lang) : 1033);
+            rtf.Append("{\\rtf1\\ansi\\deff0\\deflang").Append(document.accessible && !eastAsian ? Lcid(document.lang) : 1033);
             if (eastAsian)
             {
                 rtf.Append("\\deflangfe").Append(Lcid(document.lang));
@@ -475,9 +475,9 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
 
             // The closing group sets the size of the paragraph mark from markSize before the end
-            // word, which is \par, or \line in nested cells. The group opened here is closed by
-            // the one opened at the start of the paragraph.
-            c.Append("{\\fs").Append(paragraph.markSize).Append(end).Append('\n');
+            // word, which is \par, or \line in nested cells. It then closes itself and the group
+            // opened at the start of the paragraph.
+            c.Append("{\\fs").Append(paragraph.markSize).Append(end).Append("}}\n");
         }
 
         private static string AlignmentWord(int align)
@@ -660,7 +660,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     WriteRunProps(c, props);
                     // The size is at least 2, so zero or negative run sizes still give a visible
                     // field.
-                    c.Append(" FORMCHECKBOX}\\sz").Append(JMath.Max(2, props.size)).Append("{\\fldresult\\f0\\sz40{")
+                    c.Append(" FORMCHECKBOX}\\sz").Append(JMath.Max(2, props.size)).Append("}{\\fldresult\\f0\\sz40{")
                             .Append(checkBox.checked_ != false ? 1 : 0)
                             .Append("}}}");
                 }
@@ -811,15 +811,15 @@ namespace RallaLix.Engine.Html.Engine.Word
             c.Append("{\\shp{\\*\\shpinst\\shpop");
             if (alt != null && JString.Length(JString.Trim(alt)) > 0)
             {
-                c.Append("{\\sp{\\sn wzDescription}{\\sv ").Append(Escape(alt)).Append("}}}");
+                c.Append("{\\sp{\\sn wzDescription}{\\sv ").Append(Escape(alt)).Append("}}");
             }
 
             c.Append(bitmap ? "{\\shptxt" : "{\\sp{\\sn fillBackground}{\\sv 0}}{\\sp{\\sn fillType}{\\sv 3}}{\\shptxt")
-                    .Append("{\\pict\\defshp\\dibitmap0\\wbmbitspixel24\\wbmplanes1\\wbmwidthbytes")
-                    .Append(data.pixelWidth).Append("\\picw").Append(data.pixelHeight)
-                    .Append("\\pich").Append(width).Append("\\picwgoal").Append(height).Append(" ");
+                    .Append("{\\pict\\defshp\\dibitmap0\\wbmbitspixel24\\wbmplanes1\\picw")
+                    .Append(data.pixelWidth).Append("\\pich").Append(data.pixelHeight)
+                    .Append("\\picwgoal").Append(width).Append("\\pichgoal").Append(height).Append(" ");
             WriteHex(c, data.bytes);
-            c.Append('}');
+            c.Append("}}}}");
         }
 
         private void WriteItem(StringBuilder c, WordModel.Anchored anchored)
@@ -1222,7 +1222,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 else
                 {
-                    c.Append("{\\*\\nestrow}{\\nonesttables{\\itap").Append(level).Append(" ").Append(rowDefinition).Append("{\\nestrow}}{\\pard}");
+                    c.Append("{\\*\\nestrow}{\\nonesttables{\\itap").Append(level).Append(" ").Append(rowDefinition).Append("{\\nestrow}}}{\\pard}");
                 }
 
                 firstRow = false;
@@ -1423,10 +1423,9 @@ namespace RallaLix.Engine.Html.Engine.Word
                         c.Append("\\tab ");
                         break;
                     // A no-break space gets its own escape so a reader does not treat it as a
-                    // breaking space. The trailing space ends the control word and is not shown as
-                    // text.
+                    // breaking space. The '?' after it is the fallback character that \uc1 skips.
                     case '\u00A0':
-                        c.Append("\\u160 ");
+                        c.Append("\\u160?");
                         break;
                     default:
                         // Control characters below 32, other than tab, are dropped. Newlines and
