@@ -7,6 +7,10 @@ using RallaLix.Org.Xml.Sax;
 using RallaLix.Org.Xml.Sax.Helpers;
 using Xunit;
 using Bidi = RallaLix.Java.Text.Bidi;
+using Date = RallaLix.Java.Util.Date;
+using DecimalFormat = RallaLix.Java.Text.DecimalFormat;
+using SimpleDateFormat = RallaLix.Java.Text.SimpleDateFormat;
+using TimeZone = RallaLix.Java.Util.TimeZone;
 
 namespace RallaLix.Tests
 {
@@ -59,6 +63,21 @@ namespace RallaLix.Tests
             Assert.Equal("1.00", new BigDecimal("1.005").SetScale(2, RoundingMode.HALF_EVEN).ToPlainString());
             Assert.Equal("-1.00", new BigDecimal("-1.005").SetScale(2, RoundingMode.CEILING).ToPlainString());
             Assert.Equal("-1.01", new BigDecimal("-1.001").SetScale(2, RoundingMode.FLOOR).ToPlainString());
+        }
+
+        [Fact]
+        public void NumberAndDateFormatsKeepQuotesAndMilliseconds()
+        {
+            Assert.Equal("\u00a45", new DecimalFormat("\u00a4#0").Format(5));
+            Assert.Equal("5' x", new DecimalFormat("#0'' x").Format(5));
+            Assert.Equal("a'b5", new DecimalFormat("'a''b'#0").Format(5));
+
+            var twoDigits = new SimpleDateFormat("ss.SS");
+            twoDigits.SetTimeZone(TimeZone.GetTimeZone("UTC"));
+            Assert.Equal("00.120", twoDigits.Format(new Date(120)));
+            var oneDigit = new SimpleDateFormat("ss.S");
+            oneDigit.SetTimeZone(TimeZone.GetTimeZone("UTC"));
+            Assert.Equal("00.50", oneDigit.Format(new Date(50)));
         }
 
         private sealed class Collector : DefaultHandler

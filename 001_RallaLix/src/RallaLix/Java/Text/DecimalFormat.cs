@@ -101,9 +101,9 @@ public class DecimalFormat : Format
         }
     }
 
-    private static string Quote(string s) => s.Replace("\u00a4", "\u00a4\u00a4")
+    private static string Quote(string s) => s.Replace("''", "\uffff")
                                               .Replace("'", "")
-                                              .Replace("\u00a4\u00a4", "'");
+                                              .Replace("\uffff", "'");
 
     /// <summary>Sets the decimal-format symbols used for digit / separator output.</summary>
     /// <param name="s">New symbol set.</param>

@@ -46,7 +46,7 @@ public class SimpleDateFormat : DateFormat
     /// <param name="z">New time zone.</param>
     public override void SetTimeZone(RallaLix.Java.Util.TimeZone z) => zone = z.ToTimeZoneInfo();
 
-    private string ToDotNetPattern()
+    private string ToDotNetPattern(int ms = -1)
     {
         var sb = new System.Text.StringBuilder();
         int i = 0;
@@ -90,8 +90,9 @@ public class SimpleDateFormat : DateFormat
                 run++;
             }
             // A single 'y' becomes "yyyy", a run of 2 becomes "yy", and other runs keep their
-            // length. 'd', 'H', 'h', 'm' and 's' cap at 2, 'M' at 4, and 'S' maps to 'f' capped at
-            // 7. Letters not listed are copied unchanged and take their .NET meaning.
+            // length. 'd', 'H', 'h', 'm' and 's' cap at 2, 'M' at 4, and 'S' writes the milliseconds
+            // padded to the run (without ms, for parsing, 'f' capped at 7). Letters not listed are
+            // copied unchanged and take their .NET meaning.
             sb.Append(c switch
             {
                 'y' or 'u' => run == 2 ? "yy" : new string('y', System.Math.Max(run, run == 2 || run == 4 ? run : 4) == 4 ? (run == 2 ? 2 : (run == 1 ? 4 : run)) : run),
@@ -101,7 +102,7 @@ public class SimpleDateFormat : DateFormat
                 'h' => new string('h', System.Math.Min(run, 2)),
                 'm' => new string('m', System.Math.Min(run, 2)),
                 's' => new string('s', System.Math.Min(run, 2)),
-                'S' => new string('f', System.Math.Min(run, 7)),
+                'S' => ms < 0 ? new string('f', System.Math.Min(run, 7)) : "\"" + ms.ToString().PadLeft(run, '0') + "\"",
                 'E' => run >= 4 ? Keys.k("dddd", 100) : Keys.k("ddd", 73059),
                 'a' => Keys.k("tt", 33357),
                 'X' or 'Z' or 'z' => Keys.k("zzz", 25098),
@@ -117,7 +118,7 @@ public class SimpleDateFormat : DateFormat
     {
         // Date milliseconds are a UTC instant, shown in the configured zone.
         var dto = System.TimeZoneInfo.ConvertTime(System.DateTimeOffset.FromUnixTimeMilliseconds(date.GetTime()), zone);
-        string s = dto.ToString(ToDotNetPattern(), culture);
+        string s = dto.ToString(ToDotNetPattern(dto.Millisecond), culture);
         if (pattern.Contains('Z'))
         {
             // Java 'Z' emits RFC 822 style offset (+0000) while .NET zzz is +00:00.
