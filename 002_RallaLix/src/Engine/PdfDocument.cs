@@ -87,8 +87,8 @@ namespace RallaLix.Engine
             {
                 // The first source added comes first in the output; swapping these two lines would
                 // put the second document's pages in front.
-                merger.AddSource(bytes1).SelectPages("all");
-                merger.AddSource(bytes2).SelectPages("all");
+                merger.AddSource(bytes1);
+                merger.AddSource(bytes2);
                 result.Write(merger.MergeToBytes());
             }
             catch (PdfMergeException e)
