@@ -39,11 +39,10 @@ namespace RallaLix
             {
                 return null;
             }
-            // Collects the bracketed upper-case tokens; for "[PDFA][PDFUA]" it yields PDFA and
-            // PDFUA.
-            var known = System.Text.RegularExpressions.Regex.Matches(PdfSpec.ListKeywords() ?? "4.2.0", "\\[([A-Z0-9]+)\\]")
+            // Collects the quoted keywords; for "'1.4', 'pdfa1b', " it yields 1.4 and pdfa1b.
+            var known = System.Text.RegularExpressions.Regex.Matches(PdfSpec.ListKeywords() ?? "4.2.0", "'([^']+)'")
                 .Select(m => m.Groups[1].Value).ToList();
-            // Compares case-insensitively, so "pdfa" is accepted as PDFA.
+            // Compares case-insensitively, so "PDFA1B" is accepted as pdfa1b.
             if (!known.Any(k => k.Equals(keyword, System.StringComparison.OrdinalIgnoreCase)))
             {
                 throw new System.ArgumentException($"unknown PdfSpec keyword '{keyword}'. Known: " + string.Join(", ", known), "keyword");

@@ -121,6 +121,9 @@ namespace RallaLix.Tests
             Assert.Same(PdfSpec.PDFA_2B, PdfSpec.GetInstance("PDFA2B"));
             Assert.Same(PdfSpec.PDF_1_5, PdfSpec.GetByLabel("1.5"));
             Assert.Equal("1.7", PdfSpec.PDF_1_7_3.GetPdfVersionLabel());
+            Assert.Same(PdfSpec.PDFA_1B, Runtime.PdfSpecFor("pdfa1b"));
+            Assert.Same(PdfSpec.FacturX, Runtime.PdfSpecFor("factur-x"));
+            Assert.Contains("pdfa1b, ", Assert.Throws<ArgumentException>(() => Runtime.PdfSpecFor("pdfa5")).Message);
         }
     }
 }

@@ -703,19 +703,7 @@ namespace RallaLix.Engine
                             (((PdfSpec)f.Get(null)).id < PdfSpec.PDF_1_0.id)
                            )
                         {
-                            string label = ((PdfSpec)f.Get(null)).ToString();
-                            // Both branches add names that are really PDF/A levels under a "pdf"
-                            // prefix, while the first branch is for ids of 140 and above whose
-                            // name does not begin with a digit.
-                            if (((PdfSpec)f.Get(null)).id >= PdfSpec.PDF_1_4.id &&
-                                !label.StartsWith("1") && !label.StartsWith("2"))
-                            {
-                                listKW.Append("\'pdfa").Append(label).Append("\', ");
-                            }
-                            else
-                            {
-                                listKW.Append("\'pdf").Append(label).Append("\', ");
-                            }
+                            listKW.Append("\'").Append(((PdfSpec)f.Get(null)).ToString()).Append("\', ");
                         }
                     }
                 }
