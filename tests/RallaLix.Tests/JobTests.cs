@@ -125,5 +125,28 @@ namespace RallaLix.Tests
             Assert.Same(PdfSpec.FacturX, Runtime.PdfSpecFor("factur-x"));
             Assert.Contains("pdfa1b, ", Assert.Throws<ArgumentException>(() => Runtime.PdfSpecFor("pdfa5")).Message);
         }
+
+        [Fact]
+        public void PageSizeInMillimetres()
+        {
+            Assert.Equal(210, PageSize.A4.MmWidth(), 0);
+            Assert.Equal(297, PageSize.A4.MmHeight(), 0);
+            Assert.Equal(176, PageSize.B5.MmWidth(), 1);
+        }
+
+        [Fact]
+        public void PdfSpecCombineAgreesWithAreCompatibleInBothOrders()
+        {
+            PdfSpec pdf20 = PdfSpec.PDF_2_0;
+            Assert.False(PdfSpec.AreCompatible(null, PdfSpec.PDFUA_2, PdfSpec.PDFA_2A));
+            Assert.ThrowsAny<Exception>(() => pdf20.Combine(PdfSpec.PDFA_2A).Combine(PdfSpec.PDFUA_2));
+            Assert.ThrowsAny<Exception>(() => pdf20.Combine(PdfSpec.PDFUA_2).Combine(PdfSpec.PDFA_2A));
+            Assert.True(PdfSpec.AreCompatible(pdf20, PdfSpec.PDFA_4, PdfSpec.PDFUA_2));
+            Assert.True(pdf20.Combine(PdfSpec.PDFA_4).Combine(PdfSpec.PDFUA_2).IsPdfua2());
+            Assert.True(pdf20.Combine(PdfSpec.PDFUA_2).Combine(PdfSpec.PDFA_4).IsPdfa4());
+            Assert.False(PdfSpec.AreCompatible(PdfSpec.PDF_1_7, PdfSpec.PDFA_4, null));
+            Assert.ThrowsAny<Exception>(() => PdfSpec.PDF_1_7.Combine(PdfSpec.PDFA_4));
+            Assert.Contains("'b' level", Assert.ThrowsAny<Exception>(() => PdfSpec.PDFA_1B.Combine(PdfSpec.PDFUA_1)).Message);
+        }
     }
 }

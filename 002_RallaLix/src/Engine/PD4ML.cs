@@ -2936,8 +2936,8 @@ namespace RallaLix.Engine
 		public static float TranslateToPt(float mm)
 		{
 			double MM_IN_UNITS = 2.835; // 1mm = 2.835pt
-			// Multiplies by 2.835 and adds 0.5. For example, 10 mm gives 28.85.
-			return (float) (mm * MM_IN_UNITS + 0.5);
+			// Multiplies by 2.835. For example, 10 mm gives 28.35.
+			return (float) (mm * MM_IN_UNITS);
 		}
 
 		public static float PredictScale(PageMargins pageMargins, PageSize pageSize, int userSpace)

@@ -116,11 +116,11 @@ public class PageSize : Dimensions
   public virtual PageSize Rotate() => new PageSize(this.height, this.width, true);
 
   /// <summary>
-  /// Multiplies points by 1.35, the same factor the constructors use for pixels.
+  /// Divides points by POINTS_PER_MM, the factor the constructors use for millimetres.
   /// </summary>
-  public virtual float MmWidth() => this.width * 1.35f;
+  public virtual float MmWidth() => this.width / Dimensions.POINTS_PER_MM;
 
-  public virtual float MmHeight() => this.height * 1.35f;
+  public virtual float MmHeight() => this.height / Dimensions.POINTS_PER_MM;
 
   public override string ToString()
   {

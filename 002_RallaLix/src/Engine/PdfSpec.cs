@@ -86,16 +86,15 @@ namespace RallaLix.Engine
                     throw new PdfSpec.PdfSpecViolationException("cannot upgrade below 2.0" +
                                                                 id);
                 }
-
-                //cannot mix UA-2 and PDF/A-1 to 3
-                if (spec.IsPdfua2() && IsPdfa123())
-                {
-                    throw new PdfSpec.PdfSpecViolationException("cannot combine PDFUA-2 and PDF/A-1-3");
-                }
             }
-            // A PDF/UA spec accepts only an 'a' level PDF/A added on top, since UA requires
-            // tagging and 'b' or 'u' levels do not.
-            if (!spec.IsPdfa123a() && IsPdfua())
+            //cannot mix UA-2 and PDF/A-1 to 3, in either order
+            if ((spec.IsPdfua2() && IsPdfa123()) || (spec.IsPdfa123() && IsPdfua2()))
+            {
+                throw new PdfSpec.PdfSpecViolationException("cannot combine PDFUA-2 and PDF/A-1-3");
+            }
+            // A PDF/UA spec accepts only an 'a' level PDF/A-1 to 3, or PDF/A-4, which has no a
+            // and b levels, added on top, since UA requires tagging and 'b' or 'u' levels do not.
+            if (!spec.IsPdfa123a() && !spec.IsPdfa4() && IsPdfua())
             {
                 throw new PdfSpec.PdfSpecViolationException("cannot mix PDF/UA and PDF/A levels a and b");
             }
@@ -107,12 +106,12 @@ namespace RallaLix.Engine
 
             if (IsPdfa123b() && spec.IsPdfua())
             {
-                throw new PdfSpec.PdfSpecViolationException("'a' level PDF/A-" + GetPdfaVersion() + " cannot be upgraded to " + spec.name);
+                throw new PdfSpec.PdfSpecViolationException("'b' level PDF/A-" + GetPdfaVersion() + " cannot be upgraded to " + spec.name);
             }
 
             if (IsPdfa123b())
             {
-                throw new PdfSpec.PdfSpecViolationException("'a' level PDF/A-" + GetPdfaVersion() + " cannot be upgraded");
+                throw new PdfSpec.PdfSpecViolationException("'b' level PDF/A-" + GetPdfaVersion() + " cannot be upgraded");
             }
             try
             {
@@ -538,8 +537,8 @@ namespace RallaLix.Engine
         /// <summary>Incompatible pdf version settings</summary>
         private static bool validatePdfAMoves(PdfSpec spec1, PdfSpec spec2)
         {
-            // This is true when a PDF/A-4 level is paired with a base version below 1.7.
-            return spec1.id < PDF_1_7.id && spec2.IsPdfa4();
+            // This is true when a PDF/A-4 level is paired with a base version below 2.0.
+            return spec1.id < PDF_2_0.id && spec2.IsPdfa4();
         }
 
         /// <summary>Incompatible pdfua version settings</summary>
