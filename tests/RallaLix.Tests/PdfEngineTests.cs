@@ -1,11 +1,13 @@
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using System.Text;
 using RallaLix.Engine.Pdf.Cos;
 using RallaLix.Engine.Pdf.Cos.Filter;
 using RallaLix.Engine.Pdf.Merge.Internal;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
+using RallaLix.Engine.Pdf.Xfdf.Internal;
 using Xunit;
 
 namespace RallaLix.Tests
@@ -122,6 +124,28 @@ namespace RallaLix.Tests
         {
             Lexer lexer = new Lexer(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("(a\r\nb\rc\nd)")));
             Assert.Equal("a\nb\nc\nd", Text(((Str)lexer.GetObj()).GetBytes()));
+        }
+
+        [Fact]
+        public void XfdfImportParsesFlagsAndSetsTheShownCheckboxState()
+        {
+            Assert.Equal(6, FlagsUtil.ParseFlags("hidden,print"));
+            Assert.Equal(1, FlagsUtil.ParseFlags("invisible"));
+            Assert.Equal(68, FlagsUtil.ParseFlags(FlagsUtil.ToFlagsString(68)));
+            COSDictionary states = new COSDictionary();
+            states.SetItem("Yes", new COSDictionary());
+            states.SetItem("Off", new COSDictionary());
+            COSDictionary widget = new COSDictionary();
+            widget.SetName(COSName.TYPE, "Annot");
+            widget.SetName(COSName.SUBTYPE, "Widget");
+            widget.SetItem(COSName.AP, new COSDictionary());
+            widget.GetDictionary(COSName.AP).SetItem(COSName.N, states);
+            widget.SetName(COSName.AS, "Off");
+            COSDictionary box = new COSDictionary();
+            box.SetItem(COSName.KIDS, new COSArray());
+            box.GetArray(COSName.KIDS).Add(widget);
+            typeof(FieldMapper).GetMethod("UpdateButtonState", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { box, "Yes" });
+            Assert.Equal("Yes", widget.GetNameAsString(COSName.AS));
         }
 
     }

@@ -237,7 +237,7 @@ namespace RallaLix.Engine.Pdf.Xfdf.Internal
                 {
                     COSBase resolved = kid.Resolve();
                     if (resolved is COSDictionary && 
-                        Java.Lang.JString.Equals("Widget", ((COSDictionary) resolved).GetNameAsString(COSName.TYPE)))
+                        Java.Lang.JString.Equals("Widget", ((COSDictionary) resolved).GetNameAsString(COSName.SUBTYPE)))
                     {
                         widgets.Add((COSDictionary) resolved);
                     }
@@ -246,7 +246,7 @@ namespace RallaLix.Engine.Pdf.Xfdf.Internal
             if (widgets.IsEmpty())
             {
                 //the field itself is the only widget
-                if (Java.Lang.JString.Equals("Widget", field.GetNameAsString(COSName.TYPE)))
+                if (Java.Lang.JString.Equals("Widget", field.GetNameAsString(COSName.SUBTYPE)))
                 {
                     widgets.Add(field);
                 }

@@ -81,7 +81,7 @@ namespace RallaLix.Engine.Pdf.Xfdf.Internal
                 return 0;
             }
             int flags = 0;
-            foreach (string keyword in Java.Lang.JString.Split(Java.Lang.JString.Trim(flagsAttribute), "s+"))
+            foreach (string keyword in Java.Lang.JString.Split(Java.Lang.JString.Trim(flagsAttribute), "[,\\s]+"))
             {
                 foreach (Java.Util.Map.Entry<int?, string> entry in FLAG_KEYWORDS.EntrySet())
                 {

@@ -187,7 +187,7 @@ public sealed class StructureTreeUpdater
                 newTreeRootDictionary = new COSDictionary();
                 newTreeRootKids = new COSArray();
                 newTreeRootDictionary.SetItem(COSName.NUMS, newTreeRootKids);
-                kidsContainingNumbersRoot.GetArray(COSName.KIDS)!.Add(newTreeRootDictionary);
+                kidsContainingNumbersRoot.GetArray(COSName.KIDS)!.Add(cosDocument.CreateNewIndirectObject(newTreeRootDictionary));
             }
 
             newTreeRootKids!.Add(COSInteger.Get(key));
