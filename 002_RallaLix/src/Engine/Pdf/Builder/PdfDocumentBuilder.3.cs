@@ -262,11 +262,13 @@ namespace RallaLix.Engine.Pdf.Builder
                 array = new Array(xref);
                 xref.Add(array);
             }
-            // The destination array is [page, XYZ, top], with y converted to the page's physical
-            // coordinates.
+            // The destination array is [page, XYZ, left, top, zoom], with y converted to the page's
+            // physical coordinates; a null left and zoom keep the viewer's current values.
             array.Add(new Ref(currentPage.id, xref));
             array.Add(new Name(PdfName.XYZ));
+            array.Add(Null.OBJ);
             array.Add(new Real(currentPage.TranslateToPhysicalY(y)));
+            array.Add(Null.OBJ);
             arrayCache.Put(destinationID, array);
         }
 

@@ -64,9 +64,9 @@ namespace RallaLix.Engine.Pdf.Builder
                 compress = false;
             }
             ICC_Profile icc = img.GetICCprofile();
-            // The ICC profile is used only when its component count equals the bit depth;
-            // otherwise the indexed or named colour space below is used.
-            if (icc != null && icc.GetNumComponents() == img.GetBitDepth())
+            // The ICC profile is used only when its component count equals the image's colour
+            // components; otherwise the indexed or named colour space below is used.
+            if (icc != null && icc.GetNumComponents() == img.GetColors())
             {
                 var profile = new ColorProfile(xref, icc);
                 xref.Add(profile);

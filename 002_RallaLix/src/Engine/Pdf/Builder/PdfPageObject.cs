@@ -371,7 +371,7 @@ namespace RallaLix.Engine.Pdf.Builder
 			NewStreamObject str = new NewStreamObject(xref);
 			xref.Add(str);
 			str.Set(Pdf_Constants.TYPE, new Name(Pdf_Constants.EMBEDDED_FILE));
-			str.Set(Pdf_Constants.SUBTYPE, new Name(Mime.GetExtByMime(name)));
+			str.Set(Pdf_Constants.SUBTYPE, new Name(Mime.GetMimeFromPath(name)));
 			str.Set(Pdf_Constants.PARAMS_SZ, new Int(bytes.Length));
 			str.Print(bytes);
 
@@ -413,7 +413,7 @@ namespace RallaLix.Engine.Pdf.Builder
 			if (!string.ReferenceEquals(desc, null) && JString.Length(desc) != 0)
 			{
 				object_.Set(Pdf_Constants.CONTENTS, new Str(desc));
-				object_.Set(Pdf_Constants.NAME, new Str(Pdf_Constants.GRAPH));
+				object_.Set(Pdf_Constants.NAME, new Name(Pdf_Constants.GRAPH));
 			}
 			// PDF/A gets the Print flag (4) on the annotation.
 			if (main.pdfFormat.IsPdfa())
