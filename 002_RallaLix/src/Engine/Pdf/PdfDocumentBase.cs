@@ -219,8 +219,8 @@ namespace RallaLix.Engine.Pdf
             toMerge.ReadIfNeeded();
             RallaLix.Engine.Pdf.Merge.PdfMerger merger = new RallaLix.Engine.Pdf.Merge.PdfMerger();
             // This document's pages come first, and the appended document's pages follow them.
-            merger.AddSource(bytes).SelectPages("all");
-            merger.AddSource(toMerge.bytes).SelectPages("all");
+            merger.AddSource(bytes);
+            merger.AddSource(toMerge.bytes);
             merger.MergeOutlines(true);
             MergeDocumentInfo(merger);
             // Set after MergeDocumentInfo, so it replaces any producer value copied from this
