@@ -14,6 +14,12 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void AttributeLeavesANamePrefixFollowedByALetterUndecoded()
+        {
+            Assert.Equal("?a=1&paragraph=2", Entities.Decode("?a=1&paragraph=2", true));
+        }
+
+        [Fact]
         public void TagLookupReturnsTheSharedInstance()
         {
             Assert.Same(HtmlConstants.P, HtmlConstants.GetTagForName("p", null));

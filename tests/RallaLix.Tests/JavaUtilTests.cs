@@ -167,6 +167,15 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void FloatingPointParsingReadsSignedInfinities()
+        {
+            Assert.Equal(double.PositiveInfinity, JDouble.ParseDouble("Infinity"));
+            Assert.Equal(double.PositiveInfinity, JDouble.ParseDouble("+Infinity"));
+            Assert.Equal(double.NegativeInfinity, JDouble.ParseDouble("-Infinity"));
+            Assert.Equal(float.NegativeInfinity, JFloat.ParseFloat("-Infinity"));
+        }
+
+        [Fact]
         public void MathRoundsHalfUpAndAbsWraps()
         {
             Assert.Equal(3, JMath.Round(2.5));

@@ -294,13 +294,13 @@ public static class JDouble
         {
             candidate = candidate[..^1];
         }
-        if (!(candidate == "NaN") && !(candidate == "Infinity") && !(candidate == "+Infinity"))
+        if (!(candidate == "NaN"))
         {
-            if (candidate == "-Infinity" || candidate == "∞")
+            if (candidate == "Infinity" || candidate == "+Infinity" || candidate == "∞")
             {
                 return double.PositiveInfinity;
             }
-            if (candidate == "-∞")
+            if (candidate == "-Infinity" || candidate == "-∞")
             {
                 return double.NegativeInfinity;
             }

@@ -937,9 +937,9 @@ namespace RallaLix.Engine.Html.Engine.Css
 			// Channels default to 0 and alpha to 1, so a missing alpha is opaque.
 			float[] px = new float[4];
 			px[3] = 1.0f;
-			for(int n = JMath.Min(4, args.Size()), i = 0; i < n; i++)
+			for(int a = 0, i = 0; a < args.Size() && i < 4; a++, i++)
 			{
-				CssValue arg = args.Get(i);
+				CssValue arg = args.Get(a);
 				if(arg is CssValue.ValueList)
 				{
 					CssValue.ValueList list = (CssValue.ValueList)arg;
@@ -989,9 +989,9 @@ namespace RallaLix.Engine.Html.Engine.Css
 			float s = 0.0f;
 			float l = 0.0f;
 			float al = 1.0f;
-			for(int i = 0; i < args.Size(); i++)
+			for(int a = 0, i = 0; a < args.Size(); a++, i++)
 			{
-				CssValue arg = args.Get(i);
+				CssValue arg = args.Get(a);
 				List<CssValue> flat = new ArrayList<CssValue>();
 				if(arg is CssValue.ValueList)
 				{
@@ -1004,7 +1004,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 				for(int j = 0; j < flat.Size(); j++)
 				{
 					CssValue fa = flat.Get(j);
-					// The slot is the argument index plus the item offset, so spaced and comma
+					// The slot is the slots filled so far plus the item offset, so spaced and comma
 					// forms fill the same order of hue, saturation, lightness and alpha.
 					int pos = i + j;
 					float n = NumberOf(fa, 0.0f);

@@ -493,9 +493,9 @@ public sealed partial class Entities
             {
                 // Historical attribute rule: a name without its semicolon is
                 // not decoded if it is followed by '=' or a letter/digit.
-                if (inAttribute && fullName && !hasSemicolon && j < n)
+                if (inAttribute && end < n)
                 {
-                    char follow = RallaLix.Java.Lang.JString.CharAt(s, j);
+                    char follow = RallaLix.Java.Lang.JString.CharAt(s, end);
                     if (follow == '=' || RallaLix.Java.Lang.JCharacter.IsLetterOrDigit(follow))
                     {
                         return 0;
