@@ -1,4 +1,7 @@
 using RallaLix.Engine.Html.Doc.Util;
+using RallaLix.Engine.Html.Engine.Css;
+using RallaLix.Engine.Html.Engine.Layout;
+using RallaLix.Engine.Html.Engine.Paged;
 using Xunit;
 
 namespace RallaLix.Tests
@@ -23,6 +26,15 @@ namespace RallaLix.Tests
         {
             Assert.Equal(0, Length.ComputeIntValue(null, 100f, 16f, 16f));
             Assert.Equal(0f, Length.UNDEFINED.ComputeValue(100f, 16f, 16f));
+        }
+
+        [Fact]
+        public void LetterPageIsInPointsAndLowerGreekSkipsFinalSigma()
+        {
+            Assert.Equal(new[] { 612f, 792f }, PageRules.Size(new CssValue.Keyword("letter"), 595f, 842f));
+            Assert.Equal("\u03c1.", ListMarker.Text("lower-greek", 17));
+            Assert.Equal("\u03c3.", ListMarker.Text("lower-greek", 18));
+            Assert.Equal("\u03c9.", ListMarker.Text("lower-greek", 24));
         }
     }
 }

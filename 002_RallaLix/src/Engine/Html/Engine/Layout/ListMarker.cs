@@ -52,9 +52,9 @@ namespace RallaLix.Engine.Html.Engine.Layout
             }
             if (JString.Equals(type, "lower-greek"))
             {
-                // Cycles through 24 letters from alpha, so index 25 wraps back to alpha; index 0
-                // or below yields a code point before alpha.
-                return (char)(945 + ((index - 1) % 24)) + ".";
+                // Cycles through the 24 letters alpha to omega, skipping final sigma, so index 25
+                // wraps back to alpha; index 0 or below yields a code point before alpha.
+                return (char)(945 + ((index - 1) % 24) + ((index - 1) % 24 >= 17 ? 1 : 0)) + ".";
             }
             if (JString.Equals(type, "disc"))
             {

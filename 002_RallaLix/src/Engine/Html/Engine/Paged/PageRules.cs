@@ -49,7 +49,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 			{
 				// Letter is handled before PageSize.Parse, and its numbers are used directly as
 				// points.
-				return new float[] { 792f, 1224f };
+				return new float[] { 612f, 792f };
 			}
 			PageSize named = PageSize.Parse(JString.Replace(name, '-', '_'));
 			// Parse alone is not enough: the keyword must also be a named format, otherwise a
