@@ -1,3 +1,4 @@
+using RallaLix.Engine.Html.Doc.Util;
 using RallaLix.Engine.Html.Engine.Html;
 using RallaLix.Engine.Html.Parser;
 using Xunit;
@@ -17,6 +18,15 @@ namespace RallaLix.Tests
         public void AttributeLeavesANamePrefixFollowedByALetterUndecoded()
         {
             Assert.Equal("?a=1&paragraph=2", Entities.Decode("?a=1&paragraph=2", true));
+        }
+
+        [Fact]
+        public void MimeSniffTakesTheWebPageFromTheContentType()
+        {
+            var mail = (sbyte[])(object)System.Text.Encoding.ASCII.GetBytes("Content-Type: text/plain\r\nSubject: about text/html\r\n\r\nHi");
+            var page = (sbyte[])(object)System.Text.Encoding.ASCII.GetBytes("Content-Type: multipart/related; type=\"text/html\"; boundary=\"b1\"\r\nSubject: My page\r\n\r\n--b1");
+            Assert.Equal(MimeDocument.MESSAGE, MimeDocument.Sniff(mail, mail.Length));
+            Assert.Equal(MimeDocument.WEB_PAGE, MimeDocument.Sniff(page, page.Length));
         }
 
         [Fact]

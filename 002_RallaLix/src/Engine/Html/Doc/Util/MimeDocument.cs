@@ -100,7 +100,7 @@ public sealed class MimeDocument
         if (!isMime && !isHeaders) return NOT_MIME;
         var type = headers.TryGetValue("subject", out var t) ? t : null;
         var isWeb = headers.ContainsKey("content-location") ||
-                    (type != null && type.Contains("text/html", StringComparison.Ordinal)) ||
+                    (contentType != null && contentType.Contains("text/html", StringComparison.Ordinal)) ||
                     (type == null && !headers.ContainsKey("x-unknown") &&
                      contentType != null && contentType.StartsWith("text/", StringComparison.Ordinal));
         return isWeb ? WEB_PAGE : MESSAGE;
@@ -226,7 +226,7 @@ public sealed class MimeDocument
             // Folded header lines are joined to the current value with a single space.
             if ((c == ' ' || c == '\t') && name != null)
             {
-                value!.Append(' ').Append(source, i, lineEnd - i);
+                value!.Append(' ').Append(source[i..lineEnd].TrimStart(' ', '\t'));
                 continue;
             }
             // The first line that is not a header ends the header block, even without an empty
