@@ -1,4 +1,7 @@
+using System.Reflection;
 using RallaLix.Engine.Html.Doc.Util;
+using RallaLix.Engine.Html.Engine.Css;
+using RallaLix.Engine.Html.Engine.Dom;
 using RallaLix.Engine.Html.Engine.Html;
 using RallaLix.Engine.Html.Parser;
 using Xunit;
@@ -27,6 +30,27 @@ namespace RallaLix.Tests
             var page = (sbyte[])(object)System.Text.Encoding.ASCII.GetBytes("Content-Type: multipart/related; type=\"text/html\"; boundary=\"b1\"\r\nSubject: My page\r\n\r\n--b1");
             Assert.Equal(MimeDocument.MESSAGE, MimeDocument.Sniff(mail, mail.Length));
             Assert.Equal(MimeDocument.WEB_PAGE, MimeDocument.Sniff(page, page.Length));
+        }
+
+        static ComputedStyle Style(ComputedStyle parent, string tag, params string[] declarations)
+        {
+            var matched = new RallaLix.Java.Util.ArrayList<StyleResolver.Matched>();
+            for (int i = 0; i < declarations.Length; i += 2)
+                matched.Add(new StyleResolver.Matched { property = declarations[i], value = CssValue.Keyword_(declarations[i + 1]), level = 2, order = i });
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            var cs = (ComputedStyle)typeof(StyleResolver).GetMethod("Compute", flags).Invoke(new StyleResolver(), new object[] { new Element(tag), parent, matched });
+            typeof(StyleResolver).GetMethod("ResolveStartAlign", flags).Invoke(null, new object[] { parent, cs });
+            return cs;
+        }
+
+        [Fact]
+        public void TextAlignStartFollowsTheElementsOwnDirection()
+        {
+            var html = Style(null, "html", "direction", "ltr", "text-align", "start");
+            Assert.Equal("left", html.Keyword("text-align"));
+            Assert.Equal("left", Style(html, "body", "text-align", "start").Keyword("text-align"));
+            var div = Style(html, "div");
+            Assert.Equal("right", Style(div, "p", "direction", "rtl", "text-align", "start").Keyword("text-align"));
         }
 
         [Fact]

@@ -1001,10 +1001,10 @@ namespace RallaLix.Engine.Html.Engine.Css
                 CssValue layerAttachment = CssValue.Keyword_(baa.bgq.aPE());
                 List<CssValue> positionParts = new ArrayList<CssValue>(2);
                 List<CssValue> sizeParts = new ArrayList<CssValue>(2);
-                bool afterSlash = false;
+                bool afterSlash = false, originSet = false;
                 CssValue image = null;
-                // One part may set several slots. For example, a single part from the clip/origin
-                // set assigns both clip and origin.
+                // One part may set several slots. For example, the first box keyword assigns both
+                // origin and clip, and a second one the clip only.
                 foreach (CssValue part in layerParts)
                 {
                     string keyword = KeywordOf(part);
@@ -1031,7 +1031,7 @@ namespace RallaLix.Engine.Html.Engine.Css
                     {
                         // Repeat, origin and clip from the second and later layers are ignored,
                         // and the single first-layer value is emitted.
-                        if (first) { clip = part; origin = part; }
+                        if (first) { clip = part; if (!originSet) origin = part; originSet = true; }
                     }
                     else if (afterSlash)
                     {

@@ -266,24 +266,13 @@ public class StyleResolver
 
 	private static void ResolveStartAlign(ComputedStyle parentStyle, ComputedStyle cs)
 	{
-		// Turns "start" into a physical direction taken from the parent: a missing or "start"
-		// parent becomes "left", and left/right is mirrored when the parent is not ltr. Example:
-		// parent "left" with direction rtl gives "right".
+		// Turns "start" into a physical direction taken from the element's own direction: "right"
+		// when it is rtl, "left" otherwise.
 		if (!JString.Equals("start", cs.Keyword("text-align")))
 		{
 			return;
 		}
-		string parentAlign = parentStyle == null ? "" : parentStyle.Keyword("text-align");
-		if (JString.IsEmpty(parentAlign) || JString.Equals(parentAlign, "start"))
-		{
-			parentAlign = "left";
-		}
-		if (JString.Equals(parentAlign, "left") || JString.Equals(parentAlign, "right"))
-		{
-			bool parentLtr = parentStyle != null && parentStyle.Is_("direction", "ltr");
-			parentAlign = JString.Equals(parentAlign, "left") == parentLtr ? "left" : "right";
-		}
-		cs.Put("text-align", CssValue.Keyword_(parentAlign));
+		cs.Put("text-align", CssValue.Keyword_(cs.Is_("direction", "rtl") ? "right" : "left"));
 	}
 
 	private static bool IsOverflowVisible(ComputedStyle cs)
