@@ -98,6 +98,29 @@ namespace RallaLix.Tests
             Assert.Equal(new[] { "<a x=1", "<b", "/b", "t", "/a" }, handler.Events);
         }
 
+        private sealed class AttributeCollector : DefaultHandler
+        {
+            public readonly List<string> Attributes = new List<string>();
+            public override void StartElement(string uri, string localName, string qName, Attributes atts)
+            {
+                for (int i = 0; i < atts.GetLength(); i++) Attributes.Add(atts.GetQName(i) + "=" + atts.GetValue(i));
+            }
+        }
+
+        [Fact]
+        public void SaxParserReportsDtdAttributeDefaultsInBothNamespaceModes()
+        {
+            var xml = (sbyte[])(object)Encoding.UTF8.GetBytes("<!DOCTYPE r [<!ATTLIST r d CDATA 'dflt'>]><r c='1'/>");
+            foreach (bool aware in new[] { false, true })
+            {
+                var factory = SAXParserFactory.NewInstance();
+                factory.SetNamespaceAware(aware);
+                var handler = new AttributeCollector();
+                factory.NewSAXParser().Parse(new ByteArrayInputStream(xml), handler);
+                Assert.Equal(new[] { "c=1", "d=dflt" }, handler.Attributes);
+            }
+        }
+
         [Fact]
         public void SaxParserHandsMalformedXmlToTheFatalErrorHandler()
         {

@@ -1408,7 +1408,6 @@ namespace RallaLix.Engine.Svg.Parser
                 }
                 string xx = st is null ? "xMidYMid meet" : JString.ToLowerCase(JString.Trim(st), Locale.ROOT);
                 bool css = JString.StartsWith(xx, "none") || JString.EndsWith(xx, "slice");
-                bool xMaxYMax = JString.Contains(xx, "xmaxymax");
                 float aoffx = JString.Contains(xx, "xmin") ? 0 : JString.Contains(xx, "xmax") ? 1 : 0.5f;
                 float aoffy = JString.Contains(xx, "ymin") ? 0 : JString.Contains(xx, "ymax") ? 1 : 0.5f;
 
@@ -1557,7 +1556,7 @@ namespace RallaLix.Engine.Svg.Parser
                     float thx = 0;
                     if (pp.GetStringAttr("height") is not null)
                     {
-                        thx = JNumber.FloatValue(pp.GetScalledFloatAttr("height", JFloat.ValueOf(baseWidth)));
+                        thx = JNumber.FloatValue(pp.GetScalledFloatAttr("height", JFloat.ValueOf(baseHeight)));
                     }
 
                     width = baseWidth;
@@ -1577,7 +1576,7 @@ namespace RallaLix.Engine.Svg.Parser
                             scaleY = thx == 0 ? scaleX : viewBoxHeight > 0 ? baseHeight / viewBoxHeight : baseHeight / thx;
                             if (viewBoxWidth > 0 && viewBoxHeight > 0 && thx != 0 && !css && scaleX != scaleY)
                             {
-                                float smax = xMaxYMax ? JMath.Max(scaleX, scaleY) : JMath.Min(scaleX, scaleY);
+                                float smax = JMath.Min(scaleX, scaleY);
                                 float dx = (baseWidth - viewBoxWidth * smax) * aoffx;
                                 float dy = (baseHeight - viewBoxHeight * smax) * aoffy;
                                 scaleX = smax;

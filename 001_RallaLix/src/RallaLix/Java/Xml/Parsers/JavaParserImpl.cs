@@ -243,7 +243,7 @@ namespace Adapters
                 throw new SAXException("No input source provided");
             }
 
-            reader.DtdProcessing = DtdProcessing.Parse;  // parse-only + inject DTD defaults into attributes
+            reader.DtdProcessing = DtdProcessing.Parse;  // parse-only; BridgeToSax's reader adds the DTD attribute defaults
             reader.XmlResolver = null;                    // block all external entity resolution
             reader.EntityHandling = EntityHandling.ExpandEntities;  // expand declared entities (&EF1; etc.)
             reader.WhitespaceHandling = WhitespaceHandling.All;
@@ -251,9 +251,9 @@ namespace Adapters
             return reader;
         }
 
-        private void BridgeToSax(XmlTextReader r)
+        private void BridgeToSax(XmlTextReader t)
         {
-            r.Namespaces = IsNamespaceAware();
+            var r = new XmlValidatingReader(t) { ValidationType = ValidationType.None, Namespaces = IsNamespaceAware() };
 
             _contentHandler?.StartDocument();
 
