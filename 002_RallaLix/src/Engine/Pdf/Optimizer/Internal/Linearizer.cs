@@ -1071,7 +1071,7 @@ public sealed class Linearizer
         stringBuilder.Append("trailer\n<</Size ").Append(size).Append(info)
                 .Append("/Root ").Append(root).Append(" 0 R/ID")
                 .Append(id).Append("/Prev ")
-                .Append(Pad(prev)).Append(">>\nstartxref\n");
+                .Append(Pad(prev)).Append(">>\nstartxref\n0\n%%EOF\n");
         return stringBuilder.ToString();
     }
 
@@ -1185,8 +1185,8 @@ public sealed class Linearizer
     private static string XrefEntry(long offset, int generation, char type) {
         string first1 = JLong.ToString(offset);
         string first2 = JInteger.ToString(generation);
-        return "0000000000000000000000000000000000000000000000000000000000000000".Substring(first1.Length) +
-                first1 + ' ' + "00000000000000000000000000000000000000000000000000000000000000000000000000000000".Substring(first2.Length) +
+        return "0000000000".Substring(first1.Length) +
+                first1 + ' ' + "00000".Substring(first2.Length) +
                 first2 + ' ' + type + " \n";
     }
 
