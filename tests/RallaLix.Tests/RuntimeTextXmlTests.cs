@@ -84,7 +84,11 @@ namespace RallaLix.Tests
         {
             public readonly List<string> Events = new List<string>();
             public override void StartElement(string uri, string localName, string qName, Attributes atts)
-                => Events.Add("<" + qName + (atts.GetLength() > 0 ? " " + atts.GetQName(0) + "=" + atts.GetValue(0) : ""));
+            {
+                var e = new StringBuilder("<" + qName);
+                for (int i = 0; i < atts.GetLength(); i++) e.Append(' ').Append(atts.GetQName(i)).Append('=').Append(atts.GetValue(i));
+                Events.Add(e.ToString());
+            }
             public override void EndElement(string uri, string localName, string qName) => Events.Add("/" + qName);
             public override void Characters(char[] ch, int start, int length) => Events.Add(new string(ch, start, length));
         }
@@ -98,15 +102,6 @@ namespace RallaLix.Tests
             Assert.Equal(new[] { "<a x=1", "<b", "/b", "t", "/a" }, handler.Events);
         }
 
-        private sealed class AttributeCollector : DefaultHandler
-        {
-            public readonly List<string> Attributes = new List<string>();
-            public override void StartElement(string uri, string localName, string qName, Attributes atts)
-            {
-                for (int i = 0; i < atts.GetLength(); i++) Attributes.Add(atts.GetQName(i) + "=" + atts.GetValue(i));
-            }
-        }
-
         [Fact]
         public void SaxParserReportsDtdAttributeDefaultsInBothNamespaceModes()
         {
@@ -115,9 +110,9 @@ namespace RallaLix.Tests
             {
                 var factory = SAXParserFactory.NewInstance();
                 factory.SetNamespaceAware(aware);
-                var handler = new AttributeCollector();
+                var handler = new Collector();
                 factory.NewSAXParser().Parse(new ByteArrayInputStream(xml), handler);
-                Assert.Equal(new[] { "c=1", "d=dflt" }, handler.Attributes);
+                Assert.Equal(new[] { "<r c=1 d=dflt", "/r" }, handler.Events);
             }
         }
 
