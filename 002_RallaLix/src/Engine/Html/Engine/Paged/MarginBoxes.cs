@@ -45,9 +45,9 @@ namespace RallaLix.Engine.Html.Engine.Paged
 
         private static readonly string[] BottomBoxes = new string[] { "bottom-left", "bottom-center", "bottom-right" };
 
-        private static readonly string[] LeftBoxes = new string[] { "left-top", "left-center", "left-bottom" };
+        private static readonly string[] LeftBoxes = new string[] { "left-top", "left-middle", "left-bottom" };
 
-        private static readonly string[] RightBoxes = new string[] { "right-top", "right-center", "right-bottom" };
+        private static readonly string[] RightBoxes = new string[] { "right-top", "right-middle", "right-bottom" };
 
         /// <summary>
         /// Stands in for an absent box as {max, min} = {0, 0}, so it takes no space in Share.
@@ -451,7 +451,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 
         private float LayoutWidth(Placed box, float width)
         {
-            Box found = LayoutBox("W" + StyleKey(box), box.text, width);
+            Box found = LayoutBox(StyleKey(box), box.text, width);
             return found != null ? found.MarginWidth() : 0;
         }
 
@@ -507,7 +507,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
         {
             string p = StyleKey(box);
             // For middle alignment no offset declaration is written.
-            string p2 = JString.Equals(box.verticalAlign, "top") ? "top:0;" : JString.Equals(box.verticalAlign, "bottom") ? "bottom:0;" : "center";
+            string p2 = JString.Equals(box.verticalAlign, "top") ? "top:0;" : JString.Equals(box.verticalAlign, "bottom") ? "bottom:0;" : "";
             string baseStyle = "position:absolute;" + p2 + "left:0;width:" + JString.ValueOf(box.width) + "px;max-height:" + JString.ValueOf(box.height) + "px;text-align:" + box.textAlign + ";" + p;
             string key = baseStyle + "\u0000" + box.text;
             if (renderCache.ContainsKey(key))

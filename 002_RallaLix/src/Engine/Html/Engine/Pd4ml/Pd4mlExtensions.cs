@@ -1299,10 +1299,7 @@ namespace RallaLix.Engine.Html.Engine.Pd4ml
 				{
 					if (JString.EndsWith(trimmed, "pt"))
 					{
-						// Strips three characters for a two-character "pt" suffix, so the last
-						// digit is lost as well: "12pt" parses as 1, and "5pt" leaves an empty
-						// string that fails to parse and yields the fallback.
-						trimmed = JString.Trim(JString.Substring(trimmed, 0, JString.Length(trimmed) - 3)
+						trimmed = JString.Trim(JString.Substring(trimmed, 0, JString.Length(trimmed) - 2)
 							);
 					}
 				}
