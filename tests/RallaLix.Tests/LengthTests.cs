@@ -36,5 +36,13 @@ namespace RallaLix.Tests
             Assert.Equal("\u03c3.", ListMarker.Text("lower-greek", 18));
             Assert.Equal("\u03c9.", ListMarker.Text("lower-greek", 24));
         }
+
+        [Fact]
+        public void ListMarkersForZeroAndNegativesArePlainDecimal()
+        {
+            Assert.Equal("-3.", ListMarker.Text("decimal-leading-zero", -3));
+            Assert.Equal("0.", ListMarker.Text("lower-alpha", 0));
+            Assert.Equal("-3.", ListMarker.Text("lower-alpha", -3));
+        }
     }
 }

@@ -399,7 +399,7 @@ namespace RallaLix.Engine.Html.Engine.Layout
         if (JString.Length(stripped) == 0) {
             return 0.0F;
         } else {
-            return AdvanceWithFallback(ctx, font, hyphenated ? stripped + InlineLayout.SOFT_HYPHEN : stripped, letter, 0.0F);
+            return AdvanceWithFallback(ctx, font, hyphenated ? stripped + baa.bgq.bX() : stripped, letter, 0.0F);
         }
     }
 

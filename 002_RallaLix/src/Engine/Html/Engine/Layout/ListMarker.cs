@@ -29,9 +29,9 @@ namespace RallaLix.Engine.Html.Engine.Layout
             }
             if (JString.Equals(type, "decimal-leading-zero"))
             {
-                // Pads only single digits: 7 gives "07.", 12 gives "12."; negatives also get a
-                // zero, e.g. "0-3.".
-                return (index < 10 ? "0" + index.ToString() : JString.ValueOf(index)) + ".";
+                // Pads only single digits: 7 gives "07.", 12 gives "12."; the minus sign counts
+                // toward the width, so -3 gives "-3.".
+                return (index >= 0 && index < 10 ? "0" + index.ToString() : JString.ValueOf(index)) + ".";
             }
             if (JString.Equals(type, "lower-alpha") || JString.Equals(type, "lower-latin"))
             {
@@ -108,13 +108,17 @@ namespace RallaLix.Engine.Html.Engine.Layout
         }
 
         /// <summary>
-        /// Bijective base 26: 1 gives "a", 26 "z", 27 "aa", 28 "ab". Indexes below 1 are treated as
-        /// 1.
+        /// Bijective base 26: 1 gives "a", 26 "z", 27 "aa", 28 "ab". Indexes below 1 fall back to
+        /// the plain number.
         /// </summary>
         private static string Alpha(int idx, char baseCh)
         {
+            if (idx < 1)
+            {
+                return JString.ValueOf(idx);
+            }
             Java.Lang.StringBuilder sb = new Java.Lang.StringBuilder();
-            for (int n = JMath.Max(1, idx); n > 0; n = n / 26)
+            for (int n = idx; n > 0; n = n / 26)
             {
                 // Decrementing before each digit keeps 26 as "z" rather than "a" followed by a
                 // zero digit.

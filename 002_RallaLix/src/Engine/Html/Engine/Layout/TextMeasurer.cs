@@ -53,7 +53,7 @@ namespace RallaLix.Engine.Html.Engine.Layout
 		}
 
 		/// <summary>
-		/// Returns ascent, descent and leading, plus the visual height of a fixed sample string at
+		/// Returns ascent, descent and leading, plus the visual height of "x" (the x-height) at
 		/// index 3, cached per font. Built-in fonts give per-em ratios that are scaled by size.
 		/// </summary>
 		public virtual float[] Metrics(Font font)
@@ -61,7 +61,7 @@ namespace RallaLix.Engine.Html.Engine.Layout
 			float[] m = metricsCache.Get(font);
 			if (m == null)
 			{
-				float vy = (float)font.CreateGlyphVector(frc, "ÉXxgy").GetVisualBounds().GetHeight();
+				float vy = (float)font.CreateGlyphVector(frc, "x").GetVisualBounds().GetHeight();
 				float[] b = BuiltinFonts.LineMetrics(font);
 				if (b != null)
 				{
