@@ -32,6 +32,27 @@ namespace RallaLix.Tests
             Assert.Equal(MimeDocument.WEB_PAGE, MimeDocument.Sniff(page, page.Length));
         }
 
+        [Fact]
+        public void MediaFeaturesReadOrientationAndResolution()
+        {
+            Assert.True(MediaQuery.Parse("(orientation: portrait)").Matches(MediaContext.Print(600, 600)));
+            var ctx = MediaContext.Print(600, 800);
+            Assert.True(MediaQuery.Parse("(min-resolution: 1dppx)").Matches(ctx));
+            Assert.True(MediaQuery.Parse("(resolution: 96dpi)").Matches(ctx));
+            ctx.dpi = 192f;
+            Assert.False(MediaQuery.Parse("(min-resolution: 2)").Matches(ctx));
+            Assert.True(MediaQuery.Parse("(min-device-pixel-ratio: 2)").Matches(ctx));
+        }
+
+        [Fact]
+        public void SvgTypeSelectorMatchesTheNameAsWritten()
+        {
+            var engine = new RallaLix.Engine.Css.CascadeEngine();
+            engine.Add(new RallaLix.Engine.Css.CSSParser().ReadStylesheet(new RallaLix.Java.Io.StringReader("clipPath{opacity:0}")), null);
+            engine.PushElement("http://www.w3.org/2000/svg", "clipPath", new RallaLix.Engine.Css.Util.SMap(), 0);
+            Assert.NotNull(engine.GetCascadeResult().GetProperties().GetPropertySet().Get("opacity"));
+        }
+
         static ComputedStyle Style(ComputedStyle parent, string tag, params string[] declarations)
         {
             var matched = new RallaLix.Java.Util.ArrayList<StyleResolver.Matched>();

@@ -3,7 +3,7 @@ namespace RallaLix.Engine.Css
   using RallaLix.Java.Io;
   using RallaLix.Java.Lang;
   /// <summary>
-  /// Matches an element by lower-cased local name, with an optional namespace prefix that is kept
+  /// Matches an element by local name as written, with an optional namespace prefix that is kept
   /// only for serialization.
   /// </summary>
   public class NamedElementSelector : Selector
@@ -13,9 +13,8 @@ namespace RallaLix.Engine.Css
     public NamedElementSelector(string prefix, string ns, string name) : base()
     {
       this.prefix = (prefix != null) ? (global::RallaLix.Java.Lang.JString.Intern(prefix)) : (null);
-      // Names are lower-cased with the root locale and interned, so matching ignores case the same
-      // way on every machine.
-      this.name = (name != null) ? (global::RallaLix.Java.Lang.JString.Intern(global::RallaLix.Java.Lang.JString.ToLowerCase(name, global::RallaLix.Java.Util.Locale.ROOT))) : (global::baa.bgq.Boa());
+      // Names are interned as written: SVG element names are case-sensitive.
+      this.name = (name != null) ? (global::RallaLix.Java.Lang.JString.Intern(name)) : (global::baa.bgq.Boa());
     }
 
     public override global::RallaLix.Engine.Css.ElementMatcher GetElementMatcher()

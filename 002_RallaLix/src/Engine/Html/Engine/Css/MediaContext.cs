@@ -42,7 +42,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 
 		/// <summary>
 		/// The defaults are assigned first and then overwritten; dpi stays 96. Orientation is
-		/// derived from the size, and equal width and height count as landscape.
+		/// derived from the size, and equal width and height count as portrait.
 		/// </summary>
 		public MediaContext(string type, float widthPx, float heightPx)
 		{
@@ -55,7 +55,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 			this.type = type;
 			this.widthPx = widthPx;
 			this.heightPx = heightPx;
-			this.orientation = widthPx >= heightPx ? Keyword.LANDSCAPE : Keyword.PORTRAIT;
+			this.orientation = widthPx > heightPx ? Keyword.LANDSCAPE : Keyword.PORTRAIT;
 		}
 
 		public static MediaContext Screen(float w, float h)

@@ -417,7 +417,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 		/// <summary>The value kind of a ranged feature name, <c>RF_NONE</c> for any other.</summary>
 		private static int Kind(string name)
 		{
-			if (JString.Equals(name, "width") || JString.Equals(name, "height") || JString.Equals(name, "max_width") || JString.Equals(name, "max_height"))
+			if (JString.Equals(name, "width") || JString.Equals(name, "height") || JString.Equals(name, "device-width") || JString.Equals(name, "device-height"))
 			{
 				return RF_WIDTH;
 			}
@@ -427,11 +427,11 @@ namespace RallaLix.Engine.Html.Engine.Css
 			}
 			if (JString.Equals(name, "device-pixel-ratio"))
 			{
-				return RF_DPPX;
+				return RF_RESOLUTION;
 			}
 			if (JString.Equals(name, "resolution"))
 			{
-				return RF_RESOLUTION;
+				return RF_DPPX;
 			}
 			return 0;
 		}
