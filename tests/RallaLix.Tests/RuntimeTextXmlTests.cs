@@ -8,6 +8,7 @@ using RallaLix.Org.Xml.Sax.Helpers;
 using Xunit;
 using Bidi = RallaLix.Java.Text.Bidi;
 using Date = RallaLix.Java.Util.Date;
+using Pattern = RallaLix.Java.Util.Regex.Pattern;
 using DecimalFormat = RallaLix.Java.Text.DecimalFormat;
 using SimpleDateFormat = RallaLix.Java.Text.SimpleDateFormat;
 using TimeZone = RallaLix.Java.Util.TimeZone;
@@ -78,6 +79,16 @@ namespace RallaLix.Tests
             var oneDigit = new SimpleDateFormat("ss.S");
             oneDigit.SetTimeZone(TimeZone.GetTimeZone("UTC"));
             Assert.Equal("00.50", oneDigit.Format(new Date(50)));
+        }
+
+        [Fact]
+        public void PatternQuotesTextAndNegatesUpperCaseShorthands()
+        {
+            var wildcard = Pattern.Compile(Pattern.Quote("http://") + ".*" + Pattern.Quote(".example.com/"));
+            Assert.True(wildcard.Matcher("http://cdn.example.com/a.png").LookingAt());
+            Assert.True(Pattern.Compile("\\Qa.b\\E").Matcher("a.b").Matches());
+            Assert.True(Pattern.Compile("\\D+").Matcher("abc").Matches());
+            Assert.False(Pattern.Compile("\\D+").Matcher("123").Matches());
         }
 
         private sealed class Collector : DefaultHandler

@@ -58,7 +58,7 @@ public sealed class Pattern
     public static Pattern Compile(string regex) => new(regex, 0);
     public static Pattern Compile(string regex, int flags) => new(regex, flags);
     public static bool Matches(string regex, string input) => Compile(regex).Matcher(input).Matches();
-    public static string Quote(string s) => "Q" + s.Replace("Q", "Q") + "Q";
+    public static string Quote(string s) => "\\Q" + s.Replace("\\E", "\\E\\\\E\\Q") + "\\E";
 
     public Matcher Matcher(string input) => new(this, input);
     public Matcher Matcher(object input) => new(this, input.ToString());
@@ -99,7 +99,7 @@ public sealed class Pattern
 
     /// <summary>
     /// Converts a Java regex pattern to a .NET regex pattern, translating Java-specific syntax
-    /// (Q...Q quoting, POSIX classes, named classes, character class intersection, possessive quantifiers).
+    /// (\Q...\E quoting, POSIX classes, named classes, character class intersection, possessive quantifiers).
     ///</summary>
     internal static string TranslateRegex(string p, bool unicodeCharClass)
     {
@@ -118,7 +118,7 @@ public sealed class Pattern
                     case 'Q': {
                         // Quoted text up to the closing marker is escaped literally, using class
                         // escaping inside [...]; an unterminated quote runs to the end.
-                        int end = p.IndexOf("Q", i + 1, System.StringComparison.Ordinal);
+                        int end = p.IndexOf("\\E", i + 1, System.StringComparison.Ordinal);
                         string q = end >= 0 ? p.Substring(i + 1, end - (i + 1)) : p.Substring(i + 1);
                         sb.Append(charClassDepth > 0 ? EscapeInCharClass(q) : System.Text.RegularExpressions.Regex.Escape(q));
                         i = end < 0 ? p.Length : end + 1;
@@ -134,7 +134,7 @@ public sealed class Pattern
                         // Inside a class the ASCII range is spliced in bare; the uppercase forms
                         // use .NET's own negated shorthand there.
                         if (charClassDepth > 0) sb.Append(outer ? (next=='W'?@"\W":next=='D'?@"\D":@"\S") : ascii);
-                        else sb.Append(outer ? '[' : '[').Append(ascii).Append(']');
+                        else sb.Append(outer ? "[^" : "[").Append(ascii).Append(']');
                         continue;
                     // Horizontal whitespace is written out as an explicit set because .NET has no
                     // \h.
