@@ -158,6 +158,19 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void PngWithGammaAndSrgbChunksGivesItsSize()
+        {
+            var png = new Bytes().Raw(new byte[] { 0x89, 80, 78, 71, 13, 10, 26, 10 })
+                .U32(13).Tag("IHDR").U32(3).U32(2).Raw(new byte[] { 8, 2, 0, 0, 0 }).U32(0)
+                .U32(4).Tag("gAMA").U32(45455).U32(0)
+                .U32(1).Tag("sRGB").Raw(new byte[] { 0 }).U32(0)
+                .U32(0).Tag("IEND").U32(0);
+            var parser = new PngParser(png.S(), "a.png", 0, null);
+            Assert.Equal(3, parser.GetWidth());
+            Assert.Equal(2, parser.GetHeight());
+        }
+
+        [Fact]
         public void TiffDirectoryGivesShortAndLongValues()
         {
             var tiff = new Bytes().Tag("MM").U16(42).U32(8).U16(2)

@@ -108,7 +108,7 @@ public class BmpParser
             {
                 if (compression == 0)
                 {
-                    imageSize = fileSize - fileHeaderSize - infoHeaderSize;
+                    imageSize = fileSize - ((fileHeader[13] & 0xFF) << 24 | (fileHeader[12] & 0xFF) << 16 | (fileHeader[11] & 0xFF) << 8 | (fileHeader[10] & 0xFF));
                 }
                 else
                 {

@@ -181,7 +181,7 @@ namespace RallaLix.Engine.Cache.Img
 								{
 									if (StringConstants.gAMA.Equals(chunkType))
 									{
-										ReadByte();
+										pos += length;
 										whiteX = 0.3127F;
 										whiteY = 0.329F;
 										redX = 0.64F;
@@ -215,15 +215,13 @@ namespace RallaLix.Engine.Cache.Img
 										{
 											if (StringConstants.bKGD.Equals(chunkType))
 											{
-												ReadInt();
-												ReadInt();
-												ReadByte();
+												pos += length;
 											}
 											else
 											{
 												if (StringConstants.sRGB.Equals(chunkType))
 												{
-													if (ReadInt() != 0 && !hasCHRM)
+													if (ReadByte() != 0 && !hasCHRM)
 													{
 														// default values
 														whiteX = 0.3127F;
