@@ -105,6 +105,16 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void RoundedCornerPathKeepsRadiiThatFitTheSides()
+        {
+            var corners = new RallaLix.Engine.Html.Engine.Paint.Corners { topLeftX = 80, topLeftY = 80, topRightX = 20, topRightY = 20,
+                bottomRightX = 20, bottomRightY = 20, bottomLeftX = 80, bottomLeftY = 80 };
+            double[] c = new double[6];
+            Assert.Equal(PathIterator.SEG_MOVETO, corners.Path(0, 0, 100, 200).GetPathIterator(null).CurrentSegment(c));
+            Assert.Equal(new[] { 80.0, 0.0 }, new[] { c[0], c[1] }); // the top-left arc is an 80 circle
+        }
+
+        [Fact]
         public void FlatteningKeepsEndpointsAndEmitsOnlyLines()
         {
             GeneralPath curve = new GeneralPath();

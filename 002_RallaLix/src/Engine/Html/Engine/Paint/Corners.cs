@@ -127,15 +127,14 @@ namespace RallaLix.Engine.Html.Engine.Paint
                 path.Append(new Rectangle2D.Float(x, y, JMath.Max(0f, w), JMath.Max(0f, h)), false);
                 return path;
             }
-            // Each radius is also capped at half the side as a guard, independent of Clamp.
-            float tlx = JMath.Min(topLeftX, w / 2f);
-            float tly = JMath.Min(topLeftY, h / 2f);
-            float trx = JMath.Min(topRightX, w / 2f);
-            float tr_y = JMath.Min(topRightY, h / 2f);
-            float brx = JMath.Min(bottomRightX, w / 2f);
-            float bry = JMath.Min(bottomRightY, h / 2f);
-            float blx = JMath.Min(bottomLeftX, w / 2f);
-            float bly = JMath.Min(bottomLeftY, h / 2f);
+            float tlx = topLeftX;
+            float tly = topLeftY;
+            float trx = topRightX;
+            float tr_y = topRightY;
+            float brx = bottomRightX;
+            float bry = bottomRightY;
+            float blx = bottomLeftX;
+            float bly = bottomLeftY;
             // This is 1 - Kappa. Control points placed radius*handle in from the box edge sit
             // Kappa*radius from the arc's endpoints, which approximates a quarter ellipse.
             float handle = 0.44771522f;

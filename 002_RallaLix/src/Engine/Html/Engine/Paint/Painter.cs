@@ -1281,9 +1281,9 @@ public class Painter {
             return true;
         }
         if (RallaLix.Java.Lang.JString.Equals(name, (object)baa.bgq.ajY())) {
-            // The single argument is resolved against the height, and the move is applied on the x
+            // The single argument is resolved against the height, and the move is applied on the y
             // axis.
-            transform.Translate((double)LengthArg(function, 0, rect.height), 0d);
+            transform.Translate(0d, (double)LengthArg(function, 0, rect.height));
             return true;
         }
         if (RallaLix.Java.Lang.JString.Equals(name, (object)baa.bgq.aIU())) {

@@ -504,7 +504,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
         public override void Shear(double shx, double shy)
         {
-            double[] matrix = new double[] { 1, shx, shy, 1, 0, 0 };
+            double[] matrix = new double[] { 1, shy, shx, 1, 0, 0 };
             Transform(new AffineTransform(matrix));
         }
 
