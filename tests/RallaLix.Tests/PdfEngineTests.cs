@@ -2,6 +2,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Text;
+using RallaLix.Engine.Pdf;
 using RallaLix.Engine.Pdf.Cos;
 using RallaLix.Engine.Pdf.Cos.Filter;
 using RallaLix.Engine.Pdf.Merge.Internal;
@@ -146,6 +147,15 @@ namespace RallaLix.Tests
             box.GetArray(COSName.KIDS).Add(widget);
             typeof(FieldMapper).GetMethod("UpdateButtonState", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { box, "Yes" });
             Assert.Equal("Yes", widget.GetNameAsString(COSName.AS));
+        }
+
+        [Fact]
+        public void ComputeScopeKeywordsSelectAllOddAndLastPages()
+        {
+            Assert.Equal(new[] { true, true, true, true, true }, PdfDocumentBase.ComputeScope("all", 5));
+            Assert.Equal(new[] { false, false, false, false, true }, PdfDocumentBase.ComputeScope("last", 5));
+            Assert.Equal(new[] { true, false, true, false, true }, PdfDocumentBase.ComputeScope("all,odd", 5));
+            Assert.Empty(PdfDocumentBase.ComputeScope("last", 0));
         }
 
     }

@@ -841,8 +841,8 @@ namespace RallaLix.Engine.Pdf
         /// <param name="pageNum">The number of pages to be taken from the document.</param>
         /// <returns>The array of booleans representing pages to merge</returns>
         public static bool[] ComputeScope(string scope, int pageNum) {
-            // First pass: set the numbered pages. Second pass: clear pages for the odd, even, all
-            // and last keywords. Index 0 is page 1.
+            // First pass: set the numbered pages. Second pass: clear pages for the odd, even and
+            // last keywords. Index 0 is page 1.
             var result = new bool[pageNum];
             bool changingOccurred;
 
@@ -961,18 +961,13 @@ namespace RallaLix.Engine.Pdf
                         }
                     }
                 }
-                if (JString.EqualsIgnoreCase(Strings.PAGE_NUMBERS_TOKEN_ALL(), token))
+                if (JString.EqualsIgnoreCase(Strings.PAGE_NUMBERS_TOKEN_LAST(), token))
                 {
-                    // The all keyword clears every page except the last one.
+                    // The last keyword clears every page except the last one.
                     for (int i = 0; i < pageNum - 1; i++)
                     {
                         result[i] = false;
                     }
-                }
-                if (JString.EqualsIgnoreCase(Strings.PAGE_NUMBERS_TOKEN_LAST(), token))
-                {
-                    // With pageNum 0 this indexes -1 and throws.
-                    result[pageNum - 1] = false;
                 }
             }
 
