@@ -322,6 +322,15 @@ public sealed class PdfMerger
                 }
                 COSObject imported = Reference(importer, sourceDoc, sourcePage);
                 COSDictionary importedPage = (COSDictionary)imported.Resolve();
+                // Attributes inherited from the source /Pages nodes are set on the page while its
+                // imported /Parent chain is still in place.
+                foreach (string key in new[] { "Resources", "MediaBox", "CropBox", "Rotate" })
+                {
+                    if (importedPage.GetItem(key) == null)
+                    {
+                        importedPage.SetItem(key, PageAttributes.GetInherited(importedPage, key));
+                    }
+                }
                 // Each page is first hung directly under the root; MakeTree regroups them after
                 // all pages are in.
                 importedPage.SetItem(COSName.PARENT, pagesRef);

@@ -44,7 +44,7 @@ public sealed class NumberTreeUtil
                 COSBase k = nums.GetObject(i);
                 if (k is COSNumber && ((COSNumber)k).IntValue() == key)
                 {
-                    return nums.GetObject(i + 1);
+                    return nums.Get(i + 1);
                 }
             }
 
