@@ -493,8 +493,8 @@ public sealed class StructureTreeMerger
     /// root's kids, once each.</summary>
     private void AttachToRoot(COSDocument sourceDoc, COSBase importedValue)
     {
-        List<COSBase> elements = importedValue.Resolve() is COSArray
-            ? ((COSArray) importedValue.Resolve()).ToList()
+        List<COSBase> elements = importedValue.Resolve() is COSArray array
+            ? array.ToList()
             : Collections.SingletonList<COSBase>(importedValue);
         foreach (COSBase element in elements)
         {
