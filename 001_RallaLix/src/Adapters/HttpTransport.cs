@@ -20,10 +20,15 @@ namespace Adapters
         private static readonly HttpClient ShellClient = new HttpClient(NewHandler(true));
         private static readonly HttpClient ManualClient = new HttpClient(NewHandler(false));
         /// <summary>
-        /// One client per proxy host, port and redirect mode, keyed like "proxyhost:8080 True".
+        /// One client per proxy type, host, port and redirect mode, keyed like "HTTP proxyhost:8080 True".
         /// Entries are never removed.
         /// </summary>
         private static readonly ConcurrentDictionary<string, HttpClient> ProxyClients = new ConcurrentDictionary<string, HttpClient>();
+
+        private static WebProxy NewWebProxy(RallaLix.Java.Net.Proxy proxy, InetSocketAddress address) =>
+            proxy.ProxyType() == RallaLix.Java.Net.Proxy.Type.SOCKS
+                ? new WebProxy(new Uri("socks5://" + address.GetHostString() + ":" + address.GetPort()))
+                : new WebProxy(address.GetHostString(), address.GetPort());
 
         private static SocketsHttpHandler NewHandler(bool allowAutoRedirect) => new SocketsHttpHandler
         {
@@ -87,7 +92,7 @@ namespace Adapters
                 if (proxy != null && proxy.ProxyType() != RallaLix.Java.Net.Proxy.Type.DIRECT
                     && proxy.Address() is InetSocketAddress ip)
                 {
-                    handler.Proxy = new WebProxy(ip.GetHostString(), ip.GetPort());
+                    handler.Proxy = NewWebProxy(proxy, ip);
                     handler.UseProxy = true;
                 }
                 using (var client = new HttpClient(handler))
@@ -104,11 +109,11 @@ namespace Adapters
             if (proxy != null && proxy.ProxyType() != RallaLix.Java.Net.Proxy.Type.DIRECT
                 && proxy.Address() is InetSocketAddress endpoint)
             {
-                string config = endpoint.GetHostString() + ":" + endpoint.GetPort() + " " + followRedirects;
+                string config = proxy.ProxyType() + " " + endpoint.GetHostString() + ":" + endpoint.GetPort() + " " + followRedirects;
                 send = ProxyClients.GetOrAdd(config, key =>
                 {
                     var handler = NewHandler(followRedirects);
-                    handler.Proxy = new WebProxy(endpoint.GetHostString(), endpoint.GetPort());
+                    handler.Proxy = NewWebProxy(proxy, endpoint);
                     handler.UseProxy = true;
                     return new HttpClient(handler);
                 });
