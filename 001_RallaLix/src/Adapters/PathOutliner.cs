@@ -456,7 +456,7 @@ namespace Adapters {
             double length = Math.Sqrt(dirX * dirX + dirY * dirY);
             if (length == 0) return (midX, midY);
             // step 0.0001 units to the inner side of the edge
-            var side = SignedArea(p) < 0 ? 1 : -1;
+            var side = SignedArea(p) > 0 ? 1 : -1;
             double step = 0.0001;
             return (midX - dirY / length * step * side, midY + dirX / length * step * side);
         }
