@@ -6,6 +6,7 @@ namespace RallaLix.Awt
         private readonly float advanceX;
         private readonly float advanceY;
         private readonly Rectangle2D bounds;
+        private readonly bool horizontal;
 
         /// <summary>
         /// The advance-only form gives a zero vertical advance.
@@ -21,9 +22,10 @@ namespace RallaLix.Awt
             this.advanceX = advanceX;
             this.advanceY = advanceY;
             this.bounds = bounds;
+            this.horizontal = horizontal;
         }
 
-        public float GetAdvance() => advanceX;
+        public float GetAdvance() => horizontal ? advanceX : advanceY;
         public float GetAdvanceX() => advanceX;
         public float GetAdvanceY() => advanceY;
         /// <summary>
