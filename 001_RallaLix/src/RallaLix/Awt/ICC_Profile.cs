@@ -33,7 +33,7 @@ public class ICC_Profile
         {
             "GRAY" => 1,
             "CMYK" => 4,
-            "CMY " => 2,
+            "CMY " => 3,
             _ => 3
         };
     }
