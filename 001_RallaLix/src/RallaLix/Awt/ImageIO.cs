@@ -394,6 +394,7 @@ public class ImageOutputStream : IDisposable
 {
     private readonly Stream baseStream;
     private readonly bool disposeStream;
+    private bool streamDisposed;
     internal Stream GetStream() => baseStream;
 
     internal ImageOutputStream(Stream stream, bool ownsStream = false)
@@ -405,9 +406,10 @@ public class ImageOutputStream : IDisposable
     public void Flush() => GetStream().Flush();
     public virtual void Close()
     {
-        // Always flushes, but disposes only an owned stream.
+        // Flushes until an owned stream has been disposed, and disposes only an owned stream.
+        if (streamDisposed) return;
         GetStream().Flush();
-        if (disposeStream) GetStream().Dispose();
+        if (disposeStream) { GetStream().Dispose(); streamDisposed = true; }
     }
     public void Dispose() => Close();
 }
