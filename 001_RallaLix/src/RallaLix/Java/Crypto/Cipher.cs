@@ -135,9 +135,9 @@ public sealed class Cipher
         => Init(opmode, key);
 
     /// <summary>
-    /// Only an IvParameterSpec yields an IV; any other spec leaves it null. Encrypting in
-    /// Messages.Gcm() mode without an IV creates a random one of block size, for example 16 bytes
-    /// for AES.
+    /// Only an IvParameterSpec yields an IV; any other spec leaves it null. Encrypting in a
+    /// block mode other than Messages.Ecb() without an IV creates a random one of block size,
+    /// for example 16 bytes for AES.
     /// </summary>
     public void Init(int opmode, Key key, AlgorithmParameterSpec spec)
     {
@@ -146,7 +146,7 @@ public sealed class Cipher
         this.key = (byte[])(object)key.GetEncoded();
 
         iv = spec is IvParameterSpec ivspec ? (byte[])(object)ivspec.GetIV() : null;
-        if (iv == null && mode == Messages.Gcm() && opmode == ENCRYPT_MODE)
+        if (iv == null && mode != Messages.Ecb() && mode != Messages.Empty() && opmode == ENCRYPT_MODE)
         {
             iv = RandomNumberGenerator.GetBytes(GetBlockSize());
         }
