@@ -52,8 +52,8 @@ namespace RallaLix.Java.Io
     public string ReadUTF() => ReadUTF(this);
 
     /// <summary>
-    /// Each byte becomes one char without decoding. A CR ends the line without consuming a
-    /// following LF.
+    /// Each byte becomes one char without decoding. A CR ends the line, and an LF right after it
+    /// is read with it.
     /// </summary>
     public string ReadLine()
     {
@@ -64,7 +64,17 @@ namespace RallaLix.Java.Io
       if (c < 0) return null;
       while (c >= 0 && c != 10)
       {
-        if (c == 13) break;
+        if (c == 13)
+        {
+          // A byte other than LF after the CR is pushed back for the next read.
+          int next = Read();
+          if (next != 10 && next >= 0)
+          {
+            if (!(@in is PushbackInputStream)) @in = new PushbackInputStream(@in);
+            ((PushbackInputStream) @in).Unread(next);
+          }
+          break;
+        }
         sb.Append((char) c);
         c = Read();
       }
