@@ -13,7 +13,7 @@ public sealed class JRuntime
     private static readonly JRuntime S_INSTANCE = new();
     public static JRuntime GetRuntime() => S_INSTANCE;
 
-    public long TotalMemory() => GC.GetTotalMemory(forceFullCollection: false);
+    public long TotalMemory() => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
 
     /// <summary>
     /// Clamped at zero so a heap above the available-memory figure never reports negative free
