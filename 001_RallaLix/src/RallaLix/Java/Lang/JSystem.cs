@@ -31,7 +31,12 @@ public static class JSystem
     /// Converts ticks to nanoseconds. With a Frequency of 10,000,000 ticks per second, each tick
     /// counts as 100 ns.
     /// </summary>
-    public static long NanoTime() => Stopwatch.GetTimestamp() * (1_000_000_000L / Stopwatch.Frequency);
+    public static long NanoTime()
+    {
+        long ts = Stopwatch.GetTimestamp();
+        long f = Stopwatch.Frequency;
+        return ts / f * 1_000_000_000L + (long)((double)(ts % f) * 1_000_000_000d / f);
+    }
     /// <summary>
     /// Null hashes to 0, as in Java.
     /// </summary>
