@@ -134,12 +134,12 @@ public sealed class URI: Comparable<URI>
     /// <summary>Returns the scheme-specific part of this URI.</summary>
     public string GetSchemeSpecificPart()
     {
-        // Text after the first colon, cut at the first '#'; with no colon the whole string up to
-        // '#'.
-        int colon = _str.IndexOf(':');
-        string rest = colon >= 0 ? _str[(colon+1)..] : _str;
+        // Text after the first colon before any '#', cut at the first '#'; with no such colon the
+        // whole string up to '#'.
         int frag = _str.IndexOf('#');
-        return frag >= 0 ? rest.Substring(0, rest.IndexOf('#')) : rest;
+        string head = frag >= 0 ? _str[..frag] : _str;
+        int colon = head.IndexOf(':');
+        return colon >= 0 ? head[(colon+1)..] : head;
     }
 
     /// <summary>Resolves the given string against this URI as a base.</summary>
@@ -169,11 +169,11 @@ public sealed class URI: Comparable<URI>
                 + resolved.GetComponents(UriComponents.Fragment | UriComponents.KeepDelimiter, UriFormat.UriEscaped));
         // Keeps the reference's own text when System.Uri leaves it unchanged; otherwise uses the
         // resolved string form.
-        return new URI(resolved.OriginalString == uri._str ? uri._str : resolved.ToString());
+        return new URI(resolved.OriginalString == uri._str ? uri._str : resolved.AbsoluteUri);
     }
 
     /// <summary>Normalizes this URI's path.</summary>
-    public URI Normalize() => _uri != null ? new URI(_uri.ToString()) : this;
+    public URI Normalize() => _uri != null ? new URI(_uri.AbsoluteUri) : this;
 
     /// <summary>Constructs a URL from this URI.</summary>
     public URL ToURL()
