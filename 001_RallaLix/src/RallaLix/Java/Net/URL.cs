@@ -75,7 +75,7 @@ namespace RallaLix.Java.Net
             if (context != null && IsLikelyFileUri(context._external) && spec != null && !spec.StartsWith('/') && !IsAbsoluteSpec(spec))
             {
                 string path = PathOf(context._external);
-                _external = Uri.UriSchemeFile + ":///" + path.Substring(0, path.LastIndexOf('/') + 1) + spec;
+                _external = Uri.UriSchemeFile + ":" + path.Substring(0, path.LastIndexOf('/') + 1) + spec;
                 _uri = ToFileUri(_external);
                 return;
             }
