@@ -82,7 +82,7 @@ public class X509Certificate : Certificate
             case "1.2.840.10045.4.1":
             case string oid when oid == Messages.IG():
                 hash = HashAlgorithmName.SHA1; break;
-            case "1.2.840.113549.1.1.11" or "2.16.840.1.101.3.4.3.1" or "1.2.840.10045.4.3.2":
+            case "1.2.840.113549.1.1.11" or "2.16.840.1.101.3.4.3.2" or "1.2.840.10045.4.3.2":
                 hash = HashAlgorithmName.SHA256; break;
             case "1.2.840.113549.1.1.12" or "1.2.840.10045.4.3.3":
                 hash = HashAlgorithmName.SHA384; break;
