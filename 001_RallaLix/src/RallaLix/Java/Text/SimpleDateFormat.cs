@@ -260,10 +260,13 @@ public class SimpleDateFormat : DateFormat
         {
             return d;
         }
-        // AssumeLocal applies the host local zone, not the configured one, when the text has no
-        // offset.
+        // When the text has no offset, the wall-clock value is read in the configured zone.
         if (System.DateTimeOffset.TryParseExact(source, ToDotNetPattern(), culture, System.Globalization.DateTimeStyles.AssumeLocal, out var dto))
         {
+            if (DateTime.TryParseExact(source, ToDotNetPattern(), culture, System.Globalization.DateTimeStyles.None, out var dt) && dt.Kind == DateTimeKind.Unspecified)
+            {
+                dto = new System.DateTimeOffset(dt, zone.GetUtcOffset(dt));
+            }
             return new global::RallaLix.Java.Util.Date(dto.ToUnixTimeMilliseconds());
         }
         throw new ParseException("Unparseable date: " + source + global::ja.Messages.M(), 0);
