@@ -138,7 +138,24 @@ namespace RallaLix.Java.Util
 
         public static bool DeepEquals(object[] a, object[] b)
         {
-            return Equals(a, b);
+            if (a == b) return true;
+            if (a == null || b == null || a.Length != b.Length) return false;
+
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (!DeepElementEquals(a[i], b[i])) return false;
+            }
+            return true;
+        }
+
+        private static bool DeepElementEquals(object? e1, object? e2)
+        {
+            if (e1 == e2) return true;
+            if (e1 == null || e2 == null) return false;
+            if (e1 is object[] o1 && e2 is object[] o2) return DeepEquals(o1, o2);
+            if (e1 is System.Array a1 && e2 is System.Array a2 && a1.GetType() == a2.GetType())
+                return ((IStructuralEquatable)a1).Equals(a2, StructuralComparisons.StructuralEqualityComparer);
+            return e1.Equals(e2);
         }
 
         public static int HashCode<T>(T[]? a)
