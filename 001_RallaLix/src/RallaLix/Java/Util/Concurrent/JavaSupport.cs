@@ -74,7 +74,16 @@ namespace RallaLix.Java.Util.Concurrent
                 {
                     // The action runs on the last arriving thread while the lock is held, before
                     // any waiter is released.
-                    barrierAction?.Run();
+                    try
+                    {
+                        barrierAction?.Run();
+                    }
+                    catch
+                    {
+                        broken = true;
+                        Monitor.PulseAll(syncRoot);
+                        throw;
+                    }
                     waiting = 0;
                     generation++;
                     Monitor.PulseAll(syncRoot);
@@ -810,11 +819,11 @@ namespace RallaLix.Java.Util.Zip
         public void SetInput(sbyte[] b, int off, int len)
         {
             // Input accumulates, and dropping the output makes the next call decode everything
-            // gathered so far from the start.
+            // gathered so far from the start. The read position is kept, so bytes already handed
+            // out are not returned again.
             input.Write((byte[])(object)b, off, len);
             bytesRead += len;
             output = null;
-            outputPosition = 0;
         }
 
         private void EnsureInflated()
