@@ -47,6 +47,10 @@ public class Properties : Hashtable<object, object>
     public Set<string> StringPropertyNames()
     {
         HashSet<string> names = new HashSet<string>();
+        if (defaults != null)
+        {
+            foreach (string name in defaults.StringPropertyNames()) names.Add(name);
+        }
         foreach (object key in KeySet())
         {
             if (key is string) names.Add((string)key);
