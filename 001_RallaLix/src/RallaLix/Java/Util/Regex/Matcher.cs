@@ -55,8 +55,13 @@ public sealed class Matcher
     public bool Find()
     {
         // Java: after zero-length match at position P, next search starts at P+1
-        if (_searchPos > _input.Length) { _match = null; return false; }
-        var m = _pattern.GetCompiledRegex().Match(_input, _searchPos);
+        if (_searchPos > RegionEnd_) { _match = null; return false; }
+        var regex = _pattern.GetCompiledRegex();
+        // Within a region the span is searched from the region start; earlier matches are skipped.
+        var m = _regionStart == 0 && RegionEnd_ == _input.Length
+            ? regex.Match(_input, _searchPos)
+            : regex.Match(_input, _regionStart, RegionEnd_ - _regionStart);
+        while (m.Success && m.Index < _searchPos) m = m.NextMatch();
         // Once exhausted, the position moves past the end so further calls return false without
         // searching until a reset.
         if (!m.Success) { _match = null; _searchPos = _input.Length + 1; return false; }
