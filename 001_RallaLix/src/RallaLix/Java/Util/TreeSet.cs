@@ -135,7 +135,10 @@ namespace RallaLix.Java.Util
 
         public object Clone()
         {
-            return new TreeSet<E>((IEnumerable<E>)this);
+            var set = new TreeSet<E>(m.Comparator());
+            foreach (var entry in m.SnapshotEntries())
+                set.Add(entry.GetKey());
+            return set;
         }
 
         public override bool Equals(object? o)
