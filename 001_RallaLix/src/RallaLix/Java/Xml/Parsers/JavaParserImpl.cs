@@ -233,8 +233,10 @@ namespace Adapters
             {
                 // Strip file:// URI scheme if present (mirrors Java URI handling)
                 string systemId = s.GetSystemId();
-                string filePath = systemId.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
-                    ? new Uri(systemId).LocalPath
+                string filePath = systemId.StartsWith("file:/", StringComparison.OrdinalIgnoreCase)
+                    ? new Uri(systemId.StartsWith("file://", StringComparison.OrdinalIgnoreCase)
+                        ? systemId
+                        : "file:///" + systemId.Substring(6)).LocalPath
                     : systemId;
                 reader = new XmlTextReader(System.IO.File.OpenRead(filePath));
             }
