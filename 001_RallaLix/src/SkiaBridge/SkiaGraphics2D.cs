@@ -1188,11 +1188,14 @@ namespace SkiaBridge
 			}
 			if (fillColor != null) {
 				var savedPaint = paint;
+				var savedColor = color;
 				paint = fillColor;
+				color = fillColor;
 				// The background colour fills the destination rectangle before the image is drawn
 				// over it, under the same clip and transform.
 				Fill(new RallaLix.Awt.Rectangle2D.Float(state.source.Left, state.source.Top, state.source.Width, state.source.Height));
 				paint = savedPaint;
+				color = savedColor;
 			}
 			state.paint = CreatePaint(false);
 			try {
