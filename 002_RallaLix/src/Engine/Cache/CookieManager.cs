@@ -105,7 +105,7 @@ public class CookieManager
                         }
                         // Take the others. Key=value set only
                         while (t.HasMoreTokens()) {
-                            tok = t.NextToken();
+                            tok = t.NextToken().Trim();
                             if (tok.IndexOf(chareq) > 0) {
                                 // Attribute names are lower-cased and values kept as given; a
                                 // value-less attribute below keeps its original case.
