@@ -252,8 +252,8 @@ namespace RallaLix.Engine.Cache
                 {
                     fakeBrowser = true;
                 }
-                c = runtimeProperties.GetProperty(Constants.PD4ML_CACHE_FLUSH, "true");
-                if (JString.EqualsIgnoreCase("false", c))
+                c = runtimeProperties.GetProperty(Constants.PD4ML_CACHE_FLUSH, "false");
+                if (JString.EqualsIgnoreCase("true", c))
                 {
                     flush = true;
                     Log(NOTE, null, "pd4ml.cache.flush : " + JString.ValueOf(flush));
