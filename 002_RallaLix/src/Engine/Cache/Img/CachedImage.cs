@@ -349,10 +349,11 @@ public sealed class CachedImage : Base {
         else if (type.GetValueOrDefault() != CachedImage.ImageType.UNKNOWN && type != ImageType.TIFF
             && type != ImageType.SVG)
         {
+            StderrRedirector SR = null;
             try {
                 // Captures stderr written during decoding so it can be logged against this image's
                 // uri.
-                StderrRedirector SR = StderrRedirector.Redirect(JThread.CurrentThread());
+                SR = StderrRedirector.Redirect(JThread.CurrentThread());
                 img = new ImageIcon(img_bytes).GetImage();
                 // A null image or a negative dimension means decoding failed, so the type drops to
                 // UNKNOWN.
@@ -366,6 +367,8 @@ public sealed class CachedImage : Base {
                 // otherwise, consume any errors
                      }
             catch (IllegalArgumentException) {
+                if (SR != null)
+                    StderrRedirector.Finish(SR);
                 type = CachedImage.ImageType.UNKNOWN;
             }
         }
