@@ -231,8 +231,8 @@ namespace RallaLix.Engine.Cache
 				cache.cm.StoreCookies(uc);
 				cache.TestTermination();
 				string enc = uc.GetContentEncoding();
-				// The "DEFLATE" match is case-sensitive while "br" is not.
-				if (JString.Equals("DEFLATE", enc))
+				// The "deflate" and "br" matches ignore case.
+				if (JString.EqualsIgnoreCase("DEFLATE", enc))
 				{
 					deflated = true;
 					enc = null;
@@ -285,8 +285,8 @@ namespace RallaLix.Engine.Cache
 			}
 			if (deflated && !RallaLix.Engine.Util.Util.IsVersionOlder14())
 			{
-				// Deflate is read with a gzip stream here.
-				resInStream = new GZIPInputStream(resInStream);
+				// Deflate is read as zlib data here.
+				resInStream = new InflaterInputStream(resInStream);
 			}
 			if (brotli)
 			{
