@@ -751,6 +751,7 @@ namespace RallaLix.Engine.Css {
             names.Put(SQUARE.ToString(), SQUARE);
             names.Put(STATIC.ToString(), STATIC);
             names.Put(BOTTOM.ToString(), BOTTOM);
+            names.Put(TOP.ToString(), TOP);
             names.Put(BOTH.ToString(), BOTH);
             names.Put(FONT_FAMILY.ToString(), FONT_FAMILY);
             names.Put(FONT_STYLE.ToString(), FONT_STYLE);
