@@ -21,6 +21,10 @@ namespace RallaLix.Engine.Css.Util
       public PrintStreamRedirector(global::RallaLix.Java.Io.OutputStream os) : base(os)
       {
       }
+
+      public PrintStreamRedirector(global::RallaLix.Java.Io.OutputStream os, bool autoFlush, string encoding) : base(os, autoFlush, encoding)
+      {
+      }
     }
 
     /// <summary>
@@ -77,7 +81,7 @@ namespace RallaLix.Engine.Css.Util
       {
         // The stream is created without auto flush and with a named encoding; an unsupported
         // encoding is raised as an unchecked exception.
-        JSystem.SetErr(new PrintStream(redirectorInstance, false, global::baa.bgq.ax()));
+        JSystem.SetErr(new global::RallaLix.Engine.Css.Util.StderrRedirector.PrintStreamRedirector(redirectorInstance, false, global::baa.bgq.ax()));
       }
       catch (global::RallaLix.Java.Io.UnsupportedEncodingException e)
       {
