@@ -10,7 +10,7 @@ namespace RallaLix.Engine.Dom
 
         public virtual void SetData(string data) => ((CommentNode)node).SetData(data);
 
-        public override string GetTextContent() => string.Empty;
+        public override string GetTextContent() => GetData();
 
         public override void SetTextContent(string text) => SetData(text);
     }
