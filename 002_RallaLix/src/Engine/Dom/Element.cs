@@ -317,7 +317,7 @@ public class Element : Node {
     private RallaLix.Java.Util.Set<string> CustomElements() {
 		RallaLix.Engine.Html.Engine.Dom.Document doc = node.GetOwnerDocument();
 		object reg = doc == null ? null : doc.GetUserData(RallaLix.Engine.Html.Engine.Dom.Document.CUSTOM_TAG_NAMES);
-		return reg is RallaLix.Java.Util.Set<object> ? (RallaLix.Java.Util.Set<string>)reg : Collections.EmptySet<string>();
+		return reg is RallaLix.Java.Util.Set<string> ? (RallaLix.Java.Util.Set<string>)reg : Collections.EmptySet<string>();
 	}
 
     private List<RallaLix.Engine.Html.Engine.Dom.Node> ParseFragment(string html, string context) {
