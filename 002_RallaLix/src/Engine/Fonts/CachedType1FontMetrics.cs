@@ -56,7 +56,7 @@ namespace RallaLix.Engine.Fonts
         {
             // The AWT metrics are built once and only when the font object's MIME type matches the
             // TTF type. Callers must check fm for null afterwards.
-            if (fm == null && JString.Equals(FontCache.ttfMime, fontObj.GetMime()))
+            if (fm == null && fontObj != null && JString.Equals(FontCache.ttfMime, fontObj.GetMime()))
             {
                 Font awtFont = new Font(fontFace, style, JavaCast.ToInt(size));
                 fm = Toolkit.GetDefaultToolkit().GetFontMetrics(awtFont);
