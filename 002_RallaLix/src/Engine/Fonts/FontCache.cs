@@ -2202,7 +2202,7 @@ public sealed class FontCache : Base {
 			// Whitespace, punctuation and the soft hyphen (173) inherit the current run instead of
 			// starting a new one, unless the split is forced.
 			if ((c != 173 && !JCharacter.IsWhitespace(c) && !IsPunctuation(c)) || force) {
-				if (!startedNonRtlParenthesis && DoesNotMatch(current, newone, rtl)) {
+				if (force || !startedNonRtlParenthesis && DoesNotMatch(current, newone, rtl)) {
 					return true;
 				}
 				current = newone;
