@@ -284,7 +284,7 @@ namespace RallaLix.Engine.Fonts
                 int alternate = entry.GetValue().Value;
                 // Reverse chaining lookups run from the end of the run backwards, as their
                 // subtables assume.
-                if (lookup.type == 8)
+                if (lookup.type == 8 || (lookup.type == 7 && lookup.subtables.Length > 0 && this.U16(lookup.subtables[0] + 2) == 8))
                 {
                     for (int i = run.Size() - 1; i >= 0; i--)
                     {
@@ -724,8 +724,8 @@ namespace RallaLix.Engine.Fonts
 
         /// <summary>
         /// Nested lookups run at stored positions; positions after one that grew or shrank the run
-        /// are shifted by the size change. Returns how many run slots the match now spans, at least
-        /// 1.
+        /// are shifted by the size change. Returns how many run slots the match spanned before the
+        /// nested lookups ran, at least 1; callers add the size change.
         /// </summary>
         private int ApplySequenceLookups(List<Glyph> list, int[] ids, int records, int count)
         {
@@ -758,7 +758,7 @@ namespace RallaLix.Engine.Fonts
                     last += delta;
                 }
             }
-            return JMath.Max(1, last - ids[0] + 1);
+            return JMath.Max(1, ids[ids.Length - 1] - ids[0] + 1);
         }
 
         private int Next(Lookup lookup, List<Glyph> run, int index)
