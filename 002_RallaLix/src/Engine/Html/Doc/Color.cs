@@ -98,13 +98,12 @@ namespace RallaLix.Engine.Html.Doc
 		}
 
 		/// <summary>
-		/// Divides by 256, not 255, so full intensity 255 prints as 0.996 rather than 1. The
-		/// "#.###" pattern prints nothing for 0, so black gives "  rg" with empty operands. Alpha
-		/// is never written.
+		/// Divides by 255, so full intensity 255 prints as 1. The "0.###" pattern prints 0 for a
+		/// zero channel, so black gives "0 0 0 rg". Alpha is never written.
 		/// </summary>
 		public virtual string ToPdfString()
 		{
-			return JString.Format("{0:#.###}", new object[] { r / 256f }) + " " + JString.Format("{0:#.###}", new object[] { g / 256f }) + " " + JString.Format("{0:#.###}", new object[] { b / 256f }) + " rg";
+			return (r / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " " + (g / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " " + (b / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " rg";
 		}
 
 		public override bool Equals(object obj)
