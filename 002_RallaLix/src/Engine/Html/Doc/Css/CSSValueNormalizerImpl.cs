@@ -14,9 +14,9 @@ public class CSSValueNormalizerImpl : RallaLix.Engine.Css.Util.CSSValueNormalize
         var exp = this.runtime.ExpandProperty(name, value);
         if (exp is RallaLix.Engine.Css.CSSValue)
         {
-            // A single value is flattened from the original argument, not from the result of
+            // A single value is flattened from the result of
             // ExpandProperty.
-            return this.runtime.FlattenValue(name, value);
+            return this.runtime.FlattenValue(name, (RallaLix.Engine.Css.CSSValue)exp);
         }
         // Flattens each entry; the flattened values are no CSSValues, so they go into a map of
         // their own with the same keys.
