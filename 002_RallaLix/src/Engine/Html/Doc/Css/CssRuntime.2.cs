@@ -255,7 +255,7 @@ namespace RallaLix.Engine.Html.Doc.Css
                             }
                             else if (value is CSSLength)
                             {
-                                alpha = (int)(((CSSLength)value).GetValue() * 255.0D / 100.0D);
+                                alpha = JMath.Min(JMath.Max(0, (int)(((CSSLength)value).GetValue() * 255.0D / 100.0D)), 255);
                             }
                             else
                             {
