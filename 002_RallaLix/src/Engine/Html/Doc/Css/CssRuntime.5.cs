@@ -51,10 +51,10 @@ namespace RallaLix.Engine.Html.Doc.Css
                         {
                             if (expandedValues[i] is CSSValueList)
                             {
-                                // A nested list restarts the scan from index zero on the outer
+                                // A nested list restarts the scan from index zero on the nested
                                 // list's values.
-                                i = 0;
-                                expandedValues = ((CSSValueList)value).values;
+                                expandedValues = ((CSSValueList)expandedValues[i]).values;
+                                i = -1;
                             }
                             else
                             {
