@@ -164,13 +164,13 @@ public sealed partial class CssRuntime : CssConstants
         }
         if (Java.Lang.JString.Equals(CSS_RAD, unit))
         {
-            // Radians and grads come back as a fraction of a full turn, not degrees: pi rad gives
-            // 0.5, 100grad gives 0.25. Negative input keeps its sign, as % does.
-            return Util.Length.Instance(Util.Length.Type.Fixed, value % (2.0 * System.Math.PI) / (2.0 * System.Math.PI));
+            // Radians and grads come back in degrees within one turn: pi rad gives 180, 100grad
+            // gives 90. Negative input keeps its sign, as % does.
+            return Util.Length.Instance(Util.Length.Type.Fixed, value % (2.0 * System.Math.PI) * 180.0 / System.Math.PI);
         }
         if (Java.Lang.JString.Equals(CSS_GRAD, unit))
         {
-            return Util.Length.Instance(Util.Length.Type.Fixed, value % 400.0 / 400.0);
+            return Util.Length.Instance(Util.Length.Type.Fixed, value % 400.0 * 360.0 / 400.0);
         }
         if (Java.Lang.JString.Equals(CSS_TURN, unit))
         {
