@@ -405,10 +405,10 @@ namespace RallaLix.Engine.Html.Doc.Css
 								string constant = JString.ToUpperCase(values[0].ToString(), Locale.ROOT);
 								constant = JString.Replace(constant, '-', '_');
 								pageFormat = (PageSize)JClass.GetField(pageSizeClass, constant).Get(this);
-								// Only a second value of exactly "LANDSCAPE" rotates the size. The
-								// comparison is case-sensitive and made against the raw value
+								// Only a second value of "LANDSCAPE", in any letter case, rotates
+								// the size. The comparison is made against the raw value
 								// text.
-								if (values.Length > 1 && JString.Equals("LANDSCAPE", values[1].ToString()))
+								if (values.Length > 1 && JString.EqualsIgnoreCase("LANDSCAPE", values[1].ToString()))
 								{
 									pageFormat = pageFormat.Rotate();
 								}
