@@ -43,19 +43,19 @@ namespace RallaLix.Engine.Pdf.Parser
             if (number > G)
             {
                 wholePart = number / G;
-                fraction = JLong.ToString((number % G) / (G / 100));
+                fraction = JLong.ToString((number % G) / (G / 100)).PadLeft(2, '0');
                 suffix = bgq.ey();
             }
             else if (number > M)
             {
                 wholePart = number / M;
-                fraction = JLong.ToString((number % M) / (M / 10000));
+                fraction = JLong.ToString((number % M) / (M / 10000)).PadLeft(4, '0');
                 suffix = bgq.eZ();
             }
             else if (number > K)
             {
                 wholePart = number / K;
-                fraction = JLong.ToString((number % K) / (K / 100));
+                fraction = JLong.ToString((number % K) / (K / 100)).PadLeft(2, '0');
                 suffix = bgq.ez();
             }
             else
@@ -66,7 +66,7 @@ namespace RallaLix.Engine.Pdf.Parser
 
             if (JString.Length(fraction) > 2) fraction = JString.Substring(fraction, 0, 2);
 
-            if (JString.Equals(bgq.FB(), fraction)) fraction = bgq.M();
+            if (JString.Equals(bgq.FB() + bgq.FB(), fraction)) fraction = bgq.M();
             else if (JString.EndsWith(fraction, bgq.FB()))
             {
                 fraction = bgq.Cn() + JString.Substring(fraction, 0, 1);

@@ -258,7 +258,7 @@ namespace RallaLix.Engine.Html.Doc.Css
 			if (number > B)
 			{
 				count = number / B;
-				fraction = JLong.ToString(number % B / (B / 100));
+				fraction = JLong.ToString(number % B / (B / 100)).PadLeft(2, '0');
 				unit = CssConstants.BILLIONS;
 			}
 			else if (number > M)
@@ -267,14 +267,14 @@ namespace RallaLix.Engine.Html.Doc.Css
 				// This branch takes four digits before trimming to two. For example, 1572864:
 				// 524288 / 104 = 5041, trimmed to "50" and then ".5", giving "1.5" plus the
 				// millions unit.
-				fraction = JLong.ToString(number % M / (M / 10000));
+				fraction = JLong.ToString(number % M / (M / 10000)).PadLeft(4, '0');
 				unit = CssConstants.MILLIONS;
 			}
 			else if (number > K)
 			{
 				count = number / K;
 				// For example, 1536: 512 / 10 = 51, giving "1.51" plus the thousands unit.
-				fraction = JLong.ToString(number % K / (K / 100));
+				fraction = JLong.ToString(number % K / (K / 100)).PadLeft(2, '0');
 				unit = CssConstants.THOUSANDS;
 			}
 			else
@@ -294,9 +294,9 @@ namespace RallaLix.Engine.Html.Doc.Css
 				fraction = JString.Substring(fraction, 0, 2);
 			}
 
-			// An even multiple such as 2048 gives "0", so no dot is written and the result is "2"
+			// An even multiple such as 2048 gives "00", so no dot is written and the result is "2"
 			// plus the unit.
-			if (JString.Equals("0", fraction))
+			if (JString.Equals("00", fraction))
 			{
 				fraction = CssConstants.EMPTY;
 			}
