@@ -138,7 +138,7 @@ using RallaLix.Engine.Html.Doc.Css;
                 var letters = ApplySmallCapsStyle();
                 // ApplySmallCapsStyle has already removed this element and added the pieces as
                 // replacements.
-                if (letters != null && letters.Size() > 1)
+                if (letters != null && letters.Size() > 0)
                 {
                     originalContent = text;
                     return;
