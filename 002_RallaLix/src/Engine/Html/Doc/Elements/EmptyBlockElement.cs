@@ -98,7 +98,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
                 var right = ObjectToLength(Style().GetAttributeObject(CSSName.BORDER_RIGHT_WIDTH), KeepPhysicalUnits());
                 var bottom = ObjectToLength(Style().GetAttributeObject(CSSName.BORDER_BOTTOM_WIDTH), KeepPhysicalUnits());
                 var left = ObjectToLength(Style().GetAttributeObject(CSSName.BORDER_LEFT_WIDTH), KeepPhysicalUnits());
-                borders = GetLengthFactory().Instance(top, bottom, right, left);
+                borders = GetLengthFactory().Instance(left, top, right, bottom);
             }
 
             return borders;
