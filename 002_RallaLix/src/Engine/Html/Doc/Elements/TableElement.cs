@@ -116,8 +116,13 @@ namespace RallaLix.Engine.Html.Doc.Elements
             Vector<Element> kids = GetChildren();
             int numKids = kids.Size();
 
-            for (int c = 0; c < numKids; c++)
+            for (int c = 0; c <= numKids; c++)
             {
+                if (c == numKids)
+                {
+                    kids.Add(newHead);
+                    break;
+                }
                 Element kid = kids.Get(c);
                 if (kid.GetTag() != HtmlConstants.CAPTION &&
                         kid.GetTag() != HtmlConstants.COLGROUP)
@@ -233,7 +238,7 @@ namespace RallaLix.Engine.Html.Doc.Elements
         public TableSectionElement CreateTBody()
         {
             TableSectionElement tbody = new TableSectionElement(this, style,
-                    HtmlConstants.TBODY, CSSName.TABLE_COLUMN_GROUP, GetDocument(), true);
+                    HtmlConstants.TBODY, CSSName.TABLE_ROW_GROUP, GetDocument(), true);
 
             int position = LastBodyChildIndex();
 
