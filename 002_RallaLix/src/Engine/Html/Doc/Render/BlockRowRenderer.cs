@@ -430,10 +430,10 @@ public class BlockRowRenderer : RowRenderer
 		Length length = ((Renderer)item).GetWidthObj();
 		if (length.IsPercent())
 		{
-			// Both lines divide, so the stored width and the returned value end up divided by the
-			// percentage twice and once.
-			contentWidth /= length.ComputeValue(1f, element);
-			return contentWidth / length.ComputeValue(1f, element);
+			// The stored width is left as is; only the returned value is divided by the
+			// percentage.
+			float percent = length.ComputeValue(1f, element);
+			return contentWidth / percent;
 		}
 		return contentWidth;
 	}
