@@ -970,7 +970,7 @@ public class BoxRenderer : BoxBaseRenderer
             this.availableHeight = JavaCast.ToInt((double) context.GetPageHeight()) - this.VerticalExtent();
             if (this.IsBody())
             {
-                this.height = this.availableHeight - this.VerticalExtent();
+                this.height = this.availableHeight;
             }
         }
         else if (this is PageMarkupRenderer && (this.element.GetTag() == HtmlConstants.PAGE_BACKGROUND || this.element.GetTag() == HtmlConstants.WATERMARK))
@@ -1180,7 +1180,7 @@ public class BoxRenderer : BoxBaseRenderer
             if (!width.IsAuto())
             {
                 float v = width.ComputeValue(this.availableWidth, this.element);
-                if (v + extent > this.contentWidth)
+                if (v > this.contentWidth)
                 {
                     if (context.cannotStretch)
                     {
