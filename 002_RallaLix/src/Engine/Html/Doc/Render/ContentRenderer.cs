@@ -1175,6 +1175,10 @@ namespace RallaLix.Engine.Html.Doc.Render
                     {
                         ((RtfRenderContext)target).SetBaselineShift(0f);
                     }
+                    else if (target is DocxRenderContext)
+                    {
+                        ((DocxRenderContext)target).SetBaselineShift(0f);
+                    }
                     else
                     {
                         target.SetVAlignment(bgq.oZ());
