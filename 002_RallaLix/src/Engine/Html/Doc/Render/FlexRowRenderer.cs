@@ -417,9 +417,9 @@ namespace RallaLix.Engine.Html.Doc.Render
             widthLength = child.GetMinWidthObj();
             if (!widthLength.IsAuto())
             {
-                // min-width here caps the basis/width result instead of raising it. JMath.Max with
+                // min-width here raises the basis/width result when it is larger. JMath.Max with
                 // min on the return line then gives the lower bound.
-                w = JavaCast.ToInt(JMath.Min(w, Length.ComputeValue(widthLength, base_, child.element)));
+                w = JavaCast.ToInt(JMath.Max(w, Length.ComputeValue(widthLength, base_, child.element)));
             }
             return JMath.Max(min, w - extent);
         }
@@ -586,17 +586,17 @@ namespace RallaLix.Engine.Html.Doc.Render
                 }
                 if (childMetric[i].shrink > 0)
                 {
-                    // Each shrinking item adds totalShrink divided by its own scaled shrink
-                    // (flex-shrink times pref); items already at or below their minimum add
+                    // Each shrinking item adds its own scaled shrink (flex-shrink times pref)
+                    // divided by totalShrink; items already at or below their minimum add
                     // nothing unless forceShrink is set. The sum is the divisor used when the
                     // final shrink share is worked out.
-                    correctShrink = (float)(correctShrink + ((!forceShrink && childMetric[i].pref <= childMetric[i].min) ? (0) : ((totalShrink / (Length.ComputeValue(child.Style().FlexShrink(), 1, element) * childMetric[i].pref)))));
+                    correctShrink = (float)(correctShrink + ((!forceShrink && childMetric[i].pref <= childMetric[i].min) ? (0) : (((Length.ComputeValue(child.Style().FlexShrink(), 1, element) * childMetric[i].pref) / totalShrink))));
                 }
                 else
                 {
                     if (childMetric[i].noConstrains || forceShrink)
                     {
-                        correctShrink = (float)(correctShrink + totalShrink / childMetric[i].pref);
+                        correctShrink = (float)(correctShrink + childMetric[i].pref / totalShrink);
                     }
                 }
             } // for
@@ -639,16 +639,16 @@ namespace RallaLix.Engine.Html.Doc.Render
                     {
                         if (childMetric[i].shrink > 0)
                         {
-                            // Shrink share is the negative free space times totalShrink over this
-                            // item's scaled shrink, divided by correctShrink. With two items of
+                            // Shrink share is the negative free space times this item's scaled
+                            // shrink over totalShrink, divided by correctShrink. With two items of
                             // pref 100 and 300, shrink 1 and free space -80: totalShrink is 400,
-                            // the ratios are 4 and 4/3, correctShrink is 16/3, so the shares are
-                            // -60 and -20, which sum to -80.
-                            res = ((!forceShrink && childMetric[i].pref <= childMetric[i].min) ? (0) : (((preferredWidth * totalShrink) / (childMetric[i].pref * childMetric[i].shrink) / correctShrink)));
+                            // the ratios are 1/4 and 3/4, correctShrink is 1, so the shares are
+                            // -20 and -60, which sum to -80.
+                            res = ((!forceShrink && childMetric[i].pref <= childMetric[i].min) ? (0) : (((preferredWidth * (childMetric[i].pref * childMetric[i].shrink)) / totalShrink / correctShrink)));
                         }
                         else if (childMetric[i].noConstrains || forceShrink)
                         {
-                            res = ((preferredWidth * totalShrink) / childMetric[i].pref / correctShrink);
+                            res = ((preferredWidth * childMetric[i].pref) / totalShrink / correctShrink);
                         }
                     }
                 }
