@@ -36,7 +36,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 			}
 			if (phase != Renderer.ReflowPhase.MinWidth)
 			{
-				this.lastRelayoutBase = base_;
+				this.lastRelayoutBase = -163840f;
 			}
 			else
 			{
