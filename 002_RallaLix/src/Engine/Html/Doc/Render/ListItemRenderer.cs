@@ -99,7 +99,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                         else if (listStyleType == CSSName.UPPER_ROMAN || listStyleType == CSSName.I)
                         {
                             ListItemRenderer.RomanNumeral romanNumeral = new ListItemRenderer.RomanNumeral(itemNo + 1);
-                            index = romanNumeral.ToString();
+                            index = JString.ToUpperCase(romanNumeral.ToString(), RallaLix.Java.Util.Locale.ROOT);
                         }
                         else if (listStyleType == CSSName.DECIMAL)
                         {
@@ -247,7 +247,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                         // Outside images sit 6 units beyond the border and padding, on the right
                         // for RTL and on the left otherwise, and are vertically centered in the
                         // line height.
-                        int imageX = isRTL ? JavaCast.ToInt((double)((offset.X() + GetWidth() - 6 - BorderRight() - PaddingRight() - widthValue))) : JavaCast.ToInt((double)((offset.X() - 6 - BorderLeft() - PaddingLeft() - widthValue)));
+                        int imageX = isRTL ? JavaCast.ToInt((double)((offset.X() + GetWidth() + 6 + BorderRight() + PaddingRight()))) : JavaCast.ToInt((double)((offset.X() - 6 - BorderLeft() - PaddingLeft() - widthValue)));
                         int imageY = JavaCast.ToInt((double)((offset.Y() + ((element.GetLineHeight() - heightValue) / 2))));
                         if (image != null)
                         {
@@ -332,11 +332,11 @@ namespace RallaLix.Engine.Html.Doc.Render
                 {
                     DrawShape(context, liss, offset, firstItemPos, lst);
                 }
-                else
+                else if (index != null)
                 {
                     int stringY = JavaCast.ToInt((double)element.GetFontMetrics().GetBaseline(context.UsesAwt()));
                     stringY = JavaCast.ToInt((double)(stringY + offsetAmount));
-                    // index is used here without a null check. With list-style-type none, isNone
+                    // index is null for an unrecognised type, so nothing is drawn then. With list-style-type none, isNone
                     // is true, so this branch is only reached for numbered types.
                     int stringWidth = JavaCast.ToInt((double)element.GetFontMetrics().GetStringWidth(index, context.UsesAwt()));
                     int w = 7 + BorderLeft() + PaddingLeft();
