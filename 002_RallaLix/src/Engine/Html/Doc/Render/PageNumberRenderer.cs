@@ -101,8 +101,8 @@ public sealed class PageNumberRenderer : BoxRenderer, InlineItem
     offset = new LayoutPoint(HorizontalOffset(), 0);
     ctx.EnterContainer(offset);
     // A box that fits on one page but would cross its bottom edge is deferred with a page-break
-    // status and is not drawn. Only the containers entered so far are exited, so the sub or sup
-    // offset stays open on this path.
+    // status and is not drawn. All containers entered so far are exited, including the sub or
+    // sup offset.
     if(!ctx.IsByPageMarkup() && GetOuterHeight() < ctx.GetFullPageHeight() && ctx.GetOffsetOnPage().Y() + GetOuterHeight() > ctx.GetFullPageHeight())
     {
       RStatus rs = new RStatus(1, ctx, 0);
@@ -112,6 +112,8 @@ public sealed class PageNumberRenderer : BoxRenderer, InlineItem
         ctx.ExitContainer();
       }
 
+      if(subOrSup)
+        ctx.ExitContainer();
       return rs;
     }
 
