@@ -300,7 +300,7 @@ namespace RallaLix.Engine.Html.Doc.Render
             if (!ctx.IsByPageMarkup()
                 && GetOuterHeight() < ctx.GetFullPageHeight()
                 && JavaCast.ToInt(
-                    ctx.GetOffsetOnPage().Y() + yOffset - baseline
+                    ctx.GetOffsetOnPage().Y() + yOffset + baseline
                     + 1) > JavaCast.ToInt(ctx
                     .GetFullPageHeight()))
             {
@@ -308,6 +308,10 @@ namespace RallaLix.Engine.Html.Doc.Render
                     1, ctx, 0);
                 ctx.ExitContainer();
                 if (relOffsetNotEmpty)
+                {
+                    ctx.ExitContainer();
+                }
+                if (_subsup != 0)
                 {
                     ctx.ExitContainer();
                 }
@@ -440,6 +444,10 @@ namespace RallaLix.Engine.Html.Doc.Render
                             ctx.ExitContainer();
                             ctx.ExitContainer();
                             if (relOffsetNotEmpty)
+                            {
+                                ctx.ExitContainer();
+                            }
+                            if (_subsup != 0)
                             {
                                 ctx.ExitContainer();
                             }
