@@ -1626,6 +1626,10 @@ namespace RallaLix.Engine.Html.Doc.Render
             Color bgColor = element.Style().GetOwnColorAttributeValue(CSSName.BACKGROUND_COLOR, null);
             if (isVisibleOnPage && bgColor != null && bgColor.alpha > 0)
             {
+                if (hasTransform)
+                {
+                    ResetTransform(context);
+                }
                 context.ExitContainer();
                 context.ExitContainer();
                 return false;
@@ -1633,6 +1637,10 @@ namespace RallaLix.Engine.Html.Doc.Render
             // Check background image with non zero size
             if (isVisibleOnPage && element.Style().GetAttribute(CSSName.BACKGROUND_IMAGE) != null)
             {
+                if (hasTransform)
+                {
+                    ResetTransform(context);
+                }
                 context.ExitContainer();
                 context.ExitContainer();
                 return false;
@@ -1795,6 +1803,7 @@ namespace RallaLix.Engine.Html.Doc.Render
                         RStatus rs = caption.Render();
                         if (rs != RStatus.OK && ret == RStatus.OK)
                         {
+                            context.ExitContainer();
                             ret = rs;
                             break;
                         }
