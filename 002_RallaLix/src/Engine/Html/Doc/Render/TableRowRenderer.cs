@@ -982,7 +982,7 @@ public class TableRowRenderer : BoxRenderer
                 targetRow.offset.ShiftY(adjustment);
                 for (int i = 0; i < col; i++)
                 {
-                    cs = Section().CellAt(rowno - Section().firstRowNo, col);
+                    cs = Section().CellAt(rowno - Section().firstRowNo, i);
                     cell = cs.PrimaryCell();
                     if (cell == null || cell.GetParent() != this)
                     {
@@ -1292,12 +1292,20 @@ public class TableRowRenderer : BoxRenderer
             // A row past the page bottom returns a status with the context, so the caller knows
             // output is still pending.
             rc = new RStatus((Context)context);
+            if (sgaOpacity < 1)
+            {
+                context.ResetOpacity();
+            }
             context.ExitContainer();
             return rc;
         }
         if (p.Y() + height < 0 && maxRowspan < 2)
         {
             // one row back screen
+            if (sgaOpacity < 1)
+            {
+                context.ResetOpacity();
+            }
             context.ExitContainer();
             return rc;
         }
