@@ -325,7 +325,6 @@ namespace RallaLix.Engine.Html.Doc.Render.To
                         if (!(cur.originator is PageBreakRenderer) || cur.originator == prev.originator)
                         {
                             i.Remove();
-                            prev = null;
                             continue;
                         }
                     }
