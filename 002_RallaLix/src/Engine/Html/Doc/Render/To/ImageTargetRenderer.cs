@@ -636,12 +636,20 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 							();
 						ByteArrayOutputStream outputStreamForImage = new ByteArrayOutputStream
 							();
-						imageWriter.SetOutput(ImageIO.CreateImageOutputStream(outputStreamForImage
-							));
-						IIOImage iioimage = new IIOImage(imageRenderContext.image, null, 
-							null);
-						imageWriter.Write(null, iioimage, imageWriterParam);
-						imageWriter.Dispose();
+						var imageOutputStream = ImageIO.CreateImageOutputStream(outputStreamForImage
+							);
+						try
+						{
+							imageWriter.SetOutput(imageOutputStream);
+							IIOImage iioimage = new IIOImage(imageRenderContext.image, null, 
+								null);
+							imageWriter.Write(null, iioimage, imageWriterParam);
+							imageWriter.Dispose();
+						}
+						finally
+						{
+							imageOutputStream.Close();
+						}
 						// The first page is saved as prefix.png, and later ones as prefix_1.png,
 						// prefix_2.png and so on, using the zero-based index.
 						using (FileOutputStream fio = new FileOutputStream(
@@ -716,7 +724,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 				int footerHeight = GetFooterHeight(pageFooterRenderer);
 				int pHeight = JavaCast.ToInt((double)((psi.height - pm.top -
 					 pm.bottom) * scale * 1.35f));
-				List<PageMarkupRenderer> footnotes = this.GetFootnotes(1, context
+				List<PageMarkupRenderer> footnotes = this.GetFootnotes(jPage, context
 					, footnoteCaptionRenderer, markupImplicitableHeight, headerHeight
 					, footerHeight);
 				int footnotesHeight = GetFootnotesHeight(context, footnoteCaptionRenderer
@@ -745,7 +753,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 						yFootnote += fr.GetMarkupHeight();
 						context.EnterContainer(new LayoutPoint(rootRenderer.offset.X(
 							), pageOffset + pheight - yFootnote));
-						containsBlank |= fr.DoesNotPrintToPage();
+						containsBlank &= fr.DoesNotPrintToPage();
 						context.ExitContainer();
 					}
 					if (footnoteCaptionRenderer != null)
@@ -753,7 +761,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 						yFootnote += footnoteCaptionRenderer.GetMarkupHeight();
 						context.EnterContainer(new LayoutPoint(rootRenderer.offset.X(
 							), pageOffset + pheight - yFootnote));
-						containsBlank |= footnoteCaptionRenderer.DoesNotPrintToPage
+						containsBlank &= footnoteCaptionRenderer.DoesNotPrintToPage
 							();
 						context.ExitContainer();
 					}
@@ -761,6 +769,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 				context.SetPageMarkupMode(false);
 				isBlankList.Add(JBoolean.ValueOf(containsBlank));
 				pageOffset = offset;
+				jPage++;
 				pd4ml.TestTermination();
 				// Stops after maxPageNum pages, or when the content area is under 2 pixels high,
 				// since a page that small would loop over pages without progress.
