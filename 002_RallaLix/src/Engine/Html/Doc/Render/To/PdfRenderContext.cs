@@ -795,7 +795,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
 		public override void AddFormElement(Element element, int type, BBox position, string value, string name, bool checked_, List<TargetRenderContext.Option> options, bool multiselect, bool readOnly, int size, int align, string formFont, float fontSize, string formFontCharRange, string title, string lang, string extras)
 		{
-			if (generateForms)
+			if (GenerateForms())
 			{
 				// Font names come from a separated list. A null list gives one null entry, so the
 				// cache picks a default.
