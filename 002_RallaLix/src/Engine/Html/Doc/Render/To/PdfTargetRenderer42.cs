@@ -897,7 +897,7 @@ public class PdfTargetRenderer42 : TargetRenderer
         payload = payload == null ? "" : JString.Trim(payload);
         ValidateXml(contentType, JString.GetBytes(payload, StandardCharsets.UTF_8));
         string name = a.name != null ? a.name! : "attachment";
-        string description = JString.Length(a.description) > 0
+        string description = a.description != null && JString.Length(a.description) > 0
                 ? a.description! : (isXml ? "Factur-X/ZUGFeRD XML" : "PDF attachment");
         dc.EmbedAttachment(isXml ? "data:application/xml," : "data:application/pdf,",
                 extension, name, description, payload);
