@@ -1325,7 +1325,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
             if (docx)
             {
                 FlushPageBreak(hr.style);
-                ctx.StartParagraph(ParagraphCell(hr.style), FontOf(hr.style, null),
+                bool opened = ctx.StartParagraph(ParagraphCell(hr.style), FontOf(hr.style, null),
                         RtlOf(hr.style));
                 // The frame width is at least 1, so a collapsed frame cannot cause a division by
                 // zero.
@@ -1333,6 +1333,8 @@ namespace RallaLix.Engine.Html.Doc.Render.To
                 ctx.DrawHorizontalRule(JMath.Min(100, JMath.Round(size * 100 / frameWidth)), size, thickness,
                         Style.TextAlign.Center,
                         ColorOf(hr.style, baa.bgq.aJM()), ColorOf(hr.style, baa.bgq.aar()));
+                if (opened)
+                    ctx.EndParagraph();
             }
             else
             {
@@ -1766,10 +1768,10 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
             if (decoration > 0) ctx.StartDecoration(decoration);
             ctx.SetColor(fg);
-            if (item.bg != null) ctx.SetBackground(item.bg);
+            ctx.SetBackground(item.bg);
             ctx.RtlMode(rtl, false);
             ctx.SetFont(font);
-            if (item.valign != null) ctx.SetVAlignment(item.valign);
+            ctx.SetVAlignment(item.valign);
             if (item.href != null)
                 ctx.StartHyperlink(item.href, true, baa.bgq.M(), 0f, 0f, -1, country, null);
             ctx.DrawString(item.text, 0, 0);
