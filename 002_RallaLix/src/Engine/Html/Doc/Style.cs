@@ -124,7 +124,7 @@ namespace RallaLix.Engine.Html.Doc
 	  public virtual int CompareTo(Style other)
 	  {
 		// Null maps differ from non-null ones; both null counts as equal for that map.
-		if (attributes == null && other.attributes != null)
+		if (attributes == null && other.attributes != null || attributes != null && other.attributes == null)
 		{
 		  return 1;
 		}
@@ -149,8 +149,7 @@ namespace RallaLix.Engine.Html.Doc
 			string key = entry.GetKey();
 			if (other.attributes == null)
 			{
-			  // When the other style has no attributes, its applied style stands in, so an
-			  // attribute can match a same-keyed CSS value.
+			  // Not reached, because mismatched null attribute maps already returned above.
 			  if (other.appliedStyle == null || !entry.GetValue().Equals(other.appliedStyle.Get(key)))
 			  {
 				return 1;
@@ -1426,7 +1425,7 @@ namespace RallaLix.Engine.Html.Doc
 	  /// </summary>
 	  public virtual float GetLineHeight()
 	  {
-		float currentFontSize = owner.GetFontSize();
+		float currentFontSize = owner != null ? owner.GetFontSize() : DEFAULT_FONT_SIZE;
 		float defFontSize = currentFontSize * 1.2f;
 		Length lh = GetLengthAttributeValue(PropKeys.LINE_HEIGHT_KEY);
 		// With no line-height, the font's maximum ascent plus descent is used when metrics are
@@ -1653,7 +1652,7 @@ namespace RallaLix.Engine.Html.Doc
 
 	  public virtual bool IsLeftToRightDirection()
 	  {
-		return IsRTL();
+		return !IsRTL();
 	  }
 
 	  /// <summary>
