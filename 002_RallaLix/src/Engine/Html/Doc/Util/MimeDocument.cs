@@ -135,7 +135,7 @@ public sealed class MimeDocument
         // doctype gets none.
         sb.Append(output.doctype ?? (output.sawHtml ? "" : "<!DOCTYPE HTML PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\"\n\t  \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">"));
         sb.Append('\n');
-        sb.Append(output.htmlAttributes).Append(">");
+        sb.Append("<html").Append(output.htmlAttributes).Append(">");
         // The head element is opened only when a base is set, and its content continues in the
         // collected head below.
         if (output.base_ != null) sb.Append("<head><base href=\"").Append(CharEntities(output.base_)).Append("\"></head>");
