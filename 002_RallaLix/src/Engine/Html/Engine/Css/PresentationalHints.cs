@@ -83,7 +83,19 @@ namespace RallaLix.Engine.Html.Engine.Css
 				{
 					// This width goes straight to the CSS parser with no range or sign check,
 					// unlike the AddDim paths.
-					decls.Add(new Declaration(baa.bgq.jH(), CssParser.ParseSingleValue(width_body), false));
+					CssValue width_value;
+					try
+					{
+						width_value = CssParser.ParseSingleValue(width_body);
+					}
+					catch (RuntimeException)
+					{
+						width_value = null;
+					}
+					if (width_value != null)
+					{
+						decls.Add(new Declaration(baa.bgq.jH(), width_value, false));
+					}
 				}
 				string height_body = e.GetAttribute(baa.bgq.RL());
 				if (height_body != null && JString.Length(height_body) > 0)
