@@ -915,6 +915,43 @@ namespace RallaLix.Engine.Html.Engine.Css
                 Emit(out_, baa.bgq.ajo(), zero, false); Emit(out_, baa.bgq.aKi(), zero, false); Emit(out_, baa.bgq.aMS(), zero, false);
                 return;
             }
+            if (JString.Equals(property, baa.bgq.qV()))
+            {
+                Emit(out_, baa.bgq.Mm(), zero, false); Emit(out_, baa.bgq.Lg(), zero, false); Emit(out_, baa.bgq.Mn(), zero, false); Emit(out_, baa.bgq.mb(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.arW()))
+            {
+                Emit(out_, baa.bgq.ahT(), zero, false); Emit(out_, baa.bgq.apt(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.atp()))
+            {
+                Emit(out_, baa.bgq.aPj(), zero, false); Emit(out_, baa.bgq.aPk(), zero, false); Emit(out_, baa.bgq.aPK(), zero, false); Emit(out_, baa.bgq.aPL(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.ato()) || JString.Equals(property, baa.bgq.atP()))
+            {
+                Emit(out_, property + baa.bgq.aPG(), zero, false); Emit(out_, property + baa.bgq.aPg(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.atG()) || JString.Equals(property, baa.bgq.atg()))
+            {
+                string prefix = JString.StartsWith(property, baa.bgq.arz()) ? baa.bgq.arz() : baa.bgq.aSA();
+                Emit(out_, prefix + baa.bgq.asn(), zero, false); Emit(out_, prefix + baa.bgq.asm(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.atH()) || JString.Equals(property, baa.bgq.ath()))
+            {
+                string prefix = JString.StartsWith(property, baa.bgq.arz()) ? baa.bgq.arz() : baa.bgq.aSA();
+                Emit(out_, prefix + baa.bgq.asM(), zero, false); Emit(out_, prefix + baa.bgq.asN(), zero, false);
+                return;
+            }
+            if (JString.Equals(property, baa.bgq.atF())) { ExpandBorder(baa.bgq.Mm(), zero, false, out_); ExpandBorder(baa.bgq.Mn(), zero, false, out_); return; }
+            if (JString.Equals(property, baa.bgq.atf())) { ExpandBorder(baa.bgq.mb(), zero, false, out_); ExpandBorder(baa.bgq.Lg(), zero, false, out_); return; }
+            if (JString.Equals(property, baa.bgq.atQ())) { Emit(out_, baa.bgq.amh(), zero, false); Emit(out_, baa.bgq.aPq(), zero, false); return; }
+            if (JString.Equals(property, baa.bgq.atq())) { Emit(out_, baa.bgq.amI(), zero, false); Emit(out_, baa.bgq.amK(), zero, false); return; }
+            if (JString.Equals(property, baa.bgq.ats())) { Emit(out_, baa.bgq.amH(), zero, false); Emit(out_, baa.bgq.aPQ(), zero, false); return; }
             if (JString.Equals(property, baa.bgq.atI()))
             {
                 foreach (string name in new string[] { baa.bgq.aHB(), baa.bgq.aHb(), baa.bgq.aHC(), baa.bgq.aHc() })
