@@ -214,7 +214,7 @@ public class StyleResolver
 		{
 			AddInlineStyle(element, matched);
 		}
-		// The post-steps run in a fixed order after the cascade: start alignment, body text-align,
+		// The post-steps run in a fixed order after the cascade: start alignment, body display,
 		// table spacing, then root overflow.
 		ComputedStyle cs = Compute(element, parentStyle, matched);
 		ResolveStartAlign(parentStyle, cs);
@@ -295,11 +295,11 @@ public class StyleResolver
 		{
 			return;
 		}
-		// Reads and rewrites "text-align", not "display".
-		string disp = cs.Keyword("text-align");
+		// Reads and rewrites "display".
+		string disp = cs.Keyword("display");
 		if (JString.Equals(disp, "flex") || JString.Equals(disp, "inline-flex") || JString.Equals(disp, "grid"))
 		{
-			cs.Put("text-align", CssValue.Keyword_("left"));
+			cs.Put("display", CssValue.Keyword_("block"));
 		}
 	}
 
