@@ -130,16 +130,16 @@ namespace RallaLix.Engine.Html.Engine.Debug
             // written.
             if (HtmlParser.IsVoid(tag))
             {
-                sb.Append(" />");
+                sb.Append(" />").Append('\n');
                 return;
             }
             List<Node> kids = e.GetChildNodes();
             if (kids.IsEmpty())
             {
-                sb.Append('>').Append("</").Append(tag).Append('>');
+                sb.Append('>').Append("</").Append(tag).Append('>').Append('\n');
                 return;
             }
-            sb.Append('>');
+            sb.Append('>').Append('\n');
             for (int i = 0; i < kids.Size(); i++)
             {
                 Node n = kids.Get(i);
@@ -159,7 +159,7 @@ namespace RallaLix.Engine.Html.Engine.Debug
                 }
             }
             Indent(sb, depth);
-            sb.Append("</").Append(tag).Append('>');
+            sb.Append("</").Append(tag).Append('>').Append('\n');
         }
 
         /// <summary>
@@ -243,16 +243,16 @@ namespace RallaLix.Engine.Html.Engine.Debug
             WriteAttr(sb, "height", Number(b.height));
             if (children.IsEmpty())
             {
-                sb.Append(" />");
+                sb.Append(" />").Append('\n');
                 return;
             }
-            sb.Append('>');
+            sb.Append('>').Append('\n');
             for (int i_1 = 0; i_1 < children.Size(); i_1++)
             {
                 WriteBox(children.Get(i_1), depth + 1, sb);
             }
             Indent(sb, depth);
-            sb.Append("</").Append(tag).Append('>');
+            sb.Append("</").Append(tag).Append('>').Append('\n');
         }
 
         /// <summary>
