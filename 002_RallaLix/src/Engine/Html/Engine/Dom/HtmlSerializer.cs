@@ -68,7 +68,7 @@ namespace RallaLix.Engine.Html.Engine.Dom
 		{
 			Document doc = node.GetOwnerDocument();
 			object userData = doc == null ? null : doc.GetUserData(Tokens.aAY());
-			if (!(userData is Set<object>))
+			if (!(userData is Set<string>))
 			{
 				return Collections.EmptySet<string>();
 			}
