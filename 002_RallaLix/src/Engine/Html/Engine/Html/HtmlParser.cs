@@ -873,8 +873,8 @@ namespace RallaLix.Engine.Html.Engine.Html
                 return;
             }
             // Head content seen in the head phase goes into head even after head was closed. When
-            // head is not the current node, the element is appended directly and is not pushed, so
-            // it never receives children.
+            // neither head nor a template is the current node, the element is appended directly and
+            // is not pushed, so it never receives children.
             if (inHeadPhase && headTags.Contains(name))
             {
                 EnsureHead();
@@ -884,7 +884,7 @@ namespace RallaLix.Engine.Html.Engine.Html
                     Push(headElement);
                 }
                 Node parent = CurrentNode();
-                if (!(parent is Element) || !((Element) parent).Is_(baa.bgq.hp()))
+                if (!(parent is Element) || !(((Element) parent).Is_(baa.bgq.hp()) || ((Element) parent).Is_(baa.bgq.aqa())))
                 {
                     headElement.AppendChild(CreateElement(token));
                     SwitchTokenizerForRawText(token, name);
