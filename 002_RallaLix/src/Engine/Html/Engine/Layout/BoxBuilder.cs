@@ -1284,9 +1284,9 @@ public class BoxBuilder {
 		pseudoBox.anonymous = true;
 		this.AddGeneratedContent(pseudoBox, pseudoStyle.Get(baa.bgq.akA()), element, pseudoStyle);
 		if (RallaLix.Java.Lang.JString.Equals(pseudo, baa.bgq.aMC())) {
-			// The "before" pseudo-box goes first among the children. BuildChildren adds it before
-			// any child, so later children append after it.
-			parent.AddChild(0, pseudoBox);
+			// The "before" pseudo-box goes first among the element's own children. BuildChildren
+			// adds it before any child, so appending keeps it after earlier siblings in the parent.
+			parent.AddChild(pseudoBox);
 		} else {
 			parent.AddChild(pseudoBox);
 		}
