@@ -241,7 +241,7 @@ public class FlexLayout
         }
         else if (RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsDefinite(longEdge) &&
                  !(RallaLix.Engine.Html.Engine.Css.ComputedStyle.IsPercentageBased(longEdge) &&
-                   (this.isRow ? mainAvail < 0 : indefiniteMain)))
+                   (mainAvail < 0 || indefiniteMain)))
         {
             baseVal = JMath.Max(0, RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(longEdge, mainAvail, 0));
             if (style.Is_(baa.bgq.aLZ(), baa.bgq.aJf()))
