@@ -628,9 +628,12 @@ public class FontResolver
 
         var uri = item.uri;
         // A cached null is also returned, so a face that failed to load is never loaded again.
-        if (fileFonts.ContainsKey(uri))
+        lock (fileFonts)
         {
-            return fileFonts.Get(uri);
+            if (fileFonts.ContainsKey(uri))
+            {
+                return fileFonts.Get(uri);
+            }
         }
 
         Font? font = null;
@@ -652,7 +655,11 @@ public class FontResolver
             font = null;
         }
 
-        fileFonts.Put(uri, font);
+        lock (fileFonts)
+        {
+            fileFonts.Put(uri, font);
+        }
+
         return font;
     }
 
@@ -1192,7 +1199,7 @@ public class FontResolver
         return FallbackFor(base_, cp, preferJapanese);
     }
 
-    /// <summary> A color-emoji font for the code point, cached by codepoint and style.</summary>
+    /// <summary> A color-emoji font for the code point, cached by codepoint, style and size.</summary>
     public virtual Font? EmojiFor(Font base_, int codePoint)
     {
         if (base_ == null)
@@ -1200,9 +1207,9 @@ public class FontResolver
             return null;
         }
 
-        // Keyed by code point and base style only; the result is resized to the base font on
-        // return.
-        var key = codePoint + StyleConstants.IncludeFontCachingDebugCodeSeparator + base_.GetStyle();
+        // Keyed by code point, base style and size, so the cached font already has the base
+        // font's size.
+        var key = codePoint + StyleConstants.IncludeFontCachingDebugCodeSeparator + base_.GetStyle() + StyleConstants.IncludeFontCachingDebugCodeSeparator + JString.ValueOf(base_.GetSize2D());
         var found = emojiFonts.Get(key);
         if (found == null)
         {
@@ -1231,7 +1238,7 @@ public class FontResolver
             emojiFonts.Put(key, found);
         }
 
-        return found != NoEmoji ? found.DeriveFont(base_.GetSize2D()) : null;
+        return found != NoEmoji ? found : null;
     }
 
     /// <summary>Finds a font distinct from the base that can display a char.</summary>
