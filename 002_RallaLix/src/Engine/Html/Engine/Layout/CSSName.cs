@@ -26,6 +26,7 @@ public static class CSSName
     public const string BORDER_TOP_RIGHT_RADIUS = "border-top-right-radius";
     internal static string BORDER_TOP_STYLE => slots[9];
     public const string BOX_SIZING = "box-sizing";
+    public const string COLUMN_GAP = "column-gap";
     public const string FLEX_DIRECTION = "flex-direction";
     public const string FLEX_WRAP = "flex-wrap";
     public const string HEIGHT = "height";

@@ -4,6 +4,8 @@ namespace RallaLix.Engine.Html.Engine.Layout;
 public static class IdentValue
 {
     public const string BORDER_BOX = "border-box";
+    public const string COLUMN = "column";
+    public const string COLUMN_REVERSE = "column-reverse";
     public const string INSIDE = "inside";
     public const string NOWRAP = "nowrap";
     public const string PRE = "pre";

@@ -273,19 +273,19 @@ namespace RallaLix.Engine.Html.Engine.Layout
             float ratio = replaced.intrinsicRatio > 0.0F ? replaced.intrinsicRatio : replaced.intrinsicWidth / replaced.intrinsicHeight;
             float extra = style.Is_(CSSName.BOX_SIZING, IdentValue.BORDER_BOX) ? style.Length(CSSName.PADDING_TOP, 0.0F, 0.0F) + style.Length(CSSName.PADDING_BOTTOM, 0.0F, 0.0F) + BlockLayout.BorderWidthOf(style, CSSName.BORDER_TOP_STYLE) + BlockLayout.BorderWidthOf(style, CSSName.BORDER_BOTTOM_STYLE) : 0.0F;
             float maxHeight = FixedLength(style.Get(CSSName.MAX_HEIGHT));
-            if (maxHeight >= 0.0F) {
-                // A fixed max-height wins outright: width is the allowed content height times the
-                // ratio. For example, max-height 100px with ratio 1.5 gives 150px.
-                return JMath.Max(0.0F, maxHeight - extra) * ratio;
-            }
             float height = replaced.intrinsicHeight;
             float minHeight = FixedLength(style.Get(CSSName.MIN_HEIGHT));
             if (minHeight >= 0.0F) {
-                height = JMath.Min(height, JMath.Max(0.0F, minHeight - extra));
+                height = JMath.Max(height, JMath.Max(0.0F, minHeight - extra));
             }
             float specifiedHeight = FixedLength(style.Get(CSSName.HEIGHT));
             if (specifiedHeight >= 0.0F) {
                 height = JMath.Max(height, specifiedHeight - extra);
+            }
+            if (maxHeight >= 0.0F) {
+                // A fixed max-height wins over the others but only caps the height. For example,
+                // max-height 100px with ratio 1.5 on a taller image gives 150px.
+                height = JMath.Min(height, JMath.Max(0.0F, maxHeight - extra));
             }
             // If the limits left the height within 0.01px of the intrinsic height, the exact
             // intrinsic width is returned rather than a rounded product.
@@ -771,9 +771,9 @@ namespace RallaLix.Engine.Html.Engine.Layout
     {
         bool noWrap = !block.style.IsAny(CSSName.FLEX_WRAP, IdentValue.WRAP, IdentValue.WRAP_REVERSE);
         string direction = block.style.Keyword(CSSName.FLEX_DIRECTION);
-        // Direction is checked against IdentValue.NOWRAP and the empty keyword.
-        bool otherDirection = !JString.Equals(direction, IdentValue.NOWRAP) && !JString.IsEmpty(direction);
-        float gap = block.style.Length(CSSName.ROW_GAP, 0.0F, 0.0F);
+        // Only the column directions count as the other direction.
+        bool otherDirection = JString.Equals(direction, IdentValue.COLUMN) || JString.Equals(direction, IdentValue.COLUMN_REVERSE);
+        float gap = block.style.Length(CSSName.COLUMN_GAP, 0.0F, 0.0F);
         float sum = 0;
         float widest = 0;
         int count = 0;
