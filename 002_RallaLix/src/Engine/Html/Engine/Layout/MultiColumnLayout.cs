@@ -356,6 +356,13 @@ namespace RallaLix.Engine.Html.Engine.Layout
                     break;
                 }
                 int b = idx;
+                // On the last page height the first atom must still be placed, in this page's
+                // first column, even if it overflows.
+                if (page >= pages.Length - 1 && atoms.Get(b).column >= N)
+                {
+                    atoms.Get(b).column = rowBase;
+                    b++;
+                }
                 // Atoms numbered within the first N columns belong to this page; the rest are
                 // counted again against the next page.
                 while (b < atoms.Size() && atoms.Get(b).column < N)
