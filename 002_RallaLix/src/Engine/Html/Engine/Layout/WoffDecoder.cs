@@ -145,9 +145,9 @@ public sealed class WoffDecoder
         try
         {
             inflater.SetInput(data, offset, len);
-            // The buffer starts at the expected size, with a floor of 64 bytes, so a zero or tiny
-            // length still gets a usable buffer.
-            RallaLix.Java.Io.ByteArrayOutputStream bos = new RallaLix.Java.Io.ByteArrayOutputStream(RallaLix.Java.Lang.JMath.Max(expectedSize, 64));
+            // The buffer starts at the expected size, with a floor of 64 bytes and a ceiling of the
+            // 64 MiB output cap, so a zero or tiny length still gets a usable buffer.
+            RallaLix.Java.Io.ByteArrayOutputStream bos = new RallaLix.Java.Io.ByteArrayOutputStream(RallaLix.Java.Lang.JMath.Min(RallaLix.Java.Lang.JMath.Max(expectedSize, 64), 64 * 1024 * 1024));
             sbyte[] buf = new sbyte[8192];
             while (!inflater.Finished())
             {
