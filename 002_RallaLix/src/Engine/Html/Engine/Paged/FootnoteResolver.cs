@@ -162,7 +162,7 @@ public class FootnoteResolver
             float nH = HeightOf(note, contentWidth);
             // The caption is counted once, with the first note of the band; bandH therefore
             // already includes it.
-            float inlineH = selected.IsEmpty() ? CaptionHeight(contentWidth) : 0f;
+            float inlineH = bandH <= 0f ? CaptionHeight(contentWidth) : 0f;
             float candBand = bandH + nH + inlineH;
             float afterBudget = maxContentHeight - candBand;
             // This re-checks the anchor against the budget as it would be after adding this note,
