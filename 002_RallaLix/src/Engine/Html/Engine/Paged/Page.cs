@@ -225,11 +225,11 @@ namespace RallaLix.Engine.Html.Engine.Paged
         /// <returns>The content width of this page - the width of a physical page in multicolumn layout, the page box width otherwise.</returns>
         public virtual float GetPhysicalContentWidth()
         {
-            // A value of zero, negative or NaN means not set, so the page size content width is
+            // A value of zero, negative or NaN means not set, so the page box content width is
             // used.
             if (!(physicalContentWidth > 0f))
             {
-                return size.GetContentWidth();
+                return GetPageBox().GetContentWidth();
             }
             return physicalContentWidth;
         }
