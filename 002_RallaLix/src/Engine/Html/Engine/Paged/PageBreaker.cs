@@ -242,6 +242,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 			this.lineTops = null;
 			this.lineBottoms = null;
 			this.lineReachBottoms = null;
+			this.forcedBreakFloor = float.MinValue;
 			if (root == null)
 			{
 				return;
@@ -756,7 +757,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 			{
 				if (cur.element != null)
 				{
-					if (cur.element.Is_("table") || cur.element.Is_("tbody") || cur.element.Is_("colgroup") || cur.element.Is_("col") || cur.element.Is_("tr") || cur.element.Is_("p") || cur.element.Is_("thead") || cur.element.Is_("tfoot"))
+					if (cur.element.Is_("table") || cur.element.Is_("tbody") || cur.element.Is_("colgroup") || cur.element.Is_("col") || cur.element.Is_("tr") || cur.element.Is_("thead") || cur.element.Is_("tfoot"))
 					{
 						return true;
 					}
@@ -1067,6 +1068,7 @@ namespace RallaLix.Engine.Html.Engine.Paged
 			int guard = 0;
 			bool resumeAtBoundary = false;
 			float lastEmptyPageTop = float.NegativeInfinity;
+			forcedBreakFloor = float.MinValue;
 			// The loop stops at the page cap, and a guard of twice that cap bounds iterations that
 			// add no page, such as the leading-break skip.
 			while (y < documentHeight - 0.5f && pages.Size() < options.GetMaxPages() && guard++ < options.GetMaxPages() * 2)
