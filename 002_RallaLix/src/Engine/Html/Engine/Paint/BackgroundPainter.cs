@@ -413,15 +413,15 @@ namespace RallaLix.Engine.Html.Engine.Paint
             bool[] rep = RepeatFlags(LayerValue(s.Get(baa.bgq.aJJ()), layer));
             bool honourX = rep[0];
             bool honourY = rep[1];
-            // With repeat on, tiling starts at or before area.x. Example: area.x 0, originX 25, tw
-            // 10 gives ceil(2.5)=3, so the first tile is at -5.
-            float firstX = honourX ? originX - (float)JMath.Ceil((double)((originX - area.x) / tw)) * tw : originX;
-            float firstY = honourY ? originY - (float)JMath.Ceil((double)((originY - area.y) / th)) * th : originY;
+            // With repeat on, tiling starts at or before imgArea's left edge. Example: imgArea minX
+            // 0, originX 25, tw 10 gives ceil(2.5)=3, so the first tile is at -5.
+            float firstX = honourX ? originX - (float)JMath.Ceil((originX - imgArea.GetMinX()) / tw) * tw : originX;
+            float firstY = honourY ? originY - (float)JMath.Ceil((originY - imgArea.GetMinY()) / th) * th : originY;
             // Without repeat, the end is firstX + 1 and the loop condition adds another 1.
             // Together with the break after the first pass, this makes exactly one tile draw at
             // the origin.
-            float endX = honourX ? area.x + area.width : firstX + 1f;
-            float endY = honourY ? area.y + area.height : firstY + 1f;
+            float endX = honourX ? (float)imgArea.GetMaxX() : firstX + 1f;
+            float endY = honourY ? (float)imgArea.GetMaxY() : firstY + 1f;
             int guard = 0;
             // The guard is counted only in the inner loop. The outer loop stops once the inner
             // loop has pushed it to 20000.
