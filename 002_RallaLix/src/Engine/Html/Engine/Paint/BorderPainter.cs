@@ -451,7 +451,7 @@ namespace RallaLix.Engine.Html.Engine.Paint
 		private static bool IsUniformBorder(ComputedStyle style)
 		{
 			string s = style.Keyword(BLOCK.BSTYLE);
-			return JString.Equals(s, style.Keyword(BLOCK.BTSTYLE)) && JString.Equals(s, style.Keyword(BLOCK.BLSTYLE)) && JString.Equals(s, style.Keyword(BLOCK.BBSTYLE)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BTCOLOR)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BLCOLOR)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BBCOLOR));
+			return JString.Equals(s, style.Keyword(BLOCK.BTSTYLE)) && JString.Equals(s, style.Keyword(BLOCK.BLSTYLE)) && JString.Equals(s, style.Keyword(BLOCK.BBSTYLE)) && JString.Equals(s, style.Keyword(BLOCK.B + BLOCK.MRIGHT + BLOCK.STYLE)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BTCOLOR)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BLCOLOR)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.BBCOLOR)) && style.Color(BLOCK.BCOLOR).Equals(style.Color(BLOCK.B + BLOCK.MRIGHT + BLOCK.COLOR));
 		}
 
 		private static void PaintSide(Graphics2D g, ComputedStyle style, string side, Rectangle2D.Float rect, float top, float right, float bottom, float left, float miterTop, float miterLeft, bool formControl, bool browserAccurateBevelColors)
