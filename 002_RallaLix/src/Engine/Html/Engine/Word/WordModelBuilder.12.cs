@@ -310,7 +310,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 float height = original.GetHeight() / scale;
                 float marginTop = original.GetMarginTop() / scale;
                 cached = new PageSize(width, height, marginTop, original.GetMarginRight() / scale,
-                    Math.Max(0f, height - marginTop - original.GetContentHeight()), original.GetMarginLeft() / scale);
+                    Math.Max(0f, height - marginTop - original.GetContentHeight() / scale), original.GetMarginLeft() / scale);
                 pageSizeCache.Put(page, cached);
             }
             return cached;
