@@ -280,8 +280,8 @@ public sealed partial class WordModelBuilder
 		plan.firstPage = this.PageIndexAt(y);
 		plan.lastPage = this.PageIndexOfRange(y, y + plan.rect.height);
 		// a turned frame over several pages, or one holding a frame of its
-		// own, is not taken as a text box.
-		if ((plan.lastPage > plan.firstPage && JMath.Abs(plan.rotation) > 0.01f) || this.HoldsArc(frame))
+		// own that is not planned as an inner frame, is not taken as a text box.
+		if ((plan.lastPage > plan.firstPage && JMath.Abs(plan.rotation) > 0.01f) || (!innerFrame && this.HoldsArc(frame)))
 		{
 			return null;
 		}
