@@ -347,7 +347,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				WordModel.Image rendered = BorderBoxImage(box);
 				// An element without image data that matches the given tag also keeps its SVG text
 				// on the rendered picture's data.
-				if (rendered != null && box.element != null && box.element.Is_(baa.bgq.jY()))
+				if (rendered != null && rendered.id != pendingNumberingId && box.element != null && box.element.Is_(baa.bgq.jY()))
 				{
 					document.images.Get(rendered.id).svg = SvgSource(box.element.GetTextContent());
 				}
