@@ -606,6 +606,7 @@ public class HtmlConstants : Util.Base
         tags.Put(APPLET.ToString(), APPLET);
         tags.Put(PARAM.ToString(), PARAM);
         tags.Put(OBJECT.ToString(), OBJECT);
+        tags.Put(EMBED.ToString(), EMBED);
         tags.Put(HR.ToString(), HR);
         tags.Put(BR.ToString(), BR);
         tags.Put(MAP.ToString(), MAP);
@@ -722,13 +723,17 @@ public class HtmlConstants : Util.Base
 
     /// <summary>
     /// Returns the shared HtmlTag for a name and creates and registers one the first time an
-    /// unknown name is seen. The first lookup runs without the lock, so a known name costs one map
-    /// read. Callers may compare the result by reference, because each name maps to exactly one
+    /// unknown name is seen. The first lookup also takes the lock, because the map is not safe to
+    /// read during a write. Callers may compare the result by reference, because each name maps to exactly one
     /// instance once it has been registered.
     /// </summary>
     public static HtmlTag GetTagForName(string name, HtmlTag parent)
     {
-        var tag = tags.Get(name);
+        HtmlTag tag;
+        lock (tags)
+        {
+            tag = tags.Get(name);
+        }
         if (tag == null)
         {
             lock (tags)
