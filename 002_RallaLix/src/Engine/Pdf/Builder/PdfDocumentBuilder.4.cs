@@ -42,7 +42,8 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
                 string prefix = baa.bgq.BQW();
                 bool reserved = Java.Lang.JString.StartsWith(key, baa.bgq.dp());
                 string namespaceUri = null;
-                if (Java.Lang.JString.StartsWith(key, baa.bgq.du()) && Java.Lang.JString.IndexOf(key, '}') > 0)
+                if (Java.Lang.JString.StartsWith(key, baa.bgq.du()) && Java.Lang.JString.IndexOf(key, '}') > 0 &&
+                    key.IndexOf(':', key.IndexOf('}')) > 0)
                 {
                     // A key shaped as {uri}prefix:name declares its own extension schema. For
                     // example, "{u}ns:Title" gives the namespace "u", the prefix "ns:" with its
