@@ -115,11 +115,11 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         string name = "Pa" + this.imageCounter++;
         this.currentPage.AddPatternObject(name, imageObject, x, y, shiftX, shiftY);
         StringBuilder builder = new StringBuilder();
-        // The pattern colour is selected inside q...Q and is dropped again by the Q before the
+        // The pattern colour is selected inside q...Q and is dropped again by the Q after the
         // rectangle is filled.
-        builder.Append("q /Pattern cs /").Append(name).Append(" scn ").Append("Q ")
+        builder.Append("q /Pattern cs /").Append(name).Append(" scn ")
                .Append(x + shiftX).Append(" ").Append(y + shiftY).Append(" ").Append(width)
-               .Append(" ").Append(height).Append(" re f");
+               .Append(" ").Append(height).Append(" re f Q");
         this.currentPage.Print(builder.ToString());
         return true;
     }
@@ -138,12 +138,12 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         this.PushContext();
         this.SetClip(x, y, width, height);
         StringBuilder builder = new StringBuilder();
-        // As with the pattern fill, the shading colour is set inside q...Q and discarded before
+        // As with the pattern fill, the shading colour is set inside q...Q and discarded after
         // "re f". The fill stays within x/y/width/height through the clip set between PushContext
         // and PopContext.
-        builder.Append("q /Pattern cs /").Append(name).Append(" scn ").Append("Q ")
+        builder.Append("q /Pattern cs /").Append(name).Append(" scn ")
             .Append(x).Append(" ").Append(y).Append(" ").Append(width)
-            .Append(" ").Append(height).Append(" re f");
+            .Append(" ").Append(height).Append(" re f Q");
         this.currentPage.Print(builder.ToString());
         this.PopContext();
         return true;
