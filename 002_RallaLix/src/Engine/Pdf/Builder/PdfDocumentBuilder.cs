@@ -140,6 +140,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
       // text cannot end the comment and spill into content operators.
       text = "\r  % " + JString.Trim(text);
       text = JString.ReplaceAll(text, "\r", "\r  % ");
+      text = JString.ReplaceAll(text, "\n", "\r  % ");
       text = text + "\r";
       currentPage.Print(text);
     }
@@ -344,8 +345,8 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
     currentPage.AddFont(font);
     // Render mode 7 adds the text to the clipping path without painting it, so the text can be
     // searched and selected but is not seen over the drawn glyph shapes.
-    currentPage.Print("BT" + A(y) + "Td/" +
-                      font.GetAlias() + " " + A(currentFont.size) + "Tf" + A(x) + " Tz 7 Tr [" + codes + "] TJET\r");
+    currentPage.Print("q\rBT" + A(x) + A(y) + "Td/" +
+                      font.GetAlias() + " " + A(currentFont.size) + "Tf 7 Tr [" + codes + "] TJET\rQ\r");
   }
 
   private void DrawBitmapGlyph(int glyph, ColorGlyphs.Bitmap bitmap, float x, float y)
@@ -385,7 +386,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
 
   private static string ToUtf16Hex(string text)
   {
-    StringBuilder stringBuilder = new StringBuilder("<");
+    StringBuilder stringBuilder = new StringBuilder("<FEFF");
     for (int i = 0; i < JString.Length(text); i++)
     {
       // Each UTF-16 unit is written as four hex digits, so surrogate pairs stay as two units, as a
@@ -604,12 +605,13 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
         currentFont.RegisterChars(text);
         kerning = currentFont.GetKerning(text);
         string kernedText = text;
-        // Each kerning index follows the character position in the whole text, but it is read per
-        // token, so j restarts at 0 for every space-separated token.
+        // Each kerning index follows the character position in the whole text, so it is read at
+        // the token's start in the text plus j.
         if (kerning != null && JString.Length(kernedText) > 0)
         {
           glyphText.Append("[");
           StringTokenizer tokenizer = new StringTokenizer(text, " ");
+          int tokenStart = 0;
           bool first = true;
           while (tokenizer.HasMoreTokens())
           {
@@ -621,6 +623,11 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             }
 
             string token = tokenizer.NextToken();
+            while (JString.CharAt(text, tokenStart) == ' ')
+            {
+              tokenStart++;
+            }
+
             if (JString.Length(token) >= 1)
             {
               char[] chars = JString.ToCharArray(token);
@@ -643,17 +650,18 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
 
                 // No kerning split is made after a high surrogate, so a surrogate pair is never
                 // cut between two hex strings.
-                if (kerning[j] != 0 && !JCharacter.IsHighSurrogate(chars[j]))
+                if (j < chars.Length - 1 && kerning[tokenStart + j] != 0 && !JCharacter.IsHighSurrogate(chars[j]))
                 {
                   parts[part] = currentFont.tt.ConvertToHex(parts[part]);
                   part++;
-                  parts[part] = ">" + -kerning[j] + "<";
+                  parts[part] = ">" + -kerning[tokenStart + j] + "<";
                   part++;
                 }
               }
 
               parts[part] = currentFont.tt.ConvertToHex(parts[part]);
               parts[++part] = ">";
+              tokenStart += chars.Length;
               for (int k = 0; k <= part; k++)
               {
                 glyphText.Append(parts[k]);
@@ -718,7 +726,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
         content.Append("Tj");
       }
 
-      content.Append("/Span<</ActualText(" + text + ")>>BDC");
+      content.Append("/Span<</ActualText(" + Util.Util.EscapePdfString(text) + ")>>BDC");
       if (currentFont.EmulateBold())
       {
         content.Append("2 Tr");
@@ -786,6 +794,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
           }
 
           glyphText.Append("[");
+          int tokenStart = 0;
           StringTokenizer tokenizer = new StringTokenizer(text, " ");
           bool first = true;
           while (tokenizer.HasMoreTokens())
@@ -796,6 +805,11 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             }
 
             string token = tokenizer.NextToken();
+            while (JString.CharAt(text, tokenStart) == ' ')
+            {
+              tokenStart++;
+            }
+
             if (JString.Length(token) >= 1)
             {
               chars = JString.ToCharArray(token);
@@ -814,17 +828,18 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
                   parts[part] = parts[part] + chars[m];
                 }
 
-                if (kerning[m] != 0)
+                if (m < chars.Length - 1 && kerning[tokenStart + m] != 0)
                 {
                   parts[part] = currentFont.ConvertToHex(parts[part]);
                   part++;
-                  parts[part] = ">" + -kerning[m] + "<";
+                  parts[part] = ">" + -kerning[tokenStart + m] + "<";
                   part++;
                 }
               }
 
               parts[part] = currentFont.ConvertToHex(parts[part]);
               parts[++part] = ">";
+              tokenStart += chars.Length;
               for (int n = 0; n <= part; n++)
               {
                 glyphText.Append(parts[n]);
