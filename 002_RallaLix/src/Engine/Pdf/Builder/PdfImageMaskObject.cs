@@ -86,7 +86,7 @@ namespace RallaLix.Engine.Pdf.Builder
 			
 			try
 			{
-				sbyte[] mask = ExtractMask(pg, transparent, translucent);
+				sbyte[] mask = pg == null ? null : ExtractMask(pg, transparent, translucent);
 				if (mask == null)
 				{
 					// When no mask is needed, a single opaque 1x1 pixel is written instead.
