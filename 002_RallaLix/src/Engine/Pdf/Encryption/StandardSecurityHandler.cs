@@ -142,6 +142,8 @@ public sealed class StandardSecurityHandler : SecurityHandler<ProtectionPolicy>
             keyLengthBytes = bits / 8;
         }
         sbyte[] id0 = documentId != null ? documentId : new sbyte[0];
+        owner = JString.GetBytes(policy.GetOwnerPassword() == null ? "" : policy.GetOwnerPassword(), StandardCharsets.ISO_8859_1);
+        user = JString.GetBytes(policy.GetUserPassword() == null ? "" : policy.GetUserPassword(), StandardCharsets.ISO_8859_1);
         sbyte[] ownerValue = LegacyKeyDerivation.ComputeOValue(owner, user, keyLengthBytes, r);
         key = LegacyKeyDerivation.ComputeEncryptionKey(user, ownerValue, permissions, id0, keyLengthBytes, r, true);
         sbyte[] userValue = LegacyKeyDerivation.ComputeUValue(key, id0, r);

@@ -83,8 +83,8 @@ public sealed class PdfEncryptor
         // A fresh random file ID feeds the key, so the trailer ID must carry these same bytes,
         // which EmitTrailer does.
         sbyte[] id0 = RandomBytes(16);
-        sbyte[] ownerBytes = ToBytes(options.ownerPassword);
-        sbyte[] userBytes = ToBytes(options.userPassword);
+        sbyte[] ownerBytes = JString.GetBytes(options.ownerPassword, StandardCharsets.ISO_8859_1);
+        sbyte[] userBytes = JString.GetBytes(options.userPassword, StandardCharsets.ISO_8859_1);
         sbyte[] o = LegacyKeyDerivation.ComputeOValue(ownerBytes, userBytes, keyLengthBytes, r);
         sbyte[] encryptionKey = LegacyKeyDerivation.ComputeEncryptionKey(
             userBytes, o, options.permissions, id0, keyLengthBytes, r, true);
@@ -378,7 +378,7 @@ public sealed class PdfEncryptor
 
     private static sbyte[] ToBytes(string s)
     {
-        // Passwords are encoded as UTF-8 for every algorithm.
+        // Passwords are encoded as UTF-8 for AES-256. The legacy algorithms use single-byte encoding.
         return JString.GetBytes(s, StandardCharsets.UTF_8);
     }
 
