@@ -72,6 +72,7 @@ public sealed class StandardSecurityHandler : SecurityHandler<ProtectionPolicy>
         int keyLengthBytes = v == 1 ? 5 : aes ? 16 : JMath.Max(5, encryption.GetInt("Length", 40) / 8);
         int permissions = encryption.GetInt("P", -1);
         sbyte[] id0 = documentId != null ? documentId : new sbyte[0];
+        pw = JString.GetBytes(password == null ? "" : password, StandardCharsets.ISO_8859_1);
         sbyte[] computed = LegacyKeyDerivation.ComputeEncryptionKey(pw, o, permissions, id0, keyLengthBytes, r, encryptMetadata);
         // A password that fails as the user password is tried as the owner password.
         if (!ValidateU(computed, id0, u, r))

@@ -33,7 +33,9 @@ namespace RallaLix.Engine.Pdf.Cos.Security
             revision = encryptDict.GetInt(Pdfbox.R, DefaultRevision(version));
             encryptMetadata = encryptDict.GetBoolean(Pdfbox.EncryptMetadata, true);
             // A null password is treated as the empty password.
-            sbyte[] paddedPassword = PasswordBytes(password == null ? Pdfbox.Empty_String : password);
+            sbyte[] paddedPassword = version >= 5 || revision >= 5
+                ? PasswordBytes(password == null ? Pdfbox.Empty_String : password)
+                : JString.GetBytes(password == null ? Pdfbox.Empty_String : password, StandardCharsets.ISO_8859_1);
             sbyte[] o = StringBytes(encryptDict, Pdfbox.O);
             sbyte[] u = StringBytes(encryptDict, Pdfbox.U);
             try
