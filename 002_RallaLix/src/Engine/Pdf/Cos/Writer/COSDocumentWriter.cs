@@ -82,9 +82,8 @@ namespace RallaLix.Engine.Pdf.Cos.Writer
                 // UTF-8 text decode — the XMP packet is XML defined as UTF-8.
                 string xmp = JString.NewString(((COSStream)meta).GetDecodedBytes(), StandardCharsets.UTF_8);
                 Matcher matcher = PDF_A1B_VERSION_PATTERN.Matcher(xmp);
-                // The group matches b or B, but only lowercase b passes this check, so a file
-                // declaring conformance B keeps object streams.
-                return matcher.Find() && JString.Equals("b", matcher.Group(1));
+                // The group matches b or B, and either case is accepted as conformance b.
+                return matcher.Find() && string.Equals("b", matcher.Group(1), StringComparison.OrdinalIgnoreCase);
             }
             catch (System.IO.IOException)
             {
@@ -190,6 +189,7 @@ namespace RallaLix.Engine.Pdf.Cos.Writer
             // entry 0 is the free-list head.
             long[] positions = new long[(int)highest];
             bool[] isInUse = new bool[(int)highest];
+            int[] generations = new int[(int)highest];
 
             foreach (COSObjectKey key in GetNonXRefObjectKeys(document))
             {
@@ -201,6 +201,7 @@ namespace RallaLix.Engine.Pdf.Cos.Writer
                 }
                 positions[(int)num] = writer.Position();
                 isInUse[(int)num] = true;
+                generations[(int)num] = key.GetGeneration();
                 writer.WriteIndirectObject(key, document.GetObject(key));
                 writer.WriteAscii("\n");
             }
@@ -214,8 +215,8 @@ namespace RallaLix.Engine.Pdf.Cos.Writer
             {
                 if (isInUse[i])
                 {
-                    // The generation is written as 0 even for keys with a higher generation.
-                    writer.WriteAscii(JString.Format("%010d %05d n \n", positions[i], 0));
+                    // The generation is written as recorded for the key.
+                    writer.WriteAscii(JString.Format("%010d %05d n \n", positions[i], generations[i]));
                 }
                 else
                 {
