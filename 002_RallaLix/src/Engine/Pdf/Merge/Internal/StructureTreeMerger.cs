@@ -605,6 +605,9 @@ public sealed class StructureTreeMerger
         Set<COSObjectKey> reachableKeys = CollectReachableElementKeys();
         Set<string> usedIds = new HashSet<string>();
         COSArray mergedNames = null;
+        // Name tree keys must be in ascending order, so entries are ordered by their final ID text.
+        System.Collections.Generic.SortedDictionary<string, COSBase[]> sortedNames =
+            new System.Collections.Generic.SortedDictionary<string, COSBase[]>(System.StringComparer.Ordinal);
         foreach (object[] entry in pendingIdTreeEntries)
         {
             COSDocument sourceDoc = (COSDocument) entry[0];
@@ -647,8 +650,12 @@ public sealed class StructureTreeMerger
             }
             // The final text is recorded, so a later clash is checked against prefixed IDs too.
             usedIds.Add(idText);
-            mergedNames.Add(mergedId);
-            mergedNames.Add(imported);
+            sortedNames.Add(idText, new COSBase[] { mergedId, imported });
+        }
+        foreach (System.Collections.Generic.KeyValuePair<string, COSBase[]> pair in sortedNames)
+        {
+            mergedNames.Add(pair.Value[0]);
+            mergedNames.Add(pair.Value[1]);
         }
     }
 
