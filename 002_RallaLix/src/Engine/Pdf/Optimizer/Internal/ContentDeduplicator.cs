@@ -11,8 +11,8 @@ namespace RallaLix.Engine.Pdf.Optimizer.Internal
     /// <summary>
     /// Collapses structurally identical indirect objects onto one copy, using
     /// a SHA-256 structural hash of each object's value and of its stream
-    /// bytes. Font and font descriptor dictionaries, and dictionaries with a
-    /// /P entry, keep their own copies.
+    /// bytes. Font, font descriptor and page dictionaries, and dictionaries
+    /// with a /P entry, keep their own copies.
     /// </summary>
     public sealed partial class ContentDeduplicator
     {
@@ -100,9 +100,9 @@ namespace RallaLix.Engine.Pdf.Optimizer.Internal
             }
             COSDictionary dict = (COSDictionary)value;
             string type = dict.GetNameAsString(COSName.TYPE);
-            // Font and font descriptor dictionaries always keep their own copies, even when they
-            // are byte-identical.
-            if ("Font".Equals(type) || "FontDescriptor".Equals(type))
+            // Font, font descriptor and page dictionaries always keep their own copies, even when
+            // they are byte-identical.
+            if ("Font".Equals(type) || "FontDescriptor".Equals(type) || "Page".Equals(type))
             {
                 return false;
             }
