@@ -72,8 +72,8 @@ namespace RallaLix.Engine.Pdf.Overlay {
                     srcFormCache.Put(srcPageIndex, formObject);
                 }
 
-                // The counter gives each stamp its own XObject and ExtGState names. This holds
-                // even when one page is stamped by several calls within this run.
+                // The counter gives each stamp its own XObject and ExtGState names. Names already
+                // in the page resources are skipped, so earlier calls keep their entries.
                 opacityCounter++;
                 StampForm(importer, destPage, formObject, opacity, underlay, opacityCounter);
                 CopyPageAnnotations(importer, srcDoc, srcPage, destDoc, destPage);
@@ -146,7 +146,11 @@ namespace RallaLix.Engine.Pdf.Overlay {
             COSDictionary resources = EnsureInheritedResources(importer, destPage);
             COSDictionary xobjects = GetOrCreateDictionary(resources, COSName.XOBJECT);
 
-            string xobjectName = "PD4MLOverlayXObject" + opacityCounter;
+            int xobjectSuffix = opacityCounter;
+            while (xobjects.GetItem("PD4MLOverlayXObject" + xobjectSuffix) != null) {
+                xobjectSuffix++;
+            }
+            string xobjectName = "PD4MLOverlayXObject" + xobjectSuffix;
             xobjects.SetItem(xobjectName, formObject);
 
             string invokeOperators;
@@ -158,7 +162,11 @@ namespace RallaLix.Engine.Pdf.Overlay {
                 float alpha = opacity / 255.0f;
                 extGState.SetFloat(COSName.CA, alpha);
                 extGState.SetFloat(COSName.CA_NS, alpha);
-                string extGStateName = "PD4MLOverlayExtGState" + opacityCounter;
+                int extGStateSuffix = opacityCounter;
+                while (extGStates.GetItem("PD4MLOverlayExtGState" + extGStateSuffix) != null) {
+                    extGStateSuffix++;
+                }
+                string extGStateName = "PD4MLOverlayExtGState" + extGStateSuffix;
                 extGStates.SetItem(extGStateName, extGState);
                 // The q/Q pair keeps the alpha and any state changes of the form from reaching the
                 // page's own content.
