@@ -88,13 +88,14 @@ public class Array : PdfObject
         try
         {
             Dict otherDocPagesD = (Dict)otherDocPagesRef.xref.Fetch(otherDocPagesRef);
-            // A failed fetch is only logged, and the reference is still added even though it was
-            // not reparented.
+            // A failed fetch is only logged, and the reference is then not added since it could
+            // not be reparented.
             otherDocPagesD.Set(bgq.pb(), mainPagesParentRef);
         }
         catch (System.IO.IOException ex)
         {
             JThrowable.PrintStackTrace(ex);
+            return;
         }
 
         if (append)
@@ -258,9 +259,8 @@ public class Array : PdfObject
         }
         out_.Write(JString.GetBytes(bgq.cH(), StandardCharsets.ISO_8859_1));
 
-        // The closing object keyword is written whenever id is set, even if no header was written
-        // because newNum was not positive.
-        if (id != null)
+        // The closing object keyword is written only when the object header was written.
+        if (id != null && id.newNum > 0)
         {
             out_.Write(JString.GetBytes(bgq.te(), StandardCharsets.ISO_8859_1));
         }

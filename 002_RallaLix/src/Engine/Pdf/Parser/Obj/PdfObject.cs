@@ -38,7 +38,7 @@ public class PdfObject : Obj
             out_.Write(RallaLix.Java.Lang.JString.GetBytes(this.id.ToString() + PdfTokens.OBJ_OPEN, RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1));
         }
         out_.Write(RallaLix.Java.Lang.JString.GetBytes(ToString() + PdfTokens.SPACE, RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1));
-        if (this.id != null)
+        if (this.id != null && this.id.newNum > 0)
         {
             out_.Write(RallaLix.Java.Lang.JString.GetBytes(PdfTokens.ENDOBJ_NL, RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1));
         }

@@ -146,7 +146,7 @@ public sealed class Str : PdfObject
         }
         sbyte[] encrypted = doc.xref.newEncrypt.DecryptBuffer(num, gen, bytes);
         out_.Write(JString.GetBytes(ToHex(encrypted) + PdfTokens.SPACE, StandardCharsets.ISO_8859_1));
-        if (this.id != null)
+        if (this.id != null && this.id.newNum > 0)
         {
             out_.Write(JString.GetBytes(PdfTokens.ENDOBJ_NL, StandardCharsets.ISO_8859_1));
         }
