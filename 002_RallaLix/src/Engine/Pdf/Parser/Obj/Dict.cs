@@ -83,11 +83,13 @@ public abstract class Dict : PdfObject
         }
         current.Set(bgq.pb(), newParentRef);
         Ref nextRef = (Ref)current.Get(bgq.xU());
-        // A chain that loops back on itself never ends this loop.
+        var visited = new System.Collections.Generic.HashSet<object>(System.Collections.Generic.ReferenceEqualityComparer.Instance);
+        visited.Add(current);
+        // A chain that loops back on itself ends at the first dictionary already visited.
         while (nextRef != null)
         {
             Dict nextDict = (Dict)doc.xref.FetchIfRef(nextRef);
-            if (nextDict != null)
+            if (nextDict != null && visited.Add(nextDict))
             {
                 nextDict.Set(bgq.pb(), newParentRef);
                 nextRef = (Ref)nextDict.Get(bgq.xU());
