@@ -225,10 +225,6 @@ public class NewStreamObject : DictObject
         out_.Write(bufOut);
         out_.Write(RallaLix.Java.Lang.JString.GetBytes(PdfTokens.ENDSTREAMENDOBJ_NL, RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1));
         id = tmpId;
-        if (id != null)
-        {
-            out_.Write(RallaLix.Java.Lang.JString.GetBytes(PdfTokens.ENDOBJ_NL, RallaLix.Java.Nio.Charset.StandardCharsets.ISO_8859_1));
-        }
     }
 
     public override int GetType()
