@@ -64,18 +64,18 @@ public sealed class Ref : PdfObject
 
     public override void SetToBeWritten()
     {
-        if (id != null)
+        if (refid != null)
         {
-            if (id.inUse)
+            if (refid.inUse)
             {
                 return;
             }
-            this.refid.SetInUse(true);
             PdfObject obj = (PdfObject)this.xref.Fetch(this);
             if (obj != null)
             {
                 obj.SetToBeWritten();
             }
+            this.refid.SetInUse(true);
         }
     }
 
