@@ -119,7 +119,7 @@ namespace RallaLix.Engine.Pdf.Parser.Obj {
 			out_.Write(outStreamContents);
 			out_.Write(JString.GetBytes("\nendstream", StandardCharsets.ISO_8859_1));
 			id = tmp;
-			if (id != null) {
+			if (id != null && id.newNum > 0) {
 				out_.Write(JString.GetBytes(PdfTokens.ENDOBJ_NL, StandardCharsets.ISO_8859_1));
 			}
 		}
