@@ -529,6 +529,7 @@ namespace RallaLix.Engine.Pdf.Parser {
 
             //Recovering: XRef streams can not be scannend entirely. Only mentioned instance will be read.
             for (int i = 0; i < cObjectStreams.Size(); i++) {
+                cStartXrefs.Clear();
                 cStartXrefs.Add(cObjectStreams.Get(i));
                 ReadXRef(true);
             }
@@ -613,10 +614,15 @@ namespace RallaLix.Engine.Pdf.Parser {
                     }
                     if (xrefDict != null) {
                         obj = xrefDict.Get("Prev");
+                        Int prevInt = null;
                         if (obj != null && obj.GetType() == TYPE_INT)
-                            cStartXrefs.Add(obj);
+                            prevInt = (Int)obj;
                         else if (obj != null && obj.GetType() == TYPE_REF)
-                            cStartXrefs.Add(new Int(((Ref)obj).id.num));
+                            prevInt = new Int(((Ref)obj).id.num);
+                        if (prevInt != null && !cXRefSeen.ContainsKey(prevInt)) {
+                            cXRefSeen.Put(prevInt, JBoolean.TRUE);
+                            cStartXrefs.Add(prevInt);
+                        }
                     }
                 }
                 return cTrailer;
