@@ -319,8 +319,8 @@ namespace RallaLix.Engine.Pdf.Parser
                 {
                     sbyte[] buffer = stream.PeekBytes(bufferSize);
                     int bytesRead = buffer.Length;
-                    // Matching stops 9 bytes before the end of each peeked window, so a match
-                    // never reads past the buffer.
+                    // Each peeked window is scanned to its end, and the next window starts 9 bytes
+                    // before that end, so a marker near a window boundary is still matched whole.
                     int searchEndpos = bytesRead - searchLength;
                     if (searchEndpos <= 0)
                     {
@@ -329,7 +329,7 @@ namespace RallaLix.Engine.Pdf.Parser
 
                     int pos2 = 0;
                     int pat = 0;
-                    while (pos2 < searchEndpos)
+                    while (pos2 < bytesRead)
                     {
                         if (buffer[pos2] != trailerPattern[pat])
                         {
