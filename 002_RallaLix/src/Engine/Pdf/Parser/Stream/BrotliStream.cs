@@ -27,7 +27,7 @@ namespace RallaLix.Engine.Pdf.Parser.Stream
         public override sbyte[] Decode()
         {
 
-            if (parent != null)
+            if (parent != null && !decoded)
             {
                 bytes = parent.Decode();
             }
