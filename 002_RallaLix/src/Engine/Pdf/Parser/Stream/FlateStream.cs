@@ -28,7 +28,7 @@ namespace RallaLix.Engine.Pdf.Parser.Stream
         public override sbyte[] Decode()
         {
 
-            if (parent != null)
+            if (parent != null && !decoded)
             {
                 bytes = parent.Decode();
             }
