@@ -116,11 +116,10 @@ public class Stream
         {
             Decode();
         }
-        // The count is clamped to the buffer's end, not to end, so a read can run past this view's
-        // end into the rest of the array.
-        if (length > (bytes.Length - pos))
+        // The count is clamped to this view's end, so a read never runs into the rest of the array.
+        if (length > (end - pos))
         {
-            length = bytes.Length - pos;
+            length = end - pos;
         }
         sbyte[] b = new sbyte[length];
         JSystem.Arraycopy(bytes, pos, b, 0, length);
@@ -197,7 +196,7 @@ public class Stream
         {
             Decode();
         }
-        length -= pos;
+        length -= pos - start;
         end -= pos;
 
         // Drops the bytes before the cursor so that the current position becomes index 0; length
@@ -206,6 +205,7 @@ public class Stream
         JSystem.Arraycopy(bytes, pos, tmp, 0, tmp.Length);
         bytes = tmp;
         pos = 0;
+        start = 0;
     }
 
     public virtual Stream MakeSubStream(int start, int length, Dict dict)
