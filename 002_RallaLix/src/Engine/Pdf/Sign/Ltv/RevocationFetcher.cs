@@ -77,7 +77,11 @@ namespace RallaLix.Engine.Pdf.Sign.Ltv
                 // root.
                 X509Certificate issuer = (X509Certificate) chain[System.Math.Min(i + 1, chain.Length - 1)];
                 bool ocspObtained = false;
-                if (effective.IsFetchOcsp())
+                if (effective.IsFetchOcsp() && i == chain.Length - 1 && !IsSelfSigned(cert))
+                {
+                    result.warnings.Add("No issuer certificate available for OCSP for " + cert.GetSubjectDN());
+                }
+                else if (effective.IsFetchOcsp())
                 {
                     ocspObtained = FetchOcsp(cert, issuer, effective, result);
                 }
