@@ -885,12 +885,11 @@ namespace RallaLix.Engine.Rtf {
         /// <param name="decorated"> Whether the link should be decorated. </param>
         public virtual void StartHyperlink(string url, bool decorated) {
             if (decorated) {
-                // The decorated form opens both the field and its result group. EndHyperlink must
-                // therefore be called with the same flag, so the right number of braces ("}}" or
-                // "}") gets closed.
+                // Both forms open the field and its result group, so EndHyperlink closes two
+                // braces ("}}") for either flag.
                 WriteCmd("{\\field{\\*\\fldinst HYPERLINK \"" + Escape(url) + "\"}{\\fldrslt ");
             } else {
-                WriteCmd("{\\field{\\*\\fldinst HYPERLINK \"" + Escape(url) + "\"");
+                WriteCmd("{\\field{\\*\\fldinst HYPERLINK \"" + Escape(url) + "\"}{\\fldrslt ");
             }
         }
 
@@ -903,7 +902,7 @@ namespace RallaLix.Engine.Rtf {
             if (decorated) {
                 WriteCmd("}}");
             } else {
-                WriteCmd("}");
+                WriteCmd("}}");
             }
             // The closing braces end the link. Following text needs no separating space, but it
             // does need its font written again.
