@@ -687,10 +687,15 @@ namespace RallaLix.Engine.Svg.Parser
                 if (hash > 0)
                 {
                     string id = JString.Substring(fill, hash + 1);
-                    if (hash > 4)
+                    int close = JString.IndexOf(id, ")");
+                    if (close >= 0)
                     {
-                        id = JString.Trim(id);
-                        id = JString.Substring(id, 0, JString.Length(id) - 2);
+                        id = JString.Substring(id, 0, close);
+                    }
+                    id = JString.Trim(id);
+                    if (JString.EndsWith(id, "'") || JString.EndsWith(id, "\""))
+                    {
+                        id = JString.Substring(id, 0, JString.Length(id) - 1);
                     }
                     Gradient gr = (Gradient)gradients.Get(id);
                     if (gr is not null)
@@ -723,7 +728,7 @@ namespace RallaLix.Engine.Svg.Parser
                 {
                     return false;
                 }
-                else if (opacity > 0 && opacity < 1)
+                else if (opacity >= 0 && opacity < 1)
                 {
                     color = new Color(color.GetRed(), color.GetGreen(), color.GetBlue(), JavaCast.ToInt((double)(opacity * 255)));
                 }
@@ -1073,7 +1078,7 @@ namespace RallaLix.Engine.Svg.Parser
                     System.Nullable<float> so; // NOSONAR
                     so = props.GetFloat("stroke-opacity", (float)1);
                     float t = (float)so; // NOSONAR
-                    if (t > 0 && t < 1)
+                    if (t >= 0 && t < 1)
                     {
                         color = new Color(color.GetRed(), color.GetGreen(), color.GetBlue(), JavaCast.ToInt((double)(t * 255)));
                     }
@@ -1690,8 +1695,8 @@ namespace RallaLix.Engine.Svg.Parser
                 }
                 else if (JString.Equals(localName, "use"))
                 {
-                    string href = atts is null ? baa.bgq.M() : atts.GetValue("xlink:href");
-                    href = JString.Trim(href);
+                    string href = atts is null ? baa.bgq.M() : atts.GetValue("xlink:href") ?? atts.GetValue("href");
+                    href = href is null ? baa.bgq.M() : JString.Trim(href);
                     if (JString.StartsWith(href, "#") && !recursion && !collectingDefs && !idleMode)
                     {
                         recursion = true;
@@ -2056,6 +2061,10 @@ namespace RallaLix.Engine.Svg.Parser
                         pathElement = new ClipPathElement(this);
                         svgDefs.pathMap.Put(pathId, pathElement);
                     }
+                    else
+                    {
+                        pathElement = null;
+                    }
                     GeneralPath clPath = Path.ParsePath(pp.GetStringAttr("d"));
                     if (this.pathElement is not null)
                     {
@@ -2119,7 +2128,11 @@ namespace RallaLix.Engine.Svg.Parser
                     string cp = props.GetString("clip-path");
                     if (cp is not null && JString.StartsWith(cp, "url("))
                     {
-                        string clipId = JString.Substring(cp, JString.Length("url("), JString.Length(cp) - 1);
+                        string clipId = JString.Trim(JString.Substring(cp, JString.Length("url("), JString.Length(cp) - 1));
+                        if (JString.StartsWith(clipId, "#"))
+                        {
+                            clipId = JString.Substring(clipId, 1);
+                        }
                         activeClipPath = (ClipPathElement)svgDefs.clipPathMap.Get(clipId);
                         if (activeClipPath is not null)
                         {
