@@ -147,7 +147,7 @@ public class SVGParser
             factory.SetFeature(baa.bgq.Kh(), false);
             var reader = factory.NewSAXParser().GetXMLReader();
             // Transform, paint, stroke and color are saved before the handler draws and put back
-            // after the parse completes.
+            // after the parse, whether or not it completes.
             var transform = g.GetTransform();
             var paint = g.GetPaint();
             var stroke = g.GetStroke();
@@ -158,18 +158,24 @@ public class SVGParser
             {
                 ((PdfGraphics2D)g).PushGContext();
             }
-            var handler = new SVGHandler(x, y, JavaCast.ToInt(width), JavaCast.ToInt(height), g, parser);
-            handler.SetIdleMode(false);
-            reader.SetContentHandler(handler);
-            reader.Parse(new InputSource(in_));
-            if (g is PdfGraphics2D)
+            try
             {
-                ((PdfGraphics2D)g).PopGContext();
+                var handler = new SVGHandler(x, y, JavaCast.ToInt(width), JavaCast.ToInt(height), g, parser);
+                handler.SetIdleMode(false);
+                reader.SetContentHandler(handler);
+                reader.Parse(new InputSource(in_));
             }
-            g.SetStroke(stroke);
-            g.SetPaint(paint);
-            g.SetColor(color);
-            g.SetTransform(transform);
+            finally
+            {
+                if (g is PdfGraphics2D)
+                {
+                    ((PdfGraphics2D)g).PopGContext();
+                }
+                g.SetStroke(stroke);
+                g.SetPaint(paint);
+                g.SetColor(color);
+                g.SetTransform(transform);
+            }
         }
         catch (System.Exception ex)
         {
