@@ -70,12 +70,14 @@ public class Text : TextSpan
             currentSpan = (TextSpan)spanStack.Peek();
             return;
         }
-        // Once a child span exists, later text gets a fresh span with the cloned style. The
-        // recursive call then fills that span.
+        // Once a child span exists, later text gets a fresh span with the style of the innermost
+        // open span, or of this element when none is open. The recursive call then fills that span,
+        // which then leaves the stack again, as no end tag closes it.
         if (spans.Size() > 1)
         {
-            AddSpan(props.CloneStyle());
+            AddSpan(spanStack.Size() > 0 ? ((TextSpan)spanStack.Peek()).props.CloneStyle() : props.CloneStyle());
             SetText(str);
+            spanStack.Pop();
             return;
         }
         base.SetText(str);
