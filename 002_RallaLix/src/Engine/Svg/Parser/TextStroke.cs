@@ -113,8 +113,8 @@ public class TextStroke : Stroke
         var nextAdvance = 0.0f;
         var startOffset = offsetX;
         float travelled = 0;
-        // Whole segments are consumed, so placement starts at the first segment end at or past
-        // offsetX.
+        // Whole segments before offsetX are consumed. The segment holding offsetX is left for
+        // placement, with the remaining offset added to the distance to the first glyph.
         while (travelled < startOffset && !iterator.IsDone())
         {
             type = iterator.CurrentSegment(points);
@@ -140,7 +140,14 @@ public class TextStroke : Stroke
                     thisY = points[1];
                     var dx = thisX - lastX;
                     var dy = thisY - lastY;
-                    travelled += (float)JMath.Sqrt(dx * dx + dy * dy);
+                    var segment = (float)JMath.Sqrt(dx * dx + dy * dy);
+                    if (travelled + segment > startOffset)
+                    {
+                        next += startOffset - travelled;
+                        travelled = startOffset;
+                        continue;
+                    }
+                    travelled += segment;
                     lastX = thisX;
                     lastY = thisY;
                     break;
