@@ -67,9 +67,8 @@ namespace RallaLix.Engine.Util
 		public bool Pop()
 		{
 			// Slot 0 is the initial true and is never popped, so with sp at 1 or below this
-			// returns false. When sp is 127 or more it also returns false and leaves the stack
-			// untouched.
-			if (sp > 1 && sp < 127)
+			// returns false.
+			if (sp > 1)
 			{
 				if (stack[sp - 1] > 0)
 				{
@@ -91,7 +90,7 @@ namespace RallaLix.Engine.Util
 		public bool Peek()
 		{
 			// This uses the same bounds as Pop, so Peek and Pop agree on every state.
-			if (sp > 1 && sp < 127)
+			if (sp > 1)
 			{
 				if (stack[sp - 1] > 0)
 				{
