@@ -35,11 +35,13 @@ namespace RallaLix.Engine.Util
 					);
 				ImageWriteParam param = writer.GetDefaultWriteParam();
 				ByteArrayOutputStream baos = new ByteArrayOutputStream();
-				writer.SetOutput(ImageIO.CreateImageOutputStream(baos));
+				ImageOutputStream ios = ImageIO.CreateImageOutputStream(baos);
+				writer.SetOutput(ios);
 				IIOImage im = new IIOImage(bimage, (System.Collections.IList)
 					null, (IIOMetadata)null);
 				writer.Write((IIOMetadata)null, im, param);
 				writer.Dispose();
+				ios.Close();
 				return baos.ToByteArray();
 			}
 			else
