@@ -134,14 +134,19 @@ public partial class LRUMap : SequencedHashMap
 	}
 
 	/// <summary>
-	/// Shrinking evicts entries until the size fits the new maximum.
+	/// Shrinking evicts entries until the size fits the new maximum or no entry can be evicted.
 	/// </summary>
 	public virtual void SetMaximumSize(int maximumSize)
 	{
 		A = maximumSize;
 		while (Size() > maximumSize)
 		{
+			int num = Size();
 			RemoveLRU();
+			if (Size() == num)
+			{
+				break;
+			}
 		}
 	}
 
