@@ -75,6 +75,31 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void PdfColourStringWritesEveryChannel()
+        {
+            Assert.Equal("0 0 0 rg", new RallaLix.Engine.Html.Doc.Color(0, 0, 0).ToPdfString());
+            Assert.Equal("1 0.502 0 rg", new RallaLix.Engine.Html.Doc.Color(255, 128, 0).ToPdfString());
+        }
+
+        [Fact]
+        public void RadiansAndGradsComeBackInDegrees()
+        {
+            Assert.Equal(90.0, RallaLix.Engine.Html.Doc.Css.CssRuntime.ToLength(new RallaLix.Engine.Css.CSSLength(System.Math.PI / 2, "rad"), 0, false).Value(), 3);
+            Assert.Equal(90.0, RallaLix.Engine.Html.Doc.Css.CssRuntime.ToLength(new RallaLix.Engine.Css.CSSLength(100, "grad"), 0, false).Value(), 3);
+        }
+
+        [Fact]
+        public void BorderColorAttributeTakesTheColourFromANestedList()
+        {
+            var runtime = new RallaLix.Engine.Html.Doc.Css.CssRuntime(null, 0, 600, 1, false, true, true, false);
+            var value = new RallaLix.Engine.Css.CSSValueList(',', new RallaLix.Engine.Css.CSSValue[] { new RallaLix.Engine.Css.CSSLength(1, "px"),
+                new RallaLix.Engine.Css.CSSValueList(' ', new RallaLix.Engine.Css.CSSValue[] { new RallaLix.Engine.Css.CSSLength(2, "px"), new RallaLix.Engine.Css.CSSRGBColor(0xFF0000) }) });
+            var expand = System.Threading.Tasks.Task.Run(() => runtime.ExpandProperty(RallaLix.Engine.Html.Doc.Css.CssConstants.BORDERCOLOR, value));
+            Assert.True(expand.Wait(10000));
+            Assert.NotNull(((RallaLix.Java.Util.Map<string, RallaLix.Engine.Css.CSSValue>)expand.Result).Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BORDER_TOP_COLOR));
+        }
+
+        [Fact]
         public void TagLookupReturnsTheSharedInstance()
         {
             Assert.Same(HtmlConstants.P, HtmlConstants.GetTagForName("p", null));
