@@ -8,6 +8,7 @@ using RallaLix.Engine.Pdf.Cos.Filter;
 using RallaLix.Engine.Pdf.Merge.Internal;
 using RallaLix.Engine.Pdf.Parser;
 using RallaLix.Engine.Pdf.Parser.Obj;
+using RallaLix.Engine.Pdf.Parser.Stream;
 using RallaLix.Engine.Pdf.Xfdf.Internal;
 using Xunit;
 
@@ -156,6 +157,23 @@ namespace RallaLix.Tests
             Assert.Equal(new[] { false, false, false, false, true }, PdfDocumentBase.ComputeScope("last", 5));
             Assert.Equal(new[] { true, false, true, false, true }, PdfDocumentBase.ComputeScope("all,odd", 5));
             Assert.Empty(PdfDocumentBase.ComputeScope("last", 0));
+        }
+
+        [Fact]
+        public void ParserStreamsReadOnlyTheirViewAndKeepDecodedData()
+        {
+            Assert.Equal("abcd", Text(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("xxabcdyy"), 2, 4, null).GetBytes(10)));
+            MemoryStream deflated = new MemoryStream();
+            using (ZLibStream z = new ZLibStream(deflated, CompressionLevel.Optimal, true))
+            {
+                z.Write(Encoding.ASCII.GetBytes("Hello"), 0, 5);
+            }
+            FlateStream flate = new FlateStream(new RallaLix.Engine.Pdf.Parser.Stream.Stream((sbyte[])(object)deflated.ToArray()));
+            flate.Decode();
+            Assert.Equal("Hello", Text(flate.Decode()));
+            ASCII85Stream a85 = new ASCII85Stream(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("87cURD]i,\"Ebo80~>")));
+            a85.Decode();
+            Assert.Equal("Hello World!", Text(a85.Decode()));
         }
 
     }
