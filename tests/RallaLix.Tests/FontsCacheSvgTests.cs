@@ -188,5 +188,42 @@ namespace RallaLix.Tests
         {
             Assert.Equal(new float[] { 10, -2.5f, 5, 0.1f, -3, 12 }, Numbers.ParseNumbers("10,-2.5.5e1 1e-1-3 12px").numberArray);
         }
+
+        [Fact]
+        public void DeepBooleanStackPopsBackToEmpty()
+        {
+            var stack = new BooleanSparseStack(4);
+            for (int i = 0; i < 130; i++) stack.Push(true);
+            for (int i = 0; i < 130; i++) Assert.True(stack.Pop());
+            Assert.True(stack.IsEmpty());
+        }
+
+        private sealed class Pinned : Base
+        {
+            protected internal override bool ExpiresInCache() => false;
+        }
+
+        [Fact]
+        public void ShrinkingCacheOfPinnedEntriesReturns()
+        {
+            var cache = new LRUMap(5);
+            cache.Put("a", new Pinned());
+            cache.Put("b", new Pinned());
+            Assert.True(System.Threading.Tasks.Task.Run(() => cache.SetMaximumSize(1)).Wait(5000));
+            Assert.Equal(2, cache.Size());
+        }
+
+        [Fact]
+        public void TextSetOnRegisteredCustomTagIsKeptAsEscapedRawMarkup()
+        {
+            var doc = new RallaLix.Engine.Html.Engine.Dom.Document("");
+            var names = new RallaLix.Java.Util.HashSet<string>();
+            names.Add("x-a");
+            doc.SetUserData(RallaLix.Engine.Html.Engine.Dom.Document.CUSTOM_TAG_NAMES, names);
+            var node = new RallaLix.Engine.Html.Engine.Dom.Element("x-a");
+            doc.AppendChild(node);
+            new RallaLix.Engine.Dom.Element(node).SetTextContent("a<b");
+            Assert.Equal("<x-a>a&lt;b</x-a>", ((RallaLix.Engine.Html.Engine.Dom.TextNode)node.GetChild(0)).GetData());
+        }
     }
 }
