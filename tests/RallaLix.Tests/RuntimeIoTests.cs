@@ -89,6 +89,27 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void DataInputStreamReadLineTakesCrLfAsOneLineEnd()
+        {
+            var dis = new DataInputStream(new ByteArrayInputStream(Bytes("a\r\nb\r\nc\rd")));
+            Assert.Equal("a", dis.ReadLine());
+            Assert.Equal("b", dis.ReadLine());
+            Assert.Equal('c', dis.Read());
+            Assert.Equal("", dis.ReadLine());
+            Assert.Equal("d", dis.ReadLine());
+            Assert.Null(dis.ReadLine());
+        }
+
+        [Fact]
+        public void UriResolvesEncodedSpacesAndCutsFragmentsWithColons()
+        {
+            var @base = new RallaLix.Java.Net.URI("http://host/dir/page.html");
+            Assert.Equal("http://host/dir/b%20c.png", @base.Resolve("b%20c.png").ToString());
+            Assert.Equal("http://host/a%20b.png", new RallaLix.Java.Net.URI("http://host/x/../a%20b.png").Normalize().ToString());
+            Assert.Equal("page.html", new RallaLix.Java.Net.URI("page.html#note:1").GetSchemeSpecificPart());
+        }
+
+        [Fact]
         public void InputStreamReaderDecodesUtf8AcrossReads()
         {
             var reader = new InputStreamReader(new ByteArrayInputStream(Bytes("h\u00e9\u20ac")));
