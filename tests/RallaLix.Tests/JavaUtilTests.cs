@@ -187,6 +187,52 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void InflaterFedInPiecesHandsOutEachByteOnce()
+        {
+            var plain = new byte[3000];
+            for (int i = 0; i < plain.Length; i++) plain[i] = (byte)(i * 7 % 251);
+            var zipped = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(zipped, System.IO.Compression.CompressionLevel.Optimal, true))
+                z.Write(plain, 0, plain.Length);
+            var data = (sbyte[])(object)zipped.ToArray();
+            var inflater = new RallaLix.Java.Util.Zip.Inflater();
+            inflater.SetInput(data, 0, data.Length / 2);
+            var output = new sbyte[plain.Length + 100];
+            int first = inflater.Inflate(output, 0, output.Length);
+            Assert.InRange(first, 1, plain.Length - 1);
+            inflater.SetInput(data, data.Length / 2, data.Length - data.Length / 2);
+            int second = inflater.Inflate(output, first, output.Length - first);
+            Assert.Equal((sbyte[])(object)plain, output[..(first + second)]);
+        }
+
+        private sealed class FailingAction : Runnable
+        {
+            public void Run() => throw new System.InvalidOperationException();
+        }
+
+        [Fact]
+        public void CyclicBarrierBreaksForWaitersWhenItsActionThrows()
+        {
+            var barrier = new RallaLix.Java.Util.Concurrent.CyclicBarrier(2, new FailingAction());
+            System.Func<int> arrive = () => barrier.Await(5, RallaLix.Java.Util.Concurrent.TimeUnit.SECONDS);
+            var parties = new[] { System.Threading.Tasks.Task.Run(arrive), System.Threading.Tasks.Task.Run(arrive) };
+            var thrown = System.Array.ConvertAll(parties, t => Assert.ThrowsAny<System.Exception>(() => t.GetAwaiter().GetResult()).GetType());
+            Assert.Contains(typeof(System.InvalidOperationException), thrown);
+            Assert.Contains(typeof(RallaLix.Java.Util.Concurrent.BrokenBarrierException), thrown);
+            Assert.True(barrier.IsBroken());
+        }
+
+        [Fact]
+        public void MatcherFindStaysInsideItsRegion()
+        {
+            var matcher = RallaLix.Java.Util.Regex.Pattern.Compile("\\d").Matcher("1a2b3");
+            matcher.Region(1, 4);
+            Assert.True(matcher.Find());
+            Assert.Equal(2, matcher.Start());
+            Assert.False(matcher.Find());
+        }
+
+        [Fact]
         public void DirectionalityFollowsTheBidiClasses()
         {
             Assert.Equal(0, JCharacter.GetDirectionality('a'));
