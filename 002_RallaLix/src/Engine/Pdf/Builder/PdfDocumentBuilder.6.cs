@@ -65,11 +65,11 @@ namespace RallaLix.Engine.Pdf.Builder
                         double[] t = new double[] { height / 2, height / 5, height * 4 / 5 };
                         // The line width is height/10 with a minimum of 0.5. For example, height
                         // 20 gives 2.
-                        operators = baa.bgq.BRJ() + A(JMath.Max(0.5, height / 10)) +
-                                    baa.bgq.BRj() + A(s[0]) + baa.bgq.ba() + A(t[0]) +
-                                    baa.bgq.BRK() + A(s[1]) +
-                                    baa.bgq.ba() + A(t[1]) + baa.bgq.BRk() + A(s[2]) +
-                                    baa.bgq.ba() + A(t[2]) + baa.bgq.BRL();
+                        operators = baa.bgq.BRJ() + FormatNumber(JMath.Max(0.5, height / 10)) +
+                                    baa.bgq.BRj() + FormatNumber(s[0]) + baa.bgq.ba() + FormatNumber(t[0]) +
+                                    baa.bgq.BRK() + FormatNumber(s[1]) +
+                                    baa.bgq.ba() + FormatNumber(t[1]) + baa.bgq.BRk() + FormatNumber(s[2]) +
+                                    baa.bgq.ba() + FormatNumber(t[2]) + baa.bgq.BRL();
                         break;
                 }
                 apObject.Print(operators);
@@ -156,8 +156,8 @@ namespace RallaLix.Engine.Pdf.Builder
                 operators.Append(baa.bgq.BjH());
                 if (type == 8)
                 {
-                    operators.Append(baa.bgq.BRn()).Append(A(width - 2))
-                        .Append(' ').Append(A(height - 2))
+                    operators.Append(baa.bgq.BRn()).Append(FormatNumber(width - 2))
+                        .Append(' ').Append(FormatNumber(height - 2))
                         .Append(baa.bgq.BRO());
                 }
 
@@ -240,9 +240,9 @@ namespace RallaLix.Engine.Pdf.Builder
                     if (markedItem.Get(j).Value)
                     {
                         var highlightOffsetY = height - 1 - j * textBaselineY;
-                        operators.Append(baa.bgq.BRo()).Append(A(highlightOffsetY - textBaselineY))
+                        operators.Append(baa.bgq.BRo()).Append(FormatNumber(highlightOffsetY - textBaselineY))
                             .Append(' ').Append(
-                                A(width - 2)).Append(' ').Append(A(textBaselineY)).Append(baa.bgq.Bjx());
+                                FormatNumber(width - 2)).Append(' ').Append(FormatNumber(textBaselineY)).Append(baa.bgq.Bjx());
                     }
                 }
 
@@ -277,9 +277,9 @@ namespace RallaLix.Engine.Pdf.Builder
                                       stringWidth;
                         }
 
-                        textBuilder.Append(baa.bgq.BRP()).Append(A(offsetX))
+                        textBuilder.Append(baa.bgq.BRP()).Append(FormatNumber(offsetX))
                             .Append(' ')
-                            .Append(A(offsetY)).Append(baa.bgq.BRp()).Append('<')
+                            .Append(FormatNumber(offsetY)).Append(baa.bgq.BRp()).Append('<')
                             .Append(fontMetric.IsTTF() && fontMetric.tt != null
                                 ? fontMetric.tt
                                     .ConvertToHex(stringToWrite)
@@ -294,13 +294,13 @@ namespace RallaLix.Engine.Pdf.Builder
                     0)
                 {
                     operators.Append(baa.bgq.BRq()).Append(fontMetric
-                            .GetAlias()).Append(' ').Append(A(fontSize))
+                            .GetAlias()).Append(' ').Append(FormatNumber(fontSize))
                         .Append(baa.bgq.BRR())
                         .Append(fontColor == null
                             ? baa.bgq.BRb()
-                            : A(fontColor.r / 255.0) +
-                              baa.bgq.ba() + A(fontColor.g /
-                                                        255.0) + baa.bgq.ba() + A(fontColor.b / 255.0) +
+                            : FormatNumber(fontColor.r / 255.0) +
+                              baa.bgq.ba() + FormatNumber(fontColor.g /
+                                                        255.0) + baa.bgq.ba() + FormatNumber(fontColor.b / 255.0) +
                               baa.bgq.aUq())
                         .Append('\n').Append(textBuilder).Append(baa.bgq.sC());
                 }
@@ -623,19 +623,19 @@ namespace RallaLix.Engine.Pdf.Builder
             var ax = 0.5522422f * radiusx;
             var ay = 0.5522422f * radiusy;
             var sb = new StringBuilder();
-            sb.Append(A(x)).Append(' ').Append(A(y - radiusy)).Append(baa.bgq.BRK()).Append(A(x
+            sb.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y - radiusy)).Append(baa.bgq.BRK()).Append(FormatNumber(x
             + ax)).Append(' ');
-            sb.Append(A(y - radiusy)).Append(' ').Append(A(x +
-                     radiusx)).Append(' ').Append(A(y - ay)).Append(' ').Append(A(x + radiusx)).Append(' ').Append(A(y))
-                .Append(baa.bgq.BRu()).Append(A(x + radiusx)).Append(' ').Append(A(y + ay)).Append(' ');
+            sb.Append(FormatNumber(y - radiusy)).Append(' ').Append(FormatNumber(x +
+                     radiusx)).Append(' ').Append(FormatNumber(y - ay)).Append(' ').Append(FormatNumber(x + radiusx)).Append(' ').Append(FormatNumber(y))
+                .Append(baa.bgq.BRu()).Append(FormatNumber(x + radiusx)).Append(' ').Append(FormatNumber(y + ay)).Append(' ');
 
-            sb.Append(A(x + ax)).Append(' ').Append(A(y + radiusy)).Append(' ').Append(A(x)).Append(' ');
-            sb.Append(A(y + radiusy)).Append(baa.bgq.BRu()).Append(A(x - ax)).Append(' ').Append(A(y + radiusy))
+            sb.Append(FormatNumber(x + ax)).Append(' ').Append(FormatNumber(y + radiusy)).Append(' ').Append(FormatNumber(x)).Append(' ');
+            sb.Append(FormatNumber(y + radiusy)).Append(baa.bgq.BRu()).Append(FormatNumber(x - ax)).Append(' ').Append(FormatNumber(y + radiusy))
                 .Append(' ');
-            sb.Append(A(x - radiusx)).Append(' ').Append(A(y + ay)).Append(' ').Append(A(x - radiusx)).Append(' ');
+            sb.Append(FormatNumber(x - radiusx)).Append(' ').Append(FormatNumber(y + ay)).Append(' ').Append(FormatNumber(x - radiusx)).Append(' ');
 
-            sb.Append(A(y)).Append(baa.bgq.BRu()).Append(A(x - radiusx)).Append(' ').Append(A(y - ay)).Append(' ');
-            sb.Append(A(x - ax)).Append(' ').Append(A(y - radiusy)).Append(' ').Append(A(x)).Append(' ').Append(A(y - 
+            sb.Append(FormatNumber(y)).Append(baa.bgq.BRu()).Append(FormatNumber(x - radiusx)).Append(' ').Append(FormatNumber(y - ay)).Append(' ');
+            sb.Append(FormatNumber(x - ax)).Append(' ').Append(FormatNumber(y - radiusy)).Append(' ').Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y - 
                                                                                                                        radiusy))
                 .Append(baa.bgq.BRu());
             if (fill)
@@ -653,7 +653,7 @@ namespace RallaLix.Engine.Pdf.Builder
         /// <summary>
         /// Every number written into content streams goes through this one formatter.
         /// </summary>
-        private string A(double d)
+        private string FormatNumber(double d)
         {
             return RallaLix.Engine.Util.Util
                 .FormatDouble(d);
@@ -672,10 +672,10 @@ namespace RallaLix.Engine.Pdf.Builder
 
             StringBuilder sb = new
                 StringBuilder();
-            sb.Append(A(x)).Append(baa.bgq.ba());
-            sb.Append(A(y)).Append(baa.bgq.ba());
-            sb.Append(A(width)).Append(baa.bgq.ba());
-            sb.Append(A(height)).Append(baa.bgq.BRW());
+            sb.Append(FormatNumber(x)).Append(baa.bgq.ba());
+            sb.Append(FormatNumber(y)).Append(baa.bgq.ba());
+            sb.Append(FormatNumber(width)).Append(baa.bgq.ba());
+            sb.Append(FormatNumber(height)).Append(baa.bgq.BRW());
             currentPage.Print(sb.ToString());
         }
     }

@@ -24,15 +24,15 @@ namespace RallaLix.Engine.Pdf.Builder
             // the box instead of straddling its edge.
             double lineOffset = adjustPositionToLineWidth ? (double)lineWidth / 2f : 0f;
             StringBuilder p = new StringBuilder(96);
-            p.Append(A(ox + lineOffset)).Append(' ').Append(A(oy + lineOffset)).Append(' ')
-                .Append(A(ow)).Append(' ').Append(A(oh)).Append(Constants.RE);
+            p.Append(FormatNumber(ox + lineOffset)).Append(' ').Append(FormatNumber(oy + lineOffset)).Append(' ')
+                .Append(FormatNumber(ow)).Append(' ').Append(FormatNumber(oh)).Append(Constants.RE);
             // With no inner rect the outer path is only defined, not painted, and becomes a merge
             // candidate.
             bool ringHasInner = iw > 0d && ih > 0d;
             if (ringHasInner)
             {
-                p.Append(A(ix + lineOffset)).Append(' ').Append(A(iy + lineOffset)).Append(' ')
-                    .Append(A(iw)).Append(' ').Append(A(ih)).Append(Constants.RE);
+                p.Append(FormatNumber(ix + lineOffset)).Append(' ').Append(FormatNumber(iy + lineOffset)).Append(' ')
+                    .Append(FormatNumber(iw)).Append(' ').Append(FormatNumber(ih)).Append(Constants.RE);
             }
             else
             {
@@ -78,7 +78,7 @@ namespace RallaLix.Engine.Pdf.Builder
                         ry = pendingRectY;
                     }
                     p.SetLength(0);
-                    p.Append(A(rx)).Append(' ').Append(A(ry)).Append(' ').Append(A(rw)).Append(' ').Append(A(rh)).Append(Constants.re);
+                    p.Append(FormatNumber(rx)).Append(' ').Append(FormatNumber(ry)).Append(' ').Append(FormatNumber(rw)).Append(' ').Append(FormatNumber(rh)).Append(Constants.re);
                 }
             }
             // Records where this rect's text begins so a later call can cut it back out when
@@ -105,10 +105,10 @@ namespace RallaLix.Engine.Pdf.Builder
         public void SetClip(double x, double y, double width, double height)
         {
             StringBuilder p = new StringBuilder();
-            p.Append(A(x)).Append(Constants.spaceChar);
-            p.Append(A(y)).Append(Constants.spaceChar);
-            p.Append(A(width)).Append(Constants.spaceChar);
-            p.Append(A(height)).Append(Constants.reW);
+            p.Append(FormatNumber(x)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(y)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(width)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(height)).Append(Constants.reW);
             currentPage.Print(p.ToString());
         }
 
@@ -148,19 +148,19 @@ namespace RallaLix.Engine.Pdf.Builder
             StringBuilder p = new StringBuilder();
             // Starts at the top edge just after the top-left corner; the path then runs clockwise
             // through four straight edges and four corner curves.
-            p.Append(A(x)).Append(' ').Append(A(y - radiusV)).Append(Constants.m);
+            p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y - radiusV)).Append(Constants.m);
             x += width - radiusH * 2f;
-            p.Append(A(x)).Append(' ').Append(A(y - radiusV)).Append(Constants.l);
-            p.Append(A(x + bezierH)).Append(' ').Append(A(y - radiusV)).Append(' ').Append(A(x + radiusH)).Append(' ').Append(A(y - bezierV)).Append(' ').Append(A(x + radiusH)).Append(' ').Append(A(y)).Append(Constants.c);
+            p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y - radiusV)).Append(Constants.l);
+            p.Append(FormatNumber(x + bezierH)).Append(' ').Append(FormatNumber(y - radiusV)).Append(' ').Append(FormatNumber(x + radiusH)).Append(' ').Append(FormatNumber(y - bezierV)).Append(' ').Append(FormatNumber(x + radiusH)).Append(' ').Append(FormatNumber(y)).Append(Constants.c);
             y += height - radiusV * 2f;
-            p.Append(A(x + radiusH)).Append(' ').Append(A(y)).Append(Constants.l);
-            p.Append(A(x + radiusH)).Append(' ').Append(A(y + bezierV)).Append(' ').Append(A(x + bezierH)).Append(' ').Append(A(y + radiusV)).Append(' ').Append(A(x)).Append(' ').Append(A(y + radiusV)).Append(Constants.c);
+            p.Append(FormatNumber(x + radiusH)).Append(' ').Append(FormatNumber(y)).Append(Constants.l);
+            p.Append(FormatNumber(x + radiusH)).Append(' ').Append(FormatNumber(y + bezierV)).Append(' ').Append(FormatNumber(x + bezierH)).Append(' ').Append(FormatNumber(y + radiusV)).Append(' ').Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y + radiusV)).Append(Constants.c);
             x -= width - radiusH * 2f;
-            p.Append(A(x)).Append(' ').Append(A(y + radiusV)).Append(Constants.l);
-            p.Append(A(x - bezierH)).Append(' ').Append(A(y + radiusV)).Append(' ').Append(A(x - radiusH)).Append(' ').Append(A(y + bezierV)).Append(' ').Append(A(x - radiusH)).Append(' ').Append(A(y)).Append(Constants.c);
+            p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y + radiusV)).Append(Constants.l);
+            p.Append(FormatNumber(x - bezierH)).Append(' ').Append(FormatNumber(y + radiusV)).Append(' ').Append(FormatNumber(x - radiusH)).Append(' ').Append(FormatNumber(y + bezierV)).Append(' ').Append(FormatNumber(x - radiusH)).Append(' ').Append(FormatNumber(y)).Append(Constants.c);
             y -= height - radiusV * 2f;
-            p.Append(A(x - radiusH)).Append(' ').Append(A(y)).Append(Constants.l);
-            p.Append(A(x - radiusH)).Append(' ').Append(A(y - bezierV)).Append(' ').Append(A(x - bezierH)).Append(' ').Append(A(y - radiusV)).Append(' ').Append(A(x)).Append(' ').Append(A(y - radiusV)).Append(Constants.c);
+            p.Append(FormatNumber(x - radiusH)).Append(' ').Append(FormatNumber(y)).Append(Constants.l);
+            p.Append(FormatNumber(x - radiusH)).Append(' ').Append(FormatNumber(y - bezierV)).Append(' ').Append(FormatNumber(x - bezierH)).Append(' ').Append(FormatNumber(y - radiusV)).Append(' ').Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y - radiusV)).Append(Constants.c);
             if (fill)
             {
                 p.Append(Constants.f);
@@ -258,36 +258,36 @@ namespace RallaLix.Engine.Pdf.Builder
                 }
             }
             StringBuilder p = new StringBuilder();
-            p.Append(A(x2)).Append(' ').Append(A(y2)).Append(Constants.m);
+            p.Append(FormatNumber(x2)).Append(' ').Append(FormatNumber(y2)).Append(Constants.m);
             // Each block below adds one edge or corner when i names a part that includes it,
             // keeping the clockwise order top, right, bottom, left.
             if (i == 5 || i == 1)
             {
-                p.Append(A(x)).Append(' ').Append(A(y)).Append(' ').Append(A(x + r1[0])).Append(' ').Append(A(y)).Append(Constants.v);
+                p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y)).Append(' ').Append(FormatNumber(x + r1[0])).Append(' ').Append(FormatNumber(y)).Append(Constants.v);
             }
             if (i == 5 || i == 1)
             {
-                p.Append(A(x + width - r1[1])).Append(' ').Append(A(y)).Append(Constants.l);
+                p.Append(FormatNumber(x + width - r1[1])).Append(' ').Append(FormatNumber(y)).Append(Constants.l);
             }
             if (i == 5 || i == 1 || i == 201 || i == 200)
             {
-                p.Append(A(x + width)).Append(' ').Append(A(y)).Append(' ').Append(A(x + width)).Append(' ').Append(A(y + r2[1])).Append(Constants.y);
+                p.Append(FormatNumber(x + width)).Append(' ').Append(FormatNumber(y)).Append(' ').Append(FormatNumber(x + width)).Append(' ').Append(FormatNumber(y + r2[1])).Append(Constants.y);
             }
             if (i == 5 || i == 2 || (i >= 200 && i < 400))
             {
-                p.Append(A(x + width)).Append(' ').Append(A(y + height - r2[2])).Append(Constants.l);
+                p.Append(FormatNumber(x + width)).Append(' ').Append(FormatNumber(y + height - r2[2])).Append(Constants.l);
             }
             if (i == 5 || i == 3 || i == 200 || i == 210)
             {
-                p.Append(A(x + width)).Append(' ').Append(A(y + height)).Append(' ').Append(A(x + width - r1[2])).Append(' ').Append(A(y + height)).Append(Constants.v);
+                p.Append(FormatNumber(x + width)).Append(' ').Append(FormatNumber(y + height)).Append(' ').Append(FormatNumber(x + width - r1[2])).Append(' ').Append(FormatNumber(y + height)).Append(Constants.v);
             }
             if (i == 5 || i == 3)
             {
-                p.Append(A(x + r1[3])).Append(' ').Append(A(y + height)).Append(Constants.l);
+                p.Append(FormatNumber(x + r1[3])).Append(' ').Append(FormatNumber(y + height)).Append(Constants.l);
             }
             if (i == 5 || i == 3 || i == 400 || i == 401)
             {
-                p.Append(A(x)).Append(' ').Append(A(y + height)).Append(' ').Append(A(x)).Append(' ').Append(A(y + height - r2[3])).Append(Constants.y);
+                p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y + height)).Append(' ').Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y + height - r2[3])).Append(Constants.y);
             }
             if (i == 5 || i == 4 || i >= 400)
             {
@@ -299,11 +299,11 @@ namespace RallaLix.Engine.Pdf.Builder
                         dcnInt = JavaCast.ToInt(bt) / 2 + JavaCast.ToInt(lineWidth) / 2;
                     }
                 }
-                p.Append(A(x)).Append(' ').Append(A(y + r2[0] + dcnInt)).Append(Constants.l);
+                p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y + r2[0] + dcnInt)).Append(Constants.l);
             }
             if (i == 410 || i == 400)
             {
-                p.Append(A(x)).Append(' ').Append(A(y)).Append(' ').Append(A(x + r1[0])).Append(' ').Append(A(y)).Append(Constants.v);
+                p.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y)).Append(' ').Append(FormatNumber(x + r1[0])).Append(' ').Append(FormatNumber(y)).Append(Constants.v);
             }
             // Only the whole outline or a clip path is closed; single sides stay open.
             if (i == 5 || clipOnly)
@@ -360,14 +360,14 @@ namespace RallaLix.Engine.Pdf.Builder
                                 x = JDouble.ParseDouble(lasts[2]),
                                 y = JDouble.ParseDouble(lasts[3]);
                         // output graph constants
-                        str1.Append(A(lastBaseX + multDif * (baseX1 - lastBaseX))).Append(' ');
-                        str1.Append(A(lastBaseY + multDif * (baseY1 - lastBaseY))).Append(' ');
-                        str1.Append(A(x + multDif * (baseX1 - x))).Append(' ');
-                        str1.Append(A(y + multDif * (baseY1 - y))).Append(' ');
+                        str1.Append(FormatNumber(lastBaseX + multDif * (baseX1 - lastBaseX))).Append(' ');
+                        str1.Append(FormatNumber(lastBaseY + multDif * (baseY1 - lastBaseY))).Append(' ');
+                        str1.Append(FormatNumber(x + multDif * (baseX1 - x))).Append(' ');
+                        str1.Append(FormatNumber(y + multDif * (baseY1 - y))).Append(' ');
                         // The end point becomes the start for the next arc. Lines of the l form do
                         // not update it, so an arc is only correct when it follows an m or another
                         // v or V.
-                        str1.Append(A(x)).Append(' ').Append(A(y)).Append(Constants.c);
+                        str1.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y)).Append(Constants.c);
 
                         // new base points
                         lastBaseX = x;
@@ -433,10 +433,10 @@ namespace RallaLix.Engine.Pdf.Builder
         public void FillRectangle(double x, double y, double width, double height, bool adjustPositionToLineWidth)
         {
             StringBuilder p = new StringBuilder();
-            p.Append(A(x)).Append(Constants.spaceChar);
-            p.Append(A(y)).Append(Constants.spaceChar);
-            p.Append(A(width)).Append(Constants.spaceChar);
-            p.Append(A(height)).Append(Constants.re);
+            p.Append(FormatNumber(x)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(y)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(width)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(height)).Append(Constants.re);
             currentPage.Print(p.ToString());
         }
 
@@ -695,8 +695,8 @@ namespace RallaLix.Engine.Pdf.Builder
                 y += ((float)lineWidth) / 2f;
             }
             StringBuilder p = new StringBuilder();
-            p.Append(A(x)).Append(Constants.spaceChar);
-            p.Append(A(y)).Append(Constants.m);
+            p.Append(FormatNumber(x)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(y)).Append(Constants.m);
             currentPage.Print(p.ToString());
         }
         protected internal void LineTo(double x, double y, bool adjustPositionToLineWidth)
@@ -707,8 +707,8 @@ namespace RallaLix.Engine.Pdf.Builder
                 y += ((float)lineWidth) / 2f;
             }
             StringBuilder p = new StringBuilder();
-            p.Append(A(x)).Append(Constants.spaceChar);
-            p.Append(A(y)).Append(Constants.k);
+            p.Append(FormatNumber(x)).Append(Constants.spaceChar);
+            p.Append(FormatNumber(y)).Append(Constants.k);
             currentPage.Print(p.ToString());
         }
         public void SetLineColor(Color color)
@@ -793,7 +793,7 @@ namespace RallaLix.Engine.Pdf.Builder
             {
                 return;
             }
-            currentPage.Print(A(lineWidth) + Constants.w);
+            currentPage.Print(FormatNumber(lineWidth) + Constants.w);
         }
     }
 }

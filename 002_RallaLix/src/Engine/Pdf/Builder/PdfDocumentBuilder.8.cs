@@ -91,13 +91,13 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
         {
             for (int i = 0; i < array.Length; ++i)
             {
-                builder.Append(this.A(array[i]));
+                builder.Append(this.FormatNumber(array[i]));
                 if (i < array.Length - 1)
                     builder.Append(" ");
             }
         }
         builder.Append("] ");
-        builder.Append(this.A(phase)).Append(" d");
+        builder.Append(this.FormatNumber(phase)).Append(" d");
         this.currentPage.Print(builder.ToString());
     }
 
@@ -305,9 +305,9 @@ public sealed partial class PdfDocumentBuilder: PdfDoc {
             }
         }
         StringBuilder s = new StringBuilder();
-        s.Append("q ").Append(this.A(xu)).Append(" ").Append(this.A(yv))
-         .Append(" ").Append(this.A(xv)).Append(" ").Append(this.A(yu))
-         .Append(" ").Append(this.A(xOffset)).Append(" ").Append(this.A(yOffset))
+        s.Append("q ").Append(this.FormatNumber(xu)).Append(" ").Append(this.FormatNumber(yv))
+         .Append(" ").Append(this.FormatNumber(xv)).Append(" ").Append(this.FormatNumber(yu))
+         .Append(" ").Append(this.FormatNumber(xOffset)).Append(" ").Append(this.FormatNumber(yOffset))
          .Append(" cm ")
          .Append("/" + alias + " Do")
          .Append(" Q");

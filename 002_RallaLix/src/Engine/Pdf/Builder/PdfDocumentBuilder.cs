@@ -345,8 +345,8 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
     currentPage.AddFont(font);
     // Render mode 7 adds the text to the clipping path without painting it, so the text can be
     // searched and selected but is not seen over the drawn glyph shapes.
-    currentPage.Print("q\rBT" + A(x) + A(y) + "Td/" +
-                      font.GetAlias() + " " + A(currentFont.size) + "Tf 7 Tr [" + codes + "] TJET\rQ\r");
+    currentPage.Print("q\rBT" + FormatNumber(x) + FormatNumber(y) + "Td/" +
+                      font.GetAlias() + " " + FormatNumber(currentFont.size) + "Tf 7 Tr [" + codes + "] TJET\rQ\r");
   }
 
   private void DrawBitmapGlyph(int glyph, ColorGlyphs.Bitmap bitmap, float x, float y)
@@ -571,7 +571,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
           if (shift != 0)
           {
             glyphText.Append(">");
-            glyphText.Append(A(shift));
+            glyphText.Append(FormatNumber(shift));
             glyphText.Append("<");
           }
 
@@ -579,7 +579,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
           {
             // A vertical offset is written as a zero-width break, the scaled offset, then the
             // glyph, which keeps its hex string balanced inside the TJ array.
-            glyphText.Append("00<").Append(A(glyphItems[i].posy * currentFont.size / 1000f)).Append(">")
+            glyphText.Append("00<").Append(FormatNumber(glyphItems[i].posy * currentFont.size / 1000f)).Append(">")
               .Append(TrueType.AsHex(glyphItems[i].glyphCode)).Append("00");
           }
           else
@@ -619,7 +619,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             {
               // A space between tokens is written as a TJ number equal to the font size, not as a
               // space glyph.
-              glyphText.Append(">" + A(currentFont.size)).Append("<");
+              glyphText.Append(">" + FormatNumber(currentFont.size)).Append("<");
             }
 
             string token = tokenizer.NextToken();
@@ -682,7 +682,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
           {
             if (!first)
             {
-              glyphText.Append(">" + A(currentFont.size)).Append("<");
+              glyphText.Append(">" + FormatNumber(currentFont.size)).Append("<");
             }
 
             string token = tokenizer.NextToken();
@@ -699,8 +699,8 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
       }
 
       content.Append("BT/Span<</ActualText").Append("<FEFF").Append(y).Append(">>BDC")
-        .Append("1 0 0 -1").Append(A(x)).Append(" ").Append("0 ").Append("0 ").Append("/")
-        .Append(currentFont.GetAlias()).Append(" ").Append(A(currentFont.size)).Append("Tf");
+        .Append("1 0 0 -1").Append(FormatNumber(x)).Append(" ").Append("0 ").Append("0 ").Append("/")
+        .Append(currentFont.GetAlias()).Append(" ").Append(FormatNumber(currentFont.size)).Append("Tf");
       if (currentFont.EmulateItalic())
       {
         content.Append("1 0 " + JString.ValueOf(x) + " " + 0 + " 1 0 0 Td[1 0 0.2 -1 0 0]Tz1 Tr");
@@ -712,7 +712,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
         // For example, size 20 gives a stroke width of 0.5.
         float strokeWidth = currentFont.size / 40f;
         content.Append("2 Tr");
-        content.Append(A(strokeWidth));
+        content.Append(FormatNumber(strokeWidth));
         content.Append("w");
       }
 
@@ -801,7 +801,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
           {
             if (!first)
             {
-              glyphText.Append(">" + A(currentFont.size)).Append("<");
+              glyphText.Append(">" + FormatNumber(currentFont.size)).Append("<");
             }
 
             string token = tokenizer.NextToken();
@@ -905,7 +905,7 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
             {
               // A newline inside unkerned Type1 text is written as a font-size gap, not as a
               // literal character.
-              glyphText.Append(">" + A(currentFont.size)).Append("<");
+              glyphText.Append(">" + FormatNumber(currentFont.size)).Append("<");
             }
             else
             {
@@ -915,8 +915,8 @@ public sealed partial class PdfDocumentBuilder : PdfDoc
         }
 
         content.Append("BT/Span<</ActualText").Append("<FEFF").Append(y).Append(">>BDC")
-          .Append("1 0 0 -1").Append(A(x)).Append(" ").Append("0 ").Append("0 ").Append("/")
-          .Append(currentFont.GetAlias()).Append(" ").Append(A(currentFont.size)).Append("Tf");
+          .Append("1 0 0 -1").Append(FormatNumber(x)).Append(" ").Append("0 ").Append("0 ").Append("/")
+          .Append(currentFont.GetAlias()).Append(" ").Append(FormatNumber(currentFont.size)).Append("Tf");
         if (kerning != null && JString.Length(text) > 0)
         {
           content.Append(glyphText.ToString()).Append("]TJ");
