@@ -21,7 +21,7 @@ namespace RallaLix.Engine.Pdf.Builder
         public NewStreamObject GetApObject(double width, double height, int inputType, int apType, bool disabled, string value, List<TargetRenderContext.Option> options, CachedFontMetrics formFont)
         {
             NewStreamObject apObject;
-            apObject = A(width, height, formFont);
+            apObject = CreateAppearanceStream(width, height, formFont);
             if (inputType == 10)
             {
                 // Any apType other than 1 or 2 prints baa.bgq.M() into the stream.
@@ -97,7 +97,7 @@ namespace RallaLix.Engine.Pdf.Builder
             return null;
         }
 
-        private NewStreamObject A(double width, double height, CachedFontMetrics fontMetric)
+        private NewStreamObject CreateAppearanceStream(double width, double height, CachedFontMetrics fontMetric)
         {
             // Each call builds a new stream whose BBox spans 0 0 width height.
             var obj = new NewStreamObject(xref);
@@ -140,7 +140,7 @@ namespace RallaLix.Engine.Pdf.Builder
                                           options, CachedFontMetrics fontMetric, RallaLix.Engine.Html.Doc.Color fontColor, int
                                           align, int firstMarkedItemIndex)
         {
-            var obj = A(width, height, fontMetric);
+            var obj = CreateAppearanceStream(width, height, fontMetric);
             double margin = 2;
             var fontSize = fontMetric.size * currentPage.scale;
             // Index 0 is used as the extra offset for the first line. Index 1 is both the baseline
