@@ -437,7 +437,7 @@ namespace RallaLix.Engine.Pdf.Builder
                     kid.Set(baa.bgq.BRB(), new Str(value));
                 }
 
-                Ref r = new Ref(A(width, height, type, value, null, formFont, color, align, 0).id, xref);
+                Ref r = new Ref(CreateFieldAppearance(width, height, type, value, null, formFont, color, align, 0).id, xref);
 
                 DictObject rsObject = new DictObject(xref);
                 rsObject.Set(baa.bgq.RT(), r);
@@ -568,7 +568,7 @@ namespace RallaLix.Engine.Pdf.Builder
                     kid.Set(baa.bgq.BRh(), new Int(first));
                 }
 
-                Ref r = new Ref(A(width, height, type, null, options, formFont, color, align, (first > 0 && first >= size) ? first : 0).id, xref);
+                Ref r = new Ref(CreateFieldAppearance(width, height, type, null, options, formFont, color, align, (first > 0 && first >= size) ? first : 0).id, xref);
 
                 DictObject rsObject = new DictObject(xref);
                 rsObject.Set(baa.bgq.RT(), r);

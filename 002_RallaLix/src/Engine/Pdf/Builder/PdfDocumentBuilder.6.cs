@@ -135,7 +135,7 @@ namespace RallaLix.Engine.Pdf.Builder
             return obj;
         }
 
-        private NewStreamObject A(double width, double height, int
+        private NewStreamObject CreateFieldAppearance(double width, double height, int
                                           type, string textValue, List<TargetRenderContext.Option>
                                           options, CachedFontMetrics fontMetric, RallaLix.Engine.Html.Doc.Color fontColor, int
                                           align, int firstMarkedItemIndex)
