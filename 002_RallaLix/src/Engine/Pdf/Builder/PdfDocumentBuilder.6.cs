@@ -22,7 +22,7 @@ namespace RallaLix.Engine.Pdf.Builder
         {
             NewStreamObject apObject;
             apObject = CreateAppearanceStream(width, height, formFont);
-            if (inputType == 10)
+            if (inputType == FormRadioButton)
             {
                 // Any apType other than 1 or 2 prints baa.bgq.M() into the stream.
                 var operators = baa.bgq.M();
@@ -49,7 +49,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 xref.Add(apObject);
                 return apObject;
             }
-            else if (inputType == 4)
+            else if (inputType == FormCheckbox)
             {
                 var operators = baa.bgq.M();
                 switch (apType)
@@ -76,7 +76,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 xref.Add(apObject);
                 return apObject;
             }
-            else if (inputType == 1 || inputType == 12)
+            else if (inputType == FormButton || inputType == FormResetButton)
             {
                 var operators = baa.bgq.M();
                 switch (apType)
@@ -154,7 +154,7 @@ namespace RallaLix.Engine.Pdf.Builder
             if (width > 2 && height > 2 && fontSize > 0)
             {
                 operators.Append(baa.bgq.BjH());
-                if (type == 8)
+                if (type == FormSelectList)
                 {
                     operators.Append(baa.bgq.BRn()).Append(FormatNumber(width - 2))
                         .Append(' ').Append(FormatNumber(height - 2))
@@ -165,11 +165,11 @@ namespace RallaLix.Engine.Pdf.Builder
                 var markedItem = new
                     ArrayList<bool?>();
                 double textStartY;
-                if (type == 8)
+                if (type == FormSelectList)
                 {
                     // List rows start at firstMarkedItemIndex, clamped to 0, so earlier options
                     // are scrolled out. markedItem is filled only here, so highlights appear only
-                    // for type 8.
+                    // for FormSelectList.
                     for (int j = JMath.Max(0, firstMarkedItemIndex);
                          options != null && j < options.Size(); j++)
                     {
@@ -179,7 +179,7 @@ namespace RallaLix.Engine.Pdf.Builder
 
                     textStartY = height - 1 - textBaselineY + lineHeight;
                 }
-                else if (type == 7)
+                else if (type == FormTextArea)
                 {
                     // The wrap width is divided by the page scale because GetStringWidth measures
                     // unscaled text.
@@ -191,9 +191,9 @@ namespace RallaLix.Engine.Pdf.Builder
                 else
                 {
                     var toDisplay = textValue;
-                    // Type 9 shows the first selected option only. With none selected nothing is
-                    // drawn.
-                    if (type == 9)
+                    // FormSelectCombo shows the first selected option only. With none selected
+                    // nothing is drawn.
+                    if (type == FormSelectCombo)
                     {
                         toDisplay = null;
                         for (int j = 0; options != null && j < options.Size(); j++)
@@ -205,7 +205,7 @@ namespace RallaLix.Engine.Pdf.Builder
                             }
                         }
                     }
-                    else if (type == 5 && textValue != null)
+                    else if (type == FormPassword && textValue != null)
                     {
                         var bulletChar =
                             fontMetric.CanDisplay(baa.bgq.aKG())
