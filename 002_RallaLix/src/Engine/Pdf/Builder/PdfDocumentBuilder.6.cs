@@ -145,7 +145,7 @@ namespace RallaLix.Engine.Pdf.Builder
             var fontSize = fontMetric.size * currentPage.scale;
             // Index 0 is used as the extra offset for the first line. Index 1 is both the baseline
             // offset and the step between lines and list rows.
-            var extremeValues = b(fontMetric);
+            var extremeValues = GetLineMetrics(fontMetric);
             var lineHeight = extremeValues[0] * fontSize;
             var textBaselineY = extremeValues[1] * fontSize;
             var operators = new StringBuilder(baa.bgq.BRN());
@@ -314,7 +314,7 @@ namespace RallaLix.Engine.Pdf.Builder
             return obj;
         }
 
-        private double[] b(CachedFontMetrics fontMetric)
+        private double[] GetLineMetrics(CachedFontMetrics fontMetric)
         {
             string fontDescriptor = null;
             PdfFontObject font =
@@ -325,18 +325,18 @@ namespace RallaLix.Engine.Pdf.Builder
                 var unitsPerEm = fontMetric.tt.head.resolution;
                 var typoDescent = fontMetric.tt.os2.sTypoDescender *
                                   1000 / unitsPerEm;
-                var underlineDepth = fontMetric.tt.head.yMin *
+                var glyphBoxBottom = fontMetric.tt.head.yMin *
                                      1000 / unitsPerEm;
-                var underlineHeight = fontMetric.tt.head.yMax *
+                var glyphBoxTop = fontMetric.tt.head.yMax *
                                       1000 / unitsPerEm;
                 // The TrueType metrics are used only when the glyph box has positive height.
                 // Otherwise the fixed ratios below apply.
-                if (underlineHeight > underlineDepth)
+                if (glyphBoxTop > glyphBoxBottom)
                 {
                     // Returns {descent, height} as fractions of the em. Metrics are first scaled
                     // to 1000 units per em: with 2048 units, a descender of -434 becomes about
                     // -211, and the result is 0.211.
-                    return new double[] { -typoDescent / 1000.0, (underlineHeight - underlineDepth) / 1000.0 };
+                    return new double[] { -typoDescent / 1000.0, (glyphBoxTop - glyphBoxBottom) / 1000.0 };
                 }
             }
 
