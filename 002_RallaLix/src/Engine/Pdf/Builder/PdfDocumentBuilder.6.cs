@@ -183,7 +183,7 @@ namespace RallaLix.Engine.Pdf.Builder
                 {
                     // The wrap width is divided by the page scale because GetStringWidth measures
                     // unscaled text.
-                    textLines = A(textValue, fontMetric, (width - 2 * margin) /
+                    textLines = WrapText(textValue, fontMetric, (width - 2 * margin) /
                                                          currentPage.scale);
                     textStartY = height - margin -
                                  textBaselineY;
@@ -372,7 +372,7 @@ namespace RallaLix.Engine.Pdf.Builder
             return new double[] { 0.207d, bold ? 1.19d : 1.156d };
         }
 
-        private static List<string> A(string text, CachedFontMetrics fontMetric, double
+        private static List<string> WrapText(string text, CachedFontMetrics fontMetric, double
                                           maxWidth)
         {
             var list = new ArrayList<string>();
@@ -387,40 +387,39 @@ namespace RallaLix.Engine.Pdf.Builder
             // strings, so blank lines survive.
             var parts = JString.Split(JString.Replace(JString.Replace(text,
                 baa.bgq.alX(), baa.bgq.BY()), '\r', '\n'), baa.bgq.BY(), -1);
-            foreach (string s in parts)
+            foreach (string paragraph in parts)
             {
-                var lines = new StringBuilder();
-                foreach (string s1 in JString.Split(s, baa.bgq.ba(), -1))
+                var currentLine = new StringBuilder();
+                foreach (string word in JString.Split(paragraph, baa.bgq.ba(), -1))
                 {
-                    string value2;
-                    if (lines.Length() != 0)
+                    string candidate;
+                    if (currentLine.Length() != 0)
                     {
-                        value2 = lines.ToString() + baa.bgq.ba() + s1;
+                        candidate = currentLine.ToString() + baa.bgq.ba() + word;
                     }
                     else
                     {
-                        value2 = s1;
+                        candidate = word;
                     }
 
-                    var value1 = value2;
                     // Greedy wrap: a word goes to a new line only when the current line is not
                     // empty. A single word wider than maxWidth stays alone on its own line,
                     // overflowing.
-                    if (lines.Length() > 0 &&
-                        fontMetric.GetStringWidth(value1, false) > maxWidth)
+                    if (currentLine.Length() > 0 &&
+                        fontMetric.GetStringWidth(candidate, false) > maxWidth)
                     {
-                        list.Add(lines.ToString());
-                        lines.SetLength(0);
-                        lines.Append(s1);
+                        list.Add(currentLine.ToString());
+                        currentLine.SetLength(0);
+                        currentLine.Append(word);
                     }
                     else
                     {
-                        lines.SetLength(0);
-                        lines.Append(value1);
+                        currentLine.SetLength(0);
+                        currentLine.Append(candidate);
                     }
                 }
 
-                list.Add(lines.ToString());
+                list.Add(currentLine.ToString());
             }
 
             return list;
