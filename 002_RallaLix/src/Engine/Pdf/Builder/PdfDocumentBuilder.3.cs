@@ -37,7 +37,7 @@ namespace RallaLix.Engine.Pdf.Builder
             matrix.Add(new Int(0));
             matrix.Add(new Int(0));
             form.Set(PdfConstants.Matrix, matrix);
-            form.Set(PdfConstants.Resources, B());
+            form.Set(PdfConstants.Resources, CreateProcSetResources());
             form.Print(content);
             xref.Add(form);
             return form;

@@ -425,18 +425,18 @@ namespace RallaLix.Engine.Pdf.Builder
             return list;
         }
 
-        private DictObject B()
+        private DictObject CreateProcSetResources()
         {
             var obj = new
                 DictObject(xref);
-            var array = new Array(xref);
-            obj.AddEntry(baa.bgq.BRs(), array);
-            array.Add(new Name(baa.bgq.Bc()));
-            array.Add(new Name(baa.bgq.QO()));
-            array.Add(new
+            var procSet = new Array(xref);
+            obj.AddEntry(baa.bgq.BRs(), procSet);
+            procSet.Add(new Name(baa.bgq.Bc()));
+            procSet.Add(new Name(baa.bgq.QO()));
+            procSet.Add(new
                 Name(baa.bgq.BRT()));
-            array.Add(new Name(baa.bgq.BRt()));
-            array.Add(new Name(baa.bgq.BRU()));
+            procSet.Add(new Name(baa.bgq.BRt()));
+            procSet.Add(new Name(baa.bgq.BRU()));
             return obj;
         }
 
