@@ -483,12 +483,12 @@ namespace RallaLix.Engine.Pdf.Builder
             // that holds a soft mask.
             if (hasAlpha && !pdfa1)
             {
-                currentPage.Print(Constants.gsDEF + A(shading, g, bbox, name) + Constants.Q);
+                currentPage.Print(Constants.gsDEF + CreateSoftMaskGraphicsState(shading, g, bbox, name) + Constants.Q);
             }
             currentPage.Print(ops + Constants.QD);
         }
 
-        private string A(GradientShading shading, CssGradient style, Rectangle2D bbox, string name)
+        private string CreateSoftMaskGraphicsState(GradientShading shading, CssGradient style, Rectangle2D bbox, string name)
         {
             NewStreamObject @object = new NewStreamObject(xref);
             @object.Set("Length", new Name("PatternExtGState"));
@@ -500,7 +500,7 @@ namespace RallaLix.Engine.Pdf.Builder
             bbox.GetMaxX() + 1, bbox.GetMaxY() + 1
             })
             {
-                array.Add((Obj)new Real((float)i));
+                array.Add(new Real((float)i));
             }
             @object.Set("Matrix", array);
             DictObject dict1 = new DictObject(xref);
