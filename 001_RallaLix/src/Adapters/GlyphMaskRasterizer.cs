@@ -635,7 +635,7 @@ internal static class GlyphMaskRasterizer
 	private static byte[] Rasterize(CffFont font, int glyphIndex, long size, long xx, long xy, long yx, long yy, bool embolden, bool italic, bool slanted, int originX, int originY, out int left, out int top, out int width, out int height)
 	{
 		left = (top = (width = (height = 0)));
-		Outline outline = (slanted ? SlantedOutlineSource.A(font, glyphIndex, size) : font.GetGlyph(glyphIndex, size));
+		Outline outline = (slanted ? SlantedOutlineSource.GetFittedGlyph(font, glyphIndex, size) : font.GetGlyph(glyphIndex, size));
 		if (outline == null || outline.PointCount() == 0)
 		{
 			return null;

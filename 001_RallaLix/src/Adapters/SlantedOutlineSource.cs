@@ -15,7 +15,7 @@ internal static class SlantedOutlineSource
 	/// of equal y; each edge y is rounded to a multiple of 64, and every other y is interpolated
 	/// between the nearest edges below and above it (or shifted with the outermost edge).
 	/// </summary>
-	internal static GlyphMaskRasterizer.Outline A(CffFont font, int glyphIndex, long size)
+	internal static GlyphMaskRasterizer.Outline GetFittedGlyph(CffFont font, int glyphIndex, long size)
 	{
 		GlyphMaskRasterizer.Outline outline = font.GetGlyph(glyphIndex, size);
 		if (outline == null || outline.PointCount() == 0)
