@@ -11,18 +11,18 @@ namespace Adapters
         /// <summary>
         /// The outline in the shape's own coordinates.
         /// </summary>
-        public static Shape A(Shape s, BasicStroke stroke)
+        public static Shape Outline(Shape shape, BasicStroke stroke)
         {
-            return A(s, stroke, null);
+            return Outline(shape, stroke, null);
         }
 
         /// <summary>
         /// The stroke is laid out in user space, then the outline is mapped through the transform,
         /// so a scaled transform widens the pen as well. A null transform leaves it in user space.
         /// </summary>
-        public static Shape A(Shape s, BasicStroke stroke, AffineTransform transform)
+        public static Shape Outline(Shape shape, BasicStroke stroke, AffineTransform transform)
         {
-            using SKPath path = PathConverter.ToSkPath(s, null);
+            using SKPath path = PathConverter.ToSkPath(shape, null);
             using SKPaint paint = stroke.CreatePaint();
             using SKPath outline = new SKPath();
             // The resolution scale keeps curve pieces fine enough once the outline is enlarged.

@@ -831,7 +831,7 @@ namespace SkiaBridge
 						CompositeMask(alpha, new PixelWriter(maskSource.GetOutlineMask));
 						return;
 					}
-					maskSource.shape = global::Adapters.StrokeOutliner.A(s, basicStroke, transform);
+					maskSource.shape = global::Adapters.StrokeOutliner.Outline(s, basicStroke, transform);
 					CompositeMask(alpha, new PixelWriter(maskSource.GetShapeMask));
 					return;
 				}

@@ -118,7 +118,7 @@ namespace RallaLix.Awt
 
         public Shape CreateStrokedShape(Shape s)
         {
-            return StrokeOutliner.A(s, this);
+            return StrokeOutliner.Outline(s, this);
         }
 
         /// <summary>
