@@ -891,7 +891,7 @@ namespace SkiaBridge
 					lastDy = moveDy;
 				}
 				else {
-					var index = (global::RallaLix.Awt.PathSegments.A(segment) - 1) * 2;
+					var index = (global::RallaLix.Awt.PathSegments.PointCount(segment) - 1) * 2;
 					var dx = SnapCoordinate(coords[index], ref state) - coords[index];
 					var dy = SnapCoordinate(coords[index + 1], ref state) - coords[index + 1];
 					coords[index] += dx;

@@ -146,7 +146,7 @@ namespace RallaLix.Awt {
                 int ci = numCoords;
                 for (; i >= 0; i--) {
                     int t = pointTypes[i];
-                    ci -= PathSegments.A(t) * 2;
+                    ci -= PathSegments.PointCount(t) * 2;
                     if (t == SEG_MOVETO)
                         return new Point2D.Double(GetCoord(ci), GetCoord(ci + 1));
                 }
@@ -283,11 +283,11 @@ namespace RallaLix.Awt {
             public override void Next() {
                 // The coordinate cursor advances by the size of the segment being left, so it must
                 // be updated before typeIndex moves on.
-                coordIndex += PathSegments.A(path.pointTypes[typeIndex++]) * 2;
+                coordIndex += PathSegments.PointCount(path.pointTypes[typeIndex++]) * 2;
             }
             protected override int CurrentSegment(double[] c) {
                 int d = path.pointTypes[typeIndex];
-                int ci = PathSegments.A(d) * 2;
+                int ci = PathSegments.PointCount(d) * 2;
                 for (int i = 0; i < ci; i++)
                     c[i] = path.GetCoord(coordIndex + i);
                 return d;

@@ -14,12 +14,12 @@ internal abstract class PathSegments : PathIterator
 	}
 
 	/// <summary>
-	/// Number of points a segment of kind t carries: one for move and line, two for quad, three
+	/// Number of points a segment of this type carries: one for move and line, two for quad, three
 	/// for cubic and none for close.
 	/// </summary>
-	internal static int A(int t)
+	internal static int PointCount(int type)
 	{
-		switch (t)
+		switch (type)
 		{
 			case PathIterator.SEG_MOVETO:
 			case PathIterator.SEG_LINETO:
@@ -46,7 +46,7 @@ internal abstract class PathSegments : PathIterator
 		int type = CurrentSegment(coords);
 		if (transform != null)
 		{
-			transform.Transform(coords, 0, coords, 0, A(type));
+			transform.Transform(coords, 0, coords, 0, PointCount(type));
 		}
 		return type;
 	}
@@ -55,7 +55,7 @@ internal abstract class PathSegments : PathIterator
 	{
 		double[] d = new double[6];
 		int type = ((PathIterator)this).CurrentSegment(d);
-		for (int i = 0; i < A(type) * 2; i++)
+		for (int i = 0; i < PointCount(type) * 2; i++)
 		{
 			coords[i] = (float)d[i];
 		}
