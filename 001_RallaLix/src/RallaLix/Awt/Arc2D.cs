@@ -30,12 +30,12 @@ public abstract class Arc2D : RectangularShape
 
 	public override bool Contains(double x, double y)
 	{
-		return !IsEmpty() && Q.A(this, x, y);
+		return !IsEmpty() && ShapeHitTest.Contains(this, x, y);
 	}
 
 	public override bool Intersects(double x, double y, double w, double h)
 	{
-		return !IsEmpty() && Q.A(this, x, y, w, h);
+		return !IsEmpty() && ShapeHitTest.Intersects(this, x, y, w, h);
 	}
 
 	public override Rectangle2D GetBounds2D()

@@ -246,13 +246,13 @@ namespace RallaLix.Awt {
             return new FlatteningPathIterator(GetPathIterator(at), flatness);
         }
         public bool Contains(double x, double y) {
-            return Q.A(this, x, y);
+            return ShapeHitTest.Contains(this, x, y);
         }
         public bool Contains(Point2D p) {
             return Contains(p.GetX(), p.GetY());
         }
         public bool Intersects(double x, double y, double w, double h) {
-            return Q.A(this, x, y, w, h);
+            return ShapeHitTest.Intersects(this, x, y, w, h);
         }
         public bool Intersects(Rectangle2D r) {
             return Intersects(r.GetX(), r.GetY(), r.GetWidth(), r.GetHeight());

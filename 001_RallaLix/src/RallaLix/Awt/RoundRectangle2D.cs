@@ -42,7 +42,7 @@ public abstract class RoundRectangle2D : RectangularShape
 
 	public override bool Intersects(double x, double y, double w, double h)
 	{
-		return !IsEmpty() && Q.A(this, x, y, w, h);
+		return !IsEmpty() && ShapeHitTest.Intersects(this, x, y, w, h);
 	}
 
 	public override Rectangle2D GetBounds2D()
