@@ -111,7 +111,7 @@ namespace RallaLix.Java.Io
       return transferred;
     }
 
-    public System.IO.Stream AsStream() => new Adapters.f(this);
+    public System.IO.Stream AsStream() => new Adapters.StreamAdapter(this);
   }
 
   public class InputStreamFromStream : InputStream

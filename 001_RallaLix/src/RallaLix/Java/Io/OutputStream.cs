@@ -24,6 +24,6 @@ namespace RallaLix.Java.Io
 
     public void Dispose() => Close();
 
-    public System.IO.Stream AsStream() => new Adapters.f(this);
+    public System.IO.Stream AsStream() => new Adapters.StreamAdapter(this);
   }
 }

@@ -6,14 +6,14 @@ namespace Adapters
   /// A .NET Stream over a Java-style stream: readable over an InputStream, writable over an
   /// OutputStream. It does not seek.
   /// </summary>
-  internal sealed class f : System.IO.Stream
+  internal sealed class StreamAdapter : System.IO.Stream
   {
     private readonly InputStream input;
     private readonly OutputStream output;
 
-    public f(InputStream input) => this.input = input;
+    public StreamAdapter(InputStream input) => this.input = input;
 
-    public f(OutputStream output) => this.output = output;
+    public StreamAdapter(OutputStream output) => this.output = output;
 
     public override bool CanRead => input != null;
 
