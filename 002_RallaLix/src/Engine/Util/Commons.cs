@@ -382,9 +382,9 @@ namespace RallaLix.Engine.Util
         /// True only for the five names listed here. In XML mode these entities are left as written
         /// instead of being decoded.
         /// </summary>
-        private static bool A(string a)
+        private static bool IsKeptInXmlMode(string entity)
         {
-            if (!JString.Equals(baa.bgq.es(), (object)a) && !JString.Equals(baa.bgq.eT(), (object)a) && !JString.Equals(baa.bgq.et(), (object)a) && !JString.Equals(baa.bgq.eU(), (object)a) && !JString.Equals(baa.bgq.eu(), (object)a))
+            if (!JString.Equals(baa.bgq.es(), entity) && !JString.Equals(baa.bgq.eT(), entity) && !JString.Equals(baa.bgq.et(), entity) && !JString.Equals(baa.bgq.eU(), entity) && !JString.Equals(baa.bgq.eu(), entity))
             {
                 return false;
             }
@@ -396,9 +396,9 @@ namespace RallaLix.Engine.Util
         /// encodings. The cast to sbyte keeps only the low 8 bits, so codes above 255 lose their
         /// high bits. Returns null if an encoding is not supported.
         /// </summary>
-        private static string A(int a)
+        private static string DecodeSingleByte(int code)
         {
-            sbyte[] bytes = new sbyte[1] { (sbyte)a };
+            sbyte[] bytes = new sbyte[1] { (sbyte)code };
             try
             {
                 return JString.NewString(JString.GetBytes(JString.NewString(bytes, baa.bgq.eV()), baa.bgq.aU()), baa.bgq.aU());
@@ -438,14 +438,14 @@ namespace RallaLix.Engine.Util
                     string entity = GetEntity(JString.Substring(body, num + 1, num + maxEntityLen + 1));
                     // GetEntity returns only keys taken from the table, so the lookup below always
                     // finds a value.
-                    if (entity != null && !A(entity))
+                    if (entity != null && !IsKeptInXmlMode(entity))
                     {
                         int? num3 = (int?)entities.Get((object)entity);
                         if (!num3.HasValue)
                         {
                             throw new NumberFormatException();
                         }
-                        stringBuilder.Append(A(JNumber.IntValue((object)num3)));
+                        stringBuilder.Append(DecodeSingleByte(JNumber.IntValue((object)num3)));
                         num2 = num + JString.Length(entity) + 1;
                         if (num + maxEntityLen + 1 == JString.Length(body) || JString.CharAt(body, num + maxEntityLen + 1) == ';')
                         {
@@ -476,7 +476,7 @@ namespace RallaLix.Engine.Util
                         }
                         // Numeric references and the kept names are written back unchanged,
                         // including their ';'.
-                        if (JString.StartsWith(entity2, baa.bgq.ev()) || A(entity2))
+                        if (JString.StartsWith(entity2, baa.bgq.ev()) || IsKeptInXmlMode(entity2))
                         {
                             stringBuilder.Append('&');
                             stringBuilder.Append(entity2);
@@ -490,7 +490,7 @@ namespace RallaLix.Engine.Util
                             throw new NumberFormatException();
                         }
                         int num5 = JNumber.IntValue((object)num4);
-                        stringBuilder.Append(A(num5));
+                        stringBuilder.Append(DecodeSingleByte(num5));
                     }
                     catch (NumberFormatException)
                     {
@@ -508,8 +508,9 @@ namespace RallaLix.Engine.Util
 
         /// <summary>
         /// Decodes named and numeric entities. Text after an '&amp;' that cannot be resolved is
-        /// kept literally. In xmlMode the names accepted by A(string) and all numeric references
-        /// stay encoded, and named entities are emitted through A(int) rather than as a raw char.
+        /// kept literally. In xmlMode the names accepted by IsKeptInXmlMode and all numeric
+        /// references stay encoded, and named entities are emitted through DecodeSingleByte rather
+        /// than as a raw char.
         /// </summary>
         public static string ReplaceEntities(string body, bool xmlMode)
         {
@@ -531,7 +532,7 @@ namespace RallaLix.Engine.Util
                 if (num + maxEntityLen + 1 <= JString.Length(body))
                 {
                     string entity = GetEntity(JString.Substring(body, num + 1, num + maxEntityLen + 1));
-                    if (entity != null && (!xmlMode || !A(entity)))
+                    if (entity != null && (!xmlMode || !IsKeptInXmlMode(entity)))
                     {
                         int? num3 = (int?)entities.Get((object)entity);
                         if (!num3.HasValue)
@@ -540,7 +541,7 @@ namespace RallaLix.Engine.Util
                         }
                         if (xmlMode)
                         {
-                            stringBuilder.Append(A(JNumber.IntValue((object)num3)));
+                            stringBuilder.Append(DecodeSingleByte(JNumber.IntValue((object)num3)));
                         }
                         else
                         {
@@ -571,7 +572,7 @@ namespace RallaLix.Engine.Util
                         {
                             throw new NumberFormatException();
                         }
-                        if (xmlMode && (JString.StartsWith(entity2, baa.bgq.ev()) || A(entity2)))
+                        if (xmlMode && (JString.StartsWith(entity2, baa.bgq.ev()) || IsKeptInXmlMode(entity2)))
                         {
                             stringBuilder.Append('&');
                             stringBuilder.Append(entity2);
