@@ -53,14 +53,14 @@ public sealed class PropertyRegistry
     /// Keyed by the lowercase long-hand name; a later registration of the same name replaces the
     /// earlier Def.
     /// </summary>
-    private static readonly Map<string, Def> dyl;
+    private static readonly Map<string, Def> definitions;
 
     /// <summary>Returns the definition for the (long-hand) property name.</summary>
     public static Def Def_(string property)
     {
         // Returns null for unregistered names, including custom properties, which are never stored
         // here.
-        return dyl.Get(property);
+        return definitions.Get(property);
     }
 
     private PropertyRegistry()
@@ -69,12 +69,12 @@ public sealed class PropertyRegistry
 
     /// <summary>
     /// Registers one property. Def reads HOT_INHERITED while it is being constructed, so that array
-    /// must be initialized before the static constructor runs; it is declared above dyl so that it
-    /// is.
+    /// must be initialized before the static constructor runs; it is declared above definitions so
+    /// that it is.
     /// </summary>
     private static void Register(string name, bool inherited, CssValue initial)
     {
-        dyl.Put(name, new Def(name, inherited, initial));
+        definitions.Put(name, new Def(name, inherited, initial));
     }
 
     /// <summary>
@@ -94,162 +94,162 @@ public sealed class PropertyRegistry
     {
         // Sized at 256 so that the roughly two hundred registrations below can fit without
         // resizing.
-        dyl = new HashMap<string, Def>(256);
+        definitions = new HashMap<string, Def>(256);
         // Short local aliases for the initial values used most often in the table below.
-        CssValue a = CssValue.AUTO;
-        CssValue b = CssValue.NONE_KW;
-        CssValue c = CssValue.ZERO;
-        CssValue d = CssValue.NORMAL;
-        CssValue e = CssValue.Keyword_("transparent");
+        CssValue auto = CssValue.AUTO;
+        CssValue none = CssValue.NONE_KW;
+        CssValue zero = CssValue.ZERO;
+        CssValue normal = CssValue.NORMAL;
+        CssValue transparent = CssValue.Keyword_("transparent");
 
         Register("filter", false, CssValue.Keyword_("none"));
         Register("background-clip", false, CssValue.Keyword_("padding-box"));
-        Register("top", false, a);
-        Register("display", false, a);
-        Register("z-index", false, a);
-        Register("left", false, a);
-        Register("float", false, b);
-        Register("clear", false, b);
-        Register("height", false, a);
-        Register("width", false, a);
-        Register("page-break-before", false, a);
-        Register("page-break-after", false, a);
-        Register("position", false, b);
-        Register("list-style-type", false, b);
+        Register("top", false, auto);
+        Register("display", false, auto);
+        Register("z-index", false, auto);
+        Register("left", false, auto);
+        Register("float", false, none);
+        Register("clear", false, none);
+        Register("height", false, auto);
+        Register("width", false, auto);
+        Register("page-break-before", false, auto);
+        Register("page-break-after", false, auto);
+        Register("position", false, none);
+        Register("list-style-type", false, none);
         // This is registered as the keyword "0", not as CssValue.ZERO.
         Register("border-spacing", false, CssValue.Keyword_("0"));
         // The shorthands (margin, padding, border) are not registered themselves; only their four
         // per-side long-hands are.
-        RegisterSides("margin", "", false, c);
-        RegisterSides("padding", "", false, c);
+        RegisterSides("margin", "", false, zero);
+        RegisterSides("padding", "", false, zero);
         RegisterSides("border", "-width", false, CssValue.Keyword_("medium"));
-        RegisterSides("border", "-style", false, b);
-        RegisterSides("border", "-color", false, e);
-        Register("border-top-left-radius", false, c);
-        Register("border-top-right-radius", false, c);
-        Register("border-bottom-right-radius", false, c);
-        Register("border-bottom-left-radius", false, c);
-        Register("x-offset-top", false, c);
-        Register("x-offset-right", false, c);
-        Register("x-offset-bottom", false, c);
-        Register("x-offset-left", false, c);
+        RegisterSides("border", "-style", false, none);
+        RegisterSides("border", "-color", false, transparent);
+        Register("border-top-left-radius", false, zero);
+        Register("border-top-right-radius", false, zero);
+        Register("border-bottom-right-radius", false, zero);
+        Register("border-bottom-left-radius", false, zero);
+        Register("x-offset-top", false, zero);
+        Register("x-offset-right", false, zero);
+        Register("x-offset-bottom", false, zero);
+        Register("x-offset-left", false, zero);
         Register("mix-blend-mode", false, CssValue.Keyword_("normal"));
         Register("background-blend-mode", false, CssValue.Keyword_("normal"));
         Register("font-weight", true, CssValue.Keyword_("normal"));
         Register("opacity", false, CssValue.Number(1f));
-        Register("table-layout", false, a);
-        Register("box-shadow", false, b);
+        Register("table-layout", false, auto);
+        Register("box-shadow", false, none);
         Register("outline-width", false, CssValue.Keyword_("medium"));
-        Register("outline-style", false, b);
-        Register("outline-color", false, e);
-        Register("outline-offset", false, c);
-        Register("transform", false, b);
-        Register("content", false, d);
-        Register("background-image", false, b);
-        Register("list-style-image", false, b);
+        Register("outline-style", false, none);
+        Register("outline-color", false, transparent);
+        Register("outline-offset", false, zero);
+        Register("transform", false, none);
+        Register("content", false, normal);
+        Register("background-image", false, none);
+        Register("list-style-image", false, none);
         Register("background-color", false, CssValue.TRANSPARENT);
-        Register("counter-reset", false, b);
+        Register("counter-reset", false, none);
         Register("background-repeat", false, CssValue.Keyword_("repeat"));
         Register("background-position-x", false, CssValue.Percent(0f));
         Register("background-position-y", false, CssValue.Percent(0f));
-        Register("background-size", false, a);
+        Register("background-size", false, auto);
         Register("background-attachment", false, CssValue.Keyword_("scroll"));
         Register("box-sizing", false, CssValue.Keyword_("content-box"));
         Register("vertical-align", false, CssValue.Keyword_("baseline"));
         Register("color", true, CssValue.BLACK);
         Register("font-style", true, CssValue.Keyword_("normal"));
         Register("x-font-size", true, CssValue.Px(16f));
-        Register("direction", true, d);
+        Register("direction", true, normal);
         // font-size is registered with the number 400, while x-font-size holds the 16px value.
         Register("font-size", true, CssValue.Number(400f));
-        Register("font-variant", true, d);
-        Register("visibility", true, d);
-        Register("writing-mode", true, d);
-        Register("text-orientation", true, d);
-        Register("text-transform", true, d);
-        Register("hyphenate-limit-chars", true, d);
-        Register("font-kerning", true, d);
-        Register("hyphenate-character", true, a);
-        Register("font-variant-ligatures", true, d);
-        Register("hyphenate-limit-lines", true, a);
-        Register("hyphens", true, a);
-        Register("word-spacing", true, a);
-        Register("text-decoration", false, b);
-        Register("letter-spacing", true, d);
-        Register("x-tr", true, d);
-        Register("x-tl", true, d);
-        Register("x-blp", true, d);
+        Register("font-variant", true, normal);
+        Register("visibility", true, normal);
+        Register("writing-mode", true, normal);
+        Register("text-orientation", true, normal);
+        Register("text-transform", true, normal);
+        Register("hyphenate-limit-chars", true, normal);
+        Register("font-kerning", true, normal);
+        Register("hyphenate-character", true, auto);
+        Register("font-variant-ligatures", true, normal);
+        Register("hyphenate-limit-lines", true, auto);
+        Register("hyphens", true, auto);
+        Register("word-spacing", true, auto);
+        Register("text-decoration", false, none);
+        Register("letter-spacing", true, normal);
+        Register("x-tr", true, normal);
+        Register("x-tl", true, normal);
+        Register("x-blp", true, normal);
         Register("x-tt", true, CssValue.Keyword_("start"));
-        Register("word-break", true, a);
-        Register("text-decoration-line", false, b);
-        Register("text-decoration-color", false, e);
+        Register("word-break", true, auto);
+        Register("text-decoration-line", false, none);
+        Register("text-decoration-color", false, transparent);
         Register("text-decoration-style", false, CssValue.Keyword_("solid"));
-        Register("text-underline-offset", false, a);
-        Register("text-indent", true, c);
-        Register("x-whs", true, b);
-        Register("line-height", true, b);
-        Register("x-ls", true, d);
-        Register("overflow-wrap", true, d);
-        Register("white-space", true, d);
+        Register("text-underline-offset", false, auto);
+        Register("text-indent", true, zero);
+        Register("x-whs", true, none);
+        Register("line-height", true, none);
+        Register("x-ls", true, normal);
+        Register("overflow-wrap", true, normal);
+        Register("white-space", true, normal);
         Register("border-collapse", true, CssValue.Keyword_("separate"));
         Register("overflow", false, CssValue.Keyword_("visible"));
         Register("font-family", true, CssValue.Keyword_("serif"));
-        Register("unicode-bidi", false, d);
+        Register("unicode-bidi", false, normal);
         Register("tab-size", true, CssValue.Number(8f));
         Register("x-fp", true, CssValue.Keyword_("auto"));
         Register("ruby-position", true, CssValue.Keyword_("over"));
         Register("orphans", true, CssValue.Number(2f));
         Register("widows", true, CssValue.Number(2f));
-        Register("quotes", true, a);
+        Register("quotes", true, auto);
         Register("break-inside", false, CssValue.Keyword_("auto"));
         Register("empty-cells", true, CssValue.Keyword_("show"));
         Register("list-style-position", true, CssValue.Keyword_("outside"));
-        Register("text-shadow", true, b);
+        Register("text-shadow", true, none);
         Register("text-align-last", true, CssValue.Keyword_("auto"));
         Register("text-decoration-inset", true, CssValue.Px(2f));
         Register("x-underline-offset", true, CssValue.Px(2f));
         Register("caption-side", true, CssValue.Keyword_("top"));
         Register("cursor", true, CssValue.Keyword_("auto"));
-        Register("clip", false, a);
+        Register("clip", false, auto);
         Register("align-items", false, CssValue.Keyword_("stretch"));
         Register("column-fill", false, CssValue.Keyword_("balance"));
-        Register("column-gap", false, d);
-        Register("row-gap", false, d);
-        Register("column-width", false, a);
-        Register("break-before", false, d);
+        Register("column-gap", false, normal);
+        Register("row-gap", false, normal);
+        Register("column-width", false, auto);
+        Register("break-before", false, normal);
         Register("flex-grow", false, CssValue.Number(0f));
         Register("order", false, CssValue.Number(0f));
         Register("flex-shrink", false, CssValue.Number(1f));
-        Register("flex-basis", false, a);
-        Register("align-content", false, d);
-        Register("justify-content", false, d);
-        Register("align-self", false, a);
-        Register("column-count", false, a);
+        Register("flex-basis", false, auto);
+        Register("align-content", false, normal);
+        Register("justify-content", false, normal);
+        Register("align-self", false, auto);
+        Register("column-count", false, auto);
         Register("column-rule-width", false, CssValue.Keyword_("medium"));
-        Register("column-rule-style", false, b);
+        Register("column-rule-style", false, none);
         Register("column-rule-color", false, CssValue.Keyword_("transparent"));
         Register("flex-direction", false, CssValue.Keyword_("row"));
-        Register("max-height", false, b);
-        Register("max-width", false, b);
-        Register("grid-template-columns", false, b);
-        Register("grid-template-rows", false, b);
+        Register("max-height", false, none);
+        Register("max-width", false, none);
+        Register("grid-template-columns", false, none);
+        Register("grid-template-rows", false, none);
         Register("justify-items", false, CssValue.Keyword_("stretch"));
-        Register("grid-column-start", false, a);
-        Register("grid-column-end", false, a);
-        Register("grid-row-start", false, a);
-        Register("grid-row-end", false, a);
-        Register("grid-auto-rows", false, a);
-        Register("grid-auto-columns", false, a);
-        Register("gap", false, d);
-        Register("min-width", false, a);
-        Register("mask-image", false, b);
+        Register("grid-column-start", false, auto);
+        Register("grid-column-end", false, auto);
+        Register("grid-row-start", false, auto);
+        Register("grid-row-end", false, auto);
+        Register("grid-auto-rows", false, auto);
+        Register("grid-auto-columns", false, auto);
+        Register("gap", false, normal);
+        Register("min-width", false, auto);
+        Register("mask-image", false, none);
         Register("object-position-x", false, CssValue.Percent(50f));
         Register("object-position-y", false, CssValue.Percent(50f));
-        Register("page", false, d);
-        Register("image-rendering", true, a);
-        Register("backdrop-filter", false, b);
-        Register("clip-path", false, b);
-        Register("min-height", false, a);
+        Register("page", false, normal);
+        Register("image-rendering", true, auto);
+        Register("backdrop-filter", false, none);
+        Register("clip-path", false, none);
+        Register("min-height", false, auto);
         Register("transform-style", false, CssValue.Keyword_("flat"));
         Register("transform-origin-x", false, CssValue.Percent(50f));
         Register("transform-origin-y", false, CssValue.Percent(50f));
@@ -260,32 +260,32 @@ public sealed class PropertyRegistry
         Register("x-bookmark", false, CssValue.Keyword_("none"));
         Register("x-bookmark-state", false, CssValue.Keyword_("normal"));
         Register("x-anchor", false, CssValue.Keyword_("none"));
-        Register("right", false, a);
-        Register("bottom", false, a);
-        Register("will-change", false, a);
-        Register("scrollbar-width", false, a);
-        Register("x-break-rtl", false, a);
-        Register("accent-color", false, a);
-        Register("x-target", false, a);
+        Register("right", false, auto);
+        Register("bottom", false, auto);
+        Register("will-change", false, auto);
+        Register("scrollbar-width", false, auto);
+        Register("x-break-rtl", false, auto);
+        Register("accent-color", false, auto);
+        Register("x-target", false, auto);
     }
     /// <summary>Is this property known to the registry?</summary>
     public static bool IsKnown(string property)
     {
         // Custom properties count as known even though they have no Def, so Get and Def_ can still
         // return null for a name this accepts.
-        return dyl.ContainsKey(property) || CssVariables.IsCustomProperty(property);
+        return definitions.ContainsKey(property) || CssVariables.IsCustomProperty(property);
     }
 
     /// <summary>The definition for the (long-hand) property name, or <c>null</c> if it isn't registered.</summary>
     public static Def? Get(string property)
     {
-        return dyl.Get(property);
+        return definitions.Get(property);
     }
 
     /// <summary>Does the property inherit? Custom CSS properties (the <c>--</c> prefix) always inherit.</summary>
     public static bool IsInherited(string property)
     {
-        Def? def = dyl.Get(property);
+        Def? def = definitions.Get(property);
         // An unregistered name inherits only if it is a custom property; any other unknown name is
         // treated as not inherited.
         return def != null ? def.inherited : CssVariables.IsCustomProperty(property);
@@ -294,7 +294,7 @@ public sealed class PropertyRegistry
     /// <summary>The initial value of the property, or <c>NONE_KW</c> if unknown.</summary>
     public static CssValue Initial(string property)
     {
-        Def? def = dyl.Get(property);
+        Def? def = definitions.Get(property);
         // Unknown names, custom properties included, fall back to NONE_KW instead of null.
         return def != null ? def.initial : CssValue.NONE_KW;
     }
@@ -304,7 +304,7 @@ public sealed class PropertyRegistry
     {
         // The result is a read-only view over the registry's keys, so callers cannot add or remove
         // definitions through it.
-        return Collections.UnmodifiableSet(dyl.KeySet());
+        return Collections.UnmodifiableSet(definitions.KeySet());
     }
 
     /// <summary>
@@ -331,7 +331,7 @@ public sealed class PropertyRegistry
             string unprefixed = JString.Substring(s, JString.IndexOf(s, '-', 1) + 1);
             // The prefix is stripped only when the result is a registered long-hand or a
             // shorthand; otherwise the lowercased name is returned with its prefix still on.
-            if (dyl.ContainsKey(unprefixed) || ShorthandExpander.IsShorthand(unprefixed))
+            if (definitions.ContainsKey(unprefixed) || ShorthandExpander.IsShorthand(unprefixed))
             {
                 return unprefixed;
             }
