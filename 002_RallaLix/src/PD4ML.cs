@@ -94,7 +94,7 @@ namespace RallaLix {
         public void ReadHTML(string pathOrUrl, string encoding = null) {
             // The location is resolved before the engine call and outside the delegate. Both the
             // encoding and default-encoding paths share the same resolved URL.
-            URL location = Runtime.A(pathOrUrl);
+            URL location = Runtime.ToUrl(pathOrUrl);
             global::A.A.bhb((System.Action)delegate {
                 if (encoding == null) {
                     Wrapped().ReadHTML(location);
@@ -114,7 +114,7 @@ namespace RallaLix {
         public void ReadHTML(byte[] html, string baseUrl = null, string encoding = null) {
             // The base URL is resolved before the engine call and outside the delegate, so a
             // malformed base fails before any reading starts.
-            URL baseLocation = baseUrl == null ? null : Runtime.A(baseUrl);
+            URL baseLocation = baseUrl == null ? null : Runtime.ToUrl(baseUrl);
             // The byte array is reinterpreted as sbyte[] through an object cast, which the CLR
             // allows for same-size element types. No copy is made, so the engine reads the
             // caller's array directly.
@@ -134,7 +134,7 @@ namespace RallaLix {
         public void ReadHTML(Stream html, string baseUrl = null, string encoding = null) {
             // The stream is read from its current position to the end and fully buffered in
             // memory. It is neither rewound nor disposed.
-            ReadHTML(A(html), baseUrl, encoding);
+            ReadHTML(ReadAllBytes(html), baseUrl, encoding);
         }
         public void ReadHtmlString(string html, string baseUrl = null) {
             // The text is always encoded as UTF-8, so the encoding name passed alongside must
@@ -142,7 +142,7 @@ namespace RallaLix {
             ReadHTML(System.Text.Encoding.UTF8.GetBytes(html), baseUrl, baa.bgq.ax());
         }
         public void ReadEML(string pathOrUrl) {
-            URL location = Runtime.A(pathOrUrl);
+            URL location = Runtime.ToUrl(pathOrUrl);
             global::A.A.bhb((System.Action)delegate {
                 Wrapped().ReadEML(location);
             });
@@ -159,10 +159,10 @@ namespace RallaLix {
             });
         }
         public void ReadEML(Stream message) {
-            ReadEML(A(message));
+            ReadEML(ReadAllBytes(message));
         }
         public void ReadMHT(string pathOrUrl) {
-            URL location = Runtime.A(pathOrUrl);
+            URL location = Runtime.ToUrl(pathOrUrl);
             global::A.A.bhb((System.Action)delegate {
                 Wrapped().ReadMHT(location);
             });
@@ -179,12 +179,12 @@ namespace RallaLix {
             });
         }
         public void ReadMHT(Stream page) {
-            ReadMHT(A(page));
+            ReadMHT(ReadAllBytes(page));
         }
         public void AddStyle(Uri stylesheet, bool overrideDocumentStyles) {
             // The stylesheet location is resolved before the engine call. A relative Uri is passed
             // as its original text.
-            URL location = Runtime.A(stylesheet.IsAbsoluteUri ? stylesheet.AbsoluteUri : stylesheet.OriginalString);
+            URL location = Runtime.ToUrl(stylesheet.IsAbsoluteUri ? stylesheet.AbsoluteUri : stylesheet.OriginalString);
             global::A.A.bhb((System.Action)delegate {
                 Wrapped().AddStyle(location, overrideDocumentStyles);
             });
@@ -193,7 +193,7 @@ namespace RallaLix {
         /// Copies the remaining content of the stream into a new array. The caller keeps ownership
         /// of the input stream, and an empty stream yields an empty array.
         /// </summary>
-        internal static byte[] A(Stream input) {
+        internal static byte[] ReadAllBytes(Stream input) {
             using (MemoryStream buffer = new MemoryStream()) {
                 input.CopyTo(buffer);
                 return buffer.ToArray();

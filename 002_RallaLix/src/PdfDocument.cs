@@ -26,14 +26,14 @@ public class PdfDocument : PdfDocumentBase {
   /// </summary>
   /// <param name="pdf">PDF file data stream</param>
   /// <param name="id">document source location</param>
-  public PdfDocument(System.IO.Stream pdf, string id) : this(global::A.A.bhb<RallaLix.Engine.PdfDocument>(() => new RallaLix.Engine.PdfDocument((InputStream) new ByteArrayInputStream((sbyte[])(object)PD4ML.A(pdf)), id)), default) {}
+  public PdfDocument(System.IO.Stream pdf, string id) : this(global::A.A.bhb<RallaLix.Engine.PdfDocument>(() => new RallaLix.Engine.PdfDocument(new ByteArrayInputStream((sbyte[])(object)PD4ML.ReadAllBytes(pdf)), id)), default) {}
 
   /// <summary>
   /// Represents a PDF document that can be created from sources and has some further manipulation API.
   /// </summary>
   /// <param name="pdf">PDF file URI</param>
   /// <param name="id">document source location</param>
-  public PdfDocument(Uri pdf, string id) : this(global::A.A.bhb<RallaLix.Engine.PdfDocument>(() => new RallaLix.Engine.PdfDocument(Runtime.A(pdf.IsAbsoluteUri ? pdf.AbsoluteUri : pdf.OriginalString), id)), default) {
+  public PdfDocument(Uri pdf, string id) : this(global::A.A.bhb<RallaLix.Engine.PdfDocument>(() => new RallaLix.Engine.PdfDocument(Runtime.ToUrl(pdf.IsAbsoluteUri ? pdf.AbsoluteUri : pdf.OriginalString), id)), default) {
     
   }
 

@@ -55,7 +55,7 @@ namespace RallaLix
         /// Input that starts with a scheme is turned into a URL; anything else is treated as a file
         /// path.
         /// </summary>
-        internal static Java.Net.URL A(string pathOrUrl)
+        internal static Java.Net.URL ToUrl(string pathOrUrl)
         {
             // The second test excludes drive paths such as "C:\x" or "C:/x", whose single letter
             // and colon would otherwise pass as a scheme.
