@@ -123,13 +123,13 @@ namespace RallaLix.Engine.Pdf.Parser
             var sb = new StringBuilder();
             if (metadata)
             {
-                sb.Append(year).Append('-').Append(DD(month)).Append('-').Append(DD(day)).Append('T').Append(DD(hour))
-                    .Append(':').Append(DD(minute)).Append(':').Append(DD(second));
+                sb.Append(year).Append('-').Append(TwoDigits(month)).Append('-').Append(TwoDigits(day)).Append('T').Append(TwoDigits(hour))
+                    .Append(':').Append(TwoDigits(minute)).Append(':').Append(TwoDigits(second));
             }
             else
             {
-                sb.Append(bgq.DZ()).Append(year).Append(DD(month)).Append(DD(day)).Append(DD(hour)).Append(DD(minute))
-                    .Append(DD(second));
+                sb.Append(bgq.DZ()).Append(year).Append(TwoDigits(month)).Append(TwoDigits(day)).Append(TwoDigits(hour)).Append(TwoDigits(minute))
+                    .Append(TwoDigits(second));
             }
             if (utcOffset == 0)
             {
@@ -139,7 +139,7 @@ namespace RallaLix.Engine.Pdf.Parser
             {
                 sb.Append(utcOffset < 0 ? '-' : '+');
                 int offset = JMath.Abs(utcOffset);
-                sb.Append(DD(offset / 60)).Append(metadata ? bgq.dA() : bgq.dB()).Append(DD(offset % 60));
+                sb.Append(TwoDigits(offset / 60)).Append(metadata ? bgq.dA() : bgq.dB()).Append(TwoDigits(offset % 60));
                 if (!metadata)
                 {
                     sb.Append('\'');
@@ -148,9 +148,9 @@ namespace RallaLix.Engine.Pdf.Parser
             return sb.ToString();
         }
 
-        private static string DD(int d)
+        private static string TwoDigits(int value)
         {
-            return d >= 10 ? d.ToString() : bgq.FB() + d.ToString();
+            return value >= 10 ? value.ToString() : bgq.FB() + value.ToString();
         }
 
         private static readonly Pattern PDF_DATE_PATTERN = Pattern.Compile(bgq.wU());
