@@ -300,18 +300,18 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			public bool SameAs(WordModel.RunProps o)
 			{
-				// Field-by-field equality, with strings compared through A so that two nulls
-				// match. Border is compared by reference, so equal but separate Border objects do
-				// not count as the same.
-				return o != null && A(font, o.font) && size == o.size && scale == o.scale && bold == o.bold && italic == o.italic && underline == o.underline && strike == o.strike && color == o.color && background == o.background && position == o.position && letterSpacing == o.letterSpacing && smallCaps == o.smallCaps && kern == o.kern && rtl == o.rtl && A(href, o.href) && border == o.border && lowercase == o.lowercase && A(vertAlign, o.vertAlign) && A(ligatures, o.ligatures) && A(numForm, o.numForm) && A(numSpacing, o.numSpacing) && styleSet == o.styleSet && contextualAlternates == o.contextualAlternates;
+				// Field-by-field equality, with strings compared through NullSafeEquals so that two
+				// nulls match. Border is compared by reference, so equal but separate Border objects
+				// do not count as the same.
+				return o != null && NullSafeEquals(font, o.font) && size == o.size && scale == o.scale && bold == o.bold && italic == o.italic && underline == o.underline && strike == o.strike && color == o.color && background == o.background && position == o.position && letterSpacing == o.letterSpacing && smallCaps == o.smallCaps && kern == o.kern && rtl == o.rtl && NullSafeEquals(href, o.href) && border == o.border && lowercase == o.lowercase && NullSafeEquals(vertAlign, o.vertAlign) && NullSafeEquals(ligatures, o.ligatures) && NullSafeEquals(numForm, o.numForm) && NullSafeEquals(numSpacing, o.numSpacing) && styleSet == o.styleSet && contextualAlternates == o.contextualAlternates;
 			}
 
 			/// <summary>
 			/// Null-tolerant equality: both null gives true, and only one null gives false.
 			/// </summary>
-			internal static bool A(object a, object b)
+			internal static bool NullSafeEquals(object first, object second)
 			{
-				return a != null ? a.Equals(b) : b == null;
+				return first != null ? first.Equals(second) : second == null;
 			}
 		}
 
