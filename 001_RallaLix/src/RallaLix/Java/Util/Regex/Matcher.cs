@@ -83,20 +83,20 @@ public sealed class Matcher
         return Find();
     }
 
-    System.Text.RegularExpressions.Match M()
+    System.Text.RegularExpressions.Match CurrentMatch()
         => _match ?? throw new IllegalStateException("No match found");
 
-    public string Group() => M().Value;
+    public string Group() => CurrentMatch().Value;
 
     public string? Group(int group)
     {
-        var g = M().Groups[group];
+        var g = CurrentMatch().Groups[group];
         return g.Success ? g.Value : null;
     }
 
     public string? Group(string name)
     {
-        var g = M().Groups[name];
+        var g = CurrentMatch().Groups[name];
         return g.Success ? g.Value : null;
     }
 
@@ -105,20 +105,20 @@ public sealed class Matcher
     /// </summary>
     public int GroupCount() => _pattern.GetCompiledRegex().GetGroupNumbers().Length - 1;
 
-    public int Start() => M().Index;
+    public int Start() => CurrentMatch().Index;
 
     public int Start(int group)
     {
-        if (!M().Groups[group].Success) return -1;
-        return M().Groups[group].Index;
+        if (!CurrentMatch().Groups[group].Success) return -1;
+        return CurrentMatch().Groups[group].Index;
     }
 
-    public int End() { var m = M(); return m.Index + m.Length; }
+    public int End() { var m = CurrentMatch(); return m.Index + m.Length; }
 
     public int End(int group)
     {
-        if (!M().Groups[group].Success) return -1;
-        return M().Groups[group].Index + M().Groups[group].Length;
+        if (!CurrentMatch().Groups[group].Success) return -1;
+        return CurrentMatch().Groups[group].Index + CurrentMatch().Groups[group].Length;
     }
 
     public string ReplaceAll(string replacement)
@@ -153,7 +153,7 @@ public sealed class Matcher
 
     public Matcher AppendReplacement(Lang.StringBuilder sb, string replacement)
     {
-        var m = M();
+        var m = CurrentMatch();
         // Copies the text between the previous match end and this match, then the expanded
         // replacement.
         sb.Append(_input, _appendPos, m.Index);
