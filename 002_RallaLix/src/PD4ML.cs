@@ -10,12 +10,12 @@ using System.Runtime.CompilerServices;
 namespace RallaLix {
     public partial class PD4ML {
 
-        internal readonly object blt;
+        internal readonly object wrapped;
         public const string DefaultEngine = "v42";
 
         private string engineName;
         internal PD4ML(object wrapped, global::A.A.bab token) {
-            blt = wrapped;
+            this.wrapped = wrapped;
         }
         /// <summary>
         /// Wraps the given engine object, or a new engine converter when none is given, and records
@@ -25,7 +25,7 @@ namespace RallaLix {
             engineName = engine;
         }
         public override string ToString() {
-            return RallaLix.Java.Lang.JObject.ToString(blt);
+            return RallaLix.Java.Lang.JObject.ToString(wrapped);
         }
         /// <summary>
         /// Two wrappers are equal when they wrap equal engine objects, regardless of wrapper
@@ -33,13 +33,13 @@ namespace RallaLix {
         /// </summary>
         public override bool Equals(object obj) {
             PD4ML other = obj as PD4ML;
-            return other != null && object.Equals(blt, other.blt);
+            return other != null && object.Equals(wrapped, other.wrapped);
         }
         /// <summary>
         /// The hash comes from the wrapped object so that it stays consistent with Equals.
         /// </summary>
         public override int GetHashCode() {
-            return RallaLix.Java.Lang.JObject.HashCode(blt);
+            return RallaLix.Java.Lang.JObject.HashCode(wrapped);
         }
         /// <summary>
         /// Every engine call goes through this cast. The wrapped object must therefore be an engine
@@ -47,7 +47,7 @@ namespace RallaLix {
         /// </summary>
         [SpecialName]
         private RallaLix.Engine.PD4ML Wrapped() {
-            return (RallaLix.Engine.PD4ML)blt;
+            return (RallaLix.Engine.PD4ML)wrapped;
         }
         /// <summary>
         /// This constructor never calls UseHtmlRenderer, so Engine stays null until a renderer is
