@@ -10,17 +10,17 @@ namespace RallaLix.Dom;
 /// </summary>
 public class Layout
 {
-    internal readonly object com;
+    internal readonly object peer;
 
     /// <summary>
     /// The key parameter is accepted and not stored.
     /// </summary>
-    internal Layout(object com, bab key)
+    internal Layout(object peer, bab key)
     {
-        this.com = com;
+        this.peer = peer;
     }
 
-    private Engine.Dom.Layout Peer => (Engine.Dom.Layout)com;
+    private Engine.Dom.Layout Peer => (Engine.Dom.Layout)peer;
 
     public Element ElementAt(int page, float x, float y)
     {
@@ -71,7 +71,7 @@ public class Layout
     /// </summary>
     public override bool Equals(object obj)
     {
-        return obj is Layout && Equals(com, ((Layout)obj).com);
+        return obj is Layout && Equals(peer, ((Layout)obj).peer);
     }
 
     /// <summary>
@@ -79,11 +79,11 @@ public class Layout
     /// </summary>
     public override int GetHashCode()
     {
-        return JObject.HashCode(com);
+        return JObject.HashCode(peer);
     }
 
     public override string ToString()
     {
-        return JObject.ToString(com);
+        return JObject.ToString(peer);
     }
 }

@@ -8,17 +8,17 @@ namespace RallaLix.Dom;
 /// </summary>
 public class LayoutBox
 {
-    internal readonly object com;
+    internal readonly object peer;
 
     /// <summary>
     /// The key parameter is accepted and not stored.
     /// </summary>
-    internal LayoutBox(object com, bab key)
+    internal LayoutBox(object peer, bab key)
     {
-        this.com = com;
+        this.peer = peer;
     }
 
-    private Engine.Dom.LayoutBox Peer => (Engine.Dom.LayoutBox)com;
+    private Engine.Dom.LayoutBox Peer => (Engine.Dom.LayoutBox)peer;
 
     public float GetHeight()
     {
@@ -51,12 +51,12 @@ public class LayoutBox
     /// </summary>
     public override bool Equals(object obj)
     {
-        return obj is LayoutBox && Equals(com, ((LayoutBox)obj).com);
+        return obj is LayoutBox && Equals(peer, ((LayoutBox)obj).peer);
     }
 
     public override int GetHashCode()
     {
-        return JObject.HashCode(com);
+        return JObject.HashCode(peer);
     }
 
     /// <summary>
@@ -64,6 +64,6 @@ public class LayoutBox
     /// </summary>
     public override string ToString()
     {
-        return JObject.ToString(com);
+        return JObject.ToString(peer);
     }
 }
