@@ -23,13 +23,13 @@ namespace RallaLix.Engine.Pdf.Sign
     /// </summary>
     public sealed class CmsSigner : ByteRangeSigner
     {
-        private readonly CertificateUtils.SigningIdentity cte;
-        private readonly SigningOptions ctf;
+        private readonly CertificateUtils.SigningIdentity identity;
+        private readonly SigningOptions options;
 
         public CmsSigner(CertificateUtils.SigningIdentity identity, SigningOptions options)
         {
-            cte = identity;
-            ctf = options;
+            this.identity = identity;
+            this.options = options;
         }
 
         public sbyte[] Sign(sbyte[] dataToSign)
@@ -41,7 +41,7 @@ namespace RallaLix.Engine.Pdf.Sign
                 var content = new CmsProcessableByteArray((byte[])(Array)dataToSign);
                 var bouncyCerts = new List<X509Certificate>();
 
-                var chain = cte.GetCertificateChain();
+                var chain = identity.GetCertificateChain();
                 foreach (JavaCertificate cert in chain)
                     bouncyCerts.Add(new X509Certificate((byte[])(Array)cert.GetEncoded()));
 
@@ -51,14 +51,14 @@ namespace RallaLix.Engine.Pdf.Sign
                 // empty.
                 var leafCert = (JavaX509Certificate)chain[0];
                 var signatureAlgorithm = ResolveSignatureAlgorithm(
-                    ctf.GetDigestAlgorithm(),
+                    options.GetDigestAlgorithm(),
                     leafCert.GetPublicKey().GetAlgorithm());
 
                 ISignatureFactory signatureFactory;
-                if (cte.GetRemoteSigner() != null)
+                if (identity.GetRemoteSigner() != null)
                 {
                     // Remote signer
-                    var remoteSigner = cte.GetRemoteSigner();
+                    var remoteSigner = identity.GetRemoteSigner();
                     // Both branches go through the same factory, so the remote signer receives the
                     // DER-encoded signed attributes and must return a signature in the format the
                     // chosen algorithm expects.
@@ -84,7 +84,7 @@ namespace RallaLix.Engine.Pdf.Sign
 
                 // A null or empty timestamp URL skips timestamping, and the signature is returned
                 // without an unsigned timestamp attribute.
-                if (ctf.GetTsaUrl() != null && ctf.GetTsaUrl().Length > 0)
+                if (options.GetTsaUrl() != null && options.GetTsaUrl().Length > 0)
                     signedData = AppendTimestampToken(signedData);
 
                 return (sbyte[])(Array)signedData.GetEncoded();
@@ -119,7 +119,7 @@ namespace RallaLix.Engine.Pdf.Sign
         {
             // Only the platform key wrapper is supported locally; any other private key type, or a
             // wrapper without a key, fails before signing starts.
-            var netKey = cte.GetPrivateKey() as Java.Security.NetPrivateKey;
+            var netKey = identity.GetPrivateKey() as Java.Security.NetPrivateKey;
             if (netKey == null || netKey.Key == null)
                 throw new PdfSigningException(BzzzzzE.BJp());
 
@@ -167,7 +167,7 @@ namespace RallaLix.Engine.Pdf.Sign
 
             // The timestamp covers the signature value itself, which is what a signature timestamp
             // attribute must attest to.
-            var tsToken = TimestampUtils.RequestTimestamp(ctf.GetTsaUrl(), ctf.GetTsaUsername(), ctf.GetTsaPassword(),
+            var tsToken = TimestampUtils.RequestTimestamp(options.GetTsaUrl(), options.GetTsaUsername(), options.GetTsaPassword(),
                 (sbyte[])(Array)singleSigner!.GetSignature());
 
             var unsignedAttrs = new AttributeTable(new Asn1EncodableVector(
