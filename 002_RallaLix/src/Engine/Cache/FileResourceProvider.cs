@@ -130,8 +130,8 @@ namespace RallaLix.Engine.Cache
 		}
 
 		/// <summary>
-		/// Resolves the file in the same order as CanLoad and stores it in etp for LocalFile. If
-		/// the file: URL is malformed, etp is left as it was.
+		/// Resolves the file in the same order as CanLoad and stores it in localFile for LocalFile.
+		/// If the file: URL is malformed, localFile is left as it was.
 		/// </summary>
 		public override BufferedInputStream GetResourceAsStream(string resource, FileCache cache)
 		{
@@ -142,7 +142,7 @@ namespace RallaLix.Engine.Cache
 			{
 				try
 				{
-					etp = new File(DecodePercents(new URL(DecodePot(org_resource)).GetPath()));
+					localFile = new File(DecodePercents(new URL(DecodePot(org_resource)).GetPath()));
 				}
 				catch (MalformedURLException)
 				{
@@ -153,7 +153,7 @@ namespace RallaLix.Engine.Cache
 				File f = new File(resource);
 				if (f.Exists())
 				{
-					etp = f;
+					localFile = f;
 				}
 				else
 				{
@@ -169,27 +169,27 @@ namespace RallaLix.Engine.Cache
 					{
 						base_file = base_file.GetParentFile();
 					}
-					etp = new File(base_file, resource);
+					localFile = new File(base_file, resource);
 				}
 			}
 			// The MIME type is taken from the decoded request string, not from the resolved file.
 			mime = Mime.GetMimeFromPath(resource);
-			Log(Constants.DebugOption.FILES, cache.errorPolicy, null, ("TRIM CACHE fetching " + etp.GetAbsolutePath()));
-			// For a directory, etp is cleared and dir is set, and null is returned so the caller
-			// can treat the resource as non-local.
-			if (etp.IsDirectory())
+			Log(Constants.DebugOption.FILES, cache.errorPolicy, null, ("TRIM CACHE fetching " + localFile.GetAbsolutePath()));
+			// For a directory, localFile is cleared and dir is set, and null is returned so the
+			// caller can treat the resource as non-local.
+			if (localFile.IsDirectory())
 			{
-				Log(16, cache.errorPolicy, Constants.ErrorPolicy.NONE, etp.GetAbsolutePath() + " is a directory, treating as non-local");
-				etp = null;
+				Log(16, cache.errorPolicy, Constants.ErrorPolicy.NONE, localFile.GetAbsolutePath() + " is a directory, treating as non-local");
+				localFile = null;
 				this.dir = true;
 				return null;
 			}
-			return new BufferedInputStream(new FileInputStream(etp));
+			return new BufferedInputStream(new FileInputStream(localFile));
 		}
 
 		public override File LocalFile()
 		{
-			return etp;
+			return localFile;
 		}
 
 		public override bool DontCache()
@@ -201,6 +201,6 @@ namespace RallaLix.Engine.Cache
 		{
 		}
 
-		private File etp = null;
+		private File localFile = null;
 	}
 }
