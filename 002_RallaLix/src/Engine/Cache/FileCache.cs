@@ -58,7 +58,7 @@ namespace RallaLix.Engine.Cache
 
         public static volatile Map<string, SoftReference<object>> cache;
 
-        private static LRUMapExt ete;
+        private static LRUMapExt lruMap;
 
         protected internal readonly PD4ML pd4ml;
 
@@ -590,8 +590,8 @@ namespace RallaLix.Engine.Cache
                 {
                     if (cache == null)
                     {
-                        ete = CreateCacheEviction(cacheSize, cacheTimeout, new RallaLix.Java.Lang.Ref.WeakReference<FileCache>(this));
-                        cache = MapView.Of<string, SoftReference<object>>(JCollections.SynchronizedMap<object, object>((Map<object, object>)ete));
+                        lruMap = CreateCacheEviction(cacheSize, cacheTimeout, new RallaLix.Java.Lang.Ref.WeakReference<FileCache>(this));
+                        cache = MapView.Of<string, SoftReference<object>>(JCollections.SynchronizedMap<object, object>((Map<object, object>)lruMap));
                     }
                 }
             }
@@ -632,7 +632,7 @@ namespace RallaLix.Engine.Cache
                             num += cachedItem.GetAllocatedSize();
                         }
                     }
-                    ete.UpdateCurrentVolume(num);
+                    lruMap.UpdateCurrentVolume(num);
                 }
                 SoftReference<object> softReference = cache.Get(text);
                 if (softReference != null && (notCached || flush))
@@ -772,7 +772,7 @@ namespace RallaLix.Engine.Cache
             {
                 lock (cache)
                 {
-                    ete.SetMaximumSize(cacheSize);
+                    lruMap.SetMaximumSize(cacheSize);
                 }
             }
         }
