@@ -693,27 +693,27 @@ namespace RallaLix.Engine.Html.Doc.Render
 		/// <summary>
 		/// CheckRowsForHeightDependentCells.
 		/// </summary>
-		/// <param name="c">the c.</param>
-		/// <param name="d">the d.</param>
-		private void CheckRowsForHeightDependentCells(RowStruct c, TableCellRenderer d)
+		/// <param name="row">the row whose height may be raised.</param>
+		/// <param name="cell">a cell starting in that row.</param>
+		private void CheckRowsForHeightDependentCells(RowStruct row, TableCellRenderer cell)
 		{
-			if (d.RowSpan() != 1)
+			if (cell.RowSpan() != 1)
 			{
 				return;
 			}
-			Length e = d.LogicalHeight();
+			Length cellHeight = cell.LogicalHeight();
 			// Only cells spanning a single row affect a row's height. Such a cell must have a
 			// positive length, or a relative length whose computed value is zero or more.
-			if (!e.IsPositive() && (!e.IsRelative() || e.ComputeValue(1, element) < 0))
+			if (!cellHeight.IsPositive() && (!cellHeight.IsRelative() || cellHeight.ComputeValue(1, element) < 0))
 			{
 				return;
 			}
-			Length f = c.logicalHeight;
-			if (f == null)
+			Length rowHeight = row.logicalHeight;
+			if (rowHeight == null)
 			{
 				return;
 			}
-			Length.Type? type = e.Type_();
+			Length.Type? type = cellHeight.Type_();
 			if (!type.HasValue)
 			{
 				return;
@@ -723,17 +723,17 @@ namespace RallaLix.Engine.Html.Doc.Render
 				case Length.Type.Fixed:
 					// A fixed cell height replaces an auto or relative row height, or a smaller
 					// fixed one. The row keeps the largest fixed height.
-					if (f.IsAuto() || f.IsRelative() || (f.IsFixed() && f.ComputeValue(1, element) < e.ComputeValue(1, element)))
+					if (rowHeight.IsAuto() || rowHeight.IsRelative() || (rowHeight.IsFixed() && rowHeight.ComputeValue(1, element) < cellHeight.ComputeValue(1, element)))
 					{
-						c.logicalHeight = e;
+						row.logicalHeight = cellHeight;
 					}
 					break;
 				case Length.Type.Percent:
 					// A percent cell height replaces any height that is not a percent, or a
 					// smaller percent.
-					if (!f.IsPercent() || f.Percent() < e.Percent())
+					if (!rowHeight.IsPercent() || rowHeight.Percent() < cellHeight.Percent())
 					{
-						c.logicalHeight = e;
+						row.logicalHeight = cellHeight;
 					}
 					break;
 				default:
