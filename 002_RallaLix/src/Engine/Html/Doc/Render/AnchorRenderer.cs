@@ -86,14 +86,14 @@ namespace RallaLix.Engine.Html.Doc.Render
         /// ancestor up to the owner has any of the checked style conditions or TBRL layout. If the
         /// owner is never reached, nothing is deferred.
         /// </summary>
-        private bool ShouldDeferRendering(Context d)
+        private bool ShouldDeferRendering(Context context)
         {
             if (owner == null 
                 || (JObject.GetType(owner) != typeof(BlockRenderer) && !(owner is FlexboxRenderer)))
             {
                 return false;
             }
-            if (d.IsDocx() || d.IsRtf() || d.IsByPageMarkup() || IsTaggedOutput(d))
+            if (context.IsDocx() || context.IsRtf() || context.IsByPageMarkup() || IsTaggedOutput(context))
             {
                 return false;
             }

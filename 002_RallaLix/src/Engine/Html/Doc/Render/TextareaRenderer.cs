@@ -175,13 +175,13 @@ public sealed class TextareaRenderer : BlockRenderer
         return ConvertPctOrCalcToFixed(base.GetMaxHeightObj(), containingHeight);
     }
 
-    private Length ConvertPctOrCalcToFixed(Length d, float containingSize)
+    private Length ConvertPctOrCalcToFixed(Length length, float containingSize)
     {
         // Outside layout the raw length is returned, so callers such as HasPercentWidthOrMargins
         // can still detect percent values.
-        if (!underLayout || d == null || !d.IsPercentOrCalculated())
+        if (!underLayout || length == null || !length.IsPercentOrCalculated())
         {
-            return d;
+            return length;
         }
 
         if (containingSize < 0f)
@@ -190,7 +190,7 @@ public sealed class TextareaRenderer : BlockRenderer
         }
         // Negative results are clamped to zero, so a calc such as 10% - 50px on a 200 wide
         // container gives 0 rather than -30.
-        return GetLengthFactory().Instance(Length.Type.Fixed, JMath.Max(0f, d.ComputeValue(containingSize, element)));
+        return GetLengthFactory().Instance(Length.Type.Fixed, JMath.Max(0f, length.ComputeValue(containingSize, element)));
     }
 
     private bool HasPercentWidthOrMargins()

@@ -61,8 +61,8 @@ namespace RallaLix.Engine.Html.Doc.Util
 		/// A positive unitScale takes precedence over the general scale; zero or negative falls
 		/// back to scale.
 		/// </summary>
-		private static float GetUnitScale(Context a) {
-			return a.unitScale > 0 ? a.unitScale : a.scale;
+		private static float GetUnitScale(Context context) {
+			return context.unitScale > 0 ? context.unitScale : context.scale;
 		}
 
 		public override int ComputeIntValue(float base_, Element element) {
