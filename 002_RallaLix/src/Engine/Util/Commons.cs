@@ -18,12 +18,12 @@ namespace RallaLix.Engine.Util
         /// Root-locale symbols keep the decimal separator the same whatever the culture of the
         /// host.
         /// </summary>
-        private static readonly DecimalFormatSymbols ckc = new DecimalFormatSymbols(Locale.ROOT);
+        private static readonly DecimalFormatSymbols rootSymbols = new DecimalFormatSymbols(Locale.ROOT);
         /// <summary>
         /// DecimalFormat keeps state while formatting, so each thread gets its own instance instead
         /// of sharing one.
         /// </summary>
-        private static readonly ThreadLocal<DecimalFormat> ckd = ThreadLocal.WithInitial(() => new DecimalFormat(baa.bgq.BiJ(), ckc));
+        private static readonly ThreadLocal<DecimalFormat> doubleFormat = ThreadLocal.WithInitial(() => new DecimalFormat(baa.bgq.BiJ(), rootSymbols));
 
         /// <summary>
         /// Holds two kinds of key: entity names (string) map to their target code point, and
@@ -969,7 +969,7 @@ namespace RallaLix.Engine.Util
 
         public static string FormatDouble(double val)
         {
-            return ckd.Get().Format(val);
+            return doubleFormat.Get().Format(val);
         }
 
         /// <summary>
