@@ -10,7 +10,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 		/// explicit flag. Lookups lowercase the name with the English locale first, so the entries
 		/// must be stored in lowercase.
 		/// </summary>
-		private static readonly Set<string> dym = new HashSet<string>(Arrays.AsList(new string[] { baa.bgq.aTp(), baa.bgq.aTQ(), baa.bgq.asa(), baa.bgq.asf(), baa.bgq.aTq(), baa.bgq.aSt(), baa.bgq.aTR(), baa.bgq.aHH(), baa.bgq.ald(), baa.bgq.aTr(), baa.bgq.qf(), baa.bgq.aTS(), baa.bgq.aTs(), baa.bgq.aTT(), baa.bgq.aPU(), baa.bgq.aHf(), baa.bgq.aTl(), baa.bgq.aTt(), baa.bgq.aSX(), baa.bgq.aQu(), baa.bgq.aTU(), baa.bgq.aTu(), baa.bgq.HD(), baa.bgq.aTV(), baa.bgq.hr(), baa.bgq.Df(), baa.bgq.aTv(), baa.bgq.apT(), baa.bgq.aTW(), baa.bgq.aTw(), baa.bgq.asg(), baa.bgq.amC(), baa.bgq.RY(), baa.bgq.aaM(), baa.bgq.xv(), baa.bgq.asA(), baa.bgq.aIr(), baa.bgq.aTX(), baa.bgq.apr(), baa.bgq.aTx(), baa.bgq.aTL(), baa.bgq.KF(), baa.bgq.aal(), baa.bgq.asD(), baa.bgq.aTY(), baa.bgq.ase() }));
+		private static readonly Set<string> caseInsensitiveAttributes = new HashSet<string>(Arrays.AsList(new string[] { baa.bgq.aTp(), baa.bgq.aTQ(), baa.bgq.asa(), baa.bgq.asf(), baa.bgq.aTq(), baa.bgq.aSt(), baa.bgq.aTR(), baa.bgq.aHH(), baa.bgq.ald(), baa.bgq.aTr(), baa.bgq.qf(), baa.bgq.aTS(), baa.bgq.aTs(), baa.bgq.aTT(), baa.bgq.aPU(), baa.bgq.aHf(), baa.bgq.aTl(), baa.bgq.aTt(), baa.bgq.aSX(), baa.bgq.aQu(), baa.bgq.aTU(), baa.bgq.aTu(), baa.bgq.HD(), baa.bgq.aTV(), baa.bgq.hr(), baa.bgq.Df(), baa.bgq.aTv(), baa.bgq.apT(), baa.bgq.aTW(), baa.bgq.aTw(), baa.bgq.asg(), baa.bgq.amC(), baa.bgq.RY(), baa.bgq.aaM(), baa.bgq.xv(), baa.bgq.asA(), baa.bgq.aIr(), baa.bgq.aTX(), baa.bgq.apr(), baa.bgq.aTx(), baa.bgq.aTL(), baa.bgq.KF(), baa.bgq.aal(), baa.bgq.asD(), baa.bgq.aTY(), baa.bgq.ase() }));
 		/// <summary>
 		/// Interactive and document state used by the state-dependent pseudo-classes. A null field
 		/// means no element or link is in that state.
@@ -250,7 +250,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 
 		public static bool IsCaseInsensitiveHtmlAttribute(string name)
 		{
-			return name != null && SelectorMatcher.dym.Contains(JString.ToLowerCase(name, Locale.ENGLISH));
+			return name != null && SelectorMatcher.caseInsensitiveAttributes.Contains(JString.ToLowerCase(name, Locale.ENGLISH));
 		}
 
 		private static bool MatchesAttribute(Selector.AttributeTest a, Element e)
