@@ -2360,9 +2360,9 @@ namespace RallaLix.Engine
 								rendered.SetKeywords(value);
 							}
 						}
-						ByteArrayOutputStream tte = new ByteArrayOutputStream();
-						added.Write(tte);
-						sbyte[] enc = tte.ToByteArray();
+						ByteArrayOutputStream addedOutput = new ByteArrayOutputStream();
+						added.Write(addedOutput);
+						sbyte[] enc = addedOutput.ToByteArray();
 						PdfMerger merger = new PdfMerger();
 						// Append places the rendered pages first. Otherwise the merged pages come
 						// first, which matches the page-number shift above.

@@ -3044,12 +3044,12 @@ public class PdfDoc : Base
                                     // or by one of the collected names.
                                     if (apage.GetType() == Obj.Obj.REF)
                                     {
-                                        Obj.Obj ebj = xref.FetchIfRef(apage);
-                                        if (ebj is Array)
+                                        Obj.Obj target = xref.FetchIfRef(apage);
+                                        if (target is Array)
                                         {
-                                            Array a = (Array)ebj;
-                                            ebj = a.Get(0);
-                                            if (ebj is Ref)
+                                            Array a = (Array)target;
+                                            target = a.Get(0);
+                                            if (target is Ref)
                                             {
                                                 ans = (Ref)a.Get(0);
                                                 if (pgRef.Equals((object)ans))

@@ -22,8 +22,8 @@ pos = start;
 
     public static RallaLix.Java.Util.List<Selector> Parse(string text)
     {
-CssTokenizer tzz = new CssTokenizer(text);
-return new SelectorParser(tzz.Tokenize(), 0).ParseSelectorList();
+CssTokenizer tokenizer = new CssTokenizer(text);
+return new SelectorParser(tokenizer.Tokenize(), 0).ParseSelectorList();
     }
 
     public virtual int Position()
