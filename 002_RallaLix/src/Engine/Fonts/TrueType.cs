@@ -188,7 +188,7 @@ namespace RallaLix.Engine.Fonts
 
         private static readonly RallaLix.Java.Util.Random Rnd = new RallaLix.Java.Util.Random();
 
-        private BytesReader eb;
+        private BytesReader fontReader;
         public int version;
 
         private const int SUBSET_TAG_RANGE = 308915776;
@@ -1287,7 +1287,7 @@ namespace RallaLix.Engine.Fonts
         {
             string nameBase = path;
             tables = new HashMap<string, int[]>();
-            eb = new BytesReader(ib);
+            fontReader = new BytesReader(ib);
             try
             {
                 if (JString.Length(suffix) > 0)
@@ -1299,29 +1299,29 @@ namespace RallaLix.Engine.Fonts
                         throw new System.IO.IOException("ttc.invalid.index" + nameBase + "\">");
                     }
 
-                    string ttc_tag = eb.ReadString(4);
+                    string ttc_tag = fontReader.ReadString(4);
                     if (!JString.Equals(ttc_tag, TABLE_TTCF))
                     {
                         throw new System.IO.IOException(nameBase + "ttc.font.only");
                     }
 
-                    eb.SkipBytes(4);
-                    int ttc_versions = eb.ReadInt();
+                    fontReader.SkipBytes(4);
+                    int ttc_versions = fontReader.ReadInt();
                     if (ttc_index >= ttc_versions)
                     {
                         throw new System.IO.IOException("ttc.invalid.index" + nameBase + "ttc.bad.index" + ttc_versions + "ttc.max.index" + ttc_index);
                     }
 
-                    eb.SkipBytes(ttc_index * 4);
-                    direntry = eb.ReadInt();
+                    fontReader.SkipBytes(ttc_index * 4);
+                    direntry = fontReader.ReadInt();
                 }
 
-                eb.Seek(direntry);
+                fontReader.Seek(direntry);
 
-                int dirTableVer = eb.ReadInt();
+                int dirTableVer = fontReader.ReadInt();
                 if (dirTableVer == 0x20000)
                 {
-                    eb.WriteInt(65536);
+                    fontReader.WriteInt(65536);
                     dirTableVer = 0x10000;
                 }
                 switch (dirTableVer)
@@ -1329,21 +1329,21 @@ namespace RallaLix.Engine.Fonts
                     case 0x10000:
                     case 0x4F54544F: // 'OTTO', see CFF File Format Spec 1.0
                     {
-                        int numTables = eb.ReadUnsignedShort();
-                        eb.SkipBytes(6);
+                        int numTables = fontReader.ReadUnsignedShort();
+                        fontReader.SkipBytes(6);
 
                         for (int k = 0; k < numTables; k++)
                         {
-                            string tag = eb.ReadString(4);
-                            eb.SkipBytes(4);
+                            string tag = fontReader.ReadString(4);
+                            fontReader.SkipBytes(4);
                             int[] table_location = new int[2];
-                            table_location[0] = eb.ReadInt();
-                            table_location[1] = eb.ReadInt();
+                            table_location[0] = fontReader.ReadInt();
+                            table_location[1] = fontReader.ReadInt();
                             tables.Put(tag, table_location);
                         }
 
                         CheckCff();
-                        fontName = ReadFontName(eb);
+                        fontName = ReadFontName(fontReader);
                         if (fontName != null)
                         {
                             /* remove leading font path from font name */
@@ -1354,15 +1354,15 @@ namespace RallaLix.Engine.Fonts
                             }
                         }
 
-                        fullName = ReadNames(eb, 4);
-                        familyName = ReadNames(eb, 1);
-                        styleName = ReadNames(eb, 2);
+                        fullName = ReadNames(fontReader, 4);
+                        familyName = ReadNames(fontReader, 1);
+                        styleName = ReadNames(fontReader, 2);
 
                         /* Get other tables */
 
-                        ReadGlobalTables(i, eb);
-                        ReadWidths(eb);
-                        ReadCMaps(eb);
+                        ReadGlobalTables(i, fontReader);
+                        ReadWidths(fontReader);
+                        ReadCMaps(fontReader);
                         break;
                     }
 
@@ -1372,9 +1372,9 @@ namespace RallaLix.Engine.Fonts
             }
             finally
             {
-                if (eb != null)
+                if (fontReader != null)
                 {
-                    eb.Close();
+                    fontReader.Close();
                 }
             }
         }
