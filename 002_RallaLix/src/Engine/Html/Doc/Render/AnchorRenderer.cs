@@ -44,19 +44,19 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return RStatus.OK;
             }
-            LayoutPoint a = GetAbsOffset();
-            Context d = GetContext();
-            d.EnterContainer(a);
+            LayoutPoint offset = GetAbsOffset();
+            Context context = GetContext();
+            context.EnterContainer(offset);
 
             // Note: check the absolute-positioned element has higher z-index (in its context) 
-            if (ShouldDeferRendering(d))
+            if (ShouldDeferRendering(context))
             {
-                deferredOffset = d.GetOffsetOnPage().Copy();
-                d.ExitContainer();
+                deferredOffset = context.GetOffsetOnPage().Copy();
+                context.ExitContainer();
                 return RStatus.OK;
             }
             RStatus renderStatus = absRenderer.Render();
-            d.ExitContainer();
+            context.ExitContainer();
             return renderStatus;
         }
 
@@ -66,17 +66,17 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return RStatus.OK;
             }
-            Context d = GetContext();
+            Context context = GetContext();
             // The saved page offset is turned into an offset relative to the current container so
             // the box lands where it was first placed.
-            LayoutPoint anchorOffsetOnPage = d.GetOffsetOnPage();
-            LayoutPoint a = new LayoutPoint(deferredOffset.X() - anchorOffsetOnPage.X(),
+            LayoutPoint anchorOffsetOnPage = context.GetOffsetOnPage();
+            LayoutPoint offset = new LayoutPoint(deferredOffset.X() - anchorOffsetOnPage.X(),
                 deferredOffset.Y() - anchorOffsetOnPage.Y());
             // Cleared before rendering so a repeated call renders nothing twice.
             deferredOffset = null;
-            d.EnterContainer(a);
+            context.EnterContainer(offset);
             RStatus renderStatus = absRenderer.Render();
-            d.ExitContainer();
+            context.ExitContainer();
             return renderStatus;
         }
 
@@ -134,9 +134,9 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return RStatus.OK;
             }
-            LayoutPoint a = GetAbsOffset();
+            LayoutPoint offset = GetAbsOffset();
             Context context = GetContext();
-            context.EnterContainer(a);
+            context.EnterContainer(offset);
             RStatus renderStatus = absRenderer.FindAutoPageBreaks(pbreaks, top, pheight);
             context.ExitContainer();
             return renderStatus;
@@ -149,8 +149,8 @@ namespace RallaLix.Engine.Html.Doc.Render
             {
                 return context.PageBreaksCount();
             }
-            LayoutPoint a = GetAbsOffset();
-            context.EnterContainer(a);
+            LayoutPoint offset = GetAbsOffset();
+            context.EnterContainer(offset);
             int alignContentToPageBreaks = absRenderer.AlignContentToPageBreaks(pbObj);
             context.ExitContainer();
             return alignContentToPageBreaks;
