@@ -138,8 +138,8 @@ public sealed partial class WordModelBuilder
 			return;
 		}
 		WordModel.Paragraph paragraph = NewParagraph();
-		paragraph.lineHeight = JMath.Max(1, B(box.height));
-		paragraph.indentRight = -B(24f);
+		paragraph.lineHeight = JMath.Max(1, ToTwips(box.height));
+		paragraph.indentRight = -ToTwips(24f);
 		WordModel.Line line = new WordModel.Line();
 		if (box is TextBox)
 		{
@@ -167,8 +167,8 @@ public sealed partial class WordModelBuilder
 		if (insideTable || outlineSuppressed)
 		{
 			AdvanceToPage(state, box.y, paragraph);
-			paragraph.spaceBefore = JMath.Max(0, B(box.y - state.cursor));
-			paragraph.indentLeft = B(box.x - state.left);
+			paragraph.spaceBefore = JMath.Max(0, ToTwips(box.y - state.cursor));
+			paragraph.indentLeft = ToTwips(box.x - state.left);
 			FrameBlocks(state).Add(paragraph);
 			state.cursor = JMath.Max(state.cursor, box.y + box.height);
 			return;
@@ -177,13 +177,13 @@ public sealed partial class WordModelBuilder
 		// The page index is clamped to the last page, since a marker may be laid out below the
 		// final page's start.
 		Page page = segmentPages.Get(JMath.Min(pageIndex, segmentPages.Size() - 1));
-		PageSize pageSize = d(page);
+		PageSize pageSize = ScaledPageSize(page);
 		WordModel.Shape bullet = new WordModel.Shape();
-		bullet.x = B(pageSize.GetMarginLeft() + box.x);
-		bullet.y = B(pageSize.GetMarginTop() + box.y - page.GetContentTop());
+		bullet.x = ToTwips(pageSize.GetMarginLeft() + box.x);
+		bullet.y = ToTwips(pageSize.GetMarginTop() + box.y - page.GetContentTop());
 		// The shape is padded by 20 wide and 4 high so the marker glyph is not clipped.
-		bullet.width = B(box.width + 20f);
-		bullet.height = B(box.height + 4f);
+		bullet.width = ToTwips(box.width + 20f);
+		bullet.height = ToTwips(box.height + 4f);
 		bullet.blocks = new ArrayList<WordModel.Block>();
 		bullet.blocks.Add(paragraph);
 		bullet.props = new WordModel.RunProps();
@@ -198,10 +198,10 @@ public sealed partial class WordModelBuilder
 			return null;
 		}
 		WordModel.Paragraph paragraph = NewParagraph();
-		paragraph.spaceBefore = JMath.Max(0, B(lineBox.y - item.BorderTop()));
-		paragraph.lineHeight = JMath.Max(1, B(lineBox.height));
-		paragraph.indentLeft = B(marker.box.x - indentLeft);
-		paragraph.indentRight = -B(24f);
+		paragraph.spaceBefore = JMath.Max(0, ToTwips(lineBox.y - item.BorderTop()));
+		paragraph.lineHeight = JMath.Max(1, ToTwips(lineBox.height));
+		paragraph.indentLeft = ToTwips(marker.box.x - indentLeft);
+		paragraph.indentRight = -ToTwips(24f);
 		WordModel.Line line = new WordModel.Line();
 		if (marker.box is TextBox)
 		{
@@ -471,11 +471,11 @@ public sealed partial class WordModelBuilder
 		WordModel.Table[] table = new WordModel.Table[1] { new WordModel.Table() };
 		float top = box.BorderTop();
 		PlaceBlock(state, top, table[0]);
-		table[0].indent = B(box.BorderLeft() - state.left);
-		table[0].columns.Add(B(box.BorderWidth()));
+		table[0].indent = ToTwips(box.BorderLeft() - state.left);
+		table[0].columns.Add(ToTwips(box.BorderWidth()));
 		WordModel.Row[] row = new WordModel.Row[1] { new WordModel.Row() };
 		WordModel.Cell[] cell = new WordModel.Cell[1] { new WordModel.Cell() };
-		cell[0].width = B(box.BorderWidth());
+		cell[0].width = ToTwips(box.BorderWidth());
 		A(box, cell[0]);
 		bool stretch = box.element != null && (box.element.Is_(baa.bgq.hn()) || box.element.Is_(baa.bgq.hO()));
 		if (stretch)
@@ -497,8 +497,8 @@ public sealed partial class WordModelBuilder
 		if (markerOutside)
 		{
 			float markerLeft = JMath.Min(marker.box.x, box.BorderLeft());
-			table[0].indent = B(markerLeft - state.left);
-			markerWidth = JMath.Max(1, B(box.BorderLeft() - markerLeft));
+			table[0].indent = ToTwips(markerLeft - state.left);
+			markerWidth = JMath.Max(1, ToTwips(box.BorderLeft() - markerLeft));
 			table[0].columns.Add(0, markerWidth);
 			WordModel.Cell markerCell = new WordModel.Cell();
 			markerCell.width = markerWidth;
@@ -542,36 +542,36 @@ public sealed partial class WordModelBuilder
 		{
 			Page page = segmentPages.Get(JMath.Min(segmentPages.Size() - 1, JMath.Max(0, currentPageIndex)));
 			float bottom = JMath.Max(box.BorderTop() + box.BorderHeight(), A(page, true));
-			row[0].height = JMath.Max(1, B(bottom - rowTop[0] - A(cell[0])));
+			row[0].height = JMath.Max(1, ToTwips(bottom - rowTop[0] - A(cell[0])));
 		}
 		else if (rowTop[0] == top && box.lines.IsEmpty() && paintedBackgroundBoxes.ContainsAll(box.children))
 		{
 			row[0].exact = true;
 			// The exact height takes off half the bottom border; the row height below takes off
 			// the vertical padding and the top border.
-			row[0].exactHeight = JMath.Max(1, B(box.BorderHeight() - box.border.bottom / 2f));
-			row[0].height = JMath.Max(1, B(box.BorderHeight() - box.padding.top - box.padding.bottom - box.border.top));
+			row[0].exactHeight = JMath.Max(1, ToTwips(box.BorderHeight() - box.border.bottom / 2f));
+			row[0].height = JMath.Max(1, ToTwips(box.BorderHeight() - box.padding.top - box.padding.bottom - box.border.top));
 		}
 		else if (rowTop[0] == top)
 		{
 			// Row height is capped so the row never reaches past lowestBlockTop, measured from the border top
 			// and allowing for the bottom border.
 			float height = JMath.Min(box.BorderHeight(), lowestBlockTop - box.BorderTop() + box.border.bottom);
-			row[0].height = JMath.Max(1, B(height - box.padding.top - box.padding.bottom - box.border.top));
+			row[0].height = JMath.Max(1, ToTwips(height - box.padding.top - box.padding.bottom - box.border.top));
 			if (!box.lines.IsEmpty() && box.border.bottom > 0f && box.padding.top < 0.5f && box.padding.bottom < 0.5f && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.LIST_ITEM && !markerOutside)
 			{
 				row[0].exact = true;
-				row[0].exactHeight = JMath.Max(1, B(box.BorderHeight() - box.border.bottom / 2f));
+				row[0].exactHeight = JMath.Max(1, ToTwips(box.BorderHeight() - box.border.bottom / 2f));
 			}
 		}
 		else
 		{
-			row[0].height = JMath.Max(1, B(box.BorderTop() + box.BorderHeight() - rowTop[0] - A(cell[0])));
+			row[0].height = JMath.Max(1, ToTwips(box.BorderTop() + box.BorderHeight() - rowTop[0] - A(cell[0])));
 		}
 		EnsureTrailingParagraph(cell[0]);
 		if (state.body)
 		{
-			A(state, table[0]);
+			AddTableAfterPending(state, table[0]);
 		}
 		else
 		{
@@ -627,15 +627,15 @@ public sealed partial class WordModelBuilder
 		}
 		int pageIndex = JMath.Min(PageIndexAt(box.BorderTop()), segmentPages.Size() - 1);
 		Page page = segmentPages.Get(pageIndex);
-		PageSize pageSize = d(page);
+		PageSize pageSize = ScaledPageSize(page);
 		WordModel.Shape shape = new WordModel.Shape();
 		shape.gradient = gradient;
 		shape.behind = true;
 		shape.props = new WordModel.RunProps();
-		shape.x = B(pageSize.GetMarginLeft() + rect.x);
-		shape.y = B(pageSize.GetMarginTop() + rect.y - page.GetContentTop());
-		shape.width = B(rect.width);
-		shape.height = B(rect.height);
+		shape.x = ToTwips(pageSize.GetMarginLeft() + rect.x);
+		shape.y = ToTwips(pageSize.GetMarginTop() + rect.y - page.GetContentTop());
+		shape.width = ToTwips(rect.width);
+		shape.height = ToTwips(rect.height);
 		shape.anchor = 1;
 		// The anchor is cell-relative, so it is moved left by the left padding to line up with the
 		// border edge.
@@ -661,10 +661,10 @@ public sealed partial class WordModelBuilder
 
 	private void A(global::RallaLix.Engine.Html.Engine.Layout.Box box, WordModel.Cell cell)
 	{
-		cell.paddingTop = B(box.padding.top);
-		cell.paddingRight = B(box.padding.right);
-		cell.paddingBottom = B(box.padding.bottom);
-		cell.paddingLeft = B(box.padding.left);
+		cell.paddingTop = ToTwips(box.padding.top);
+		cell.paddingRight = ToTwips(box.padding.right);
+		cell.paddingBottom = ToTwips(box.padding.bottom);
+		cell.paddingLeft = ToTwips(box.padding.left);
 		ComputedStyle style = box.style;
 		if (style == null)
 		{

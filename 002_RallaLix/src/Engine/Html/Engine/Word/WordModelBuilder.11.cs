@@ -79,7 +79,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			// multiplied by 8, then clamped to 2..96. For example, if width * effectiveTwipsPerPx / 20 is 1.5, the
 			// size is 12, that is 1.5 pt.
 			int size = JMath.Max(2, JMath.Round(width * effectiveTwipsPerPx / 20f * 8f));
-			return new Border(wordStyle, JMath.Min(96, size), A(color, 0));
+			return new Border(wordStyle, JMath.Min(96, size), RgbOrDefault(color, 0));
 		}
 
 		// ------------------------------------------------------------------------------------
@@ -143,7 +143,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			var paragraph = this.NewParagraph();
 			// The line height is at least 1 after conversion, so tiny gaps still give a valid
 			// paragraph.
-			paragraph.lineHeight = JMath.Max(1, this.B(height));
+			paragraph.lineHeight = JMath.Max(1, this.ToTwips(height));
 			paragraph.markSize = 2;
 			paragraph.lines.Add(new Line());
 			return paragraph;
@@ -200,7 +200,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					}
 					else
 					{
-						this.e((BlockBox)child, frame);
+						this.EmitLinesOrVisit((BlockBox)child, frame);
 					}
 				}
 			}
@@ -226,14 +226,14 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			foreach (var caption in trailingCaptions)
 			{
-				this.e(caption, frame);
+				this.EmitLinesOrVisit(caption, frame);
 			}
 		}
 
 		private void ConvertTableGrid(BlockBox table, Frame frame, bool fullWidth)
 		{
 			List<BlockBox> rows = new ArrayList<BlockBox>();
-			a((Layout.Box)table, rows);
+			CollectRows((Layout.Box)table, rows);
 			List<BlockBox> cells = new ArrayList<BlockBox>();
 			int columnCount = 0;
 			foreach (var row in rows)
@@ -259,7 +259,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			// Spacing between cells (the difference between border-collapse:separate and collapse).
 			float spacing = table.style == null || table.style.Is_("border-collapse", "collapse") ? 0f : JMath.Max(0f, table.style.Length("border-spacing", 0f, 2f));
-			var edges = A(table, cells, columnCount, spacing);
+			var edges = ColumnEdges(table, cells, columnCount, spacing);
 
 			// Stretches the grid to the full table width.
 			if (fullWidth)
@@ -273,10 +273,10 @@ namespace RallaLix.Engine.Html.Engine.Word
 			var wordTable = new Table();
 			var top = JMath.Min(rows.Get(0).BorderTop(), table.BorderTop());
 			this.PlaceBlock(frame, top, wordTable);
-			wordTable.indent = this.B(edges[0] - frame.left);
+			wordTable.indent = this.ToTwips(edges[0] - frame.left);
 			for (int column = 0; column < columnCount; column++)
 			{
-				wordTable.columns.Add(JMath.Max(1, this.B(edges[column + 1] - edges[column])));
+				wordTable.columns.Add(JMath.Max(1, this.ToTwips(edges[column + 1] - edges[column])));
 			}
 
 			// Outside the body a negative indent is taken from the first and last columns instead.
@@ -297,7 +297,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				{
 					total += columnWidth.Value;
 				}
-				int available = this.B(frame.clipRight - frame.left);
+				int available = this.ToTwips(frame.clipRight - frame.left);
 				int lastColumn = wordTable.columns.Size() - 1;
 				if (total > available)
 				{
@@ -322,7 +322,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				if (spacing > 0f)
 				{
 					// Word spacing is applied per side, so half of the CSS border-spacing is used.
-					wordTable.cellSpacing = this.B(spacing / 2f);
+					wordTable.cellSpacing = this.ToTwips(spacing / 2f);
 				}
 				// Outer table borders are set only when the cells are separated by spacing.
 				if (spacing > 0f && !fullWidth)
@@ -393,7 +393,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				float borderAbove = CollapsedBorderAbove(grid, startRow, rowIndex, columnCount, spacing);
 				// The border above, shared in collapsed mode, is subtracted so the row height does
 				// not count it twice.
-				wordRow.height = JMath.Max(1, this.B(rowBox.BorderHeight() - f(rowBox) - borderAbove));
+				wordRow.height = JMath.Max(1, this.ToTwips(rowBox.BorderHeight() - RowCellGrowth(rowBox) - borderAbove));
 				bool breakInCell = false;
 				if (paged)
 				{
@@ -418,17 +418,17 @@ namespace RallaLix.Engine.Html.Engine.Word
 						}
 						else if (frame.body)
 						{
-							A(frame, current);
+							AddTableAfterPending(frame, current);
 							Paragraph spacer = this.CreateSpacerParagraph(0.75f);
 							AdvanceToPage(frame, segmentPages.Get(rowPage).GetContentTop(), (Block)spacer);
 							this.FrameBlocks(frame).Add(spacer);
-							current = A(wordTable);
+							current = CopyTableLayout(wordTable);
 						}
 						else
 						{
 							frame.out_.Add(current);
 							a(frame, rowPage);
-							current = A(wordTable);
+							current = CopyTableLayout(wordTable);
 						}
 					}
 					int endPage = this.PageIndexOfRange(rowBox.BorderTop(), rowBox.BorderTop() + rowBox.BorderHeight());
@@ -436,7 +436,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// but only when every cell starts and ends in this row.
 					if (endPage > this.PageIndexAt(rowBox.BorderTop()) && !breakInCell && HasOnlySingleRowCells(grid, rowIndex, columnCount, startRow))
 					{
-						current = this.A(wordTable, current, rowBox, grid[rowIndex], columnCount, frame);
+						current = this.SplitRowAcrossPages(wordTable, current, rowBox, grid[rowIndex], columnCount, frame);
 						pageIndex = endPage;
 						continue;
 					}
@@ -499,7 +499,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					}
 					if (wordCell.shading < 0)
 					{
-						wordCell.shading = G(cellBox);
+						wordCell.shading = AncestorBackgroundRgb(cellBox);
 					}
 					if (starts)
 					{
@@ -572,7 +572,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			{
 				if (frame.body)
 				{
-					A(frame, current);
+					AddTableAfterPending(frame, current);
 				}
 				else
 				{

@@ -21,7 +21,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// except the last goes into a table that is flushed before the next page. The last partial
         /// table is returned still open, so the caller can keep adding rows to it.
         /// </summary>
-        private WordModel.Table A(WordModel.Table template, WordModel.Table table, BlockBox row,
+        private WordModel.Table SplitRowAcrossPages(WordModel.Table template, WordModel.Table table, BlockBox row,
             BlockBox[] slots, int colCount, Frame frame) {
             int pageStart = this.PageIndexAt(row.BorderTop());
             // Counts pages inclusively. A row whose top falls on page 3 and whose bottom falls on
@@ -52,7 +52,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     cell.width = width;
                     this.A(slot, cell);
                     if (cell.shading < 0) {
-                        cell.shading = G(slot);
+                        cell.shading = AncestorBackgroundRgb(slot);
                     }
                     cell.valign = 0;
                     cell.paddingTop = 0;
@@ -116,7 +116,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 // The row height is the space the piece must fill minus its tallest cell content,
                 // scaled to output units, with a floor of 1. A piece whose content already fills
                 // the page still gets a positive height.
-                word.height = Math.Max(1, this.B(pageBottom - pageTop - tallest));
+                word.height = Math.Max(1, this.ToTwips(pageBottom - pageTop - tallest));
                 table.rows.Add(word);
                 // The last piece is not flushed here. It stays in the table that this method
                 // returns.
@@ -128,7 +128,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 // is placed at the next page's content top. Outside the body, the table goes
                 // straight to the frame's output and the frame moves to the next page.
                 if (frame.body) {
-                    this.A(frame, table);
+                    this.AddTableAfterPending(frame, table);
                     WordModel.Paragraph spacer = this.CreateSpacerParagraph(0.75f);
                     this.AdvanceToPage(frame, this.segmentPages.Get(np).GetContentTop(), (WordModel.Block) spacer);
                     this.FrameBlocks(frame).Add(spacer);
@@ -138,7 +138,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 }
                 // Each later page gets a fresh table that has the template's columns and borders
                 // but no rows.
-                table = A(template);
+                table = CopyTableLayout(template);
             }
             return table;
         }
@@ -148,7 +148,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// plus top border, and also top padding for cells that span more than one row. The largest
         /// value over the cells is used.
         /// </summary>
-        private static float f(BlockBox blockBox) {
+        private static float RowCellGrowth(BlockBox blockBox) {
             float grow = 0f;
             foreach (Box child in blockBox.GetChildren()) {
                 if (child is BlockBox cell && cell.kind.GetValueOrDefault() == BlockBox.Kind.TABLE_CELL) {
@@ -164,7 +164,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// moved onto the first pending block, so the break comes before those blocks and not
         /// between them and the table.
         /// </summary>
-        private void A(Frame frame, WordModel.Table table) {
+        private void AddTableAfterPending(Frame frame, WordModel.Table table) {
             List<WordModel.Block> sink = this.FrameBlocks(frame);
             if (frame.body && !this.pendingBlocks.IsEmpty()) {
                 if (table.pageBreakBefore) {
@@ -180,7 +180,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// <summary>
         /// Copies the table-level layout only. Rows are never copied.
         /// </summary>
-        private static WordModel.Table A(WordModel.Table template) {
+        private static WordModel.Table CopyTableLayout(WordModel.Table template) {
             WordModel.Table blank = new WordModel.Table();
             blank.indent = template.indent;
             blank.cellSpacing = template.cellSpacing;
@@ -194,7 +194,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
             return blank;
         }
 
-        private void e(BlockBox blockBox, Frame frame) {
+        private void EmitLinesOrVisit(BlockBox blockBox, Frame frame) {
             if (!blockBox.lines.IsEmpty()) {
                 this.B(blockBox, frame);
             } else {
@@ -207,7 +207,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// table. It returns the nearest qualifying style colour as 24-bit RGB, or -1 when none is
         /// found.
         /// </summary>
-        private static int G(BlockBox blockBox) {
+        private static int AncestorBackgroundRgb(BlockBox blockBox) {
             for (Box ancestor = blockBox.parent; ancestor != null; ancestor = ancestor.parent) {
                 if (!(ancestor is BlockBox slice)) {
                     break;
@@ -226,13 +226,13 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// Collects rows in document order, descending through row groups but not into other kinds
         /// of child blocks.
         /// </summary>
-        private static void a(Box box, List<BlockBox> rows) {
+        private static void CollectRows(Box box, List<BlockBox> rows) {
             foreach (Box child in box.GetChildren()) {
                 if (child is BlockBox block) {
                     if (block.kind.GetValueOrDefault() == BlockBox.Kind.TABLE_ROW) {
                         rows.Add(block);
                     } else if (block.kind.GetValueOrDefault() == BlockBox.Kind.TABLE_ROW_GROUP) {
-                        a(block, rows);
+                        CollectRows(block, rows);
                     }
                 }
             }
@@ -243,7 +243,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// of column k. The first cell that reaches an edge sets it, and half the cell spacing is
         /// added outward on each side.
         /// </summary>
-        private static float[] A(BlockBox tableBox, List<BlockBox> cells, int columnCount, float spacing) {
+        private static float[] ColumnEdges(BlockBox tableBox, List<BlockBox> cells, int columnCount, float spacing) {
             float[] row = new float[columnCount + 1];
             bool[] known = new bool[columnCount + 1];
             float half = spacing / 2f;
@@ -298,7 +298,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// page. The bottom margin is whatever height is left after the top margin and content, and
         /// is never negative.
         /// </summary>
-        private PageSize d(Page page) {
+        private PageSize ScaledPageSize(Page page) {
             var original = page.GetSize();
             float scale = effectiveTwipsPerPx / baseTwipsPerPx;
             if (Math.Abs(scale - 1f) < 0.0001f) {
@@ -316,22 +316,22 @@ namespace RallaLix.Engine.Html.Engine.Word {
             return cached;
         }
 
-        private int B(float port) {
-            return JMath.Round(port * effectiveTwipsPerPx);
+        private int ToTwips(float length) {
+            return JMath.Round(length * effectiveTwipsPerPx);
         }
 
         /// <summary>
         /// Output size is rounded at one tenth of the scaled value, with a floor of 2. For example,
         /// with effectiveTwipsPerPx at 1, a size of 12 gives round(1.2) = 1, which is raised to 2.
         /// </summary>
-        private int b(float size) {
+        private int ToHalfPoints(float size) {
             return Math.Max(2, JMath.Round(size * effectiveTwipsPerPx / 10f));
         }
         private sealed class H {
             public WordModelBuilder dip;
             public BlockBox diq;
 
-            internal WordModel.Image A()
+            internal WordModel.Image Paint()
             {
                 return dip.BorderBoxImage(diq);
             }
@@ -345,7 +345,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
             public Rectangle2D diu;
             public h div;
 
-            internal WordModel.Image A()
+            internal WordModel.Image Paint()
             {
                 return div.A.a(div.dis, diu);
             }
@@ -355,7 +355,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
             public Rectangle2D dix;
             public h diy;
 
-            internal WordModel.Image A()
+            internal WordModel.Image Paint()
             {
                 // The first path is used when there is no transform or when diw is set. Otherwise
                 // the transformed path is used.
@@ -370,7 +370,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// A fully transparent colour counts as no colour. The alpha byte is masked off, so the
         /// result always fits in 24 bits.
         /// </summary>
-        private static int A(Color color, int defaultRgb) {
+        private static int RgbOrDefault(Color color, int defaultRgb) {
             if (color == null || color.GetAlpha() == 0) {
                 return defaultRgb;
             }
@@ -538,18 +538,18 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 Page page = outer__.segmentPages.Get(Math.Max(0, inner.page));
                 cell[0].borderBottom = null;
                 cell[0].paddingBottom = 0;
-                row[0].height = Math.Max(1, outer__.B(WordModelBuilder.A(page, canvasBox) - pieceTop[0] - outer__.A(cell[0])));
+                row[0].height = Math.Max(1, outer__.ToTwips(WordModelBuilder.A(page, canvasBox) - pieceTop[0] - outer__.A(cell[0])));
                 outer__.EnsureTrailingParagraph(cell[0]);
                 WordModel.Paragraph spacer = outer__.CreateSpacerParagraph(0.75f);
                 if (frame.body) {
-                    outer__.A(frame, t[0]);
+                    outer__.AddTableAfterPending(frame, t[0]);
                     outer__.AdvanceToPage(frame, (outer__.segmentPages.Get(pg)).GetContentTop(), (WordModel.Block) spacer);
                     outer__.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(t[0]);
                     WordModelBuilder.a(frame, pg);
                 }
-                WordModel.Table copy = WordModelBuilder.A(t[0]);
+                WordModel.Table copy = WordModelBuilder.CopyTableLayout(t[0]);
                 copy.indent = (t[0]).indent;
                 WordModel.Row r = new WordModel.Row();
                 WordModel.Cell c = new WordModel.Cell();

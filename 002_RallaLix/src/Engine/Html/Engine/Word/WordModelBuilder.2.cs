@@ -344,9 +344,9 @@ namespace RallaLix.Engine.Html.Engine.Word
                 WordModel.Table table = new WordModel.Table();
                 PlaceBlock(f, top, table);
                 float first = ColumnLeft(stacks.Get(0));
-                table.indent = B((first - f.left));
+                table.indent = ToTwips((first - f.left));
                 WordModel.Row row2 = new WordModel.Row();
-                row2.height = JMath.Max(1, B((bottom - top)));
+                row2.height = JMath.Max(1, ToTwips((bottom - top)));
                 float cursorLeft = first;
                 foreach (List<Box> column in stacks)
                 {
@@ -357,13 +357,13 @@ namespace RallaLix.Engine.Html.Engine.Word
                     if ((columnLeft - cursorLeft) >= 0.5f)
                     {
                         WordModel.Cell gap = new WordModel.Cell();
-                        gap.width = JMath.Max(1, B((columnLeft - cursorLeft)));
+                        gap.width = JMath.Max(1, ToTwips((columnLeft - cursorLeft)));
                         table.columns.Add(gap.width);
                         EnsureTrailingParagraph(gap);
                         row2.cells.Add(gap);
                     }
                     WordModel.Cell cell = new WordModel.Cell();
-                    cell.width = JMath.Max(1, B((columnRight - columnLeft)));
+                    cell.width = JMath.Max(1, ToTwips((columnRight - columnLeft)));
                     table.columns.Add(cell.width);
                     Frame child = new Frame(columnLeft, columnRight, top, false);
                     child.out_ = cell.blocks;
@@ -377,7 +377,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 table.rows.Add(row2);
                 if (f.body)
                 {
-                    A(f, table);
+                    AddTableAfterPending(f, table);
                 }
                 else
                 {
@@ -542,24 +542,24 @@ namespace RallaLix.Engine.Html.Engine.Word
             WordModel.Table table = new WordModel.Table();
             PlaceBlock(f, top, table);
             float first = row.Get(0).BorderLeft();
-            table.indent = B((first - f.left));
+            table.indent = ToTwips((first - f.left));
             WordModel.Row r = new WordModel.Row();
             // Row height and cell widths are at least 1 twip, so degenerate sizes still give valid
             // table geometry.
-            r.height = JMath.Max(1, B((bottom - top)));
+            r.height = JMath.Max(1, ToTwips((bottom - top)));
             float cursorLeft = first;
             foreach (Box b in row)
             {
                 if ((b.BorderLeft() - cursorLeft) >= 0.5f)
                 {
                     WordModel.Cell gap = new WordModel.Cell();
-                    gap.width = JMath.Max(1, B((b.BorderLeft() - cursorLeft)));
+                    gap.width = JMath.Max(1, ToTwips((b.BorderLeft() - cursorLeft)));
                     table.columns.Add(gap.width);
                     EnsureTrailingParagraph(gap);
                     r.cells.Add(gap);
                 }
                 WordModel.Cell cell = new WordModel.Cell();
-                cell.width = JMath.Max(1, B(b.BorderWidth()));
+                cell.width = JMath.Max(1, ToTwips(b.BorderWidth()));
                 table.columns.Add(cell.width);
                 Frame child = new Frame(b.BorderLeft(), (b.BorderLeft() + b.BorderWidth()), top, false);
                 child.out_ = cell.blocks;
@@ -578,7 +578,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             table.rows.Add(r);
             if (f.body)
             {
-                A(f, table);
+                AddTableAfterPending(f, table);
             }
             else
             {

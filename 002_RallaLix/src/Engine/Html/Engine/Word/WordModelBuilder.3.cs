@@ -32,18 +32,18 @@ public sealed partial class WordModelBuilder
       // position; smaller gaps are absorbed. Example: boxes at 0..100 and 130..200 give columns
       // 100, 30, 70 with cell indexes 0 and 2.
       if (box.BorderLeft() - right >= 0.5f)
-        columns.Add(JMath.Max(1, B(box.BorderLeft() - right)));
+        columns.Add(JMath.Max(1, ToTwips(box.BorderLeft() - right)));
       // Recorded before the box's own column is added, so it is the index of that box's cell,
       // skipping any spacer before it.
       cellIndexes.Add(columns.Size());
       // Widths are floored at 1 so a zero-width box or gap still yields a valid column.
-      columns.Add(JMath.Max(1, B(box.BorderWidth())));
+      columns.Add(JMath.Max(1, ToTwips(box.BorderWidth())));
       right = box.BorderLeft() + box.BorderWidth();
     }
 
     // The table indent is measured from the frame's left edge to the first box, so the first box
     // must be the leftmost.
-    int indent = B(left - frame.left);
+    int indent = ToTwips(left - frame.left);
     List<WordModel.Table> tables = new ArrayList<WordModel.Table>();
     for (int pageIndex = firstPage; pageIndex <= lastPage; pageIndex++)
     {
@@ -93,7 +93,7 @@ public sealed partial class WordModelBuilder
       float sliceBottom = slice == tables.Size() - 1 ? bottom : A(page, false);
       WordModel.Table table = tables.Get(slice);
       WordModel.Row row = table.rows.Get(0);
-      row.height = JMath.Max(1, B(sliceBottom - sliceTop));
+      row.height = JMath.Max(1, ToTwips(sliceBottom - sliceTop));
 
       // Every cell is finished, including spacer cells that received no content.
       foreach (WordModel.Cell cell in row.cells)
@@ -118,7 +118,7 @@ public sealed partial class WordModelBuilder
       }
 
       if (frame.body)
-        A(frame, table);
+        AddTableAfterPending(frame, table);
       else
         FrameBlocks(frame).Add(table);
     }
@@ -575,7 +575,7 @@ public sealed partial class WordModelBuilder
         {
           slice.diu = new Rectangle2D.Float((float)rect.GetX(), top, (float)rect.GetWidth(), bottom - top);
           WordModel.Image sliceImage = paintOwn
-              ? A<WordModel.Image>(new System.Func<WordModel.Image>(slice.A))
+              ? A<WordModel.Image>(new System.Func<WordModel.Image>(slice.Paint))
               : a(slice.div.dis, slice.diu);
           if (sliceImage != null)
             A(page, (WordModel.Inline)A(sliceImage, slice.diu, page));
@@ -607,7 +607,7 @@ public sealed partial class WordModelBuilder
                   ((BlockBox)(object)whole.diy.dis).kind == BlockBox.Kind.TABLE;
       whole.dix = rect;
       if (paintOwn)
-        picture = A<WordModel.Image>(new System.Func<WordModel.Image>(whole.A));
+        picture = A<WordModel.Image>(new System.Func<WordModel.Image>(whole.Paint));
       else
         picture = whole.diy.dit != null && !whole.diw
             ? A(whole.diy.dis, whole.dix)
@@ -649,7 +649,7 @@ public sealed partial class WordModelBuilder
     capture.dip = this;
     capture.diq = block;
 
-    WordModel.Image image = A<WordModel.Image>(new System.Func<WordModel.Image>(capture.A));
+    WordModel.Image image = A<WordModel.Image>(new System.Func<WordModel.Image>(capture.Paint));
     if (image == null)
       return null;
 
@@ -675,7 +675,7 @@ public sealed partial class WordModelBuilder
     return new WordModel.Shape()
     {
       inline = true, picture = image.id, width = image.width, height = image.height,
-      insetLeft = B(block.border.left + block.padding.left), insetTop = B(block.border.top + block.padding.top),
+      insetLeft = ToTwips(block.border.left + block.padding.left), insetTop = ToTwips(block.border.top + block.padding.top),
       insetRight = 0, insetBottom = 0,
       blocks = blocks, inlineFallback = BorderBoxImage((Box)block)
     };

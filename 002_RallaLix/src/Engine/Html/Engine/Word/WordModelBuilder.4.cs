@@ -300,9 +300,9 @@ public sealed partial class WordModelBuilder
 				return null;
 			}
 			// the text starts inside border and padding.
-			plan.look.insetLeft = this.B(frame.border.left + frame.padding.left);
-			plan.look.insetTop = this.B(frame.border.top + frame.padding.top);
-			plan.look.insetRight = this.B(frame.border.right + frame.padding.right);
+			plan.look.insetLeft = this.ToTwips(frame.border.left + frame.padding.left);
+			plan.look.insetTop = this.ToTwips(frame.border.top + frame.padding.top);
+			plan.look.insetRight = this.ToTwips(frame.border.right + frame.padding.right);
 		}
 		plan.look.insetBottom = 0;
 		plan.look.rotation = plan.rotation;
@@ -465,11 +465,11 @@ public sealed partial class WordModelBuilder
 			}
 			// a border is drawn on its centre line.
 			float outset = look.line != null ? frame.border.top / 2 : 0;
-			PageSize size = this.d(at);
-			look.x = this.B(size.GetMarginLeft() + rect.x + plan.dx + outset);
-			look.y = this.B(size.GetMarginTop() + top - at.GetContentTop() + outset);
-			look.width = this.B(rect.width - (2 * outset));
-			look.height = this.B(bottom - top - (2 * outset));
+			PageSize size = this.ScaledPageSize(at);
+			look.x = this.ToTwips(size.GetMarginLeft() + rect.x + plan.dx + outset);
+			look.y = this.ToTwips(size.GetMarginTop() + top - at.GetContentTop() + outset);
+			look.width = this.ToTwips(rect.width - (2 * outset));
+			look.height = this.ToTwips(bottom - top - (2 * outset));
 			if (s > 0)
 			{
 				// Only the first slice keeps the top inset; later slices carry on text that is
@@ -480,13 +480,13 @@ public sealed partial class WordModelBuilder
 			{
 				// a table's shape is widened by its widest border and some slack
 				// on every side, and by a little more along the bottom.
-				int slack = this.B(JMath.Max(JMath.Max(frame.border.left, frame.border.right), JMath.Max(frame.border.top, frame.border.bottom)) + 3);
+				int slack = this.ToTwips(JMath.Max(JMath.Max(frame.border.left, frame.border.right), JMath.Max(frame.border.top, frame.border.bottom)) + 3);
 				look.x -= slack;
 				look.y -= slack;
 				look.width += 2 * slack;
 				// A turned table gets no extra bottom space; only an upright one gets the
 				// additional 12 points.
-				look.height += (2 * slack) + (JMath.Abs(plan.rotation) > 0.01f ? 0 : this.B(12));
+				look.height += (2 * slack) + (JMath.Abs(plan.rotation) > 0.01f ? 0 : this.ToTwips(12));
 				look.insetLeft += slack;
 				// The slack is added to the top inset only on the first slice, matching the reset
 				// of insetTop on later slices.
@@ -557,29 +557,29 @@ public sealed partial class WordModelBuilder
 		// Spills of half a point or less are left alone.
 		if (left > eps || top > eps || right > eps || bottom > eps)
 		{
-			look.x -= this.B(left);
-			look.y -= this.B(top);
-			look.width += this.B(left) + this.B(right);
-			look.height += this.B(top) + this.B(bottom);
+			look.x -= this.ToTwips(left);
+			look.y -= this.ToTwips(top);
+			look.width += this.ToTwips(left) + this.ToTwips(right);
+			look.height += this.ToTwips(top) + this.ToTwips(bottom);
 			// Growing the shape upward must not move the text, so the same amount goes into the
 			// top inset.
-			look.insetTop += this.B(top);
+			look.insetTop += this.ToTwips(top);
 			string align = frame.style == null ? baa.bgq.M() : frame.style.Keyword(baa.bgq.aHA());
 			if (this.IsStartAligned(frame))
 			{
-				look.insetLeft += this.B(left);
+				look.insetLeft += this.ToTwips(left);
 			}
 			else if (JString.Equals(align, baa.bgq.Lf()))
 			{
 				// For this alignment only the difference between the two spills is put into the
 				// insets, so 4 left and 10 right gives 0 left and 6 right, which keeps the text in
 				// its place.
-				look.insetLeft += this.B(JMath.Max(0, left - right));
-				look.insetRight += this.B(JMath.Max(0, right - left));
+				look.insetLeft += this.ToTwips(JMath.Max(0, left - right));
+				look.insetRight += this.ToTwips(JMath.Max(0, right - left));
 			}
 			else
 			{
-				look.insetRight += this.B(right);
+				look.insetRight += this.ToTwips(right);
 			}
 		}
 	}
@@ -671,16 +671,16 @@ public sealed partial class WordModelBuilder
 			surface = JMath.Max(surface, style.Length(corner, rect.width, 0));
 		}
 		// For example, radii of 40 on a 60 by 30 box are cut to 15.
-		look.radius = this.B(JMath.Min(surface, JMath.Min(rect.width, rect.height) / 2));
+		look.radius = this.ToTwips(JMath.Min(surface, JMath.Min(rect.width, rect.height) / 2));
 		this.A(style, look);
 		Page at = this.segmentPages.Get(JMath.Min(page, this.segmentPages.Size() - 1));
-		PageSize size = this.d(at);
+		PageSize size = this.ScaledPageSize(at);
 		// a border is drawn on its centre line.
 		float outset = look.line != null ? edge / 2 : 0;
-		look.x = this.B(size.GetMarginLeft() + rect.x + shiftX + outset);
-		look.y = this.B(size.GetMarginTop() + rect.y + shiftY - at.GetContentTop() + outset);
-		look.width = this.B(rect.width - (2 * outset));
-		look.height = this.B(rect.height - (2 * outset));
+		look.x = this.ToTwips(size.GetMarginLeft() + rect.x + shiftX + outset);
+		look.y = this.ToTwips(size.GetMarginTop() + rect.y + shiftY - at.GetContentTop() + outset);
+		look.width = this.ToTwips(rect.width - (2 * outset));
+		look.height = this.ToTwips(rect.height - (2 * outset));
 		return look;
 	}
 }

@@ -264,11 +264,11 @@ namespace RallaLix.Engine.Html.Engine.Word
             // one; only the RGB bits are kept here, alpha goes to shadowAlpha.
             shape.shadowColor = c == null ? unchecked((int)(0x808080)) : (c.GetRGB() & unchecked((int)(0xFFFFFF)));
             shape.shadowAlpha = c == null ? 255 : c.GetAlpha();
-            shape.shadowDx = this.B((float)lengths[0]);
-            shape.shadowDy = this.B((float)lengths[1]);
+            shape.shadowDx = this.ToTwips((float)lengths[0]);
+            shape.shadowDy = this.ToTwips((float)lengths[1]);
             // Blur and spread default to 0 when absent.
-            shape.shadowBlur = lengths.Count <= 2 ? 0 : this.B((float)lengths[2]);
-            shape.shadowSpread = lengths.Count <= 3 ? 0 : this.B((float)lengths[3]);
+            shape.shadowBlur = lengths.Count <= 2 ? 0 : this.ToTwips((float)lengths[2]);
+            shape.shadowSpread = lengths.Count <= 3 ? 0 : this.ToTwips((float)lengths[3]);
         }
 
         /// <summary>Files an inline under its page, creating the page's list on first use.</summary>
@@ -286,14 +286,14 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// <summary>Anchors an image at its paint extent; x is taken from the page's left margin, y from its top margin less the content top.</summary>
         private WordModel.Anchored A(WordModel.Image img, RallaLix.Awt.Rectangle2D paintExt, RallaLix.Engine.Html.Engine.Paged.Page page)
         {
-            RallaLix.Engine.Html.Engine.Paged.PageSize ps = this.d(page);
+            RallaLix.Engine.Html.Engine.Paged.PageSize ps = this.ScaledPageSize(page);
             return new WordModel.Anchored()
             {
                 id = img.id,
                 width = img.width,
                 height = img.height,
-                x = this.B(ps.GetMarginLeft() + (float)paintExt.GetX()),
-                y = this.B(ps.GetMarginTop() + (float)paintExt.GetY() - page.GetContentTop()),
+                x = this.ToTwips(ps.GetMarginLeft() + (float)paintExt.GetX()),
+                y = this.ToTwips(ps.GetMarginTop() + (float)paintExt.GetY() - page.GetContentTop()),
                 wrap = false,
                 props = new WordModel.RunProps()
             };
@@ -468,8 +468,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             return new WordModel.Image()
             {
                 id = id.Value,
-                width = System.Math.Max(1, this.B(drawnWidth)),
-                height = System.Math.Max(1, this.B(drawnHeight))
+                width = System.Math.Max(1, this.ToTwips(drawnWidth)),
+                height = System.Math.Max(1, this.ToTwips(drawnHeight))
             };
         }
 

@@ -82,7 +82,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             RallaLix.Engine.Html.Engine.Layout.LineBox firstBox = lines.Get(0);
             this.AdvanceToPage(frame, firstBox.y, (WordModel.Block)paragraph);
             Java.Util.List<WordModel.Block> output = this.FrameBlocks(frame);
-            paragraph.spaceBefore = Java.Lang.JMath.Max(0, this.B(firstBox.y - frame.cursor));
+            paragraph.spaceBefore = Java.Lang.JMath.Max(0, this.ToTwips(firstBox.y - frame.cursor));
             if (frame.alignedStart)
             {
                 paragraph.spaceBefore = 0;
@@ -151,24 +151,24 @@ namespace RallaLix.Engine.Html.Engine.Word
                     firstIndent = firstLeft - block.x;
                 }
             }
-            paragraph.indentLeft = this.B(left - frame.left);
-            paragraph.indentRight = this.B(frame.right - right);
-            paragraph.firstLine = this.B(firstIndent);
+            paragraph.indentLeft = this.ToTwips(left - frame.left);
+            paragraph.indentRight = this.ToTwips(frame.right - right);
+            paragraph.firstLine = this.ToTwips(firstIndent);
             // The side or sides the text can move toward are widened by this.B(24f), so lines do
             // not wrap differently from the laid-out page: the right side for start alignment, the
             // left side for end alignment, and both sides for centred text.
             if (paragraph.align == 0)
             {
-                paragraph.indentRight -= this.B(24f);
+                paragraph.indentRight -= this.ToTwips(24f);
             }
             else if (paragraph.align == 2)
             {
-                paragraph.indentLeft -= this.B(24f);
+                paragraph.indentLeft -= this.ToTwips(24f);
             }
             else if (paragraph.align == 1)
             {
-                paragraph.indentLeft -= this.B(24f);
-                paragraph.indentRight -= this.B(24f);
+                paragraph.indentLeft -= this.ToTwips(24f);
+                paragraph.indentRight -= this.ToTwips(24f);
             }
             {
                 float maxRight = right;
@@ -183,15 +183,15 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // The slack is the larger of this.B(24f) and 5% of the measured span. For a
                     // span of 600, that is this.B(30f) when that beats this.B(24f). End-aligned
                     // paragraphs get no slack, because their right edge is the anchor.
-                    int slack = Java.Lang.JMath.Max(this.B(24f), this.B((maxRight - minLeft) * 0.05f));
-                    paragraph.indentRight = Java.Lang.JMath.Min(paragraph.indentRight, this.B(frame.right - maxRight) - (paragraph.align == 2 ? 0 : slack));
+                    int slack = Java.Lang.JMath.Max(this.ToTwips(24f), this.ToTwips((maxRight - minLeft) * 0.05f));
+                    paragraph.indentRight = Java.Lang.JMath.Min(paragraph.indentRight, this.ToTwips(frame.right - maxRight) - (paragraph.align == 2 ? 0 : slack));
                 }
                 // Ink left of the paragraph edge only widens the left indent for centred or
                 // end-aligned text. Start and justified paragraphs already took their left edge
                 // from the lines.
                 if ((minLeft < (left - 0.5f)) && (paragraph.align != 0) && (paragraph.align != 3))
                 {
-                    paragraph.indentLeft = Java.Lang.JMath.Min(paragraph.indentLeft, this.B(minLeft - frame.left) - this.B(24f));
+                    paragraph.indentLeft = Java.Lang.JMath.Min(paragraph.indentLeft, this.ToTwips(minLeft - frame.left) - this.ToTwips(24f));
                 }
                 WordModelBuilder.ListMarkerPending marker = frame.marker;
                 if (marker != null)
@@ -208,7 +208,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     minHeight = Java.Lang.JMath.Min(minHeight, measured.height);
                     maxHeight = Java.Lang.JMath.Max(maxHeight, measured.height);
                 }
-                paragraph.lineHeight = this.B(maxHeight);
+                paragraph.lineHeight = this.ToTwips(maxHeight);
                 bool hasBorderedInline = HasBorderedAtomicInline(lines);
                 // Mixed line heights (a spread over 0.75) split the paragraph into runs of equal
                 // height, unless borders or a bordered atomic inline require a single paragraph.
@@ -217,11 +217,11 @@ namespace RallaLix.Engine.Html.Engine.Word
                 paragraph.lineHeightAtLeast = (!splitByHeight && ((maxHeight - minHeight) > 0.75f)) || hasBorderedInline;
                 if (paragraph.lineHeightAtLeast)
                 {
-                    paragraph.lineHeight = this.B(minHeight);
+                    paragraph.lineHeight = this.ToTwips(minHeight);
                 }
                 else if (splitByHeight)
                 {
-                    paragraph.lineHeight = this.B(lines.Get(0).height);
+                    paragraph.lineHeight = this.ToTwips(lines.Get(0).height);
                 }
                 float currentHeight = lines.Get(0).height;
                 // A line height of 0 or less is clamped to 1. With no height at all, exact spacing
@@ -249,7 +249,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     {
                         AddParagraphSplittingBreak(output, paragraph);
                         paragraph = ContinueParagraph(paragraph);
-                        paragraph.lineHeight = Java.Lang.JMath.Max(1, this.B(line.height));
+                        paragraph.lineHeight = Java.Lang.JMath.Max(1, this.ToTwips(line.height));
                         currentHeight = line.height;
                     }
                     // Outside the body, a line that falls on a later page closes the paragraph and
@@ -310,7 +310,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     if (((Java.Util.Collection<WordModel.Inline>)wordLine.items).IsEmpty() && paragraph.lineHeightAtLeast && (line.height > 0.5f))
                     {
                         WordModel.RunProps props = new WordModel.RunProps();
-                        props.size = this.b(line.height / 1.15f);
+                        props.size = this.ToHalfPoints(line.height / 1.15f);
                         ((Java.Util.Collection<WordModel.Inline>)wordLine.items).Add(new WordModel.Text(baa.bgq.ba(), props));
                     }
                     ((Java.Util.Collection<WordModel.Line>)paragraph.lines).Add(wordLine);
@@ -353,7 +353,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // overflow of 25 and a width of 10, that is ceil(2.5) + 1 = 4 characters.
             int remaining = Java.Lang.JavaCast.ToInt(Java.Lang.JMath.Ceil((double)(overflow / charWidth))) + 1;
             // The spacing is 90% of a character width and at least 1, negated.
-            int spacing = -Java.Lang.JMath.Max(1, Java.Lang.JMath.Round(this.B(charWidth) * 0.9f));
+            int spacing = -Java.Lang.JMath.Max(1, Java.Lang.JMath.Round(this.ToTwips(charWidth) * 0.9f));
             // Runs are consumed from the end backwards. A run is split so only its tail gets the
             // spacing. The copied props leave the original run's style unchanged.
             for (int index = ((Java.Util.Collection<WordModel.Inline>)wordLine.items).Size() - 1; (index >= 0) && (remaining > 0); index--)
@@ -622,12 +622,12 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     if ((object)fragment.font != null)
                     {
-                        return this.b(fragment.font.GetSize2D());
+                        return this.ToHalfPoints(fragment.font.GetSize2D());
                     }
                 }
             }
             Awt.Font font = block.style == null ? null : htmlEngine.GetFontResolver().Resolve(block.style);
-            return (object)font != null ? this.b(font.GetSize2D()) : 24;
+            return (object)font != null ? this.ToHalfPoints(font.GetSize2D()) : 24;
         }
 
         private void ApplyListMarker(WordModel.Paragraph paragraph, WordModelBuilder.ListMarkerPending pending, WordModelBuilder.Frame frame, float firstLeft, float firstRight)
@@ -662,8 +662,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // marker lies past the first line's right end.
                 if (markerRight > firstRight)
                 {
-                    int markerOffset = this.B(frame.right - markerRight);
-                    int tabPosition = this.B(frame.right - firstRight);
+                    int markerOffset = this.ToTwips(frame.right - markerRight);
+                    int tabPosition = this.ToTwips(frame.right - firstRight);
                     paragraph.firstLine = markerOffset - paragraph.indentRight;
                     paragraph.tabStop = tabPosition;
                 }
@@ -675,8 +675,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             // and the tab stop lands on the text start.
             if (markerBox.x < textStart)
             {
-                int markerOffset = this.B(markerBox.x - frame.left);
-                int tabPosition = this.B(textStart - frame.left);
+                int markerOffset = this.ToTwips(markerBox.x - frame.left);
+                int tabPosition = this.ToTwips(textStart - frame.left);
                 paragraph.firstLine = markerOffset - paragraph.indentLeft;
                 paragraph.tabStop = tabPosition;
             }

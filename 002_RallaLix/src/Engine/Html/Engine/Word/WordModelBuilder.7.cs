@@ -100,20 +100,20 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // resolves to an existing page.
                     int pageIndex = JMath.Min(PageIndexAt(area.y), ((Collection<Page>)segmentPages).Size() - 1);
                     Page page = segmentPages.Get(pageIndex);
-                    PageSize pageSize = d(page);
+                    PageSize pageSize = ScaledPageSize(page);
                     WordModel.Shape shape = new WordModel.Shape
                     {
                         gradient = gradient,
                         behind = true,
                         props = new WordModel.RunProps()
                     };
-                    shape.x = B(pageSize.GetMarginLeft() + area.x);
+                    shape.x = ToTwips(pageSize.GetMarginLeft() + area.x);
                     // Page coordinates are continuous across pages, so the page's content top is
                     // subtracted to make the offset relative to that page, then the page margin is
                     // added.
-                    shape.y = B(pageSize.GetMarginTop() + area.y - page.GetContentTop());
-                    shape.width = B(area.width);
-                    shape.height = B(area.height);
+                    shape.y = ToTwips(pageSize.GetMarginTop() + area.y - page.GetContentTop());
+                    shape.width = ToTwips(area.width);
+                    shape.height = ToTwips(area.height);
                     float radius = 0f;
                     foreach (string corner in new string[] { CSSName.BORDER_TOP_LEFT_RADIUS, CSSName.BORDER_TOP_RIGHT_RADIUS, CSSName.BORDER_BOTTOM_LEFT_RADIUS, CSSName.BORDER_BOTTOM_RIGHT_RADIUS })
                     {
@@ -121,7 +121,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     }
                     // The largest of the four corner radii is used for the whole shape and capped
                     // at half the shorter side, e.g. a 40 by 12 area allows at most a radius of 6.
-                    shape.radius = B(JMath.Min(radius, JMath.Min(area.width, area.height) / 2f));
+                    shape.radius = ToTwips(JMath.Min(radius, JMath.Min(area.width, area.height) / 2f));
                     InlineFragment textFragment = firstTextFragments.Get(box);
                     if (textFragment != null)
                     {
@@ -129,7 +129,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         // the first text fragment and offset horizontally from it, so it moves
                         // with that run.
                         shape.anchor = 2;
-                        shape.relX = B(area.x - textFragment.x);
+                        shape.relX = ToTwips(area.x - textFragment.x);
                     }
                     shapes.Put(box, shape);
                     ((Collection<InlineBox>)processedInlineBoxes).Add(box);
@@ -192,7 +192,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     // square onto the box bottom rather than onto the baseline.
                     WordModel.RunProps props = BuildRunProps(block.style, (RallaLix.Awt.Font)null, fragment, baselineY - bottom + shift - glyphSize * 0.12f, block);
                     // At least 2, so a tiny input still gives a positive font size.
-                    props.size = JMath.Max(2, b(glyphSize));
+                    props.size = JMath.Max(2, ToHalfPoints(glyphSize));
                     bool isChecked = input.element.HasAttribute(HTML.ATTR_CHECKED);
                     props.color = isChecked ? 1733608 : 7763574;
                     AppendIndent(target, input.margin.left);
@@ -463,8 +463,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             return new WordModel.Image()
             {
                 id = lastListId,
-                width = JMath.Max(1, B(box.BorderWidth())),
-                height = JMath.Max(1, B(box.BorderHeight()))
+                width = JMath.Max(1, ToTwips(box.BorderWidth())),
+                height = JMath.Max(1, ToTwips(box.BorderHeight()))
             };
         }
 
@@ -480,7 +480,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             int pageIndex = PageIndexAt(bounds.y);
             Page page = segmentPages.Get(JMath.Min(pageIndex, ((Collection<Page>)segmentPages).Size() - 1));
-            PageSize pageSize = d(page);
+            PageSize pageSize = ScaledPageSize(page);
             WordModel.Shape shape = new WordModel.Shape();
             string colorProperty = CSSName.BORDER_TOP_COLOR;
             float borderWidth = box.border.top;
@@ -509,17 +509,17 @@ namespace RallaLix.Engine.Html.Engine.Word
             // The outline is centred on the shape edge, so half its width is moved inward on each
             // side to keep the outer edge on the border box.
             float halfLine = (shape.line != null) ? (borderWidth / 2f) : 0f;
-            shape.x = B(pageSize.GetMarginLeft() + bounds.x + halfLine);
+            shape.x = ToTwips(pageSize.GetMarginLeft() + bounds.x + halfLine);
             // The extra 3 units are a fixed downward offset added to the form shape only.
-            shape.y = B(pageSize.GetMarginTop() + bounds.y - page.GetContentTop() + halfLine + 3f);
-            shape.width = B(bounds.width - 2f * halfLine);
-            shape.height = B(bounds.height - 2f * halfLine);
+            shape.y = ToTwips(pageSize.GetMarginTop() + bounds.y - page.GetContentTop() + halfLine + 3f);
+            shape.width = ToTwips(bounds.width - 2f * halfLine);
+            shape.height = ToTwips(bounds.height - 2f * halfLine);
             // Insets are the remaining border beyond the half line plus the padding, floored at
             // zero so a thin border gives no negative inset.
-            shape.insetLeft = B(JMath.Max(0f, box.border.left - halfLine) + box.padding.left);
-            shape.insetTop = B(JMath.Max(0f, box.border.top - halfLine) + box.padding.top);
-            shape.insetRight = B(JMath.Max(0f, box.border.right - halfLine) + box.padding.right);
-            shape.insetBottom = B(JMath.Max(0f, box.border.bottom - halfLine) + box.padding.bottom);
+            shape.insetLeft = ToTwips(JMath.Max(0f, box.border.left - halfLine) + box.padding.left);
+            shape.insetTop = ToTwips(JMath.Max(0f, box.border.top - halfLine) + box.padding.top);
+            shape.insetRight = ToTwips(JMath.Max(0f, box.border.right - halfLine) + box.padding.right);
+            shape.insetBottom = ToTwips(JMath.Max(0f, box.border.bottom - halfLine) + box.padding.bottom);
             bool isTextArea = box.element.Is_(CSSName.TEXTAREA);
             // A select is only a list box when it shows more than one row. Otherwise it becomes a
             // drop-down text field.
@@ -578,7 +578,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 foreach (SelectOptions.Row row in rows.SubList(JMath.Max(0, firstRow), ((Collection<SelectOptions.Row>)rows).Size()))
                 {
                     WordModel.Paragraph paragraph = NewParagraph();
-                    paragraph.lineHeight = B(lineHeight);
+                    paragraph.lineHeight = ToTwips(lineHeight);
                     paragraph.lineHeightAtLeast = false;
                     WordModel.Line line = new WordModel.Line();
                     WordModel.RunProps rowProps = props;
@@ -601,7 +601,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             else
             {
                 WordModel.Paragraph paragraph = NewParagraph();
-                paragraph.lineHeight = B(lineHeight);
+                paragraph.lineHeight = ToTwips(lineHeight);
                 paragraph.lineHeightAtLeast = false;
                 // A single space stands in for a missing label, so the field still has some text.
                 WordModel.FormText formText = new WordModel.FormText((box.label == null) ? " " : box.label, props);
@@ -647,7 +647,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             WordModel.RunProps props = new WordModel.RunProps
             {
                 size = 2,
-                letterSpacing = JMath.Max(0, B(width) - 5),
+                letterSpacing = JMath.Max(0, ToTwips(width) - 5),
                 border = border,
                 background = background
             };

@@ -180,7 +180,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			p.size = 2;
 			// This is clamped at zero, so a margin just over half a unit never produces negative
 			// spacing.
-			p.letterSpacing = JMath.Max(0, B(marginPoints) - 5);
+			p.letterSpacing = JMath.Max(0, ToTwips(marginPoints) - 5);
 			line.items.Add(new Text(die, p));
 		}
 
@@ -527,11 +527,11 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// font's own setting.
 					ApplyFeatures(props, (FeatureFont)font);
 				}
-				props.color = A(style.Color(LocaleKeys.Color), 0);
+				props.color = RgbOrDefault(style.Color(LocaleKeys.Color), 0);
 				float spacing = style.Length(LocaleKeys.Letter_spacing, 0f, 0f);
 				if (spacing != 0f)
 				{
-					props.letterSpacing = B(spacing);
+					props.letterSpacing = ToTwips(spacing);
 				}
 				props.rtl = style.Is_(LocaleKeys.CSS_Direction, LocaleKeys.CSSValue_rtl);
 			}
@@ -813,12 +813,12 @@ namespace RallaLix.Engine.Html.Engine.Word
 			List<Block> target = FrameBlocks(frame);
             // Space before closes the gap from the frame cursor down to the box, never negative,
             // and is 0 when the frame asks for an aligned start.
-            paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, B(descent - frame.cursor));
+            paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, ToTwips(descent - frame.cursor));
 			frame.alignedStart = false;
-			paragraph.indentLeft = B(box.BorderLeft() - frame.left);
+			paragraph.indentLeft = ToTwips(box.BorderLeft() - frame.left);
 			// The right indent is reduced by a further 24 points beyond the box's right edge.
-			paragraph.indentRight = B(frame.right - box.BorderLeft() - box.BorderWidth()) - B(24f);
-			paragraph.lineHeight = B(box.BorderHeight());
+			paragraph.indentRight = ToTwips(frame.right - box.BorderLeft() - box.BorderWidth()) - ToTwips(24f);
+			paragraph.lineHeight = ToTwips(box.BorderHeight());
 			// The line height is an "at least" value so that the image is not clipped.
 			paragraph.lineHeightAtLeast = true;
 			Line line = new Line();
@@ -873,11 +873,11 @@ namespace RallaLix.Engine.Html.Engine.Word
 					AdvanceToPage(frame, top, paragraph);
 					List<Block> target = FrameBlocks(frame);
 					// Only the first slice takes space before; later slices follow straight on.
-					paragraph.spaceBefore = firstSlice && !frame.alignedStart ? JMath.Max(0, B(top - frame.cursor)) : 0;
+					paragraph.spaceBefore = firstSlice && !frame.alignedStart ? JMath.Max(0, ToTwips(top - frame.cursor)) : 0;
 					frame.alignedStart = false;
-					paragraph.indentLeft = B(box.BorderLeft() - frame.left);
-					paragraph.indentRight = B(frame.right - box.BorderLeft() - box.BorderWidth()) - B(24f);
-					paragraph.lineHeight = B(to - top);
+					paragraph.indentLeft = ToTwips(box.BorderLeft() - frame.left);
+					paragraph.indentRight = ToTwips(frame.right - box.BorderLeft() - box.BorderWidth()) - ToTwips(24f);
+					paragraph.lineHeight = ToTwips(to - top);
 					paragraph.lineHeightAtLeast = true;
 					Line line = new Line();
 					image.props = new RunProps();

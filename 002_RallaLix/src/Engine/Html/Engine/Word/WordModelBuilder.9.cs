@@ -29,8 +29,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 			if (shape != null)
 			{
 				image = PlaceholderImage(block);
-				image.width = JMath.Max(1, this.B(block.width));
-				image.height = JMath.Max(1, this.B(block.height));
+				image.width = JMath.Max(1, this.ToTwips(block.width));
+				image.height = JMath.Max(1, this.ToTwips(block.height));
 				// The shape is anchored at the block's y on its page; the image is still emitted
 				// below as the paragraph content.
 				this.PlaceInline(shape, block.y, this.PageIndexAt(block.y), frame);
@@ -50,13 +50,13 @@ namespace RallaLix.Engine.Html.Engine.Word
 			List<WordModel.Block> blocks = this.FrameBlocks(frame);
 			// A frame that has just aligned its start takes no space before the first block; the
 			// flag is cleared so only that block gets this.
-			paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, this.B(block.y - frame.cursor));
+			paragraph.spaceBefore = frame.alignedStart ? 0 : JMath.Max(0, this.ToTwips(block.y - frame.cursor));
 			frame.alignedStart = false;
-			paragraph.indentLeft = this.B(block.x - frame.left);
+			paragraph.indentLeft = this.ToTwips(block.x - frame.left);
 			// The right indent is reduced by 24 units, matching the column paragraphs, so the
 			// picture isn't wrapped early at the right edge.
-			paragraph.indentRight = this.B(frame.right - block.x - block.width) - this.B(24f);
-			paragraph.lineHeight = this.B(block.height);
+			paragraph.indentRight = this.ToTwips(frame.right - block.x - block.width) - this.ToTwips(24f);
+			paragraph.lineHeight = this.ToTwips(block.height);
 			// The line is at least the block height so the picture isn't clipped.
 			paragraph.lineHeightAtLeast = true;
 			WordModel.Line line = new WordModel.Line();
@@ -118,14 +118,14 @@ namespace RallaLix.Engine.Html.Engine.Word
 			int pageIndex = this.PageIndexAt(block.y);
 			// A block placed past the last page is clamped to the last page.
 			Page page = segmentPages.Get(JMath.Min(pageIndex, segmentPages.Size() - 1));
-			PageSize pageSize = d(page);
+			PageSize pageSize = ScaledPageSize(page);
 			WordModel.Shape shape = new WordModel.Shape()
 			{
 				vertical = WritingMode.IsSidewaysLR(block.style) ? 3 : (upright * 2 > glyphs.Size() ? 2 : 1),
-				x = this.B(pageSize.GetMarginLeft() + block.x),
-				y = this.B(pageSize.GetMarginTop() + block.y - page.GetContentTop()),
-				width = this.B(block.width),
-				height = this.B(block.height),
+				x = this.ToTwips(pageSize.GetMarginLeft() + block.x),
+				y = this.ToTwips(pageSize.GetMarginTop() + block.y - page.GetContentTop()),
+				width = this.ToTwips(block.width),
+				height = this.ToTwips(block.height),
 				blocks = new ArrayList<WordModel.Block>()
 			};
 
@@ -171,21 +171,21 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 				WordModel.Paragraph paragraph = this.NewParagraph();
 				// The column width becomes the paragraph's exact line height, at least 1.
-				paragraph.lineHeight = JMath.Max(1, this.B(columnWidth));
+				paragraph.lineHeight = JMath.Max(1, this.ToTwips(columnWidth));
 				paragraph.lineHeightAtLeast = false;
-				paragraph.spaceBefore = JMath.Max(0, this.B(rightToLeft ? edge - ((float) column.Value + columnWidth) : (float) column.Value - edge));
+				paragraph.spaceBefore = JMath.Max(0, this.ToTwips(rightToLeft ? edge - ((float) column.Value + columnWidth) : (float) column.Value - edge));
 				// With physical alignment 2 the paragraph is aligned to the far end and indented
 				// from the bottom of the block; sideways text also measures from the bottom
 				// because it runs upwards.
 				if (!sideways && VerticalTextLayout.PhysicalAlignment(block.style) == 2)
 				{
 					paragraph.align = 2;
-					paragraph.indentRight = JMath.Max(0, this.B(top + block.height - maxY));
+					paragraph.indentRight = JMath.Max(0, this.ToTwips(top + block.height - maxY));
 				}
 				else
 				{
-					paragraph.indentLeft = JMath.Max(0, this.B(sideways ? top + block.height - maxY : minY - top));
-					paragraph.indentRight = -this.B(24f);
+					paragraph.indentLeft = JMath.Max(0, this.ToTwips(sideways ? top + block.height - maxY : minY - top));
+					paragraph.indentRight = -this.ToTwips(24f);
 				}
 
 				// Next column's gap is measured from this column's far side.
@@ -298,7 +298,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private WordModel.RunProps GlyphProps(BlockBox block, VerticalGlyph glyph)
 		{
 			WordModel.RunProps props = this.BuildRunProps(block.style, glyph.font, null, 0f, null);
-			props.color = A(glyph.color, 0);
+			props.color = RgbOrDefault(glyph.color, 0);
 			return props;
 		}
 
@@ -375,8 +375,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 			image = new WordModel.Image();
 			image.id = id.Value;
-			image.width = JMath.Max(1, this.B(box.width));
-			image.height = JMath.Max(1, this.B(box.height));
+			image.width = JMath.Max(1, this.ToTwips(box.width));
+			image.height = JMath.Max(1, this.ToTwips(box.height));
 
 			if (box.element != null && accessibleOutput)
 			{
@@ -558,8 +558,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 				return new WordModel.Image()
 				{
 					id = TransparentImageId(),
-					width = JMath.Max(1, this.B(width)),
-					height = JMath.Max(1, this.B(height))
+					width = JMath.Max(1, this.ToTwips(width)),
+					height = JMath.Max(1, this.ToTwips(height))
 				};
 			}
 
@@ -581,8 +581,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 			WordModel.Image image = new WordModel.Image() {id = document.images.Size()};
 			document.images.Add(data);
 
-			image.width = JMath.Max(1, this.B(width));
-			image.height = JMath.Max(1, this.B(height));
+			image.width = JMath.Max(1, this.ToTwips(width));
+			image.height = JMath.Max(1, this.ToTwips(height));
 			return image;
 		}
 

@@ -232,7 +232,7 @@ public sealed partial class WordModelBuilder
 			effectiveTwipsPerPx = baseTwipsPerPx * pagedDocument.SegmentStretch(segmentPages.Get(0));
 			pageSizeCache.Clear();
 			RallaLix.Engine.Html.Engine.Layout.BlockBox root = renderedDocument.GetRootBox();
-			PageSize size = d(segmentPages.Get(0));
+			PageSize size = ScaledPageSize(segmentPages.Get(0));
 			Frame frame = new Frame(0F, size.GetContentWidth(), segmentPages.Get(0).GetContentTop(), true);
 			Visit(root, frame, null);
 			// Pages the layout never reached still get placeholder paragraphs.
@@ -406,8 +406,8 @@ public sealed partial class WordModelBuilder
 		}
 		Anchored overlay = new Anchored();
 		overlay.id = r.id;
-		overlay.x = B(bounds[0] / scale);
-		overlay.y = B(bounds[1] / scale);
+		overlay.x = ToTwips(bounds[0] / scale);
+		overlay.y = ToTwips(bounds[1] / scale);
 		overlay.width = r.width;
 		overlay.height = r.height;
 		overlay.props = new RunProps();
@@ -642,17 +642,17 @@ public sealed partial class WordModelBuilder
 	{
 		PageSize s = page.GetSize();
 		currentSection = new Section();
-		currentSection.pageWidth = B(s.GetWidth());
-		currentSection.pageHeight = B(s.GetHeight());
-		currentSection.marginLeft = B(s.GetMarginLeft());
-		currentSection.marginRight = B(s.GetMarginRight());
-		currentSection.marginTop = B(s.GetMarginTop());
+		currentSection.pageWidth = ToTwips(s.GetWidth());
+		currentSection.pageHeight = ToTwips(s.GetHeight());
+		currentSection.marginLeft = ToTwips(s.GetMarginLeft());
+		currentSection.marginRight = ToTwips(s.GetMarginRight());
+		currentSection.marginTop = ToTwips(s.GetMarginTop());
 		float segStretch = pagedDocument.SegmentStretch(page);
 		// With a segment stretch, the bottom margin is whatever remains under the scaled content,
 		// clamped at zero; e.g. height 800, top 50, content 600 at stretch 1.1 gives 90.
 		float adjBottom = JMath.Abs(segStretch - 1F) < 0.0001F ? s.GetMarginBottom() : JMath.Max(0F, s.GetHeight() - s.GetMarginTop() - s.GetContentHeight() * segStretch);
 		// Only half of the bottom margin is stored.
-		currentSection.marginBottom = B(adjBottom / 2F);
+		currentSection.marginBottom = ToTwips(adjBottom / 2F);
 		currentSection.landscape = s.GetWidth() > s.GetHeight();
 		document.sections.Add(currentSection);
 		sectionPages.Put(currentSection, page);
@@ -667,13 +667,13 @@ public sealed partial class WordModelBuilder
 		if (hp != null)
 		{
 			currentSection.header = BuildMarkupBlocks(hp);
-			currentSection.headerDistance = JMath.Max(0, B(hp.y));
+			currentSection.headerDistance = JMath.Max(0, ToTwips(hp.y));
 		}
 		PagedDocument.MarkupPlacement fp = rotated ? null : pagedDocument.FooterPlacement(page, dhj, dhk);
 		if (fp != null)
 		{
 			currentSection.footer = BuildMarkupBlocks(fp);
-			currentSection.footerDistance = JMath.Max(0, B(s.GetHeight() - fp.y - fp.height));
+			currentSection.footerDistance = JMath.Max(0, ToTwips(s.GetHeight() - fp.y - fp.height));
 			List<Block> fb = currentSection.footer;
 			if (fb.Size() > 1 && fb.Get(fb.Size() - 2) is Table)
 			{
@@ -739,8 +739,8 @@ public sealed partial class WordModelBuilder
 			gg.FillRect(0, 0, 4, 4);
 			gg.Dispose();
 			r = A(solid, s.GetContentWidth(), s.GetContentHeight());
-			ar.x = B(s.GetMarginLeft());
-			ar.y = B(s.GetMarginTop());
+			ar.x = ToTwips(s.GetMarginLeft());
+			ar.y = ToTwips(s.GetMarginTop());
 		}
 		else
 		{
