@@ -233,7 +233,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private void ConvertTableGrid(BlockBox table, Frame frame, bool fullWidth)
 		{
 			List<BlockBox> rows = new ArrayList<BlockBox>();
-			CollectRows((Layout.Box)table, rows);
+			CollectRows(table, rows);
 			List<BlockBox> cells = new ArrayList<BlockBox>();
 			int columnCount = 0;
 			foreach (var row in rows)
@@ -527,7 +527,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 							{
 								if (!cellBox.lines.IsEmpty())
 								{
-									A(cellBox, content);
+									EmitLinesWithFloats(cellBox, content);
 								}
 								else
 								{

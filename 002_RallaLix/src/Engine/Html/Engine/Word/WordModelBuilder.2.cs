@@ -125,7 +125,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 mapped = new ArrayList<Box>(mapped);
                 Collections.Sort(mapped, new Anon_Comparator_1(this));
             }
-            if (D(b))
+            if (HoldsOnlyFloats(b))
             {
                 List<Box> cleaned = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
@@ -163,7 +163,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 List<Box> outlineCleaned = new ArrayList<Box>(mapped.Size());
                 foreach (Box child in mapped)
                 {
-                    if (!this.b(child))
+                    if (!this.StartsBelowFloor(child))
                     {
                         outlineCleaned.Add(child);
                     }
@@ -188,7 +188,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 else
                 {
-                    this.a(mapped.Get(i), parent);
+                    this.RouteBox(mapped.Get(i), parent);
                     i++;
                 }
             }
@@ -196,12 +196,12 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private List<Box> InlineSanctuaries(Box box)
         {
-            if ((!(box is BlockBox) || this.c(box)))
+            if ((!(box is BlockBox) || this.IsCaptured(box)))
             {
                 return Collections.EmptyList<Box>();
             }
             BlockBox bb = (BlockBox)box;
-            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsBlockLike(bb) || !bb.lines.IsEmpty() || A(bb.element) || JString.Matches(bb.style.Keyword(baa.bgq.aaR()), baa.bgq.agT()))
+            if ((bb.kind != BlockBox.Kind.BLOCK) || !IsBlockLike(bb) || !bb.lines.IsEmpty() || IsSkippedElement(bb.element) || JString.Matches(bb.style.Keyword(baa.bgq.aaR()), baa.bgq.agT()))
             {
                 return Collections.EmptyList<Box>();
             }
@@ -211,7 +211,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             List<Box> found = null;
             foreach (Box child in bb.GetChildren())
             {
-                if (((child is TextBox) || this.c(child) || (child.BorderHeight() <= 0.5f)) || (child.BorderTop() + child.BorderHeight()) <= threshold || !IsGridBlock(child))
+                if (((child is TextBox) || this.IsCaptured(child) || (child.BorderHeight() <= 0.5f)) || (child.BorderTop() + child.BorderHeight()) <= threshold || !IsGridBlock(child))
                 {
                     continue;
                 }
@@ -239,7 +239,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             float rowBottom = 0;
             foreach (Box b in row)
             {
-                if ((b is TextBox) || this.c(b))
+                if ((b is TextBox) || this.IsCaptured(b))
                 {
                     continue;
                 }
@@ -272,7 +272,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             Partition(row, ink, dead);
             foreach (Box ghost in dead)
             {
-                this.a(ghost, f);
+                this.RouteBox(ghost, f);
             }
             TabularGrid(ink, f);
         }
@@ -289,7 +289,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         continue;
                     }
                 }
-                else if (this.c(b))
+                else if (this.IsCaptured(b))
                 {
                     dead.Add(b);
                     continue;
@@ -437,18 +437,18 @@ namespace RallaLix.Engine.Html.Engine.Word
                 ImportReplaced((ReplacedBox)b, f);
                 return;
             }
-            this.a(b, f);
+            this.RouteBox(b, f);
         }
 
         private bool IsGridBlock(Box b)
         {
-            if (((b is ReplacedBox) && b.IsFloating()) && !this.c(b))
+            if (((b is ReplacedBox) && b.IsFloating()) && !this.IsCaptured(b))
             {
                 // A floating image counts as a grid block only if both sides exceed 0.5, so
                 // zero-size images never create cells.
                 return ((b.BorderWidth() > 0.5f) && (b.BorderHeight() > 0.5f));
             }
-            if (!(b is BlockBox) || this.c(b))
+            if (!(b is BlockBox) || this.IsCaptured(b))
             {
                 return false;
             }
@@ -459,7 +459,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // Table-like elements count only while rendering markup, where they can sit in grids
             // like any other sized block.
-            if (outlineSuppressed || !A(block.element))
+            if (outlineSuppressed || !IsSkippedElement(block.element))
             {
                 if (block.BorderWidth() > 0.5f)
                 {
@@ -535,7 +535,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // because a single fixed-height row cannot be split across pages.
                 if (PageIndexOfRange(top, bottom) > PageIndexAt(top))
                 {
-                    A(row, f, top, bottom);
+                    EmitSideBySideRow(row, f, top, bottom);
                     return;
                 }
             }
@@ -569,7 +569,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 else
                 {
-                    this.a(b, child);
+                    this.RouteBox(b, child);
                 }
                 EnsureTrailingParagraph(cell);
                 r.cells.Add(cell);

@@ -16,7 +16,7 @@ public sealed partial class WordModelBuilder
    * cells for the gaps between them; a table is emitted for every page the row
    * crosses.
    */
-  private void A(List<Box> boxes, Frame frame, float top, float bottom)
+  private void EmitSideBySideRow(List<Box> boxes, Frame frame, float top, float bottom)
   {
     // The row spans every page from the one holding top through the one holding bottom; one table
     // is built per page and all share the same column list.
@@ -79,7 +79,7 @@ public sealed partial class WordModelBuilder
       if (box is ReplacedBox)
         ImportReplaced((ReplacedBox)(object)box, cellFrame);
       else
-        a(box, cellFrame);
+        RouteBox(box, cellFrame);
     }
 
     // Slice heights: the first slice starts at top, the last ends at bottom, the ones between run
@@ -131,7 +131,7 @@ public sealed partial class WordModelBuilder
   /**
  * Whether the box's top lies at or below the current floor.
  */
-  private bool b(Box box)
+  private bool StartsBelowFloor(Box box)
   {
     // Half a unit of tolerance so a box starting just above the floor through rounding still
     // counts as below it.
@@ -139,7 +139,7 @@ public sealed partial class WordModelBuilder
   }
 
   /** A subtree with zero opacity paints nothing and is dropped. */
-  private static bool C(Box box)
+  private static bool HasZeroOpacity(Box box)
   {
     return box.style != null && box.style.Opacity() <= 0.001f;
   }
@@ -149,13 +149,13 @@ public sealed partial class WordModelBuilder
  * Routes one body box, keeping the floor and the level it may change for the
  * duration of the walk below it.
  */
-  private void a(Box box, Frame frame)
+  private void RouteBox(Box box, Frame frame)
   {
     // Every 256th routed box resets the counter and runs the periodic step.
     int count = ++tableDepth;
     if (count >= 256) { tableDepth = 0; CheckTerminated(); }
 
-    if (C(box))
+    if (HasZeroOpacity(box))
       return;
 
     // The floor and level are changed only for this subtree and are restored in the finally block,
@@ -178,7 +178,7 @@ public sealed partial class WordModelBuilder
 
     try
     {
-      B(box, frame);
+      ConvertBox(box, frame);
     }
     finally
     {
@@ -187,13 +187,13 @@ public sealed partial class WordModelBuilder
     }
   }
 
-  private void B(Box box, Frame frame)
+  private void ConvertBox(Box box, Frame frame)
   {
     // Captured boxes become pictures and are not flowed, so none of the block handling below
     // applies.
-    if (c(box))
+    if (IsCaptured(box))
     {
-      C(box, frame);
+      CaptureAsPicture(box, frame);
       return;
     }
 
@@ -205,7 +205,7 @@ public sealed partial class WordModelBuilder
         return;
 
       // Elements with one of the listed tags are skipped, except while the outlineSuppressed flag is set.
-      if (!outlineSuppressed && A(block.element))
+      if (!outlineSuppressed && IsSkippedElement(block.element))
         return;
 
       BlockBox.Kind? kind = block.kind;
@@ -238,9 +238,9 @@ public sealed partial class WordModelBuilder
       {
         d(block, frame);
       }
-      else if (!block.lines.IsEmpty() && !D((Box)block))
+      else if (!block.lines.IsEmpty() && !HoldsOnlyFloats(block))
       {
-        A(block, frame);
+        EmitLinesWithFloats(block, frame);
       }
       else
       {
@@ -265,13 +265,13 @@ public sealed partial class WordModelBuilder
     if (box is InlineBox)
     {
       List<Box> captures = new ArrayList<Box>(0);
-      a(box, captures);
+      CollectCapturedChildren(box, captures);
       foreach (Box capture in captures)
-        C(capture, frame);
+        CaptureAsPicture(capture, frame);
     }
   }
 
-  private static bool A(RallaLix.Engine.Html.Engine.Dom.Element element)
+  private static bool IsSkippedElement(RallaLix.Engine.Html.Engine.Dom.Element element)
   {
     if (element == null)
       return false;
@@ -284,7 +284,7 @@ public sealed partial class WordModelBuilder
   }
 
   /** The box's transform, if its style has one that is not the identity. */
-  private static AffineTransform A(Box box, ComputedStyle style)
+  private static AffineTransform NonIdentityTransform(Box box, ComputedStyle style)
   {
     AffineTransform transform = style == null ? null : Painter.TransformOf(box, style);
     return transform == null || transform.IsIdentity() ? null : transform;
@@ -295,7 +295,7 @@ public sealed partial class WordModelBuilder
  * the conditions below), absolutely positioned boxes and transformed boxes. Text,
  * inline boxes, the root, table cells and table rows never are.
  */
-  private bool c(Box box)
+  private bool IsCaptured(Box box)
   {
     ComputedStyle style = box.style;
     // While outlineSuppressed is set nothing is captured, so all content flows.
@@ -316,23 +316,23 @@ public sealed partial class WordModelBuilder
     if (style.IsFloating() &&
         (box.parent == null || box.parent.style == null ||
          !JString.Matches(box.parent.style.Keyword(baa.bgq.jb()), baa.bgq.agS())) &&
-        !(D(box.parent) && !A(box, false)))
+        !(HoldsOnlyFloats(box.parent) && !IsOverlappedInCell(box, false)))
     {
-      floated = d(box) ? A(box, true) : true;
+      floated = IsInsideTableCell(box) ? IsOverlappedInCell(box, true) : true;
     }
     else
     {
       floated = false;
     }
 
-    return floated || style.IsAbsolutelyPositioned() || A(box, style) != null;
+    return floated || style.IsAbsolutelyPositioned() || NonIdentityTransform(box, style) != null;
   }
 
   /**
  * Whether the nearest block with an element holds no visible text and, among its
  * in-flow children, only floats and flat non-inline boxes - at least one float.
  */
-  private static bool D(Box box)
+  private static bool HoldsOnlyFloats(Box box)
   {
     // Anonymous blocks are skipped upward so the check runs on the block that carries an element.
     while (box is BlockBox && box.element == null && box.parent is BlockBox)
@@ -361,7 +361,7 @@ public sealed partial class WordModelBuilder
   }
 
   /** Whether the box lies inside a table cell. */
-  private static bool d(Box box)
+  private static bool IsInsideTableCell(Box box)
   {
     for (Box ancestor = box.parent; ancestor != null; ancestor = ancestor.parent)
       if (ancestor is BlockBox && ((BlockBox)(object)ancestor).kind == BlockBox.Kind.TABLE_CELL)
@@ -375,7 +375,7 @@ public sealed partial class WordModelBuilder
  * enclosing table cell (or the root, when there is none): visible text of other
  * boxes, or other non-absolute element boxes. The result is cached per box.
  */
-  private bool A(Box box, bool floatCase)
+  private bool IsOverlappedInCell(Box box, bool floatCase)
   {
     // Float and non-float results use separate caches because the same box gives different answers
     // per case.
@@ -391,7 +391,7 @@ public sealed partial class WordModelBuilder
         container = container.parent;
       float top = box.BorderTop();
       // A box without a parent is treated as overlapped.
-      result = container == null || A(container, box, top, top + box.BorderHeight(), floatCase);
+      result = container == null || PaintsAcrossBand(container, box, top, top + box.BorderHeight(), floatCase);
       cache.Put(box, result);
     }
     return result.Value;
@@ -402,7 +402,7 @@ public sealed partial class WordModelBuilder
  * an element box overlapping the band from top to bottom. Floats count only when
  * asked for and when they overlap the band.
  */
-  private static bool A(Box container, Box target, float top, float bottom, bool floatCase)
+  private static bool PaintsAcrossBand(Box container, Box target, float top, float bottom, bool floatCase)
   {
     if (container == target)
       return false;
@@ -412,7 +412,7 @@ public sealed partial class WordModelBuilder
       foreach (LineBox line in ((BlockBox)(object)container).lines)
         if (line.y < bottom - 0.5f && line.y + line.height > top + 0.5f)
           foreach (InlineFragment fragment in line.fragments)
-            if (fragment.text != null && JString.Length(JString.Trim(fragment.text)) > 0 && !A(target, fragment.box))
+            if (fragment.text != null && JString.Length(JString.Trim(fragment.text)) > 0 && !IsAncestorOrSelf(target, fragment.box))
               return true;
     }
 
@@ -425,24 +425,24 @@ public sealed partial class WordModelBuilder
                       child.BorderTop() + child.BorderHeight() > top + 0.5f;
       // A float outside the target counts only in the float case and only when it overlaps;
       // otherwise it and its subtree are skipped.
-      if (child.IsFloating() && !A(child, target))
+      if (child.IsFloating() && !IsAncestorOrSelf(child, target))
       {
         if (!(floatCase && overlaps))
           continue;
         return true;
       }
-      if (child is BlockBox && child.element != null && overlaps && !A(child, target))
+      if (child is BlockBox && child.element != null && overlaps && !IsAncestorOrSelf(child, target))
         return true;
       // Non-overlapping children are still searched, since their descendants may reach into the
       // band.
-      if (A(child, target, top, bottom, floatCase))
+      if (PaintsAcrossBand(child, target, top, bottom, floatCase))
         return true;
     }
     return false;
   }
 
   /** Whether the box is the ancestor itself or lies inside it. */
-  private static bool A(Box ancestor, Box box)
+  private static bool IsAncestorOrSelf(Box ancestor, Box box)
   {
     for (Box current = box; current != null; current = current.parent)
       if (current == ancestor)
@@ -454,43 +454,43 @@ public sealed partial class WordModelBuilder
  * A block with line boxes: floats starting at or above its first line go before its
  * lines, the others after them.
  */
-  private void A(BlockBox block, Frame frame)
+  private void EmitLinesWithFloats(BlockBox block, Frame frame)
   {
     List<Box> floats = new ArrayList<Box>(0);
-    A((Box)block, floats);
+    CollectFlowedFloats(block, floats);
     float firstLine = block.lines.Get(0).y;
     foreach (Box before in floats)
     {
       // A float whose top is within half a unit of the first line goes before the lines; the same
       // test split keeps each float placed exactly once.
       if (before.BorderTop() <= firstLine + 0.5f)
-        b(before, frame);
+        RouteFloat(before, frame);
     }
     B(block, frame);
     foreach (Box after in floats)
     {
       if (after.BorderTop() > firstLine + 0.5f)
-        b(after, frame);
+        RouteFloat(after, frame);
     }
   }
 
   /** Collects the flowed floats among the children, looking through inline boxes. */
-  private void A(Box box, List<Box> floats)
+  private void CollectFlowedFloats(Box box, List<Box> floats)
   {
     foreach (Box child in box.GetChildren())
     {
       // Captured floats are left out; they are routed as pictures through the capture path.
-      if (child.IsFloating() && (child is BlockBox || child is ReplacedBox) && !c(child))
+      if (child.IsFloating() && (child is BlockBox || child is ReplacedBox) && !IsCaptured(child))
       {
         floats.Add(child);
         continue;
       }
       if (child is InlineBox)
-        A(child, floats);
+        CollectFlowedFloats(child, floats);
     }
   }
 
-  private void b(Box box, Frame frame)
+  private void RouteFloat(Box box, Frame frame)
   {
     // Inline-level replaced boxes take the replaced-box path; everything else is routed as a body
     // box.
@@ -499,18 +499,18 @@ public sealed partial class WordModelBuilder
       ImportReplaced((ReplacedBox)(object)box, frame);
       return;
     }
-    a(box, frame);
+    RouteBox(box, frame);
   }
 
   /** Collects the captured children, looking through inline boxes. */
-  private void a(Box box, List<Box> captures)
+  private void CollectCapturedChildren(Box box, List<Box> captures)
   {
     foreach (Box child in box.GetChildren())
     {
-      if (c(child))
+      if (IsCaptured(child))
         captures.Add(child);
       else if (child is InlineBox)
-        a(child, captures);
+        CollectCapturedChildren(child, captures);
     }
   }
 
@@ -519,16 +519,16 @@ public sealed partial class WordModelBuilder
  * sliced: every following page gets its own picture, clipped to that page's content
  * area.
  */
-  private void C(Box box, Frame frame)
+  private void CaptureAsPicture(Box box, Frame frame)
   {
     WordModelBuilder.h capture = new WordModelBuilder.h();
     capture.A = this;
     capture.dis = box;
-    if (C(capture.dis))
+    if (HasZeroOpacity(capture.dis))
       return;
 
     ComputedStyle style = capture.dis.style;
-    capture.dit = A(capture.dis, style);
+    capture.dit = NonIdentityTransform(capture.dis, style);
     Rectangle2D rect = capture.dit == null
         ? capture.dis.BorderRect()
         : capture.dit.CreateTransformedShape(capture.dis.BorderRect()).GetBounds2D();
@@ -575,7 +575,7 @@ public sealed partial class WordModelBuilder
         {
           slice.diu = new Rectangle2D.Float((float)rect.GetX(), top, (float)rect.GetWidth(), bottom - top);
           WordModel.Image sliceImage = paintOwn
-              ? A<WordModel.Image>(new System.Func<WordModel.Image>(slice.Paint))
+              ? WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(slice.Paint))
               : a(slice.div.dis, slice.diu);
           if (sliceImage != null)
             A(page, (WordModel.Inline)A(sliceImage, slice.diu, page));
@@ -607,7 +607,7 @@ public sealed partial class WordModelBuilder
                   ((BlockBox)(object)whole.diy.dis).kind == BlockBox.Kind.TABLE;
       whole.dix = rect;
       if (paintOwn)
-        picture = A<WordModel.Image>(new System.Func<WordModel.Image>(whole.Paint));
+        picture = WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(whole.Paint));
       else
         picture = whole.diy.dit != null && !whole.diw
             ? A(whole.diy.dis, whole.dix)
@@ -632,7 +632,7 @@ public sealed partial class WordModelBuilder
   /**
  * Whether the block is the only block the collection walk yields for it.
  */
-  private bool a(BlockBox block)
+  private bool IsSoleGatheredBlock(BlockBox block)
   {
     List<BlockBox> blocks = new ArrayList<BlockBox>();
     GatherBlocks((Box)block, blocks, null);
@@ -643,13 +643,13 @@ public sealed partial class WordModelBuilder
  * The block as an inline shape: its captured picture, with the block's content laid
  * out inside, inset by its border and padding. No picture, no shape.
  */
-  private WordModel.Shape B(BlockBox block)
+  private WordModel.Shape InlineShapeOf(BlockBox block)
   {
     WordModelBuilder.H capture = new WordModelBuilder.H();
     capture.dip = this;
     capture.diq = block;
 
-    WordModel.Image image = A<WordModel.Image>(new System.Func<WordModel.Image>(capture.Paint));
+    WordModel.Image image = WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(capture.Paint));
     if (image == null)
       return null;
 
@@ -659,7 +659,7 @@ public sealed partial class WordModelBuilder
 
     // Both flags are forced on only while the block's content is laid out, and restored even if
     // that throws.
-    bool savedDhq = listMarkerEmitted, savedDgu = insideTable;
+    bool savedListMarkerEmitted = listMarkerEmitted, savedInsideTable = insideTable;
     listMarkerEmitted = true;
     insideTable = true;
     try
@@ -668,8 +668,8 @@ public sealed partial class WordModelBuilder
     }
     finally
     {
-      listMarkerEmitted = savedDhq;
-      insideTable = savedDgu;
+      listMarkerEmitted = savedListMarkerEmitted;
+      insideTable = savedInsideTable;
     }
 
     return new WordModel.Shape()
@@ -686,7 +686,7 @@ public sealed partial class WordModelBuilder
  * Runs the action with the painter's text output suppressed, restoring the previous
  * setting afterwards.
  */
-  private T A<T>(System.Func<T> action)
+  private T WithTextSuppressed<T>(System.Func<T> action)
   {
     Painter painter = renderedDocument.GetPainter();
     bool suppressed = painter.IsTextSuppressed();

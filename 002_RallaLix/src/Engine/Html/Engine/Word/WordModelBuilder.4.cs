@@ -64,7 +64,7 @@ public sealed partial class WordModelBuilder
 		// the box given as ancestor is never tested against itself.
 		if (((box != ancestor) && !(box is TextBox) && (box.style != null)) && (box.parent == null || box.style != box.parent.style))
 		{
-			if (A(box, box.style) != null)
+			if (NonIdentityTransform(box, box.style) != null)
 			{
 				return true;
 			}
@@ -426,7 +426,7 @@ public sealed partial class WordModelBuilder
 			}
 			else if (!frame.lines.IsEmpty())
 			{
-				this.A(frame, host);
+				this.EmitLinesWithFloats(frame, host);
 			}
 			else
 			{
@@ -511,7 +511,7 @@ public sealed partial class WordModelBuilder
 			{
 				// When the frame has no transform of its own, its style's transform is used for
 				// the image; with neither, the image bounds are just the slice.
-				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : A(frame, frame.style);
+				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : NonIdentityTransform(frame, frame.style);
 				Rectangle2D bounds = over != null ? over.CreateTransformedShape(rect).GetBounds2D() : new Rectangle2D.Float(rect.x, top, rect.width, bottom - top);
 				WordModel.Image image = plan.regionTransform != null ? this.A(frame, plan.regionTransform, bounds) : over != null ? this.A((Box)frame, bounds) : this.a(frame, bounds);
 				if (image != null)
@@ -586,7 +586,7 @@ public sealed partial class WordModelBuilder
 
 	private WordModelBuilder.TextBoxPlan Panel(BlockBox frame)
 	{
-		if (!this.HoldsArc(frame) || A(frame, frame.style) != null || this.F(frame))
+		if (!this.HoldsArc(frame) || NonIdentityTransform(frame, frame.style) != null || this.F(frame))
 		{
 			return null;
 		}
@@ -597,7 +597,7 @@ public sealed partial class WordModelBuilder
 	{
 		foreach (Box child in box.GetChildren())
 		{
-			if (child is BlockBox && ((BlockBox)child).atomicInline && !this.c(child))
+			if (child is BlockBox && ((BlockBox)child).atomicInline && !this.IsCaptured(child))
 			{
 				into.Add((BlockBox)child);
 			}
@@ -612,7 +612,7 @@ public sealed partial class WordModelBuilder
 	{
 		foreach (Box child in box.GetChildren())
 		{
-			if ((this.c(child) || (child is BlockBox && ((BlockBox)child).verticalGlyphs != null) || this.HoldsArc(child)))
+			if ((this.IsCaptured(child) || (child is BlockBox && ((BlockBox)child).verticalGlyphs != null) || this.HoldsArc(child)))
 			{
 				return true;
 			}

@@ -608,10 +608,10 @@ namespace RallaLix.Engine.Html.Engine.Word
                 return;
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.Box> inlineBoxes = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.Box>(0);
-            this.a(block, inlineBoxes);
+            this.CollectCapturedChildren(block, inlineBoxes);
             foreach (RallaLix.Engine.Html.Engine.Layout.Box inl in inlineBoxes)
             {
-                this.C(inl, frame);
+                this.CaptureAsPicture(inl, frame);
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.ReplacedBox> repls = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.ReplacedBox>(0);
             this.CollectInlineReplacedBoxes(block, repls);
@@ -630,7 +630,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     this.ReferenceTextBox(nb, plan, frame);
                 }
-                else if (IsBlockLike(nb) && !d(nb) && A(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.a(nb))
+                else if (IsBlockLike(nb) && !IsInsideTableCell(nb) && NonIdentityTransform(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.IsSoleGatheredBlock(nb))
                 {
                     emittedBlockBoxes.Add(nb);
                 }

@@ -145,7 +145,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             foreach (InlineFragment fragment in LogicalOrder(line.fragments))
             {
                 // Static-position markers and non-text boxes for which c holds produce no output.
-                if (fragment.staticPositionMarker || (fragment.text == null && fragment.box != null && c(fragment.box)))
+                if (fragment.staticPositionMarker || (fragment.text == null && fragment.box != null && IsCaptured(fragment.box)))
                 {
                     continue;
                 }
@@ -242,7 +242,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                             if (IsBlockLike(inlineBlock))
                             {
                                 // A shape is only built for inline blocks registered in emittedBlockBoxes.
-                                WordModel.Shape shape = ((Collection<Box>)emittedBlockBoxes).Contains(inlineBlock) ? B(inlineBlock) : null;
+                                WordModel.Shape shape = ((Collection<Box>)emittedBlockBoxes).Contains(inlineBlock) ? InlineShapeOf(inlineBlock) : null;
                                 if (shape != null)
                                 {
                                     float bottom = inlineBlock.BorderTop() + inlineBlock.BorderHeight();
@@ -340,7 +340,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         {
             // Vertical padding over 3 units is refused, since the run-based form can draw
             // horizontal padding only.
-            if (box.kind.GetValueOrDefault() == BlockBox.Kind.TABLE || ((Collection<LineBox>)box.lines).Size() != 1 || box.style == null || A((Box)box, box.style) != null || box.padding.top > 3f || box.padding.bottom > 3f)
+            if (box.kind.GetValueOrDefault() == BlockBox.Kind.TABLE || ((Collection<LineBox>)box.lines).Size() != 1 || box.style == null || NonIdentityTransform(box, box.style) != null || box.padding.top > 3f || box.padding.bottom > 3f)
             {
                 return false;
             }
@@ -434,7 +434,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 // Recursion only descends into inline boxes. Form controls inside block children
                 // are not collected here.
-                if (box is ReplacedBox && IsFormControl((ReplacedBox)box) && !c(box))
+                if (box is ReplacedBox && IsFormControl((ReplacedBox)box) && !IsCaptured(box))
                 {
                     ((Collection<ReplacedBox>)result).Add((ReplacedBox)box);
                 }

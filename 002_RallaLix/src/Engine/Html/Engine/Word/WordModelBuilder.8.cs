@@ -191,7 +191,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// </summary>
 		private bool IsBlockLike(BlockBox box)
 		{
-			if (box.kind == BlockBox.Kind.TABLE || this.c(box) || box.lines.Size() > 1)
+			if (box.kind == BlockBox.Kind.TABLE || this.IsCaptured(box) || box.lines.Size() > 1)
 			{
 				return true;
 			}
@@ -199,7 +199,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			{
 				if (child is BlockBox)
 				{
-					if (!((BlockBox)child).atomicInline || this.c(child) || IsBlockLike((BlockBox)child))
+					if (!((BlockBox)child).atomicInline || this.IsCaptured(child) || IsBlockLike((BlockBox)child))
 					{
 						return true;
 					}
@@ -244,7 +244,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						AppendText(line, FragmentText(fragment), BuildRunProps(style, textFont, fragment, 0, block));
 						continue;
 					}
-					if (fragment.text == null && fragment.box is ReplacedBox && !this.c(fragment.box) && CheckableInputType((ReplacedBox)fragment.box) == null && !IsFormControl((ReplacedBox)fragment.box))
+					if (fragment.text == null && fragment.box is ReplacedBox && !this.IsCaptured(fragment.box) && CheckableInputType((ReplacedBox)fragment.box) == null && !IsFormControl((ReplacedBox)fragment.box))
 					{
 						WordModel.Image image = InlineImage((ReplacedBox)fragment.box);
 						if (image != null)
@@ -261,7 +261,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					}
 					// Add returns false for a block already flattened, which guards against a
 					// block appearing in more than one fragment.
-					if (fragment.text == null && fragment.box is BlockBox && !this.c(fragment.box) && handled.Add(fragment.box))
+					if (fragment.text == null && fragment.box is BlockBox && !this.IsCaptured(fragment.box) && handled.Add(fragment.box))
 					{
 						AppendIndent(line, fragment.box.margin.left);
 						FlattenFragments((BlockBox)fragment.box, line, container, top);
