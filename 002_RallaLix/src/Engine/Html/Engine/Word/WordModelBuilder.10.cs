@@ -322,7 +322,7 @@ public sealed partial class WordModelBuilder
 				WordModel.Image fallbackImage = A(box, rectangle2D);
 				if (fallbackImage != null)
 				{
-					shape.fallback = A(fallbackImage, rectangle2D, segmentPages.Get(pageIndex));
+					shape.fallback = AnchorImage(fallbackImage, rectangle2D, segmentPages.Get(pageIndex));
 					shape.fallback.behind = true;
 				}
 			}
@@ -341,7 +341,7 @@ public sealed partial class WordModelBuilder
 		{
 			WordModel.Paragraph imageParagraph = NewParagraph();
 			AdvanceToPage(state, box.BorderTop(), imageParagraph);
-			WordModel.Anchored anchored = A(image, rectangle2D, segmentPages.Get(pageIndex));
+			WordModel.Anchored anchored = AnchorImage(image, rectangle2D, segmentPages.Get(pageIndex));
 			anchored.behind = true;
 			imageParagraph.lineHeight = 1;
 			WordModel.Line imageLine = new WordModel.Line();
@@ -351,7 +351,7 @@ public sealed partial class WordModelBuilder
 		}
 		if (!box.lines.IsEmpty())
 		{
-			B(box, state);
+			EmitBlockContent(box, state);
 		}
 		else
 		{
@@ -394,7 +394,7 @@ public sealed partial class WordModelBuilder
 			{
 				((global::RallaLix.Awt.Graphics)graphics2D).Dispose();
 			}
-			return A(bufferedImage, (float)rect.GetWidth(), (float)rect.GetHeight());
+			return RegisterImage(bufferedImage, (float)rect.GetWidth(), (float)rect.GetHeight());
 		}
 		catch (Java.Lang.RuntimeException)
 		{
@@ -530,7 +530,7 @@ public sealed partial class WordModelBuilder
 		}
 		else if (!box.lines.IsEmpty())
 		{
-			B(box, frame);
+			EmitBlockContent(box, frame);
 		}
 		else
 		{
@@ -646,7 +646,7 @@ public sealed partial class WordModelBuilder
 			WordModel.Image image = A(box, rect);
 			if (image != null)
 			{
-				shape.fallback = A(image, rect, page);
+				shape.fallback = AnchorImage(image, rect, page);
 				shape.fallback.behind = true;
 			}
 		}
@@ -680,9 +680,9 @@ public sealed partial class WordModelBuilder
 			// Only the RGB bits are kept, and a fully transparent colour is treated as no shading.
 			cell.shading = color.GetRGB() & 0xFFFFFF;
 		}
-		else if (a(style) != null)
+		else if (GradientAverageColor(style) != null)
 		{
-			cell.shading = a(style).GetRGB() & 0xFFFFFF;
+			cell.shading = GradientAverageColor(style).GetRGB() & 0xFFFFFF;
 		}
 		if (!(box is BlockBox) || ((BlockBox)box).kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE_CELL)
 		{

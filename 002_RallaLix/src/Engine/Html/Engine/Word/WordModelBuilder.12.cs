@@ -69,7 +69,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     this.listDepth++;
                     try {
                         if (!slot.lines.IsEmpty()) {
-                            this.B(slot, inner);
+                            this.EmitBlockContent(slot, inner);
                         } else {
                             this.Visit(slot, inner, (ListMarkerPending) null);
                         }
@@ -196,7 +196,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
 
         private void EmitLinesOrVisit(BlockBox blockBox, Frame frame) {
             if (!blockBox.lines.IsEmpty()) {
-                this.B(blockBox, frame);
+                this.EmitBlockContent(blockBox, frame);
             } else {
                 this.Visit(blockBox, frame, (ListMarkerPending) null);
             }
@@ -212,7 +212,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 if (!(ancestor is BlockBox slice)) {
                     break;
                 }
-                if (slice.style != null && A(slice.style)) {
+                if (slice.style != null && HasBackgroundColor(slice.style)) {
                     return slice.style.Color(baa.bgq.aar()).GetRGB() & 16777215;
                 }
                 if (slice.kind.GetValueOrDefault() == BlockBox.Kind.TABLE) {
@@ -347,7 +347,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
 
             internal WordModel.Image Paint()
             {
-                return div.A.a(div.dis, diu);
+                return div.A.SnapshotClipped(div.dis, diu);
             }
         }
         private sealed class i {
@@ -360,9 +360,9 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 // The first path is used when there is no transform or when diw is set. Otherwise
                 // the transformed path is used.
                 if (diy.dit == null || diw) {
-                    return diy.A.a(diy.dis, dix);
+                    return diy.A.SnapshotClipped(diy.dis, dix);
                 }
-                return diy.A.A(diy.dis, dix);
+                return diy.A.SnapshotCropped(diy.dis, dix);
             }
         }
 

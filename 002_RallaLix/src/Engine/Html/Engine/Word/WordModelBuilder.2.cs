@@ -48,7 +48,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return;
             }
-            WordModel.Image embedded = A(image, size.GetWidth(), size.GetHeight());
+            WordModel.Image embedded = RegisterImage(image, size.GetWidth(), size.GetHeight());
             if (embedded == null)
             {
                 return;

@@ -234,7 +234,7 @@ public sealed partial class WordModelBuilder
       /* A list marker still pending after the item's content is flushed. */
       ListMarkerPending listMarker = block.kind == BlockBox.Kind.LIST_ITEM ? frame.marker : null;
 
-      if (C(block))
+      if (IsDecorated(block))
       {
         d(block, frame);
       }
@@ -466,7 +466,7 @@ public sealed partial class WordModelBuilder
       if (before.BorderTop() <= firstLine + 0.5f)
         RouteFloat(before, frame);
     }
-    B(block, frame);
+    EmitBlockContent(block, frame);
     foreach (Box after in floats)
     {
       if (after.BorderTop() > firstLine + 0.5f)
@@ -576,9 +576,9 @@ public sealed partial class WordModelBuilder
           slice.diu = new Rectangle2D.Float((float)rect.GetX(), top, (float)rect.GetWidth(), bottom - top);
           WordModel.Image sliceImage = paintOwn
               ? WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(slice.Paint))
-              : a(slice.div.dis, slice.diu);
+              : SnapshotClipped(slice.div.dis, slice.diu);
           if (sliceImage != null)
-            A(page, (WordModel.Inline)A(sliceImage, slice.diu, page));
+            AddPageOverlay(page, (WordModel.Inline)AnchorImage(sliceImage, slice.diu, page));
         }
       }
 
@@ -610,8 +610,8 @@ public sealed partial class WordModelBuilder
         picture = WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(whole.Paint));
       else
         picture = whole.diy.dit != null && !whole.diw
-            ? A(whole.diy.dis, whole.dix)
-            : a(whole.diy.dis, whole.dix);
+            ? SnapshotCropped(whole.diy.dis, whole.dix)
+            : SnapshotClipped(whole.diy.dis, whole.dix);
     }
 
     if (picture == null)
@@ -621,7 +621,7 @@ public sealed partial class WordModelBuilder
     // The anchor page index is clamped to the last page, since the rect may start past the paged
     // range.
     Page anchorPage = segmentPages.Get(JMath.Min(anchorIndex, segmentPages.Size() - 1));
-    WordModel.Anchored anchored = A(picture, rect, anchorPage);
+    WordModel.Anchored anchored = AnchorImage(picture, rect, anchorPage);
     anchored.props = new WordModel.RunProps();
     PlaceInline((WordModel.Inline)anchored, (float)rect.GetY(), anchorIndex, frame);
     if (paintOwn)
@@ -664,7 +664,7 @@ public sealed partial class WordModelBuilder
     insideTable = true;
     try
     {
-      B(block, inner);
+      EmitBlockContent(block, inner);
     }
     finally
     {

@@ -229,7 +229,7 @@ public sealed partial class WordModelBuilder
 		// paragraph.
 		if (frame.body && !this.outlineSuppressed && page < this.currentPageIndex)
 		{
-			this.A(at, item);
+			this.AddPageOverlay(at, item);
 			return;
 		}
 		WordModel.Paragraph paragraph = this.NewParagraph();
@@ -249,7 +249,7 @@ public sealed partial class WordModelBuilder
 		}
 		if (page > 0)
 		{
-			this.A(at, item);
+			this.AddPageOverlay(at, item);
 			return;
 		}
 		this.pendingBlocks.Add(paragraph);
@@ -513,10 +513,10 @@ public sealed partial class WordModelBuilder
 				// the image; with neither, the image bounds are just the slice.
 				AffineTransform over = plan.regionTransform != null ? plan.regionTransform : NonIdentityTransform(frame, frame.style);
 				Rectangle2D bounds = over != null ? over.CreateTransformedShape(rect).GetBounds2D() : new Rectangle2D.Float(rect.x, top, rect.width, bottom - top);
-				WordModel.Image image = plan.regionTransform != null ? this.A(frame, plan.regionTransform, bounds) : over != null ? this.A((Box)frame, bounds) : this.a(frame, bounds);
+				WordModel.Image image = plan.regionTransform != null ? this.SnapshotTransformed(frame, plan.regionTransform, bounds) : over != null ? this.SnapshotCropped((Box)frame, bounds) : this.SnapshotClipped(frame, bounds);
 				if (image != null)
 				{
-					look.fallback = this.A(image, bounds, at);
+					look.fallback = this.AnchorImage(image, bounds, at);
 				}
 			}
 			// The first slice is anchored in the flow at its top, and later slices go straight
@@ -527,7 +527,7 @@ public sealed partial class WordModelBuilder
 			}
 			else
 			{
-				this.A(at, look);
+				this.AddPageOverlay(at, look);
 			}
 		}
 	}
@@ -656,7 +656,7 @@ public sealed partial class WordModelBuilder
 			}
 			look.line = top;
 		}
-		if (A(style))
+		if (HasBackgroundColor(style))
 		{
 			Color background = style.Color(baa.bgq.aar());
 			// The fill keeps only the 24 colour bits; the alpha is stored on its own.
@@ -672,7 +672,7 @@ public sealed partial class WordModelBuilder
 		}
 		// For example, radii of 40 on a 60 by 30 box are cut to 15.
 		look.radius = this.ToTwips(JMath.Min(surface, JMath.Min(rect.width, rect.height) / 2));
-		this.A(style, look);
+		this.ApplyBoxShadow(style, look);
 		Page at = this.segmentPages.Get(JMath.Min(page, this.segmentPages.Size() - 1));
 		PageSize size = this.ScaledPageSize(at);
 		// a border is drawn on its centre line.

@@ -175,64 +175,64 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // Clamped to [0, 1] to absorb rounding just outside the box.
                 w.positions[i] = System.Math.Max(0.0, System.Math.Min(1.0, s0 + span * stop[0]));
                 int c = (int)RallaLix.Java.Lang.JavaCast.ToLong(stop[1]);
-                w.colors[i] = opaqueBg ? A(c, bgGradient) : c;
+                w.colors[i] = opaqueBg ? CompositeOver(c, bgGradient) : c;
             }
             return w;
         }
 
         /// <summary>Composites an ARGB colour source-over onto an opaque background colour.</summary>
-        private static int A(int argb, RallaLix.Awt.Color background)
+        private static int CompositeOver(int argb, RallaLix.Awt.Color background)
         {
             // Unsigned shift, so the alpha byte reads 0..255 even when the sign bit is set.
-            int k = unchecked((int)(((int)(((uint)argb) >> 24))));
-            if (k == 255)
+            int alphaByte = unchecked((int)(((int)(((uint)argb) >> 24))));
+            if (alphaByte == 255)
             {
                 return argb;
             }
-            double alpha = k / 255.0;
+            double alpha = alphaByte / 255.0;
             // Standard source-over per channel; half-transparent pure red (alpha 128) over white
             // gives red 255 and green and blue round(255 * 127/255) = 127.
-            int r = (int)RallaLix.Java.Lang.JMath.Round((((int)(((uint)argb) >> 16 & 0xFF)) * alpha) + (background.GetRed() * (1.0 - alpha)));
-            int gr = (int)RallaLix.Java.Lang.JMath.Round((((int)(((uint)argb) >> 8 & 0xFF)) * alpha) + (background.GetGreen() * (1.0 - alpha)));
-            int b = (int)RallaLix.Java.Lang.JMath.Round((((int)(argb & 255)) * alpha) + (background.GetBlue() * (1.0 - alpha)));
+            int red = (int)RallaLix.Java.Lang.JMath.Round((((int)(((uint)argb) >> 16 & 0xFF)) * alpha) + (background.GetRed() * (1.0 - alpha)));
+            int green = (int)RallaLix.Java.Lang.JMath.Round((((int)(((uint)argb) >> 8 & 0xFF)) * alpha) + (background.GetGreen() * (1.0 - alpha)));
+            int blue = (int)RallaLix.Java.Lang.JMath.Round((((int)(argb & 255)) * alpha) + (background.GetBlue() * (1.0 - alpha)));
             // The result is always fully opaque.
-            return unchecked((int)(0xFF000000)) | ((r & 255) << 16) | ((gr & 255) << 8) | (b & 255);
+            return unchecked((int)(0xFF000000)) | ((red & 255) << 16) | ((green & 255) << 8) | (blue & 255);
         }
 
         /// <summary>Takes box-shadow's first layer for Word's drop shadow; inset shadows and further layers are left out.</summary>
-        private void A(RallaLix.Engine.Html.Engine.Css.ComputedStyle style, WordModel.Shape shape)
+        private void ApplyBoxShadow(RallaLix.Engine.Html.Engine.Css.ComputedStyle style, WordModel.Shape shape)
         {
-            RallaLix.Engine.Html.Engine.Css.CssValue bs = style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BOX_SHADOW);
-            if (bs == null || bs.IsNone())
+            RallaLix.Engine.Html.Engine.Css.CssValue shadow = style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BOX_SHADOW);
+            if (shadow == null || shadow.IsNone())
             {
                 return;
             }
-            RallaLix.Engine.Html.Engine.Css.CssValue x = bs;
+            RallaLix.Engine.Html.Engine.Css.CssValue firstLayer = shadow;
             // A comma list holds several shadow layers; only the first is used.
-            if (bs is RallaLix.Engine.Html.Engine.Css.CssValue.ValueList && ((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)bs).separator == ',')
+            if (shadow is RallaLix.Engine.Html.Engine.Css.CssValue.ValueList && ((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)shadow).separator == ',')
             {
-                x = ((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)bs).items.Get(0);
+                firstLayer = ((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)shadow).items.Get(0);
             }
             System.Collections.Generic.List<RallaLix.Engine.Html.Engine.Css.CssValue> words = new System.Collections.Generic.List<RallaLix.Engine.Html.Engine.Css.CssValue>(4);
-            if (x is RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)
+            if (firstLayer is RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)
             {
-                words.AddRange(((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)x).items);
+                words.AddRange(((RallaLix.Engine.Html.Engine.Css.CssValue.ValueList)firstLayer).items);
             }
             else
             {
-                words.Add(x);
+                words.Add(firstLayer);
             }
-            RallaLix.Awt.Color c = null;
+            RallaLix.Awt.Color color = null;
             System.Collections.Generic.IList<double> lengths = new System.Collections.Generic.List<double>(4);
-            foreach (RallaLix.Engine.Html.Engine.Css.CssValue wv in words)
+            foreach (RallaLix.Engine.Html.Engine.Css.CssValue word in words)
             {
-                if (wv is RallaLix.Engine.Html.Engine.Css.CssValue.Color cv)
+                if (word is RallaLix.Engine.Html.Engine.Css.CssValue.Color colorValue)
                 {
-                    c = cv.Awt();
+                    color = colorValue.Awt();
                 }
-                else if (wv is RallaLix.Engine.Html.Engine.Css.CssValue.Keyword kw)
+                else if (word is RallaLix.Engine.Html.Engine.Css.CssValue.Keyword keyword)
                 {
-                    string name = kw.Lower();
+                    string name = keyword.Lower();
                     if (name == "inset")
                     {
                         // Inner shadows aren't part of the Word model: bailing out beats drawing a shadow that isn't there.
@@ -241,14 +241,14 @@ namespace RallaLix.Engine.Html.Engine.Word
                     System.Nullable<int> named = RallaLix.Engine.Html.Engine.Css.CssColors.ByName(name);
                     if (named != null)
                     {
-                        c = new RallaLix.Awt.Color(named.Value, true);
+                        color = new RallaLix.Awt.Color(named.Value, true);
                     }
                 }
-                else if (wv is RallaLix.Engine.Html.Engine.Css.CssValue.Length || wv is RallaLix.Engine.Html.Engine.Css.CssValue.Num)
+                else if (word is RallaLix.Engine.Html.Engine.Css.CssValue.Length || word is RallaLix.Engine.Html.Engine.Css.CssValue.Num)
                 {
                     // Offsets, blur and spread resolve with no percentage base; their order is dx,
                     // dy, blur, spread.
-                    lengths.Add(RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(wv, 0f, 0f));
+                    lengths.Add(RallaLix.Engine.Html.Engine.Css.ComputedStyle.Resolve(word, 0f, 0f));
                 }
             }
             // Without both offsets the value is not a usable shadow, so nothing is set.
@@ -256,14 +256,14 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return;
             }
-            if (c == null)
+            if (color == null)
             {
-                c = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.CARET_COLOR);
+                color = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.CARET_COLOR);
             }
             // Shadow colour falls back to mid grey when neither the value nor caret-color gives
             // one; only the RGB bits are kept here, alpha goes to shadowAlpha.
-            shape.shadowColor = c == null ? unchecked((int)(0x808080)) : (c.GetRGB() & unchecked((int)(0xFFFFFF)));
-            shape.shadowAlpha = c == null ? 255 : c.GetAlpha();
+            shape.shadowColor = color == null ? unchecked((int)(0x808080)) : (color.GetRGB() & unchecked((int)(0xFFFFFF)));
+            shape.shadowAlpha = color == null ? 255 : color.GetAlpha();
             shape.shadowDx = this.ToTwips((float)lengths[0]);
             shape.shadowDy = this.ToTwips((float)lengths[1]);
             // Blur and spread default to 0 when absent.
@@ -272,57 +272,57 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>Files an inline under its page, creating the page's list on first use.</summary>
-        private void A(RallaLix.Engine.Html.Engine.Paged.Page page, WordModel.Inline inline)
+        private void AddPageOverlay(RallaLix.Engine.Html.Engine.Paged.Page page, WordModel.Inline inline)
         {
-            RallaLix.Java.Util.List<WordModel.Inline> col = pageOverlayItems.Get(page);
-            if (col == null)
+            RallaLix.Java.Util.List<WordModel.Inline> overlays = pageOverlayItems.Get(page);
+            if (overlays == null)
             {
-                col = new RallaLix.Java.Util.ArrayList<WordModel.Inline>();
-                pageOverlayItems.Put(page, col);
+                overlays = new RallaLix.Java.Util.ArrayList<WordModel.Inline>();
+                pageOverlayItems.Put(page, overlays);
             }
-            col.Add(inline);
+            overlays.Add(inline);
         }
 
         /// <summary>Anchors an image at its paint extent; x is taken from the page's left margin, y from its top margin less the content top.</summary>
-        private WordModel.Anchored A(WordModel.Image img, RallaLix.Awt.Rectangle2D paintExt, RallaLix.Engine.Html.Engine.Paged.Page page)
+        private WordModel.Anchored AnchorImage(WordModel.Image image, RallaLix.Awt.Rectangle2D paintExt, RallaLix.Engine.Html.Engine.Paged.Page page)
         {
-            RallaLix.Engine.Html.Engine.Paged.PageSize ps = this.ScaledPageSize(page);
+            RallaLix.Engine.Html.Engine.Paged.PageSize pageSize = this.ScaledPageSize(page);
             return new WordModel.Anchored()
             {
-                id = img.id,
-                width = img.width,
-                height = img.height,
-                x = this.ToTwips(ps.GetMarginLeft() + (float)paintExt.GetX()),
-                y = this.ToTwips(ps.GetMarginTop() + (float)paintExt.GetY() - page.GetContentTop()),
+                id = image.id,
+                width = image.width,
+                height = image.height,
+                x = this.ToTwips(pageSize.GetMarginLeft() + (float)paintExt.GetX()),
+                y = this.ToTwips(pageSize.GetMarginTop() + (float)paintExt.GetY() - page.GetContentTop()),
                 wrap = false,
                 props = new WordModel.RunProps()
             };
         }
 
         /// <summary>Paints a box over the union of its border box and the given extent, then crops the picture to that extent.</summary>
-        private WordModel.Image A(RallaLix.Engine.Html.Engine.Layout.Box b, RallaLix.Awt.Rectangle2D pe)
+        private WordModel.Image SnapshotCropped(RallaLix.Engine.Html.Engine.Layout.Box box, RallaLix.Awt.Rectangle2D extent)
         {
             // Painting the union keeps content outside the extent, such as borders or overflow,
             // from clipping the paint; the crop below brings the picture back to the extent.
-            RallaLix.Awt.Rectangle2D cb = pe.CreateUnion(b.BorderRect());
+            RallaLix.Awt.Rectangle2D paintBounds = extent.CreateUnion(box.BorderRect());
             // A negative scale means the picture can't be made at this size, and no image is
             // produced.
-            float sc = RenderMagnification(cb.GetWidth(), cb.GetHeight());
-            if (sc < 0f)
+            float scale = RenderMagnification(paintBounds.GetWidth(), paintBounds.GetHeight());
+            if (scale < 0f)
             {
                 return null;
             }
             // At least one pixel on each side, so an empty extent still yields a valid image.
-            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(cb.GetWidth() * sc)), System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(cb.GetHeight() * sc)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
-            RallaLix.Awt.Graphics2D g = pocket.CreateGraphics();
+            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(paintBounds.GetWidth() * scale)), System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(paintBounds.GetHeight() * scale)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
+            RallaLix.Awt.Graphics2D graphics = pocket.CreateGraphics();
             try
             {
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
-                g.Scale(sc, sc);
-                // Scale first, then translate, so cb's top-left lands on pixel (0, 0).
-                g.Translate(-cb.GetX(), -cb.GetY());
-                this.renderedDocument.GetPainter().Paint(g, b, cb);
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
+                graphics.Scale(scale, scale);
+                // Scale first, then translate, so the top-left of paintBounds lands on pixel (0, 0).
+                graphics.Translate(-paintBounds.GetX(), -paintBounds.GetY());
+                this.renderedDocument.GetPainter().Paint(graphics, box, paintBounds);
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -330,39 +330,39 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             finally
             {
-                g.Dispose();
+                graphics.Dispose();
             }
             // Offset of the extent within the painted union, in pixels.
-            int ax = (int)RallaLix.Java.Lang.JMath.Round((pe.GetX() - cb.GetX()) * sc);
-            int ay = (int)RallaLix.Java.Lang.JMath.Round((pe.GetY() - cb.GetY()) * sc);
+            int cropX = (int)RallaLix.Java.Lang.JMath.Round((extent.GetX() - paintBounds.GetX()) * scale);
+            int cropY = (int)RallaLix.Java.Lang.JMath.Round((extent.GetY() - paintBounds.GetY()) * scale);
             // Clamped so the subimage stays inside the pocket even when rounding pushes it past
             // the edge, and never below one pixel.
-            int aw = System.Math.Max(1, System.Math.Min(pocket.GetWidth() - ax, (int)RallaLix.Java.Lang.JMath.Round(pe.GetWidth() * sc)));
-            int ah = System.Math.Max(1, System.Math.Min(pocket.GetHeight() - ay, (int)RallaLix.Java.Lang.JMath.Round(pe.GetHeight() * sc)));
-            return this.A(pocket.GetSubimage(ax, ay, aw, ah), (float)pe.GetWidth(), (float)pe.GetHeight());
+            int cropWidth = System.Math.Max(1, System.Math.Min(pocket.GetWidth() - cropX, (int)RallaLix.Java.Lang.JMath.Round(extent.GetWidth() * scale)));
+            int cropHeight = System.Math.Max(1, System.Math.Min(pocket.GetHeight() - cropY, (int)RallaLix.Java.Lang.JMath.Round(extent.GetHeight() * scale)));
+            return this.RegisterImage(pocket.GetSubimage(cropX, cropY, cropWidth, cropHeight), (float)extent.GetWidth(), (float)extent.GetHeight());
         }
 
         /// <summary>Snapshots one box, clipped to the given extent.</summary>
-        private WordModel.Image a(RallaLix.Engine.Html.Engine.Layout.Box b, RallaLix.Awt.Rectangle2D pe)
+        private WordModel.Image SnapshotClipped(RallaLix.Engine.Html.Engine.Layout.Box box, RallaLix.Awt.Rectangle2D extent)
         {
-            float x = (float)pe.GetX();
-            float y = (float)pe.GetY();
-            float w = (float)pe.GetWidth();
-            float h = (float)pe.GetHeight();
-            float sc = RenderMagnification((double)w, (double)h);
-            if (sc < 0f)
+            float x = (float)extent.GetX();
+            float y = (float)extent.GetY();
+            float w = (float)extent.GetWidth();
+            float h = (float)extent.GetHeight();
+            float scale = RenderMagnification(w, h);
+            if (scale < 0f)
             {
                 return null;
             }
-            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, RallaLix.Java.Lang.JMath.Round(w * sc)), System.Math.Max(1, RallaLix.Java.Lang.JMath.Round(h * sc)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
-            RallaLix.Awt.Graphics2D g = pocket.CreateGraphics();
+            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, RallaLix.Java.Lang.JMath.Round(w * scale)), System.Math.Max(1, RallaLix.Java.Lang.JMath.Round(h * scale)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
+            RallaLix.Awt.Graphics2D graphics = pocket.CreateGraphics();
             try
             {
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
-                g.Scale(sc, sc);
-                g.Translate(-x, -y);
-                this.renderedDocument.GetPainter().Paint(g, b, new RallaLix.Awt.Rectangle2D.Float(x, y, w, h));
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
+                graphics.Scale(scale, scale);
+                graphics.Translate(-x, -y);
+                this.renderedDocument.GetPainter().Paint(graphics, box, new RallaLix.Awt.Rectangle2D.Float(x, y, w, h));
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -370,39 +370,39 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             finally
             {
-                g.Dispose();
+                graphics.Dispose();
             }
-            return this.A(pocket, w, h);
+            return this.RegisterImage(pocket, w, h);
         }
 
         /// <summary>Snapshots a box under the given transform, painting its border box together with everything it reaches out to, on a pocket of the given extent.</summary>
-        private WordModel.Image A(RallaLix.Engine.Html.Engine.Layout.Box b, RallaLix.Awt.AffineTransform xf, RallaLix.Awt.Rectangle2D ext)
+        private WordModel.Image SnapshotTransformed(RallaLix.Engine.Html.Engine.Layout.Box box, RallaLix.Awt.AffineTransform transform, RallaLix.Awt.Rectangle2D extent)
         {
-            float sc = RenderMagnification(ext.GetWidth(), ext.GetHeight());
-            if (sc < 0f)
+            float scale = RenderMagnification(extent.GetWidth(), extent.GetHeight());
+            if (scale < 0f)
             {
                 return null;
             }
-            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(ext.GetWidth() * sc)), System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(ext.GetHeight() * sc)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
-            RallaLix.Awt.Graphics2D g = pocket.CreateGraphics();
+            RallaLix.Awt.BufferedImage pocket = new RallaLix.Awt.BufferedImage(System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(extent.GetWidth() * scale)), System.Math.Max(1, (int)RallaLix.Java.Lang.JMath.Round(extent.GetHeight() * scale)), RallaLix.Awt.BufferedImage.TYPE_INT_ARGB);
+            RallaLix.Awt.Graphics2D graphics = pocket.CreateGraphics();
             try
             {
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
-                g.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
-                g.Scale(sc, sc);
-                g.Translate(-ext.GetX(), -ext.GetY());
-                // The box's own transform is applied after the offset, so ext is in transformed
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_ANTIALIAS_ON);
+                graphics.SetRenderingHint(RallaLix.Awt.RenderingHints.KEY_TEXT_ANTIALIASING, RallaLix.Awt.RenderingHints.VALUE_TEXT_ANTIALIAS_ON);
+                graphics.Scale(scale, scale);
+                graphics.Translate(-extent.GetX(), -extent.GetY());
+                // The box's own transform is applied after the offset, so extent is in transformed
                 // (page) coordinates.
-                g.Transform(xf);
-                RallaLix.Awt.Rectangle2D cl = b.BorderRect();
-                float[] reach = this.renderedDocument.GetPainter().ExtentOf(b);
+                graphics.Transform(transform);
+                RallaLix.Awt.Rectangle2D paintArea = box.BorderRect();
+                float[] reach = this.renderedDocument.GetPainter().ExtentOf(box);
                 // The painter's reach is used only if it is a non-empty rectangle given as x0, y0,
                 // x1, y1.
                 if (reach != null && reach[2] > reach[0] && reach[3] > reach[1])
                 {
-                    cl = cl.CreateUnion(new RallaLix.Awt.Rectangle2D.Float(reach[0], reach[1], reach[2] - reach[0], reach[3] - reach[1]));
+                    paintArea = paintArea.CreateUnion(new RallaLix.Awt.Rectangle2D.Float(reach[0], reach[1], reach[2] - reach[0], reach[3] - reach[1]));
                 }
-                this.renderedDocument.GetPainter().Paint(g, b, cl);
+                this.renderedDocument.GetPainter().Paint(graphics, box, paintArea);
             }
             catch (RallaLix.Java.Lang.RuntimeException)
             {
@@ -410,9 +410,9 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             finally
             {
-                g.Dispose();
+                graphics.Dispose();
             }
-            return this.A(pocket, (float)ext.GetWidth(), (float)ext.GetHeight());
+            return this.RegisterImage(pocket, (float)extent.GetWidth(), (float)extent.GetHeight());
         }
 
         /// <summary>PNG-encodes one BufferedImage.</summary>
@@ -438,11 +438,11 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>Encodes a painted image as PNG and registers it in the store, reusing it if an identical pixel grid was registered before.</summary>
-        private WordModel.Image A(RallaLix.Awt.BufferedImage image, float drawnWidth, float drawnHeight)
+        private WordModel.Image RegisterImage(RallaLix.Awt.BufferedImage image, float drawnWidth, float drawnHeight)
         {
             // Content hash, so repeated paints of identical pixels share one stored image.
-            long h = a(image);
-            System.Nullable<int> id = elementListIds.Get(h);
+            long hash = PixelHash(image);
+            System.Nullable<int> id = elementListIds.Get(hash);
             if (id == null)
             {
                 WordModel.ImageData data = new WordModel.ImageData();
@@ -450,9 +450,9 @@ namespace RallaLix.Engine.Html.Engine.Word
                 data.pixelHeight = image.GetHeight();
                 try
                 {
-                    RallaLix.Java.Io.ByteArrayOutputStream b = new RallaLix.Java.Io.ByteArrayOutputStream();
-                    b.Write(WordModelBuilder.EncodePng(image));
-                    data.bytes = b.ToByteArray();
+                    RallaLix.Java.Io.ByteArrayOutputStream buffer = new RallaLix.Java.Io.ByteArrayOutputStream();
+                    buffer.Write(WordModelBuilder.EncodePng(image));
+                    data.bytes = buffer.ToByteArray();
                     data.mime = "image/png";
                 }
                 catch (System.IO.IOException)
@@ -463,7 +463,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // updated only after the add succeeds.
                 id = this.document.images.Size();
                 this.document.images.Add(data);
-                elementListIds.Put(h, id);
+                elementListIds.Put(hash, id);
             }
             return new WordModel.Image()
             {
@@ -474,19 +474,19 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>Hashes width, height and the painted pixels so identical pixel grids share one store entry.</summary>
-        private static long a(RallaLix.Awt.BufferedImage image)
+        private static long PixelHash(RallaLix.Awt.BufferedImage image)
         {
-            int w = image.GetWidth();
-            int h = image.GetHeight();
+            int width = image.GetWidth();
+            int height = image.GetHeight();
             // Width and height are mixed into the seed, so a 2x8 and an 8x2 image with the same
             // pixels hash differently.
-            long acc = 1125899906842597L ^ ((long)w << 32 | (uint)h);
+            long acc = 1125899906842597L ^ ((long)width << 32 | (uint)height);
             // One row buffer reused for every scanline.
-            int[] rgb = new int[w];
-            for (int y = 0; y < h; y++)
+            int[] rgb = new int[width];
+            for (int y = 0; y < height; y++)
             {
-                image.GetRGB(0, y, w, 1, rgb, 0, w);
-                for (int x = 0; x < w; x++)
+                image.GetRGB(0, y, width, 1, rgb, 0, width);
+                for (int x = 0; x < width; x++)
                 {
                     acc = 31L * acc + rgb[x];
                 }
@@ -497,7 +497,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>True when a block paints a background (colour or gradient) or a border; table cells and the root never count, and asides and blockquotes only with a border.</summary>
-        private bool C(RallaLix.Engine.Html.Engine.Layout.BlockBox block)
+        private bool IsDecorated(RallaLix.Engine.Html.Engine.Layout.BlockBox block)
         {
             // A null style counts as no decoration.
             if (block.kind.GetValueOrDefault() == RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE_CELL || block.rootBox || block.style == null)
@@ -512,14 +512,14 @@ namespace RallaLix.Engine.Html.Engine.Word
                     return block.border.top > 0f || block.border.right > 0f || block.border.bottom > 0f || block.border.left > 0f;
                 }
             }
-            return (A(block.style) || a(block.style) != null || block.border.top > 0f || block.border.right > 0f || block.border.bottom > 0f || block.border.left > 0f);
+            return (HasBackgroundColor(block.style) || GradientAverageColor(block.style) != null || block.border.top > 0f || block.border.right > 0f || block.border.bottom > 0f || block.border.left > 0f);
         }
 
-        private static bool A(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
+        private static bool HasBackgroundColor(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
         {
-            RallaLix.Awt.Color c = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_COLOR);
+            RallaLix.Awt.Color color = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_COLOR);
             // A fully transparent background counts as none.
-            return c != null && c.GetAlpha() > 0;
+            return color != null && color.GetAlpha() > 0;
         }
 
         /// <summary>Solid color of a CSS gradient background, averaged over the colors written in it.</summary>
@@ -527,29 +527,29 @@ namespace RallaLix.Engine.Html.Engine.Word
         /// Solid color of a CSS gradient background, averaged over the colors written in it.
         /// Word fills a shape with one color.
         /// </remarks>
-        private static RallaLix.Awt.Color a(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
+        private static RallaLix.Awt.Color GradientAverageColor(RallaLix.Engine.Html.Engine.Css.ComputedStyle style)
         {
-            RallaLix.Engine.Html.Engine.Css.CssValue v = style == null ? null : style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_IMAGE);
-            if (v == null || v.IsNone())
+            RallaLix.Engine.Html.Engine.Css.CssValue value = style == null ? null : style.Get(RallaLix.Engine.Html.Doc.Css.CssConstants.BACKGROUND_IMAGE);
+            if (value == null || value.IsNone())
             {
                 return null;
             }
-            string txt = v.ToString();
+            string text = value.ToString();
             // Only values whose text names a gradient are averaged.
-            if (!txt.Contains("gradient"))
+            if (!text.Contains("gradient"))
             {
                 return null;
             }
-            RallaLix.Java.Util.Regex.Matcher m = WordModelBuilder.dhx.Matcher(txt);
-            int r = 0;
-            int gr = 0;
-            int b = 0;
-            int n = 0;
-            while (m.Find())
+            RallaLix.Java.Util.Regex.Matcher matcher = WordModelBuilder.dhx.Matcher(text);
+            int red = 0;
+            int green = 0;
+            int blue = 0;
+            int count = 0;
+            while (matcher.Find())
             {
-                if (m.Group(1) != null)
+                if (matcher.Group(1) != null)
                 {
-                    string hex = m.Group(1);
+                    string hex = matcher.Group(1);
                     // Short hex is widened by doubling each digit, so 3-digit and 6-digit forms
                     // add up the same way.
                     if (hex.Length == 3)
@@ -557,30 +557,30 @@ namespace RallaLix.Engine.Html.Engine.Word
                         hex = string.Empty + hex[0] + hex[0] + hex[1] + hex[1] + hex[2] + hex[2];
                     }
                     int rgb = RallaLix.Java.Lang.JInteger.ParseInt(hex, 16);
-                    r += (rgb >> 16) & 0xFF;
-                    gr += (rgb >> 8) & 0xFF;
-                    b += rgb & 0xFF;
+                    red += (rgb >> 16) & 0xFF;
+                    green += (rgb >> 8) & 0xFF;
+                    blue += rgb & 0xFF;
                 }
                 else
                 {
-                    r += RallaLix.Java.Lang.JInteger.ParseInt(m.Group(2));
-                    gr += RallaLix.Java.Lang.JInteger.ParseInt(m.Group(3));
-                    b += RallaLix.Java.Lang.JInteger.ParseInt(m.Group(4));
+                    red += RallaLix.Java.Lang.JInteger.ParseInt(matcher.Group(2));
+                    green += RallaLix.Java.Lang.JInteger.ParseInt(matcher.Group(3));
+                    blue += RallaLix.Java.Lang.JInteger.ParseInt(matcher.Group(4));
                 }
-                n++;
+                count++;
             }
             // No colour could be read from the text, so no solid colour.
-            if (n == 0)
+            if (count == 0)
             {
                 return null;
             }
             // The average is a plain mean of channel values; alpha in the text is not read, so the
             // result is always opaque.
-            return new RallaLix.Awt.Color(System.Math.Min(255, r / n), System.Math.Min(255, gr / n), System.Math.Min(255, b / n));
+            return new RallaLix.Awt.Color(System.Math.Min(255, red / count), System.Math.Min(255, green / count), System.Math.Min(255, blue / count));
         }
 
         /// <summary>Emits a block's content: the boxes found in its lines, its replaced boxes and nested blocks, then the lines themselves.</summary>
-        private void B(RallaLix.Engine.Html.Engine.Layout.BlockBox block, WordModelBuilder.Frame frame)
+        private void EmitBlockContent(RallaLix.Engine.Html.Engine.Layout.BlockBox block, WordModelBuilder.Frame frame)
         {
             // A block without lines has nothing to emit here.
             if (block.lines.IsEmpty())
@@ -597,11 +597,11 @@ namespace RallaLix.Engine.Html.Engine.Word
             RallaLix.Engine.Html.Engine.Layout.BlockBox table = this.FindSoleInlineBlock(block);
             if (table != null)
             {
-                // A table with lines is emitted as a block; one without lines goes through A with
+                // A table with lines is emitted as a block; one without lines goes through Visit with
                 // no pending list marker.
                 if (!table.lines.IsEmpty())
                 {
-                    this.B(table, frame);
+                    this.EmitBlockContent(table, frame);
                     return;
                 }
                 this.Visit(table, frame, (WordModelBuilder.ListMarkerPending)null);
@@ -609,30 +609,30 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.Box> inlineBoxes = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.Box>(0);
             this.CollectCapturedChildren(block, inlineBoxes);
-            foreach (RallaLix.Engine.Html.Engine.Layout.Box inl in inlineBoxes)
+            foreach (RallaLix.Engine.Html.Engine.Layout.Box captured in inlineBoxes)
             {
-                this.CaptureAsPicture(inl, frame);
+                this.CaptureAsPicture(captured, frame);
             }
-            RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.ReplacedBox> repls = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.ReplacedBox>(0);
-            this.CollectInlineReplacedBoxes(block, repls);
-            foreach (RallaLix.Engine.Html.Engine.Layout.ReplacedBox ir in repls)
+            RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.ReplacedBox> replacedBoxes = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.ReplacedBox>(0);
+            this.CollectInlineReplacedBoxes(block, replacedBoxes);
+            foreach (RallaLix.Engine.Html.Engine.Layout.ReplacedBox replaced in replacedBoxes)
             {
-                this.AddFormControlShape(ir, frame);
+                this.AddFormControlShape(replaced, frame);
             }
             RallaLix.Java.Util.List<RallaLix.Engine.Html.Engine.Layout.BlockBox> nested = new RallaLix.Java.Util.ArrayList<RallaLix.Engine.Html.Engine.Layout.BlockBox>(0);
             this.Spans(block, nested);
-            foreach (RallaLix.Engine.Html.Engine.Layout.BlockBox nb in nested)
+            foreach (RallaLix.Engine.Html.Engine.Layout.BlockBox nestedBlock in nested)
             {
                 // A nested block with a text-box plan is emitted as a text box; otherwise it is
                 // added to emittedBlockBoxes only if every condition holds.
-                WordModelBuilder.TextBoxPlan plan = this.Panel(nb);
+                WordModelBuilder.TextBoxPlan plan = this.Panel(nestedBlock);
                 if (plan != null)
                 {
-                    this.ReferenceTextBox(nb, plan, frame);
+                    this.ReferenceTextBox(nestedBlock, plan, frame);
                 }
-                else if (IsBlockLike(nb) && !IsInsideTableCell(nb) && NonIdentityTransform(nb, nb.style) == null && !nb.lines.IsEmpty() && this.AffineUprightOnly(nb, (RallaLix.Awt.AffineTransform)null) && this.IsSoleGatheredBlock(nb))
+                else if (IsBlockLike(nestedBlock) && !IsInsideTableCell(nestedBlock) && NonIdentityTransform(nestedBlock, nestedBlock.style) == null && !nestedBlock.lines.IsEmpty() && this.AffineUprightOnly(nestedBlock, (RallaLix.Awt.AffineTransform)null) && this.IsSoleGatheredBlock(nestedBlock))
                 {
-                    emittedBlockBoxes.Add(nb);
+                    emittedBlockBoxes.Add(nestedBlock);
                 }
             }
             // The lines come last, after the boxes, replaced content and nested blocks found in

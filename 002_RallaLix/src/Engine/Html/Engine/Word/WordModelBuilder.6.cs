@@ -410,7 +410,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         return null;
                     }
                     RallaLix.Engine.Html.Engine.Layout.BlockBox candidate = (RallaLix.Engine.Html.Engine.Layout.BlockBox)fragment.box;
-                    if (!candidate.atomicInline || (candidate.kind == RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE) || this.C(candidate) || F(candidate) || (NonIdentityTransform(candidate, candidate.style) != null) || this.IsCaptured(candidate))
+                    if (!candidate.atomicInline || (candidate.kind == RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE) || this.IsDecorated(candidate) || F(candidate) || (NonIdentityTransform(candidate, candidate.style) != null) || this.IsCaptured(candidate))
                     {
                         return null;
                     }

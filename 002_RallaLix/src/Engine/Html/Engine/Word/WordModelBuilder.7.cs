@@ -59,7 +59,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 {
                     foreach (InlineBox ancestor in fragment.ancestors)
                     {
-                        if (ancestor.style != null && a(ancestor.style) != null)
+                        if (ancestor.style != null && GradientAverageColor(ancestor.style) != null)
                         {
                             Rectangle2D.Float existing = boundsByBox.Get(ancestor);
                             Rectangle2D.Float fragmentBounds = new Rectangle2D.Float(fragment.x, fragment.y, fragment.width, fragment.height);
@@ -298,7 +298,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 border = ToWordBorder(computedStyle, CSSName.BORDER_TOP_COLOR, top);
             }
             int background = -1;
-            if (A(computedStyle))
+            if (HasBackgroundColor(computedStyle))
             {
                 // Masked to 24 bits, so the alpha is dropped and any value set here is
                 // non-negative. Staying at -1 means no background.
@@ -409,7 +409,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             // Accepted only when there is something to paint: a uniform border, or a value for
             // which A(computedStyle) holds.
-            return border != null || A(computedStyle);
+            return border != null || HasBackgroundColor(computedStyle);
         }
 
         private bool IsFormControl(ReplacedBox box)
@@ -451,7 +451,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // reuses that id with its own size.
             if (lastListId < 0)
             {
-                WordModel.Image image = A(new BufferedImage(1, 1, 2), 1f, 1f);
+                WordModel.Image image = RegisterImage(new BufferedImage(1, 1, 2), 1f, 1f);
                 if (image == null)
                 {
                     // If the image cannot be created, the box's own rendering is returned instead
@@ -502,7 +502,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 borderWidth = box.border.right;
             }
             shape.line = ToWordBorder(computedStyle, colorProperty, borderWidth);
-            if (A(computedStyle))
+            if (HasBackgroundColor(computedStyle))
             {
                 shape.fill = computedStyle.Color(CSSName.BGCOLOR).GetRGB() & 0xFFFFFF;
             }

@@ -675,9 +675,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 						}
 						else
 						{
-							if (!listMarkerEmitted && !processedInlineBoxes.Contains(ancestor) && a(ancestor.style) != null)
+							if (!listMarkerEmitted && !processedInlineBoxes.Contains(ancestor) && GradientAverageColor(ancestor.style) != null)
 							{
-								props.background = a(ancestor.style).GetRGB() & 0xFFFFFF;
+								props.background = GradientAverageColor(ancestor.style).GetRGB() & 0xFFFFFF;
 							}
 						}
 					}

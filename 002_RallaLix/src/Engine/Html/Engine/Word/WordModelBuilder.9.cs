@@ -37,7 +37,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			}
 			else
 			{
-				image = this.a(block, bounds);
+				image = this.SnapshotClipped(block, bounds);
 			}
 
 			if (image == null)

@@ -399,7 +399,7 @@ public sealed partial class WordModelBuilder
 		{
 			return null;
 		}
-		WordModel.Image r = A(img.GetSubimage(bounds[0], bounds[1], bounds[2] - bounds[0], bounds[3] - bounds[1]), (bounds[2] - bounds[0]) / scale, (bounds[3] - bounds[1]) / scale);
+		WordModel.Image r = RegisterImage(img.GetSubimage(bounds[0], bounds[1], bounds[2] - bounds[0], bounds[3] - bounds[1]), (bounds[2] - bounds[0]) / scale, (bounds[3] - bounds[1]) / scale);
 		if (r == null)
 		{
 			return null;
@@ -725,7 +725,7 @@ public sealed partial class WordModelBuilder
 		if (paintedMarkup)
 		{
 			// Painted markup covers the whole page, anchored at the origin.
-			r = A(img, s.GetWidth(), s.GetHeight());
+			r = RegisterImage(img, s.GetWidth(), s.GetHeight());
 			ar.x = 0;
 			ar.y = 0;
 		}
@@ -738,7 +738,7 @@ public sealed partial class WordModelBuilder
 			gg.SetColor(c);
 			gg.FillRect(0, 0, 4, 4);
 			gg.Dispose();
-			r = A(solid, s.GetContentWidth(), s.GetContentHeight());
+			r = RegisterImage(solid, s.GetContentWidth(), s.GetContentHeight());
 			ar.x = ToTwips(s.GetMarginLeft());
 			ar.y = ToTwips(s.GetMarginTop());
 		}
