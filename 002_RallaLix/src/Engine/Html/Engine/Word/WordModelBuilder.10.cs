@@ -67,7 +67,7 @@ public sealed partial class WordModelBuilder
 		}
 	}
 
-	private static string a(sbyte[] data)
+	private static string ImageMimeType(sbyte[] data)
 	{
 		// The first four bytes are checked against the PNG signature, and the first two against
 		// the JPEG SOI marker. Any other format gives null.
@@ -82,7 +82,7 @@ public sealed partial class WordModelBuilder
 		return null;
 	}
 
-	private static BufferedImage A(Image image)
+	private static BufferedImage ToBufferedImage(Image image)
 	{
 		if (image is BufferedImage)
 		{
@@ -96,12 +96,12 @@ public sealed partial class WordModelBuilder
 		{
 			return null;
 		}
-		BufferedImage bufferedImage = new BufferedImage(width, height, 2);
+		BufferedImage bufferedImage = new BufferedImage(width, height, BufferedImage.TYPE_INT_ARGB);
 		((global::RallaLix.Awt.Image)bufferedImage).GetGraphics().DrawImage(image, 0, 0, null);
 		return bufferedImage;
 	}
 
-	private static string A(TextBox text)
+	private static string MarkerText(TextBox text)
 	{
 		if (text.style == null || !text.style.Is_(baa.bgq.aHf(), baa.bgq.aHG()))
 		{
@@ -121,7 +121,7 @@ public sealed partial class WordModelBuilder
 		return content + baa.bgq.ahn();
 	}
 
-	private void a(Frame state)
+	private void FlushListMarker(Frame state)
 	{
 		ListMarkerPending marker = state.marker;
 		if (marker == null)
@@ -144,7 +144,7 @@ public sealed partial class WordModelBuilder
 		if (box is TextBox)
 		{
 			TextBox text = (TextBox)box;
-			line.items.Add(new WordModel.Text(A(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, 0f, null)));
+			line.items.Add(new WordModel.Text(MarkerText(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, 0f, null)));
 		}
 		else
 		{
@@ -190,9 +190,9 @@ public sealed partial class WordModelBuilder
 		PlaceInline(bullet, box.y, pageIndex, state);
 	}
 
-	private WordModel.Paragraph A(ListMarkerPending marker, BlockBox item, float indentLeft)
+	private WordModel.Paragraph MarkerParagraph(ListMarkerPending marker, BlockBox item, float indentLeft)
 	{
-		LineBox lineBox = f((Box)item);
+		LineBox lineBox = FirstLineBox((Box)item);
 		if (lineBox == null)
 		{
 			return null;
@@ -209,7 +209,7 @@ public sealed partial class WordModelBuilder
 			// Shifts the glyph so its baseline sits at 80% of the paragraph line height. For
 			// example, a line height of 20 with a baseline of 14 at effectiveTwipsPerPx 1 gives a shift of 2.
 			float baselineShift = (0.8f * (float)paragraph.lineHeight - lineBox.baseline * effectiveTwipsPerPx) / effectiveTwipsPerPx;
-			line.items.Add(new WordModel.Text(A(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, baselineShift, null)));
+			line.items.Add(new WordModel.Text(MarkerText(text), BuildRunProps(text.style, htmlEngine.GetFontResolver().Resolve(text.style), null, baselineShift, null)));
 		}
 		else
 		{
@@ -230,7 +230,7 @@ public sealed partial class WordModelBuilder
 		return paragraph;
 	}
 
-	private static LineBox f(Box box)
+	private static LineBox FirstLineBox(Box box)
 	{
 		if (box is BlockBox && !((BlockBox)box).lines.IsEmpty())
 		{
@@ -240,7 +240,7 @@ public sealed partial class WordModelBuilder
 		{
 			if (child is BlockBox)
 			{
-				LineBox lineBox = f(child);
+				LineBox lineBox = FirstLineBox(child);
 				if (lineBox != null)
 				{
 					return lineBox;
@@ -250,7 +250,7 @@ public sealed partial class WordModelBuilder
 		return null;
 	}
 
-	private bool F(BlockBox box)
+	private bool NeedsPaintedBackground(BlockBox box)
 	{
 		ComputedStyle style = box.style;
 		if (style == null)
@@ -281,10 +281,10 @@ public sealed partial class WordModelBuilder
 		{
 			return true;
 		}
-		return A(box, box);
+		return HasOverflowingLine(box, box);
 	}
 
-	private static bool A(BlockBox outer, BlockBox box)
+	private static bool HasOverflowingLine(BlockBox outer, BlockBox box)
 	{
 		foreach (LineBox line in box.lines)
 		{
@@ -297,7 +297,7 @@ public sealed partial class WordModelBuilder
 		}
 		foreach (Box child in box.GetChildren())
 		{
-			if (child is BlockBox && A(outer, (BlockBox)child))
+			if (child is BlockBox && HasOverflowingLine(outer, (BlockBox)child))
 			{
 				return true;
 			}
@@ -305,21 +305,21 @@ public sealed partial class WordModelBuilder
 		return false;
 	}
 
-	private void c(BlockBox box, Frame state)
+	private void EmitOverBackground(BlockBox box, Frame state)
 	{
 		Awt.Rectangle2D rectangle2D = box.BorderRect();
 		int pageIndex = PageIndexAt(box.BorderTop());
 		// A vector shape is preferred. A raster image is painted only when no shape can express
 		// the background.
 		WordModel.Shape shape = Painted(box, box.BorderRect(), 0f, 0f, pageIndex);
-		WordModel.Image image = ((shape != null) ? null : A(box, rectangle2D));
+		WordModel.Image image = ((shape != null) ? null : PaintBackgroundOnly(box, rectangle2D));
 		if (shape != null)
 		{
 			shape.behind = true;
 			// A radial gradient also carries a painted raster fallback.
 			if (shape.gradient != null && shape.gradient.radial)
 			{
-				WordModel.Image fallbackImage = A(box, rectangle2D);
+				WordModel.Image fallbackImage = PaintBackgroundOnly(box, rectangle2D);
 				if (fallbackImage != null)
 				{
 					shape.fallback = AnchorImage(fallbackImage, rectangle2D, segmentPages.Get(pageIndex));
@@ -359,7 +359,7 @@ public sealed partial class WordModelBuilder
 		}
 	}
 
-	private WordModel.Image A(BlockBox box, Awt.Rectangle2D rect)
+	private WordModel.Image PaintBackgroundOnly(BlockBox box, Awt.Rectangle2D rect)
 	{
 		// The box is emptied so the painter draws only its own background and border. The children
 		// and lines are restored in finally, even on failure, and the painter's cached state for
@@ -379,7 +379,7 @@ public sealed partial class WordModelBuilder
 			}
 			// Both pixel sizes are clamped to at least 1, so a box thinner than one scaled pixel
 			// still yields a valid image.
-			BufferedImage bufferedImage = new BufferedImage(JMath.Max(1, (int)JMath.Round(rect.GetWidth() * scale)), JMath.Max(1, (int)JMath.Round(rect.GetHeight() * scale)), 2);
+			BufferedImage bufferedImage = new BufferedImage(JMath.Max(1, (int)JMath.Round(rect.GetWidth() * scale)), JMath.Max(1, (int)JMath.Round(rect.GetHeight() * scale)), BufferedImage.TYPE_INT_ARGB);
 			Graphics2D graphics2D = bufferedImage.CreateGraphics();
 			try
 			{
@@ -408,13 +408,13 @@ public sealed partial class WordModelBuilder
 		}
 	}
 
-	private static void a(Frame outer, int page)
+	private static void MoveToPage(Frame outer, int page)
 	{
 		outer.splitter.ToPage(page);
 		outer.page = page;
 	}
 
-	private bool D(BlockBox box, Frame state)
+	private bool TryEmitAsTextBox(BlockBox box, Frame state)
 	{
 		// Only one-page, non-table blocks with a visible border, greater than 0.5, are tried as
 		// text boxes.
@@ -453,18 +453,18 @@ public sealed partial class WordModelBuilder
 		return true;
 	}
 
-	private void d(BlockBox box, Frame state)
+	private void ConvertDecoratedBlock(BlockBox box, Frame state)
 	{
 		// A decorated body block becomes a background shape only if it fits on one page, is not a
 		// table, and its element is not one of the two stretched kinds.
-		if (state.body && !outlineSuppressed && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE && F(box) && PageIndexAt(box.BorderTop()) == PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight()) && (box.element == null || (!box.element.Is_(baa.bgq.hn()) && !box.element.Is_(baa.bgq.hO()))))
+		if (state.body && !outlineSuppressed && box.kind.GetValueOrDefault() != global::RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE && NeedsPaintedBackground(box) && PageIndexAt(box.BorderTop()) == PageIndexOfRange(box.BorderTop(), box.BorderTop() + box.BorderHeight()) && (box.element == null || (!box.element.Is_(baa.bgq.hn()) && !box.element.Is_(baa.bgq.hO()))))
 		{
-			c(box, state);
+			EmitOverBackground(box, state);
 			return;
 		}
 		// Outside the body a bordered single-page block may become a text box. If that fails it
 		// drops through to the one-cell table.
-		if (!state.body && D(box, state))
+		if (!state.body && TryEmitAsTextBox(box, state))
 		{
 			return;
 		}
@@ -476,7 +476,7 @@ public sealed partial class WordModelBuilder
 		WordModel.Row[] row = new WordModel.Row[1] { new WordModel.Row() };
 		WordModel.Cell[] cell = new WordModel.Cell[1] { new WordModel.Cell() };
 		cell[0].width = ToTwips(box.BorderWidth());
-		A(box, cell[0]);
+		ApplyCellStyle(box, cell[0]);
 		bool stretch = box.element != null && (box.element.Is_(baa.bgq.hn()) || box.element.Is_(baa.bgq.hO()));
 		if (stretch)
 		{
@@ -502,7 +502,7 @@ public sealed partial class WordModelBuilder
 			table[0].columns.Add(0, markerWidth);
 			WordModel.Cell markerCell = new WordModel.Cell();
 			markerCell.width = markerWidth;
-			WordModel.Paragraph paragraph = A(marker, box, markerLeft);
+			WordModel.Paragraph paragraph = MarkerParagraph(marker, box, markerLeft);
 			if (paragraph != null)
 			{
 				markerCell.blocks.Add(paragraph);
@@ -541,8 +541,8 @@ public sealed partial class WordModelBuilder
 		if (stretch && state.body)
 		{
 			Page page = segmentPages.Get(JMath.Min(segmentPages.Size() - 1, JMath.Max(0, currentPageIndex)));
-			float bottom = JMath.Max(box.BorderTop() + box.BorderHeight(), A(page, true));
-			row[0].height = JMath.Max(1, ToTwips(bottom - rowTop[0] - A(cell[0])));
+			float bottom = JMath.Max(box.BorderTop() + box.BorderHeight(), PageFillBottom(page, true));
+			row[0].height = JMath.Max(1, ToTwips(bottom - rowTop[0] - CellVerticalInset(cell[0])));
 		}
 		else if (rowTop[0] == top && box.lines.IsEmpty() && paintedBackgroundBoxes.ContainsAll(box.children))
 		{
@@ -566,7 +566,7 @@ public sealed partial class WordModelBuilder
 		}
 		else
 		{
-			row[0].height = JMath.Max(1, ToTwips(box.BorderTop() + box.BorderHeight() - rowTop[0] - A(cell[0])));
+			row[0].height = JMath.Max(1, ToTwips(box.BorderTop() + box.BorderHeight() - rowTop[0] - CellVerticalInset(cell[0])));
 		}
 		EnsureTrailingParagraph(cell[0]);
 		if (state.body)
@@ -586,16 +586,16 @@ public sealed partial class WordModelBuilder
 		}
 	}
 
-	private static float A(Page page, bool top)
+	private static float PageFillBottom(Page page, bool stretched)
 	{
-		if (!top)
+		if (!stretched)
 		{
 			return page.GetContentBottom() - 6f;
 		}
-		return page.GetContentTop() + (float)page.GetSize().GetContentHeight() - 1f;
+		return page.GetContentTop() + page.GetSize().GetContentHeight() - 1f;
 	}
 
-	private float A(WordModel.Cell cell)
+	private float CellVerticalInset(WordModel.Cell cell)
 	{
 		// width8 is in eighths of a point; times 20 gives twips, and dividing by effectiveTwipsPerPx gives layout
 		// units.
@@ -603,7 +603,7 @@ public sealed partial class WordModelBuilder
 		return ((float)cell.paddingTop + (float)cell.paddingBottom) / effectiveTwipsPerPx + border;
 	}
 
-	private void a(BlockBox box, WordModel.Cell cell)
+	private void AddGradientShape(BlockBox box, WordModel.Cell cell)
 	{
 		ComputedStyle style = box.style;
 		if (style == null || insideTable)
@@ -643,7 +643,7 @@ public sealed partial class WordModelBuilder
 		shape.relY = 0;
 		if (gradient.radial)
 		{
-			WordModel.Image image = A(box, rect);
+			WordModel.Image image = PaintBackgroundOnly(box, rect);
 			if (image != null)
 			{
 				shape.fallback = AnchorImage(image, rect, page);
@@ -659,7 +659,7 @@ public sealed partial class WordModelBuilder
 		cell.shading = -1;
 	}
 
-	private void A(global::RallaLix.Engine.Html.Engine.Layout.Box box, WordModel.Cell cell)
+	private void ApplyCellStyle(global::RallaLix.Engine.Html.Engine.Layout.Box box, WordModel.Cell cell)
 	{
 		cell.paddingTop = ToTwips(box.padding.top);
 		cell.paddingRight = ToTwips(box.padding.right);

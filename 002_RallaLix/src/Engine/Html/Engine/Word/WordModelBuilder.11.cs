@@ -186,7 +186,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
 		private void ConvertTable(BlockBox table, Frame frame)
 		{
-			a(frame);
+			FlushListMarker(frame);
 			// Captions in the lower half of the table are output after it, the others before it.
 			List<BlockBox> trailingCaptions = new ArrayList<BlockBox>(0);
 			foreach (var child in table.GetChildren())
@@ -212,7 +212,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			{
 				if (table.padding.top > 0f || table.padding.right > 0f || table.padding.bottom > 0f || table.padding.left > 0f)
 				{
-					this.d(table, frame);
+					this.ConvertDecoratedBlock(table, frame);
 				}
 				else
 				{
@@ -427,7 +427,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						else
 						{
 							frame.out_.Add(current);
-							a(frame, rowPage);
+							MoveToPage(frame, rowPage);
 							current = CopyTableLayout(wordTable);
 						}
 					}
@@ -491,7 +491,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						// get no content.
 						wordCell.vMerge = starts ? 1 : 2;
 					}
-					A((Layout.Box)cellBox, wordCell);
+					ApplyCellStyle((Layout.Box)cellBox, wordCell);
 					bool merged = JMath.Max(1, cellBox.rowSpan) > 1 && rowCount > 1;
 					if (!merged)
 					{
@@ -547,7 +547,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 							// carries the break.
 							breakInCell = false;
 						}
-						a(cellBox, wordCell);
+						AddGradientShape(cellBox, wordCell);
 					}
 					if (merged)
 					{

@@ -50,7 +50,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                         width += template.columns.Get(c).Value;
                     }
                     cell.width = width;
-                    this.A(slot, cell);
+                    this.ApplyCellStyle(slot, cell);
                     if (cell.shading < 0) {
                         cell.shading = AncestorBackgroundRgb(slot);
                     }
@@ -110,7 +110,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     piece.paddingBottom = part == numPages - 1 ? cell2.paddingBottom : 0;
                     piece.blocks.AddAll(grids.Get(index).Get(part));
                     this.EnsureTrailingParagraph(piece);
-                    tallest = Math.Max(tallest, this.A(piece));
+                    tallest = Math.Max(tallest, this.CellVerticalInset(piece));
                     word.cells.Add(piece);
                 }
                 // The row height is the space the piece must fill minus its tallest cell content,
@@ -134,7 +134,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     this.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(table);
-                    a(frame, np);
+                    MoveToPage(frame, np);
                 }
                 // Each later page gets a fresh table that has the template's columns and borders
                 // but no rows.
@@ -538,7 +538,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 Page page = outer__.segmentPages.Get(Math.Max(0, inner.page));
                 cell[0].borderBottom = null;
                 cell[0].paddingBottom = 0;
-                row[0].height = Math.Max(1, outer__.ToTwips(WordModelBuilder.A(page, canvasBox) - pieceTop[0] - outer__.A(cell[0])));
+                row[0].height = Math.Max(1, outer__.ToTwips(WordModelBuilder.PageFillBottom(page, canvasBox) - pieceTop[0] - outer__.CellVerticalInset(cell[0])));
                 outer__.EnsureTrailingParagraph(cell[0]);
                 WordModel.Paragraph spacer = outer__.CreateSpacerParagraph(0.75f);
                 if (frame.body) {
@@ -547,14 +547,14 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     outer__.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(t[0]);
-                    WordModelBuilder.a(frame, pg);
+                    WordModelBuilder.MoveToPage(frame, pg);
                 }
                 WordModel.Table copy = WordModelBuilder.CopyTableLayout(t[0]);
                 copy.indent = (t[0]).indent;
                 WordModel.Row r = new WordModel.Row();
                 WordModel.Cell c = new WordModel.Cell();
                 c.width = cell[0].width;
-                outer__.A(b, c);
+                outer__.ApplyCellStyle(b, c);
                 // Shading is cleared on continuation cells when canvasBox is set.
                 if (canvasBox) {
                     c.shading = -1;

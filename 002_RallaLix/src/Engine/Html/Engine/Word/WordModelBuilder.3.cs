@@ -90,7 +90,7 @@ public sealed partial class WordModelBuilder
       int pageIndex = firstPage + slice;
       Page page = segmentPages.Get(pageIndex);
       float sliceTop = slice == 0 ? top : page.GetContentTop();
-      float sliceBottom = slice == tables.Size() - 1 ? bottom : A(page, false);
+      float sliceBottom = slice == tables.Size() - 1 ? bottom : PageFillBottom(page, false);
       WordModel.Table table = tables.Get(slice);
       WordModel.Row row = table.rows.Get(0);
       row.height = JMath.Max(1, ToTwips(sliceBottom - sliceTop));
@@ -113,7 +113,7 @@ public sealed partial class WordModelBuilder
         {
           // Outside the body, a later slice needs the frame moved to that page instead of a
           // separator paragraph.
-          a(frame, pageIndex);
+          MoveToPage(frame, pageIndex);
         }
       }
 
@@ -223,7 +223,7 @@ public sealed partial class WordModelBuilder
       {
         // The frame is flushed before the marker is stored so a marker from an earlier item cannot
         // attach to this one.
-        a(frame);
+        FlushListMarker(frame);
         ListMarkerPending pending = new ListMarkerPending();
         pending.box = block.marker;
         frame.marker = pending;
@@ -236,7 +236,7 @@ public sealed partial class WordModelBuilder
 
       if (IsDecorated(block))
       {
-        d(block, frame);
+        ConvertDecoratedBlock(block, frame);
       }
       else if (!block.lines.IsEmpty() && !HoldsOnlyFloats(block))
       {
@@ -250,7 +250,7 @@ public sealed partial class WordModelBuilder
       // The marker is flushed only if nothing consumed it, so an item with no text still shows its
       // marker.
       if (listMarker != null && frame.marker == listMarker)
-        a(frame);
+        FlushListMarker(frame);
 
       return;
     }

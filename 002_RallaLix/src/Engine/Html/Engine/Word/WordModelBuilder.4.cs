@@ -586,7 +586,7 @@ public sealed partial class WordModelBuilder
 
 	private WordModelBuilder.TextBoxPlan Panel(BlockBox frame)
 	{
-		if (!this.HoldsArc(frame) || NonIdentityTransform(frame, frame.style) != null || this.F(frame))
+		if (!this.HoldsArc(frame) || NonIdentityTransform(frame, frame.style) != null || this.NeedsPaintedBackground(frame))
 		{
 			return null;
 		}

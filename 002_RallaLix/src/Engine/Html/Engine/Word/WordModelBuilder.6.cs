@@ -154,7 +154,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             paragraph.indentLeft = this.ToTwips(left - frame.left);
             paragraph.indentRight = this.ToTwips(frame.right - right);
             paragraph.firstLine = this.ToTwips(firstIndent);
-            // The side or sides the text can move toward are widened by this.B(24f), so lines do
+            // The side or sides the text can move toward are widened by this.ToTwips(24f), so lines do
             // not wrap differently from the laid-out page: the right side for start alignment, the
             // left side for end alignment, and both sides for centred text.
             if (paragraph.align == 0)
@@ -180,8 +180,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
                 if (maxRight > (right + 0.5f))
                 {
-                    // The slack is the larger of this.B(24f) and 5% of the measured span. For a
-                    // span of 600, that is this.B(30f) when that beats this.B(24f). End-aligned
+                    // The slack is the larger of this.ToTwips(24f) and 5% of the measured span. For a
+                    // span of 600, that is this.ToTwips(30f) when that beats this.ToTwips(24f). End-aligned
                     // paragraphs get no slack, because their right edge is the anchor.
                     int slack = Java.Lang.JMath.Max(this.ToTwips(24f), this.ToTwips((maxRight - minLeft) * 0.05f));
                     paragraph.indentRight = Java.Lang.JMath.Min(paragraph.indentRight, this.ToTwips(frame.right - maxRight) - (paragraph.align == 2 ? 0 : slack));
@@ -263,7 +263,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                             paragraph = ContinueParagraph(paragraph);
                         }
                         int targetPage = this.PageIndexAt(line.y);
-                        a(frame, targetPage);
+                        MoveToPage(frame, targetPage);
                         output = frame.out_;
                         frame.cursor = segmentPages.Get(targetPage).GetContentTop();
                     }
@@ -291,7 +291,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                             frame.cursor = page.GetContentTop();
                         }
                     }
-                    // Lines for which this.A(line) holds are emitted as images. The returned
+                    // Lines for which this.CrossesPageBottom(line) holds are emitted as images. The returned
                     // paragraph may be a continuation, so both paragraph and output are taken from
                     // the call.
                     if ((frame.body || (frame.splitter != null)) && !line.IsEmpty() && this.CrossesPageBottom(line))
@@ -306,7 +306,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     this.EmitLineFragments(line, block, wordLine, paragraph, baselineShift);
                     this.CondenseOverflowingText(line, wordLine, frame);
                     // A line with no items would collapse. A placeholder run sized line.height /
-                    // 1.15 keeps its height: a 23-high line gets size this.b(20f).
+                    // 1.15 keeps its height: a 23-high line gets size this.ToHalfPoints(20f).
                     if (((Java.Util.Collection<WordModel.Inline>)wordLine.items).IsEmpty() && paragraph.lineHeightAtLeast && (line.height > 0.5f))
                     {
                         WordModel.RunProps props = new WordModel.RunProps();
@@ -410,7 +410,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                         return null;
                     }
                     RallaLix.Engine.Html.Engine.Layout.BlockBox candidate = (RallaLix.Engine.Html.Engine.Layout.BlockBox)fragment.box;
-                    if (!candidate.atomicInline || (candidate.kind == RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE) || this.IsDecorated(candidate) || F(candidate) || (NonIdentityTransform(candidate, candidate.style) != null) || this.IsCaptured(candidate))
+                    if (!candidate.atomicInline || (candidate.kind == RallaLix.Engine.Html.Engine.Layout.BlockBox.Kind.TABLE) || this.IsDecorated(candidate) || NeedsPaintedBackground(candidate) || (NonIdentityTransform(candidate, candidate.style) != null) || this.IsCaptured(candidate))
                     {
                         return null;
                     }
@@ -511,7 +511,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     else
                     {
                         AddParagraphSplittingBreak(output, paragraph);
-                        a(frame, pageIndex);
+                        MoveToPage(frame, pageIndex);
                         output = frame.out_;
                         paragraph = ContinueParagraph(paragraph);
                         paragraph.firstLine = 0;
@@ -540,7 +540,7 @@ namespace RallaLix.Engine.Html.Engine.Word
         }
 
         /// <summary>
-        /// True when a non-text, non-inline box on any line has a border, unless this.a(...)
+        /// True when a non-text, non-inline box on any line has a border, unless CheckableInputType(...)
         /// returns non-null for it as a replaced box.
         /// </summary>
         private static bool HasBorderedAtomicInline(Java.Util.List<RallaLix.Engine.Html.Engine.Layout.LineBox> lines)
@@ -638,7 +638,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 RallaLix.Engine.Html.Engine.Layout.TextBox textBox = (RallaLix.Engine.Html.Engine.Layout.TextBox)markerBox;
                 WordModel.RunProps props = this.BuildRunProps(textBox.style, htmlEngine.GetFontResolver().Resolve(textBox.style), (RallaLix.Engine.Html.Engine.Layout.InlineFragment)null, 0f, (RallaLix.Engine.Html.Engine.Layout.BlockBox)null);
-                ((Java.Util.Collection<WordModel.Inline>)items).Add(new WordModel.Text(A(textBox), props));
+                ((Java.Util.Collection<WordModel.Inline>)items).Add(new WordModel.Text(MarkerText(textBox), props));
                 ((Java.Util.Collection<WordModel.Inline>)items).Add(new WordModel.Tab(props));
             }
             else if ((markerBox is RallaLix.Engine.Html.Engine.Layout.ReplacedBox) && ((RallaLix.Engine.Html.Engine.Layout.ReplacedBox)markerBox).HasImage())

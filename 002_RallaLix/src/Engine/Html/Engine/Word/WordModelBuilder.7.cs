@@ -144,7 +144,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             float baselineY = line.y + line.baseline;
             foreach (InlineFragment fragment in LogicalOrder(line.fragments))
             {
-                // Static-position markers and non-text boxes for which c holds produce no output.
+                // Static-position markers and non-text boxes captured as pictures produce no output.
                 if (fragment.staticPositionMarker || (fragment.text == null && fragment.box != null && IsCaptured(fragment.box)))
                 {
                     continue;
@@ -408,7 +408,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 }
             }
             // Accepted only when there is something to paint: a uniform border, or a value for
-            // which A(computedStyle) holds.
+            // which HasBackgroundColor(computedStyle) holds.
             return border != null || HasBackgroundColor(computedStyle);
         }
 
@@ -451,7 +451,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             // reuses that id with its own size.
             if (lastListId < 0)
             {
-                WordModel.Image image = RegisterImage(new BufferedImage(1, 1, 2), 1f, 1f);
+                WordModel.Image image = RegisterImage(new BufferedImage(1, 1, BufferedImage.TYPE_INT_ARGB), 1f, 1f);
                 if (image == null)
                 {
                     // If the image cannot be created, the box's own rendering is returned instead

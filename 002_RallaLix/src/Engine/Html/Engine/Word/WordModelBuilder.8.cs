@@ -862,7 +862,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 					// page, with its cursor reset to the content top.
 					if (!frame.body && frame.splitter != null && number > frame.page)
 					{
-						a(frame, number);
+						MoveToPage(frame, number);
 						frame.cursor = page.GetContentTop();
 					}
 				}

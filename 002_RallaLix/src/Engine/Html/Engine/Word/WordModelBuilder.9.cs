@@ -646,7 +646,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			if (box.imageUri != null && box.imageOrientation <= 1 && box.intrinsicWidth > 0f && box.intrinsicHeight > 0f)
 			{
 				sbyte[] bytes = ReadResource(box.imageUri);
-				string mime = bytes == null ? null : a(bytes);
+				string mime = bytes == null ? null : ImageMimeType(bytes);
 				if (mime != null)
 				{
 					data.pixelWidth = JMath.Round(box.intrinsicWidth);
@@ -667,7 +667,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				if (uri != null && htmlEngine.GetImageStore().SourceOrientation(buffered) <= 1)
 				{
 					sbyte[] bytes = ReadResource(uri);
-					string mime = bytes == null ? null : a(bytes);
+					string mime = bytes == null ? null : ImageMimeType(bytes);
 					if (mime != null)
 					{
 						data.bytes = bytes;
@@ -692,7 +692,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			}
 
 			// Fallback for every other case: the decoded image is encoded as PNG.
-			raster = A(image);
+			raster = ToBufferedImage(image);
 			if (raster == null)
 			{
 				return null;

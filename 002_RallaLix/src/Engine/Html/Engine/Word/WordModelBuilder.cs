@@ -540,7 +540,7 @@ public sealed partial class WordModelBuilder
 				int n = PageIndexAt(y);
 				if (n > frame.page)
 				{
-					a(frame, n);
+					MoveToPage(frame, n);
 					frame.cursor = segmentPages.Get(n).GetContentTop();
 				}
 			}
