@@ -328,41 +328,41 @@ namespace RallaLix.Engine.Html.Engine.Word {
             return Math.Max(2, JMath.Round(size * effectiveTwipsPerPx / 10f));
         }
         private sealed class H {
-            public WordModelBuilder dip;
-            public BlockBox diq;
+            public WordModelBuilder builder;
+            public BlockBox block;
 
             internal WordModel.Image Paint()
             {
-                return dip.BorderBoxImage(diq);
+                return builder.BorderBoxImage(block);
             }
         }
         private sealed class h {
-            public WordModelBuilder A;
-            public Box dis;
-            public AffineTransform dit;
+            public WordModelBuilder builder;
+            public Box box;
+            public AffineTransform transform;
         }
         private sealed class I {
-            public Rectangle2D diu;
-            public h div;
+            public Rectangle2D sliceRect;
+            public h capture;
 
             internal WordModel.Image Paint()
             {
-                return div.A.SnapshotClipped(div.dis, diu);
+                return capture.builder.SnapshotClipped(capture.box, sliceRect);
             }
         }
         private sealed class i {
-            public bool diw;
-            public Rectangle2D dix;
-            public h diy;
+            public bool isTable;
+            public Rectangle2D rect;
+            public h capture;
 
             internal WordModel.Image Paint()
             {
-                // The first path is used when there is no transform or when diw is set. Otherwise
+                // The first path is used when there is no transform or when the box is a table. Otherwise
                 // the transformed path is used.
-                if (diy.dit == null || diw) {
-                    return diy.A.SnapshotClipped(diy.dis, dix);
+                if (capture.transform == null || isTable) {
+                    return capture.builder.SnapshotClipped(capture.box, rect);
                 }
-                return diy.A.SnapshotCropped(diy.dis, dix);
+                return capture.builder.SnapshotCropped(capture.box, rect);
             }
         }
 

@@ -522,16 +522,16 @@ public sealed partial class WordModelBuilder
   private void CaptureAsPicture(Box box, Frame frame)
   {
     WordModelBuilder.h capture = new WordModelBuilder.h();
-    capture.A = this;
-    capture.dis = box;
-    if (HasZeroOpacity(capture.dis))
+    capture.builder = this;
+    capture.box = box;
+    if (HasZeroOpacity(capture.box))
       return;
 
-    ComputedStyle style = capture.dis.style;
-    capture.dit = NonIdentityTransform(capture.dis, style);
-    Rectangle2D rect = capture.dit == null
-        ? capture.dis.BorderRect()
-        : capture.dit.CreateTransformedShape(capture.dis.BorderRect()).GetBounds2D();
+    ComputedStyle style = capture.box.style;
+    capture.transform = NonIdentityTransform(capture.box, style);
+    Rectangle2D rect = capture.transform == null
+        ? capture.box.BorderRect()
+        : capture.transform.CreateTransformedShape(capture.box.BorderRect()).GetBounds2D();
     bool clipped = style != null &&
                    (JString.Matches(style.Keyword(baa.bgq.aaQ()), baa.bgq.agT()) ||
                     JString.Matches(style.Keyword(baa.bgq.aaR()), baa.bgq.agT()));
@@ -541,9 +541,9 @@ public sealed partial class WordModelBuilder
 
     // Only an untransformed, unclipped box is grown to its painted extent, so overflowing content
     // is kept in the picture.
-    if (capture.dit == null && !clipped)
+    if (capture.transform == null && !clipped)
     {
-      float[] extent = renderedDocument.GetPainter().ExtentOf(capture.dis);
+      float[] extent = renderedDocument.GetPainter().ExtentOf(capture.box);
       if (extent != null && extent[2] > extent[0] && extent[3] > extent[1])
         rect = rect.CreateUnion(new Rectangle2D.Float(extent[0], extent[1], extent[2] - extent[0], extent[3] - extent[1]));
     }
@@ -551,13 +551,13 @@ public sealed partial class WordModelBuilder
     if (rect.GetWidth() < 0.5 || rect.GetHeight() < 0.5 || style != null && !style.IsVisible())
       return;
 
-    if (capture.dis is BlockBox && ReferenceTextBox((BlockBox)(object)capture.dis, capture.dit, frame))
+    if (capture.box is BlockBox && ReferenceTextBox((BlockBox)(object)capture.box, capture.transform, frame))
       return;
 
     int firstPage = PageIndexAt((float)rect.GetY());
     int lastPage = PageIndexOfRange((float)rect.GetMinY(), (float)rect.GetMaxY());
-    bool paintOwn = (!(capture.dis is ReplacedBox) || !((ReplacedBox)(object)capture.dis).HasImage()) &&
-                    AffineUprightOnly(capture.dis, capture.dit);
+    bool paintOwn = (!(capture.box is ReplacedBox) || !((ReplacedBox)(object)capture.box).HasImage()) &&
+                    AffineUprightOnly(capture.box, capture.transform);
 
     // Later pages are sliced first, from last back to one after the first; the remaining rect is
     // then cut to the first page's content bottom.
@@ -566,19 +566,19 @@ public sealed partial class WordModelBuilder
       for (int pageIndex = lastPage; pageIndex > firstPage; pageIndex--)
       {
         WordModelBuilder.I slice = new WordModelBuilder.I();
-        slice.div = capture;
+        slice.capture = capture;
         Page page = segmentPages.Get(pageIndex);
         float top = JMath.Max((float)rect.GetY(), page.GetContentTop());
         float bottom = JMath.Min((float)rect.GetMaxY(), page.GetContentBottom());
         // Slices thinner than half a unit on a page are skipped.
         if (!(bottom - top < 0.5f))
         {
-          slice.diu = new Rectangle2D.Float((float)rect.GetX(), top, (float)rect.GetWidth(), bottom - top);
+          slice.sliceRect = new Rectangle2D.Float((float)rect.GetX(), top, (float)rect.GetWidth(), bottom - top);
           WordModel.Image sliceImage = paintOwn
               ? WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(slice.Paint))
-              : SnapshotClipped(slice.div.dis, slice.diu);
+              : SnapshotClipped(slice.capture.box, slice.sliceRect);
           if (sliceImage != null)
-            AddPageOverlay(page, (WordModel.Inline)AnchorImage(sliceImage, slice.diu, page));
+            AddPageOverlay(page, (WordModel.Inline)AnchorImage(sliceImage, slice.sliceRect, page));
         }
       }
 
@@ -592,26 +592,26 @@ public sealed partial class WordModelBuilder
     WordModel.Image picture = null;
     // An untransformed image on one page is used directly, at its content rect instead of the
     // border rect.
-    if (capture.dit == null && lastPage == firstPage && capture.dis is ReplacedBox &&
-        ((ReplacedBox)(object)capture.dis).HasImage())
+    if (capture.transform == null && lastPage == firstPage && capture.box is ReplacedBox &&
+        ((ReplacedBox)(object)capture.box).HasImage())
     {
-      picture = InlineImage((ReplacedBox)(object)capture.dis);
-      rect = new Rectangle2D.Float(capture.dis.x, capture.dis.y, capture.dis.width, capture.dis.height);
+      picture = InlineImage((ReplacedBox)(object)capture.box);
+      rect = new Rectangle2D.Float(capture.box.x, capture.box.y, capture.box.width, capture.box.height);
     }
 
     if (picture == null)
     {
       WordModelBuilder.i whole = new WordModelBuilder.i();
-      whole.diy = capture;
-      whole.diw = whole.diy.dis is BlockBox &&
-                  ((BlockBox)(object)whole.diy.dis).kind == BlockBox.Kind.TABLE;
-      whole.dix = rect;
+      whole.capture = capture;
+      whole.isTable = whole.capture.box is BlockBox &&
+                  ((BlockBox)(object)whole.capture.box).kind == BlockBox.Kind.TABLE;
+      whole.rect = rect;
       if (paintOwn)
         picture = WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(whole.Paint));
       else
-        picture = whole.diy.dit != null && !whole.diw
-            ? SnapshotCropped(whole.diy.dis, whole.dix)
-            : SnapshotClipped(whole.diy.dis, whole.dix);
+        picture = whole.capture.transform != null && !whole.isTable
+            ? SnapshotCropped(whole.capture.box, whole.rect)
+            : SnapshotClipped(whole.capture.box, whole.rect);
     }
 
     if (picture == null)
@@ -625,7 +625,7 @@ public sealed partial class WordModelBuilder
     anchored.props = new WordModel.RunProps();
     PlaceInline((WordModel.Inline)anchored, (float)rect.GetY(), anchorIndex, frame);
     if (paintOwn)
-      AffineBlocks(capture.dis, capture.dit, frame);
+      AffineBlocks(capture.box, capture.transform, frame);
   }
 
 
@@ -646,8 +646,8 @@ public sealed partial class WordModelBuilder
   private WordModel.Shape InlineShapeOf(BlockBox block)
   {
     WordModelBuilder.H capture = new WordModelBuilder.H();
-    capture.dip = this;
-    capture.diq = block;
+    capture.builder = this;
+    capture.block = block;
 
     WordModel.Image image = WithTextSuppressed<WordModel.Image>(new System.Func<WordModel.Image>(capture.Paint));
     if (image == null)
