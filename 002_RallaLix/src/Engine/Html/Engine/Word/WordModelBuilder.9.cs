@@ -347,7 +347,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 				WordModel.Image rendered = BorderBoxImage(box);
 				// An element without image data that matches the given tag also keeps its SVG text
 				// on the rendered picture's data.
-				if (rendered != null && rendered.id != pendingNumberingId && box.element != null && box.element.Is_(baa.bgq.jY()))
+				if (rendered != null && rendered.id != transparentImageId && box.element != null && box.element.Is_(baa.bgq.jY()))
 				{
 					document.images.Get(rendered.id).svg = SvgSource(box.element.GetTextContent());
 				}
@@ -589,7 +589,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		/// <summary>The shared fully transparent 1×1 PNG of a vector image that painted nothing.</summary>
 		private int TransparentImageId()
 		{
-			if (!pendingNumberingId.HasValue)
+			if (!transparentImageId.HasValue)
 			{
 				WordModel.ImageData data = new WordModel.ImageData();
 				data.pixelWidth = 1;
@@ -606,11 +606,11 @@ namespace RallaLix.Engine.Html.Engine.Word
 				}
 
 				data.mime = baa.bgq.aHe();
-				pendingNumberingId = document.images.Size();
+				transparentImageId = document.images.Size();
 				document.images.Add(data);
 			}
 
-			return pendingNumberingId.Value;
+			return transparentImageId.Value;
 		}
 
 		/// <summary>Whether every pixel painted is fully transparent.</summary>

@@ -110,7 +110,7 @@ public sealed partial class WordModelBuilder
 
 	private const float LinkedMarkerIndent = 3F;
 
-	private int? pendingNumberingId;
+	private int? transparentImageId;
 
 	private const char RightToLeftMark = '\u200F';
 
