@@ -257,14 +257,14 @@ public sealed partial class WordModelBuilder
 		{
 			return false;
 		}
-		string[] array = new string[4]
+		string[] properties = new string[4]
 		{
 			baa.bgq.aHB(),
 			baa.bgq.aHb(),
 			baa.bgq.aHC(),
 			baa.bgq.aHc()
 		};
-		foreach (string property in array)
+		foreach (string property in properties)
 		{
 			if (style.Length(property, box.width, 0f) > 0.5f)
 			{
@@ -307,22 +307,22 @@ public sealed partial class WordModelBuilder
 
 	private void EmitOverBackground(BlockBox box, Frame state)
 	{
-		Awt.Rectangle2D rectangle2D = box.BorderRect();
+		Awt.Rectangle2D rect = box.BorderRect();
 		int pageIndex = PageIndexAt(box.BorderTop());
 		// A vector shape is preferred. A raster image is painted only when no shape can express
 		// the background.
 		WordModel.Shape shape = Painted(box, box.BorderRect(), 0f, 0f, pageIndex);
-		WordModel.Image image = ((shape != null) ? null : PaintBackgroundOnly(box, rectangle2D));
+		WordModel.Image image = ((shape != null) ? null : PaintBackgroundOnly(box, rect));
 		if (shape != null)
 		{
 			shape.behind = true;
 			// A radial gradient also carries a painted raster fallback.
 			if (shape.gradient != null && shape.gradient.radial)
 			{
-				WordModel.Image fallbackImage = PaintBackgroundOnly(box, rectangle2D);
+				WordModel.Image fallbackImage = PaintBackgroundOnly(box, rect);
 				if (fallbackImage != null)
 				{
-					shape.fallback = AnchorImage(fallbackImage, rectangle2D, segmentPages.Get(pageIndex));
+					shape.fallback = AnchorImage(fallbackImage, rect, segmentPages.Get(pageIndex));
 					shape.fallback.behind = true;
 				}
 			}
@@ -341,7 +341,7 @@ public sealed partial class WordModelBuilder
 		{
 			WordModel.Paragraph imageParagraph = NewParagraph();
 			AdvanceToPage(state, box.BorderTop(), imageParagraph);
-			WordModel.Anchored anchored = AnchorImage(image, rectangle2D, segmentPages.Get(pageIndex));
+			WordModel.Anchored anchored = AnchorImage(image, rect, segmentPages.Get(pageIndex));
 			anchored.behind = true;
 			imageParagraph.lineHeight = 1;
 			WordModel.Line imageLine = new WordModel.Line();
@@ -423,14 +423,14 @@ public sealed partial class WordModelBuilder
 			return false;
 		}
 		float maxLength = 0f;
-		string[] array = new string[4]
+		string[] properties = new string[4]
 		{
 			baa.bgq.aHB(),
 			baa.bgq.aHb(),
 			baa.bgq.aHC(),
 			baa.bgq.aHc()
 		};
-		foreach (string property in array)
+		foreach (string property in properties)
 		{
 			maxLength = JMath.Max(maxLength, box.style.Length(property, box.BorderWidth(), 0f));
 		}

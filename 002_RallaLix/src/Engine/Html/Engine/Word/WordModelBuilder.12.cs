@@ -89,52 +89,52 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 // page.
                 float pageTop = part == 0 ? row.BorderTop() : page.GetContentTop();
                 float pageBottom = part == numPages - 1 ? row.BorderTop() + row.BorderHeight() : page.GetContentBottom();
-                var word = new WordModel.Row();
+                var wordRow = new WordModel.Row();
                 float tallest = 0f;
                 for (int index = 0; index < cells.Size(); index++) {
-                    WordModel.Cell cell2 = cells.Get(index);
+                    WordModel.Cell source = cells.Get(index);
                     WordModel.Cell piece = new WordModel.Cell();
-                    piece.gridSpan = cell2.gridSpan;
-                    piece.width = cell2.width;
-                    piece.shading = cell2.shading;
-                    piece.borderLeft = cell2.borderLeft;
-                    piece.borderRight = cell2.borderRight;
-                    piece.paddingLeft = cell2.paddingLeft;
-                    piece.paddingRight = cell2.paddingRight;
+                    piece.gridSpan = source.gridSpan;
+                    piece.width = source.width;
+                    piece.shading = source.shading;
+                    piece.borderLeft = source.borderLeft;
+                    piece.borderRight = source.borderRight;
+                    piece.paddingLeft = source.paddingLeft;
+                    piece.paddingRight = source.paddingRight;
                     // The top border and top padding go only on the first piece, and the bottom
                     // ones only on the last. This way the stacked pieces read as one cell broken
                     // across pages.
-                    piece.borderTop = part == 0 ? cell2.borderTop : null;
-                    piece.paddingTop = part == 0 ? cell2.paddingTop : 0;
-                    piece.borderBottom = part == numPages - 1 ? cell2.borderBottom : null;
-                    piece.paddingBottom = part == numPages - 1 ? cell2.paddingBottom : 0;
+                    piece.borderTop = part == 0 ? source.borderTop : null;
+                    piece.paddingTop = part == 0 ? source.paddingTop : 0;
+                    piece.borderBottom = part == numPages - 1 ? source.borderBottom : null;
+                    piece.paddingBottom = part == numPages - 1 ? source.paddingBottom : 0;
                     piece.blocks.AddAll(grids.Get(index).Get(part));
                     this.EnsureTrailingParagraph(piece);
                     tallest = Math.Max(tallest, this.CellVerticalInset(piece));
-                    word.cells.Add(piece);
+                    wordRow.cells.Add(piece);
                 }
                 // The row height is the space the piece must fill minus its tallest cell content,
                 // scaled to output units, with a floor of 1. A piece whose content already fills
                 // the page still gets a positive height.
-                word.height = Math.Max(1, this.ToTwips(pageBottom - pageTop - tallest));
-                table.rows.Add(word);
+                wordRow.height = Math.Max(1, this.ToTwips(pageBottom - pageTop - tallest));
+                table.rows.Add(wordRow);
                 // The last piece is not flushed here. It stays in the table that this method
                 // returns.
                 if (part >= numPages - 1) {
                     continue;
                 }
-                int np = pageStart + part + 1;
+                int nextPage = pageStart + part + 1;
                 // In the body, any pending blocks are emitted before the table, and a small spacer
                 // is placed at the next page's content top. Outside the body, the table goes
                 // straight to the frame's output and the frame moves to the next page.
                 if (frame.body) {
                     this.AddTableAfterPending(frame, table);
                     WordModel.Paragraph spacer = this.CreateSpacerParagraph(0.75f);
-                    this.AdvanceToPage(frame, this.segmentPages.Get(np).GetContentTop(), (WordModel.Block) spacer);
+                    this.AdvanceToPage(frame, this.segmentPages.Get(nextPage).GetContentTop(), (WordModel.Block) spacer);
                     this.FrameBlocks(frame).Add(spacer);
                 } else {
                     frame.out_.Add(table);
-                    MoveToPage(frame, np);
+                    MoveToPage(frame, nextPage);
                 }
                 // Each later page gets a fresh table that has the template's columns and borders
                 // but no rows.
@@ -209,13 +209,13 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// </summary>
         private static int AncestorBackgroundRgb(BlockBox blockBox) {
             for (Box ancestor = blockBox.parent; ancestor != null; ancestor = ancestor.parent) {
-                if (!(ancestor is BlockBox slice)) {
+                if (!(ancestor is BlockBox block)) {
                     break;
                 }
-                if (slice.style != null && HasBackgroundColor(slice.style)) {
-                    return slice.style.Color(baa.bgq.aar()).GetRGB() & 16777215;
+                if (block.style != null && HasBackgroundColor(block.style)) {
+                    return block.style.Color(baa.bgq.aar()).GetRGB() & 16777215;
                 }
-                if (slice.kind.GetValueOrDefault() == BlockBox.Kind.TABLE) {
+                if (block.kind.GetValueOrDefault() == BlockBox.Kind.TABLE) {
                     break;
                 }
             }
@@ -244,52 +244,52 @@ namespace RallaLix.Engine.Html.Engine.Word {
         /// added outward on each side.
         /// </summary>
         private static float[] ColumnEdges(BlockBox tableBox, List<BlockBox> cells, int columnCount, float spacing) {
-            float[] row = new float[columnCount + 1];
+            float[] edges = new float[columnCount + 1];
             bool[] known = new bool[columnCount + 1];
             float half = spacing / 2f;
             foreach (BlockBox cell in cells) {
                 int start = cell.columnIndex;
                 int end = Math.Min(columnCount, cell.columnIndex + Math.Max(1, cell.colSpan));
                 if (!known[start]) {
-                    row[start] = cell.BorderLeft() - half;
+                    edges[start] = cell.BorderLeft() - half;
                     known[start] = true;
                 }
                 if (!known[end]) {
-                    row[end] = cell.BorderLeft() + cell.BorderWidth() + half;
+                    edges[end] = cell.BorderLeft() + cell.BorderWidth() + half;
                     known[end] = true;
                 }
             }
             // When cells are spaced apart, or no cell reached an outer edge, the outer edges come
             // from the table's own border box instead of from the cells.
             if (spacing > 0f || !known[0]) {
-                row[0] = tableBox.BorderLeft();
+                edges[0] = tableBox.BorderLeft();
                 known[0] = true;
             }
             if (spacing > 0f || !known[columnCount]) {
-                row[columnCount] = tableBox.BorderLeft() + tableBox.BorderWidth();
+                edges[columnCount] = tableBox.BorderLeft() + tableBox.BorderWidth();
                 known[columnCount] = true;
             }
-            // Unknown inner edges are spread evenly between their known neighbours. With row[1] =
-            // 0 and row[4] = 90, this gives row[2] = 0 + 90/3 = 30 and then row[3] = 30 + 60/2 =
-            // 60. The inner loop always stops, because row[columnCount] is known by this point.
-            for (int g = 1; g < columnCount; g++) {
-                if (!known[g]) {
-                    int j = g + 1;
-                    while (!known[j]) {
-                        j++;
+            // Unknown inner edges are spread evenly between their known neighbours. With edges[1] =
+            // 0 and edges[4] = 90, this gives edges[2] = 0 + 90/3 = 30 and then edges[3] = 30 + 60/2 =
+            // 60. The inner loop always stops, because edges[columnCount] is known by this point.
+            for (int edge = 1; edge < columnCount; edge++) {
+                if (!known[edge]) {
+                    int next = edge + 1;
+                    while (!known[next]) {
+                        next++;
                     }
-                    row[g] = row[g - 1] + ((row[j] - row[g - 1]) / ((float) ((j - g) + 1)));
-                    known[g] = true;
+                    edges[edge] = edges[edge - 1] + ((edges[next] - edges[edge - 1]) / ((float) ((next - edge) + 1)));
+                    known[edge] = true;
                 }
             }
             // Forces the edges to rise by at least 1 unit per column, so that no column ends up
             // with zero or negative width.
-            for (int s = 1; s <= columnCount; s++) {
-                if (row[s] < row[s - 1] + 1f) {
-                    row[s] = row[s - 1] + 1f;
+            for (int edge = 1; edge <= columnCount; edge++) {
+                if (edges[edge] < edges[edge - 1] + 1f) {
+                    edges[edge] = edges[edge - 1] + 1f;
                 }
             }
-            return row;
+            return edges;
         }
 
         /// <summary>
