@@ -377,16 +377,16 @@ namespace RallaLix.Engine.Html.Engine.Word {
             return color.GetRGB() & 16777215;
         }
 
-        private static readonly string dhj = JString.ValueOf('\uE000');
-        private static readonly string dhk = JString.ValueOf('\uE001');
-        private static readonly Pattern dhx = Pattern.Compile(baa.bgq.ahv());
-        private static readonly Set<string> dib = new HashSet<string>(
+        private static readonly string PageNumberMarker = JString.ValueOf('\uE000');
+        private static readonly string PageCountMarker = JString.ValueOf('\uE001');
+        private static readonly Pattern GradientColorPattern = Pattern.Compile(baa.bgq.ahv());
+        private static readonly Set<string> FormControlInputTypes = new HashSet<string>(
             Arrays.AsList(new string[] { baa.bgq.KF(), baa.bgq.ahW(), baa.bgq.ahw(),
                 baa.bgq.hl(), baa.bgq.ahX(), baa.bgq.ahx(),
                 baa.bgq.ahY(), baa.bgq.qe(), baa.bgq.ahy(),
                 baa.bgq.ahZ(), baa.bgq.ahz(), baa.bgq.aIA() }));
-        private static readonly string die = JString.ValueOf('\u00A0');
-        private static readonly int[][] dii = new int[][] { new int[2], new int[] {1, 238}, new int[] {2, 204}, new int[] {3, 161}, new int[] {4, 162}, new int[] {5, 177}, new int[] {6, 178}, new int[] {7, 186}, new int[] {8, 163}, new int[] {16, 222}, new int[] {17, 128}, new int[] {18, 134}, new int[] {19, 129}, new int[] {20, 136}, new int[] {21, 130} };
+        private static readonly string NoBreakSpace = JString.ValueOf('\u00A0');
+        private static readonly int[][] CodePageBits = new int[][] { new int[2], new int[] {1, 238}, new int[] {2, 204}, new int[] {3, 161}, new int[] {4, 162}, new int[] {5, 177}, new int[] {6, 178}, new int[] {7, 186}, new int[] {8, 163}, new int[] {16, 222}, new int[] {17, 128}, new int[] {18, 134}, new int[] {19, 129}, new int[] {20, 136}, new int[] {21, 130} };
         public sealed class Terminated : RuntimeException {
             internal const long A = 1L;
             public Terminated() : base((string)null, (System.Exception)null, false, false)

@@ -540,7 +540,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             {
                 return null;
             }
-            RallaLix.Java.Util.Regex.Matcher matcher = WordModelBuilder.dhx.Matcher(text);
+            RallaLix.Java.Util.Regex.Matcher matcher = WordModelBuilder.GradientColorPattern.Matcher(text);
             int red = 0;
             int green = 0;
             int blue = 0;

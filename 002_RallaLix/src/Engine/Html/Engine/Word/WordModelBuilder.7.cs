@@ -423,8 +423,8 @@ namespace RallaLix.Engine.Html.Engine.Word
                 return true;
             }
             // The type is lower-cased with the English locale so the match does not depend on the
-            // culture. The accepted types come from dib.
-            return box.element.Is_(CSSName.INPUT) && ((Collection<string>)dib).Contains(JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, HTML.ATTR_VALUE_TEXT), Locale.ENGLISH));
+            // culture. The accepted types come from FormControlInputTypes.
+            return box.element.Is_(CSSName.INPUT) && ((Collection<string>)FormControlInputTypes).Contains(JString.ToLowerCase(box.element.GetAttribute(HTML.ATTR_TYPE, HTML.ATTR_VALUE_TEXT), Locale.ENGLISH));
         }
 
         // Collects the form-control replaced boxes nested inside inline boxes.
@@ -651,7 +651,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 border = border,
                 background = background
             };
-            ((Collection<WordModel.Inline>)target.items).Add(new WordModel.Text(die, props));
+            ((Collection<WordModel.Inline>)target.items).Add(new WordModel.Text(NoBreakSpace, props));
         }
     }
 }

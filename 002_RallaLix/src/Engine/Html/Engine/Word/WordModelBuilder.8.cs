@@ -181,7 +181,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 			// This is clamped at zero, so a margin just over half a unit never produces negative
 			// spacing.
 			p.letterSpacing = JMath.Max(0, ToTwips(marginPoints) - 5);
-			line.items.Add(new Text(die, p));
+			line.items.Add(new Text(NoBreakSpace, p));
 		}
 
 		/// <summary>
@@ -316,13 +316,13 @@ namespace RallaLix.Engine.Html.Engine.Word
 			}
 			// Markers are single characters. The text is split at each one, and the parts between
 			// them recurse; those parts hold no markers, so the recursion is one level deep.
-			if (JMath.Max(JString.IndexOf(text, JString.CharAt(dhj, 0)), JString.IndexOf(text, JString.CharAt(dhk, 0))) >= 0)
+			if (JMath.Max(JString.IndexOf(text, JString.CharAt(PageNumberMarker, 0)), JString.IndexOf(text, JString.CharAt(PageCountMarker, 0))) >= 0)
 			{
 				StringBuilder buffer = new StringBuilder();
 				for (int i = 0; i < JString.Length(text); i++)
 				{
 					char c = JString.CharAt(text, i);
-					if (c == JString.CharAt(dhj, 0) || c == JString.CharAt(dhk, 0))
+					if (c == JString.CharAt(PageNumberMarker, 0) || c == JString.CharAt(PageCountMarker, 0))
 					{
 						if (buffer.Length() > 0)
 						{
@@ -337,7 +337,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						{
 							fieldProps = after;
 						}
-						line.items.Add(new Field(c == JString.CharAt(dhj, 0) ? LocaleKeys.Field_PAGE : LocaleKeys.Field_NUMPAGES, LocaleKeys.Time_LocalTimeToBuilder_out0, fieldProps));
+						line.items.Add(new Field(c == JString.CharAt(PageNumberMarker, 0) ? LocaleKeys.Field_PAGE : LocaleKeys.Field_NUMPAGES, LocaleKeys.Time_LocalTimeToBuilder_out0, fieldProps));
 					}
 					else
 					{
@@ -639,7 +639,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 		private static string CodePageOf(int codePageRange)
 		{
 			// The order of the table decides which code page wins when several bits are set.
-			foreach (int[] bit in dii)
+			foreach (int[] bit in CodePageBits)
 			{
 				if ((codePageRange & (1 << bit[0])) != 0)
 				{

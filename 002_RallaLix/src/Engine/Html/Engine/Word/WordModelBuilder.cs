@@ -663,13 +663,13 @@ public sealed partial class WordModelBuilder
 		bool rotated = s.IsRotatedByDirective();
 		// Rotated pages get no header or footer placement; their areas are painted into the page
 		// overlay instead.
-		PagedDocument.MarkupPlacement hp = rotated ? null : pagedDocument.HeaderPlacement(page, dhj, dhk);
+		PagedDocument.MarkupPlacement hp = rotated ? null : pagedDocument.HeaderPlacement(page, PageNumberMarker, PageCountMarker);
 		if (hp != null)
 		{
 			currentSection.header = BuildMarkupBlocks(hp);
 			currentSection.headerDistance = JMath.Max(0, ToTwips(hp.y));
 		}
-		PagedDocument.MarkupPlacement fp = rotated ? null : pagedDocument.FooterPlacement(page, dhj, dhk);
+		PagedDocument.MarkupPlacement fp = rotated ? null : pagedDocument.FooterPlacement(page, PageNumberMarker, PageCountMarker);
 		if (fp != null)
 		{
 			currentSection.footer = BuildMarkupBlocks(fp);
