@@ -518,9 +518,9 @@ namespace RallaLix.Engine.Html.Engine.Word
 							wordCell.valign = 0;
 							content.alignedStart = false;
 						}
-						// The listDepth nesting counter must be decremented even if conversion throws,
+						// The tableCellDepth nesting counter must be decremented even if conversion throws,
 						// hence the finally.
-						listDepth++;
+						tableCellDepth++;
 						try
 						{
 							if (!EmitVerticalCell(cellBox, wordCell))
@@ -537,7 +537,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 						}
 						finally
 						{
-							listDepth--;
+							tableCellDepth--;
 						}
 						// A cell continued after a page break starts its content on the new page.
 						if (breakInCell && !wordCell.blocks.IsEmpty())

@@ -66,7 +66,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                     inner.splitter = new Anon_PageSplitter_9(this, inner, grid, numPages, pageStart);
                     // The finally block restores the counter even when layout throws, which keeps
                     // increments and decrements balanced.
-                    this.listDepth++;
+                    this.tableCellDepth++;
                     try {
                         if (!slot.lines.IsEmpty()) {
                             this.EmitBlockContent(slot, inner);
@@ -75,7 +75,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
                         }
                     }
                     finally {
-                        this.listDepth--;
+                        this.tableCellDepth--;
                     }
                 }
                 cells.Add(cell);

@@ -152,8 +152,7 @@ public sealed partial class WordModelBuilder
   private void RouteBox(Box box, Frame frame)
   {
     // Every 256th routed box resets the counter and runs the periodic step.
-    int count = ++tableDepth;
-    if (count >= 256) { tableDepth = 0; CheckTerminated(); }
+    if (++routedBoxCount >= 256) { routedBoxCount = 0; CheckTerminated(); }
 
     if (HasZeroOpacity(box))
       return;

@@ -32,7 +32,7 @@ namespace RallaLix.Engine.Html.Engine.Word
             Map<InlineBox, WordModel.Shape> shapes = new IdentityHashMap<InlineBox, WordModel.Shape>();
             // Returns an empty map, so no gradient shapes are drawn, under these flags or when the
             // line has no fragments.
-            if (listMarkerEmitted || insideTable || listDepth > 0 || ((Collection<InlineFragment>)line.fragments).IsEmpty())
+            if (listMarkerEmitted || insideTable || tableCellDepth > 0 || ((Collection<InlineFragment>)line.fragments).IsEmpty())
             {
                 return shapes;
             }

@@ -40,11 +40,11 @@ public sealed partial class WordModelBuilder
 
 	private bool insideTable;
 
-	private int listDepth;
+	private int tableCellDepth;
 
 	private Func<bool> terminationCheck;
 
-	private int tableDepth;
+	private int routedBoxCount;
 
 	private bool accessibleOutput;
 
