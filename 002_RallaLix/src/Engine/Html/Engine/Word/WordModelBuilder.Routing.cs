@@ -520,7 +520,7 @@ public sealed partial class WordModelBuilder
  */
   private void CaptureAsPicture(Box box, Frame frame)
   {
-    WordModelBuilder.h capture = new WordModelBuilder.h();
+    WordModelBuilder.BoxCapture capture = new WordModelBuilder.BoxCapture();
     capture.builder = this;
     capture.box = box;
     if (HasZeroOpacity(capture.box))
@@ -564,7 +564,7 @@ public sealed partial class WordModelBuilder
     {
       for (int pageIndex = lastPage; pageIndex > firstPage; pageIndex--)
       {
-        WordModelBuilder.I slice = new WordModelBuilder.I();
+        WordModelBuilder.SliceCapture slice = new WordModelBuilder.SliceCapture();
         slice.capture = capture;
         Page page = segmentPages.Get(pageIndex);
         float top = JMath.Max((float)rect.GetY(), page.GetContentTop());
@@ -600,7 +600,7 @@ public sealed partial class WordModelBuilder
 
     if (picture == null)
     {
-      WordModelBuilder.i whole = new WordModelBuilder.i();
+      WordModelBuilder.WholeCapture whole = new WordModelBuilder.WholeCapture();
       whole.capture = capture;
       whole.isTable = whole.capture.box is BlockBox &&
                   ((BlockBox)(object)whole.capture.box).kind == BlockBox.Kind.TABLE;
@@ -644,7 +644,7 @@ public sealed partial class WordModelBuilder
  */
   private WordModel.Shape InlineShapeOf(BlockBox block)
   {
-    WordModelBuilder.H capture = new WordModelBuilder.H();
+    WordModelBuilder.BorderBoxCapture capture = new WordModelBuilder.BorderBoxCapture();
     capture.builder = this;
     capture.block = block;
 

@@ -327,7 +327,7 @@ namespace RallaLix.Engine.Html.Engine.Word {
         private int ToHalfPoints(float size) {
             return Math.Max(2, JMath.Round(size * effectiveTwipsPerPx / 10f));
         }
-        private sealed class H {
+        private sealed class BorderBoxCapture {
             public WordModelBuilder builder;
             public BlockBox block;
 
@@ -336,24 +336,24 @@ namespace RallaLix.Engine.Html.Engine.Word {
                 return builder.BorderBoxImage(block);
             }
         }
-        private sealed class h {
+        private sealed class BoxCapture {
             public WordModelBuilder builder;
             public Box box;
             public AffineTransform transform;
         }
-        private sealed class I {
+        private sealed class SliceCapture {
             public Rectangle2D sliceRect;
-            public h capture;
+            public BoxCapture capture;
 
             internal WordModel.Image Paint()
             {
                 return capture.builder.SnapshotClipped(capture.box, sliceRect);
             }
         }
-        private sealed class i {
+        private sealed class WholeCapture {
             public bool isTable;
             public Rectangle2D rect;
-            public h capture;
+            public BoxCapture capture;
 
             internal WordModel.Image Paint()
             {
