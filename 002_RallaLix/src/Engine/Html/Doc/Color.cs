@@ -103,8 +103,10 @@ namespace RallaLix.Engine.Html.Doc
 		/// </summary>
 		public virtual string ToPdfString()
 		{
-			return (r / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " " + (g / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " " + (b / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) + " rg";
+			return PdfChannel(r) + " " + PdfChannel(g) + " " + PdfChannel(b) + " rg";
 		}
+
+		private static string PdfChannel(int value) => (value / 255f).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
 
 		public override bool Equals(object obj)
 		{
