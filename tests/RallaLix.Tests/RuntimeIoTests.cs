@@ -142,6 +142,33 @@ namespace RallaLix.Tests
             Assert.Equal("a2.5" + Environment.NewLine, sw.ToString());
         }
 
+        private sealed class CookieConnection : RallaLix.Java.Net.URLConnection
+        {
+            private readonly string setCookie;
+            public CookieConnection(string url, string setCookie) : base(new RallaLix.Java.Net.URL(url)) { this.setCookie = setCookie; }
+            public override void Connect() { }
+            public override string GetHeaderFieldKey(int n) => n == 1 && setCookie != null ? "Set-Cookie" : null;
+            public override string GetHeaderField(int n) => n == 1 ? setCookie : null;
+            public string SentCookie => requestProperties.TryGetValue("Cookie", out var v) ? v : null;
+        }
+
+        [Fact]
+        public void CookiesStayWithTheirSiteUnderTwoLabelSuffixesAndNumericHosts()
+        {
+            var cm = new RallaLix.Engine.Cache.CookieManager();
+            cm.StoreCookies(new CookieConnection("http://a.co.uk/", "id=a"));
+            cm.StoreCookies(new CookieConnection("http://10.0.0.1/", "id=ip"));
+            foreach (var other in new[] { "http://b.co.uk/", "http://11.0.0.1/" })
+            {
+                var conn = new CookieConnection(other, null);
+                cm.SetCookies(conn);
+                Assert.Null(conn.SentCookie);
+            }
+            var same = new CookieConnection("http://a.co.uk/x", null);
+            cm.SetCookies(same);
+            Assert.Equal("id=a", same.SentCookie);
+        }
+
         [Fact]
         public void StreamAdaptersCarryBytesBothWays()
         {

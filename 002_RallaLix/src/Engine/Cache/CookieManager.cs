@@ -205,12 +205,13 @@ public class CookieManager
 
     private string GetDomainKey(string domain)
     {
-        // If the domain has at least two dots, the part before the first
-        // dot is stripped and the rest is used as the key.
-        // Otherwise, the whole domain will be used as a key.
+        // If the domain has at least three dots and is no numeric address, the
+        // part before the first dot is stripped and the rest is used as the key.
+        // Otherwise, the whole domain will be used as a key, so a two-label rest
+        // (which may be a public suffix such as co.uk) never joins unrelated sites.
         string key;
-        if (JString.IndexOf(domain, dot) != JString.LastIndexOf(domain, dot)) {
-            //has at least two dot signs "."
+        if (domain.Split(dot).Length > 3 && !System.Net.IPAddress.TryParse(domain, out _)) {
+            //has at least three dot signs "."
             key = JString.Substring(domain, JString.IndexOf(domain, dot) + 1);
         }
         else {
