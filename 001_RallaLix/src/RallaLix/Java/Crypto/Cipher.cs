@@ -137,7 +137,7 @@ public sealed class Cipher
     /// <summary>
     /// Only an IvParameterSpec yields an IV; any other spec leaves it null. Encrypting in a
     /// block mode other than Messages.Ecb() without an IV creates a random one of block size,
-    /// for example 16 bytes for AES.
+    /// for example 16 bytes for AES, or the standard 12-byte nonce for AES in Messages.Gcm().
     /// </summary>
     public void Init(int opmode, Key key, AlgorithmParameterSpec spec)
     {
@@ -148,7 +148,7 @@ public sealed class Cipher
         iv = spec is IvParameterSpec ivspec ? (byte[])(object)ivspec.GetIV() : null;
         if (iv == null && mode != Messages.Ecb() && mode != Messages.Empty() && opmode == ENCRYPT_MODE)
         {
-            iv = RandomNumberGenerator.GetBytes(GetBlockSize());
+            iv = RandomNumberGenerator.GetBytes(mode == Messages.Gcm() && algorithmBase == Messages.Aes() ? 12 : GetBlockSize());
         }
 
         // Clearing the buffer drops data left over from Update calls made before this Init.
@@ -237,7 +237,18 @@ public sealed class Cipher
 
         try
         {
-            // Every mode other than Messages.Ecb() runs through CBC with the stored IV. Every
+            // AES in Messages.Gcm() appends a 16-byte tag when encrypting; decrypting checks the
+            // tag and strips it.
+            if (mode == Messages.Gcm() && algorithmBase == Messages.Aes())
+            {
+                using var gcm = new AesGcm(key, 16);
+                var text = new byte[opmode == ENCRYPT_MODE ? inputData.Length : inputData.Length - 16];
+                var tag = opmode == ENCRYPT_MODE ? new byte[16] : inputData[text.Length..];
+                if (opmode == ENCRYPT_MODE) gcm.Encrypt(iv, inputData, text, tag);
+                else gcm.Decrypt(iv, inputData.AsSpan(0, text.Length), tag, text);
+                return (sbyte[])(object)(opmode == ENCRYPT_MODE ? [.. text, .. tag] : text);
+            }
+            // Every other mode besides Messages.Ecb() runs through CBC with the stored IV. Every
             // opmode other than ENCRYPT_MODE decrypts.
             return (sbyte[])(object)(mode == Messages.Ecb()
                 ? opmode == ENCRYPT_MODE
@@ -249,9 +260,9 @@ public sealed class Cipher
         }
         catch (CryptographicException e)
         {
-            // With padding on, a failure is reported as a padding error. Without padding, it is
-            // reported as a block size error.
-            throw padding != PaddingMode.None
+            // With padding on, or on a GCM tag mismatch, a failure is reported as a padding
+            // error. Otherwise it is reported as a block size error.
+            throw padding != PaddingMode.None || e is AuthenticationTagMismatchException
                 ? new BadPaddingException(e.Message)
                 : new IllegalBlockSizeException(e.Message);
         }
