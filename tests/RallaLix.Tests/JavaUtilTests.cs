@@ -233,6 +233,13 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void NegatedPosixPropertyExcludesItsClass()
+        {
+            Assert.True(RallaLix.Java.Util.Regex.Pattern.Matches("\\P{Lower}+", "AB1"));
+            Assert.False(RallaLix.Java.Util.Regex.Pattern.Matches("\\P{Digit}", "5"));
+        }
+
+        [Fact]
         public void DirectionalityFollowsTheBidiClasses()
         {
             Assert.Equal(0, JCharacter.GetDirectionality('a'));

@@ -155,7 +155,7 @@ public sealed class Pattern
                         if (PosixMap.TryGetValue(prop, out var posix)) {
                             bool neg = next == 'P';
                             if (charClassDepth > 0 && !neg) sb.Append(posix);
-                            else sb.Append(neg ? '[' : '[').Append(posix).Append(']');
+                            else sb.Append(neg ? "[^" : "[").Append(posix).Append(']');
                         } else {
                             // A leading "Is" is dropped only for names longer than three
                             // characters, e.g. \p{IsLu} becomes \p{Lu}.
