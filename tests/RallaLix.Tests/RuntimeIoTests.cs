@@ -170,6 +170,15 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void EncodingAliasesResolveWhateverTheirCase()
+        {
+            Assert.Equal("ISO-8859-1", RallaLix.Engine.Cache.Util.Encodings.GetEncodingName("latin1"));
+            Assert.Equal("UTF-16", RallaLix.Engine.Cache.Util.Encodings.GetEncodingName("Unicode"));
+            Assert.True(RallaLix.Engine.Cache.Util.Encodings.CharsetsEqual("Windows-1252", "cp1252"));
+            Assert.Equal("unknown-x", RallaLix.Engine.Cache.Util.Encodings.GetEncodingName("unknown-x"));
+        }
+
+        [Fact]
         public void StreamAdaptersCarryBytesBothWays()
         {
             var bos = new ByteArrayOutputStream();

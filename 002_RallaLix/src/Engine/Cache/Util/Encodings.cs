@@ -9,10 +9,10 @@ namespace RallaLix.Engine.Cache.Util
     public class Encodings
     {
         /// <summary>
-        /// Filled once in the static constructor and only read afterwards. It uses the default
-        /// comparer, so keys match case-sensitively.
+        /// Filled once in the static constructor and only read afterwards. Keys match ignoring
+        /// case.
         /// </summary>
-        private static readonly Dictionary<string, string> Aliases = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> Aliases = new Dictionary<string, string>(System.StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Entries are set through the indexer rather than Add, so a repeated key replaces the
@@ -203,10 +203,9 @@ namespace RallaLix.Engine.Cache.Util
         /// </summary>
         public static string GetEncodingName(string orig)
         {
-            // The input is upper-cased with the invariant culture before the lookup, while the
-            // dictionary compares case-sensitively. Only a key written entirely in capitals can
-            // therefore be matched. For example, "utf-8" becomes "UTF-8" and resolves to "UTF-8",
-            // and "cp1251" becomes "CP1251" and resolves to "windows-1251".
+            // The input is upper-cased with the invariant culture before the lookup, and the
+            // dictionary ignores case, so mixed-case keys match too. For example, "utf-8" resolves
+            // to "UTF-8", and "latin1" becomes "LATIN1" and resolves to "ISO-8859-1".
             Aliases.TryGetValue(orig.ToUpper(System.Globalization.CultureInfo.InvariantCulture), out var ret);
             // When the lookup fails, TryGetValue leaves ret as null. That null is the signal to
             // fall back to the caller's original spelling rather than the upper-cased form.
