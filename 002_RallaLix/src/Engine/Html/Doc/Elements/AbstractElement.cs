@@ -500,7 +500,7 @@ public partial class AbstractElement : Element, HtmlElement
         for (var index = children.Size() - 1; index >= 0; index--)
         {
             var child = children.Get(index);
-            if (child is InlineElement && child.GetChildCount() < 1 && child.Style().GetHtmlAttribute(CssConstants.ID) != null && child.Style().GetHtmlAttribute(CssConstants.NAME) != null)
+            if (child is InlineElement && child.GetChildCount() < 1 && child.Style().GetHtmlAttribute(CssConstants.ID) == null && child.Style().GetHtmlAttribute(CssConstants.NAME) == null)
             {
                 children.Remove(index);
             }
