@@ -542,7 +542,7 @@ public partial class AbstractElement : Element, HtmlElement
             // inline children and all other children stay as single entries.
             if (child is InlineElement && !child.Style().IsAbsPositioned())
             {
-                flow.AddAll(((InlineElement) child).GetChildrenFlow(flow, ctx));
+                ((InlineElement) child).GetChildrenFlow(flow, ctx);
             }
             else
             {
