@@ -4215,9 +4215,8 @@ namespace RallaLix.Engine.Html.Doc.Render
 					context.EndListItem(null, false);
 					return;
 				}
-				// Lists are closed by their own list-style-type. This has to agree with StartTag's
-				// choice for UL and OL.
-				if (element != null && element.Style().GetOwnAttribute(CSSName.LIST_STYLE_TYPE) != null)
+				// UL and OL are closed as lists. This has to agree with StartTag's choice.
+				if (element != null && (element.GetTag() == HtmlConstants.OL || element.GetTag() == HtmlConstants.UL))
 				{
 					context.EndList(false);
 					return;
