@@ -20,5 +20,22 @@ namespace RallaLix.Tests
             typeof(StyleResolver).GetMethod("BlockifyBodyFlex", flags).Invoke(null, new object[] { element, cs });
             Assert.Equal("block", cs.Keyword("display"));
         }
+
+        [Fact]
+        public void BoxShadowWithoutColourTakesTheTextColour()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            var matched = new RallaLix.Java.Util.ArrayList<StyleResolver.Matched>();
+            matched.Add(new StyleResolver.Matched { property = "color", value = CssValue.Color_(unchecked((int)0xFF0000FF)), level = 2 });
+            var offsets = new RallaLix.Java.Util.ArrayList<CssValue>();
+            offsets.Add(new CssValue.Num(2f));
+            offsets.Add(new CssValue.Num(3f));
+            matched.Add(new StyleResolver.Matched { property = "box-shadow", value = new CssValue.ValueList(offsets, ' '), level = 2, order = 1 });
+            var cs = (ComputedStyle)typeof(StyleResolver).GetMethod("Compute", flags).Invoke(new StyleResolver(), new object[] { new Element("div"), null, matched });
+            var shape = new RallaLix.Engine.Html.Engine.Word.WordModel.Shape();
+            var builder = new RallaLix.Engine.Html.Engine.Word.WordModelBuilder(null, null, 0.75f);
+            typeof(RallaLix.Engine.Html.Engine.Word.WordModelBuilder).GetMethod("ApplyBoxShadow", flags).Invoke(builder, new object[] { cs, shape });
+            Assert.Equal(0x0000FF, shape.shadowColor);
+        }
     }
 }

@@ -258,9 +258,9 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
             if (color == null)
             {
-                color = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.CARET_COLOR);
+                color = style.Color(RallaLix.Engine.Html.Doc.Css.CssConstants.COLOR);
             }
-            // Shadow colour falls back to mid grey when neither the value nor caret-color gives
+            // Shadow colour falls back to mid grey when neither the value nor the text colour gives
             // one; only the RGB bits are kept here, alpha goes to shadowAlpha.
             shape.shadowColor = color == null ? unchecked((int)(0x808080)) : (color.GetRGB() & unchecked((int)(0xFFFFFF)));
             shape.shadowAlpha = color == null ? 255 : color.GetAlpha();
