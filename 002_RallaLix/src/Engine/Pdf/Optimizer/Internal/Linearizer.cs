@@ -17,7 +17,7 @@ public sealed class Linearizer
     private const int EntryWidth = 7;
 
     private static readonly Charset Latin1 = Charset.ForName("ISO-8859-1");
-    private static readonly COSName[] InheritedKeys = new COSName[] { RESOURCES, MEDIA_BOX, GetPDFName("Annots"), GetPDFName("Parent") };
+    private static readonly COSName[] InheritedKeys = new COSName[] { RESOURCES, MEDIA_BOX, GetPDFName("CropBox"), GetPDFName("Rotate") };
     private static readonly Set<string> CatalogKeys = new HashSet<string>(Arrays.AsList("Length", "Type", "DecodeParms", "F", "Ref"));
 
     public enum UserKind
