@@ -818,7 +818,8 @@ public class PdfDoc : Base
                         PdfObject background = p.Get(Names.CONTENTS);
                         if (background == null)
                         {
-                            return;
+                            background = new Array(xref);
+                            p.Set(Names.CONTENTS, (Array)background);
                         }
 
                         // the element represented either by a standalone stream object or by an array of streams
