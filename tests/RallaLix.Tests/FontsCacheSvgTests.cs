@@ -214,6 +214,19 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void IdlePlainAndBoldLinkedBothWaysCleanUpOnce()
+        {
+            var idle = typeof(CachedFontMetrics).GetField("lastAccess", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            var plain = new CachedFontMetrics(0, null) { fontObj = new RallaLix.Engine.Cache.CachedItem(0, null) };
+            var bold = new CachedFontMetrics(0, null) { fontObj = plain.fontObj, plain = plain };
+            plain.bold = bold;
+            idle.SetValue(plain, 0L);
+            idle.SetValue(bold, 0L);
+            Assert.True(plain.Cleanup());
+            Assert.False(bold.Cleanup());
+        }
+
+        [Fact]
         public void TextSetOnRegisteredCustomTagIsKeptAsEscapedRawMarkup()
         {
             var doc = new RallaLix.Engine.Html.Engine.Dom.Document("");

@@ -203,11 +203,12 @@ namespace RallaLix.Engine.Fonts
             {
                 return false;
             }
+            // Restarting the idle window first makes a variant that links back to this instance
+            // return at the check above, so linked variants do not recurse into each other.
+            AccessWasMade();
             fm = null;
             fontObj.Cleanup();
-            // The styled variants can refer back to this instance, so self references are skipped
-            // to avoid endless recursion. Two variants that point at each other would still
-            // recurse into each other.
+            // The styled variants can refer back to this instance, so self references are skipped.
             if (italic != null && !ReferenceEquals(italic, this))
             {
                 italic.Cleanup();
