@@ -40,6 +40,15 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void CallbackFailureIsNotRethrownByALaterCall()
+        {
+            Assert.Throws<JavaException>(() => global::A.A.bhb<int>(() => { global::A.A.bhb(new InvalidOperationException("callback")); throw new InvalidOperationException("action"); }));
+            Assert.Equal(1, global::A.A.bhb(() => 1));
+            Assert.Throws<JavaException>(() => global::A.A.bhb(new Action(() => { global::A.A.bhb(new InvalidOperationException("callback")); throw new JavaException("action", "java.lang.Exception", null, null, null); })));
+            Assert.Equal(1, global::A.A.bhb(() => 1));
+        }
+
+        [Fact]
         public void CertificationLevelByNameOnly()
         {
             Assert.Same(CertificationLevel.NO_CHANGES_ALLOWED, CertificationLevel.ValueOf("NO_CHANGES_ALLOWED"));

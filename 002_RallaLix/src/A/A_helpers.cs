@@ -17,9 +17,12 @@ namespace A {
 			T result;
 			try {
 				result = action();
-			} catch (Exception e) when (shouldWrap(e)) {
+			} catch (Exception e) {
 				// Exceptions raised directly by the action are wrapped here, while exceptions
-				// recorded by callbacks surface afterwards through rethrowPending.
+				// recorded by callbacks surface afterwards through rethrowPending. A recorded
+				// exception is dropped when the action throws, so no later call rethrows it.
+				pendingException = null;
+				if (!shouldWrap(e)) throw;
 				throw JavaException.FromDotNet(e);
 			}
 			rethrowPending();
@@ -29,7 +32,9 @@ namespace A {
 		public static void bhb(Action action) {
 			try {
 				action();
-			} catch (Exception e) when (shouldWrap(e)) {
+			} catch (Exception e) {
+				pendingException = null;
+				if (!shouldWrap(e)) throw;
 				throw JavaException.FromDotNet(e);
 			}
 			rethrowPending();
