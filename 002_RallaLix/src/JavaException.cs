@@ -195,20 +195,7 @@ namespace RallaLix
             // used instead.
             var fullName = type.FullName ?? type.Name;
 
-            if (fullName.StartsWith("Microsoft.", StringComparison.Ordinal))
-            {
-                // This works like the System branch, with "io." taking the place of the Microsoft
-                // prefix.
-                return "io." + JavaNamespace(type.Namespace.Substring("Microsoft".Length)) + NestedTypeName(type);
-            }
-            else if (fullName.StartsWith("System.", StringComparison.Ordinal))
-            {
-                // The "System" prefix is dropped and the rest of the namespace is lower-cased. For
-                // example, System.IO.IOException becomes "java.io.IOException", and
-                // System.Exception becomes "java.Exception".
-                return "java." + JavaNamespace(type.Namespace.Substring("System".Length)) + NestedTypeName(type);
-            }
-            else if (type == typeof(FileNotFoundException) ||
+            if (type == typeof(FileNotFoundException) ||
                 type == typeof(DirectoryNotFoundException))
             {
                 return "java.io.FileNotFoundException";
@@ -270,6 +257,19 @@ namespace RallaLix
             else if (typeof(SystemException).IsAssignableFrom(type))
             {
                 return "java.lang.RuntimeException";
+            }
+            else if (fullName.StartsWith("Microsoft.", StringComparison.Ordinal))
+            {
+                // This works like the System branch, with "io." taking the place of the Microsoft
+                // prefix.
+                return "io." + JavaNamespace(type.Namespace.Substring("Microsoft".Length)) + NestedTypeName(type);
+            }
+            else if (fullName.StartsWith("System.", StringComparison.Ordinal))
+            {
+                // The "System" prefix is dropped and the rest of the namespace is lower-cased. For
+                // example, System.Net.Http.HttpRequestException becomes
+                // "java.net.http.HttpRequestException".
+                return "java." + JavaNamespace(type.Namespace.Substring("System".Length)) + NestedTypeName(type);
             }
             else
             {

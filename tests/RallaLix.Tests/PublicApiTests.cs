@@ -49,6 +49,16 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void BuiltInExceptionsGetTheirJavaClassNames()
+        {
+            JavaException npe = JavaException.FromDotNet(new NullReferenceException());
+            Assert.Equal("java.lang.NullPointerException", npe.JavaClass);
+            Assert.True(npe.IsInstanceOf("java.lang.RuntimeException"));
+            Assert.Equal("java.lang.ClassCastException", JavaException.FromDotNet(new InvalidCastException()).JavaClass);
+            Assert.Equal("java.io.EOFException", JavaException.FromDotNet(new System.IO.EndOfStreamException()).JavaClass);
+        }
+
+        [Fact]
         public void CertificationLevelByNameOnly()
         {
             Assert.Same(CertificationLevel.NO_CHANGES_ALLOWED, CertificationLevel.ValueOf("NO_CHANGES_ALLOWED"));
