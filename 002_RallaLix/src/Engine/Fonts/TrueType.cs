@@ -986,7 +986,7 @@ namespace RallaLix.Engine.Fonts
                 i.fileCache.runtimeProperties.GetProperty("otf.cff", "yes"),
                 "yes");
             if (JString.EndsWith(lowercasePath, ".otf") ||
-                JString.EndsWith(lowercasePath, ".ttc") ||
+                JString.IndexOf(lowercasePath, ".ttc") >= 0 ||
                 JString.IndexOf(lowercasePath, ".ttf") >= 0)
             {
                 fontFile = i.fileCache.GetFontItem(orgFontName);
@@ -1408,6 +1408,10 @@ namespace RallaLix.Engine.Fonts
         private static string StripExtension(string path)
         {
             int idx = JString.IndexOf(JString.ToLowerCase(path, Locale.ROOT), ".ttf");
+            if (idx < 0)
+            {
+                idx = JString.IndexOf(JString.ToLowerCase(path, Locale.ROOT), ".ttc");
+            }
             if (idx < 0)
             {
                 return path;
