@@ -867,7 +867,8 @@ namespace RallaLix.Engine.Fonts
                 InitMetrics();
             }
             // TrueType widths are in 1000-unit em space. For example, 500 units at size 12 give 6.
-            return tt.GetWidth(fontCache, str, font) * size / 1000f;
+            // TrueType data that still failed to load gives 0, as for empty text.
+            return tt == null ? 0f : tt.GetWidth(fontCache, str, font) * size / 1000f;
         }
 
         public static bool HasSurrogates(string text)
