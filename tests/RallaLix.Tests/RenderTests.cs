@@ -21,6 +21,9 @@ namespace RallaLix.Tests
             public override Length GetMinWidthObj() => minW;
             public override bool IsBoxSized() => false;
             public override Style Style() => new AutoBasisStyle();
+            public override bool IsTBRL() => false;
+            public override bool IsBody() => false;
+            public override bool HasCyclicPercentMinWidth() => false;
         }
 
         [Fact]
@@ -39,6 +42,13 @@ namespace RallaLix.Tests
             var flexRow = new FlexRowRenderer(null, new LayoutRect(0, 0, 600, 20), false, 0);
             var child = new SizedBlock(Length.Instance(Length.Type.Fixed, 200), Length.Instance(Length.Type.Fixed, 50));
             Assert.Equal(200f, flexRow.GetChildWidth(child, 10, 300, 600));
+        }
+
+        [Fact]
+        public void SmallMinWidthOfAnAutoWidthBlockIsNotTheWholeBase()
+        {
+            var block = new SizedBlock(Length.UNDEFINED, Length.Instance(Length.Type.Fixed, 50));
+            Assert.Equal(50, block.GetMinWidth(800));
         }
     }
 }

@@ -587,9 +587,9 @@ namespace RallaLix.Engine.Html.Doc.Render
 						{
 							hasCyclicMW = true;
 						}
-						// min-width always wins over the base. Example: base 300 with min-width
+						// min-width wins over a smaller width. Example: width 300 with min-width
 						// 400 gives 400.
-						mw = ((int)(float)System.Math.Max(base_, width.ComputeValue(base_, element) - myBorderAndPadding));
+						mw = ((int)(float)System.Math.Max(mw, width.ComputeValue(base_, element) - myBorderAndPadding));
 					}
 				}
 				if (mw > 0)
