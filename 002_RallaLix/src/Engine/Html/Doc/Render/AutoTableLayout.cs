@@ -20,11 +20,11 @@ namespace RallaLix.Engine.Html.Doc.Render
 
 		public static bool ShouldScaleColumnsForParent(TableRenderer table)
 		{
-			// Returns true only if every containing block is a table cell. A table with no
-			// container also returns true.
+			// Returns false if any containing block is a table cell. A table with no container
+			// returns true.
 			for (BoxRenderer block = table.ContainingBlock(); block != null; block = block.ContainingBlock())
 			{
-				if (!(block is TableCellRenderer))
+				if (block is TableCellRenderer)
 				{
 					return false;
 				}
@@ -416,8 +416,8 @@ namespace RallaLix.Engine.Html.Doc.Render
 				maxNonPercentWidth = maxNonPercentWidth * 100f / JMath.Max(remainingPercent, epsilon);
 				scaledWidth = JMath.Min(maxNonPercentWidth, 1000000f);
 				scaledWidth = JMath.Max(scaledWidth, JMath.Min(maxPercentWidth, 1000000f));
-				// The scaled width widens the table only when every containing block is a table
-				// cell or there is none.
+				// The scaled width widens the table only when no containing block is a table
+				// cell.
 				if (scaledWidth > maxWidth && ShouldScaleColumnsForParent(table))
 				{
 					maxWidth = scaledWidth;
