@@ -3868,7 +3868,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 				ctx.borderToPrint = cachedBorderToPrint;
 				//text-wrap support
 				string textWrap = element.Style().GetAttributeValue(CSSName.OVERFLOW, "");
-				if (CssConstants.VISIBLE.Equals(textWrap))
+				if (CssConstants.HIDDEN.Equals(textWrap))
 				{
 					LayoutPoint p = ctx.GetOffsetOnPage();
 					ctx.PushGContext();
@@ -4018,7 +4018,7 @@ namespace RallaLix.Engine.Html.Doc.Render
 						}
 					}
 				}
-				if (CssConstants.VISIBLE.Equals(textWrap))
+				if (CssConstants.HIDDEN.Equals(textWrap))
 				{
 					ctx.PopGContext();
 				}
