@@ -3692,6 +3692,10 @@ namespace RallaLix.Engine.Html.Doc.Render
 						}
 						if (!rr.DoesNotPrintToPage())
 						{
+							if (extraOffset > 0)
+							{
+								ctx.ExitContainer();
+							}
 							result = false;
 							break;
 						}
@@ -3930,6 +3934,10 @@ namespace RallaLix.Engine.Html.Doc.Render
 						RStatus r = rr.Render();
 						if (!r.Equals(RStatus.OK))
 						{
+							if (extraOffset > 0)
+							{
+								ctx.ExitContainer();
+							}
 							retVal = r;
 							break;
 						}
