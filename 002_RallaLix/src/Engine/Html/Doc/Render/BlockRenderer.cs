@@ -3608,6 +3608,10 @@ namespace RallaLix.Engine.Html.Doc.Render
 			Color color = element.Style().GetOwnColorAttributeValue(CSSName.BACKGROUND_COLOR, null);
 			if (checkBackground && color != null && color.alpha > 0)
 			{
+				if (hasTransform)
+				{
+					ResetTransform(ctx);
+				}
 				if (relp)
 				{
 					ctx.ExitContainer();
@@ -3618,6 +3622,10 @@ namespace RallaLix.Engine.Html.Doc.Render
 			}
 			if (checkBackground && element.Style().GetAttribute(CSSName.BACKGROUND_IMAGE) != null)
 			{
+				if (hasTransform)
+				{
+					ResetTransform(ctx);
+				}
 				if (relp)
 				{
 					ctx.ExitContainer();
