@@ -469,11 +469,16 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
         LayoutPoint rowOffset = new LayoutPoint(inlineX, row != null ? row.baseline - GetBaseline(context) : 0);
         context.EnterContainer(rowOffset);
         // The transform is applied before reading the position so that the position reflects it.
-        // It is undone only after the borders are drawn.
+        // It is undone after the borders are drawn, or before the early exit below.
         bool transformed = ApplyTransform(context);
         LayoutPoint position = context.GetOffsetOnPage();
         if (position.Y() + GetHeight() <= 0f)
         {
+            if (transformed)
+            {
+                ResetTransform(context);
+            }
+
             context.ExitContainer();
             context.ExitContainer();
             return RStatus.OK;
