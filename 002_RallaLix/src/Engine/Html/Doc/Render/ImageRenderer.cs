@@ -199,11 +199,11 @@ public sealed class ImageRenderer : BoxRenderer, InlineItem
                 // A specified width that doesn't fit makes the container stretch. If the context
                 // allows stretching, the required width is reported back in an RStatus instead of
                 // laying out now.
-                if (specifiedWidth + hExtent > contentWidth)
+                if (specifiedWidth > contentWidth)
                 {
                     if (context.cannotStretch)
                     {
-                        targetWidth = specifiedWidth + hExtent;
+                        targetWidth = specifiedWidth - hBoxExtent;
                     }
                     else
                     {
