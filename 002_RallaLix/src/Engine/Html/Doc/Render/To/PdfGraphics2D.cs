@@ -129,7 +129,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
             int numGlyphs = gv.GetNumGlyphs();
             for (int i = 0; i < numGlyphs; i++)
             {
-                Shape s = gv.GetGlyphOutline(i);
+                Shape s = gv.GetGlyphOutline(i, x, y);
                 Fill(s);
             }
         }
