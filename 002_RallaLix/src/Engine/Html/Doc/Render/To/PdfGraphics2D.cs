@@ -363,7 +363,7 @@ namespace RallaLix.Engine.Html.Doc.Render.To
         /// <summary>
         /// Only SRC_OVER AlphaComposite contributes an alpha, clamped to [0,1]; any other composite
         /// counts as 1. The alpha was baked into the output colour at SetColor time, so that colour
-        /// is reissued when the alpha changes.
+        /// is reissued when the alpha changes, keeping a pending gradient.
         /// </summary>
         public override void SetComposite(Composite comp)
         {
@@ -374,7 +374,9 @@ namespace RallaLix.Engine.Html.Doc.Render.To
                 compositeAlpha = newAlpha;
                 if (color != null)
                 {
+                    CssGradient pending = gradient;
                     SetColor(color);
+                    gradient = pending;
                 }
             }
         }
