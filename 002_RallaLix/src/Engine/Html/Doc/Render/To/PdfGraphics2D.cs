@@ -590,7 +590,8 @@ namespace RallaLix.Engine.Html.Doc.Render.To
 
 
         /// <summary>
-        /// Drops this level's clip and undoes all transforms on the output.
+        /// Drops this level's clip and undoes all transforms on the output, then pops the level
+        /// that Create pushed, so the shared output is back in the parent's state.
         /// </summary>
         public override void Dispose()
         {
@@ -602,6 +603,10 @@ namespace RallaLix.Engine.Html.Doc.Render.To
             {
             }
             SetTransform(new AffineTransform());
+            if (!gStates.IsEmpty())
+            {
+                PopGContext();
+            }
         }
 
         /// <summary>
