@@ -160,6 +160,24 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void PageContentOfPageOneIsTheFirstPage()
+        {
+            COSDocument cos = new COSDocument();
+            COSDictionary catalog = new COSDictionary();
+            cos.GetTrailer().SetItem(COSName.ROOT, catalog);
+            COSDictionary pages = new COSDictionary();
+            catalog.SetItem(COSName.PAGES, pages);
+            COSDictionary page = new COSDictionary();
+            page.SetItem(COSName.CONTENTS, new COSArray());
+            pages.SetItem(COSName.KIDS, new COSArray());
+            pages.GetArray(COSName.KIDS).Add(page);
+            // The parser reads the hidden string tables, so the parsed document is set directly.
+            var doc = new RallaLix.Engine.PdfDocument(new sbyte[50], null);
+            doc.cosDoc = cos;
+            Assert.Equal("", doc.GetPageContent(1));
+        }
+
+        [Fact]
         public void ParserStreamsReadOnlyTheirViewAndKeepDecodedData()
         {
             Assert.Equal("abcd", Text(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("xxabcdyy"), 2, 4, null).GetBytes(10)));

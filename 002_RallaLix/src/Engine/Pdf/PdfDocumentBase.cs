@@ -737,8 +737,8 @@ namespace RallaLix.Engine.Pdf
             try {
                 ReadIfNeeded();
                 
-                // Unlike GetPageBox, the index here is passed on without subtracting 1.
-                COSDictionary page = PageTree.FindPage(cosDoc.GetCatalog(), pageIndex);
+                // The public index is 1-based, as in GetPageBox; the page tree lookup is 0-based.
+                COSDictionary page = PageTree.FindPage(cosDoc.GetCatalog(), pageIndex - 1);
                 if (page == null) {
                     return null;
                 }
