@@ -364,9 +364,8 @@ namespace RallaLix.Engine.Pdf.Builder
                         str1.Append(FormatNumber(lastBaseY + multDif * (baseY1 - lastBaseY))).Append(' ');
                         str1.Append(FormatNumber(x + multDif * (baseX1 - x))).Append(' ');
                         str1.Append(FormatNumber(y + multDif * (baseY1 - y))).Append(' ');
-                        // The end point becomes the start for the next arc. Lines of the l form do
-                        // not update it, so an arc is only correct when it follows an m or another
-                        // v or V.
+                        // The end point becomes the start for the next arc. Lines of the m and l
+                        // forms update it too, so an arc that follows a line starts at its end.
                         str1.Append(FormatNumber(x)).Append(' ').Append(FormatNumber(y)).Append(Constants.c);
 
                         // new base points
@@ -374,7 +373,7 @@ namespace RallaLix.Engine.Pdf.Builder
                         lastBaseY = y;
                         continue;
                     }
-                    else if (lasts.Length == 3 && (JString.Equals(lastChar, Constants.m) || JString.Equals(lastChar, Constants.M)))
+                    else if (lasts.Length == 3 && (JString.Equals(lastChar, Constants.m) || JString.Equals(lastChar, Constants.M) || JString.Equals(lastChar, "l")))
                     { // type 1
                         // new base points
                         lastBaseX = JDouble.ParseDouble(lasts[0]);
