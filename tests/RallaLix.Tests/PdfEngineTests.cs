@@ -178,6 +178,12 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void CombinedSpecGivesItsPdfuaVersion()
+        {
+            Assert.Equal(2, PdfSpec.PDF_2_0.Combine(PdfSpec.PDFUA_2).GetPdfuaVersion());
+        }
+
+        [Fact]
         public void ParserStreamsReadOnlyTheirViewAndKeepDecodedData()
         {
             Assert.Equal("abcd", Text(new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("xxabcdyy"), 2, 4, null).GetBytes(10)));

@@ -520,13 +520,11 @@ namespace RallaLix.Engine
         /// <returns>Pdfua version</returns>
         public int GetPdfuaVersion()
         {
-            // This compares id, not the bits, so a combined spec that only carries a UA bit
-            // returns 0.
-            if (id == PDFUA_1.id)
+            if (IsPdfua1())
             {
                 return 1;
             }
-            else if (id == PDFUA_2.id)
+            else if (IsPdfua2())
             {
                 return 2;
             }
