@@ -2095,16 +2095,16 @@ namespace RallaLix.Engine.Fonts
             return blocks.ToArray(new JCharacter.UnicodeBlock[blocks.Size()]);
         }
 
-        /// <returns>the typographic ascender divided by the font units per em</returns>
+        /// <returns>the typographic ascender in thousandths of the em, as in the font descriptor</returns>
         public int GetAscent()
         {
-            return os2.sTypoAscender / head.resolution;
+            return ToThousandths(os2.sTypoAscender);
         }
 
-        /// <returns>the typographic descender divided by the font units per em</returns>
+        /// <returns>the typographic descender in thousandths of the em, as in the font descriptor</returns>
         public int GetDescent()
         {
-            return os2.sTypoDescender / head.resolution;
+            return ToThousandths(os2.sTypoDescender);
         }
 
         public static string ConvertFromUtf32(int codePoint)
