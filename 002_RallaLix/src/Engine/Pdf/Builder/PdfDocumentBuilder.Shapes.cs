@@ -707,7 +707,7 @@ namespace RallaLix.Engine.Pdf.Builder
             }
             StringBuilder p = new StringBuilder();
             p.Append(FormatNumber(x)).Append(Constants.spaceChar);
-            p.Append(FormatNumber(y)).Append(Constants.k);
+            p.Append(FormatNumber(y)).Append(Constants.l);
             currentPage.Print(p.ToString());
         }
         public void SetLineColor(Color color)
