@@ -18,7 +18,7 @@ public sealed class Linearizer
 
     private static readonly Charset Latin1 = Charset.ForName("ISO-8859-1");
     private static readonly COSName[] InheritedKeys = new COSName[] { RESOURCES, MEDIA_BOX, GetPDFName("CropBox"), GetPDFName("Rotate") };
-    private static readonly Set<string> CatalogKeys = new HashSet<string>(Arrays.AsList("Length", "Type", "DecodeParms", "F", "Ref"));
+    private static readonly Set<string> CatalogKeys = new HashSet<string>(Arrays.AsList("ViewerPreferences", "PageMode", "Threads", "OpenAction", "AcroForm"));
 
     public enum UserKind
     {
