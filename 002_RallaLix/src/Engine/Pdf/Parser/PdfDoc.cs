@@ -1267,6 +1267,12 @@ public class PdfDoc : Base
                 if (o.inUse && o.xref == otherDocument.xref)
                 {
                     PdfObject po = (PdfObject)otherDocument.xref.Fetch(o, false);
+                    if (po == null)
+                    {
+                        po = new DictObject(xref);
+                        po.id = o;
+                    }
+
                     AppendPageDocIDs(ts, po, appendAssignmentAllowed);
                     Write(packer, po, (CountingStream)out_, otherDocument, offsets, o.newNum, o.newGen);
                 }
