@@ -858,12 +858,12 @@ public class PdfDoc : Base
         }
         catch (InvalidPdfFileFormatException)
         {
-            return;
+            throw;
         }
         catch (System.Exception e)
         {
             JThrowable.PrintStackTrace(e);
-            return;
+            throw;
         }
 
         // The page tree is changed for writing and put back by Restore after all objects are
