@@ -205,6 +205,19 @@ namespace RallaLix.Tests
             Assert.Equal((sbyte[])(object)plain, output[..(first + second)]);
         }
 
+        [Fact]
+        public void InflaterInputStreamReadsRawDeflateWithANoWrapInflater()
+        {
+            var raw = new System.IO.MemoryStream();
+            using (var d = new System.IO.Compression.DeflateStream(raw, System.IO.Compression.CompressionLevel.Optimal, true))
+                d.Write(new byte[] { 104, 105, 33 }, 0, 3);
+            var stream = new RallaLix.Java.Util.Zip.InflaterInputStream(
+                new RallaLix.Java.Io.ByteArrayInputStream((sbyte[])(object)raw.ToArray()), new RallaLix.Java.Util.Zip.Inflater(true));
+            var output = new sbyte[8];
+            Assert.Equal(3, stream.Read(output, 0, output.Length));
+            Assert.Equal(new sbyte[] { 104, 105, 33 }, output[..3]);
+        }
+
         private sealed class FailingAction : Runnable
         {
             public void Run() => throw new System.InvalidOperationException();

@@ -796,7 +796,7 @@ namespace RallaLix.Java.Util.Zip
     public class Inflater
     {
         private readonly MemoryStream input = new MemoryStream();
-        private readonly bool nowrap;
+        internal readonly bool nowrap;
         private byte[]? output;
         private int outputPosition;
         private bool complete;
@@ -963,11 +963,13 @@ namespace RallaLix.Java.Util.Zip
         {
         }
 
-        public InflaterInputStream(RallaLix.Java.Io.InputStream input, Inflater inf) : this(input)
+        public InflaterInputStream(RallaLix.Java.Io.InputStream input, Inflater inf) : base(!inf.nowrap
+            ? new System.IO.Compression.ZLibStream(input.AsStream(), System.IO.Compression.CompressionMode.Decompress)
+            : new System.IO.Compression.DeflateStream(input.AsStream(), System.IO.Compression.CompressionMode.Decompress))
         {
         }
 
-        public InflaterInputStream(RallaLix.Java.Io.InputStream input, Inflater inf, int size) : this(input)
+        public InflaterInputStream(RallaLix.Java.Io.InputStream input, Inflater inf, int size) : this(input, inf)
         {
         }
     }
