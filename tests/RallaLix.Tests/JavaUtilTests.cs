@@ -218,6 +218,20 @@ namespace RallaLix.Tests
             Assert.Equal(new sbyte[] { 104, 105, 33 }, output[..3]);
         }
 
+        [Fact]
+        public void DeflaterOutputStreamWritesRawDeflateForANoWrapDeflater()
+        {
+            var bytes = new RallaLix.Java.Io.ByteArrayOutputStream();
+            var stream = new RallaLix.Java.Util.Zip.DeflaterOutputStream(bytes, new RallaLix.Java.Util.Zip.Deflater(9, true));
+            stream.Write(new sbyte[] { 104, 105, 33 }, 0, 3);
+            stream.Close();
+            var raw = new System.IO.Compression.DeflateStream(
+                new System.IO.MemoryStream((byte[])(object)bytes.ToByteArray()), System.IO.Compression.CompressionMode.Decompress);
+            var output = new System.IO.MemoryStream();
+            raw.CopyTo(output);
+            Assert.Equal(new byte[] { 104, 105, 33 }, output.ToArray());
+        }
+
         private sealed class FailingAction : Runnable
         {
             public void Run() => throw new System.InvalidOperationException();

@@ -622,8 +622,8 @@ namespace RallaLix.Java.Util.Zip
     public class Deflater
     {
         private readonly MemoryStream input = new MemoryStream();
-        private int level;
-        private readonly bool nowrap;
+        internal int level;
+        internal readonly bool nowrap;
         private byte[]? output;
         private int outputPosition;
         private bool finishRequested;
@@ -986,7 +986,7 @@ namespace RallaLix.Java.Util.Zip
     public class DeflaterOutputStream : RallaLix.Java.Io.OutputStream
     {
         private readonly RallaLix.Java.Io.OutputStream output;
-        private readonly System.IO.Compression.ZLibStream deflateStream;
+        private readonly System.IO.Stream deflateStream;
         private readonly System.IO.Stream baseStream;
         public DeflaterOutputStream(RallaLix.Java.Io.OutputStream output) : this(output, new Deflater())
         {
@@ -996,9 +996,19 @@ namespace RallaLix.Java.Util.Zip
         {
             this.output = output;
             baseStream = output.AsStream();
+            // The deflater's level maps as in Deflater.Compress, and nowrap gives raw deflate.
+            System.IO.Compression.CompressionLevel level = def.level switch
+            {
+                0 => System.IO.Compression.CompressionLevel.NoCompression,
+                >= 1 and <= 3 => System.IO.Compression.CompressionLevel.Fastest,
+                9 => System.IO.Compression.CompressionLevel.SmallestSize,
+                _ => System.IO.Compression.CompressionLevel.Optimal,
+            };
             // leaveOpen keeps the output open when the compressor is disposed, and Close closes it
             // separately.
-            deflateStream = new System.IO.Compression.ZLibStream(baseStream, System.IO.Compression.CompressionLevel.Optimal, leaveOpen: true);
+            deflateStream = !def.nowrap
+                            ? new System.IO.Compression.ZLibStream(baseStream, level, leaveOpen: true)
+                            : new System.IO.Compression.DeflateStream(baseStream, level, leaveOpen: true);
         }
 
         public override void Write(int b)
@@ -1013,8 +1023,8 @@ namespace RallaLix.Java.Util.Zip
 
         public virtual void Finish()
         {
-            // Flush pushes pending data but does not end the zlib stream; the trailer is written
-            // only by Close.
+            // Flush pushes pending data but does not end the stream; the final block and any zlib
+            // trailer are written only by Close.
             deflateStream.Flush();
         }
 
