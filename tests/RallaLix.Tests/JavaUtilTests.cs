@@ -267,6 +267,12 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void ReplacementWithAnEscapedDollarBeforeADigitWritesTheDollar()
+        {
+            Assert.Equal("$1", RallaLix.Java.Util.Regex.Pattern.Compile("(a)").Matcher("a").ReplaceAll("\\$1"));
+        }
+
+        [Fact]
         public void DirectionalityFollowsTheBidiClasses()
         {
             Assert.Equal(0, JCharacter.GetDirectionality('a'));

@@ -193,11 +193,12 @@ public sealed class Pattern
         for (int i = 0; i < s.Length; i++)
         {
             char ch = s[i];
-            // A backslash makes the following character literal and is itself dropped.
+            // A backslash makes the following character literal and is itself dropped; a dollar is
+            // doubled, as .NET reads a single one as a group reference.
             if (ch == '\\' && i + 1 < s.Length)
             {
                 char next = s[++i];
-                sb.Append(next == '$' ? "$" : next.ToString());
+                sb.Append(next == '$' ? "$$" : next.ToString());
                 continue;
             }
             // ${name} passes through unchanged, as both syntaxes use it; a closing brace is
