@@ -273,6 +273,13 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void HorizontalWhitespaceMatchesNoDigitOrLetter()
+        {
+            Assert.False(RallaLix.Java.Util.Regex.Pattern.Compile("\\h").Matcher("80e").Find());
+            Assert.True(RallaLix.Java.Util.Regex.Pattern.Matches("a\\hb", "a\tb"));
+        }
+
+        [Fact]
         public void DirectionalityFollowsTheBidiClasses()
         {
             Assert.Equal(0, JCharacter.GetDirectionality('a'));

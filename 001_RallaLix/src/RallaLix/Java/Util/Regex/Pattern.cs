@@ -138,7 +138,7 @@ public sealed class Pattern
                         continue;
                     // Horizontal whitespace is written out as an explicit set because .NET has no
                     // \h.
-                    case 'h': sb.Append(charClassDepth > 0 ? "\\x09\\x20\\xA0\\x1680\\x180e\\p{Zs}" : "[\\x09\\x20\\xA0\\x1680\\x180e\\p{Zs}]"); continue;
+                    case 'h': sb.Append(charClassDepth > 0 ? "\\x09\\x20\\xA0\\u1680\\u180e\\p{Zs}" : "[\\x09\\x20\\xA0\\u1680\\u180e\\p{Zs}]"); continue;
                     case 'P': case 'p': {
                         string prop;
                         if (i + 1 < p.Length && p[i+1] == '{') {
