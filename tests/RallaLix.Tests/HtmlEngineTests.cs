@@ -22,6 +22,13 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void DeviceAspectRatioWithAValueMatchesThatRatioOnly()
+        {
+            Assert.True(MediaQuery.Parse("(device-aspect-ratio: 4/3)").Matches(MediaContext.Print(800, 600)));
+            Assert.False(MediaQuery.Parse("(device-aspect-ratio: 1/1)").Matches(MediaContext.Print(800, 600)));
+        }
+
+        [Fact]
         public void BoxShadowWithoutColourTakesTheTextColour()
         {
             var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;

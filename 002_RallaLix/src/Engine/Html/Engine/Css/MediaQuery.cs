@@ -332,7 +332,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 			string prefix = JString.StartsWith(name, "min-") || JString.StartsWith(name, "max-") ? JString.Substring(name, 4) : name;
 			if (JString.StartsWith(name, "device-") || JString.StartsWith(name, "device_"))
 			{
-				prefix = "device-" + JString.Substring(name, 12);
+				prefix = "device-" + JString.Substring(name, 7);
 			}
 			int kind = Kind(prefix);
 			if (kind != RF_NONE)
@@ -351,7 +351,7 @@ namespace RallaLix.Engine.Html.Engine.Css
 				{
 					return false;
 				}
-				string op = JString.StartsWith(name, "min-") || JString.StartsWith(name, "device-") ? ">=" : (JString.StartsWith(name, "max-") || JString.StartsWith(name, "device_") ? "<=" : "=");
+				string op = JString.StartsWith(name, "min-") ? ">=" : (JString.StartsWith(name, "max-") ? "<=" : "=");
 				return Apply(kind, Value(kind, prefix, ctx), op, cand);
 			}
 			if (JString.Equals(name, "orientation"))
