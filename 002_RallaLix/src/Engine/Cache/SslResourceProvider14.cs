@@ -15,7 +15,7 @@ namespace RallaLix.Engine.Cache
 {
 	/// <summary>
 	/// Loads https: resources. It adds the session ID, basic authentication and cookies, handles
-	/// redirects and one retry, and decompresses deflate and brotli bodies.
+	/// redirects and one retry, and decompresses deflate, brotli and gzip bodies.
 	/// </summary>
 	public class SslResourceProvider14 : ResourceProvider
 	{
@@ -119,6 +119,7 @@ namespace RallaLix.Engine.Cache
 			cache.TestTermination();
 			bool deflated = false;
 			bool brotli = false;
+			bool gzipped = false;
 			InputStream resInStream = null;
 			if (tCon is HttpsURLConnection)
 			{
@@ -231,7 +232,7 @@ namespace RallaLix.Engine.Cache
 				cache.cm.StoreCookies(uc);
 				cache.TestTermination();
 				string enc = uc.GetContentEncoding();
-				// The "deflate" and "br" matches ignore case.
+				// The "deflate", "br" and "gzip" matches ignore case.
 				if (JString.EqualsIgnoreCase("DEFLATE", enc))
 				{
 					deflated = true;
@@ -240,6 +241,11 @@ namespace RallaLix.Engine.Cache
 				else if (JString.EqualsIgnoreCase("br", enc))
 				{
 					brotli = true;
+					enc = null;
+				}
+				else if (JString.EqualsIgnoreCase("gzip", enc) || JString.EqualsIgnoreCase("x-gzip", enc))
+				{
+					gzipped = true;
 					enc = null;
 				}
 				if (enc == null)
@@ -291,6 +297,10 @@ namespace RallaLix.Engine.Cache
 			if (brotli)
 			{
 				resInStream = new BrotliInputStream(resInStream);
+			}
+			if (gzipped)
+			{
+				resInStream = new GZIPInputStream(resInStream);
 			}
 			return new BufferedInputStream(resInStream);
 		}
