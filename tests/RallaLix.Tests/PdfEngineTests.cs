@@ -200,5 +200,18 @@ namespace RallaLix.Tests
             Assert.Equal("Hello World!", Text(a85.Decode()));
         }
 
+        [Fact]
+        public void PredictorStreamWithPredictorOneKeepsTheBytes()
+        {
+            // The constructor reads the hidden string tables, so the fields it would set are set directly.
+            PredictorStream predicted = (PredictorStream)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(PredictorStream));
+            foreach (var (field, value) in new (string, int)[] { ("predictor", 1), ("colors", 1), ("bitsPerComponent", 8), ("columns", 1) })
+            {
+                typeof(PredictorStream).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, value);
+            }
+            typeof(RallaLix.Engine.Pdf.Parser.Stream.Stream).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("abcd")));
+            Assert.Equal("abcd", Text(predicted.Decompress()));
+        }
+
     }
 }

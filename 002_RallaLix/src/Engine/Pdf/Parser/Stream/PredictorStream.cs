@@ -56,15 +56,14 @@ public sealed class PredictorStream : Stream
             predictor = pr.value;
         }
 
-        // A missing or value-1 predictor is treated as 15, so every row is still read with its
-        // leading filter-type byte.
+        // A missing or value-1 predictor means no prediction: the bytes are returned unchanged.
         if (predictor <= 1)
         {
-            predictor = 15;
+            predictor = 1;
         }
 
-        // Only 2 and 10 to 15 are accepted; anything else aborts construction with an exception.
-        if (predictor != 2)
+        // Only 1, 2 and 10 to 15 are accepted; anything else aborts construction with an exception.
+        if (predictor > 2)
         {
             if (predictor < 10 || predictor > 15)
             {
@@ -160,8 +159,8 @@ public sealed class PredictorStream : Stream
 
     public sbyte[] Decompress()
     {
-        // Predictor 2 returns the parent's bytes unchanged, with no per-row processing.
-        if (predictor == 2)
+        // Predictors 1 and 2 return the parent's bytes unchanged, with no per-row processing.
+        if (predictor <= 2)
         {
             return parent.bytes;
         }
