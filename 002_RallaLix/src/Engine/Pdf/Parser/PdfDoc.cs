@@ -789,7 +789,7 @@ public class PdfDoc : Base
 
                         if (ovrAnnots[idx] != null && ovrAnnots[idx].Size() > 0)
                         {
-                            Array a = GetMergedArray(resource, Names.ANNOTS);
+                            Array a = GetMergedArray(p, Names.ANNOTS);
                             if (a == null)
                             {
                                 a = new Array(xref);
