@@ -929,14 +929,17 @@ public class PdfDoc : Base
         catch (InvalidPdfFileFormatException e)
         {
             JThrowable.PrintStackTrace(e);
+            throw;
         }
         catch (System.IO.IOException e)
         {
             JThrowable.PrintStackTrace(e);
+            throw;
         }
         catch (CryptographyException e)
         {
             JThrowable.PrintStackTrace(e);
+            throw;
         }
 
         if (zw != null)
