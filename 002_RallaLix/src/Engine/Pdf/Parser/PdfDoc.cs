@@ -801,7 +801,7 @@ public class PdfDoc : Base
 
                         if (overlayOpacity < 255)
                         {
-                            DictObject done = GetMergedDictionary(resource, Names.BLEND_MODES);
+                            DictObject done = GetMergedDictionary(p, Names.BLEND_MODES);
                             if (done == null)
                             {
                                 done = new DictObject(otherDocument.xref);
