@@ -201,16 +201,19 @@ namespace RallaLix.Tests
         }
 
         [Fact]
-        public void PredictorStreamWithPredictorOneKeepsTheBytes()
+        public void PredictorStreamKeepsUnpredictedBytesAndUndoesTiffPrediction()
         {
             // The constructor reads the hidden string tables, so the fields it would set are set directly.
-            PredictorStream predicted = (PredictorStream)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(PredictorStream));
-            foreach (var (field, value) in new (string, int)[] { ("predictor", 1), ("colors", 1), ("bitsPerComponent", 8), ("columns", 1) })
+            foreach (var (predictor, input) in new (int, string)[] { (1, "abcd"), (2, "a\u0001\u0001\u0001") })
             {
-                typeof(PredictorStream).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, value);
+                PredictorStream predicted = (PredictorStream)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(PredictorStream));
+                foreach (var (field, value) in new (string, int)[] { ("predictor", predictor), ("colors", 1), ("bitsPerComponent", 8), ("columns", 4) })
+                {
+                    typeof(PredictorStream).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, value);
+                }
+                typeof(RallaLix.Engine.Pdf.Parser.Stream.Stream).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes(input)));
+                Assert.Equal("abcd", Text(predicted.Decompress()));
             }
-            typeof(RallaLix.Engine.Pdf.Parser.Stream.Stream).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(predicted, new RallaLix.Engine.Pdf.Parser.Stream.Stream(Bytes("abcd")));
-            Assert.Equal("abcd", Text(predicted.Decompress()));
         }
 
     }

@@ -159,10 +159,11 @@ public sealed class PredictorStream : Stream
 
     public sbyte[] Decompress()
     {
-        // Predictors 1 and 2 return the parent's bytes unchanged, with no per-row processing.
+        // Predictor 1 returns the parent's bytes unchanged, and the TIFF predictor 2 adds each
+        // component to the one on its left in the row; neither has per-row filter bytes.
         if (predictor <= 2)
         {
-            return parent.bytes;
+            return predictor == 2 ? RallaLix.Engine.Pdf.Cos.Filter.Predictor.Decode(parent.bytes, 2, colors, bitsPerComponent, columns) : parent.bytes;
         }
 
         List<object> lines = new ArrayList<object>();
