@@ -280,6 +280,13 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void CjkPropertyClassMatchesUnifiedIdeographs()
+        {
+            Assert.True(RallaLix.Java.Util.Regex.Pattern.Matches("\\p{IsCJK}+", "\u4E2D\u6587"));
+            Assert.False(RallaLix.Java.Util.Regex.Pattern.Matches("\\p{IsCJK}", "a"));
+        }
+
+        [Fact]
         public void DirectionalityFollowsTheBidiClasses()
         {
             Assert.Equal(0, JCharacter.GetDirectionality('a'));

@@ -239,7 +239,7 @@ public sealed class Pattern
         ["IsTamil"] = "\\p{IsTamil}", ["IsEmoticon"] = "\\p{So}",
         ["IsHangul"] = "\\p{IsHangulJamo}", ["IsMusicalSymbols"] = "\\p{IsAncient Greek Musical Notation}",
         ["IsCyrillic"] = "\\p{IsCyrillic}", ["IsBraille"] = "\\p{IsBraillePatterns}",
-        ["IsCJK"] = "\\p{IsCJK Unified Ideographs}", ["IsYi"] = "\\p{IsYiRadicals}",
+        ["IsCJK"] = "\\p{IsCJKUnifiedIdeographs}", ["IsYi"] = "\\p{IsYiRadicals}",
         ["IsHiragana"] = "\\p{IsHiragana}", ["IsKatakana"] = "\\p{IsKatakana}",
         ["IsThai"] = "\\p{IsThai}", ["IsBalinese"] = "\\p{IsBalinesse}",
         ["IsArabic"] = "\\p{IsArabic}", ["IsLao"] = "\\p{IsLao}",
