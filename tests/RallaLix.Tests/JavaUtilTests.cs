@@ -280,10 +280,12 @@ namespace RallaLix.Tests
         }
 
         [Fact]
-        public void CjkPropertyClassMatchesUnifiedIdeographs()
+        public void ScriptPropertyClassesMatchTheirBlocks()
         {
             Assert.True(RallaLix.Java.Util.Regex.Pattern.Matches("\\p{IsCJK}+", "\u4E2D\u6587"));
             Assert.False(RallaLix.Java.Util.Regex.Pattern.Matches("\\p{IsCJK}", "a"));
+            Assert.True(RallaLix.Java.Util.Regex.Pattern.Matches("[\\p{IsBalinese}]+", "\u1B05\u1B13"));
+            Assert.False(RallaLix.Java.Util.Regex.Pattern.Matches("\\p{IsBalinese}", "a"));
         }
 
         [Fact]

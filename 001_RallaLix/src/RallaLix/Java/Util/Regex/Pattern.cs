@@ -241,7 +241,7 @@ public sealed class Pattern
         ["IsCyrillic"] = "\\p{IsCyrillic}", ["IsBraille"] = "\\p{IsBraillePatterns}",
         ["IsCJK"] = "\\p{IsCJKUnifiedIdeographs}", ["IsYi"] = "\\p{IsYiRadicals}",
         ["IsHiragana"] = "\\p{IsHiragana}", ["IsKatakana"] = "\\p{IsKatakana}",
-        ["IsThai"] = "\\p{IsThai}", ["IsBalinese"] = "\\p{IsBalinesse}",
+        ["IsThai"] = "\\p{IsThai}", ["IsBalinese"] = "\\u1B00-\\u1B7F",
         ["IsArabic"] = "\\p{IsArabic}", ["IsLao"] = "\\p{IsLao}",
         ["IsAlphabetic"] = "\\p{L}", ["IsL"] = "\\p{L}",
     };
