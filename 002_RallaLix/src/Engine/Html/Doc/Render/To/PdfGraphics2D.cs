@@ -713,16 +713,18 @@ namespace RallaLix.Engine.Html.Doc.Render.To
         }
 
         /// <summary>
-        /// Sets the background to bgcolor, then fills the destination area before drawing. The fill
-        /// covers the cached image size.
+        /// Fills the destination area with bgcolor before drawing, then restores the current colour.
+        /// The fill covers the cached image size.
         /// </summary>
         public override bool DrawImage(Image img, int x, int y, RallaLix.Awt.Color bgcolor, ImageObserver observer)
         {
             CachedImage ci = fontCache.fileCache.CacheImage(img, JObject.HashCodeOf((object)img).ToString());
-            context.SetBackground(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
+            Color color = context.GetColor();
+            context.SetColor(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
             try
             {
                 context.FillRect(x, y, ci.GetWidth(), ci.GetHeight());
+                context.SetColor(color);
                 context.DrawImage(ci, x, y, ci.GetWidth(), ci.GetHeight(), -1, null, null, null, null, false);
             }
             catch (IOException)
@@ -749,8 +751,10 @@ namespace RallaLix.Engine.Html.Doc.Render.To
              observer)
         {
             CachedImage ci = fontCache.fileCache.CacheImage(img, JObject.HashCodeOf((object)img).ToString());
-            context.SetBackground(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
+            Color color = context.GetColor();
+            context.SetColor(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
             context.FillRect(x, y, width, height);
+            context.SetColor(color);
             try
             {
                 context.DrawImage(ci, x, y, width, height, -1, null, null, null, null, false);
@@ -785,8 +789,10 @@ namespace RallaLix.Engine.Html.Doc.Render.To
              sy2, RallaLix.Awt.Color bgcolor, ImageObserver observer)
         {
             CachedImage ci = fontCache.fileCache.CacheImage(img, JObject.HashCodeOf((object)img).ToString());
-            context.SetBackground(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
+            Color color = context.GetColor();
+            context.SetColor(new Color(bgcolor.GetRed(), bgcolor.GetGreen(), bgcolor.GetBlue(), bgcolor.GetAlpha()));
             context.FillRect(dx1, dy1, dx2 - dx1, dy2 - dy1);
+            context.SetColor(color);
             try
             {
                 context.DrawImage(ci, dx1, dy1, dx2 - dx1, dy2 - dy1, -1, null, null, null, null, false);
