@@ -1,6 +1,7 @@
 using System.Reflection;
 using RallaLix.Engine.Html.Engine.Css;
 using RallaLix.Engine.Html.Engine.Dom;
+using RallaLix.Engine.Html.Engine.Word;
 using Xunit;
 
 namespace RallaLix.Tests
@@ -43,6 +44,37 @@ namespace RallaLix.Tests
             var builder = new RallaLix.Engine.Html.Engine.Word.WordModelBuilder(null, null, 0.75f);
             typeof(RallaLix.Engine.Html.Engine.Word.WordModelBuilder).GetMethod("ApplyBoxShadow", flags).Invoke(builder, new object[] { cs, shape });
             Assert.Equal(0x0000FF, shape.shadowColor);
+        }
+
+        // RTF output of one block, written through the writer's own block step: Write itself stops
+        // at the standard charsets, whose names come from the hidden string table.
+        private static string Rtf(WordModel.Block block)
+        {
+            var rtf = new RallaLix.Java.Lang.StringBuilder();
+            typeof(RtfWriter).GetMethod("WriteBlock", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new RtfWriter(new WordModel.Document(), null), new object[] { rtf, block, 0 });
+            return rtf.ToString();
+        }
+
+        private static WordModel.Paragraph RtfParagraph(WordModel.Inline item)
+        {
+            var line = new WordModel.Line();
+            line.items.Add(item);
+            var paragraph = new WordModel.Paragraph();
+            paragraph.lines.Add(line);
+            return paragraph;
+        }
+
+        [Fact]
+        public void RtfTableCellParagraphIsMarkedInTable()
+        {
+            var cell = new WordModel.Cell();
+            cell.blocks.Add(RtfParagraph(new WordModel.Text("A", new WordModel.RunProps())));
+            var row = new WordModel.Row();
+            row.cells.Add(cell);
+            var table = new WordModel.Table();
+            table.rows.Add(row);
+            Assert.Contains("{\\pard\\intbl\\itap1\\adjustright", Rtf(table));
         }
     }
 }

@@ -391,7 +391,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
             if (level > 0)
             {
-                c.Append("\\ilvl").Append(level);
+                c.Append("\\intbl\\itap").Append(level);
             }
             c.Append("\\adjustright");
             if (paragraph.pageBreakBefore)
