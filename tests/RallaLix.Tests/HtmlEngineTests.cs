@@ -76,5 +76,11 @@ namespace RallaLix.Tests
             table.rows.Add(row);
             Assert.Contains("{\\pard\\intbl\\itap1\\adjustright", Rtf(table));
         }
+
+        [Fact]
+        public void RtfFormTextStartingWithDigitKeepsItsText()
+        {
+            Assert.Contains("\\f1 1}", Rtf(RtfParagraph(new WordModel.FormText("1", new WordModel.RunProps()))));
+        }
     }
 }

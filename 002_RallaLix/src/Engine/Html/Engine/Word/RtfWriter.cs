@@ -594,6 +594,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 string[] words = JString.Split(((WordModel.FormText)item).text, " ", -1);
                 c.Append('{');
                 WriteRunProps(c, item.props);
+                c.Append(' ');
                 int g = 0;
                 while (g < words.Length)
                 {
