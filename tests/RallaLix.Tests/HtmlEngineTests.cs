@@ -82,5 +82,11 @@ namespace RallaLix.Tests
         {
             Assert.Contains("\\f1 1}", Rtf(RtfParagraph(new WordModel.FormText("1", new WordModel.RunProps()))));
         }
+
+        [Fact]
+        public void RtfFormTextSpacesAreNonBreakingSpaces()
+        {
+            Assert.Contains(" a\\~b}", Rtf(RtfParagraph(new WordModel.FormText("a b", new WordModel.RunProps()))));
+        }
     }
 }

@@ -589,7 +589,7 @@ namespace RallaLix.Engine.Html.Engine.Word
 
             if (item is WordModel.FormText)
             {
-                // Spaces in form text become non-breaking spaces (\_). The limit of -1 keeps empty
+                // Spaces in form text become non-breaking spaces (\~). The limit of -1 keeps empty
                 // pieces, so leading, trailing and repeated spaces are all kept.
                 string[] words = JString.Split(((WordModel.FormText)item).text, " ", -1);
                 c.Append('{');
@@ -598,7 +598,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 int g = 0;
                 while (g < words.Length)
                 {
-                    c.Append(g > 0 ? "\\_" : "").Append(Escape(words[g]));
+                    c.Append(g > 0 ? "\\~" : "").Append(Escape(words[g]));
                     g++;
                 }
 
