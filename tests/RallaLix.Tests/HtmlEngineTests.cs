@@ -88,5 +88,12 @@ namespace RallaLix.Tests
         {
             Assert.Contains(" a\\~b}", Rtf(RtfParagraph(new WordModel.FormText("a b", new WordModel.RunProps()))));
         }
+
+        [Fact]
+        public void RtfRoundedShapeWritesCornerAsAdjustValue()
+        {
+            var shape = new WordModel.Shape { width = 80, height = 80, radius = 10 };
+            Assert.Contains("{\\sp{\\sn adjustValue}{\\sv 2700}}", Rtf(RtfParagraph(shape)));
+        }
     }
 }

@@ -919,7 +919,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 // capped at 10800, which is half of it. For example, radius 10 on an 80-unit side
                 // gives 2700. The Max(1, ...) prevents division by zero for zero-size shapes.
                 long corner = JMath.Min(10800L, JMath.Round(shape.radius * 21600d / JMath.Max(1, JMath.Min(shape.width, shape.height))));
-                WriteProperty(c, "cropFromTop", JString.ValueOf(corner));
+                WriteProperty(c, "adjustValue", JString.ValueOf(corner));
             }
 
             if (shape.gradient != null)
