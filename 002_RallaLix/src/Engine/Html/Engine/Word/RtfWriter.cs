@@ -38,8 +38,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             document = doc;
             this.created = created;
             // Reserves font index 0 under the key "FLAKE", so the \deff0 and \f0 used for check
-            // boxes always point at an existing entry. The font table later maps this key to
-            // Symbol when it is not in document.fonts.
+            // boxes always point at an existing entry. When the key is not in document.fonts, the
+            // font table gives it the family Symbol, written like every family but Arial as \froman.
             fontIds.Put("FLAKE", 0);
         }
 
@@ -75,7 +75,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                 string family = font != null ? font.family : 
                         JString.Equals(entry.GetKey(), "FLAKE") ? "Symbol" : "Arial";
                 rtf.Append("{\\f").Append(entry.GetValue())
-                        .Append(JString.Equals(family, "Arial") ? "\\fswiss" : "\\froman" + family)
+                        .Append(JString.Equals(family, "Arial") ? "\\fswiss" : "\\froman")
                         .Append("\\fcharset0\\fprq")
                         .Append(font != null && font.fixedPitch ? 1 : 2);
                 if (font != null && font.panose != null)
