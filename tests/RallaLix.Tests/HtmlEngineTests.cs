@@ -66,7 +66,7 @@ namespace RallaLix.Tests
         }
 
         [Fact]
-        public void RtfTableCellParagraphIsMarkedInTable()
+        public void RtfTableCellParagraphIsMarkedInTableAndEndsTheCell()
         {
             var cell = new WordModel.Cell();
             cell.blocks.Add(RtfParagraph(new WordModel.Text("A", new WordModel.RunProps())));
@@ -74,7 +74,9 @@ namespace RallaLix.Tests
             row.cells.Add(cell);
             var table = new WordModel.Table();
             table.rows.Add(row);
-            Assert.Contains("{\\pard\\intbl\\itap1\\adjustright", Rtf(table));
+            string rtf = Rtf(table);
+            Assert.Contains("{\\pard\\intbl\\itap1\\adjustright", rtf);
+            Assert.Contains("\\cell}}", rtf);
         }
 
         [Fact]

@@ -475,8 +475,8 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
 
             // The closing group sets the size of the paragraph mark from markSize before the end
-            // word, which is \par, or \line in nested cells. It then closes itself and the group
-            // opened at the start of the paragraph.
+            // word, which is \par, or \cell or \nestcell at the end of a table cell. It then closes
+            // itself and the group opened at the start of the paragraph.
             c.Append("{\\fs").Append(paragraph.markSize).Append(end).Append("}}\n");
         }
 
@@ -1161,8 +1161,8 @@ namespace RallaLix.Engine.Html.Engine.Word
 
         private void WriteTable(StringBuilder c, WordModel.Table table, int level)
         {
-            // The top-level table ends each cell with \par, while nested tables use \line.
-            string cellEnd = level == 1 ? "\\par" : "\\line";
+            // The top-level table ends each cell with \cell, while nested tables use \nestcell.
+            string cellEnd = level == 1 ? "\\cell" : "\\nestcell";
             bool firstRow = true;
             foreach (WordModel.Row row in table.rows)
             {
