@@ -80,15 +80,9 @@ namespace RallaLix.Tests
         }
 
         [Fact]
-        public void RtfFormTextStartingWithDigitKeepsItsText()
+        public void RtfFormTextKeepsItsLeadingDigitAndSpaces()
         {
-            Assert.Contains("\\f1 1}", Rtf(RtfParagraph(new WordModel.FormText("1", new WordModel.RunProps()))));
-        }
-
-        [Fact]
-        public void RtfFormTextSpacesAreNonBreakingSpaces()
-        {
-            Assert.Contains(" a\\~b}", Rtf(RtfParagraph(new WordModel.FormText("a b", new WordModel.RunProps()))));
+            Assert.Contains("\\f1 1\\~b}", Rtf(RtfParagraph(new WordModel.FormText("1 b", new WordModel.RunProps()))));
         }
 
         [Fact]
