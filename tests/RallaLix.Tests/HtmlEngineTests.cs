@@ -86,6 +86,12 @@ namespace RallaLix.Tests
         }
 
         [Fact]
+        public void RtfCheckBoxFieldHasItsResult()
+        {
+            Assert.Contains("{\\fldrslt\\f0\\sz40{1}}}", Rtf(RtfParagraph(new WordModel.CheckBox(true, false, new WordModel.RunProps()))));
+        }
+
+        [Fact]
         public void RtfRoundedShapeWritesCornerAsAdjustValue()
         {
             var shape = new WordModel.Shape { width = 80, height = 80, radius = 10 };

@@ -661,7 +661,7 @@ namespace RallaLix.Engine.Html.Engine.Word
                     WriteRunProps(c, props);
                     // The size is at least 2, so zero or negative run sizes still give a visible
                     // field.
-                    c.Append(" FORMCHECKBOX}\\sz").Append(JMath.Max(2, props.size)).Append("}{\\fldresult\\f0\\sz40{")
+                    c.Append(" FORMCHECKBOX}\\sz").Append(JMath.Max(2, props.size)).Append("}{\\fldrslt\\f0\\sz40{")
                             .Append(checkBox.checked_ != false ? 1 : 0)
                             .Append("}}}");
                 }
