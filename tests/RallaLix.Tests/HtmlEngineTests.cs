@@ -48,11 +48,11 @@ namespace RallaLix.Tests
 
         // RTF output of one block, written through the writer's own block step: Write itself stops
         // at the standard charsets, whose names come from the hidden string table.
-        private static string Rtf(WordModel.Block block)
+        private static string Rtf(WordModel.Block block, WordModel.Document document = null)
         {
             var rtf = new RallaLix.Java.Lang.StringBuilder();
             typeof(RtfWriter).GetMethod("WriteBlock", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(new RtfWriter(new WordModel.Document(), null), new object[] { rtf, block, 0 });
+                .Invoke(new RtfWriter(document ?? new WordModel.Document(), null), new object[] { rtf, block, 0 });
             return rtf.ToString();
         }
 
@@ -89,6 +89,14 @@ namespace RallaLix.Tests
         public void RtfCheckBoxFieldHasItsResult()
         {
             Assert.Contains("{\\fldrslt\\f0\\sz40{1}}}", Rtf(RtfParagraph(new WordModel.CheckBox(true, false, new WordModel.RunProps()))));
+        }
+
+        [Fact]
+        public void RtfPngPictureIsLabelledAsPng()
+        {
+            var document = new WordModel.Document();
+            document.images.Add(new WordModel.ImageData { bytes = new sbyte[] { 1 }, mime = "image/png", pixelWidth = 1, pixelHeight = 1 });
+            Assert.Contains("{\\pict\\defshp\\pngblip\\picw1", Rtf(RtfParagraph(new WordModel.Image { id = 0, width = 15, height = 15 }), document));
         }
 
         [Fact]

@@ -816,7 +816,9 @@ namespace RallaLix.Engine.Html.Engine.Word
             }
 
             c.Append(bitmap ? "{\\shptxt" : "{\\sp{\\sn fillBackground}{\\sv 0}}{\\sp{\\sn fillType}{\\sv 3}}{\\shptxt")
-                    .Append("{\\pict\\defshp\\dibitmap0\\wbmbitspixel24\\wbmplanes1\\picw")
+                    .Append("{\\pict\\defshp")
+                    .Append(bitmap ? "\\dibitmap0\\wbmbitspixel24\\wbmplanes1" : JString.Equals("image/jpeg", data.mime) ? "\\jpegblip" : "\\pngblip")
+                    .Append("\\picw")
                     .Append(data.pixelWidth).Append("\\pich").Append(data.pixelHeight)
                     .Append("\\picwgoal").Append(width).Append("\\pichgoal").Append(height).Append(" ");
             WriteHex(c, data.bytes);
